@@ -1,0 +1,59 @@
+using Sims3.Gameplay;
+using Sims3.Gameplay.ActorSystems;
+using Sims3.Gameplay.Utilities;
+using Sims3.Gameplay.Abstracts;
+using Sims3.Gameplay.Interfaces;
+using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.CAS;
+using Sims3.Gameplay.TuningValues;
+
+namespace Sims3.Gameplay.ActorSystems
+{
+    #region BuffFilthySurroundings - Buff
+    public class BuffFilthySurroundings : Buff
+    {
+        public class BuffInstanceFilthySurroundings : BuffInstance
+        {
+            public BuffInstanceFilthySurroundings()
+            {
+            }
+
+            public BuffInstanceFilthySurroundings(Buff buff, BuffNames buffGuid, int effectValue, float timeoutCount)
+                : base(buff, buffGuid, effectValue, timeoutCount)
+            {
+            }
+
+            /// <summary>
+            /// Proper sims take the trait-tuned filthy-surroundings mood instead of the buff's own
+            /// effect value; everyone else keeps the default.
+            /// </summary>
+            public override int EffectValueForSim(Sim actor)
+            {
+                if (actor.HasTrait(TraitNames.Proper))
+                {
+                    return TraitTuning.ProperMoodForFilthySurroundingsBuff;
+                }
+                return base.EffectValueForSim(actor);
+            }
+
+            public override BuffInstance Clone()
+            {
+                return new BuffInstanceFilthySurroundings(mBuff, mBuffGuid, mEffectValue, mTimeoutCount);
+            }
+        }
+
+        public BuffFilthySurroundings(BuffData info)
+            : base(info)
+        {
+        }
+
+        /// <summary>
+        /// Must create this subclass, or the Proper override would never be used.
+        /// </summary>
+        public override BuffInstance CreateBuffInstance()
+        {
+            return new BuffInstanceFilthySurroundings(this, BuffGuid, EffectValue, TimeoutSimMinutes);
+        }
+    }
+    #endregion
+}

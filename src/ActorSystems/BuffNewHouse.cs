@@ -1,0 +1,49 @@
+using System;
+
+using Sims3.Gameplay.ActorSystems;
+using Sims3.Gameplay.Core;
+using Sims3.Gameplay.Gameplay;
+using Sims3.Gameplay.CAS;
+using Sims3.Gameplay.Objects;
+using Sims3.Gameplay.Objects.Idles;
+using Sims3.Gameplay.Objects.ShowerObjects;
+using Sims3.Gameplay.Objects.HobbiesSkills;
+using Sims3.Gameplay.Objects.Miscellaneous;
+using Sims3.Gameplay.Objects.Appliances;
+using Sims3.Gameplay.Autonomy;
+using Sims3.Gameplay.Utilities;
+using Sims3.Gameplay.Socializing;
+using Sims3.Gameplay.TuningValues;
+using Sims3.Gameplay.Interfaces;
+using Sims3.Gameplay.Abstracts;
+using Sims3.SimIFace;
+using Sims3.Gameplay.Seasons;
+using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.Controllers;
+using Sims3.Gameplay.Locales;
+using Sims3.Gameplay.NativeTest;
+
+namespace Sims3.Gameplay.ActorSystems
+{
+    /// <summary>
+    /// New-house buff with a tunable chance on moving house.
+    /// </summary>
+    public class BuffNewHouse : Sims3.Gameplay.ActorSystems.Buff
+    {
+        [TunableAttribute, TunableComment("Range:  Probability under 1.0f.  Description:  Chance of a Sim to get the 'New House' buff when moving to a new house.")]
+
+        private static float kChance = 0.5f;
+
+        public static float Chance
+        {
+            get
+            {
+                return Sims3.Gameplay.ActorSystems.BuffNewHouse.kChance;
+            }
+        }
+
+        public BuffNewHouse(Buff.BuffData info) : base(info)
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Sims3.Gameplay.Careers;
+
+namespace Sims3.Gameplay.Careers
+{
+	/// <summary>
+	/// Backed by short; None is 0 and is the default.
+	/// </summary>
+	public enum OccupationType : short
+	{
+		None,
+		Rabbithole,
+		ActiveCareer,
+		SkillProfessions
+	}
+}

@@ -1,0 +1,14 @@
+namespace Sims3.Gameplay.Core
+{
+    /// <summary>
+    /// Max is 4, one past XAxis, and works as the corner count rather than as a corner.
+    /// </summary>
+    public enum Corner
+    {
+        Origin,
+        YAxis,
+        Extent,
+        XAxis,
+        Max
+    }
+}

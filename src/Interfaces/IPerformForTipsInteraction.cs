@@ -1,0 +1,32 @@
+using Sims3.Gameplay.Actors;
+
+namespace Sims3.Gameplay.Interfaces
+{
+    /// <summary>
+    /// Raised once when a performance ends.
+    /// </summary>
+    public delegate void PerformanceFinished();
+
+    public interface IPerformForTipsInteraction
+    {
+        bool Performing
+        {
+            get;
+        }
+
+        int PerformerLevel
+        {
+            get;
+        }
+
+        /// <summary>
+        /// Returns false when no tip is taken.
+        /// </summary>
+        bool GiveTip(Sim tipper);
+
+        /// <summary>
+        /// Listeners should unsubscribe when finished so they are not held.
+        /// </summary>
+        event PerformanceFinished PerformanceFinishedEvent;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sims3.Gameplay.ObjectComponents
+{
+	public interface IGivesTombObjectStatus
+	{
+		string GetStatusText();
+	}
+}

@@ -1,0 +1,12 @@
+namespace Sims3.Gameplay.Objects.Decorations.Mimics
+{
+	/// <summary>
+	/// Size variant of SoilRug; all behaviour is inherited unchanged.
+	/// </summary>
+	public class SoilRug2x4 : SoilRug
+	{
+		public SoilRug2x4()
+		{
+		}
+	}
+}

@@ -1,0 +1,58 @@
+using Sims3.Gameplay.Abstracts;
+using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.ActorSystems;
+using Sims3.Gameplay.Core;
+using Sims3.Gameplay.Interactions;
+using Sims3.UI;
+using Sims3.ThreeD;
+using Sims3.SimIFace;
+using Sims3.SimIFace.CAS;
+using Sims3.Gameplay.Interfaces;
+using Sims3.Gameplay.EventSystem;
+using Sims3.Gameplay.Vehicles;
+using Sims3.Gameplay.Utilities;
+using Sims3.Gameplay.Routing;
+using Sims3.Gameplay.Abstracts.VehicleStates;
+
+using BoundingBox = Sims3.SimIFace.BoundingBox;
+using Slot = Sims3.SimIFace.Slot;
+using Vector3 = Sims3.SimIFace.Vector3;
+
+namespace Sims3.Gameplay.Objects.Vehicles
+{
+    /// <summary>
+    /// Carpool version of the four-door minivan. Tuning, seats and engine-sound suffix come from
+    /// CarVan4door.
+    /// </summary>
+    public class CarpoolVan4door : CarpoolWithDriver
+    {
+        public override Vehicle.CarTunables CarTuning
+        {
+            get { return CarVan4door.kCarTuning; }
+        }
+
+        /// <summary>
+        /// Only the horn name lives here, not on CarVan4door.
+        /// </summary>
+        public override string HonkSound
+        {
+            get { return "veh_horn_minivan"; }
+        }
+                
+        /// <summary>
+        /// Returns CarVan4door's shared slot array, so writing into it also changes the owned van.
+        /// </summary>
+        public override Slot[] GetPassengerSlots()
+        {
+            return CarVan4door.mPassengerSlots;
+        }
+
+        protected override string CarAudioSuffix
+        {
+            get
+            {
+                return CarVan4door.kCarAudioSuffix;
+            }
+        }
+    }    
+}

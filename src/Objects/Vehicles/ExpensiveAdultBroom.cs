@@ -1,0 +1,59 @@
+using System;
+using Sims3.Gameplay;
+using Sims3.Gameplay.Abstracts;
+using Sims3.Gameplay.Actors;
+using Sims3.SimIFace;
+using Sims3.Gameplay.Abstracts;
+
+namespace Sims3.Gameplay.Objects.Vehicles
+{
+  /// <summary>
+  /// Same pattern as the other variants, with its own effects and its own tuning statics.
+  /// </summary>
+  public class ExpensiveAdultBroom : AdultMagicBroom
+  {
+    public override string BroomVfxName
+    {
+      get
+      {
+        return "ep7BroomExpensive_main";
+      }
+    }
+
+    public override string BroomLongVfxName
+    {
+      get
+      {
+        return "ep7BroomExpensiveLong_main";
+      }
+    }
+
+    /// <summary>
+    /// Hides the base static; only the EnvironmentTuning override below routes reads here.
+    /// </summary>
+    [Tunable]
+    [TunableComment("Environment tuning for the expensive Magic Broom")]
+    public new static EnvironmentMotive kEnvironmentTuning =
+      new EnvironmentMotive();
+
+    [Tunable]
+    [TunableComment("CarTunables for the expensive Magic Broom")]
+    public new static CarTunables kBroomTuning = new CarTunables();
+
+    public override GameObject.EnvironmentMotive EnvironmentTuning
+    {
+      get
+      {
+        return ExpensiveAdultBroom.kEnvironmentTuning;
+      }
+    }
+
+    public override Vehicle.CarTunables CarTuning
+    {
+      get
+      {
+        return ExpensiveAdultBroom.kBroomTuning;
+      }
+    }
+  }
+}

@@ -1,0 +1,69 @@
+using Sims3.Gameplay.TimeTravel;
+using Sims3.SimIFace;
+
+namespace Sims3.Gameplay.Objects.Vehicles
+{
+    /// <summary>
+    /// Two-door pickup with a single passenger seat and the truck audio set.
+    /// </summary>
+    public class HoverCarPickup2door : HoverCarOwnable
+    {
+        public static string kCarAudioSuffix = "fut_truck";
+
+        [Tunable]
+        public static CarTunables kCarTuning = new CarTunables();
+
+        [Tunable]
+        private static HoverEffectTunables kHoverTuning = new HoverEffectTunables();
+
+        [Tunable]
+        private static HoverEffectTunables kDystopiaHoverTuning = new HoverEffectTunables();
+
+        [Tunable]
+        private static HoverEffectTunables kRainbowHoverTuning = new HoverEffectTunables();
+
+        /// <summary>
+        /// Only the left ride-along seat; shared by every instance.
+        /// </summary>
+        public static Slot[] mPassengerSlots = new Slot[1] { Slot.RideAlongInLeft };
+
+        protected override string CarAudioSuffix => kCarAudioSuffix;
+
+        public override CarTunables CarTuning => kCarTuning;
+
+        protected override HoverEffectTunables HoverEffectTuning
+        {
+            get
+            {
+                // A null service leaves the car on its normal hover tuning.
+                CauseEffectService instance = CauseEffectService.GetInstance();
+                if (instance != null)
+                {
+                    CauseEffectWorldState currentCauseEffectWorldState = instance.GetCurrentCauseEffectWorldState();
+                    // Only Dystopian and Rainbow change the tuning; all other states use
+                    // kHoverTuning.
+                    if (currentCauseEffectWorldState == CauseEffectWorldState.Dystopian)
+                    {
+                        return kDystopiaHoverTuning;
+                    }
+                    if (currentCauseEffectWorldState == CauseEffectWorldState.Rainbow)
+                    {
+                        return kRainbowHoverTuning;
+                    }
+                }
+                return kHoverTuning;
+            }
+        }
+
+        public override Slot[] GetPassengerSlots()
+        {
+            return mPassengerSlots;
+        }
+
+        protected override string GetInChirpSoundName => "veh_keys_car_open_fut_truck";
+
+        protected override string GetOutChirpSoundName => "veh_keys_car_close_fut_truck";
+
+        protected override bool ShouldAddNewCarSmell => true;
+    }
+}

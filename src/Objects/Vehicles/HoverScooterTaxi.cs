@@ -1,0 +1,107 @@
+using Sims3.Gameplay.Abstracts;
+using Sims3.Gameplay.CAS;
+using Sims3.Gameplay.Core;
+using Sims3.Gameplay.Destiny;
+using Sims3.Gameplay.Drama;
+using Sims3.Gameplay.EventSystem;
+using Sims3.Gameplay.Interactions;
+using Sims3.Gameplay.RealEstate;
+using Sims3.Gameplay.Skills;
+using Sims3.Gameplay.TimeTravel;
+using Sims3.Gameplay.Utilities;
+using Sims3.SimIFace;
+using Sims3.UI;
+
+namespace Sims3.Gameplay.Objects.Vehicles;
+/// <summary>
+/// Child taxi hover scooter; the sim gets out and the vehicle is destroyed after the ride, as in
+/// ChildTaxiBicycle.
+/// </summary>
+public class HoverScooterTaxi : ChildTaxiBicycle
+{
+    /// <summary>
+    /// Own tuning fields, separate from HoverScooter, so child owned and taxi scooters are tuned
+    /// independently.
+    /// </summary>
+    [Tunable]
+    private static CarTunables kCarTuning = new CarTunables();
+
+    [Tunable]
+    private static HoverEffectTunables kHoverTuning = new HoverEffectTunables();
+
+    [Tunable]
+    private static HoverEffectTunables kDystopiaHoverTuning = new HoverEffectTunables();
+
+    [Tunable]
+    private static HoverEffectTunables kRainbowHoverTuning = new HoverEffectTunables();
+
+    public override CarTunables CarTuning => kCarTuning;
+
+    /// <summary>
+    /// Dystopian and rainbow world states select their own hover tuning; any other state, or a
+    /// missing service, uses the default.
+    /// </summary>
+    protected override HoverEffectTunables HoverEffectTuning
+    {
+        get
+        {
+            CauseEffectService instance = CauseEffectService.GetInstance();
+            if (instance != null)
+            {
+                CauseEffectWorldState currentCauseEffectWorldState = instance.GetCurrentCauseEffectWorldState();
+                if (currentCauseEffectWorldState == CauseEffectWorldState.DystopianWorldState)
+                {
+                    return kDystopiaHoverTuning;
+                }
+
+                if (currentCauseEffectWorldState == CauseEffectWorldState.RainbowWorldState)
+                {
+                    return kRainbowHoverTuning;
+                }
+            }
+
+            return kHoverTuning;
+        }
+    }
+
+    protected override string GetRouteSoundSpecString()
+    {
+        return "veh_start_loop_fut_scooter";
+    }
+
+    protected override string GetVehiclePostureNameKey()
+    {
+        return "Gameplay/Actors/Postures:SittingOnScooter";
+    }
+
+    /// <summary>
+    /// Reuses the scooter text about missing bike racks.
+    /// </summary>
+    protected override string GetLocalizedNoPlaceToParkTnsText()
+    {
+        return Localization.LocalizeString("Gameplay/Objects/Vehicles/Scooter:NoBikeRacksTns");
+    }
+
+    protected override string GetHeadlightVfxName()
+    {
+        return "ep1ScooterHeadLight";
+    }
+
+    protected override string GetTaillightVfxName()
+    {
+        return "ep1ScooterTailLight";
+    }
+
+    /// <summary>
+    /// A taxi ride never grants the environment buff.
+    /// </summary>
+    public override bool AddSavingTheEnvironmentBuff => false;
+
+    /// <summary>
+    /// Always packed when moving.
+    /// </summary>
+    public override bool PackForMovingOverride()
+    {
+        return true;
+    }
+}

@@ -1,0 +1,140 @@
+using System;
+using Sims3.SimIFace;
+using Sims3.SimIFace.Enums;
+using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.Interactions;
+using Sims3.UI;
+using Sims3.UI.Controller;
+using Sims3.Gameplay;
+using Sims3.Gameplay.ActiveCareer.ActiveCareers;
+using Sims3.Gameplay.Autonomy;
+using Sims3.Gameplay.Controllers;
+using Sims3.Gameplay.Core;
+using Sims3.Gameplay.Interactions.Societies;
+using Sims3.Gameplay.Interfaces;
+using Sims3.Gameplay.Objects;
+using Sims3.Gameplay.Socializing;
+using Sims3.Gameplay.Roles;
+using Sims3.Gameplay.ObjectComponents;
+using Sims3.Gameplay.Objects.Electronics;
+using Sims3.Gameplay.Objects.RabbitHoles;
+using Sims3.Gameplay.Objects.HobbiesSkills;
+using Sims3.Gameplay.Services;
+using Sims3.Gameplay.ActorSystems;
+using Sims3.Gameplay.Autonomy.SimPE;
+using Sims3.Gameplay.Opportunities;
+using Sims3.Gameplay.Objects.Gardening;
+using Sims3.Gameplay.Visitors;
+using Sims3.Gameplay.Miscellaneous;
+using Sims3.Gameplay.TimeTravel;
+using Sims3.Gameplay.TimeTravel.Alternates;
+using Sims3.Gameplay.TimeTravel.WorldState;
+using Sims3.Gameplay.TimeTravel.Doomsday;
+using Sims3.Gameplay.TimeTravel.StoryProgressionHandlers;
+using Sims3.Gameplay.TimeTravel.StoryProgressionHandlers.Debug;
+using Sims3.Gameplay.TimeTravel.StoryProgressionHandlers.WorldUpdating;
+using Sims3.Gameplay.TimeTravel.StoryProgressionHandlers.Relationships;
+using Sims3.Gameplay.TimeTravel.StoryProgressionHandlers.Memories;
+using Sims3.Gameplay.TimeTravel.StoryProgressionHandlers.Households;
+using Sims3.Gameplay.TimeTravel.StoryProgressionHandlers.LifeStates;
+using Sims3.SimIFace.CAS;
+using Sims3.SimIFace.Environment;
+using Sims3.UI.CAS;
+using Sims3.UI.Hud;
+using Sims3.SimIFace.Controller;
+using Sims3.SimIFace.Interfaces;
+using Sims3.Gameplay.Utilities;
+using Sims3.Gameplay.CAS;
+using Queries = Sims3.Gameplay.Queries; // to resolve conflict with .Gameplay.Actors.Queries and Sims3.Gameplay.CAS.Queries;
+using Sims3.Gameplay.EventSystem;
+using Sims3.Gameplay.Abstracts;
+using Sims3.Gameplay.CarUtils;
+using Sims3.Gameplay.Careers;
+using Sims3.UI.CustomContent;
+
+
+namespace Sims3.Gameplay.Objects.Vehicles
+{
+	/// <summary>
+	/// Ownable used car with no new-car smell. NPCs may also use it in the France world.
+	/// </summary>
+	public class CarUsed1 : CarOwnable
+	{
+		/// <summary>
+		/// Public static and not a constant, so any code can change the audio for all instances.
+		/// </summary>
+		public static string kCarAudioSuffix = "car_chp";
+		[Tunable]
+		public static CarTunables kCarTuning = new CarTunables();
+		/// <summary>
+		/// Only one passenger slot. The array is shared, so callers must not modify it.
+		/// </summary>
+		public static Slot[] mPassengerSlots = { Slot.MiscVehiclePassengerSlot1 };
+
+		protected override string CarAudioSuffix
+		{
+			get
+			{
+				return kCarAudioSuffix;
+			}
+		}
+
+		public override CarTunables CarTuning
+		{
+			get
+			{
+				return kCarTuning;
+			}
+		}
+
+		public override Slot[] GetPassengerSlots()
+		{
+			return mPassengerSlots;
+		}
+
+		/// <summary>
+		/// The same key sound as CarUsed2.
+		/// </summary>
+		protected override string GetInChirpSoundName
+		{
+			get
+			{
+				return "veh_keys_car_open_used";
+			}
+		}
+
+		protected override string GetOutChirpSoundName
+		{
+			get
+			{
+				return "veh_keys_car_close_used";
+			}
+		}
+
+		/// <summary>
+		/// Returning false means the base class does not add the new-car smell to used cars.
+		/// </summary>
+		protected override bool ShouldAddNewCarSmell
+		{
+			get
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// In France this always allows NPC use. In any other world the base rule decides.
+		/// </summary>
+		public override bool IsPermittedForNPCUseInCurrentWorld()
+		{
+			if (GameUtils.GetCurrentWorld().Equals(WorldName.France))
+			{
+				return true;
+			}
+			else
+			{
+				return base.IsPermittedForNPCUseInCurrentWorld();
+			}
+		}
+	}
+}

@@ -1,0 +1,12 @@
+namespace Sims3.Gameplay.Opportunities;
+
+/// <summary>
+/// JobBoardAndPhone is its own value, not a combination of flags, so test it directly.
+/// </summary>
+public enum OpportunityAvailability : byte
+{
+	Undefined,
+	JobBoard,
+	Phone,
+	JobBoardAndPhone
+}

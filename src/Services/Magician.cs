@@ -1,0 +1,123 @@
+using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.CAS;
+using Sims3.Gameplay.Core;
+using Sims3.Gameplay.Utilities;
+using Sims3.SimIFace;
+using Sims3.Gameplay.Objects.Vehicles;
+using Sims3.Gameplay.Interfaces;
+using Sims3.Gameplay.Socializing;
+using Sims3.Gameplay.Autonomy;
+using Sims3.Gameplay.ObjectComponents;
+using Sims3.Metadata;
+using Sims3.Gameplay.ActiveCareer.ActiveCareers.MagicianCareer;
+using Sims3.Gameplay.Ecology;
+using Sims3.Gameplay.Services;
+using Sims3.Gameplay.Seasons;
+using Sims3.Gameplay.Interactions;
+using Sims3.Gameplay.ActiveCareer.SharedEmploymentInteractions;
+using Sims3.Gameplay.ActiveCareer.SharedEmploymentScenarios;
+using Sims3.Gameplay.Visitors;
+using Sims3.SimIFace.CustomContent;
+using Sims3.Gameplay.Skills;
+
+namespace Sims3.Gameplay.Services
+{
+    /// <summary>
+    /// The magician service. It is a singleton, and mInstance is set by the constructor.
+    /// </summary>
+    public class Magician : PerformerBase
+    {
+        [Tunable]
+        private static ServiceTuning kServiceTuning = new ServiceTuning();
+        [Tunable]
+        private static PerformerServiceTuning kPerformerServiceTuning = new PerformerServiceTuning();
+
+        [PersistableAttribute]
+        public interface ITrickObject : IGameObject, IScriptObject, IScriptLogic, IHasScriptProxy, IObjectUI, IExportableContent
+        {
+            void OnShowTrickObject();
+            void OnHideTrickObject();
+        }
+
+        public class TrickObjectInitParameters : Simulator.ObjectInitParameters
+        {
+        }
+
+        protected override ServiceTuning Tuning => kServiceTuning;
+
+        public override PerformerServiceTuning PerformerTuning => kPerformerServiceTuning;
+
+        public Magician()
+        {
+            // Create relies on this assignment; calling new without keeping the result still
+            // registers the instance.
+            mInstance = this;
+        }
+
+        private static Magician mInstance = null;
+        public static Magician Instance
+        {
+            get
+            {
+                return mInstance;
+            }
+        }
+
+        public static void Create()
+        {
+            // In worlds where the magician is not valid, an instance that already exists is torn
+            // down instead of being created.
+            if (!ServiceNPCSpecifications.ValidForCurrentWorld(ServiceType.Magician))
+            {
+                Destroy();
+            }
+            else
+            {
+                if (mInstance == null)
+                {
+                    new Magician();
+                }
+            }
+        }
+
+        public static void Destroy()
+        {
+            Service.Destroy(mInstance);
+            // Cleared so a later Create can build a new instance.
+            mInstance = null;
+        }
+
+        public override ServiceType ServiceType
+        {
+            get { return ServiceType.Magician; }
+        }
+
+        public override string GetServiceTopic(Sim serviceSim)
+        {
+            return "Magician Service";
+        }
+
+        public override Situation GetTrickSituation(Situation parent)
+        {
+            // Only works when the parent is a ShowSituation; for any other parent the cast gives
+            // null.
+            return new DoTrickSituation(parent as PerformerSituation.ShowSituation);
+        }
+
+        public override string JigName
+        {
+            get
+            {
+                return "LevitateMagicianSoloJig";
+            }
+        }
+
+        public override Slot TargetRoutingSlot
+        {
+            get
+            {
+                return (Slot)824351308U;
+            }
+        }
+    }
+}

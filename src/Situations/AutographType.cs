@@ -1,0 +1,15 @@
+using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.Skills;
+using Sims3.SimIFace;
+
+namespace Sims3.Gameplay.Situations
+{
+    /// <summary>
+    /// Explicit values, so reordering the members does not change the stored numbers.
+    /// </summary>
+    public enum AutographType
+    {
+        Individual = 0,
+        ForAutographSession = 1
+    }
+}

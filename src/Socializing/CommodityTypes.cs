@@ -1,0 +1,19 @@
+namespace Sims3.Gameplay.Socializing
+{
+    /// <summary>
+    /// Undefined is 0; the categories match the comment groups in ShortTermContextTypes.
+    /// </summary>
+    public enum CommodityTypes : short
+    {
+        Undefined = 0,
+        Neutral,
+        Boring,
+        Creepy,
+        Insulting,
+        Friendly,
+        Funny,
+        Amorous,
+        Awkward,
+        Steamed
+    }
+}
