@@ -106,7 +106,7 @@ namespace Sims3.Gameplay.Abstracts
 			base.Idle();
 			// Birds idle through the carry state machine; other pets use the standing idle with
 			// unique idle animations turned off.
-			if (mPet.SpeciesType == MinorPetSpecies.Bird)
+			if (mPet.SpeciesType == PetSpeciesType.Bird)
 			{
 				CurrentStateMachine.RequestState(false, "x", "IdleX");
 				CurrentStateMachine.RequestState(true, "bird", "IdleBird");

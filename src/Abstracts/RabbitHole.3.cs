@@ -153,7 +153,7 @@ namespace Sims3.Gameplay.Abstracts
                 }
                 // Only a sim on foot asks for the standing route variant; riders and leaders route
                 // with the horse already synced or linked.
-                bool flag2 = (flag && base.RouteNearEntranceAndIntoBuilding(mInitialSimState == SimRabbitHoleState.Standing, Route.RouteMetaType.BuildingAndPortalsOnly));
+                bool flag2 = (flag && this.RouteNearEntranceAndIntoBuilding(mInitialSimState == SimRabbitHoleState.Standing, Route.RouteMetaType.BuildingAndPortalsOnly));
                 if (flag2)
                 {
                     this.StandardEntry(false);
@@ -379,6 +379,10 @@ namespace Sims3.Gameplay.Abstracts
             protected virtual bool BeforeEnteringRabbitHole()
             {
                 return true;
+            }
+            protected virtual bool RouteNearEntranceAndIntoBuilding(bool canUseCar, Route.RouteMetaType routeMetaType)
+            {
+                return Target.RouteNearEntranceAndEnterRabbitHole((Sim)(object)Actor, this, BeforeEnteringRabbitHole, canUseCar, routeMetaType, true);
             }
             protected virtual void BeforeExitRabbitHoleAndRouteAway(Sim actor)
             {

@@ -250,7 +250,7 @@ namespace Sims3.Gameplay.Abstracts
                     // Needs either an existing group, whose members are used, or at least one
                     // valid follower to choose in the picker.
                     return target.CanVisitShell(a) &&
-                        (a.IsInGroupingSituation() || GoHereWith.GetValidFollowers(a).Count > 0);
+                        (a.IsInGroupingSituation() || Terrain.GoHereWith.GetValidFollowers(a).Count > 0);
                 }
 
 				public override void PopulatePieMenuPicker(ref InteractionInstanceParameters parameters, out List<TabInfo> listObjs, out List<HeaderInfo> headers, out int NumSelectableRows)
@@ -261,7 +261,7 @@ namespace Sims3.Gameplay.Abstracts
 					if (!a.IsInGroupingSituation())
 					{
 						NumSelectableRows = -1;
-						PopulateSimPicker(ref parameters, out listObjs, out headers, GoHereWith.GetValidFollowers(parameters.Actor), false);
+						PopulateSimPicker(ref parameters, out listObjs, out headers, Terrain.GoHereWith.GetValidFollowers(parameters.Actor), false);
 					}
 					else
 					{

@@ -19,6 +19,7 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
 using StringTable = Sims3.Gameplay.Utilities.Localization;
+using AutonomyRestrictionLevel = Sims3.Gameplay.Autonomy.AutonomyLevel;
 
 
 

@@ -613,6 +613,7 @@ namespace Sims3.Gameplay.Abstracts
         Common = 0,
         Uncommon = 1,
         Rare = 2,
+        Random = 3
     } ;
     
     public enum MarineLifeSpecies : short
@@ -623,7 +624,7 @@ namespace Sims3.Gameplay.Abstracts
         SharkBlacktip = 8430,
         SharkLemon = 8439,
         SharkGreatWhite = 8444,
-        
+        None = Undefined
     } ;
     
     public enum MarineLifeStateType : short
@@ -644,6 +645,7 @@ namespace Sims3.Gameplay.Abstracts
         AttackCircle = 7,
         Attack = 8,
         AttackFinish = 9,
+        Normal = Wander
     } ;
     
     public enum MarineLifeType : byte
@@ -729,8 +731,8 @@ namespace Sims3.Gameplay.Abstracts
         TurtleBarboursMap       = 13069727858038798640ul,
         TurtleAlligatorSnapping = 13069727858038798656ul,
         TurtlePygmyTortoise     = 13069727858038798672ul,
-
-        
+        WebsterRat = 13069727858038798688ul,
+        TitusRat = 13069727858038798704ul
     } ;
     
     public enum PetSpeciesType : uint
@@ -804,6 +806,8 @@ namespace Sims3.Gameplay
         MoveOtherWorld,
 
         ReturnMoveOtherWorld,
+
+        ReturnFromMove = ReturnMoveOtherWorld,
     }
 
     internal enum GameStateTriggerCode : uint

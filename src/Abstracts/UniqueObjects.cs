@@ -211,7 +211,8 @@ namespace Sims3.Gameplay.Academics
 	public enum MascotOutfitType
 	{
 		Gnome,
-		Llama
+		Llama,
+		kMascotCostume = Gnome
 	}
 
 	public enum CreditAwardtype

@@ -80,7 +80,7 @@ namespace Sims3.Gameplay.ActorSystems
       #endregion
 
       #region BuffInstance
-      public class BuffInstanceAdaptingToLand : BuffManager.BuffInstance
+      public class BuffInstanceAdaptingToLand : BuffInstance
       {
          #region Members
          private bool mWarningTriggered;
@@ -113,7 +113,7 @@ namespace Sims3.Gameplay.ActorSystems
             get { return mTargetSim; }
          }
 
-         public override BuffManager.BuffInstance Clone()
+         public override BuffInstance Clone()
          {
             return new BuffInstanceAdaptingToLand(mBuff, mBuffGuid, mEffectValue, mTimeoutCount);
          }

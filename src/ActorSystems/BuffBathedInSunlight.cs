@@ -51,7 +51,7 @@ namespace Sims3.Gameplay.ActorSystems
             /// Clone Instance
             /// </summary>
             /// <returns></returns>
-            public override BuffManager.BuffInstance Clone()
+            public override BuffInstance Clone()
             {
                 return new BuffInstanceBathedInSunlight(mBuff, this.mBuffGuid, this.mEffectValue, this.mTimeoutCount);
             }
@@ -90,7 +90,7 @@ namespace Sims3.Gameplay.ActorSystems
         /// Create Buff Instance
         /// </summary>
         /// <returns></returns>
-        public override BuffManager.BuffInstance CreateBuffInstance()
+        public override BuffInstance CreateBuffInstance()
         {
             return new BuffBathedInSunlight.BuffInstanceBathedInSunlight(this, this.mBuffGuid, this.EffectValue, this.TimeoutSimMinutes);
         }

@@ -28,7 +28,7 @@ namespace Sims3.Gameplay.ActorSystems
             {
             }
 
-            public BuffInstanceBatteriesDepleted(Buff buff, Buff.BuffNames buffGuid, int effectValue, float timeoutCount)
+            public BuffInstanceBatteriesDepleted(Buff buff, BuffNames buffGuid, int effectValue, float timeoutCount)
                 : base(buff, buffGuid, effectValue, timeoutCount)
             {
             }

@@ -205,7 +205,7 @@ namespace Sims3.Gameplay.ActorSystems {
             : base(info) {
         }
 
-        public override BuffManager.BuffInstance CreateBuffInstance() {
+        public override BuffInstance CreateBuffInstance() {
             return new BuffCommodityDecayModifier.BuffInstanceCommodityDecayModifier(
                 this, BuffGuid, EffectValue, TimeoutSimMinutes);
         }
@@ -213,8 +213,8 @@ namespace Sims3.Gameplay.ActorSystems {
         /// <summary>
         /// Only replace if the buffname is exactly the same.  
         /// </summary>
-        public override bool OnReAddition(BuffManager bm, BuffManager.BuffInstance existingBuff,
-            BuffManager.BuffInstance newBuff, BuffNames guid, Sims3.Gameplay.ActorSystems.Origin origin,
+        public override bool OnReAddition(BuffManager bm, BuffInstance existingBuff,
+            BuffInstance newBuff, BuffNames guid, Sims3.Gameplay.ActorSystems.Origin origin,
             bool timeoutPaused){
 
             // The existing instance is always removed and false is returned, whatever the new

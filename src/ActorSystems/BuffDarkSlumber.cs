@@ -34,7 +34,7 @@ namespace Sims3.Gameplay.ActorSystems
         /// Energy is lowered before the pass-out is queued, so the Sim starts sleeping from the
         /// reduced value.
         /// </summary>
-        public override void OnAddition(BuffManager bm, BuffManager.BuffInstance bi, bool travelReaddition)
+        public override void OnAddition(BuffManager bm, BuffInstance bi, bool travelReaddition)
         {
             float defaultEnergyValue = bm.Actor.Motives.GetValue(CommodityKind.Energy);
             MotiveTuning energyTuning = bm.Actor.GetMotiveTuning(CommodityKind.Energy);
@@ -58,7 +58,7 @@ namespace Sims3.Gameplay.ActorSystems
             base.OnAddition(bm, bi, travelReaddition);
         }
 
-        public override void OnRemoval(BuffManager bm, BuffManager.BuffInstance bi)
+        public override void OnRemoval(BuffManager bm, BuffInstance bi)
         {
             // Removing this buff always adds Nauseous, whatever the reason for removal.
             bm.Actor.BuffManager.AddElement(BuffNames.Nauseous, Origin.FromEatingAnApple);

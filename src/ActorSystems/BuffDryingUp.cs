@@ -36,7 +36,7 @@ namespace Sims3.Gameplay.ActorSystems
       #endregion
 
       #region BuffInstance
-      public class BuffInstanceDryingUp : BuffManager.BuffInstance
+      public class BuffInstanceDryingUp : BuffInstance
       {
 
          private SimDescription mTargetSim = null;
@@ -53,7 +53,7 @@ namespace Sims3.Gameplay.ActorSystems
 
          }
 
-         public override BuffManager.BuffInstance Clone()
+         public override BuffInstance Clone()
          {
             return new BuffInstanceDryingUp(mBuff, mBuffGuid, mEffectValue, mTimeoutCount);
          }

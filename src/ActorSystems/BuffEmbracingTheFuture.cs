@@ -34,7 +34,7 @@ namespace Sims3.Gameplay.ActorSystems
             {
             }
 
-            public BuffInstanceEmbracingTheFuture(Buff buff, Buff.BuffNames buffGuid, int effectValue, float timeoutCount)
+            public BuffInstanceEmbracingTheFuture(Buff buff, BuffNames buffGuid, int effectValue, float timeoutCount)
                 : base(buff, buffGuid, effectValue, timeoutCount)
             {
             }

@@ -42,7 +42,7 @@ using Sims3.UI.Controller;
 using UIManager = Sims3.UI.UIManager;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ActorSystems;
-using buffNSG = Sims3.Gameplay.ActorSystems.Buff.BuffNames;
+using buffNSG = Sims3.Gameplay.ActorSystems.BuffNames;
 
 namespace Sims3.Gameplay.ActorSystems
 {

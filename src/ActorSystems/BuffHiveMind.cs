@@ -85,7 +85,7 @@ namespace Sims3.Gameplay.ActorSystems
       #endregion
 
       #region BuffInstance
-      public class BuffInstanceHiveMind : BuffManager.BuffInstance
+      public class BuffInstanceHiveMind : BuffInstance
       {
          public VisualEffect mVfx;
 
@@ -102,7 +102,7 @@ namespace Sims3.Gameplay.ActorSystems
          /// Clone copies only the base fields. mVfx is not carried over, so the clone starts with
          /// no effect.
          /// </summary>
-         public override BuffManager.BuffInstance Clone()
+         public override BuffInstance Clone()
          {
             return new BuffInstanceHiveMind(mBuff, mBuffGuid, mEffectValue, mTimeoutCount);
          }

@@ -1,5 +1,6 @@
 namespace Sims3.Gameplay.ActorSystems
 {
+    using Sims3.Gameplay.Autonomy;
     using System;
     using Sims3.Gameplay.Actors;
     using Sims3.Gameplay.CAS;

@@ -51,7 +51,7 @@ namespace Sims3.Gameplay.ActorSystems
             /// <summary>
             /// The clone copies only the base fields; ClownSim is left null.
             /// </summary>
-            public override BuffManager.BuffInstance Clone()
+            public override BuffInstance Clone()
             {
                 return new BuffItsJustSoTragic.BuffInstanceItsJustSoTragic(this.mBuff, this.mBuffGuid, 
                     this.mEffectValue, this.mTimeoutCount);

@@ -63,7 +63,7 @@ namespace Sims3.Gameplay.ActorSystems
       }
       #region Buff Instance
 
-      public class BuffInstanceJuniorMascot : BuffManager.BuffInstance
+      public class BuffInstanceJuniorMascot : BuffInstance
       {
          #region Members
 
@@ -80,7 +80,7 @@ namespace Sims3.Gameplay.ActorSystems
          {
          }
 
-         public override BuffManager.BuffInstance Clone()
+         public override BuffInstance Clone()
          {
             return new BuffInstanceJuniorMascot(mBuff, mBuffGuid, mEffectValue, mTimeoutCount);
          }

@@ -52,7 +52,7 @@ namespace Sims3.Gameplay.ActorSystems
 		/// Only one partner's instance owns the gift alarm (mIsAlarmOwner), so a couple gets one
 		/// set of gifts per day and not two.
 		/// </summary>
-		public class BuffInstanceJustMarried : global::Sims3.Gameplay.ActorSystems.Buff.BuffInstance
+		public class BuffInstanceJustMarried : global::Sims3.Gameplay.ActorSystems.BuffInstance
 		{
 			private const uint kExportGuidTargetSimID = 185913680u;
 			private const uint kExportGuidSimIDs = 185914203u;
@@ -76,7 +76,7 @@ namespace Sims3.Gameplay.ActorSystems
 			{
 			}
 
-			public override global::Sims3.Gameplay.ActorSystems.Buff.BuffInstance Clone()
+			public override global::Sims3.Gameplay.ActorSystems.BuffInstance Clone()
 			{
 				BuffInstanceJustMarried instance = new BuffInstanceJustMarried(mBuff, mBuffGuid, mEffectValue, mTimeoutCount);
 				return instance;

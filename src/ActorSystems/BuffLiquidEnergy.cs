@@ -115,7 +115,7 @@ namespace Sims3.Gameplay.ActorSystems
 
          }
 
-         public override BuffManager.BuffInstance Clone()
+         public override BuffInstance Clone()
          {
             // Clone does not copy mStack, so a cloned instance starts again at 1 stack.
             return new BuffInstanceLiquidEnergy(mBuff, mBuffGuid, mEffectValue, mTimeoutCount);

@@ -42,7 +42,7 @@ namespace Sims3.Gameplay.ActorSystems
 		/// Each further kiss only raises the count on the existing instance. Returning true keeps
 		/// that instance.
 		/// </summary>
-		public override bool OnReAddition(BuffManager bm, BuffInstance existingBuff, BuffInstance newBuff, BuffNames guid, Buff.Origin origin, bool timeoutPaused)
+		public override bool OnReAddition(BuffManager bm, BuffInstance existingBuff, BuffInstance newBuff, BuffNames guid, Origin origin, bool timeoutPaused)
 		{
 			(existingBuff as BuffMistletoeKiss.BuffInstanceMistletoeKiss).NumKisses++;
 			return true;

@@ -35,7 +35,7 @@ namespace Sims3.Gameplay.ActorSystems
             /// <summary>
             /// Unlike most instances here, the clone keeps the bed reference.
             /// </summary>
-            public override BuffManager.BuffInstance Clone()
+            public override BuffInstance Clone()
             {
                 BuffInstanceMonstersUnderTheBed result = new BuffInstanceMonstersUnderTheBed(this.mBuff,
                     this.mBuffGuid, this.mEffectValue, this.mTimeoutCount);
@@ -72,7 +72,7 @@ namespace Sims3.Gameplay.ActorSystems
             return true;
         }
 
-        public override BuffManager.BuffInstance CreateBuffInstance()
+        public override BuffInstance CreateBuffInstance()
         {
             return new BuffInstanceMonstersUnderTheBed(this, this.mBuffGuid, this.EffectValue,
                 this.TimeoutSimMinutes);

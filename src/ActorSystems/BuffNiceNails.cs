@@ -24,7 +24,7 @@ namespace Sims3.Gameplay.ActorSystems
             : base(info)
         { }
 
-        public override void OnAddition(BuffManager bm, BuffManager.BuffInstance bi, bool travelReaddition)
+        public override void OnAddition(BuffManager bm, BuffInstance bi, bool travelReaddition)
         {
             // Both the occult type and the trait are required; either alone leaves the effect
             // value unchanged.

@@ -50,7 +50,7 @@ namespace Sims3.Gameplay.ActorSystems
             /// <summary>
             /// The clone does not copy HasBeenReduced, so a cloned instance can be reduced again.
             /// </summary>
-            public override BuffManager.BuffInstance Clone()
+            public override BuffInstance Clone()
             {
                 return new BuffInstanceNoMonsters(this.mBuff, this.mBuffGuid, this.mEffectValue, this.mTimeoutCount);
             }
@@ -96,7 +96,7 @@ namespace Sims3.Gameplay.ActorSystems
         {
         }
 
-        public override BuffManager.BuffInstance CreateBuffInstance()
+        public override BuffInstance CreateBuffInstance()
         {
             return new BuffInstanceNoMonsters(this, this.mBuffGuid, this.EffectValue, this.TimeoutSimMinutes);
         }

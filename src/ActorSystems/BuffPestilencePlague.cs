@@ -225,12 +225,12 @@ namespace Sims3.Gameplay.ActorSystems
             }
         }         
 
-        public override bool ShouldAdd(BuffManager bm, Buff.MoodAxis axisEffected, int moodValue)
+        public override bool ShouldAdd(BuffManager bm, MoodAxis axisEffected, int moodValue)
         {
             return base.ShouldAdd(bm, axisEffected, moodValue);
         }
 
-        public override Buff.BuffInstance CreateBuffInstance()
+        public override BuffInstance CreateBuffInstance()
         {
             return new BuffInstancePestilencePlague(this, BuffGuid, EffectValue, TimeoutSimMinutes);
         }

@@ -6,7 +6,7 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using buffNHA = Sims3.Gameplay.ActorSystems.Buff.BuffNames;
+using buffNHA = Sims3.Gameplay.ActorSystems.BuffNames;
 
 namespace Sims3.Gameplay.ActorSystems
 {

@@ -131,7 +131,7 @@ namespace Sims3.Gameplay.ActorSystems
         /// Immunity, sunlight or an existing plague block the sickness. Without the plague check a
         /// plagued sim could drop back to the first stage.
         /// </summary>
-        public override bool ShouldAdd(BuffManager bm, Buff.MoodAxis axisEffected, int moodValue)
+        public override bool ShouldAdd(BuffManager bm, MoodAxis axisEffected, int moodValue)
         {
             // We don't need to add it if we already have immunity or the plague.
             if (bm.HasElement(BuffNames.Immunity) ||
@@ -174,7 +174,7 @@ namespace Sims3.Gameplay.ActorSystems
             bm.Actor.InteractionQueue.AddNext(BuffPestilencePlague.CoughingFit.Singleton.CreateInstance(bm.Actor, bm.Actor, new InteractionPriority(InteractionPriorityLevel.High), true, false));
         }
 
-        public override Buff.BuffInstance CreateBuffInstance()
+        public override BuffInstance CreateBuffInstance()
         {
             return new BuffInstanceSickAndTired(this, BuffGuid, EffectValue, TimeoutSimMinutes);
         }

@@ -65,7 +65,7 @@ namespace Sims3.Gameplay.ActorSystems
             /// Clone Instance
             /// </summary>
             /// <returns></returns>
-            public override BuffManager.BuffInstance Clone()
+            public override BuffInstance Clone()
             {
                 // The clone does not copy the effect handles or the immunity flag, so only the
                 // original instance can undo them.
@@ -121,7 +121,7 @@ namespace Sims3.Gameplay.ActorSystems
         /// Create Buff Instance
         /// </summary>
         /// <returns></returns>
-        public override BuffManager.BuffInstance CreateBuffInstance()
+        public override BuffInstance CreateBuffInstance()
         {
             return new BuffInstanceSoCold(this, this.mBuffGuid, this.EffectValue, this.TimeoutSimMinutes);
         }

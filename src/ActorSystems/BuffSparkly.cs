@@ -70,7 +70,7 @@ namespace Sims3.Gameplay.ActorSystems
             : base(info)
         { }
 
-        public override Buff.BuffInstance CreateBuffInstance()
+        public override BuffInstance CreateBuffInstance()
         {
             return new BuffInstanceSparkly(this, BuffGuid, EffectValue, TimeoutSimMinutes);
         }
@@ -78,7 +78,7 @@ namespace Sims3.Gameplay.ActorSystems
         /// <summary>
         /// Only vampires can get this buff. Null actors and descriptions are rejected.
         /// </summary>
-        public override bool ShouldAdd(BuffManager bm, Buff.MoodAxis axisEffected, int moodValue)
+        public override bool ShouldAdd(BuffManager bm, MoodAxis axisEffected, int moodValue)
         {
             return ((bm.Actor != null) && 
                     (bm.Actor.SimDescription != null) && 

@@ -112,7 +112,7 @@ namespace Sims3.Gameplay.ActorSystems
 		/// refreshes the cached name and description from the count. From the threshold on, every
 		/// piece adds fat and asks for a run walk.
 		/// </summary>
-		public override bool OnReAddition(BuffManager bm, BuffInstance existingBuff, BuffInstance newBuff, BuffNames guid, Buff.Origin origin, bool timeoutPaused)
+		public override bool OnReAddition(BuffManager bm, BuffInstance existingBuff, BuffInstance newBuff, BuffNames guid, Origin origin, bool timeoutPaused)
 		{
 			BuffSugarHigh.BuffInstanceSugarHigh buffInstanceSugarHigh = existingBuff as BuffSugarHigh.BuffInstanceSugarHigh;
 			buffInstanceSugarHigh.PiecesConsumed++;

@@ -46,7 +46,7 @@ namespace Sims3.Gameplay.ActorSystems
 	/// </summary>
 	public class BuffTired : global::Sims3.Gameplay.ActorSystems.Buff
 	{
-		public class BuffInstanceBuffTired : global::Sims3.Gameplay.ActorSystems.Buff.BuffInstance
+		public class BuffInstanceBuffTired : global::Sims3.Gameplay.ActorSystems.BuffInstance
 		{
 			SimDescription mTargetSim;
 
@@ -58,7 +58,7 @@ namespace Sims3.Gameplay.ActorSystems
 			{
 			}
 
-			public override global::Sims3.Gameplay.ActorSystems.Buff.BuffInstance Clone()
+			public override global::Sims3.Gameplay.ActorSystems.BuffInstance Clone()
 			{
 				BuffInstanceBuffTired instance = new BuffInstanceBuffTired(mBuff, mBuffGuid, mEffectValue, mTimeoutCount);
 				return instance;

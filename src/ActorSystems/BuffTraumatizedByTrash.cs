@@ -30,7 +30,7 @@ namespace Sims3.Gameplay.ActorSystems
             {
             }
 
-            public BuffInstanceTraumatizedByTrash(Buff buff, Buff.BuffNames buffGuid, int effectValue, float timeoutCount)
+            public BuffInstanceTraumatizedByTrash(Buff buff, BuffNames buffGuid, int effectValue, float timeoutCount)
                 : base(buff, buffGuid, effectValue, timeoutCount)
             {
             }

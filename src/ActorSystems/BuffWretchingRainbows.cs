@@ -31,7 +31,7 @@ namespace Sims3.Gameplay.ActorSystems
             {
             }
 
-            public BuffInstanceWretchingRainbows(Buff buff, Buff.BuffNames buffGuid, int effectValue, float timeoutCount)
+            public BuffInstanceWretchingRainbows(Buff buff, BuffNames buffGuid, int effectValue, float timeoutCount)
                 : base(buff, buffGuid, effectValue, timeoutCount)
             {
             }

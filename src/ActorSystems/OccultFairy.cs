@@ -554,6 +554,40 @@ namespace Sims3.Gameplay.ActorSystems
 			}
 		}
 
+		public WingTypes WingType
+		{
+			get
+			{
+				CASFairyData fairyData = FairyData;
+				return fairyData != null ? fairyData.WingType : WingTypes.None;
+			}
+			set
+			{
+				CASFairyData fairyData = FairyData;
+				if (fairyData != null)
+				{
+					fairyData.WingType = value;
+				}
+			}
+		}
+
+		public Vector3 WingColor
+		{
+			get
+			{
+				CASFairyData fairyData = FairyData;
+				return fairyData != null ? fairyData.WingColor : Vector3.Zero;
+			}
+			set
+			{
+				CASFairyData fairyData = FairyData;
+				if (fairyData != null)
+				{
+					fairyData.WingColor = value;
+				}
+			}
+		}
+
 		public Vector3 GetWingFxColor()
 		{
 			Vector3 white = new Vector3(1f, 1f, 1f);

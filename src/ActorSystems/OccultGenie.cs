@@ -669,7 +669,7 @@ namespace Sims3.Gameplay.ActorSystems
                 {
                     return false;
                 }
-                Route route2 = base.mActor.CreateRouteTurnToFace(base.Target.Position);
+                Route route2 = base.Actor.CreateRouteTurnToFace(base.Target.Position);
                 if (!base.Actor.DoRoute(route2))
                 {
                     return false;
@@ -806,7 +806,7 @@ namespace Sims3.Gameplay.ActorSystems
                 {
                     return false;
                 }
-                Route r = base.mActor.CreateRoute();
+                Route r = base.Actor.CreateRoute();
                 // The first try is a spot 1 to 3.5 m from the genie inside a 60 degree cone in
                 // front of it, so the wisher ends up facing the genie from the front.
                 r.PlanToPointRadialRange(base.Target.Position, 1f, 3.5f, base.Target.ForwardVector, 60f, RouteDistancePreference.PreferNearestToRouteOrigin, RouteOrientationPreference.TowardsObject, base.Target.LotCurrent.LotId, new int[] { base.Target.RoomId });
@@ -825,17 +825,17 @@ namespace Sims3.Gameplay.ActorSystems
                 }
                 // The linked MakeWish waits on this Sim's sync, so it is released on failure
                 // instead of being left waiting out its timeout.
-                if (!base.mActor.DoRoute(r))
+                if (!base.Actor.DoRoute(r))
                 {
                     this.FinishLinkedInteraction(false);
                     return false;
                 }
-                base.mActor.LoopIdle();
+                base.Actor.LoopIdle();
                 // MakeWish waits up to 60 sim minutes for Routed. This side then waits up to 30
                 // for Committed, which PreMakeWishProcessing sets on the wisher once a wish starts
                 // animating.
-                base.mActor.SynchronizationLevel = Sim.SyncLevel.Committed;
-                if (!base.mActor.WaitForSynchronizationLevelWithSim(base.Target, Sim.SyncLevel.Committed, 30f))
+                base.Actor.SynchronizationLevel = Sim.SyncLevel.Committed;
+                if (!base.Actor.WaitForSynchronizationLevelWithSim(base.Target, Sim.SyncLevel.Committed, 30f))
                 {
                     this.FinishLinkedInteraction(false);
                     return false;
@@ -1354,8 +1354,8 @@ namespace Sims3.Gameplay.ActorSystems
                     {
                         return false;
                     }
-                    base.mActor.SynchronizationLevel = Sim.SyncLevel.Routed;
-                    if (!base.mActor.WaitForSynchronizationLevelWithSim(base.Target, Sim.SyncLevel.Routed, 60f))
+                    base.Actor.SynchronizationLevel = Sim.SyncLevel.Routed;
+                    if (!base.Actor.WaitForSynchronizationLevelWithSim(base.Target, Sim.SyncLevel.Routed, 60f))
                     {
                         FinishLinkedInteraction(true);
                         return false;
@@ -1366,7 +1366,7 @@ namespace Sims3.Gameplay.ActorSystems
                     flag = instance.WishAction();
                     FinishLinkedInteraction(true);
                     base.WaitForSyncComplete();
-                    base.mActor.ClearSynchronizationData();
+                    base.Actor.ClearSynchronizationData();
                 }
                 return flag;
             }

@@ -783,5 +783,13 @@ namespace Sims3.Gameplay.ActorSystems
         /// it without editing this line.
         /// </summary>
         FromDroopingFlower = 939000903959894786uL,
+        FromEatingIceCream = FromIceCream,
+        FromExciteSocializing = FromExcitedLover,
+        FromExciteSocializing2 = FromExcitedFriend,
+        FromView = 18026189301359651112uL,
+        FromCareer = 11929320426133628651uL,
+        FromElectrifiedKiss = 1579244456247529999uL,
+        FromWaterTrough = 1883773755506968169uL,
+        FromGhostStory = 18077457704197004357uL
     }
 }

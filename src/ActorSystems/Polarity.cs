@@ -12,7 +12,8 @@ namespace Sims3.Gameplay.ActorSystems
 		Neutral,
 		Negative,
 		Warning,
-		NoOverride
+		NoOverride,
+		Unspecified = NoOverride
 	}
 
 	public enum PostureInteractions
@@ -35,7 +36,8 @@ namespace Sims3.Gameplay.ActorSystems
 		ImmediateWithoutOverlay = 0x02,
 		AfterInteraction	= 0x04,
 		CriticalWithRoute	= AfterInteraction | 0x08,
-		NowOrLater			= Immediate | AfterInteraction
+		NowOrLater			= Immediate | AfterInteraction,
+		ImmediateWithoutIntro = Immediate | 0x10
 	}
 
 	/// <summary>
@@ -241,6 +243,14 @@ namespace Sims3.Gameplay.ActorSystems
 		Oooh,
 		Amazed,
 		Fascinated,
-		Wowed
+		Wowed,
+		ApplaudForever,
+		LaudAngel,
+		PlayTargetOnActorNo,
+		PlayTargetOnActorOK,
+		VictoryDance,
+		Disgusted = FacialDisgust,
+		Happy = FacialHappy,
+		Wow = Wowed
 	}
 }

@@ -43,6 +43,11 @@ namespace Sims3.Gameplay.ActorSystems
     [Persistable]
     public class TraitChip : GameObject, IHasGuid<TraitChipName>, ITraitEntryInfo, IExportableContent
     {
+        public enum ChipID : ulong
+        {
+            Sentience = TraitChipName.Sentience
+        }
+
         #region Tuning
 
         // How big a bonus new learned skills should get

@@ -47,6 +47,8 @@ namespace Sims3.Gameplay.ActorSystems
 		Nanite,
 		Crystal,
 		BlankChip,
-		TraitChip
+		TraitChip,
+		Chip = TraitChip,
+		Totem
 	}//TraitChipComponentType
 }

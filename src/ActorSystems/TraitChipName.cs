@@ -31,6 +31,17 @@ namespace Sims3.Gameplay.ActorSystems
 		HoloProjector,
 		Humor,
 		FearOfHumans,
-		MaxTraitChipName
+		MaxTraitChipName,
+		LearningEnhancement = AbilityToLearn,
+		SentientRobot = Sentience,
+		ServoMood = MoodAdjuster,
+		ExtraEfficient = Efficient,
+		MimicHumanSocial = HumanEmotion,
+		SuperSocial = Friendly,
+		OverheatChip = 23,
+		Overheat = OverheatChip,
+		ServobotDitzy = 24,
+		ServobotUnstable = 25,
+		SoftAheartome = 26
 	}//TraitChipName
 }

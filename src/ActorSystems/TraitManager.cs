@@ -1998,6 +1998,24 @@ namespace Sims3.Gameplay.ActorSystems
 		/// trait adds its Score to lifetime happiness when removed. An unknown guid with a live Sim
 		/// throws on trait.Guid.
 		/// </summary>
+		public int Count
+		{
+			get { return mValues.Count; }
+		}
+
+		public void RemoveAllElements()
+		{
+			foreach (ulong guid in new List<ulong>(mValues.Keys))
+			{
+				RemoveElement(guid);
+			}
+		}
+
+		public void ClearElements()
+		{
+			RemoveAllElements();
+		}
+
 		public override void RemoveElement(ulong guid)
 		{
 			Trait trait = GetTraitFromDictionary((TraitNames)guid);

@@ -372,6 +372,21 @@ namespace Sims3.Gameplay.ActorSystems
 		SuperSmartPet = 0x6B79003FD3B0A390U,
 		UntrainedHorse = 0x6B79003FD3B0A391U,
 		SocialButterfly = 0xD7EF0142A7E316D0U,
-		MermaidHiddenTrait = 0xD7ED0E4AADEBEEDFU
+		MermaidHiddenTrait = 0xD7ED0E4AADEBEEDFU,
+		AmbitiousCareerTrait = EntrepreneurialMind,
+		NatureLover = LovesTheOutdoors,
+		LongLifeWished = WishedForLongLife,
+		ChildChip = RoboNannyChip,
+		Educated = AbilityToLearnChip,
+		YoungChip = 0x13E400557C230DE7U,
+		MiddleAgedChip = 0x13E400557C230DE8U,
+		OldChip = 0x13E400557C230DE9U,
+		FlirtyChip = 0x13E400557C230DEAU,
+		SimpleChip = 0x13E400557C230DEBU,
+		HouseSittingChip = 0x13E400557C230DECU,
+		BuddyChip = 0x13E400557C230DEDU,
+		AgentChip = 0x13E400557C230DEEU,
+		FourthAllegianceChip = 0x13E400557C230DEFU,
+		Undead = 0x2BA0CAFF1E9775A0U
 	} // End of enum TraitNames
 }

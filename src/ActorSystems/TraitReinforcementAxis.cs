@@ -20,6 +20,7 @@ namespace Sims3.Gameplay.ActorSystems
 		Agile_HatesJumping,
 		Nervous_Brave,
 		Fast_Lazy,
-		Gentle_Mean
+		Gentle_Mean,
+		None = Undefined
 	}
 }

@@ -740,12 +740,39 @@ namespace Sims3.Gameplay.Actors
 		EncounterOnSimulonV,
 		SummaryOfEverythingFoundOnSimulonV,
 		SummaryOfNothingFoundOnSimulonV,
+		NotHasCompatibleSign,
+		ChallengeCompleteTNSWithOnlineFeaturesOff,
+		ChallengeCompleteTNSWithOnlineFeaturesOn,
+		ClothingHiddenTNS,
+		DailyNotification_BarNotOpen,
+		DailyNotification_BarNotOpenNoNickname,
+		DiagnoseResult,
+		EggHuntLotEmptyWarningNotification,
+		EggHuntSeasonEndWarningNotification,
+		FoalBondsWithSimTNS,
+		LearnHigherCelebrityLevel,
+		LearnMyCelebrityLevel,
+		LearnedTraitChips,
+		StingGotAllergyShot,
+		StingGotImmunized,
+		StingGotSick,
 		/// <summary>
 		/// COUNT is not a message. Because numbering starts at zero, it equals the number of
-		/// members above it, 655 here, so it can size a table with one slot per message or serve as
+		/// members above it, 671 here, so it can size a table with one slot per message or serve as
 		/// an exclusive upper bound when checking a value. It updates itself only while it stays
-		/// the last member.
+		/// the last member without a value of its own.
 		/// </summary>
-		COUNT
+		COUNT,
+		LoveLetterResponseAccepted = LoveLetterResponseAccept,
+		LoveLetterResponseRejected = LoveLetterResponseReject,
+		LoveLetterSpontaneousHighRomanticState = LoveLetterSpontaneousHighRomantic,
+		LoveLetterSpontaneousRomanticState = LoveLetterSpontaneousMediumRomantic,
+		HasCompatibleSign = CompatibleSign,
+		LearnUniversityAlmaMater = LearnedUniversityAlmaMater,
+		LearnAlmaMater_SamePreset = LearnedSameAlmaMater,
+		LearnAllmaMater_OtherPreset = LearnedDifferentAlmaMater,
+		LearnAlmaMaterAndUniversity_SamePreset = LearnedSameAlmaMater_University,
+		LearnAlmaMaterAndUniversity = LearnedDifferentAlmaMater_University,
+		ResortRevenue = ResortProfits
 	}
 }

@@ -20,7 +20,12 @@ namespace Sims3.Gameplay.Autonomy
         One = 2, // 0x00000002
         Two = 3, // 0x00000003
         Three = 4, // 0x00000004
-        Max = 5 // 0x00000005
+        Max = 5, // 0x00000005
+        Medium = Two,
+        Full = Three,
+        AllSkills = Three,
+        High = Three,
+        kOff = OffForAllSims
     }
     /// <summary>
     /// Byte-backed, so every value must stay within 0 to 255. TryReplacementInteraction is
@@ -35,7 +40,26 @@ namespace Sims3.Gameplay.Autonomy
         PieMenuChoices = 4, // 0x00000004
         BuffAutoSolve = 5, // 0x00000005
         FindBestSocial = 6, // 0x00000006
-        TryReplacementInteraction = 7
+        TryReplacementInteraction = 7,
+        NormalAutonomy = 8,
+        kAutonomySearchTypeForStrategy = 9,
+        Constraint = 10,
+        PositionArchetype = 11,
+        AnyAutonomous = 12,
+        ActiveAndFreeSimInteractions = 13,
+        ActiveSimInteractions = 14,
+        SearchAllObjects = 15,
+        DoingNothing = 16,
+        Relationships = 17,
+        SelfAndLotOnly = 18,
+        kAutonomyWithInventoryObjects = 19,
+        AllWallet = 20,
+        AllSimsAndObjects = 21,
+        StayInLot = 22,
+        LotAndObjectsNeedsOnly = 23,
+        All = 24,
+        RequiredForSocialStateOnly = 25,
+        VIPSims = 26
     }
     /// <summary>
     /// InappropriateForVisitor fills value 8 even though it is listed after TakeBath. All values 0
@@ -673,7 +697,7 @@ namespace Sims3.Gameplay.Autonomy
         DecayToZero = 1, // 0x00000001
         FixedDecay = 2, // 0x00000002
         NoDecay = 3, // 0x00000003
-        VariableDecayByMoodlet = 4, // 0x00000004
+        VariableDecayByMoodlet = 4, // 0x00000004: decay depends on which moodlet zone the motive is in.
     }
     /// <summary>
     /// Untyped getter paired with SetCommodityValue below. Callers and implementations must agree
@@ -689,7 +713,8 @@ namespace Sims3.Gameplay.Autonomy
         None = 0, // 0x00000000
         PlayerSimHeardGossip = 4, // 0x00000004
         PlayerSimReadNewspaperArticle = 2, // 0x00000002
-        PlayerSimWalkedIntoLot = 1 // 0x00000001
+        PlayerSimWalkedIntoLot = 1, // 0x00000001
+        Default = None
     }
     /// <summary>
     /// None is 0 and is the default, so a status nobody has set reads as neither HotSpot nor
@@ -836,7 +861,8 @@ namespace Sims3.Gameplay.Autonomy
     {
         Inclusive = 1, // 0x00000001
         Exclusive = 2, // 0x00000002
-        Ignore = 0, // 0x00000000
+        Ignore = 0, // 0x00000000,
+        None = Ignore
     }
     /// <summary>
     /// ContinuousFlow and First are the same value, 0. ImmediateDelta is 1 and Last is 2, which is
@@ -848,6 +874,7 @@ namespace Sims3.Gameplay.Autonomy
         First = 0,
         Last = 2,
         ImmediateDelta = 1,
+        ImmediateValue = 3
     }
     public delegate float ScoringFunctionDelegate(Sim actor, InteractionObjectPair iop);
     /// <summary>

@@ -39,15 +39,6 @@ using Sims3.Gameplay;
 
 namespace Sims3.Gameplay.Autonomy
 {
-    public enum DecayType
-    {
-        DecayToZero,
-        NoDecay,
-        FixedDecay,
-        DecayFromAutoSatisfy,
-        VariableDecayByMoodlet // Decay depends on which moodlet zone the motive is in.
-    }
-
     [Persistable]
     public class Motive
     {

@@ -22,8 +22,8 @@ namespace Sims3.Gameplay.CAS {
                 CASLogic singleton = CASLogic.GetSingleton();
                 singleton.ExecuteSetBlendAmount(this.mBlend, this.mNewAmount);
                 // Listeners are notified after the blend value has been applied.
-                if (singleton.OnBlendChange != null) {
-                    singleton.OnBlendChange();
+                if (singleton.OnFacialBlendApplied != null) {
+                    singleton.OnFacialBlendApplied();
                 }
             }
 
@@ -569,8 +569,8 @@ namespace Sims3.Gameplay.CAS {
                 }
                 OutfitUtils.ApplyPresetStringToPart(CASLogic.GetSingleton().mBuilder, this.mEyePart, this.mNewEyeColorPreset);
                 CASLogic singleton = CASLogic.GetSingleton();
-                if (singleton.OnRandomizeFace != null) {
-                    singleton.OnRandomizeFace();
+                if (singleton.OnSimFaceRandomized != null) {
+                    singleton.OnSimFaceRandomized();
                 }
                 // The dirty flag is set on Apply only. Undo leaves it unchanged.
                 singleton.mbRandomizeDirty = true;
@@ -584,8 +584,8 @@ namespace Sims3.Gameplay.CAS {
                 }
                 OutfitUtils.ApplyPresetStringToPart(CASLogic.GetSingleton().mBuilder, this.mEyePart, this.mOldEyeColorPreset);
                 CASLogic singleton = CASLogic.GetSingleton();
-                if (singleton.OnRandomizeFace != null) {
-                    singleton.OnRandomizeFace();
+                if (singleton.OnSimFaceRandomized != null) {
+                    singleton.OnSimFaceRandomized();
                 }
             }
         }
@@ -619,16 +619,16 @@ namespace Sims3.Gameplay.CAS {
                     singleton.ExecuteSetOutfit(this.mNewOutfit);
                     singleton.ExecuteSetTraits(this.mNewTraits, false, true);
                 }
-                if (singleton.OnRandomize != null) {
-                    singleton.OnRandomize();
+                if (singleton.OnSimRandomized != null) {
+                    singleton.OnSimRandomized();
                 }
             }
 
             public override void Undo() {
                 CASLogic.GetSingleton().ExecuteSetOutfit(this.mOldOutfit);
                 CASLogic.GetSingleton().ExecuteSetTraits(this.mOldTraits, false, true);
-                if (CASLogic.GetSingleton().OnRandomize != null) {
-                    CASLogic.GetSingleton().OnRandomize();
+                if (CASLogic.GetSingleton().OnSimRandomized != null) {
+                    CASLogic.GetSingleton().OnSimRandomized();
                 }
             }
         }
@@ -682,8 +682,8 @@ namespace Sims3.Gameplay.CAS {
                         }
                     }
                 }
-                if (singleton.OnRandomize != null) {
-                    singleton.OnRandomize();
+                if (singleton.OnSimRandomized != null) {
+                    singleton.OnSimRandomized();
                 }
             }
 
@@ -702,8 +702,8 @@ namespace Sims3.Gameplay.CAS {
                         horseManager.ActiveTailHairColors = OutfitUtils.ExtractHairColor(singleton.mBuilder, BodyTypes.HorseTail);
                     }
                 }
-                if (singleton.OnRandomize != null) {
-                    singleton.OnRandomize();
+                if (singleton.OnSimRandomized != null) {
+                    singleton.OnSimRandomized();
                 }
             }
         }
@@ -725,15 +725,15 @@ namespace Sims3.Gameplay.CAS {
                 } else {
                     singleton.ExecuteSetOutfit(this.mNewOutfit);
                 }
-                if (singleton.OnRandomize != null) {
-                    singleton.OnRandomize();
+                if (singleton.OnSimRandomized != null) {
+                    singleton.OnSimRandomized();
                 }
             }
 
             public override void Undo() {
                 CASLogic.GetSingleton().ExecuteSetOutfit(this.mOldOutfit);
-                if (CASLogic.GetSingleton().OnRandomize != null) {
-                    CASLogic.GetSingleton().OnRandomize();
+                if (CASLogic.GetSingleton().OnSimRandomized != null) {
+                    CASLogic.GetSingleton().OnSimRandomized();
                 }
             }
         }

@@ -87,9 +87,9 @@ namespace Sims3.Gameplay.CAS
 					CASLogic.GetSingleton().ExecuteRemovePart(mOldEarPart);
 					CASLogic.GetSingleton().ExecuteAddPart(mNewEarPart);
 				}
-				if (CASLogic.GetSingleton().OnShapeChanged != null)
+				if (CASLogic.GetSingleton().OnSimRandomized != null)
 				{
-					CASLogic.GetSingleton().OnShapeChanged();
+					CASLogic.GetSingleton().OnSimRandomized();
 				}
 				// Only Apply sets the randomize-dirty flag. Undo leaves it alone, so it stays set
 				// after an undo.
@@ -114,9 +114,9 @@ namespace Sims3.Gameplay.CAS
 					CASLogic.GetSingleton().ExecuteRemovePart(mNewEarPart);
 					CASLogic.GetSingleton().ExecuteAddPart(mOldEarPart);
 				}
-				if (CASLogic.GetSingleton().OnShapeChanged != null)
+				if (CASLogic.GetSingleton().OnSimRandomized != null)
 				{
-					CASLogic.GetSingleton().OnShapeChanged();
+					CASLogic.GetSingleton().OnSimRandomized();
 				}
 			}
 		}
@@ -157,18 +157,18 @@ namespace Sims3.Gameplay.CAS
 				{
 					singleton.ExecuteSetOutfit(mNewOutfit);
 				}
-				if (singleton.OnShapeChanged != null)
+				if (singleton.OnSimRandomized != null)
 				{
-					singleton.OnShapeChanged();
+					singleton.OnSimRandomized();
 				}
 			}
 
 			public override void Undo()
 			{
 				CASLogic.GetSingleton().ExecuteSetOutfit(mOldOutfit);
-				if (CASLogic.GetSingleton().OnShapeChanged != null)
+				if (CASLogic.GetSingleton().OnSimRandomized != null)
 				{
-					CASLogic.GetSingleton().OnShapeChanged();
+					CASLogic.GetSingleton().OnSimRandomized();
 				}
 			}
 		}
@@ -284,9 +284,9 @@ namespace Sims3.Gameplay.CAS
 			protected override void OperationComplete()
 			{
 				CASLogic singleton = CASLogic.GetSingleton();
-				if (singleton.OnHairColorPresetChanged != null)
+				if (singleton.OnHairPresetApplied != null)
 				{
-					singleton.OnHairColorPresetChanged(mBodyType, mNewHairColorInfo);
+					singleton.OnHairPresetApplied(mBodyType, mNewHairColorInfo);
 				}
 			}
 
@@ -563,9 +563,9 @@ namespace Sims3.Gameplay.CAS
 			public override void Apply()
 			{
 				CASLogic singleton = CASLogic.GetSingleton();
-				if (singleton.OnRetrievedNextThumbnail != null)
+				if (singleton.OnUpdateSingleThumbnail != null)
 				{
-					CASLogic.GetSingleton().OnRetrievedNextThumbnail(mIndex);
+					CASLogic.GetSingleton().OnUpdateSingleThumbnail(mIndex);
 				}
 			}
 
@@ -783,9 +783,9 @@ namespace Sims3.Gameplay.CAS
 
 			protected override void OperationComplete()
 			{
-				if (CASLogic.GetSingleton().OnSimChanged != null)
+				if (CASLogic.GetSingleton().OnSimUpdated != null)
 				{
-					CASLogic.GetSingleton().OnSimChanged(mSimIndex);
+					CASLogic.GetSingleton().OnSimUpdated(mSimIndex);
 				}
 			}
 		}
@@ -820,9 +820,9 @@ namespace Sims3.Gameplay.CAS
 
 			protected override void OperationComplete()
 			{
-				if (CASLogic.GetSingleton().OnSimChanged != null)
+				if (CASLogic.GetSingleton().OnSimUpdated != null)
 				{
-					CASLogic.GetSingleton().OnSimChanged(mSimIndex);
+					CASLogic.GetSingleton().OnSimUpdated(mSimIndex);
 				}
 			}
 		}
@@ -1084,9 +1084,9 @@ namespace Sims3.Gameplay.CAS
 
 			protected override void OperationComplete()
 			{
-				if (CASLogic.GetSingleton().OnHouseholdSavedResult != null)
+				if (CASLogic.GetSingleton().OnHouseholdSaved != null)
 				{
-					CASLogic.GetSingleton().OnHouseholdSavedResult(mHouseholdName);
+					CASLogic.GetSingleton().OnHouseholdSaved(mHouseholdName);
 				}
 			}
 		}

@@ -103,11 +103,11 @@ namespace Sims3.Gameplay.CAS
 				// reports kInvalidResourceKey, and nothing is reported when neither was set.
 				if(mNewSimDescKey != ResourceKey.kInvalidResourceKey)
 				{
-					CASLogic.GetSingleton().mModelModeChanged(mNewSimDescKey);
+					CASLogic.GetSingleton().OnSimLoaded(mNewSimDescKey);
 				}
 				else if(mNewSimDesc != null)
 				{
-					CASLogic.GetSingleton().mModelModeChanged(ResourceKey.kInvalidResourceKey);
+					CASLogic.GetSingleton().OnSimLoaded(ResourceKey.kInvalidResourceKey);
 				}
 			}
 		}

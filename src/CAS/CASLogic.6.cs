@@ -271,15 +271,15 @@ namespace Sims3.Gameplay.CAS
             /// </summary>
             private void NotifyCallbacks()
             {
-                if (GetSingleton().mStateChangedCallback != null)
+                if (GetSingleton().OnUndoRedoStackChanged != null)
                 {
                     if (mUndoBlockIndex != 0)
                     {
-                        GetSingleton().mStateChangedCallback((mCurrentIndex - mUndoBlockIndex), (mStack.Count - mUndoBlockIndex));
+                        GetSingleton().OnUndoRedoStackChanged((mCurrentIndex - mUndoBlockIndex), (mStack.Count - mUndoBlockIndex));
                     }
                     else
                     {
-                        GetSingleton().mStateChangedCallback(mCurrentIndex, mStack.Count);
+                        GetSingleton().OnUndoRedoStackChanged(mCurrentIndex, mStack.Count);
                     }
                 }
             }

@@ -48,9 +48,9 @@ namespace Sims3.Gameplay.CAS
 				}
 				// The listener is raised once per Apply or Undo, after all blends are set, rather
 				// than once per blend; an empty dictionary still raises it.
-				if (singleton.mBlendAmountsChanged != null)
+				if (singleton.FacialBlendComponentsUpdate != null)
 				{
-					singleton.mBlendAmountsChanged();
+					singleton.FacialBlendComponentsUpdate();
 				}
 			}
 
@@ -61,9 +61,9 @@ namespace Sims3.Gameplay.CAS
 				{
 					GetSingleton().ExecuteSetBlendAmount(mOldBlend.Key, mOldBlend.Value);
 				}
-				if (singleton.mBlendAmountsChanged != null)
+				if (singleton.FacialBlendComponentsUpdate != null)
 				{
-					singleton.mBlendAmountsChanged();
+					singleton.FacialBlendComponentsUpdate();
 				}
 			}
 		}
@@ -175,11 +175,11 @@ namespace Sims3.Gameplay.CAS
 					// Read after ExecuteSetCoat so redo can restore the finished outfit without
 					// needing mColorationOnly again.
 					mNewOutfit = singleton.GetCurrentOutfit();
-					if (singleton.mOutfitChanged != null)
+					if (singleton.OnSimOutfitIndexChanged != null)
 					{
-						// Only the first Apply raises mOutfitChanged here; the redo branch goes
+						// Only the first Apply raises OnSimOutfitIndexChanged here; the redo branch goes
 						// through ExecuteSetOutfitWithEvent instead.
-						singleton.mOutfitChanged(0);
+						singleton.OnSimOutfitIndexChanged(0);
 					}
 				}
 				else
@@ -193,9 +193,9 @@ namespace Sims3.Gameplay.CAS
 				{
 					coatParts = singleton.GetWornParts(BodyTypes.PetBody);
 				}
-				if (coatParts.Count > 0 && singleton.mCoatPartChanged != null)
+				if (coatParts.Count > 0 && singleton.OnCASPartAdded != null)
 				{
-					singleton.mCoatPartChanged(coatParts[0]);
+					singleton.OnCASPartAdded(coatParts[0]);
 				}
 			}
 
@@ -210,9 +210,9 @@ namespace Sims3.Gameplay.CAS
 				{
 					coatParts = singleton.GetWornParts(BodyTypes.PetBody);
 				}
-				if (coatParts.Count > 0 && singleton.mCoatPartChanged != null)
+				if (coatParts.Count > 0 && singleton.OnCASPartAdded != null)
 				{
-					singleton.mCoatPartChanged(coatParts[0]);
+					singleton.OnCASPartAdded(coatParts[0]);
 				}
 			}
 		}
@@ -516,9 +516,9 @@ namespace Sims3.Gameplay.CAS
 				{
 					singleton.ExecuteUpdateHairColors(BodyTypes.Eyebrows);
 				}
-				if (singleton.mColorsChanged != null)
+				if (singleton.OnHairColorChanged != null)
 				{
-					singleton.mColorsChanged(mBodyType);
+					singleton.OnHairColorChanged(mBodyType);
 				}
 			}
 
@@ -611,9 +611,9 @@ namespace Sims3.Gameplay.CAS
 				{
 					singleton.ExecuteUpdateHairColors(BodyTypes.Eyebrows);
 				}
-				if (singleton.mColorsChanged != null)
+				if (singleton.OnHairColorChanged != null)
 				{
-					singleton.mColorsChanged(mBodyType);
+					singleton.OnHairColorChanged(mBodyType);
 				}
 			}
 		}

@@ -440,9 +440,9 @@ namespace Sims3.Gameplay.CAS
                 sCAS.ExecuteSetGender(mOldGender);
                 sCAS.ExecuteSetOutfit(mOldOutfit);
                 sCAS.UpdateCurrentSim(false);
-                if (sCAS.onAgeGenderChanged != null)
+                if (sCAS.OnSimAgeGenderChanged != null)
                 {
-                    sCAS.onAgeGenderChanged(sCAS.Age, mOldGender);
+                    sCAS.OnSimAgeGenderChanged(sCAS.Age, mOldGender);
                 }
             }
             public override void Apply()
@@ -516,9 +516,9 @@ namespace Sims3.Gameplay.CAS
 
                 sCAS.UpdateCurrentSim(false);
 
-                if (sCAS.onAgeGenderChanged != null)
+                if (sCAS.OnSimAgeGenderChanged != null)
                 {
-                    sCAS.onAgeGenderChanged(sCAS.Age, mNewGender);
+                    sCAS.OnSimAgeGenderChanged(sCAS.Age, mNewGender);
                 }
             }
         }
@@ -754,9 +754,9 @@ namespace Sims3.Gameplay.CAS
                 sCAS.ExecuteSetOutfit(mOldOutfit);
                 sCAS.UpdateCurrentSim(false);
                 this.UpdateTraitManager();
-                if (sCAS.onAgeGenderChanged != null)
+                if (sCAS.OnSimAgeGenderChanged != null)
                 {
-                    sCAS.onAgeGenderChanged(mOldAge, sCAS.Gender);
+                    sCAS.OnSimAgeGenderChanged(mOldAge, sCAS.Gender);
                 }
 
                 #region Update traits
@@ -843,9 +843,9 @@ namespace Sims3.Gameplay.CAS
                 sCAS.UpdateCurrentSim(false);
                 this.UpdateTraitManager();
 
-                if (sCAS.onAgeGenderChanged != null)
+                if (sCAS.OnSimAgeGenderChanged != null)
                 {
-                    sCAS.onAgeGenderChanged(mNewAge, sCAS.Gender);
+                    sCAS.OnSimAgeGenderChanged(mNewAge, sCAS.Gender);
                 }
 
                 #region Update traits
@@ -857,9 +857,9 @@ namespace Sims3.Gameplay.CAS
                 // The trait-limit callback fires only when traits were actually removed.
                 if (mRemovedTraits.Count > 0)
                 {
-                    if (sCAS.onTraitLimitChanged != null)
+                    if (sCAS.TraitsValidatedOnAgeChange != null)
                     {
-                        sCAS.onTraitLimitChanged(mRemovedTraits, mTraitsOverLimit, mNumInvalidTraits);
+                        sCAS.TraitsValidatedOnAgeChange(mRemovedTraits, mTraitsOverLimit, mNumInvalidTraits);
                     }
                 }
                 #endregion
@@ -889,9 +889,9 @@ namespace Sims3.Gameplay.CAS
                 sCAS.ExecuteSetSpecies(mOldSpecies);
                 sCAS.ExecuteSetOutfit(mOldOutfit);
                 sCAS.UpdateCurrentSim(false);
-                if (sCAS.onSpeciesChanged != null)
+                if (sCAS.OnSimSpeciesChanged != null)
                 {
-                    sCAS.onSpeciesChanged(mOldSpecies);
+                    sCAS.OnSimSpeciesChanged(mOldSpecies);
                 }
             }
             public override void Apply()
@@ -920,9 +920,9 @@ namespace Sims3.Gameplay.CAS
                     sCAS.ExecuteSetOutfit(mNewOutfit);
                 }
                 sCAS.UpdateCurrentSim(false);
-                if (sCAS.onSpeciesChanged != null)
+                if (sCAS.OnSimSpeciesChanged != null)
                 {
-                    sCAS.onSpeciesChanged(mNewSpecies);
+                    sCAS.OnSimSpeciesChanged(mNewSpecies);
                 }
             }
         }
@@ -958,9 +958,9 @@ namespace Sims3.Gameplay.CAS
             {
                 CASLogic sCAS = GetSingleton();
                 sCAS.ExecuteSetBlendAmount(mBlend, mOldAmount);
-                if (sCAS.onBlendStrengthChanged != null)
+                if (sCAS.FacialBlendComponentsUpdate != null)
                 {
-                    sCAS.onBlendStrengthChanged();
+                    sCAS.FacialBlendComponentsUpdate();
                 }
             }
         }

@@ -943,9 +943,9 @@ namespace Sims3.Gameplay.CAS
 		private void OnNewContentInstalled(string message)
 		{
 			LoadDB();
-			if(NewContentInstalled != null)
+			if(OnCASContentAdded != null)
 			{
-				NewContentInstalled();
+				OnCASContentAdded();
 			}
 		}
 

@@ -1360,6 +1360,11 @@ namespace Sims3.Gameplay.CAS {
 				return mDeathStyle != SimDescription.DeathType.None;
 			}
 		}
+		public SimDescription.DeathType DeathStyle {
+			get {
+				return mDeathStyle;
+			}
+		}
 		public bool IsContactable {
 			get {
 				return (mStatusFlags & SimDescriptionStatus.Contactable) != SimDescriptionStatus.None;

@@ -74,6 +74,8 @@ namespace Sims3.Gameplay.Careers
 
         public Career OccupationAsCareer => mJob as Career;
 
+        public Career Job => mJob as Career;
+
         public SkillBasedCareer OccupationAsSkillBasedCareer => mJob as SkillBasedCareer;
 
         public ActiveCareer.ActiveCareer OccupationAsActiveCareer => mJob as ActiveCareer.ActiveCareer;
@@ -503,7 +505,7 @@ namespace Sims3.Gameplay.Careers
                     EventTracker.SendEvent(new TransferCareerEvent(sim, mJob, newCareer));
                 }
 
-                mJob.LeaveJob(fired: false, Career.LeaveJobReason.kTransfered);
+                mJob.LeaveJob(false, Career.LeaveJobReason.kTransfered);
             }
 
             // Taking any job ends the pension. The confirmation dialog appears only when rejoining

@@ -10,6 +10,7 @@ namespace Sims3.Gameplay.Careers
 		None,
 		Rabbithole,
 		ActiveCareer,
-		SkillProfessions
+		SkillProfessions,
+		CareerLocation = Rabbithole
 	}
 }

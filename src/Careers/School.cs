@@ -12,7 +12,7 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Demographics;
+using static Sims3.Gameplay.StoryProgression.Demographics;
 using Sims3.Gameplay.Destinations;
 using Sims3.Gameplay.DreamsAndPromises;
 using Sims3.Gameplay.EventSystem;

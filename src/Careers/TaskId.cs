@@ -159,6 +159,9 @@ namespace Sims3.Gameplay.Careers
         /// Two adjacent ids well outside the other ranges.
         /// </summary>
         Rescue = 1113540410,
-        AtendInjured = 1113540411
+        AtendInjured = 1113540411,
+        None = Invalid,
+        NoTask = Invalid,
+        Interview = 4238943286u
     }
 }

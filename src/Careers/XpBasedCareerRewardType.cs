@@ -11,6 +11,8 @@ namespace Sims3.Gameplay.Careers
         Object,
         HiddenTrait,
         Cash,
-        SimObject = 5
+        SimObject = 5,
+        CareerPromotion = 6,
+        SimPoints = 7
     }
 }

@@ -23,6 +23,17 @@ namespace Sims3.Gameplay.CelebritySystem
         PeeingSelf,
         PassingOut,
         FalselyAccused,
-        Invalid = 17
+        Invalid = 17,
+        InconsideratePatronsOfTheChurch = 18,
+        MotiveFoundEmbarrassing = 19,
+        MurderAttempt = 20,
+        WasUncoveredAsShapeshifterOrGhost = 21,
+        CaughtWoohooing = WooHooInPublic,
+        Cheated = Cheating,
+        DetonatedObject = DetonatingSmashing,
+        PregnantWhenNotMarriedToOtherParent = ChildOutOfMarriage,
+        RummageReaction = CaughtRummaging,
+        SimFailedRepomanRepo = GetReposessed,
+        VampireBite = BiteSomeoneInPublic
     }
 }

@@ -31,7 +31,7 @@ using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;
 using Sims3.UI.Controller;
-using Sims3.UI.StyledNotification;
+using static Sims3.UI.StyledNotification;
 using Sims3.Gameplay.Visa;
 using Sims3.Gameplay.Moving;
 

@@ -7,6 +7,7 @@ namespace Sims3.Gameplay.Controllers
     public enum FireType
     {
         DoesNotBurn = 0,
+        None = DoesNotBurn,
         Chars = 1,
         AshPile = 2
     }

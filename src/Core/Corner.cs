@@ -9,6 +9,14 @@ namespace Sims3.Gameplay.Core
         YAxis,
         Extent,
         XAxis,
-        Max
+        Max,
+        TOP_LEFT = Origin,
+        BOTTOM_LEFT = YAxis,
+        BOTTOM_RIGHT = Extent,
+        TOP_RIGHT = XAxis,
+        NUM_CORNERS = Max,
+        COUNT = Max,
+        SIZE = Max,
+        Total = Max
     }
 }

@@ -1,3 +1,4 @@
+using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.Careers;

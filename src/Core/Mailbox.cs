@@ -2,6 +2,10 @@ using System.Collections.Generic;
 
 namespace Sims3.Gameplay.Core {
     public class Mailbox : Sims3.Gameplay.Abstracts.GameObject, Sims3.Gameplay.Interfaces.IMailbox, Sims3.Gameplay.Interfaces.ICanNotAddToFamilyInventory, Sims3.Gameplay.Interfaces.ICannotBeDestroyedByMeteor, Sims3.Gameplay.Interfaces.ICannotBeEyedropperPicked, Sims3.Gameplay.Interfaces.IFairyBoobyTrap, Sims3.Gameplay.Interfaces.IBoobyTrapExtended, Sims3.Gameplay.Interfaces.IBoobyTrap, Sims3.Gameplay.Interfaces.IGameObject, Sims3.Gameplay.Interfaces.IScriptObject, Sims3.SimIFace.IScriptLogic, Sims3.SimIFace.IHasScriptProxy, Sims3.Gameplay.Interfaces.IObjectUI, Sims3.SimIFace.CustomContent.IExportableContent {
+        public const Sims3.SimIFace.Slot kSlotMailboxDoor1 = Sims3.SimIFace.Slot.ContainmentSlot_0;
+        public const Sims3.SimIFace.Slot kSlotMailboxDoor2 = Sims3.SimIFace.Slot.ContainmentSlot_1;
+        public const Sims3.SimIFace.Slot kSlotMailboxDoor3 = Sims3.SimIFace.Slot.ContainmentSlot_2;
+        public const Sims3.SimIFace.Slot kSlotMailboxDoor4 = Sims3.SimIFace.Slot.ContainmentSlot_3;
         public class GetMailInteractionApartmentUnitData {
             public string mText; public string[] mPath; public bool mIsVirtual;
             public GetMailInteractionApartmentUnitData(string text, string[] path, bool isVirtual) {

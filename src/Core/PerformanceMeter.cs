@@ -40,7 +40,9 @@ namespace Sims3.Gameplay.Core
 			Standard,
 			Great,
 			Excellent,
-			Legendary
+			Legendary,
+			Pass = Standard,
+			HitNumPieces = Standard
 		}
 
 		// Tuning

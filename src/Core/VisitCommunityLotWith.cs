@@ -34,7 +34,7 @@ namespace Sims3.Gameplay.Core
         {
             // Filling mFollowers here makes the base skip its own follower selection and the
             // group-leave prompt.
-            this.mFollowers = GoHereWith.GetFollowersFromSelectedObjects(this.Actor, this.SelectedObjects);
+            this.mFollowers = Terrain.GoHereWith.GetFollowersFromSelectedObjects(this.Actor, this.SelectedObjects);
             return base.Run();
         }
 
@@ -103,7 +103,7 @@ namespace Sims3.Gameplay.Core
                     {
                         return true;
                     }
-                    List<Sim> followers = GoHereWith.GetValidFollowers(a, false);
+                    List<Sim> followers = Terrain.GoHereWith.GetValidFollowers(a, false);
                     if (followers.Count > 0)
                     {
                         return true;
@@ -127,7 +127,7 @@ namespace Sims3.Gameplay.Core
                 {
                     // -1 imposes no limit on how many rows can be selected.
                     NumSelectableRows = -1;
-                    PopulateSimPicker(ref parameters, out listObjs, out headers, GoHereWith.GetValidFollowers(parameters.Actor), false);
+                    PopulateSimPicker(ref parameters, out listObjs, out headers, Terrain.GoHereWith.GetValidFollowers(parameters.Actor), false);
                 }
             }
         }

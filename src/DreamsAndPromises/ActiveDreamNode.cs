@@ -2073,13 +2073,6 @@ namespace Sims3.Gameplay.DreamsAndPromises
         private float mRepeatTimer = 0;
 
         [Flags]
-        public enum DebugCompleteReasons : byte
-        {
-            kNone = 0,
-            kStartNode = 1,
-            kGeneral = 2,
-        }
-
         public struct PluralLocalizationData
         {
             public int number;

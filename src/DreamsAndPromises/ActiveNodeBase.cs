@@ -39,6 +39,14 @@ namespace Sims3.Gameplay.DreamsAndPromises
 	[Persistable]
 	public abstract class ActiveNodeBase : IPersistPostLoad
 	{
+		public enum DebugCompleteReasons : byte
+		{
+			kNone = 0,
+			kStartNode = 1,
+			kGeneral = 2,
+			kNoDecay = 4
+		}
+
 		/// <summary>
 		/// Shared by every node type and never saved, so history ids begin again from 1 in each
 		/// session and are unique only within that session.

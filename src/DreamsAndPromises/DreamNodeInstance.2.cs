@@ -496,7 +496,13 @@ namespace Sims3.Gameplay.DreamsAndPromises
             Mood = (1 << 2),
             Skills = (1 << 3),
             Careers = (1 << 4),
-            Traits = (1 << 5)
+            Traits = (1 << 5),
+            kAgeZeroCheckExcluded = Age,
+            kRelationshipZeroCheckExcluded = Relationship,
+            kMoodZeroCheckExcluded = Mood,
+            kSkillsZeroCheckExcluded = Skills,
+            kCareersZeroCheckExcluded = Careers,
+            kTraitsZeroCheckExcluded = Traits
         }
 
         FlagsField mFlags = 0;

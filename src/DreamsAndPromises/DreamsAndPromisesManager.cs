@@ -2812,8 +2812,8 @@ namespace Sims3.Gameplay.DreamsAndPromises
                                 Subject = ActiveNodeBase.NodeSubject.Create(prim.SubjectType, QualityHelper.GetQualityAsUlong(quality));
                             break;
                         case DreamNodePrimitive.InputSubjectType.Fish:
-                            Fishing.FishType fish;
-                            if (ParserFunctions.TryParseEnum<Fishing.FishType>(subject, out fish, Fishing.FishType.None))
+                            Sims3.Gameplay.Objects.Fishing.FishType fish;
+                            if (ParserFunctions.TryParseEnum<Sims3.Gameplay.Objects.Fishing.FishType>(subject, out fish, Sims3.Gameplay.Objects.Fishing.FishType.None))
                                 Subject = ActiveNodeBase.NodeSubject.Create(prim.SubjectType, (ulong)fish);
                             break;
                         case DreamNodePrimitive.InputSubjectType.Skill:

@@ -37,7 +37,9 @@ namespace Sims3.Gameplay.DreamsAndPromises
 			kErrorValue = 0,
 			kActor = 1,
 			kReciever,
-			kRejected
+			kRejected,
+			DefaultSocial = kActor,
+			AddDreamNode = 4
 		}
 
 		public enum SuccessRequirementFlags : byte

@@ -1,4 +1,4 @@
-using Sims3.Gameplay.Careers.School;
+using static Sims3.Gameplay.Careers.School;
 using Sims3.Gameplay.Interfaces;
 
 namespace Sims3.Gameplay.EventSystem

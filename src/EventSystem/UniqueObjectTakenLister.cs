@@ -15,7 +15,7 @@ namespace Sims3.Gameplay.EventSystem
         { }
 
         public UniqueObjectTakenLister(ScriptObject s, UniqueObjectKey key)
-            : base(EventTypeId.kUniqueObjectTaken, new DelegateListener.ProcessEventDelegate(Opportunity.DefaultDelegate), s, null)
+            : base(EventTypeId.kUniqueObjectTaken, new ProcessEventDelegate(Opportunity.DefaultDelegate), s, null)
         {
             mKey = key;
         }

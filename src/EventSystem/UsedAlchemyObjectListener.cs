@@ -22,7 +22,7 @@ namespace Sims3.Gameplay.EventSystem
 
         public UsedAlchemyObjectListener(Sim s, string recipe, ulong count)
             : base(EventTypeId.kUseAlchemyObject, 
-            new DelegateListener.ProcessEventDelegate(Opportunity.DefaultDelegate), s)
+            new ProcessEventDelegate(Opportunity.DefaultDelegate), s)
         {
             mRecipeKey = recipe;
             // The ulong count is narrowed to int, so a value above int.MaxValue becomes negative

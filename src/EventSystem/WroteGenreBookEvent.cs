@@ -1,8 +1,8 @@
 namespace Sims3.Gameplay.EventSystem
 {
     using Sims3.Gameplay.Interfaces;
-    using Sims3.Gameplay.Objects.BookData;
-    using Sims3.Gameplay.Skills.Writing;
+    using static Sims3.Gameplay.Objects.BookData;
+    using static Sims3.Gameplay.Skills.Writing;
     using System.Text;
 
     /// <summary>

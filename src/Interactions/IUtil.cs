@@ -2,7 +2,7 @@ namespace Sims3.Gameplay.Interactions;
 
 public static class IUtil
 {
-    public static bool IsPass(InteractionTestResult result)
+    public static bool IsPass(this InteractionTestResult result)
     {
         // Relies on enum order: Pass and every value before it count as passing.
         return result <= InteractionTestResult.Pass;

@@ -51,17 +51,24 @@ namespace Sims3.Gameplay.Interactions
     /// bits.
     /// </summary>
     [Flags]
-    public enum InteractionFlags : short
+    public enum InteractionFlags
     {
         Autonomous = 1,
         Continuation = 8,
         InventoryStack = 4,
         None = 0,
-        /// <summary>
-        /// 0x100 is the highest bit in use; the short base type leaves room up to 0x4000 before
-        /// reaching the sign bit.
-        /// </summary>
+        kNone = 0,
         PartOfGoHereWithSituation = 0x100,
+        ForceAutonomous = 0x200,
+        MustCompleteBeforeRepush = 0x400,
+        Immediate = 0x800,
+        ContinueToNextInteraction = 0x1000,
+        AutomaticallyScored = 0x2000,
+        Optimized = 0x4000,
+        Autosolve = 0x8000,
+        AutoSolveImmediately = 0x10000,
+        FromReactionBroadcaster = 0x20000,
+        ContinuationInheritedMask = Autonomous | ForceAutonomous | TriggeringInteractionAutonomous | PartOfGoHereWithSituation | Situation | Reaction,
         Reaction = 0x20,
         Situation = 0x10,
         TriggeringInteractionAutonomous = 0x80,
@@ -88,7 +95,12 @@ namespace Sims3.Gameplay.Interactions
         Pregnancy = 8,
         RequiredNPCBehavior = 11,
         UserDirected = 3,
-        Zero = 0
+        Zero = 0,
+        AutonomousRequired = NonCriticalNPCBehavior,
+        AutonomousMax = NonCriticalNPCBehavior,
+        User = UserDirected,
+        DrivenAndPunishedPriorityNPCBehavior = CriticalNPCBehavior,
+        Force = RequiredNPCBehavior
     }
 
     /// @brief Returns pass/fail status for an InteractionDefinition.Test() call
@@ -357,7 +369,10 @@ namespace Sims3.Gameplay.Interactions
         Minimal = 0x3f,
         Standard = 0xbf,
         IfOtherHouseholdOnlyAtTargetsHomeAndWhenFriendly = 0x17f,
-        None = 0
+        None = 0,
+        Pass = None,
+        DisallowIfNotHouseholdMember = 0x200,
+        DisallowIfNotHouseholdOrFriend = 0x400
     }
 
     public interface IOverridesPostureIcon

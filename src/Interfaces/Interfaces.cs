@@ -48,7 +48,8 @@ namespace Sims3.Gameplay.Interfaces
 		kShowEffectFailure,
 		kShowEnd,
 		kShowCleanup,
-		kShowErrorReset
+		kShowErrorReset,
+		AudienceReactionGood = kShowPerformanceLow
 	}
 
 	/// <summary>

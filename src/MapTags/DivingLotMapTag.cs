@@ -1,3 +1,4 @@
+using PieMenu = Sims3.Gameplay.UI.PieMenu;
 using System;
 using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;

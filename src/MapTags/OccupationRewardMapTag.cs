@@ -1,3 +1,4 @@
+using PieMenu = Sims3.Gameplay.UI.PieMenu;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;

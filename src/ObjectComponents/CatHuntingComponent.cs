@@ -147,7 +147,12 @@ namespace Sims3.Gameplay.ObjectComponents
         {
             Carried = 0,
             InInventory = 1,
-            InWorld = 2
+            InWorld = 2,
+            Hunting = 3,
+            Bitten = 4,
+            Unconscious = 5,
+            Full = 6,
+            Opaque = 7
         }
         #endregion
 

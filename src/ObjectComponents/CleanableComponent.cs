@@ -670,6 +670,10 @@ namespace Sims3.Gameplay.ObjectComponents
 			}
 		}
 
+		public interface INeatUsableWhileObjectIsDirty
+		{
+		}
+
 		public interface ICleaningInteractionDefinition : INeatUsableWhileObjectIsDirty
 		{
 			void SetFunMotive(Sim actor, InteractionInstance interaction);

@@ -201,6 +201,7 @@ namespace Sims3.Gameplay.ObjectComponents
 		NW = 2,
 		E = 3,
 		W = 4,
+		Towards = 5
 	}
 
 	public enum SitStyle : int
@@ -353,5 +354,6 @@ namespace Sims3.Gameplay.ObjectComponents
 		BadFailure = 2,
 		Cancelled = 3,
 		Shocked = 4,
+		UpgradeComplete = Success
 	}
 }

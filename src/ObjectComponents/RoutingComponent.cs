@@ -970,7 +970,7 @@ namespace Sims3.Gameplay.ObjectComponents
                             {
                                 return null;
                             }
-                            if (portalObject.PortalComponent.GetPortalObjectType() == PortalComponent.PortalType.Portal)
+                            if (portalObject.PortalComponent.GetPortalObjectType() == PortalObjectType.RouteThroughPortalObject)
                             {
                                 if (!isSlaveRoute)
                                 {

@@ -9,6 +9,7 @@ using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CustomContent;
+using static Sims3.Gameplay.Objects.BookData;
 
 namespace Sims3.Gameplay.Objects
 {

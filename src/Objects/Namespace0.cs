@@ -249,6 +249,8 @@ namespace Sims3.Gameplay.Objects
 		Excellent = 9,
 		Outstanding = 10,
 		Perfect = 11,
+		None = 0,
+		Terrible = Horrifying
 	}
 
 	/// <summary>

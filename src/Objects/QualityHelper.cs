@@ -72,7 +72,7 @@ namespace Sims3.Gameplay.Objects
 		/// Relies on the enum's numeric order, where a higher value is better. For example,
 		/// ComparesTo(Great, Nice, Better) is true.
 		/// </summary>
-		public static bool ComparesTo(Quality x, Quality y, QualityComparison comp)
+		public static bool ComparesTo(this Quality x, Quality y, QualityComparison comp)
 		{
 			switch (comp)
 			{

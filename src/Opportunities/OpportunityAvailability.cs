@@ -8,5 +8,11 @@ public enum OpportunityAvailability : byte
 	Undefined,
 	JobBoard,
 	Phone,
-	JobBoardAndPhone
+	JobBoardAndPhone,
+	Standard,
+	Now,
+	Future,
+	LessMoney,
+	OutsideOfSchool,
+	kAvailableForContact
 }

@@ -14,5 +14,6 @@ public enum OpportunityCategory
 	AdventureFrance,
 	SocialGroup,
 	DayJob,
-	Dare
+	Dare,
+	NumCategories
 }

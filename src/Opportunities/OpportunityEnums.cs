@@ -27,7 +27,8 @@ namespace Sims3.Gameplay.Opportunities
         TrashRelic,
         Ingredient,
         TombObject,
-        AlchemyObject
+        AlchemyObject,
+        NotAnObject = Undefined
     }
 }
 #endregion
@@ -44,7 +45,9 @@ namespace Sims3.Gameplay.Opportunities
         Undefined = 0,
         Broken,
         Repaired,
-        HasUpgrade
+        HasUpgrade,
+        None = Undefined,
+        NotPresent = Undefined
     }
 
     /// <summary>
@@ -113,7 +116,24 @@ namespace Sims3.Gameplay.Opportunities
 
         JoblessSim, 
 
-        TimeTraveler
+        TimeTraveler,
+        Acquaintance = AcquaintanceOrHigher,
+        GhostAcquaintance = GhostAcquaintanceOrHigher,
+        YoungAdultAcquaintance = YAAcquaintanceOrHigher,
+        TeenAcquaintance = ChildOrTeenAcquaintanceOrHigher,
+        GigProprietor = ProprietorAtGig,
+        Proprietor = ProprietorAtGig,
+        CelebrityAcquaintance = CelebrityThatIsNotAFriend,
+        WorldPregnantSim = Pregnant,
+        WorldMaleSimWithGirlfriend = HasGirlfriend,
+        WorldFemaleSimWithBoyfriend = HasBoyfriend,
+        TargetSimToRelateTo = NonHouseholdAdult,
+        Coworker = InvitableCoworker,
+        Vacationing = VacationLocal,
+        SimInRoleType = InRole,
+        Colleague = InCareer,
+        SocialNetworkContact = AcquaintanceOrHigher,
+        Recent = AcquaintanceOrHigher
     }
 
     /// <summary>
@@ -157,7 +177,8 @@ namespace Sims3.Gameplay.Opportunities
         Seashell,
         Rock,
         TraitChip,
-        SimulonVCollectable
+        SimulonVCollectable,
+        None = Undefined
     }
 
     /// <summary>
@@ -179,7 +200,8 @@ namespace Sims3.Gameplay.Opportunities
         VenueForGig,
         VenueForGigWithBartender,
         RabbitHoleForGig,
-        RabbitHoleWithUserChosenPet
+        RabbitHoleWithUserChosenPet,
+        Void = Undefined
     }
 
     /// <summary>
@@ -244,7 +266,8 @@ namespace Sims3.Gameplay.Opportunities
         Undefined = 0,
         Never,
         OncePerHousehold,
-        Always
+        Always,
+        Reset
     }
 }
 #endregion
@@ -332,7 +355,8 @@ namespace Sims3.Gameplay.Opportunities
         IsInFuture,
         IsNotServoBot,
         IsBotMechanic,
-        IsSpaceExplorer
+        IsSpaceExplorer,
+        None = Undefined
     }
 }
 #endregion

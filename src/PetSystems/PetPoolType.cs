@@ -16,6 +16,10 @@ namespace Sims3.Gameplay.PetSystems
         Unicorn,
         WildHorse,
         NPCDeer,
-        NPCRaccoon
+        NPCRaccoon,
+        Raccoon = NPCRaccoon,
+        Unicorns = Unicorn,
+        Wild = WildHorse,
+        TeenAndBelowHorses = 12
     }
 }

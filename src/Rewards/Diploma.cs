@@ -15,7 +15,7 @@ using Sims3.SimIFace.CAS;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Careers.School;
+using static Sims3.Gameplay.Careers.School;
 using Sims3.Gameplay.UI;
 using Sims3.UI;
 using Sims3.SimIFace.CustomContent;

@@ -1,6 +1,7 @@
 using Sims3.Gameplay.Academics;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Careers;
+using static Sims3.Gameplay.Careers.School;
 
 namespace Sims3.Gameplay.Rewards
 {

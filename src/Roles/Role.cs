@@ -111,7 +111,8 @@ namespace Sims3.Gameplay.Roles
             CafeteriaWaiter = 262097558,
             FutureHobo = 263292014,
             BotShopMerchant = 262097559,
-            TimeTraveler = 266934599
+            TimeTraveler = 266934599,
+            kNone = None
         }
 
         public static RoleType[] RoleTypes = new RoleType[]

@@ -21,6 +21,7 @@ namespace Sims3.Gameplay.Seasons
         Low = 1,
         Medium = 2,
         Deep = 3,
+        SnowMedium = Medium
     }
 
     /// <summary>

@@ -17,6 +17,7 @@ using Sims3.Gameplay.Utilities;
 using Sims3.UI;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
+using AbstractState = Sims3.Gameplay.Autonomy.Situation;
 
 namespace Sims3.Gameplay.Services
 {

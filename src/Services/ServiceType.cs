@@ -69,6 +69,7 @@ namespace Sims3.Gameplay.Services
         /// Butler as well.
         /// </summary>
         ChildCareServices          = 4 | 1UL << 20,     // Babysitter, Butler
-        CleaningServices           = 1 | 1UL << 20,     // Maid, Butler
+        CleaningServices           = 1 | 1UL << 20,     // Maid, Butler,
+        Psychic = 1UL << 36
     }
 }

@@ -12,6 +12,7 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.SimIFace.Enums;
+using AutonomyRestrictionLevel = Sims3.Gameplay.Autonomy.AutonomyLevel;
 
 namespace Sims3.Gameplay.Services
 {

@@ -13,7 +13,7 @@ using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.Utilities;
-using Sims3.UI.StyledNotification;
+using static Sims3.UI.StyledNotification;
 using Sims3.Gameplay.CAS;
 using Sims3.Store.Objects;
 using Sims3.SimIFace.CAS;

@@ -1,3 +1,4 @@
+using Sims3.Gameplay.Autonomy;
 using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
@@ -101,7 +102,7 @@ namespace Sims3.Gameplay.Situations
       {
         // Unlike the keg, indoor spots are excluded, so the bonfire can only go outdoors on the
         // host's lot.
-        FindGoodLocationStrategies strategies = FindGoodLocationStrategies.SameLot | FindGoodLocationStrategies.Outdoors;
+        GlobalFunctions.FindGoodLocationStrategies strategies = GlobalFunctions.FindGoodLocationStrategies.SameLot | GlobalFunctions.FindGoodLocationStrategies.Outdoors;
         // Asks the search to also consider the facing opposite to the host's forward vector.
         const FindGoodLocationBooleans booleans = FindGoodLocationBooleans.AddFacingOppositeForwardVector;
 

@@ -1,3 +1,4 @@
+using Sims3.Gameplay.Autonomy;
 using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
@@ -102,7 +103,7 @@ namespace Sims3.Gameplay.Situations
       if( mKeg != null )
       {
         // Both indoor and outdoor spots are allowed, but only on the host's lot.
-        FindGoodLocationStrategies strategies = FindGoodLocationStrategies.Indoors | FindGoodLocationStrategies.SameLot | FindGoodLocationStrategies.Outdoors;
+        GlobalFunctions.FindGoodLocationStrategies strategies = GlobalFunctions.FindGoodLocationStrategies.Indoors | GlobalFunctions.FindGoodLocationStrategies.SameLot | GlobalFunctions.FindGoodLocationStrategies.Outdoors;
         const bool allow2x2Placement = false;
         if( GlobalFunctions.FindGoodLocationNearby( mKeg, ref position, ref forwardVector, strategies, allow2x2Placement ) )
         {

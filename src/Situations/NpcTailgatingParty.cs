@@ -1,3 +1,4 @@
+using Sims3.Gameplay.Autonomy;
 using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;

@@ -36,7 +36,8 @@ namespace Sims3.Gameplay.Situations
             kGoodParty,
             kAmazingParty,
             kKillerParty,
-            kRagingParty
+            kRagingParty,
+            kDisastrous = kBadParty
         }
 
         public enum SpecialPartyOutcome

@@ -368,7 +368,7 @@ namespace Sims3.Gameplay.Situations
 								{
 									continue;
 								}
-								ElevatorDoors.RouteDestinationForElevator routeDestinationForElevator = elevatorDoors2.GetRouteDestinationForElevator();
+								RadialRangeDestination routeDestinationForElevator = elevatorDoors2.GetRouteDestinationForElevator();
 								route.AddDestination(routeDestinationForElevator);
 								// For elevators, the exit room, the room at the destination point
 								// and every shaft room in the column are all allowed, so the route

@@ -52,7 +52,9 @@ namespace Sims3.Gameplay.Situations
                 /// <summary>
                 /// The sim is done with their UFO panic attack
                 /// </summary>
-                Done
+                Done,
+                BurnNaked = HitByClothingBeam,
+                BurnClothed = HitByFireBeam
             }
 
             /// <summary>

@@ -167,7 +167,7 @@ namespace Sims3.Gameplay.Situations
 
         public ulong BroughtOverPetId;
 
-        public ActiveCareers.PortfolioActiveCareer.PortfolioPhotoData PortfolioPhotoData;
+        public Sims3.Gameplay.ActiveCareer.ActiveCareers.PortfolioActiveCareer.PortfolioPhotoData PortfolioPhotoData;
 
         private AlarmHandle mAlarmHandle;
 

@@ -754,7 +754,7 @@ public partial class Bartending : Skill
       if (RandomUtil.RandomChance01(kUniqueDrinkCustomGlassChance))
       {
         // A glass roll always picks one of the two shown glasses, each on a coin flip.
-        mGlass = ((!RandomUtil.CoinFlip()) ? DrinkGlass.Cocktail : DrinkGlass.Martini);
+        mGlass = ((!RandomUtil.CoinFlip()) ? DrinkGlass.Party : DrinkGlass.Round);
       }
     }
 

@@ -1,7 +1,7 @@
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interfaces;
 using Sims3.SimIFace;
-using Guitar;
+using static Sims3.Gameplay.Skills.Guitar;
 using Sims3.SimIFace.CAS;
 using System;
 using System.Collections.Generic;

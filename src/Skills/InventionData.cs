@@ -374,7 +374,7 @@ namespace Sims3.Gameplay.Skills
 
             if (!catchFireOnly)
             {
-                if (InventingSkill.IsDetonateable(mObj) != InventingSkill.IsDetonateableStatus.Okay)
+                if (InventingSkill.IsDetonateable(mObj) != IsDetonatableResult.CanDetonate)
                 {
                     return;
                 }
@@ -736,7 +736,7 @@ namespace Sims3.Gameplay.Skills
                         // detonated or set on fire, never both.
                         if (!objectsDetonating.Contains(objToDetonate) && !objectsCatchingFire.Contains(objToDetonate))
                         {
-                            if (InventingSkill.IsDetonateable(objToDetonate) == InventingSkill.IsDetonateableStatus.Okay)
+                            if (InventingSkill.IsDetonateable(objToDetonate) == IsDetonatableResult.CanDetonate)
                             {
                                 DetonateObjectData data = InventingSkill.GetDetonateObjectData(objToDetonate);
                                 if (RandomUtil.RandomChance01(data.ChanceDetonateFromChainReaction))

@@ -5,7 +5,7 @@ using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Interfaces;
 using Sims3.SimIFace;
-using Guitar;
+using static Sims3.Gameplay.Skills.Guitar;
 
 namespace Sims3.Gameplay.Skills
 {

@@ -118,7 +118,8 @@ namespace Sims3.Gameplay.Skills
         {
             normal,
             Brilliant,
-            Masterpiece
+            Masterpiece,
+            Amazing = Brilliant
         }
 
         const uint kHashPaintingSkillSkill = 1359017711u;

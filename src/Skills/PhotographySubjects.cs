@@ -11,6 +11,8 @@ namespace Sims3.Gameplay.Skills
 {
     public class PhotographySubjects
     {
+        public const string NothingKey = "Nothing";
+
         public static Dictionary<string, SubjectDefinition> sSubjectDefinitions = new Dictionary<string, SubjectDefinition>();
         public static Dictionary<string, CollectionDefinition> sCollectionDefinitions = new Dictionary<string, CollectionDefinition>();
 

@@ -620,6 +620,19 @@ namespace Sims3.Gameplay.Skills
                 MetaAutonomyManager.UpdatePreferredVenuesForSim(Actor);
             }
         }
+
+        public void RemoveAllElements()
+        {
+            foreach (ulong guid in new List<ulong>(mValues.Keys))
+            {
+                RemoveElement((SkillNames)guid);
+            }
+        }
+
+        public void ClearElements()
+        {
+            RemoveAllElements();
+        }
         #endregion
 
         #region SkillGainCode

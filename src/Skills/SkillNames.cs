@@ -128,5 +128,6 @@ namespace Sims3.Gameplay.Skills
         Firewalking = 145,
         Waterskiing = 146,
         Windsurfing = 147,
+        InvalidSkill = None
    }
 }

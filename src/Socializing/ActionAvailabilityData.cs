@@ -16,6 +16,7 @@ namespace Sims3.Gameplay.Socializing
     using Sims3.UI.GameEntry;
     using Sims3.UI.Hud;
     using Sims3.UI.Voyage;
+    using PieMenu = Sims3.Gameplay.UI.PieMenu;
 
     /// <summary>
     /// Maps a topic category or short-term context, then a relationship level, then a flag telling

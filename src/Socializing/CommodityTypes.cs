@@ -14,6 +14,19 @@ namespace Sims3.Gameplay.Socializing
         Funny,
         Amorous,
         Awkward,
-        Steamed
+        Steamed,
+        RelationshipChange,
+        GetRomanceFeedback,
+        Unknown4 = Insulting,
+        Unknown5 = Friendly,
+        Amused = Funny,
+        FunPrank = Funny,
+        Chatty = Friendly,
+        Social = Friendly,
+        Needy = Friendly,
+        Romantic = Amorous,
+        Embarrassed = Awkward,
+        Inappropriate = Creepy,
+        Hostile = Steamed
     }
 }

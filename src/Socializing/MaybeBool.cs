@@ -8,6 +8,8 @@ namespace Sims3.Gameplay.Socializing
     {
         False = -1,
         EitherTrueOrFalse = 0,
-        True = 1
+        True = 1,
+        Maybe = EitherTrueOrFalse,
+        Undefined = EitherTrueOrFalse
     }
 }

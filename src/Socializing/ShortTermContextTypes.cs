@@ -35,5 +35,6 @@ namespace Sims3.Gameplay.Socializing
         Awkward,
         VeryAwkward,
         Steamed,
+        Neutral = Undefined
     }
 }

@@ -21,7 +21,7 @@ using Sims3.Gameplay.Objects.Environment;
 
 namespace Sims3.Gameplay.Socializing
 {
-    public class SocialCallback
+    public partial class SocialCallback
     {
         public static void ImaginaryFriendTalkAboutProcBefore(Sim actor, Sim target,
             string interaction, ActiveTopic topic, InteractionInstance i)

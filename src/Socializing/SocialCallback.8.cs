@@ -32,7 +32,7 @@ using Sims3.UI;
 
 namespace Sims3.Gameplay.Socializing
 {
-    public class SocialCallback
+    public partial class SocialCallback
     {
         public static void OnBestowGoldenToadAccept(Sim actor, Sim target, string interaction, ActiveTopic topic, InteractionInstance i)
         {

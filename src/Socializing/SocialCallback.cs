@@ -34,7 +34,7 @@ namespace Sims3.Gameplay.Socializing
 	/// an action, and the void ones run when a social is accepted, rejected, succeeds or fails.
 	/// They keep no state of their own.
 	/// </summary>
-	public class SocialCallback
+	public partial class SocialCallback
 	{
 		private const string sLocalizationKey = "Gameplay/Socializing/SocialCallback";
 

@@ -14,6 +14,7 @@ namespace Sims3.Gameplay.Socializing
         BeRomanticButNotFlirty,
         Flatter,
         Compliment,
-        None
+        None,
+        Flirt
     }
 }

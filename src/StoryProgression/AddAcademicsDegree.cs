@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Sims3.Gameplay.CAS;
-using Sims3.Gameplay.CAS.SimUtils;
+using static Sims3.Gameplay.CAS.SimUtils;
 using Sims3.Gameplay.Academics;
 using Sims3.SimIFace;
 

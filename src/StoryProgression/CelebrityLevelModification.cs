@@ -162,7 +162,7 @@ namespace Sims3.Gameplay.StoryProgression
             return false;
         }
 
-        public override void UpdateDemographics(IEnumerable<Sims3.Gameplay.Demographics.Demographic> demographics)
+        public override void UpdateDemographics(IEnumerable<Sims3.Gameplay.StoryProgression.Demographics.Demographic> demographics)
         {
             SimDescription sim = SimDescription.Find(mSimDescriptionId);
             // Update household

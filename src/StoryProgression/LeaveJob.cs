@@ -1,5 +1,5 @@
 using Sims3.Gameplay.CAS;
-using Sims3.Gameplay.CAS.SimUtils;
+using static Sims3.Gameplay.CAS.SimUtils;
 using Sims3.Gameplay.Careers;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;

@@ -140,7 +140,7 @@ namespace Sims3.Gameplay.StoryProgression
         /// household with the sim added. An old household that would be left empty is removed from
         /// each demographic.
         /// </summary>
-        public override void UpdateDemographics(IEnumerable<Sims3.Gameplay.Demographics.Demographic> demographics)
+        public override void UpdateDemographics(IEnumerable<Sims3.Gameplay.StoryProgression.Demographics.Demographic> demographics)
         {
             SimDescription sim = SimDescription.Find(mSim);
 

@@ -7,7 +7,7 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.SimIFace;
 using Sims3.Gameplay.CAS.SimUtils;
-using Demographics;
+using static Sims3.Gameplay.StoryProgression.Demographics;
 
 namespace Sims3.Gameplay.StoryProgression
 {

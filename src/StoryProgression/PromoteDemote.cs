@@ -1,7 +1,7 @@
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.CAS;
-using Sims3.Gameplay.CAS.SimUtils;
+using static Sims3.Gameplay.CAS.SimUtils;
 using Sims3.Gameplay.Careers;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;

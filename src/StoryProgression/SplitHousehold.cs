@@ -4,7 +4,7 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Core.Services;
-using Sims3.Gameplay.Demographics;
+using static Sims3.Gameplay.StoryProgression.Demographics;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Reset;
 using Sims3.Gameplay.Situations;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
-using Demographics;
+using static Sims3.Gameplay.StoryProgression.Demographics;
 
 namespace Sims3.Gameplay.StoryProgression
 {

@@ -1,4 +1,5 @@
 #region Using Directives
+using PieMenu = Sims3.Gameplay.UI.PieMenu;
 using System;
 
 using Sims3.SimIFace;

@@ -31,7 +31,6 @@ namespace Sims3.Gameplay.Telemetry
 {
     public partial class TelemetryStats
     {	
-		public static TelemetryStats Session = null;
 		private static TelemetryModuleId kTelemetryModule = TelemetryModuleId.Gameplay;
 						
 		/// <summary>

@@ -16,6 +16,7 @@ namespace Sims3.Gameplay.Utilities
 		FemaleFemaleFemale,
 		ActorIsFemale = 1,
 		TargetIsFemale = 2,
-		SourceIsFemale = 4
+		SourceIsFemale = 4,
+		None = 0
 	}
 }

@@ -14,6 +14,7 @@ namespace Sims3.Gameplay.WorldBuilderUtil
 		Relationships,
 		PetPoolSims,
 		SupernaturalData,
-		Academics
+		Academics,
+		Invalid = -1
 	}
 }

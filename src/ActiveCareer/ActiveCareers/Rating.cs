@@ -14,6 +14,8 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 		/// <summary>
 		/// kNumRatings counts ratings (5); keep it last, not a real rating.
 		/// </summary>
-		kNumRatings
+		kNumRatings,
+		Low = Bad,
+		Best = Great
 	}
 }

@@ -42,6 +42,11 @@ namespace Sims3.Gameplay.Objects.Alchemy
         public static float kDangerouslyLowExtraSpellFailChance = 20;
         [Tunable, TunableComment("When a witch has the DepletedMagic buff, spells always fail, and are this % more likely to epic fail. Range: 0-100")]
         public static float kDepletedExtraEpicFailChance = 20;
+
+        public static readonly Slot kTipOfWandSlot = Slots.Hash("_FX_tip");
+        public static readonly Slot kWandTopJoint = Slots.Hash("_FX_top");
+        public static readonly Slot kWandParticleJoint = Slots.Hash("_FX_particle");
+        public static readonly Slot kWandStoragePointSlot = Slots.Hash("_storagePoint");
         #endregion Constants
 
         #region Members

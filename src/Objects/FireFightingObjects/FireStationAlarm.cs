@@ -8,7 +8,7 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects.Vehicles;
-using Sims3.Gameplay.Skills.Handiness;
+using static Sims3.Gameplay.Skills.Handiness;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 

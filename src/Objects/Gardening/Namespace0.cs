@@ -90,6 +90,7 @@ namespace Sims3.Gameplay.Objects.Gardening
 		Growing = 3,
 		Mature = 4,
 		Harvest = 5,
+		Seed = Planted
 	}
 
 	public enum PlantHealth : int
@@ -111,12 +112,18 @@ namespace Sims3.Gameplay.Objects.Gardening
 		Uncommon = 1,
 		Rare = 2,
 		Special = 3,
+		kCommon = Common
 	}
 
 	public enum PlayerDisclosure : int
 	{
 		Exposed = 0,
 		Concealed = 1,
+		Whole = Exposed,
+		MarkAsSeedDisclosure = Exposed,
+		Hidden = Concealed,
+		Undiscovered = Concealed,
+		UnknownSeedDisclosure = Concealed
 	}
 
 	public enum SoilDampness : int

@@ -11,7 +11,7 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.Routing;
-using Sims3.Gameplay.Skills.Handiness;
+using static Sims3.Gameplay.Skills.Handiness;
 using static Sims3.Gameplay.Objects.Vehicles.Boat;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;

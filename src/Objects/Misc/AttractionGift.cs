@@ -1,3 +1,4 @@
+using Sims3.Gameplay.Abstracts;
 using System.Collections.Generic;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;

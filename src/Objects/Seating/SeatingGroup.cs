@@ -150,7 +150,7 @@ namespace Sims3.Gameplay.Objects.Seating
 
         public SitData[] SitDataArray => mSeats.ToArray();
 
-        IEnumerator<Seat> IEnumerable<Seat>.GetEnumerator() => mSeats.GetEnumerator();
+        public IEnumerator<Seat> GetEnumerator() => mSeats.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => mSeats.GetEnumerator();
     }

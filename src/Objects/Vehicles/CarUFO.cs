@@ -17,7 +17,7 @@ using Sims3.Gameplay.Objects.Island;
 using Sims3.Gameplay.Seasons;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.ThoughtBalloons;
-using Sims3.Gameplay.Skills.Handiness;
+using static Sims3.Gameplay.Skills.Handiness;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;

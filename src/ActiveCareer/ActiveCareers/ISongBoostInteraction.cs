@@ -1,0 +1,6 @@
+namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
+{
+    public interface ISongBoostInteraction
+    {
+    }
+}

@@ -1,0 +1,104 @@
+using Sims3.Gameplay.Interactions;
+using Sims3.Gameplay.Utilities;
+using Sims3.SimIFace;
+using Sims3.UI.Hud;
+
+namespace Sims3.Gameplay.Careers
+{
+    [Persistable]
+    public abstract class CareerTone : Tone
+    {
+        private Career mCareer;
+        private DateAndTime mBeginTime = DateAndTime.Invalid;
+        private DateAndTime mLastUpdateTime = DateAndTime.Invalid;
+
+        public Career Career
+        {
+            get { return mCareer; }
+        }
+
+        public override string Name()
+        {
+            return Localization.LocalizeString("Gameplay/Careers/" + this.GetType().Name + ":Name");
+        }
+
+        public override string Description()
+        {
+            return Localization.LocalizeString("Gameplay/Careers/" + this.GetType().Name + ":" + sDescriptionKey);
+        }
+
+        public virtual bool ShouldAddTone(Career career)
+        {
+            mCareer = career;
+            return career != null;
+        }
+
+        public override bool Test(InteractionInstance ii, out StringDelegate reason)
+        {
+            reason = null;
+            return true;
+        }
+
+        public override void Begin(InteractionInstance interactionInstance)
+        {
+            if (mCareer == null && interactionInstance.InstanceActor != null)
+            {
+                mCareer = interactionInstance.InstanceActor.Occupation as Career;
+            }
+            mBeginTime = SimClock.CurrentTime();
+            mLastUpdateTime = mBeginTime;
+            if (mCareer != null)
+            {
+                mCareer.LastTone = this;
+            }
+            BeginCareerTone(interactionInstance);
+        }
+
+        public override void End(InteractionInstance interactionInstance, Tone newTone)
+        {
+            EndCareerTone(interactionInstance);
+        }
+
+        public override void Update(InteractionInstance interactionInstance)
+        {
+            float totalTime = SimClock.ElapsedTime(TimeUnit.Minutes, mBeginTime);
+            float deltaTime = SimClock.ElapsedTime(TimeUnit.Minutes, mLastUpdateTime);
+            mLastUpdateTime = SimClock.CurrentTime();
+            OnTimePassed(interactionInstance, totalTime, deltaTime);
+        }
+
+        public virtual void OnTimePassed(InteractionInstance interactionInstance, float totalTime, float deltaTime)
+        {
+        }
+
+        protected virtual void BeginCareerTone(InteractionInstance interactionInstance)
+        {
+        }
+
+        protected virtual void EndCareerTone(InteractionInstance interactionInstance)
+        {
+        }
+    }
+
+    public abstract class CareerToneDefinition
+    {
+        private string mToneName;
+
+        protected CareerToneDefinition(string toneName)
+        {
+            mToneName = toneName;
+        }
+
+        public string ToneName
+        {
+            get { return mToneName; }
+        }
+
+        public CareerTone CreateTone()
+        {
+            return CreateToneOverride();
+        }
+
+        protected abstract CareerTone CreateToneOverride();
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sims3.Gameplay.Controllers
+{
+    public interface IUsableWhileOnFire
+    {
+    }
+}

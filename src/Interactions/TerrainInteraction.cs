@@ -1,0 +1,48 @@
+using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.Core;
+using Sims3.SimIFace;
+
+namespace Sims3.Gameplay.Interactions
+{
+    public abstract class TerrainInteraction : Interaction<Sim, Terrain>
+    {
+        private Vector3 mDestination;
+        private bool mDestinationSet;
+        private GameObjectHit mHit;
+
+        public Vector3 Destination
+        {
+            get { return mDestination; }
+            set
+            {
+                mDestination = value;
+                mDestinationSet = true;
+            }
+        }
+
+        public GameObjectHit Hit
+        {
+            get { return mHit; }
+        }
+
+        public override void Init(ref InteractionInstanceParameters parameters)
+        {
+            mHit = parameters.Hit;
+            if (!mDestinationSet)
+            {
+                mDestination = parameters.Hit.mPoint;
+            }
+            base.Init(ref parameters);
+        }
+
+        public void SetTargetPosition(Vector3 position)
+        {
+            Destination = position;
+        }
+
+        public override Lot GetTargetLot()
+        {
+            return LotManager.GetLotAtPoint(mDestination);
+        }
+    }
+}

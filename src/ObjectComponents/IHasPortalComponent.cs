@@ -1,0 +1,6 @@
+namespace Sims3.Gameplay.ObjectComponents
+{
+    public interface IHasPortalComponent
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sims3.Gameplay.Objects.Vehicles
+{
+    public interface ITransitionForcesGetOutIntoWater
+    {
+    }
+}

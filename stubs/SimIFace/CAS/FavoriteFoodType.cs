@@ -1,0 +1,14 @@
+// Stand-in for the engine's CAS FavoriteFoodType: the foods a sim can favour.
+namespace Sims3.SimIFace.CAS
+{
+    public enum FavoriteFoodType
+    {
+        None = 0,
+        Blood = 1,
+        Fish = 2,
+        Chocolate = 3,
+        Vegetable = 4,
+        SweetSpicy = 5,
+        Undefined = 6
+    }
+}

@@ -1,0 +1,45 @@
+// Stand-in for the engine's RouteDistancePreference: which of several destinations a route should prefer.
+namespace Sims3.SimIFace
+{
+    public enum RouteDistancePreference
+    {
+        PreferNearestToRouteOrigin = 0,
+        NoPreference = 1,
+        PreferNearestToRouteDestination = 2,
+        PreferNearestToDestination = 3,
+        PreferShortest = 4,
+        PreferNoPreference = 5,
+        ExactlyOneRange = 6,
+        PreferShortestRoute = 7,
+        PreferCloseToLongDistance = 8,
+        PreferNearbyLocation = 9,
+        PreferFartherLocations = 10,
+        PreferFartherFromDestination = 11,
+        ClosestToOptimal = 12,
+        MostDirect = 13,
+        PreferFurthestFromRouteDestination = 14,
+        PreferNothing = 15,
+        PreferNearest = 16,
+        AsCloseAsPossible = 17,
+        PreferShortestDistance = 18,
+        ShortestPath = 19,
+        PreferOutdoors = 20,
+        PreferFurthestFromRouteOrigin = 21,
+        PreferMostDirect = 22,
+        ForceRunTowards = 23,
+        StraightPathPreferred = 24,
+        PreferFarthestFromOtherActors = 25,
+        PreferFartherFromRouteOrigin = 26,
+        PreferLongestRouteDistances = 27,
+        ExactRoute = 28,
+        PreferFarthestFromDestination = 29,
+        PreferNearestToRoutingActor = 30,
+        PreferNearbyLocations = 31,
+        ShortestPossible = 32,
+        ISeeYou = 33,
+        ExtendedDistance = 34,
+        PreferNearestToGoal = 35,
+        FartherIsBetter = 36,
+        PreferFarthestFromRouteOrigin = 37
+    }
+}

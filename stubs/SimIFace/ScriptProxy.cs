@@ -1,0 +1,165 @@
+// Stand-in for the engine's script proxies and its table of simulated objects by ObjectGuid: the simulator registers every script object and task here, and ObjectGuid lookups read it.
+using System;
+using System.Collections.Generic;
+
+namespace Sims3.SimIFace
+{
+    public sealed class ScriptProxy : IScriptProxy, ITask
+    {
+        private static readonly Dictionary<ulong, ITask> sTable = new Dictionary<ulong, ITask>();
+        private static ulong sNextId = 1uL;
+
+        private ObjectGuid mObjectId;
+        private IScriptLogic mTarget;
+        private ResourceKey mKey;
+        private ScriptExecuteType mExecuteType;
+        private bool mInitialized;
+
+        private ScriptProxy(IScriptLogic target, ResourceKey key)
+        {
+            mTarget = target;
+            mKey = key;
+        }
+
+        public ObjectGuid ObjectId
+        {
+            get { return mObjectId; }
+            set { mObjectId = value; }
+        }
+
+        public IScriptLogic Target
+        {
+            get { return mTarget; }
+        }
+
+        public bool Initialized
+        {
+            get { return mInitialized; }
+        }
+
+        public string ClassName
+        {
+            get { return mTarget != null ? mTarget.GetType().FullName : "null"; }
+        }
+
+        public ScriptExecuteType ExecuteType
+        {
+            get { return mExecuteType; }
+        }
+
+        public ResourceKey GetResourceKey()
+        {
+            return mKey;
+        }
+
+        public void OnReset()
+        {
+            if (mTarget != null)
+            {
+                mTarget.OnReset();
+            }
+        }
+
+        public void Simulate()
+        {
+            if (mTarget != null)
+            {
+                mTarget.Simulate();
+            }
+        }
+
+        public void Stop()
+        {
+            if (mTarget != null)
+            {
+                mTarget.Stop();
+            }
+        }
+
+        // Binds a script object to a new proxy under a fresh (or the given) id and runs its Init.
+        public static ScriptProxy Attach(IScriptLogic target, ResourceKey key, ObjectGuid id, bool postLoad)
+        {
+            ScriptProxy proxy = new ScriptProxy(target, key);
+            proxy.mObjectId = Register(proxy, id);
+            target.Proxy = proxy;
+            proxy.mExecuteType = target.Init(postLoad);
+            proxy.mInitialized = true;
+            return proxy;
+        }
+
+        // Enters a task in the table; a valid id that is still free is kept, else a fresh one is handed out.
+        public static ObjectGuid Register(ITask task, ObjectGuid id)
+        {
+            if (!id.IsValid || sTable.ContainsKey(id.Value))
+            {
+                while (sTable.ContainsKey(sNextId))
+                {
+                    sNextId++;
+                }
+                id = new ObjectGuid(sNextId++);
+            }
+            else if (id.Value >= sNextId)
+            {
+                sNextId = id.Value + 1;
+            }
+            sTable[id.Value] = task;
+            task.ObjectId = id;
+            return id;
+        }
+
+        public static ITask FindTask(ObjectGuid id)
+        {
+            ITask task;
+            return sTable.TryGetValue(id.Value, out task) ? task : null;
+        }
+
+        public static ScriptProxy Find(ObjectGuid id)
+        {
+            ScriptProxy proxy = FindTask(id) as ScriptProxy;
+            return proxy != null && proxy.mInitialized ? proxy : null;
+        }
+
+        public static ScriptProxy FindPreInit(ObjectGuid id)
+        {
+            return FindTask(id) as ScriptProxy;
+        }
+
+        // Takes the entry out of the table; a script object loses its proxy and is disposed.
+        public static bool Remove(ObjectGuid id)
+        {
+            ITask task = FindTask(id);
+            if (task == null)
+            {
+                return false;
+            }
+            sTable.Remove(id.Value);
+            Objects.Remove(id);
+            ScriptProxy proxy = task as ScriptProxy;
+            if (proxy != null && proxy.mTarget != null)
+            {
+                IScriptLogic target = proxy.mTarget;
+                target.Dispose();
+                target.Proxy = null;
+            }
+            else
+            {
+                IDisposable disposable = task as IDisposable;
+                if (disposable != null)
+                {
+                    disposable.Dispose();
+                }
+            }
+            return true;
+        }
+
+        public static List<ITask> AllTasks
+        {
+            get { return new List<ITask>(sTable.Values); }
+        }
+
+        public static int Count
+        {
+            get { return sTable.Count; }
+        }
+    }
+}

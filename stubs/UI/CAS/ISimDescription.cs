@@ -1,0 +1,7 @@
+// Stand-in for the engine UI's view of a live sim's description.
+namespace Sims3.UI.CAS
+{
+    public interface ISimDescription : IMiniSimDescription
+    {
+    }
+}

@@ -1,0 +1,59 @@
+// Stand-in for the engine UI's vacation trip planner; unanswered, no trip is planned.
+using System.Collections.Generic;
+
+namespace Sims3.UI.CAS
+{
+    public class TripPlannerDialog : ModalDialog
+    {
+        public interface IDestinationInfo
+        {
+        }
+
+        public interface ISimTravelInfo
+        {
+        }
+
+        public class Result
+        {
+            public IDestinationInfo Destination;
+            public int Duration;
+            public List<ISimTravelInfo> TravelingSims = new List<ISimTravelInfo>();
+        }
+
+        public readonly List<IDestinationInfo> Destinations;
+        public readonly List<int> Durations;
+        public readonly List<ISimTravelInfo> OtherSims;
+        public readonly ISimTravelInfo InitialSim;
+        private Result mResult;
+
+        public TripPlannerDialog(List<IDestinationInfo> destinations, List<int> durations, List<ISimTravelInfo> otherSims, ISimTravelInfo initialSim)
+            : base("TripPlanner", 1, true, PauseMode.PauseSimulator, null)
+        {
+            Destinations = destinations;
+            Durations = durations;
+            OtherSims = otherSims;
+            InitialSim = initialSim;
+            OkayID = 1;
+            CancelID = 2;
+        }
+
+        public Result Choice { get; set; }
+
+        protected override bool OnEnd(uint endID)
+        {
+            mResult = endID == OkayID ? Choice : null;
+            return true;
+        }
+
+        public static Result Show(List<IDestinationInfo> destinations, List<int> durations, List<ISimTravelInfo> otherSims, ISimTravelInfo initialSim)
+        {
+            if (!EnableModalDialogs)
+            {
+                return null;
+            }
+            TripPlannerDialog dialog = new TripPlannerDialog(destinations, durations, otherSims, initialSim);
+            dialog.StartModal();
+            return dialog.mResult;
+        }
+    }
+}

@@ -1,0 +1,142 @@
+// Stand-in for the engine UI's modal dialog: a window made from a layout that blocks the game until it ends.
+// With no player at the screen, a dialog that starts ends at once with its cancel answer.
+using System;
+using System.Collections.Generic;
+
+namespace Sims3.UI
+{
+    public class ModalDialog : IDisposable
+    {
+        public enum PauseMode
+        {
+            NoPause,
+            Pause,
+            PauseSimulator,
+            PauseSimulatorAndSound,
+            PauseTask,
+            Automatic,
+            Game,
+            MainMenu,
+            PieMenu,
+            Silent,
+            SubDialog
+        }
+
+        private static readonly List<ModalDialog> sShown = new List<ModalDialog>();
+
+        protected Window mModalDialogWindow;
+        private readonly string mLayoutName;
+        private readonly PauseMode mPauseMode;
+        private readonly UICategory mCategory;
+        private bool mIsModal;
+        private uint mEndID;
+        private bool mEnded;
+
+        public ModalDialog(string layoutName, int exportId, bool centered, PauseMode pauseMode, string openSound)
+            : this(layoutName, exportId, centered, pauseMode, openSound, false, UICategory.Dialog)
+        {
+        }
+
+        public ModalDialog(string layoutName, int exportId, bool centered, PauseMode pauseMode, string openSound, bool darken, UICategory category)
+        {
+            mLayoutName = layoutName;
+            mPauseMode = pauseMode;
+            mCategory = category;
+            mModalDialogWindow = new Window();
+            mModalDialogWindow.ID = (uint)exportId;
+            mModalDialogWindow.Visible = false;
+            UIManager.GetUITopWindow().AddChild(mModalDialogWindow);
+        }
+
+        public static bool EnableModalDialogs { get; set; } = true;
+
+        public static IList<ModalDialog> Shown
+        {
+            get { return sShown; }
+        }
+
+        public string LayoutName
+        {
+            get { return mLayoutName; }
+        }
+
+        public PauseMode Pause
+        {
+            get { return mPauseMode; }
+        }
+
+        public UICategory Category
+        {
+            get { return mCategory; }
+        }
+
+        public Window ModalDialogWindow
+        {
+            get { return mModalDialogWindow; }
+        }
+
+        public uint OkayID { get; set; }
+        public uint CancelID { get; set; }
+        public uint SelectedID { get; set; }
+
+        public uint EndID
+        {
+            get { return mEndID; }
+        }
+
+        public bool IsModal
+        {
+            get { return mIsModal; }
+        }
+
+        public void StartModal()
+        {
+            sShown.Add(this);
+            if (mModalDialogWindow == null)
+            {
+                return;
+            }
+            mIsModal = true;
+            mModalDialogWindow.Visible = true;
+            UIManager.PushModal(mModalDialogWindow);
+            if (!mEnded)
+            {
+                EndDialog(CancelID);
+            }
+        }
+
+        public void StopModal()
+        {
+            if (mIsModal)
+            {
+                mIsModal = false;
+                UIManager.PopModal(mModalDialogWindow);
+            }
+            if (mModalDialogWindow != null)
+            {
+                mModalDialogWindow.Visible = false;
+            }
+        }
+
+        protected virtual bool OnEnd(uint endID)
+        {
+            return true;
+        }
+
+        protected virtual void EndDialog(uint endID)
+        {
+            mEnded = true;
+            mEndID = endID;
+            if (OnEnd(endID))
+            {
+                StopModal();
+            }
+        }
+
+        public virtual void Dispose()
+        {
+            StopModal();
+            mModalDialogWindow = null;
+        }
+    }
+}

@@ -1,0 +1,99 @@
+// Stand-in for the engine UI's text entry box; unanswered, it is cancelled and gives back no text.
+using Sims3.SimIFace;
+
+namespace Sims3.UI
+{
+    public class StringInputDialog : ModalDialog
+    {
+        public enum Validation
+        {
+            None,
+            ValidateDefault,
+            Name,
+            SimpleName,
+            SimNameText,
+            SimDescription,
+            NoBlankNames,
+            OnlyNonEmptyNames,
+            OnlyEmptyAllowed,
+            OnlyCharacters,
+            OnlyLetters,
+            FloatOnly,
+            CAS,
+            AgainstProfanity,
+            FILE_NAME_VALIDATION
+        }
+
+        public readonly string Title;
+        public readonly string Prompt;
+        public readonly string DefaultText;
+        public readonly int MaxLength;
+        public readonly Validation ValidationType;
+        private string mResult;
+
+        public StringInputDialog(string title, string prompt, string defaultText, int maxLength, Validation validation, PauseMode pauseMode)
+            : base("StringInputDialog", 1, true, pauseMode, null)
+        {
+            Title = title;
+            Prompt = prompt;
+            DefaultText = defaultText;
+            MaxLength = maxLength;
+            ValidationType = validation;
+            OkayID = 1;
+            CancelID = 2;
+        }
+
+        public string Text { get; set; }
+
+        protected override bool OnEnd(uint endID)
+        {
+            mResult = endID == OkayID ? (Text ?? DefaultText) : null;
+            if (mResult != null && MaxLength > 0 && mResult.Length > MaxLength)
+            {
+                mResult = mResult.Substring(0, MaxLength);
+            }
+            return true;
+        }
+
+        public static string Show(string title, string prompt, string defaultText)
+        {
+            return Show(title, prompt, defaultText, -1, Validation.None);
+        }
+
+        public static string Show(string title, string prompt, string defaultText, bool numbersOnly)
+        {
+            return Show(title, prompt, defaultText, -1, numbersOnly ? Validation.FloatOnly : Validation.None);
+        }
+
+        public static string Show(string title, string prompt, string defaultText, Validation validation)
+        {
+            return Show(title, prompt, defaultText, -1, validation);
+        }
+
+        public static string Show(string title, string prompt, string defaultText, bool numbersOnly, PauseMode pauseMode)
+        {
+            return Show(title, prompt, defaultText, -1, ThumbnailKey.kInvalidThumbnailKey, new Vector2(-1f, -1f), numbersOnly ? Validation.FloatOnly : Validation.None, numbersOnly, pauseMode, false, false);
+        }
+
+        public static string Show(string title, string prompt, string defaultText, bool numbersOnly, int maxLength)
+        {
+            return Show(title, prompt, defaultText, maxLength, numbersOnly ? Validation.FloatOnly : Validation.None);
+        }
+
+        public static string Show(string title, string prompt, string defaultText, int maxLength, Validation validation)
+        {
+            return Show(title, prompt, defaultText, maxLength, ThumbnailKey.kInvalidThumbnailKey, new Vector2(-1f, -1f), validation, false, PauseMode.PauseSimulator, false, false);
+        }
+
+        public static string Show(string title, string prompt, string defaultText, int maxLength, ThumbnailKey thumbnail, Vector2 position, Validation validation, bool numbersOnly, PauseMode pauseMode, bool allowCancel, bool showCheckbox)
+        {
+            if (!EnableModalDialogs)
+            {
+                return null;
+            }
+            StringInputDialog dialog = new StringInputDialog(title, prompt, defaultText, maxLength, validation, pauseMode);
+            dialog.StartModal();
+            return dialog.mResult;
+        }
+    }
+}

@@ -1,0 +1,95 @@
+// Stand-in for the engine UI's event arguments and the handler delegate its windows raise events with.
+using Sims3.SimIFace;
+
+namespace Sims3.UI
+{
+    public delegate void UIEventHandler<T>(WindowBase sender, T eventArgs) where T : UIEventArgs;
+
+    public class UIEventArgs
+    {
+        public bool Handled { get; set; }
+    }
+
+    public enum MouseKeys : uint
+    {
+        kMouseNone,
+        kMouseLeft,
+        kMouseRight,
+        kMouseMiddle
+    }
+
+    [System.Flags]
+    public enum Modifiers : uint
+    {
+        kModifierMaskNone = 0x0,
+        kModifierShift = 0x1,
+        kModifierMaskShift = 0x1,
+        kModifierControl = 0x2,
+        kModifierAlt = 0x4
+    }
+
+    public class UIMouseEventArgs : UIEventArgs
+    {
+        public MouseKeys MouseKey { get; set; }
+        public Vector2 MousePosition { get; set; }
+        public Modifiers Modifiers { get; set; }
+        public WindowBase SourceWindow { get; set; }
+        public WindowBase DestinationWindow { get; set; }
+    }
+
+    public class UIButtonClickEventArgs : UIEventArgs
+    {
+        public uint ButtonID { get; set; }
+    }
+
+    public class UITriggerEventArgs : UIEventArgs
+    {
+        public uint TriggerCode { get; set; }
+        public uint Context { get; set; }
+    }
+
+    public class UIFocusChangeEventArgs : UIEventArgs
+    {
+        public bool InFocus { get; set; }
+    }
+
+    public enum WindowsInput
+    {
+        None,
+        LButton,
+        RButton,
+        LDoubleClick,
+        RDoubleClick
+    }
+
+    public class UIHandledEventArgs : UIEventArgs
+    {
+    }
+
+    public class UIGridMouseEventArgs : UIMouseEventArgs
+    {
+        public WindowsInput Button { get; set; }
+        public Grid.CursorHitTestResult CursorHitTestResult { get; set; }
+        public int Row { get; set; }
+        public int Column { get; set; }
+    }
+
+    public class UIValueChangedEventArgs : UIEventArgs
+    {
+    }
+
+    public class UITextChangeEventArgs : UIEventArgs
+    {
+        public string NewText { get; set; }
+    }
+
+    public class UIDialogFinishedEventArgs : UIEventArgs
+    {
+        public uint ResultID { get; set; }
+    }
+
+    public class UISelectionChangeEventArgs : UIEventArgs
+    {
+        public int NewIndex { get; set; }
+    }
+}
