@@ -11,8 +11,6 @@ using Sims3.Gameplay.UI;
 using Sims3.UI.Controller;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.Appliances;
-using Sims3.Gameplay.ObjectComponents.PuddleTypes;
 using Sims3.SimIFace.Enums;
 using Responder = Sims3.Gameplay.UI.Responder;
 

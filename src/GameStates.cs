@@ -3141,7 +3141,7 @@ namespace Sims3.Gameplay
                                     Relationship rel = Relationship.GetUnsafely(simDesc, otherSimDesc);
                                     RomanceVisibilityState.MergeTravelInformationOnTravelBackHome(miniRel, rel);
                                 }
-                                else if ((miniRel.RomanceState != (RelationshipRomanticState)0) && (miniRel.RomanceStartTime.Ticks == 0))
+                                else if ((miniRel.RomanceState != RomanceVisibilityStateType.None) && (miniRel.RomanceStartTime.Ticks == 0))
                                 {
                                     // romantic partner from another home world without a start time...
                                     MiniSimDescription otherMiniSimDesc = MiniSimDescription.Find(miniRel.SimDescriptionId);

@@ -42,6 +42,7 @@ using Sims3.Gameplay.Services;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Visa;
 using Sims3.Metadata;
+using Responder = Sims3.Gameplay.UI.Responder;
 namespace Sims3.Gameplay
 {
     public class Gameflow : SimIFace.Gameflow
@@ -94,6 +95,15 @@ namespace Sims3.Gameplay
                 sPauseStep = value;
             }
         }
+        public static bool SaveIsDisabled
+        {
+            get
+            {
+                string tnsKey;
+                return sGameflowSingleton != null && sGameflowSingleton.IsSaveDisabled(out tnsKey);
+            }
+        }
+
         public static Gameflow Singleton
         {
             get

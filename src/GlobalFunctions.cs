@@ -131,7 +131,7 @@ namespace Sims3.Gameplay
         /// control this object.  If this is NULL, the default script class of the mediator is used.</param>
         /// <param name="initData">Any construction-time parameters needed for creating this object.</param>
         /// <returns>A reference to the created object, or in the failure case the "Failure Object".</returns>
-        public static IGameObject CreateObjectOutOfWorld(string instanceName, string scriptClass, ObjectInitParameters initData)
+        public static IGameObject CreateObjectOutOfWorld(string instanceName, string scriptClass, ObjectInitParameters initData = null)
         {
             return CreateObjectOutOfWorld(instanceName, DefaultProductVersion, scriptClass, initData);
         }
@@ -145,7 +145,7 @@ namespace Sims3.Gameplay
         /// control this object.  If this is NULL, the default script class of the mediator is used.</param>
         /// <param name="initData">Any construction-time parameters needed for creating this object.</param>
         /// <returns>A reference to the created object, or in the failure case the "Failure Object".</returns>
-        public static IGameObject CreateObjectOutOfWorld(string instanceName, ProductVersion version, string scriptClass, ObjectInitParameters initData)
+        public static IGameObject CreateObjectOutOfWorld(string instanceName, ProductVersion version, string scriptClass, ObjectInitParameters initData = null)
         {
             ResourceKey key = CreateProductKey(instanceName, version);
 
@@ -321,6 +321,26 @@ namespace Sims3.Gameplay
             return Simulator.CreateObject(CreateProductKey(instanceName, version), null, initData);
         }
 
+        public static IGameObject CreateObject(string instanceName, Vector3 initPos)
+        {
+            return CreateObject(instanceName, initPos, 0, Vector3.UnitZ);
+        }
+
+        public static IGameObject CreateObject(string instanceName, ProductVersion version)
+        {
+            return CreateObject(instanceName, version, Vector3.OutOfWorld);
+        }
+
+        public static IGameObject CreateObject(string instanceName, ProductVersion version, Vector3 initPos)
+        {
+            return CreateObject(instanceName, version, initPos, 0, Vector3.UnitZ, null, DefaultInitData);
+        }
+
+        public static IGameObject CreateObject(string instanceName, ProductVersion version, Vector3 initPos, int level, Vector3 initFwd)
+        {
+            return CreateObject(instanceName, version, initPos, level, initFwd, null, DefaultInitData);
+        }
+
         public static IGameObject CreateObject(string instanceName, Vector3 initPos, int level, Vector3 initFwd)
         {
             return CreateObject(instanceName, initPos, level, initFwd, null, DefaultInitData);
@@ -352,7 +372,7 @@ namespace Sims3.Gameplay
         /// or otherwise customized at creation time.</param>
         /// <returns>A reference to the created object, or the failure object is one could not be created.</returns>
         public static IGameObject CreateObject(string instanceName, ProductVersion version, Vector3 initPos, int level, Vector3 initFwd,
-            string scriptClass, ObjectInitParameters initData)
+            string scriptClass, ObjectInitParameters initData = null)
         {
             Hashtable overrides = new Hashtable(1);
             if (scriptClass != null)

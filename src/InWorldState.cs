@@ -15,7 +15,7 @@ using Sims3.SimIFace;
 using Sims3.UI;
 using GameSpeed = Sims3.SimIFace.Gameflow.GameSpeed;
 using Sims3.SimIFace.VideoRecording;
-using Sims3.SimIFace.SocialFeatures;
+using static Sims3.SimIFace.SocialFeatures;
 using Sims3.UI.GameEntry;
 using Sims3.UI.Hud;
 using Sims3.UI.Dialogs;
@@ -1570,6 +1570,7 @@ namespace Sims3.Gameplay
 			/// </summary>
 			Count = 20,
 			None = 21,
+			Camming = 22,
 		}
 	}
 }

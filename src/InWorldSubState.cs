@@ -19,6 +19,7 @@ namespace Sims3.Gameplay
     using Sims3.UI.GameEntry;
     using System;
     using System.Collections.Generic;
+    using Responder = Sims3.Gameplay.UI.Responder;
 
     public abstract class InWorldSubState : StateMachineState
     {
@@ -31,8 +32,13 @@ namespace Sims3.Gameplay
 
         public abstract bool OnTriggerDown(UITriggerEventArgs eventArgs);
 
-        public InWorldSubState(int stateID, string stateName) : base(stateID, stateName)
+        public InWorldSubState(InWorldState.SubState stateID, string stateName) : base((int)stateID, stateName)
         {
+        }
+
+        public string StateName
+        {
+            get { return Name; }
         }
 
         public InWorldState.SubState ReturnState

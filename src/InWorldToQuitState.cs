@@ -11,7 +11,7 @@ namespace Sims3.Gameplay
 	public class InWorldToQuitState : StateMachineState
 	{
 		public InWorldToQuitState()
-			: base(GameState.InWorldToQuit, GameState.InWorldToQuit, "InWorldToQuit")
+			: base((int)GameState.InWorldToQuit, (int)GameState.InWorldToQuit, "InWorldToQuit")
 		{
 		}
 		public override void Startup()

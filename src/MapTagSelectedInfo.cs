@@ -6,7 +6,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.MapTags;
-using Sims3.Gameplay.Community;
 using Sims3.Gameplay.StoryProgression;
 using Sims3.SimIFace;
 

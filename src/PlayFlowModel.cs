@@ -26,6 +26,7 @@ using Sims3.Gameplay.Preferences;
 using Sims3.Gameplay.Utilities;
 using Responder = Sims3.Gameplay.UI.Responder;
 using Tuple = Sims3.UI.Tuple;
+using Sims3.SimIFace.CAS;
 
 namespace Sims3.Gameplay
 {

@@ -3,14 +3,14 @@ using Sims3.UI;
 using Sims3.SimIFace.CAS;
 using Sims3.Gameplay.UI;
 using Sims3.UI.CAS;
-using Sims3.SimIFace.SocialFeatures;
+using static Sims3.SimIFace.SocialFeatures;
 
 namespace Sims3.Gameplay
 {
 	public class QuitState : StateMachineState
 	{
 		public QuitState()
-			: base(GameState.Quit, GameState.Quit, "Quit")
+			: base((int)GameState.Quit, (int)GameState.Quit, "Quit")
 		{
 		}
 		public override void Startup()

@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 using Sims3.SimIFace;
-using Sims3.SimIFace.World;
+using static Sims3.SimIFace.World;
 
 namespace Sims3.Gameplay
 {

@@ -9,7 +9,6 @@ using Sims3.Gameplay.Rewards;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Services;
-using Sims3.Gameplay.Abstracts.HandBuildObjects;
 using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.CAS;
 using Sims3.SimIFace;

@@ -12,7 +12,6 @@ using Sims3.Gameplay.UI;
 using Sims3.Gameplay.TimeTravel;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
-using Sims3.Gameplay.Queries;
 
 namespace Sims3.Gameplay.Abstracts
 {

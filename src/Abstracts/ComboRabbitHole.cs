@@ -12,7 +12,6 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Tutorial;
 using Sims3.SimIFace;
 using Sims3.Metadata;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Objects;
 
 

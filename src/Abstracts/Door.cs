@@ -5,7 +5,6 @@ using Sims3.SimIFace;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;
-using Sims3.Gameplay.GameEffects;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interactions;
@@ -21,8 +20,6 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Pools;
-using Sims3.Gameplay.Objects.Appliances;
-using Sims3.Gameplay.Objects.BuffObjects;
 using Sims3.Gameplay.Seasons;
 using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.Controllers;
@@ -35,44 +32,14 @@ using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
 using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.ActorSystems.Children;
-using Sims3.Gameplay.FoodSystem;
 using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.Objects.Fishes;
 using Sims3.Gameplay.Objects.Vehicles;
-using Sims3.Gameplay.Objects.BookSystem;
-using Sims3.Gameplay.Objects.Omni;
-using Sims3.Gameplay.Objects.Cooking;
-using Sims3.Gameplay.Objects.Counters;
-using Sims3.Gameplay.Objects.MiscAndSpecial;
-using Sims3.Gameplay.Objects.Pets;
-using Sims3.Gameplay.Objects.Plumbing;
-using Sims3.Gameplay.Objects.Registers;
-using Sims3.Gameplay.Objects.RabbitHoles;
-using Sims3.Gameplay.Objects.Hobbies;
 using Sims3.Gameplay.Objects.Decorations;
-using Sims3.Gameplay.Objects.Counters.Interfaces;
-using Sims3.Gameplay.Objects.Cooking.Interfaces;
-using Sims3.Gameplay.Objects.Appliances.Interfaces;
-using Sims3.Gameplay.Interfaces.Triggers;
-using Sims3.SimIFace.Vfx;
-using Sims3.Gameplay.Localization;
-using Sims3.Gameplay.Actions;
-using Sims3.Gameplay.Math;
 using Sims3.Gameplay.StoryProgression;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
-using Sims3.Gameplay.ActorSystems.Culinary;
-using Sims3.SimIFace.UI;
-using Sims3.Gameplay.Objects.Pools;
-using Sims3.Gameplay.Objects.RabbitHoles.Abstracts;
-using Sims3.Gameplay.Objects.Gardening.Interfaces;
-using Sims3.Gameplay.Objects.Cooking.Things;
-using Sims3.Gameplay.Pools.Skimmers;
-using Sims3.Gameplay.Pools.SocialObjects;
 using Sims3.Gameplay.ActiveCareer;
 using Sims3.Gameplay.CelebritySystem;
 using Sims3.Gameplay.Abstracts;
-using Sims3.SimIFace.Enums.Audio;
-using Sims3.Gameplay.Objects.RabbitHoles.Realm;
 
 namespace Sims3.Gameplay.Abstracts
 {
@@ -293,7 +260,8 @@ namespace Sims3.Gameplay.Abstracts
 			Opened,
 			Closed,
 			Opening,
-			Closing
+			Closing,
+			Locked
 		}
 		[Obsolete]
 		public class DoorRouteThroughComponent : StaticObjectComponent

@@ -666,6 +666,10 @@ namespace Sims3.Gameplay.Abstracts
             RestrictAll,
             RestrictShowStage
         }
+        public interface IDoNotDuplicateOnClone
+        {
+        }
+
         [Flags]
         public enum FlagField : ushort
         {
@@ -683,7 +687,10 @@ namespace Sims3.Gameplay.Abstracts
             DoesNotStack = (1 << 11),
             Scratched = (1 << 12),
             HiddenFlagsDarkLot = (1 << 13),
-            JustPurchased = (1 << 14)
+            JustPurchased = (1 << 14),
+            IsPersisted = (1 << 15),
+            // No in-world or inventory bit: an object loaded with only the defaults is not at home.
+            DefaultNotAtHome = 0
         }
 		private struct OneShotFunctionData
 		{

@@ -13,7 +13,7 @@ using Sims3.Gameplay.Opportunities;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.Services;
-using Sims3.Gameplay.Services.BurglarSituation.Stealing;
+using static Sims3.Gameplay.Services.BurglarSituation.Stealing;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.WorldBuilderUtil;
 using Sims3.SimIFace;

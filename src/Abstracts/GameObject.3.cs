@@ -679,6 +679,14 @@ namespace Sims3.Gameplay.Abstracts
 			}
 		}
 
+		public static void DestroyObject(IGameObject obj)
+		{
+			if (obj != null)
+			{
+				obj.Destroy();
+			}
+		}
+
 		public override void Destroy()
 		{
 			if (InInventory)

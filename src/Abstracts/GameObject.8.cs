@@ -20,7 +20,6 @@ using Sims3.UI.Controller;
 using Slot = Sims3.SimIFace.Slot;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.Objects.RabbitHoles;
 
 namespace Sims3.Gameplay.Abstracts
 {

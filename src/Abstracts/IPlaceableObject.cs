@@ -9,7 +9,6 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Objects.BurglarSystem;
 using Sims3.Gameplay.Pools;
 
 namespace Sims3.Gameplay.Abstracts

@@ -2,8 +2,6 @@ using Sims3.SimIFace;
 using Sims3.Gameplay;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.EventSystem;
-using Sims3.SimIFace.Customization;
-using Sims3.Gameplay.GameEffects;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Interfaces;

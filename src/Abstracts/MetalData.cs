@@ -1,6 +1,5 @@
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Decorations;
-using Sims3.Gameplay.Objects.RealEstate;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.Gameplay.Utilities;

@@ -1,6 +1,5 @@
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Enums;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;

@@ -4,36 +4,24 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.CookingObjects;
-using Sims3.Gameplay.Objects.UnitTestObjects;
-using Sims3.Gameplay.Objects.Lighting;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Autonomy;
-using Sims3.Gameplay.Destinations;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Objects.Appliances;
-using Sims3.Gameplay.Objects.Appliances.HotTub;
-using Sims3.Gameplay.Abstracts.RouteInterruptions;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.LifeSkills;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Skills;
-using Sims3.Diagnostics;
-using Sims3.ExceptionMessageBox;
 using Sims3.UI;
 using Sims3.Gameplay.UI;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
-using Sims3.SimIFace.Hardware;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.Gameplay;
-using Sims3.SimIFace.Scenegraph;
+using Environment = Sims3.SimIFace.Environment;
 
 namespace Sims3.Gameplay.Abstracts
 {

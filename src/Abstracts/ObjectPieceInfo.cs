@@ -5,31 +5,20 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Objects.FoodObjects;   
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Core;
-using Sims3.Diagnostics;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Situations;
-using Sims3.Gameplay.Objects.Appliances.Digital;
-using Sims3.Gameplay.Metadata;
-using Sims3.Gameplay.Objects.IDE.Abstracts;
-using Sims3.Gameplay.Controllers.Schedulers;
-using Sims3.ExceptionMessageBox;
 using Sims3.Gameplay;
-using Sims3.Gameplay.Scoring;
 using Sims3.SimIFace;
-using Sims3.SimIFace.Renderers;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;
-using Sims3.Gameplay.UI.Hud;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Pools;
-using Sims3.SimIFace.Scenegraph;
 
 
 namespace Sims3.Gameplay.Abstracts

@@ -12,9 +12,10 @@ using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
-using Sims3.SimIFace.Route;
+using static Sims3.SimIFace.Route;
 using Sims3.UI;
 
+using ObjectPicker = Sims3.UI.ObjectPicker;
 namespace Sims3.Gameplay.Abstracts
 {
     public abstract partial class RabbitHole : GameObject, IMetaObject, IHasGuid<RabbitHoleType>, IGenerateCarTraffic, ISupportMapTags

@@ -42,6 +42,51 @@ namespace Sims3.Gameplay.Abstracts
 
         public delegate bool BeforeEnteringRabbitHoleDelegate();
 
+        public interface IGroupAllowedRabbitholeInteraction
+        {
+        }
+
+        public interface IMetaRabbitHoleInteraction
+        {
+        }
+
+        public class RabbitHoleTuningClass
+        {
+            public bool kHasMaptag = true;
+            public bool kReplaceLotMaptag;
+            public MapTagFilterType MapTagFilterType;
+            public bool kCanInvestHere = true;
+            public int kInvestCost = 5000;
+            public int kBuyoutCost = 20000;
+            public int kInvestmentReturnPerWeek = 500;
+            public int kBuyoutReturnPerWeek = 2500;
+            public bool kPreventLotPurchase;
+            public float kDaytimeLightSunriseDelta;
+            public float kNighttimeLightSunsetDelta;
+            public float kNpcExitFreq = 5f;
+            public float CameraPitchOnRabbithole = -0.5f;
+            public float CameraZoomOnRabbithole = 40f;
+        }
+
+        public class VisitRabbitHoleTuningClass
+        {
+            public float VisitLength = 120f;
+            public float VisitWooHooLength = 60f;
+            public CommodityTypes WooHooingCommodity = CommodityTypes.Amorous;
+            public float WooHooingSTCIncrement = 20f;
+            public float WooHooingLTRIncrement = 10f;
+            public float VisitTryForBabySuccessRate = 50f;
+            public float VisitBoredomChanceAdult = 10f;
+            public float VisitBoredomChanceTeen = 20f;
+            public float VisitBoredomChanceChild = 30f;
+            public float WooHooingFunDelta = 50f;
+            public float WooHooingSocialDelta = 50f;
+            public float VisitTourGroupMinutesLTR = 30f;
+            public float VisitTourGroupLTRGain = 5f;
+            public float VisitWooHooCheckForCaught = 15f;
+            public float VisitWooHooChanceForCaught = 10f;
+        }
+
         [Tunable, TunableComment("How many times a sim tries to route into a rabbit hole before giving up.")]
         public static int kRouteAttemptsToEnterRabbitHole = 3;
         [Tunable, TunableComment("Min sim minutes to wait after a failed route into a rabbit hole.")]

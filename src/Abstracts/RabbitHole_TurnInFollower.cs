@@ -9,8 +9,6 @@ using Sims3.Gameplay.Opportunities;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
-using Sims3.SimIFace.ResourceUtils;
-using Sims3.SimIFace.Hashing;
 using Sims3.Gameplay.CAS;
 using Sims3.UI;
 

@@ -11,8 +11,6 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
-using Sims3.SimIFace.ResourceUtils;
-using Sims3.SimIFace.Hashing;
 using Sims3.Gameplay.CAS;
 using Sims3.UI;
 
@@ -162,7 +160,7 @@ namespace Sims3.Gameplay.Abstracts
                             WooHooer.BuffManager.AddElement(BuffNames.WholeNewWorld, Origin.FromStellarObservatory);
                             WooHooee.BuffManager.AddElement(BuffNames.WholeNewWorld, Origin.FromStellarObservatory);
                         }
-                        Relationship relationship = Relationship.Get(WooHooer, WooHooee, createIfNoneExists: true);
+                        Relationship relationship = Relationship.Get(WooHooer, WooHooee, true);
                         if (relationship != null)
                         {
                             relationship.UpdateSTCFromOutsideConversation(WooHooer, WooHooee, baseDefinition.VisitTuning.WooHooingCommodity, baseDefinition.VisitTuning.WooHooingSTCIncrement);
@@ -252,7 +250,7 @@ namespace Sims3.Gameplay.Abstracts
                         // list cannot change while it is being iterated.
                         if (visitRabbitHoleBase != null && visitRabbitHoleBase.Target == Target)
                         {
-                            Relationship relationship = Relationship.Get(Actor, item, createIfNoneExists: false);
+                            Relationship relationship = Relationship.Get(Actor, item, false);
                             if (relationship != null)
                             {
                                 relationship.LTR.UpdateLiking(baseDefinition.VisitTuning.VisitTourGroupLTRGain);

@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Sims3.SimIFace;
-using Sims3.SimIFace.World;
+using static Sims3.SimIFace.World;
 using Sims3.UI;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Query;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.InteractionsShared;
 using Sims3.Gameplay.Controllers;
@@ -21,13 +20,11 @@ using Sims3.Gameplay.Objects.Alchemy;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Opportunities;
-using Sims3.Gameplay.Core.OpportunityArchivist;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Visa;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.SimIFace.CustomContent;
 
 namespace Sims3.Gameplay.Abstracts
@@ -892,6 +889,11 @@ namespace Sims3.Gameplay.Abstracts
                 }
             }
             return metals;
+        }
+
+        public static RockGemMetalBase MakeRandomRockGemOrMetal()
+        {
+            return MakeRandomRockGemOrMetal(null);
         }
 
         public static RockGemMetalBase MakeRandomRockGemOrMetal(Sim Actor)

@@ -15,9 +15,7 @@ using Slot=Sims3.SimIFace.Slot;
 using ThumbnailKey=Sims3.SimIFace.ThumbnailKey;
 using Sims3.Gameplay;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Core.Terrain;
 using Sims3.SimIFace.Enums;
-using Sims3.Gameplay.Destiny;
 using Sims3.Gameplay.Pools;
 
 namespace Sims3.Gameplay.Abstracts

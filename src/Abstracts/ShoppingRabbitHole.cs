@@ -11,7 +11,6 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Consumables;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.UI;
@@ -367,8 +366,8 @@ namespace Sims3.Gameplay.Abstracts
                 {
                     if (isAutonomous && a.IsSelectable)
                     {
-                        AutonomyState autonomyState = AutonomyRestrictions.GetLevel();
-                        // Selectable Sims shop autonomously only at autonomy levels of 5 and up.
+                        AutonomyLevel autonomyState = AutonomyRestrictions.GetLevel();
+                        // Selectable Sims shop autonomously only at autonomy levels of 5 (Max) and up.
                         if ((int)autonomyState < 5)
                         {
                             return false;

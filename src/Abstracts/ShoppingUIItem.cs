@@ -3,7 +3,7 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Skills;
 using Sims3.SimIFace;
-using Sims3.SimIFace.Simulator;
+using static Sims3.SimIFace.Simulator;
 using Sims3.UI;
 
 namespace Sims3.Gameplay.Abstracts

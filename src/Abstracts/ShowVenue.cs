@@ -18,6 +18,7 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 using StringTable = Sims3.Gameplay.Utilities.Localization;
 using AutonomyRestrictionLevel = Sims3.Gameplay.Autonomy.AutonomyLevel;
 

@@ -1,7 +1,5 @@
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Skills;
-using Sims3.Gameplay.StoryProgression.Actions;
-using Sims3.Gameplay.StoryProgression.Careers;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Careers;

@@ -6,7 +6,7 @@ namespace Sims3.Gameplay.Abstracts
     using Sims3.Gameplay.Skills;
     using Sims3.Gameplay.Utilities;
     using Sims3.SimIFace;
-    using Sims3.SimIFace.Simulator;
+    using static Sims3.SimIFace.Simulator;
     using System;
     using System.Collections.Generic;
 

@@ -11,6 +11,7 @@ using Sims3.SimIFace.CustomContent;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.UI;
+using Environment = Sims3.SimIFace.Environment;
 
 namespace Sims3.Gameplay.Abstracts
 {

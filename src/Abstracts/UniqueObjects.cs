@@ -1,9 +1,6 @@
 using System;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.DynamicObjects;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Objects.CookingObjects;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.UI;
 
 namespace Sims3.Gameplay.Abstracts
@@ -167,7 +164,13 @@ namespace Sims3.Gameplay.Abstracts
 		CollegeOfScience = 0x25UL,
 		ServoBotArena = 0x26UL,
 		HoverTrainStation = 0x27UL,
-		StellarObservatory = 0x28UL
+		StellarObservatory = 0x28UL,
+		// Short names some callers use for the same rabbit holes; each equals the full name's value.
+		Business = BusinessAndJournalism,
+		Criminal = Hideout,
+		Military = MilitaryBase,
+		MovieTheater = Theatre,
+		Equestrian = EquestrianCenter
 	}
 
 	/// <summary>
@@ -205,7 +208,27 @@ namespace Sims3.Gameplay.Academics
 		/// <summary>
 		/// MaxDegreeNames is a count sentinel equal to 7, not a degree; keep it last.
 		/// </summary>
-		MaxDegreeNames
+		MaxDegreeNames,
+
+		// Other names the files use for the same degrees.
+		BaDegree = Business,
+		Engineering = Technology,
+		BEngineeringDegree = Technology,
+		BScienceDegree = Science,
+		Arts = FineArts,
+		Fine_Art = FineArts,
+		FineArtsDegree = FineArts,
+		Communication = Communications,
+		JournalismDegree = Communications,
+		Physical_Education = PhysEd,
+		PhysicalEducation = PhysEd,
+		PhysicalEducationDegree = PhysEd,
+
+		/// <summary>
+		/// No degree of the game has this value, so a Sim never studies it. It lies outside
+		/// Undefined..MaxDegreeNames so that it does not change the count.
+		/// </summary>
+		Psychology = 0x100UL
 	}
 
 	public enum MascotOutfitType
@@ -222,6 +245,8 @@ namespace Sims3.Gameplay.Academics
 		/// </summary>
 		None = -1,
 		LowCreditAward,
-		HighCreditAward
+		HighCreditAward,
+		PartialCredit = LowCreditAward,
+		FullCredit = HighCreditAward
 	}
 }

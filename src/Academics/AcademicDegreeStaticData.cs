@@ -5,7 +5,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Persistence;
 
 namespace Sims3.Gameplay.Academics
 {

@@ -15,6 +15,7 @@ using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
+using ObjectInitParameters = Sims3.SimIFace.Simulator.ObjectInitParameters;
 using Sims3.UI;
 using Sims3.UI.Controller;
 using Sims3.SimIFace.Enums;

@@ -6,7 +6,6 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Situations;
 
-using Sims3.Gameplay.Serialization;
 using Diag = System.Diagnostics;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;

@@ -6,7 +6,6 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.CAS;
 using Sims3.SimIFace;
-using Sims3.Gameplay.ActiveCareer.CareerEvents;
 
 
 namespace Sims3.Gameplay.Academics

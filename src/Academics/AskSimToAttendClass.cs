@@ -14,7 +14,6 @@ using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Objects.Decorations;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
-using Sims3.SimIFace.Conditions;
 using Sims3.SimIFace.Enums;
 
 namespace Sims3.Gameplay.Academics

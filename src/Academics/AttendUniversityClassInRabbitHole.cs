@@ -9,9 +9,7 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.DynamicGameEvents;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Exporters;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.MapTags;
@@ -22,12 +20,10 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI.Hud;
-using Sims3.UI.StyledNotification;
 using StyledNotification = Sims3.UI.StyledNotification;
 
 using Sims3.UI;
 using Sims3.SimIFace.CAS;
-using Sims3.SimIFace.Diag;
 
 
 namespace Sims3.Gameplay.Academics

@@ -8,7 +8,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Utils;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.ThoughtBalloons;
 using Sims3.SimIFace.Enums;

@@ -12,8 +12,6 @@ using Sims3.Gameplay.CelebritySystem;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Electronics;
-using Sims3.Gameplay.Objects.RabbitHoles;
-using Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.ThoughtBalloons;
 using Sims3.SimIFace;

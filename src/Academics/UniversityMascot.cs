@@ -7,7 +7,6 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Cooking;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Skills;

@@ -1,7 +1,6 @@
 using Sims3.Gameplay.Skills;
 using Sims3.Metadata;
 using Sims3.Gameplay.Careers;
-using Sims3.Gameplay.CustomContent;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 

@@ -9,7 +9,6 @@ using Sims3.Gameplay.DreamsAndPromises;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Moodlets;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.SimIFace;
 using Sims3.UI;
@@ -18,6 +17,7 @@ using Sims3.UI.Hud;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 
 namespace Sims3.Gameplay.ActiveCareer
 {

@@ -8,7 +8,6 @@ using Sims3.Gameplay.DreamsAndPromises;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Moodlets;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.SimIFace;
 using Sims3.UI;

@@ -16,7 +16,7 @@ using Sims3.Gameplay.PetSystems;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.PetSystems.PetReactions;
+using static Sims3.Gameplay.PetSystems.PetReactions;
 using Sims3.Gameplay.CelebritySystem;
 using Sims3.Gameplay.Roles;
 using Sims3.SimIFace.CAS;

@@ -6,7 +6,6 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Passport;
-using Sims3.Gameplay.Role;
 using Sims3.Gameplay.Socializing;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;

@@ -8,12 +8,10 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.HalloweenObjects;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Utilities;
 using Queries = Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Roles;
-using Sims3.Socializing;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;
@@ -21,7 +19,6 @@ using Sims3.UI.Hud;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Core;
-using Sims3.ThreeD;
 
 namespace Sims3.Gameplay.ActorSystems
 {
@@ -133,6 +130,9 @@ namespace Sims3.Gameplay.ActorSystems
 
         public ulong Guid => (ulong)mInfo.mBuffGuid;
         public BuffNames BuffGuid => mInfo.mBuffGuid;
+        // The same as BuffGuid, under the name the buff subclasses use when they make their
+        // instances.
+        protected BuffNames mBuffGuid => mInfo.mBuffGuid;
         public string BuffIdNonLocalized => this.mInfo.mBuffName;
         /// <summary>
         /// These return localization keys in the buff list table, not display text. They must be

@@ -3,31 +3,23 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Objects.Plumbing;
-using Sims3.Gameplay.Alarms;
 using Sims3.Gameplay.Seasons;
-using Sims3.Gameplay.Eas.PaintByNumbers;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Situations;
-using Sims3.Gameplay.Bills;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Utilities;
 using Sims3.UI;
 using Sims3.UI.GameEntry;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Outdoor;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.ActorSystems.MoodEvents;
 using Sims3.Gameplay.ThoughtBalloons;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.GameEffects;
 
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Objects.Vehicles;
 
 

@@ -1,5 +1,4 @@
 using Sims3.Gameplay;
-using Sims3.Gameplay.AI;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Utilities;

@@ -4,19 +4,10 @@ using Sims3.Gameplay;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Beds;
-using Sims3.Gameplay.Objects.ChildObjects;
-using Sims3.Gameplay.Objects.Cooking;
-using Sims3.Gameplay.Objects.Counters;
 using Sims3.Gameplay.Objects.Decorations;
 using Sims3.Gameplay.Objects.Electronics;
-using Sims3.Gameplay.Objects.Hobbies;
 using Sims3.Gameplay.Objects.HobbiesSkills;
-using Sims3.Gameplay.Objects.Utilities;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.Pets;
-using Sims3.Gameplay.Objects.Register;
 using Sims3.Gameplay.Objects.Vehicles;
 
 namespace Sims3.Gameplay.ActorSystems

@@ -4,7 +4,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Sound;
 using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.ActorSystems

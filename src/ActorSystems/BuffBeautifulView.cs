@@ -2,6 +2,7 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Utilities;
+using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.ActorSystems
 {

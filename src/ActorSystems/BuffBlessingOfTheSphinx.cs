@@ -5,7 +5,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.UI.Controller;
 using Sims3.Gameplay.TuningValues;
-using Sims3.Gameplay.Objects.World.Trains;
 using Sims3.Gameplay.Objects;
 using Sims3.SimIFace;
 

@@ -11,7 +11,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Academics;
-using Sims3.Gameplay.Interactions.Aspirations;
 using Sims3.SimIFace;
 using Common = Sims3.Gameplay.Utilities.Common;
 using Queries = Sims3.Gameplay.Queries;

@@ -1,4 +1,3 @@
-using Sims3.Gameplay.Objects.Plumbing;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Seasons;
 using Sims3.Gameplay.Actors;

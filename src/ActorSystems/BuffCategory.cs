@@ -9,6 +9,8 @@ namespace Sims3.Gameplay.ActorSystems
 		Social,
 		Physical,
 		Mental,
-		Misc
+		Misc,
+		// The category a buff gets when its tuning row names none the game knows.
+		Negative
 	}
 }

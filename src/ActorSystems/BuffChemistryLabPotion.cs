@@ -13,7 +13,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.RealEstate;
-using Sims3.Gameplay.MetaAutonomy;
 using Sims3.Gameplay.ActorSystems.Children;
 using Sims3.SimIFace.CAS;
 

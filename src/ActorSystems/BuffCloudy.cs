@@ -3,13 +3,11 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Moodlets;
 using Sims3.Gameplay.ActiveCareer;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Queries=Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Core.Opportunities;
 using Sims3.Gameplay.Skills;
 
 namespace Sims3.Gameplay.ActorSystems

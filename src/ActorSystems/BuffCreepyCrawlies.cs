@@ -9,13 +9,11 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Autonomy;
-using Sims3.Gameplay.Moodlets;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Queries;
 
 namespace Sims3.Gameplay.ActorSystems
 {

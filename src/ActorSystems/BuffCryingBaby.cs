@@ -8,7 +8,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.SimIFace;
 using Sims3.UI;
-using Sims3.Gameplay.Ged;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Pools;

@@ -14,7 +14,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.RealEstate;
-using Sims3.Gameplay.MetaAutonomy;
 using Sims3.Gameplay.ActorSystems.Children;
 
 namespace Sims3.Gameplay.ActorSystems

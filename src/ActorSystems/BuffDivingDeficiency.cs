@@ -3,13 +3,9 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Objects.Plumbing;
-using Sims3.Gameplay.Alarms;
 using Sims3.Gameplay.Seasons;
-using Sims3.Gameplay.Eas.PaintByNumbers;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Situations;
-using Sims3.Gameplay.Bills;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Utilities;
@@ -17,26 +13,19 @@ using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.UI;
 using Sims3.UI.GameEntry;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Outdoor;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.ActorSystems.MoodEvents;
 using Sims3.Gameplay.ThoughtBalloons;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.GameEffects;
 
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
-using Sims3.Gameplay.Objects.RabbitHoles;
-using Sims3.Gameplay.Objects.Cooking;
 using Sims3.Gameplay.Objects.HobbiesSkills;
 using Sims3.Gameplay.Objects.Entertainment;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Academics;
-using Sims3.Gameplay.Objects.EventObjects;
 using Sims3.Gameplay.CelebritySystem;
-using Sims3.Gameplay.Objects.HouseholdItems;
 
 namespace Sims3.Gameplay.ActorSystems
 {

@@ -1,7 +1,7 @@
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;
-using Sims3.Gameplay.Core.Terrain;
+using static Sims3.Gameplay.Core.Terrain;
 using Sims3.Gameplay.Pools;
 using Sims3.Gameplay.Seasons;
 using Sims3.SimIFace;

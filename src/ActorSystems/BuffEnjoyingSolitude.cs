@@ -5,6 +5,7 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Actors;
+using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.ActorSystems
 {

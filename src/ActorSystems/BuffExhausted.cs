@@ -17,7 +17,6 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay;
-using Sims3.Gameplay.Abstracts.Passport;
 using Sims3.Gameplay.ActorSystems.Children;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Pools;

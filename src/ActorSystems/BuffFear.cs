@@ -3,7 +3,6 @@ using Sims3.UI.Hud;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Actors;
 using Sims3.SimIFace.CAS;
-using Sims3.Gameplay.Enums;
 using System;
 
 namespace Sims3.Gameplay.ActorSystems

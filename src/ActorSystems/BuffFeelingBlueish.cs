@@ -6,7 +6,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Objects.Hobbies;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Objects;
 using Sims3.UI;

@@ -1,12 +1,10 @@
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.MoreTraits;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Interactions;
 using Sims3.SimIFace;
-using Sims3.Gameplay.Objects.Plumbing;
 
 namespace Sims3.Gameplay.ActorSystems
 {

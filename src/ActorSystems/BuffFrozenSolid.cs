@@ -1,7 +1,7 @@
 using System;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Controllers;
-using Sims3.Gameplay.Objects.Alchemy.MagicWand;
+using static Sims3.Gameplay.Objects.Alchemy.MagicWand;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;

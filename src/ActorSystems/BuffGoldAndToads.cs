@@ -1,7 +1,6 @@
 using System;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.AI;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Autonomy;
@@ -9,7 +8,6 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.UI;
-using Sims3.Gameplay.Visitors;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.Objects.Fishing;

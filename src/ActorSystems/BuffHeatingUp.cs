@@ -1,7 +1,6 @@
 using Sims3.Gameplay;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Objects.ProximityEffects;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Actors;
@@ -15,14 +14,12 @@ using Sims3.Gameplay.ThoughtBalloons;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Services;
 using Sims3.UI;
-using Sims3.UI.Objects;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
 using Queries = Sims3.Gameplay.Queries;
 using Sims3.Metadata;
 using Sims3.Gameplay.CAS;
-using Sims3.SimIFace.Customization;
 using Sims3.Gameplay.Seasons;
 
 namespace Sims3.Gameplay.ActorSystems

@@ -10,7 +10,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Metadata;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.UI;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Objects.Entertainment;
 using Sims3.SimIFace;

@@ -1,7 +1,6 @@
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Relationships;
 using Sims3.Gameplay.Rewards;
 
 namespace Sims3.Gameplay.ActorSystems

@@ -1,22 +1,17 @@
 using System;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.TuningValues;
-using Sims3.Gameplay.BuffFilters;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Counters;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Moods;
 
 namespace Sims3.Gameplay.ActorSystems
 {

@@ -7,7 +7,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.SimIFace;
 using Sims3.UI;
-using Sims3.Gameplay.Ged;
 using Sims3.Gameplay.Socializing;
 
 namespace Sims3.Gameplay.ActorSystems

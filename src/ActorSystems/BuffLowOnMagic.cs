@@ -3,8 +3,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Objects.Alchemy;
-using Sims3.Gameplay.Objects.CookingObjects;
-using Sims3.Gameplay.Objects.Plumbing;
 using Sims3.Gameplay.Skills;
 using Sims3.SimIFace;
 

@@ -6,19 +6,14 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Objects.Entertainment;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Socializing.Photos;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Abstracts;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.Store;
 using Sims3.Gameplay.Objects.Electronics;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.Objects.Alchemy;
 
 

@@ -89,7 +89,7 @@ namespace Sims3.Gameplay.ActorSystems
                     {
                         mTimeoutCount = 1.0f;
                     }
-                    Actor timedSim = TargetSim.CreatedSim;
+                    Sim timedSim = TargetSim.CreatedSim;
                     // Pausing keeps the timeout from counting further while the birth is queued.
                     timedSim.BuffManager.PauseBuff(BuffNames.MalePregnancy);
                     InteractionInstance inst = AlienUtils.MaleHaveBabyHome.MaleHaveBabyHomeSingleton.CreateInstance(timedSim.LotHome, timedSim, new InteractionPriority(InteractionPriorityLevel.Pregnancy), false, false);

@@ -1,7 +1,6 @@
 using System;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Global;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay;
@@ -10,7 +9,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ThoughtBalloons;
-using Sims3.Gameplay.BuffNameSpace;
 using Sims3.Gameplay.EventSystem;
 using Sims3.SimIFace;
 

@@ -1036,6 +1036,29 @@ namespace Sims3.Gameplay.ActorSystems
             this.RemoveElement(guid, true);
         }
 
+        // How many buffs the Sim has now. Buffs still waiting on a delay timer are not counted.
+        public int Count
+        {
+            get { return base.mValues.Count; }
+        }
+
+        // Removes every buff, one at a time through RemoveElement, so each gets its removal
+        // handling (moods, effects, reference counts) as it would when removed alone.
+        public void RemoveAllElements()
+        {
+            List<ulong> guids = new List<ulong>(base.mValues.Keys);
+            foreach (ulong guid in guids)
+            {
+                this.RemoveElement(guid, true);
+            }
+        }
+
+        // The same as RemoveAllElements.
+        public void ClearElements()
+        {
+            this.RemoveAllElements();
+        }
+
         /// <summary>
         /// clearRefCounts false keeps the per-source counts. Internal re-adds use this so they can
         /// rebuild the buff from those counts. If the buff is still waiting on a delay timer, only

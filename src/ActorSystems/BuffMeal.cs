@@ -2,7 +2,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Skills;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Objects.FoodObjects;
-using Sims3.Gameplay.Skills.Cooking;
 using Sims3.Gameplay.CAS;
 
 namespace Sims3.Gameplay.ActorSystems
@@ -13,6 +12,36 @@ namespace Sims3.Gameplay.ActorSystems
     /// </summary>
     public class BuffMeal : Buff
     {
+        public static class GoodMealBuffTuning
+        {
+            [Tunable, TunableComment("Meal buff effect value at and above which the good meal name and description show")]
+            public static int kBuffThreshold = 0;
+            [Tunable, TunableComment("Localization key of the good meal buff name")]
+            public static string kBuffNameKey = "Gameplay/ActorSystems/BuffMeal:GoodMealName";
+            [Tunable, TunableComment("Localization key of the good meal buff description")]
+            public static string kBuffDescriptionKey = "Gameplay/ActorSystems/BuffMeal:GoodMealDescription";
+        }
+
+        public static class GreatMealBuffTuning
+        {
+            [Tunable, TunableComment("Meal buff effect value at and above which the great meal name and description show")]
+            public static int kBuffThreshold = 10;
+            [Tunable, TunableComment("Localization key of the great meal buff name")]
+            public static string kBuffNameKey = "Gameplay/ActorSystems/BuffMeal:GreatMealName";
+            [Tunable, TunableComment("Localization key of the great meal buff description")]
+            public static string kBuffDescriptionKey = "Gameplay/ActorSystems/BuffMeal:GreatMealDescription";
+        }
+
+        public static class AmazingMealBuffTuning
+        {
+            [Tunable, TunableComment("Meal buff effect value at and above which the amazing meal name and description show")]
+            public static int kBuffThreshold = 20;
+            [Tunable, TunableComment("Localization key of the amazing meal buff name")]
+            public static string kBuffNameKey = "Gameplay/ActorSystems/BuffMeal:AmazingMealName";
+            [Tunable, TunableComment("Localization key of the amazing meal buff description")]
+            public static string kBuffDescriptionKey = "Gameplay/ActorSystems/BuffMeal:AmazingMealDescription";
+        }
+
         public class BuffInstanceMeal : BuffInstance
         {
             /// <summary>

@@ -1,7 +1,6 @@
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Seasons;
-using Sims3.Gameplay.Core.Terrain;
 using Sims3.Gameplay.Pools;
 using Sims3.Gameplay.Interactions;
 

@@ -1,5 +1,4 @@
 using System;
-using Sims3.Gameplay.Objects.CraftingObjects;
 using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.ActorSystems

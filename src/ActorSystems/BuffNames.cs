@@ -1067,10 +1067,22 @@ namespace Sims3.Gameplay.ActorSystems
             FuturePassenger= 939000903959894768ul,
             CheerMeasured =  939000903959894769ul,
             /// <summary>
-            /// This last member has no trailing comma. A member added after it needs a comma here
-            /// and its own explicit value. Without an explicit value it would become
+            /// A member added after it needs its own explicit value. Without one it would become
             /// 939000903959894771, one above this member.
             /// </summary>
-            AlreadyLittered =  939000903959894770ul
+            AlreadyLittered =  939000903959894770ul,
+
+            // The game's identifiers of these buffs are not known here. Each has the 64-bit FNV
+            // hash of its name instead, which no other member uses.
+            StarvingHorse = 9777324925269452822ul,
+            VeryHungryHorse = 5949439640312345313ul,
+            HungryHorse = 2496790281872642757ul,
+            ABPNeedRestorationUrgent = 11821737797313359539ul,
+            HappyHairWet = 11548673558359520827ul,
+            IndifferentFursWet = 8440891133442434367ul,
+
+            // Other names the files use for existing buffs.
+            Pranked = PrankedPositive,
+            Crinkled = PrankedNegative
     }
 }

@@ -15,8 +15,6 @@ using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Services;
 using Sims3.SimIFace;
 using Sims3.UI;
-using Sims3.Gameplay.Ged;
-using Sims3.Store.Objects;
 
 namespace Sims3.Gameplay.ActorSystems
 {

@@ -2,14 +2,10 @@ using System;
 
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Gameplay;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Idles;
-using Sims3.Gameplay.Objects.ShowerObjects;
 using Sims3.Gameplay.Objects.HobbiesSkills;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Socializing;
@@ -20,8 +16,6 @@ using Sims3.SimIFace;
 using Sims3.Gameplay.Seasons;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Controllers;
-using Sims3.Gameplay.Locales;
-using Sims3.Gameplay.NativeTest;
 
 namespace Sims3.Gameplay.ActorSystems
 {

@@ -7,7 +7,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Ged;
 using Sims3.Gameplay.Socializing;
 using Sims3.SimIFace;
 using Sims3.UI;

@@ -10,7 +10,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay;
-using Sims3.Gameplay.Objects.Plants;
 using Sims3.Gameplay.Skills;
 
 namespace Sims3.Gameplay.ActorSystems

@@ -1,7 +1,6 @@
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.TuningValues;
 using Sims3.SimIFace;
 using Sims3.UI;

@@ -11,8 +11,6 @@ using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Plumbing;
-using Sims3.Gameplay.Objects.Fireworks;
 using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.Objects.HobbiesSkills;
 using Sims3.Gameplay.Interfaces;

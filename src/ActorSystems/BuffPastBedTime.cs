@@ -4,13 +4,10 @@ using Sims3.UI;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.BuffFilters;
-using Sims3.Gameplay.MoreTraits;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Seasons;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Teleport;
 using Sims3.Gameplay;
 
 namespace Sims3.Gameplay.ActorSystems

@@ -13,8 +13,7 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.RealEstate;
-using Sims3.Gameplay.MetaAutonomy;
-using Sims3.Gameplay.ChildAndTeenUpdates.Punishment;
+using static Sims3.Gameplay.ChildAndTeenUpdates.Punishment;
 
 namespace Sims3.Gameplay.ActorSystems
 {

@@ -1,6 +1,5 @@
 using Sims3.Gameplay;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.AI;
 using Sims3.Gameplay.Actors;
 using Sims3.SimIFace;
 

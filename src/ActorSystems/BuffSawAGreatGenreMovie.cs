@@ -1,4 +1,4 @@
-using Sims3.Gameplay.Abstracts.ShowVenue;
+using static Sims3.Gameplay.Abstracts.ShowVenue;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Skills;

@@ -4,8 +4,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.CookingObjects;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Seasons;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;

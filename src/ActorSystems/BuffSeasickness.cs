@@ -7,21 +7,15 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.AppliancesCookware;
 using Sims3.Gameplay.Objects.Vehicles;
-using Sims3.Gameplay.SocialSenses;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.CAS;
 
 using Sims3.Metadata;
-using Sims3.Gameplay.GameEffects;
-using Sims3.Gameplay.BuffNameSpace;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.PropertyManager;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.SimIFace;
 
-using Sims3.SimIFace.BodySlider;
 using Sims3.SimIFace.CAS;
 using Sims3.Gameplay.Objects.Island;
 

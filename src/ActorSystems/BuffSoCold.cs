@@ -6,11 +6,8 @@ using Sims3.UI;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.UI;
-using Sims3.Gameplay.Spells;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Objects.Environment;
-using Sims3.Gameplay.Objects.Plumbing;
-using Sims3.Gameplay.FireSystem;
 
 namespace Sims3.Gameplay.ActorSystems
 {

@@ -1,5 +1,4 @@
 using Sims3.Gameplay;
-using Sims3.Gameplay.AI;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;

@@ -4,7 +4,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Objects.TombObjects;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;

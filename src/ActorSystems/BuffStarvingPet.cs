@@ -9,8 +9,6 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Socializing;
 using Sims3.SimIFace;
 using Sims3.UI;
-using Sims3.Gameplay.Ged;
-using Sims3.Store.Objects;
 
 namespace Sims3.Gameplay.ActorSystems
 {

@@ -1,10 +1,8 @@
 using System;
 
-using Sims3.Gameplay.Gameplay;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.CAS;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Objects.HobbiesSkills;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.Objects;
@@ -14,13 +12,10 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Seasons;
-using Sims3.Gameplay.Locales;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Controllers;
-using Sims3.Gameplay.Core.Queries;
-using Sims3.Gameplay.NativeTest;
 using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.ActorSystems

@@ -1,7 +1,6 @@
 using Sims3.Gameplay;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Objects.ProximityEffects;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Actors;
@@ -13,7 +12,6 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Services;
 using Sims3.UI;
-using Sims3.UI.Objects;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 

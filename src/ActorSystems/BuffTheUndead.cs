@@ -15,6 +15,7 @@ using Sims3.Gameplay.UI;
 using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.MetaAutonomy;
 using Sims3.Gameplay.ActorSystems.Children;
+using Sims3.Gameplay.ObjectComponents;
 
 namespace Sims3.Gameplay.ActorSystems
 {

@@ -7,6 +7,7 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.TuningValues;
+using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.ActorSystems
 {

@@ -2,18 +2,13 @@ using System;
 
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Gameplay;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Idles;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.Objects.HobbiesSkills;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Locales;
 using Sims3.Gameplay.Seasons;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Actors;
@@ -21,7 +16,6 @@ using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.MapTags;
-using Sims3.Gameplay.NativeTest;
 
 namespace Sims3.Gameplay.ActorSystems
 {

@@ -2,7 +2,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.UI.Hud;
 
 namespace Sims3.Gameplay.ActorSystems

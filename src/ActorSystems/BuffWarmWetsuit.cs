@@ -11,7 +11,6 @@ using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.ThoughtBalloons;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.BuffNameSpace;
 
 namespace Sims3.Gameplay.ActorSystems
 {

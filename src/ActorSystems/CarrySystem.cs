@@ -190,7 +190,7 @@ namespace Sims3.Gameplay.ActorSystems
                         // With doNotRoute the route step is treated as already succeeded, so the
                         // caller must have placed the Sim within reach.
                         flag1 = doNotRoute ||
-                                SurfaceUtil.RouteToObjectOnSurface(surface, (IActor) Actor, gameObject.Parent);
+                                SurfaceUtil.RouteToObjectOnSurface(surface, Actor, gameObject.Parent);
                         // Marks that the slot must be looked up from the container, not from the
                         // object itself.
                         flag2 = true;
@@ -217,7 +217,7 @@ namespace Sims3.Gameplay.ActorSystems
                     return false;
                 }
 
-                flag1 = doNotRoute || SurfaceUtil.RouteToObjectOnSurface(surface, (IActor) Actor, (IGameObject) gameObject);
+                flag1 = doNotRoute || SurfaceUtil.RouteToObjectOnSurface(surface, Actor, (IGameObject) gameObject);
             }
             // The use check comes after routing, so an object that became busy while the Sim
             // walked over is still caught.
@@ -231,7 +231,7 @@ namespace Sims3.Gameplay.ActorSystems
             bool flag3 = false;
             // Remembers whether this call put the Sim on the surface's use list, so only that
             // entry is removed at the end and an existing use by the same Sim is left in place.
-            if (surface != null && !surface.IsActorUsingMe((IActor) Actor))
+            if (surface != null && !surface.IsActorUsingMe(Actor))
             {
                 flag3 = true;
                 surface.AddToUseList(Actor);
@@ -374,7 +374,7 @@ namespace Sims3.Gameplay.ActorSystems
                     return false;
                 }
 
-                flag1 = SurfaceUtil.RouteToObjectOnSurface(surface, (IActor) Actor, (IGameObject) Target);
+                flag1 = SurfaceUtil.RouteToObjectOnSurface(surface, Actor, (IGameObject) Target);
             }
             if (!flag1)
                 return false;
@@ -545,7 +545,7 @@ namespace Sims3.Gameplay.ActorSystems
             if (a.CarryStateMachine != null)
             {
                 if (bAddToUseList)
-                    target.AddToUseList((IActor) a);
+                    target.AddToUseList(a);
                 CarrySystem.Enter(a, (IBaseCarryable) target);
                 CarrySystem.SetSeatedParameters(a);
                 a.CarryStateMachine.RequestState("x", "Carry");
@@ -1014,7 +1014,7 @@ namespace Sims3.Gameplay.ActorSystems
                     CarrySystem.EnterWhileHolding(sim, objectToPutDown as ICarryable);
             }
             // The use entry on the surface is always removed, whether the put-down worked or not.
-            surface.RemoveFromUseList((IActor) sim);
+            surface.RemoveFromUseList(sim);
             return bPutDownSuccessful;
         }
 
@@ -1029,8 +1029,8 @@ namespace Sims3.Gameplay.ActorSystems
             // The carry state ends right after the put-down animation, before the use entry is
             // cleared.
             CarrySystem.ExitCarry(sim);
-            if (objectToPutDown.IsActorUsingMe((IActor) sim))
-                objectToPutDown.RemoveFromUseList((IActor) sim);
+            if (objectToPutDown.IsActorUsingMe(sim))
+                objectToPutDown.RemoveFromUseList(sim);
             CarrySystem.RestoreLookAtThreshold(sim, lookAtThreshold);
         }
 

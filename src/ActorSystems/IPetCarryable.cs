@@ -1,6 +1,6 @@
 namespace Sims3.Gameplay.ActorSystems
 {
-    public interface IPetCarryable : IHasRouteRadius
+    public interface IPetCarryable : IBaseCarryable
     {
     }
 }

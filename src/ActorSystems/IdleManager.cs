@@ -10,7 +10,7 @@ using Sims3.Gameplay.Objects.Beds;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Objects.World;
-using Sims3.Gameplay.Objects.Umbrella;
+using static Sims3.Gameplay.Objects.Umbrella;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Socializing;

@@ -15,6 +15,7 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.ChildAndTeenUpdates;
+using Enums = Sims3.SimIFace.Enums;
 
 namespace Sims3.Gameplay.ActorSystems
 {

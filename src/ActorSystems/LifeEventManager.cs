@@ -2806,8 +2806,8 @@ namespace Sims3.Gameplay.ActorSystems
                 return false;
             }
 
-            if (state.StateId != InWorldSubState.Camming
-                && state.StateId != InWorldSubState.Live)
+            if (state.StateId != (int)InWorldState.SubState.Camming
+                && state.StateId != (int)InWorldState.SubState.LiveMode)
             {
                 return false;
             }

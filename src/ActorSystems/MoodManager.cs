@@ -31,6 +31,7 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Actors;
 using Sims3.Metadata;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.ActorSystems
 {

@@ -13,11 +13,9 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Interactions;
 using Sims3.SimIFace.CAS;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Socializing.Interactions;
 using Sims3.UI;
 using Sims3.UI.Hud;
 using Sims3.UI.Controller;
-using Sims3.UI.StyledNotification;
 
 namespace Sims3.Gameplay.ActorSystems
 {

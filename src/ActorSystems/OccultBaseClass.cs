@@ -7,7 +7,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Gameflow;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;

@@ -1066,7 +1066,7 @@ namespace Sims3.Gameplay.ActorSystems
 				{
 					string[] path = new string[1]
 					{
-						LocalizeString("PlayTrick") + Sims3.Gameplay.Utilities.Localization.Ellipsis
+						OccultFairy.LocalizeString("PlayTrick") + Sims3.Gameplay.Utilities.Localization.Ellipsis
 					};
 					// Flight of Felicity goes at the top menu level; the other two gifts sit under
 					// the Play Trick submenu.
@@ -1134,7 +1134,7 @@ namespace Sims3.Gameplay.ActorSystems
 					// are blocked for a target that already has TrickedByAFairy.
 					if (mGiftType != FairyBestowType.FlightFelicity && target.BuffManager.HasElement(BuffNames.TrickedByAFairy))
 					{
-						greyedOutTooltipCallback = InteractionInstance.CreateTooltipCallback(LocalizeString("AlreadyTrickedByFairy", target.SimDescription.FullName));
+						greyedOutTooltipCallback = InteractionInstance.CreateTooltipCallback(OccultFairy.LocalizeString("AlreadyTrickedByFairy", target.SimDescription.FullName));
 						return false;
 					}
 					// Werewolf targets are always refused. Only the non-Flight gifts show the

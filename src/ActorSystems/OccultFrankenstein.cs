@@ -27,6 +27,7 @@ using Sims3.UI;
 using Sims3.UI.Controller;
 using Sims3.UI.Hud;
 using Sims3.Gameplay.Situations;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.ActorSystems
 {

@@ -23,6 +23,7 @@ using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.Objects.Electronics;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.ActorSystems
 {

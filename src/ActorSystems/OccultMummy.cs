@@ -8,7 +8,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.UI;

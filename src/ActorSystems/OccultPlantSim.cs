@@ -7,7 +7,6 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Rewards;
 using Sims3.Gameplay.Skills;
@@ -27,6 +26,7 @@ using Sims3.UI.Hud;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.ActorSystems
 {

@@ -19,7 +19,7 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
-using Sims3.SimIFace.World;
+using static Sims3.SimIFace.World;
 using Sims3.UI;
 using Sims3.UI.Hud;
 

@@ -12,14 +12,10 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Objects.Pets;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.Objects.Miscellaneous.Interactions;
-using Sims3.Gameplay.Queries;
 using Sims3.SimIFace.CAS;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Appliances;
 
 
 namespace Sims3.Gameplay.ActorSystems

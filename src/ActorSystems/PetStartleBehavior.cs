@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.SimIFace.CAS;
-using Sims3.SimIFace.BCON;
 
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Camera;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Gardening;
@@ -20,10 +18,7 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.InteractionsShared;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Plumbing;
 using Sims3.Gameplay.Objects.Electronics;
-using Sims3.Gameplay.Objects.RabbitHoles;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Seasons;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Skills;
@@ -31,10 +26,8 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Pathfinding;
 using Sims3.UI;
 using Sims3.Gameplay.Autonomy;
-using Sims3.Gameplay.Objects.Pools;
 using Sims3.Gameplay.Objects.Decorations;
 
 namespace Sims3.Gameplay.ActorSystems

@@ -792,7 +792,7 @@ namespace Sims3.Gameplay.ActorSystems
                 // Containment slot 1 is used for the right-of-centre part, slot 0 for every other
                 // area.
                 Slot slotId = Slot.ContainmentSlot_0;
-                if (this.Part.Target.Area == PetSurfaceArea.RightOfCenter)
+                if (this.Part.Target.Area == global::Sims3.Gameplay.ObjectComponents.PartArea.Right)
                 {
                     slotId = Slot.ContainmentSlot_1;
                 }
@@ -809,7 +809,7 @@ namespace Sims3.Gameplay.ActorSystems
 			if (this.mBedJig != null)
 			{
 				Slot slotId = Slot.RoutingSlot_0;
-				if (this.Part.Target.Area == global::Sims3.Gameplay.ObjectComponents.PetSurfaceArea.RightOfCenter)
+				if (this.Part.Target.Area == global::Sims3.Gameplay.ObjectComponents.PartArea.Right)
 				{
 					slotId = Slot.RoutingSlot_1;
 				}

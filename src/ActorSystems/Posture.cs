@@ -7,7 +7,6 @@ using Sims3.SimIFace.CAS;
 using Sims3.UI;
 using ui = Sims3.UI;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.GameEffects;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interfaces;
@@ -19,6 +18,8 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ThoughtBalloons;
 using Sims3.Gameplay.UI;
+using Enums = Sims3.SimIFace.Enums;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.ActorSystems
 {

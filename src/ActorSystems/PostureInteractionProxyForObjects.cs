@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Abstracts.Casing;
 using Sims3.Gameplay.Autonomy;
 using Sims3.SimIFace;
 

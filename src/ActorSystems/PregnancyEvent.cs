@@ -6,7 +6,6 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Abstracts;

@@ -11,12 +11,10 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.Objects.Decorations;
-using Sims3.Gameplay.Objects.Plumbing;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Pools;
@@ -36,7 +34,6 @@ using Sims3.Gameplay.Services;
 using Sims3.UI.Controller;
 using Sims3.UI.CAS;
 using Common = Sims3.Gameplay.Utilities.Common;
-using Sims3.Gameplay.Commuting;
 namespace Sims3.Gameplay.ActorSystems
 {
 	/// <summary>

@@ -13,19 +13,13 @@ using Sims3.UI;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.DreamsAndPromises;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Fishing;
-using Sims3.Gameplay.Gardening;
-using Sims3.Gameplay.GeneticData;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.RealEstate;
-using Sims3.Gameplay.ScoringFunctions;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.StoryProgression;
-using Sims3.Gameplay.StoryProgression.Actions;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
@@ -621,9 +615,9 @@ namespace Sims3.Gameplay.ActorSystems
         private void SetupNewPetOutfitForCategory(Sim createdSim, SimOutfit initialOutfit, SimOutfit baseOutfit, CASAgeGenderFlags nextAge, OutfitCategories category, ref SimOutfit currentAgedOutfit)
         {
             NewOutfits[category] = new List<SimOutfit>();
-            foreach (var simOutfit in SimDescription.GetOutfits(category))
+            foreach (SimOutfit simOutfit in SimDescription.GetOutfits(category))
             {
-                var item = simOutfit;
+                SimOutfit item = simOutfit;
                 if (simOutfit == initialOutfit)
                 {
                     item = baseOutfit;

@@ -6,7 +6,6 @@ namespace Sims3.Gameplay.ActorSystems
     using Sims3.Gameplay.Interfaces;
     using Sims3.SimIFace;
     using Sims3.SimIFace.Enums;
-    using Sims3.SimIFace.Postures;
     using System;
     using System.Collections.Generic;
 

@@ -10,7 +10,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Seating;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Objects.Idles;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 

@@ -19,9 +19,8 @@ using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Utilities;
 using Sims3.UI.CAS;
 using Sims3.SimIFace.CustomContent;
-using Sims3.Gameplay.Abstracts.Interfaces;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Metadata;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.ActorSystems
 {

@@ -6,13 +6,11 @@ using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Alchemy;
-using Sims3.Gameplay.Objects.Bar;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Objects.Insect;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Abstracts.TraitChips;
 using Sims3.SimIFace;
 using Sims3.UI;
 

@@ -29,7 +29,6 @@ using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Opportunities;
 using Sims3.Gameplay.Situations;
-using Sims3.SimIFace.Hashing;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.UI;

@@ -3,19 +3,14 @@ using Sims3.Gameplay;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
-using Sims3.SimIFace.Store;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Objects.Electronics.Interfaces;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.SimIFace.Enums;
-using Sims3.Gameplay.Senti;
-using Sims3.Gameplay.EventSystem.TnsHelpers;
 using Sims3.Gameplay.Core;
-using Sims3.SimIFace.Hooks;
 
 namespace Sims3.Gameplay.ActorSystems
 {

@@ -712,7 +712,13 @@ namespace Sims3.Gameplay.Actors
         public void LogDebugOutput(string simName, string category, string subCategory, string message, string tag)
         {
             DebugLog.Add(string.Format("[{0}] {1}/{2}: {3} {4}", simName, category, subCategory, message, tag));
+            if (DebugLog.Count > kMaxDebugLogEntries)
+            {
+                DebugLog.RemoveAt(0);
+            }
         }
+
+        public static int kMaxDebugLogEntries = 200;
 
         public static List<string> DebugLog = new List<string>();
     }

@@ -1021,11 +1021,13 @@ namespace Sims3.Gameplay.Actors
 
         public sealed class AskToBehave : Interaction<Sim, Sim>
         {
-            public static readonly InteractionDefinition Singleton = new Definition();
+            public static readonly Definition Singleton = new Definition();
 
             [DoesntRequireTuning]
-            private sealed class Definition : InteractionDefinition<Sim, Sim, AskToBehave>
+            public sealed class Definition : InteractionDefinition<Sim, Sim, AskToBehave>
             {
+                public string TnsText;
+
                 protected override bool Test(Sim a, Sim target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
                     return a != target && a.SimDescription.TeenOrAbove && target.SimDescription.TeenOrBelow;
@@ -1039,6 +1041,11 @@ namespace Sims3.Gameplay.Actors
                     return false;
                 }
                 Actor.RouteTurnToFace(Target.Position);
+                Definition definition = InteractionDefinition as Definition;
+                if (definition != null && !string.IsNullOrEmpty(definition.TnsText))
+                {
+                    Target.ShowTNSIfSelectable(definition.TnsText, Sims3.UI.StyledNotification.NotificationStyle.kSimTalking, Actor.ObjectId, Target.ObjectId);
+                }
                 Target.AddExitReason(ExitReason.CanceledByScript);
                 return SimInteractionHelper.React(Target, Actor, ReactionTypes.Embarrassed, 1f);
             }
@@ -1077,35 +1084,31 @@ namespace Sims3.Gameplay.Actors
             }
         }
 
-        public sealed class AskToEndorseCoolness : Interaction<Sim, Sim>
+        // A social asking the target to vouch for the actor's coolness to a sim it likes.
+        public class AskToEndorseCoolness : SocialInteractionA
         {
-            public static float[] SocialiteSuccessRates = new float[] { 0.1f, 0.2f, 0.3f, 0.4f, 0.5f, 0.6f, 0.7f, 0.8f, 0.9f, 1f, 1f };
+            public static float[] SocialiteSuccessRates = new float[] { 10f, 20f, 30f, 40f, 50f, 60f, 70f, 80f, 90f, 100f, 100f };
             public static float LTRFromCoolnessEndorsement = 10f;
-            public static readonly InteractionDefinition Singleton = new Definition();
             public Sim TheOtherSim;
 
-            [DoesntRequireTuning]
-            private sealed class Definition : InteractionDefinition<Sim, Sim, AskToEndorseCoolness>
+            // The endorsement goes to the sim the target likes best, other than the actor.
+            public void Init()
             {
-                protected override bool Test(Sim a, Sim target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+                TheOtherSim = null;
+                float best = float.MinValue;
+                foreach (Relationship r in Relationship.Get(Target))
                 {
-                    return a != target && a.IsHuman && target.IsHuman;
+                    Sim other = r.GetOtherSim(Target);
+                    if (other == null || other == Actor || other.HasBeenDestroyed)
+                    {
+                        continue;
+                    }
+                    if (r.LTR.Liking > best)
+                    {
+                        best = r.LTR.Liking;
+                        TheOtherSim = other;
+                    }
                 }
-            }
-
-            protected override bool Run()
-            {
-                if (!Actor.RouteToDynamicObjectRadius(Target, Actor.GetSocialRadiusWith(Target)))
-                {
-                    return false;
-                }
-                Relationship r = Actor.GetRelationship(Target, true);
-                bool accepted = r.LTR.Liking > 0f;
-                if (accepted && TheOtherSim != null)
-                {
-                    Relationship.Get(Target, TheOtherSim, true).LTR.UpdateLiking(LTRFromCoolnessEndorsement);
-                }
-                return SimInteractionHelper.React(Target, Actor, accepted ? ReactionTypes.Smile : ReactionTypes.SocialRejectA, 1f);
             }
         }
 
@@ -1204,7 +1207,19 @@ namespace Sims3.Gameplay.Actors
                 if (horse != null)
                 {
                     horse.PopPosture();
-                    rider.SetPosition(horse.Position - horse.ForwardVector * 1f);
+                    Vector3 location = horse.Position - horse.ForwardVector * 1f;
+                    IHasCustomDismountLocation custom = NextInteraction as IHasCustomDismountLocation;
+                    if (custom != null)
+                    {
+                        float distanceAway;
+                        GameObject footprintToIgnore = null;
+                        Vector3 customLocation = custom.GetDismountLocation(rider, horse, out distanceAway, ref footprintToIgnore);
+                        if (customLocation != Vector3.Invalid)
+                        {
+                            location = customLocation;
+                        }
+                    }
+                    rider.SetPosition(location);
                 }
                 if (NextInteraction != null)
                 {
@@ -1867,22 +1882,24 @@ namespace Sims3.Gameplay.Actors
 
         public sealed class PetStartle : Interaction<Sim, IGameObject>
         {
-            public static readonly InteractionDefinition Singleton = new Definition(PetStartleReactionType.Recoil, false);
+            public static readonly InteractionDefinition Singleton = new Definition(PetStartleReactionType.Recoil, false, false);
 
             [DoesntRequireTuning]
             public sealed class Definition : InteractionDefinition<Sim, IGameObject, PetStartle>
             {
                 public PetStartleReactionType ReactionType;
                 public bool ForceQuadrupedAnimation;
+                public bool StartledByRandomObject;
 
                 public Definition()
                 {
                 }
 
-                public Definition(PetStartleReactionType reactionType, bool forceQuadrupedAnimation)
+                public Definition(PetStartleReactionType reactionType, bool forceQuadrupedAnimation, bool startledByRandomObject)
                 {
                     ReactionType = reactionType;
                     ForceQuadrupedAnimation = forceQuadrupedAnimation;
+                    StartledByRandomObject = startledByRandomObject;
                 }
 
                 protected override bool Test(Sim a, IGameObject target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
@@ -1893,15 +1910,24 @@ namespace Sims3.Gameplay.Actors
 
             protected override bool Run()
             {
+                // Panicky reactions flee from what startled the animal; the others flinch on the spot.
                 Definition definition = InteractionDefinition as Definition;
-                if (definition != null && definition.ReactionType == PetStartleReactionType.ForceFleeMove)
+                PetStartleReactionType reaction = definition != null ? definition.ReactionType : PetStartleReactionType.Recoil;
+                bool flee = reaction == PetStartleReactionType.ForceFleeMove || reaction == PetStartleReactionType.Panic
+                    || reaction == PetStartleReactionType.Coward || reaction == PetStartleReactionType.Spooked;
+                if (flee)
                 {
-                    Actor.RequestWalkStyle(WalkStyle.StartleRun);
-                    Actor.Wander(3f, 6f);
-                    Actor.UnrequestWalkStyle(WalkStyle.StartleRun);
-                    return true;
+                    WalkStyle style = Actor.IsHorse || Actor.IsDeer ? WalkStyle.StartleTrot : WalkStyle.StartleRun;
+                    Actor.RequestWalkStyle(style);
+                    Vector3 away = Actor.Position - Target.Position;
+                    float length = (float)Math.Sqrt(away.x * away.x + away.z * away.z);
+                    away = length > 0.1f ? away / length : RandomUtil.GetRandomDirXZ();
+                    bool routed = Actor.RouteToPointRadius(Actor.Position + away * 6f, 2f);
+                    Actor.UnrequestWalkStyle(style);
+                    return routed;
                 }
-                return SimInteractionHelper.React(Actor, Target, ReactionTypes.Shocked, 1f);
+                bool lookAt = definition == null || !definition.StartledByRandomObject;
+                return SimInteractionHelper.React(Actor, lookAt ? Target : null, reaction == PetStartleReactionType.Calm ? ReactionTypes.FacialSurprise : ReactionTypes.Shocked, 1f);
             }
         }
 
@@ -2574,7 +2600,8 @@ namespace Sims3.Gameplay.Actors
             }
         }
 
-        public sealed class GiveFlowers : Interaction<Sim, Sim>
+        // Giving flowers is a social; the bouquet of the chosen color is the gift.
+        public class GiveFlowers : SocialInteractionA
         {
             public enum FlowerColor : short
             {
@@ -2586,40 +2613,32 @@ namespace Sims3.Gameplay.Actors
 
             public static int kFlowerCostSocial = 10;
             public static int kNumFlowerColors = 4;
-            public static readonly InteractionDefinition Singleton = new Definition();
             public FlowerColor ChosenColor;
-            public ulong FlowerPropGuid;
-            public GameObject FlowerObject;
+            public ObjectGuid FlowerPropGuid = ObjectGuid.InvalidObjectGuid;
+            public IFlowers FlowerObject;
 
-            [DoesntRequireTuning]
-            private sealed class Definition : InteractionDefinition<Sim, Sim, GiveFlowers>
+            public static IFlowers CreateFlowers(FlowerColor color)
             {
-                protected override bool Test(Sim a, Sim target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+                IFlowers flowers = GlobalFunctions.CreateObjectOutOfWorld("FlowerBouquet", ProductVersion.EP4) as IFlowers;
+                if (flowers != null)
                 {
-                    return a != target && a.FamilyFunds >= kFlowerCostSocial;
+                    flowers.FlowerColor = color;
                 }
+                return flowers;
             }
 
-            public static GameObject CreateFlowers(FlowerColor color)
+            public override void Cleanup()
             {
-                return GlobalFunctions.CreateObjectOutOfWorld("FlowerBouquet" + color.ToString()) as GameObject;
-            }
-
-            protected override bool Run()
-            {
-                if (!Actor.RouteToDynamicObjectRadius(Target, Actor.GetSocialRadiusWith(Target)))
+                if (FlowerPropGuid != ObjectGuid.InvalidObjectGuid)
                 {
-                    return false;
+                    GameObject prop = GameObject.GetObject<GameObject>(FlowerPropGuid);
+                    if (prop != null)
+                    {
+                        prop.Destroy();
+                    }
+                    FlowerPropGuid = ObjectGuid.InvalidObjectGuid;
                 }
-                Actor.ModifyFunds(-kFlowerCostSocial);
-                FlowerObject = CreateFlowers(ChosenColor);
-                if (FlowerObject != null)
-                {
-                    FlowerPropGuid = FlowerObject.ObjectId.Value;
-                    Target.TryAddObjectToInventory(FlowerObject);
-                }
-                Actor.GetRelationship(Target, true).LTR.UpdateLiking(10f);
-                return true;
+                base.Cleanup();
             }
         }
 
@@ -2800,7 +2819,7 @@ namespace Sims3.Gameplay.Actors
 
         public interface IHasCustomDismountLocation
         {
-            bool GetCustomDismountLocation(Sim rider, out Vector3 position, out Vector3 forward);
+            Vector3 GetDismountLocation(Sim rider, Sim horse, out float distanceAway, ref GameObject footPrintToIgnore);
         }
 
         public sealed class PushBathOnLargeDog : Interaction<Sim, Sim>
@@ -2838,40 +2857,28 @@ namespace Sims3.Gameplay.Actors
             }
         }
 
-        public sealed class FeedTreat : Interaction<Sim, Sim>
+        // Feeding a pet a treat is a social; its animation gets the treat prop on setup.
+        public class FeedTreat : SocialInteractionA
         {
-            public static string FeedTreatJazzInit = "Feed_Treat_Init";
-            public static readonly InteractionDefinition Singleton = new FeedTreatDefinition(false);
+            public static readonly SocialInteractionSetupCallback FeedTreatJazzInit = new SocialInteractionSetupCallback(SetupTreat);
 
-            [DoesntRequireTuning]
-            public sealed class FeedTreatDefinition : InteractionDefinition<Sim, Sim, FeedTreat>
+            private static void SetupTreat(SocialInteractionA social)
             {
-                public bool FromInventory;
-
-                public FeedTreatDefinition()
+                if (social.mCurrentStateMachine != null)
                 {
-                }
-
-                public FeedTreatDefinition(bool fromInventory)
-                {
-                    FromInventory = fromInventory;
-                }
-
-                protected override bool Test(Sim a, Sim target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
-                {
-                    return a.IsHuman && target.IsPet;
+                    social.mCurrentStateMachine.SetParameter("IsTreat", true);
                 }
             }
 
-            protected override bool Run()
+            public class FeedTreatDefinition : SocialInteractionA.Definition
             {
-                if (!Actor.RouteToDynamicObjectRadius(Target, 1.2f))
+                public bool FromBegging;
+
+                public FeedTreatDefinition(bool fromBegging)
+                    : base("Feed Treat", new string[0], null, false)
                 {
-                    return false;
+                    FromBegging = fromBegging;
                 }
-                Target.Motives.ChangeValue(CommodityKind.Hunger, 15f);
-                Actor.GetRelationship(Target, true).LTR.UpdateLiking(5f);
-                return true;
             }
         }
 

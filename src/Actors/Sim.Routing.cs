@@ -49,6 +49,16 @@ namespace Sims3.Gameplay.Actors
             get { return mSimRoutingComponent != null && mSimRoutingComponent.GetCurrentRoute() != null; }
         }
 
+        public new Route CreateRoute()
+        {
+            return mSimRoutingComponent != null ? mSimRoutingComponent.CreateRoute() : null;
+        }
+
+        public override bool DoRoute(Route r)
+        {
+            return mSimRoutingComponent != null && r != null && mSimRoutingComponent.DoRoute(r);
+        }
+
         public bool RouteToPoint(Vector3 v)
         {
             return mSimRoutingComponent.RouteToPoint(v);

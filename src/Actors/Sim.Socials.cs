@@ -118,7 +118,7 @@ namespace Sims3.Gameplay.Actors
         // Stands in for a sim taken out of the world and brings it back later at the same spot.
         public class Placeholder : GameObject
         {
-            private SimDescription mSimDescription;
+            protected SimDescription mSimDescription;
             private OneShotFunction mDematerializeFunction;
 
             public SimDescription SimDescription
@@ -182,7 +182,7 @@ namespace Sims3.Gameplay.Actors
             }
 
             // Brings the sim back where the placeholder stands and removes the placeholder.
-            protected virtual void Rematerialize()
+            public virtual void Rematerialize()
             {
                 if (mSimDescription != null && mSimDescription.CreatedSim == null)
                 {

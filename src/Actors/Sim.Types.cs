@@ -223,6 +223,8 @@ namespace Sims3.Gameplay.Actors
                 get { return mDefaultIdleAnim; }
             }
 
+            // Standing offers no interactions of its own; the sim's object and social
+            // interactions cover it.
             protected override void PopulateInteractions()
             {
             }
@@ -257,8 +259,21 @@ namespace Sims3.Gameplay.Actors
                 return Sims3.SimIFace.Enums.ScriptPosture.Standing;
             }
 
+            // A standing sim in the way steps aside.
             public override void Shoo(bool yield, List<Sim> shooedSims)
             {
+                if (mActor == null || (shooedSims != null && shooedSims.Contains(mActor)))
+                {
+                    return;
+                }
+                if (shooedSims != null)
+                {
+                    shooedSims.Add(mActor);
+                }
+                if (!yield)
+                {
+                    mActor.RouteAway(1f, 2f);
+                }
             }
 
             public override Posture OnReset(IGameObject objectBeingReset)

@@ -17,6 +17,7 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.MapTags;
+using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Opportunities;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Services;
@@ -58,6 +59,8 @@ namespace Sims3.Gameplay.Actors
         private DeepSnowEffectManager mDeepSnowEffectManager;
         private DreamsAndPromisesManager mDreamsAndPromisesManager;
         private SimRoutingComponent mSimRoutingComponent;
+        private bool mStartRoutingComponentMyself;
+        private bool mOwnsRoutingComponent;
         public SnubManager mSnubManager;
         private ScriptTask mSimUpdate;
         private ObjectGuid mSimUpdateId = ObjectGuid.InvalidObjectGuid;
@@ -93,6 +96,11 @@ namespace Sims3.Gameplay.Actors
             {
                 CreateManagers();
             }
+            if (mStartRoutingComponentMyself)
+            {
+                mStartRoutingComponentMyself = false;
+                mSimRoutingComponent.OnStartup();
+            }
             if (mSimUpdate == null && mSimDescription != null)
             {
                 mSimUpdate = new SimUpdate(this);
@@ -123,9 +131,25 @@ namespace Sims3.Gameplay.Actors
             mLookAtManager = new LookAtManager(this);
             mIdleManager = new IdleManager(this);
             mSnubManager = new SnubManager(this);
-            mSimRoutingComponent = new SimRoutingComponent(this);
+            // Routing is the sim's routing component; it is registered with the object's
+            // components when the object still allows it, else kept and started by the sim.
+            if (AddComponent<SimRoutingComponent>())
+            {
+                mSimRoutingComponent = RoutingComponent as SimRoutingComponent;
+            }
+            if (mSimRoutingComponent == null)
+            {
+                mSimRoutingComponent = new SimRoutingComponent(this);
+                mStartRoutingComponentMyself = true;
+                mOwnsRoutingComponent = true;
+            }
+            if (Inventory == null)
+            {
+                AddComponent<InventoryComponent>();
+            }
             mStanding = (IsADogSpecies || IsCat) ? new PetStandingPosture(this) : new StandingPosture(this);
             mPosture = mStanding;
+            mAutonomy.Motives.CreateMotives(this, mAutonomy.InteractionScorer);
             if (IsHuman && mSimDescription.ChildOrAbove)
             {
                 DreamsAndPromisesManager.CreateAndIntitForSim(this);
@@ -145,11 +169,69 @@ namespace Sims3.Gameplay.Actors
             {
                 mInteractionQueue.CancelAllInteractions();
             }
+            if (mOwnsRoutingComponent && mSimRoutingComponent != null)
+            {
+                mSimRoutingComponent.Dispose();
+            }
             if (mSimDescription != null && mSimDescription.CreatedSim == this)
             {
                 mSimDescription.CreatedSim = null;
             }
             base.Destroy();
+        }
+
+        // A reset stops whatever the sim was doing and stands it back up, clear of any pairing.
+        protected override void DoReset(ResetInformation resetInformation)
+        {
+            if (mInteractionQueue != null)
+            {
+                mInteractionQueue.OnReset();
+            }
+            ClearExitReasons();
+            ClearSynchronizationData();
+            UnregisterGroupTalk();
+            SetIsSleeping(false);
+            mPosture = mStanding;
+            if (mOwnsRoutingComponent && mSimRoutingComponent != null)
+            {
+                mSimRoutingComponent.OnReset();
+            }
+            base.DoReset(resetInformation);
+        }
+
+        public static uint kIdleSleepTicks = 10;
+
+        public override ScriptExecuteType GetScriptExecuteType()
+        {
+            return ScriptExecuteType.Threaded;
+        }
+
+        // The sim's own thread: queued interactions run one after another; with the queue
+        // empty the sim hands its autonomy to the autonomy manager to choose something, and
+        // idles meanwhile. A reset ends the thread.
+        public override void Simulate()
+        {
+            try
+            {
+                while (!HasBeenDestroyed)
+                {
+                    if (mInteractionQueue != null && mInteractionQueue.Count > 0)
+                    {
+                        mInteractionQueue.ProcessOneInteraction();
+                        Simulator.Sleep(0u);
+                        continue;
+                    }
+                    if (mAutonomy != null && !mAutonomy.InAutonomyManagerQueue && mAutonomy.CanRunLocalAutonomy())
+                    {
+                        AutonomyManager.Add(mAutonomy);
+                    }
+                    LoopIdle();
+                    Simulator.Sleep(kIdleSleepTicks);
+                }
+            }
+            catch (ResetException)
+            {
+            }
         }
 
         // Every lot change is announced, and what depends on the lot starts over.
@@ -673,6 +755,7 @@ namespace Sims3.Gameplay.Actors
 
         public int UnpaidBills
         {
+            get { return mSimDescription.UnpaidBills; }
             set { mSimDescription.UnpaidBills = value; }
         }
 

@@ -1,10 +1,9 @@
-using Sims3.Gameplay.Models;
 using Sims3.Gameplay.CAS;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Abstracts;
-using Sims3.SimIFace.Simulator;
+using static Sims3.SimIFace.Simulator;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Autonomy;

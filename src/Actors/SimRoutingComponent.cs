@@ -15,7 +15,7 @@ using Sims3.Gameplay.Objects.Island;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.PetSystems;
 using Sims3.Gameplay.Pools;
-using Sims3.Gameplay.Pools.Ocean;
+using static Sims3.Gameplay.Pools.Ocean;
 using Sims3.Gameplay.Routing;
 using Sims3.Gameplay.Scuba;
 using Sims3.Gameplay.Seasons;

@@ -610,7 +610,7 @@ namespace Sims3.Gameplay.Actors
                                     if (objectLot == lotHome)
                                     {
                                         ComeAndSeeComponent comeAndSee = gameObject.ComeAndSee;
-                                        if (comeAndSee != null && comeAndSee.ComeAndSeeType == ComeAndSee.Kind.NotViewed)
+                                        if (comeAndSee != null && comeAndSee.ComeAndSeeType == ComeAndSeeType.AddedFromCatalog)
                                         {
                                             newObjectCount++;
                                         }
@@ -717,7 +717,7 @@ namespace Sims3.Gameplay.Actors
                             if (lotCurrent == lotHome)
                             {
                                 ComeAndSeeComponent roomComeAndSee = roomObject.ComeAndSee;
-                                if (roomComeAndSee != null && roomComeAndSee.ComeAndSeeType == ComeAndSee.Kind.NotViewed)
+                                if (roomComeAndSee != null && roomComeAndSee.ComeAndSeeType == ComeAndSeeType.AddedFromCatalog)
                                 {
                                     newObjectCount++;
                                 }

@@ -784,7 +784,7 @@ namespace Sims3.Gameplay.Autonomy
 				Sim toddler = child.SimDescription.CreatedSim;
 				if (toddler != null && toddler.IsAtHome && toddler.IsOutside && (toddler.RoutingReferenceList == null || toddler.RoutingReferenceList.Count == 0) && toddler.Posture is Sim.StandingPosture)
 				{
-					CalculateScoreAndAddToCandidates(new InteractionObjectPair(Children.PickUpChildOutside.Singleton, toddler));
+					CalculateScoreAndAddToCandidates(new InteractionObjectPair(Sims3.Gameplay.ActorSystems.Children.PickUpChildOutside.Singleton, toddler));
 				}
 			}
 		}

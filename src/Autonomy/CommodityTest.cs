@@ -2,8 +2,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Appliances;
-using Sims3.Gameplay.Objects.Pools;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.PetObjects;
 using Sims3.Gameplay.Utilities;

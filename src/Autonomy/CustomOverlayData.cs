@@ -4,7 +4,6 @@ using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Persistence;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.RealEstate;
@@ -18,7 +17,6 @@ using Sims3.UI.CAS;
 using Sims3.SimIFace;
 using Sims3.SimIFace.BuildBuy;
 using Sims3.SimIFace.CAS;
-using Sims3.SimIFace.Customization;
 using Sims3.SimIFace.Enums;
 using Sims3.SimIFace.RouteDestinations;
 

@@ -13,9 +13,7 @@ using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Queries;
 using Sims3.Gameplay.ThoughtBalloons;
-using Sims3.Gameplay.Moodlets;
 using Sims3.Gameplay.Objects;
 using System.Collections;
 

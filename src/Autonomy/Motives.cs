@@ -24,11 +24,6 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Objects;
 using Sims3.SimIFace.CAS;
 using Sims3.Gameplay.CelebritySystem;
-using Sims3.Gameplay.Objects.RabbitHoles;
-using Sims3.Gameplay.Objects.Beds;
-using Sims3.SimIFace.ThumbnailGenerator;
-using Sims3.UI.GameTooltip;
-using Sims3.Gameplay.Situations.Helpers;
 
 
 namespace Sims3.Gameplay.Autonomy

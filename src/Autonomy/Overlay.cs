@@ -5,7 +5,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.UI;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Autonomy;
-using Sims3.Gameplay.Objects.SocialObjects;
 using Sims3.Gameplay.Objects.Decorations;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.ObjectComponents;

@@ -8,7 +8,6 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.IntroVideo;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
@@ -256,6 +255,12 @@ namespace Sims3.Gameplay.Autonomy
         private bool PartAvailable(OverlayLevels part)
         {
             return ((part & (mInteractionPartsUsedFlags | mAwarenessPartsUsedFlags)) == 0);
+        }
+
+        /// <summary>A reaction aimed at nothing in particular (e.g. a facial expression).</summary>
+        public bool PlayReaction(ReactionTypes reaction)
+        {
+            return PlayReaction(reaction, null);
         }
 
         /// <summary>

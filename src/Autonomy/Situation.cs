@@ -367,6 +367,11 @@ namespace Sims3.Gameplay.Autonomy
 			}
 		}
 
+		public InteractionInstance ForceSituationSpecificInteraction(IGameObject x, Sim s, InteractionDefinition i)
+		{
+			return ForceSituationSpecificInteraction(x, s, i, null, null, null);
+		}
+
 		public InteractionInstance ForceSituationSpecificInteraction(IGameObject x, Sim s, InteractionDefinition i, Callback callbackOnStart, Callback callbackOnCompletion, Callback callbackOnFailure)
 		{
 			InteractionPriority priority = s.ForcePushPriority();
@@ -401,6 +406,12 @@ namespace Sims3.Gameplay.Autonomy
 				Sim first = mForcedInteraction.First;
 				first.InteractionQueue.CancelInteraction(mForcedInteraction.Second);
 			}
+		}
+
+		/// <summary>An interaction of this situation with no start, completion or failure callbacks.</summary>
+		protected InteractionInstance CreateSituationSpecificInteraction(IGameObject x, Sim s, InteractionDefinition i, InteractionPriority priority)
+		{
+			return CreateSituationSpecificInteraction(x, s, i, priority, null, null, null, string.Empty);
 		}
 
 		protected InteractionInstance CreateSituationSpecificInteraction(IGameObject x, Sim s, InteractionDefinition i, InteractionPriority priority, Callback callbackOnStart, Callback callbackOnCompletion, Callback callbackOnFailure)

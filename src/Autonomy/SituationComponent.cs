@@ -11,16 +11,13 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.Queries;
 using Sims3.UI.CAS;
 using System.Collections;
-using Sims3.Gameplay.ActiveCareer.ActiveCareerTuning;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Rewards;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.Objects.Appliances;
 
 namespace Sims3.Gameplay.Autonomy
 {

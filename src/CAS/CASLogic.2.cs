@@ -5,7 +5,7 @@ using Sims3.UI.CAS;
 using Sims3.UI.Hud;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
-using Sims3.SimIFace.World;
+using static Sims3.SimIFace.World;
 using Sims3.SimIFace.Objects;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.UI;

@@ -559,7 +559,7 @@ namespace Sims3.Gameplay.CAS
 			FacialBlend.PresetFacialRegions[] array2 = array;
 			for (int i = 0; i < array2.Length; i++)
 			{
-				object presetBlendsForRegion = CASLogic.GetPresetBlendsForRegion(array2[i], this.mBuilder.Species);
+				object presetBlendsForRegion = GetPresetBlendsForRegion(array2[i], this.mBuilder.Species);
 				int count = ((ArrayList)presetBlendsForRegion).Count;
 				if (((ArrayList)presetBlendsForRegion).Count > 0)
 				{
@@ -585,7 +585,7 @@ namespace Sims3.Gameplay.CAS
 			{
 				if (!current.blend.IsBodyBlend())
 				{
-					CASLogic.ExecuteSetBlendAmount(current.blend, current.amount);
+					ExecuteSetBlendAmount(current.blend, current.amount);
 				}
 			}
 			// This needs at least one worn FaceMouth part, since wornParts[0] is read without a
@@ -613,7 +613,7 @@ namespace Sims3.Gameplay.CAS
 			FacialBlend.PresetFacialRegions[] array2 = array;
 			for (int i = 0; i < array2.Length; i++)
 			{
-				object presetBlendsForRegion = CASLogic.GetPresetBlendsForRegion(array2[i], this.mBuilder.Species);
+				object presetBlendsForRegion = GetPresetBlendsForRegion(array2[i], this.mBuilder.Species);
 				int count = ((ArrayList)presetBlendsForRegion).Count;
 				if (((ArrayList)presetBlendsForRegion).Count > 0)
 				{

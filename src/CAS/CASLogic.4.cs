@@ -72,9 +72,9 @@ namespace Sims3.Gameplay.CAS
 
         public void EditCASPart()
         {
-            if (ib != null)
+            if (EditPart != null)
             {
-                ib();
+                EditPart();
             }
         }
 

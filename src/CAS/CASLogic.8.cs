@@ -7,8 +7,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Objects.Fishing;
-using Sims3.Gameplay.Reflection;
-using Sims3.Gameplay.Skewer;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
 using Sims3.Metadata;

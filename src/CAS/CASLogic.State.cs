@@ -3,12 +3,15 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Utilities;
+using Sims3.Metadata;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
+using Sims3.SimIFace.CustomContent;
 using Sims3.UI;
 using Sims3.UI.CAS;
 using Sims3.UI.Hud;
@@ -82,6 +85,8 @@ namespace Sims3.Gameplay.CAS
         public static float kHorsePositionOffsetBody = 0.8f;
         [Tunable, TunableComment("Preview offsets of each pet species in CAS.")]
         public static float kHorsePositionOffsetHead = 1.2f;
+
+        private const string kValueAttribute = "value";
 
         internal static CASLogic sSingleton;
         internal static List<PersonaInfo> sPersonasList;
@@ -157,17 +162,18 @@ namespace Sims3.Gameplay.CAS
 
         internal ulong mCurrentCompoundBlendInstance;
         internal float mCurrentCompoundBlendAmount;
-        internal Dictionary<ulong, float> mComponentBlendBaseValues = new Dictionary<ulong, float>();
+        internal Hashtable mComponentBlendBaseValues = new Hashtable();
         internal List<FacialBlend> mFacialBlends = new List<FacialBlend>();
         internal List<FacialBlend> mFurBlends = new List<FacialBlend>();
         internal ArrayList mSkinTonePresets = new ArrayList();
         internal List<ResourceKey> mSkinToneRamps = new List<ResourceKey>();
-        internal List<CASPart> mCasParts = new List<CASPart>();
+        internal ArrayList mCasParts = new ArrayList();
 
         internal CASAgeGenderFlags mDefaultAge = CASAgeGenderFlags.YoungAdult;
         internal CASAgeGenderFlags mDefaultSimBinGender = CASAgeGenderFlags.Male;
         internal CASAgeGenderFlags mDefaultSpecies = CASAgeGenderFlags.Human;
 
+        internal bool mActive;
         private bool mUseTempSimDesc;
         private bool mIsEditingMannequin;
         private bool mIsEditingUniform;
@@ -178,12 +184,12 @@ namespace Sims3.Gameplay.CAS
         #region Properties
         public bool Active
         {
-            get { return sSingleton == this && mBuilder != null && !mShuttingDown; }
+            get { return mActive; }
         }
 
         public ISimDescription CurrentSimDescription
         {
-            get { return mCurrentSimData; }
+            get { return mCurrentSimData as ISimDescription; }
         }
 
         private SimDescription CurrentFullDescription
@@ -465,9 +471,10 @@ namespace Sims3.Gameplay.CAS
             mRequestModelDirty = true;
         }
 
-        public void ExecuteApplyPresetEntryToPart(CASPart part, string preset)
+        public void ExecuteApplyPresetEntryToPart(CASPart part, KeyValuePair<string, Dictionary<string, Complate>> presetEntry)
         {
-            ExecuteApplyPresetStringToPart(part, preset);
+            mBuilder.SetPartPreset(part.Key, presetEntry, OutfitUtils.GetPresetStringFromPresetEntry(presetEntry));
+            mRequestModelDirty = true;
         }
 
         public void ExecuteSetOutfit(SimOutfit outfit)
@@ -512,6 +519,37 @@ namespace Sims3.Gameplay.CAS
             if (OnSimOutfitIndexChanged != null)
             {
                 OnSimOutfitIndexChanged(index);
+            }
+        }
+
+        public CASAgeGenderFlags GetAge()
+        {
+            return Age;
+        }
+
+        public void AddOutfit(OutfitCategories category)
+        {
+            if (mCurrentSimData == null || mBuilder == null)
+            {
+                return;
+            }
+            int index = mCurrentSimData.GetOutfitCount(category);
+            mCurrentSimData.AddOutfit(new SimOutfit(mBuilder.CacheOutfit("CASCore.AddOutfit_" + GetOutfitName(category, index))), category, index);
+        }
+
+        public void RemoveOutfit(OutfitCategories category, int index)
+        {
+            if (mCurrentSimData != null && mCurrentSimData.GetOutfitCount(category) > index)
+            {
+                mCurrentSimData.RemoveOutfit(category, index, true);
+            }
+            if (mCurrentOutfitCategory == category && mCurrentOutfitIndex >= index && mCurrentOutfitIndex > 0)
+            {
+                mCurrentOutfitIndex--;
+            }
+            if (OnRemoveOutfit != null)
+            {
+                OnRemoveOutfit();
             }
         }
 
@@ -607,7 +645,7 @@ namespace Sims3.Gameplay.CAS
 
         public void ExecuteSetSecondaryNormalMapWeight(uint index, float value)
         {
-            mBuilder.SetSecondaryNormalMapWeight((int)index, value);
+            mBuilder.SetSecondaryNormalMapWeight(index, value);
             mRequestModelDirty = true;
         }
 
@@ -667,30 +705,18 @@ namespace Sims3.Gameplay.CAS
         public void ExecuteSetAge(CASAgeGenderFlags age)
         {
             mBuilder.Age = age;
-            if (mCurrentSimData != null)
-            {
-                mCurrentSimData.Age = age;
-            }
             mRequestModelDirty = true;
         }
 
         public void ExecuteSetGender(CASAgeGenderFlags gender)
         {
             mBuilder.Gender = gender;
-            if (mCurrentSimData != null)
-            {
-                mCurrentSimData.Gender = gender;
-            }
             mRequestModelDirty = true;
         }
 
         public void ExecuteSetSpecies(CASAgeGenderFlags species)
         {
             mBuilder.Species = species;
-            if (mCurrentSimData != null)
-            {
-                mCurrentSimData.Species = species;
-            }
             mRequestModelDirty = true;
         }
 
@@ -752,6 +778,11 @@ namespace Sims3.Gameplay.CAS
             return traits;
         }
 
+        public void ExecuteAddTrait(TraitNames trait)
+        {
+            ExecuteAddTrait(trait, false);
+        }
+
         public void ExecuteAddTrait(TraitNames trait, bool hidden)
         {
             TraitManager manager = CurrentTraitManager;
@@ -798,17 +829,17 @@ namespace Sims3.Gameplay.CAS
 
         public void ExecuteSetFavoriteFood(FavoriteFoodType food)
         {
-            mCurrentSimData.FavoriteFood = food;
+            mCurrentSimData.mFavouriteFoodType = food;
         }
 
         public void ExecuteSetFavoriteMusic(FavoriteMusicType music)
         {
-            mCurrentSimData.FavoriteMusic = music;
+            mCurrentSimData.mFavouriteMusicType = music;
         }
 
         public void ExecuteSetFavoriteColor(Color color)
         {
-            mCurrentSimData.FavoriteColor = color;
+            mCurrentSimData.mFavouriteColor = color;
         }
 
         public void ExecuteSetSign(Zodiac zodiac)
@@ -887,6 +918,12 @@ namespace Sims3.Gameplay.CAS
             household.Remove(old);
             household.Add(simDesc);
             mCurrentSimData = simDesc;
+        }
+
+        public SimDescription GetSimDescription(int index)
+        {
+            Household household = CurrentHousehold;
+            return household != null && index >= 0 && index < household.NumMembers ? household.SimDescriptions[index] : null;
         }
 
         public int DeleteSimFromHousehold(int index)
@@ -1300,7 +1337,7 @@ namespace Sims3.Gameplay.CAS
             SimDescription simDesc = CurrentFullDescription;
             if (simDesc != null && simDesc.IsGhost)
             {
-                simDesc.DeathStyle = (SimDescription.DeathType)RandomUtil.GetInt(1, 8);
+                simDesc.SetDeathStyle((SimDescription.DeathType)RandomUtil.GetInt(1, 8), false);
             }
         }
 
@@ -1356,6 +1393,26 @@ namespace Sims3.Gameplay.CAS
         {
             List<CASController.BreedOutfit> breeds;
             return sBreedOutfitDict != null && sBreedOutfitDict.TryGetValue(species, out breeds) ? breeds : null;
+        }
+        #endregion
+
+        #region Hair colors
+        private void InitializeHairColor()
+        {
+            OutfitUtils.ExtractOutfitHairColor(mCurrentSimData, mBuilder);
+        }
+
+        private void InitializeBeardColor()
+        {
+            if (mCurrentSimData.BeardUsesHairColor)
+            {
+                ExecuteUpdateHairColors(BodyTypes.FacialHair);
+            }
+        }
+
+        private static int BreedComparison(CASController.BreedOutfit x, CASController.BreedOutfit y)
+        {
+            return string.Compare(Localization.LocalizeString(x.BreedLocKey), Localization.LocalizeString(y.BreedLocKey), StringComparison.CurrentCulture);
         }
         #endregion
 

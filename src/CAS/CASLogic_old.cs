@@ -751,7 +751,7 @@ namespace Sims3.Gameplay.CAS
 				// dropped.
 				if (trait.IsVisible && trait.TraitValidForAgeSpecies(casagsFlags))
 				{
-					if (traitManager.AddElement(trait.TraitGuid))
+					if (traitManager.AddElement(trait.Guid))
 					{
 						++i;
 					}
@@ -763,7 +763,7 @@ namespace Sims3.Gameplay.CAS
 			List<TraitNames> traitNameList = new List<TraitNames>();
 			foreach (Trait trait in traitManager.List)
 			{
-				traitNameList.Add(trait.TraitGuid);
+				traitNameList.Add(trait.Guid);
 			}
 
 			return traitNameList;

@@ -802,6 +802,18 @@ namespace Sims3.Gameplay.CAS
             }
         }
 
+        public void ExterminateHousehold()
+        {
+            foreach (SimDescription desc in AllSimDescriptions)
+            {
+                MiniSimDescription.RemoveMSD(desc.SimDescriptionId);
+                desc.Dispose(true, false, true, true, true);
+            }
+            mMembers.SimDescriptionList.Clear();
+            mMembers.PetSimDescriptionList.Clear();
+            mTemporaryMembers.Clear();
+        }
+
         public void Destroy()
         {
             if (mHasBeenDestroyed)

@@ -24,6 +24,7 @@ using Sims3.UI;
 using Sims3.UI.CAS;
 using Sims3.UI.Controller;
 using Sims3.UI.Hud;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.CAS {
 	[Persistable]
@@ -1336,6 +1337,12 @@ namespace Sims3.Gameplay.CAS {
 		public bool HasTrait(ulong guid) {
 			TraitNames traitName = (TraitNames)guid;
 			return mTraits.Contains(traitName);
+		}
+		/// <summary>
+		/// Same test by trait name. A record whose traits were never filled in has none.
+		/// </summary>
+		public bool HasTrait(TraitNames trait) {
+			return mTraits != null && mTraits.Contains(trait);
 		}
 		public bool HasConflictingTrait(ulong guid) {
 			TraitNames traitName = (TraitNames)guid;

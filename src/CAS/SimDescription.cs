@@ -264,6 +264,19 @@ namespace Sims3.Gameplay.CAS
             }
         }
 
+        public new string LastName
+        {
+            get { return base.LastName; }
+            set
+            {
+                if (mLastName != null && mLastName != value && !Household.mDirtyNameSimIds.Contains(mSimDescriptionId))
+                {
+                    Household.mDirtyNameSimIds.Add(mSimDescriptionId);
+                }
+                base.LastName = value;
+            }
+        }
+
         public ulong OldSimDescriptionId
         {
             get { return mOldSimDescriptionId; }

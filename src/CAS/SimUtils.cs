@@ -6,8 +6,6 @@ using Sims3.Gameplay.Academics;
 using Sims3.Gameplay.CelebritySystem;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Careers;
-using Sims3.Gameplay.Identities;
-using Sims3.Gameplay.ResourceKeySchema;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Skills;
@@ -21,7 +19,6 @@ using Sims3.UI.Controller;
 using Sims3.Gameplay.Interfaces;
 using Queries = Sims3.Gameplay.Queries;
 using Sims3.Gameplay.UI;
-using Sims3.Gameplay.Socializing.Groups;
 
 namespace Sims3.Gameplay.CAS
 {

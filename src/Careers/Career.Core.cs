@@ -14,6 +14,7 @@ using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
+using Sims3.SimIFace.CustomContent;
 using Sims3.UI;
 using Sims3.UI.Hud;
 
@@ -61,6 +62,11 @@ namespace Sims3.Gameplay.Careers
 
             protected Event()
             {
+            }
+
+            protected Event(DisplayTypes displayType)
+            {
+                DisplayType = displayType;
             }
 
             protected Event(XmlDbRow row, Dictionary<string, Dictionary<int, CareerLevel>> careerLevels, DisplayTypes displayType)
@@ -125,7 +131,7 @@ namespace Sims3.Gameplay.Careers
             {
             }
 
-            public bool Display(string text, ObjectGuid simId, Career c)
+            public bool Display(string text, ObjectGuid simId, Occupation c)
             {
                 return Display(text, simId, c.OwnerDescription.IsFemale, c);
             }
@@ -153,6 +159,11 @@ namespace Sims3.Gameplay.Careers
         public abstract class EventDaily : Event
         {
             protected EventDaily()
+            {
+            }
+
+            protected EventDaily(DisplayTypes displayType)
+                : base(displayType)
             {
             }
 
@@ -1218,6 +1229,11 @@ namespace Sims3.Gameplay.Careers
         public static string LocalizeCareerString(bool isFemale, string name, params object[] parameters)
         {
             return Localization.LocalizeString(isFemale, "Gameplay/Careers/Career:" + name, parameters);
+        }
+
+        public static CareerLocation FindClosestCareerLocation(Sim sim, ulong careerGuid)
+        {
+            return FindClosestCareerLocation(sim, (OccupationNames)careerGuid);
         }
 
         public static CareerLocation FindClosestCareerLocation(Sim sim, OccupationNames careerGuid)

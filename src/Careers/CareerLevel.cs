@@ -7,7 +7,6 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Objects.Lot;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;

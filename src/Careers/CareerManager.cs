@@ -17,7 +17,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.WorldBuilderUtil;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
-using Sims3.SimIFace.CorrectionCode;
 using Sims3.SimIFace.CustomContent;
 using Sims3.UI.Hud;
 

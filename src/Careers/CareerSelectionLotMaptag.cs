@@ -1,7 +1,6 @@
 namespace Sims3.Gameplay.Careers
 {
     using Sims3.Gameplay.Abstracts;
-    using Sims3.Gameplay.GameObjects.Decorations;
     using Sims3.SimIFace;
     using Sims3.UI;
     using Sims3.UI.Controller;

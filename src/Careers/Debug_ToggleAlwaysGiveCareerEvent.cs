@@ -2,7 +2,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.School;
 using Sims3.SimIFace;
 namespace Sims3.Gameplay.Careers
 {

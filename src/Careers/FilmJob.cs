@@ -692,12 +692,12 @@ namespace Sims3.Gameplay.Careers
         /// An elder gets the elder costume when one is set, otherwise the adult one; any gender
         /// other than male uses the female costumes.
         /// </summary>
-        public ResourceKey GetCareerCostumeKey(CAS.CASAgeGenderFlags age, CAS.CASAgeGenderFlags gender)
+        public ResourceKey GetCareerCostumeKey(Sims3.SimIFace.CAS.CASAgeGenderFlags age, Sims3.SimIFace.CAS.CASAgeGenderFlags gender)
         {
             ResourceKey outfitKey = ResourceKey.kInvalidResourceKey;
-            if (gender == CAS.CASAgeGenderFlags.Male)
+            if (gender == Sims3.SimIFace.CAS.CASAgeGenderFlags.Male)
             {
-                if (age == CAS.CASAgeGenderFlags.Elder)
+                if (age == Sims3.SimIFace.CAS.CASAgeGenderFlags.Elder)
                 {
                     outfitKey = GetResourceKey(CostumeMaleElder, CostumeProductVersion);
                 }
@@ -709,7 +709,7 @@ namespace Sims3.Gameplay.Careers
             }
             else
             {
-                if (age == CAS.CASAgeGenderFlags.Elder)
+                if (age == Sims3.SimIFace.CAS.CASAgeGenderFlags.Elder)
                 {
                     outfitKey = GetResourceKey(CostumeFemaleElder, CostumeProductVersion);
                 }

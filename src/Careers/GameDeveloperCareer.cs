@@ -7,8 +7,6 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.Electronics;
-using Sims3.Gameplay.Os;
-using Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Socializing;

@@ -3,7 +3,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Abstracts;
 using Sims3.SimIFace;
-using Sims3.Gameplay.Abstracts.RabbitHole;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Interfaces;

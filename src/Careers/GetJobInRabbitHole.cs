@@ -10,7 +10,8 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;
-using Sims3.SimIFace.Route;
+using static Sims3.SimIFace.Route;
+using Sims3.Gameplay.ActorSystems;
 
 namespace Sims3.Gameplay.Careers
 {

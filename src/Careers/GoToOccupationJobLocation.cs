@@ -1,5 +1,5 @@
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.ActiveCareer.ActiveCareers.InteriorDesigner;
+using static Sims3.Gameplay.ActiveCareer.ActiveCareers.InteriorDesigner;
 using Sims3.Gameplay.Academics;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;

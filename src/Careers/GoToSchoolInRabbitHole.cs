@@ -21,6 +21,7 @@ using Sims3.UI.Hud;
 using Sims3.SimIFace.CAS;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
+using Sims3.Gameplay.CAS;
 
 namespace Sims3.Gameplay.Careers
 {

@@ -10,6 +10,7 @@ namespace Sims3.Gameplay.Careers
     public enum JobId : uint
     {
         Invalid = 0,
+        None = Invalid,
         GenericRabbitHoleJob = 159978975,
         GetRewardFromRabbitHole = 161179091,
         /// <summary>

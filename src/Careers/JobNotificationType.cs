@@ -9,6 +9,7 @@ namespace Sims3.Gameplay.Careers
 	{
 		None,
         IfOnlyOne,
-		Always
+		Always,
+		ShowNewJobTns = Always
 	}
 }

@@ -13,15 +13,12 @@ using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
-using Sims3.Gameplay.ActorSystems.Buffs;
 using Sims3.Gameplay.Autonomy;
 using Sims3.UI.Hud;
-using Sims3.UI.StyledNotification;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Autonomy.AutonomyModes;
 
 namespace Sims3.Gameplay.Careers
 {

@@ -4,20 +4,15 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.MedicalObjects;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Diagnostics;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Idles;
 using Sims3.Gameplay.Objects.Electronics;
-using Sims3.Gameplay.Abstracts.RabbitHole;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Opportunities;
-using Sims3.Gameplay.Gameflow;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.ThoughtBalloons;
 using Sims3.Gameplay.Situations;
@@ -25,7 +20,6 @@ using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Services.Math;
 
 namespace Sims3.Gameplay.Careers
 {

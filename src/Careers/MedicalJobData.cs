@@ -10,7 +10,6 @@ using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Objects.MedicalObjects;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Opportunities;

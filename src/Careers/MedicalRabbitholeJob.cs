@@ -4,8 +4,6 @@ using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.Objects.MedicalObjects;
-using Sims3.Gameplay.Abstracts.RabbitHole;
 using Sims3.SimIFace;
 using Sims3.Gameplay.CAS;
 

@@ -2,13 +2,11 @@ using System;
 using Sims3.SimIFace;
 using Sims3.Gameplay;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Enums;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.TuningValues;
 using Sims3.UI;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Utilities;
 using ResourceKey = Sims3.SimIFace.ResourceKey;
@@ -17,8 +15,6 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Situations;
-using Sims3.Gameplay.Objects.Appliances;
-using Sims3.Gameplay.Traits;
 using RabbitHole = Sims3.Gameplay.Objects.RabbitHoles.RabbitHole;
 
 namespace Sims3.Gameplay.Careers

@@ -3144,6 +3144,16 @@ namespace Sims3.Gameplay.Careers
             return interactionInstance;
         }
 
+        public static void SimCompletedTask(Sim sim, TaskId taskId)
+        {
+            SimCompletedTask(sim, taskId, null);
+        }
+
+        public static void SimUncompletedTask(Sim sim, TaskId taskId)
+        {
+            SimUncompletedTask(sim, taskId, null);
+        }
+
         public static void SimCompletedTask(Sim sim, TaskId taskId, Sims3.Gameplay.Abstracts.GameObject target)
         {
             EventTracker.SendEvent(new OccupationTaskEvent(EventTypeId.kSimCompletedOccupationTask, sim, taskId,
@@ -4665,7 +4675,7 @@ namespace Sims3.Gameplay.Careers
                     }
                     string subject = LocalizeTrackedAsString(Guid, task, total > 1);
                     string lbl = subject;
-                    if (trackedAsStaticData.TrackedAsType == TrackedAsType.Total)
+                    if (trackedAsStaticData.TrackedAsType == TaskTrackedAsTypes.CountOutOfTotal)
                     {
                         if (bShowCounts) { lbl = Localization.LocalizeString("Gameplay/ActiveCareer/TaskTracking:CountOutOfTotal", new object[] { subject, (total - remaining), total }); }
                         else { lbl = Localization.LocalizeString("Gameplay/ActiveCareer/TaskTracking:Total", new object[] { subject, total }); }

@@ -30,6 +30,7 @@ using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Objects.HobbiesSkills;
 using Sims3.Gameplay.Rewards;
+using TraitTuning = Sims3.Gameplay.TuningValues.TraitTuning;
 
 namespace Sims3.Gameplay.Careers
 {
@@ -355,7 +356,7 @@ namespace Sims3.Gameplay.Careers
                   // A snow day needs Seasons and no holiday, a recorded heavy snow within
                   // kSnowDayTimeWindow hours (12 by default), and current snow still at HeavySnow
                   // or above.
-                  if (snowTime != DateAndTime.Invalid && (int)SeasonsManager.CurrentSnowLevel >= (int)SnowStormType.HeavySnow && ((SimClock.ElapsedTime(TimeUnit.Hours, snowTime) < kSnowDayTimeWindow)))
+                  if (snowTime != DateAndTime.Invalid && (int)SeasonsManager.CurrentSnowLevel >= (int)SnowLevel.Deep && ((SimClock.ElapsedTime(TimeUnit.Hours, snowTime) < kSnowDayTimeWindow)))
                   {
                      IsSnowDay = true;
                   }

@@ -5,7 +5,6 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Destinations;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
@@ -16,11 +15,9 @@ using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Visa;
-using Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Services;
 using Sims3.SimIFace;
 using Sims3.UI;
-using Sims3.Gameplay.EventSystem.TriggerEvents;
 
 namespace Sims3.Gameplay.Careers
 {
@@ -195,7 +192,7 @@ namespace Sims3.Gameplay.Careers
         ///   or
         ///   3. Nothing
         /// </summary>
-        public class DoIndependentExperiment : Science.CareerTone
+        public class DoIndependentExperiment : CareerTone
         {
             #region Localization
 
@@ -657,7 +654,7 @@ namespace Sims3.Gameplay.Careers
                 // No notification is shown unless an item was created.
                 if (newPlantable != null)
                 {
-                    Display(LocalizeString(actor.IsFemale, "HarvestableBenefit", actor.Name), actor.ObjectId, actor.Occupation);
+                    Display(LocalizeString(actor.IsFemale, "HarvestableBenefit", actor.Name), actor.ObjectId, actor.Occupation as Career);
                     actor.Inventory.TryToAdd(newPlantable);
                 }
             }
@@ -694,7 +691,7 @@ namespace Sims3.Gameplay.Careers
                 // No notification is shown unless a seed was created.
                 if (newSeed != null)
                 {
-                    Display(LocalizeString(actor.IsFemale, "SeedBenefit", actor.Name), actor.ObjectId, actor.Occupation);
+                    Display(LocalizeString(actor.IsFemale, "SeedBenefit", actor.Name), actor.ObjectId, actor.Occupation as Career);
                     actor.Inventory.TryToAdd(newSeed);
                 }            
             }

@@ -9,13 +9,12 @@ using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
-using Sims3.Metadata.CustomAttribute;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.Simulator;
+using static Sims3.SimIFace.Simulator;
 using Sims3.UI;
 using Sims3.UI.Dialogs;
-using Sims3.UI.StyledNotification;
+using static Sims3.UI.StyledNotification;
 using Sims3.Gameplay.CAS;
 namespace Sims3.Gameplay.Careers
 {

@@ -3,7 +3,6 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Relationships;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Utilities;

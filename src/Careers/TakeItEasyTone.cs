@@ -6,17 +6,13 @@ using Sims3.Gameplay.DreamsAndPromises;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Actors;
 using Sims3.UI.Hud;
-using Sims3.Gameplay.Careers.CareerTasks;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
-using Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Socializing;
 
 namespace Sims3.Gameplay.Careers

@@ -7,7 +7,6 @@ using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
-using Sims3.SimIFace.Socializing;
 using Sims3.UI;
 using Sims3.Gameplay.Actors;
 

@@ -1,7 +1,6 @@
 using Sims3.Gameplay;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.UI;
-using Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.CAS;
@@ -14,13 +13,11 @@ using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.Electronics;
-using Sims3.Gameplay.LifeEvents;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.ThoughtBalloons;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.TuningValues;
-using Sims3.Gameplay.CelebritySystem.StaticData;
 using Sims3.SimIFace;
 using Sims3.UI;
 

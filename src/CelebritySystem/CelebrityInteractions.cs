@@ -7,14 +7,10 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.GameEffects;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.Objects.Electronics;
-using Sims3.Gameplay.Objects.Hobbies;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Objects.Seating;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Roles;
@@ -22,12 +18,11 @@ using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Visitors;
-using Sims3.Gameplay.WorldQuery;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;
 using Sims3.UI.Hud;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 
 namespace Sims3.Gameplay.CelebritySystem
 {

@@ -26,6 +26,9 @@ using Sims3.UI;
 using Sims3.UI.CAS;
 
 using Sims3.UI.Hud;
+using Sims3.SimIFace.CAS;
+using Sims3.UI.Controller;
+using Sims3.Gameplay.Abstracts;
 
 
 namespace Sims3.Gameplay.CelebritySystem

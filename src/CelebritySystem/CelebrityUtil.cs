@@ -130,9 +130,9 @@ namespace Sims3.Gameplay.CelebritySystem
 
         private static void ParseLevelStaticData(XmlDbTable levelsTable)
         {
-            List<XmlDbData.XmlDbRow> list = levelsTable.Rows;
+            List<XmlDbRow> list = levelsTable.Rows;
 
-            foreach (XmlDbData.XmlDbRow row in list)
+            foreach (XmlDbRow row in list)
             {
                 CelebrityLevelStaticData newCelebLevel = new CelebrityLevelStaticData();
 
@@ -167,9 +167,9 @@ namespace Sims3.Gameplay.CelebritySystem
 
         private static void ParseCelebrityRelationshipStaticData(XmlDbTable relationshipBenefitTable)
         {
-            List<XmlDbData.XmlDbRow> list = relationshipBenefitTable.Rows;
+            List<XmlDbRow> list = relationshipBenefitTable.Rows;
 
-            foreach (XmlDbData.XmlDbRow row in list)
+            foreach (XmlDbRow row in list)
             {
                 LongTermRelationshipTypes ltrEnum = Relationship.GetLtrEnumValue(row.GetString(kColumnNameLtr));
                 // Rows whose LTR text maps to the enum default are skipped, so that value can
@@ -192,11 +192,11 @@ namespace Sims3.Gameplay.CelebritySystem
 
         private static void ParseImpressPointsStaticData(XmlDbTable impressPointsTable)
         {
-            List<XmlDbData.XmlDbRow> list = impressPointsTable.Rows;
+            List<XmlDbRow> list = impressPointsTable.Rows;
 
             MetricImpressCelebrity metric;
 
-            foreach (XmlDbData.XmlDbRow row in list)
+            foreach (XmlDbRow row in list)
             {
                 // Rows with an unknown metric are skipped; the other tables still load.
                 if (!row.TryGetEnum<MetricImpressCelebrity>(kColumnNameMetricImpressPoints, out metric,
@@ -254,14 +254,14 @@ namespace Sims3.Gameplay.CelebritySystem
 
         private static void ParseImpressTraitsStaticData(XmlDbTable impressTraitsTable)
         {
-            List<XmlDbData.XmlDbRow> list = impressTraitsTable.Rows;
+            List<XmlDbRow> list = impressTraitsTable.Rows;
 
             // A trait is named only on its first row; following rows with a blank Trait cell reuse
             // currentTrait. An unparseable trait name sets currentTrait to Unknown, so its
             // continuation rows are skipped too until the next named trait.
             TraitNames currentTrait = TraitNames.Unknown;
 
-            foreach (XmlDbData.XmlDbRow row in list)
+            foreach (XmlDbRow row in list)
             {
                 string traitValue = row.GetString(kColumnNameTrait);
                 if (!string.IsNullOrEmpty(traitValue))
@@ -350,8 +350,8 @@ namespace Sims3.Gameplay.CelebritySystem
 
         static void ParseFreeStuffStaticData(XmlDbTable freeStuffTable)
         {
-            List<XmlDbData.XmlDbRow> list = freeStuffTable.Rows;
-            foreach (XmlDbData.XmlDbRow xmlDbRow in list)
+            List<XmlDbRow> list = freeStuffTable.Rows;
+            foreach (XmlDbRow xmlDbRow in list)
             {
                 ProductVersion productVersion;
                 if (xmlDbRow.TryGetEnum<ProductVersion>(kColumnNameProductVersion, out productVersion, default(ProductVersion)))
@@ -389,8 +389,8 @@ namespace Sims3.Gameplay.CelebritySystem
 
         private static void ParseDisgracefulActionsStaticData(XmlDbTable disgracefulActionsTable)
         {
-            List<XmlDbData.XmlDbRow> list = disgracefulActionsTable.Rows;
-            foreach (XmlDbData.XmlDbRow xmlDbRow in list)
+            List<XmlDbRow> list = disgracefulActionsTable.Rows;
+            foreach (XmlDbRow xmlDbRow in list)
             {
                 DisgracefulActionType actionType;
                 if (xmlDbRow.TryGetEnum<DisgracefulActionType>(kColumnNameDisgracefulAction, out actionType, DisgracefulActionType.Invalid))

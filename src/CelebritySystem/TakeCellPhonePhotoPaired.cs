@@ -2,7 +2,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Autonomy;
-using Sims3.Gameplay.Careers.Celebrity;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;

@@ -8,7 +8,7 @@ using Sims3.Gameplay.DreamsAndPromises;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Urnstone;
+using static Sims3.Gameplay.Objects.Urnstone;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Skills;
@@ -24,6 +24,7 @@ using Sims3.UI.CAS;
 using Sims3.UI.Hud;
 using System;
 using System.Collections.Generic;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.ChildAndTeenUpdates
 {

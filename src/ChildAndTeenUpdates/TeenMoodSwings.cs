@@ -13,13 +13,10 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.UI.Hud;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.Decorators;
 using Sims3.Gameplay.Objects;
-using Sims3.UI.StyledNotification;
-using Sims3.Utilities;
+using static Sims3.UI.StyledNotification;
 
 namespace Sims3.Gameplay.ChildAndTeenUpdates
 {

@@ -10,7 +10,6 @@ using Sims3.SimIFace.CAS;
 using Sims3.UI.Controller;
 using Sims3.UI.GameEntry;
 using Sims3.UI;
-using Sims3.Core;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.EventSystem;

@@ -9,12 +9,13 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Situations.NpcParty;
+using static Sims3.Gameplay.Situations.NpcParty;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.Opportunities;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Academics;
+using Sims3.Gameplay.Controllers;
 
 namespace Sims3.Gameplay.Controllers
 {

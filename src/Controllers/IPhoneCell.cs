@@ -18,11 +18,8 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Situations;
-using Sims3.Gameplay.Utilities.Audio;
-using Sims3.Gameplay.SocialInteractions.TimeAwayInteraction;
 using Sims3.Gameplay.Academics;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Capabilities;
 using Sims3.UI.GameEntry;
 
 namespace Sims3.Gameplay.Controllers

@@ -8,7 +8,6 @@ using Sims3.Gameplay.Rewards;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Utilities.Audio;
 using Sims3.SimIFace.Enums;
 
 namespace Sims3.Gameplay.Controllers
@@ -17,7 +16,6 @@ namespace Sims3.Gameplay.Controllers
     using Sims3.Gameplay.Academics;
     using Sims3.Gameplay.Interfaces;
     using Sims3.SimIFace;
-    using Sims3.SimIFace.Audio;
     using Sims3.SimIFace.CustomContent;
 
     /// <summary>

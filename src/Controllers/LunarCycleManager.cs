@@ -15,6 +15,7 @@ using Sims3.UI;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Actors;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.Controllers
 {

@@ -1,12 +1,13 @@
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Situations.NpcParty;
+using static Sims3.Gameplay.Situations.NpcParty;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Interfaces;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using System;
 using System.Collections.Generic;
+using Sims3.Gameplay.Controllers;
 
 namespace Sims3.Gameplay.Controllers
 {

@@ -15,7 +15,6 @@ using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.Situations;
-using Sims3.Gameplay.Abstracts.Appointments;
 using Queries = Sims3.Gameplay.Queries;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;

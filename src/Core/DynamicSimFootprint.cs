@@ -3,7 +3,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Interfaces.RouteDestinations;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using System;

@@ -6,8 +6,7 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.SimIFace.Simulator;
-using Sims3.SimIFace.StoryProgression;
+using static Sims3.SimIFace.Simulator;
 
 
 namespace Sims3.Gameplay.Core

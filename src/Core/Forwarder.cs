@@ -1,6 +1,5 @@
 namespace Sims3.Gameplay.Core
 {
-  using Interactions;
   using Sims3.Gameplay.Abstracts;
   using Sims3.Gameplay.Actors;
   using Sims3.Gameplay.Autonomy;

@@ -1,6 +1,5 @@
 namespace Sims3.Gameplay.Core
 {
-  using Interactions;
   using Sims3.SimIFace;
   using Sims3.SimIFace.CustomContent;
 

@@ -4,15 +4,15 @@ using System.Collections.Generic;
 
 namespace Sims3.Gameplay.Core
 {
-    using Gameplay.Abstracts;
-    using Gameplay.Autonomy;
-    using Gameplay.EventSystem;
-    using Gameplay.Interactions;
-    using Gameplay.Interfaces;
-    using Gameplay.Objects.Vehicles;
-    using Gameplay.Utilities;
-    using SimIFace;
-    using SimIFace.Enums;
+    using Sims3.Gameplay.Abstracts;
+    using Sims3.Gameplay.Autonomy;
+    using Sims3.Gameplay.EventSystem;
+    using Sims3.Gameplay.Interactions;
+    using Sims3.Gameplay.Interfaces;
+    using Sims3.Gameplay.Objects.Vehicles;
+    using Sims3.Gameplay.Utilities;
+    using Sims3.SimIFace;
+    using Sims3.SimIFace.Enums;
     using Sims3.Gameplay.Actors;
 
     public class GoInsideLot : Interaction<IActor, Lot>, IGoInsideLot
@@ -67,15 +67,15 @@ namespace Sims3.Gameplay.Core
 
 namespace Sims3.Gameplay.Core
 {
-    using Gameplay.Abstracts;
-    using Gameplay.Actors;
-    using Gameplay.Interactions;
-    using Gameplay.Interfaces;
-    using Gameplay.Objects.Vehicles;
-    using Gameplay.Socializing;
-    using Gameplay.Utilities;
-    using SimIFace;
-    using SimIFace.Enums;
+    using Sims3.Gameplay.Abstracts;
+    using Sims3.Gameplay.Actors;
+    using Sims3.Gameplay.Interactions;
+    using Sims3.Gameplay.Interfaces;
+    using Sims3.Gameplay.Objects.Vehicles;
+    using Sims3.Gameplay.Socializing;
+    using Sims3.Gameplay.Utilities;
+    using Sims3.SimIFace;
+    using Sims3.SimIFace.Enums;
 
     public class GoInsideLotAndSocialize : Interaction<Sim, Sim>, IGoInsideLot
     {
@@ -127,19 +127,19 @@ namespace Sims3.Gameplay.Core
 
 namespace Sims3.Gameplay.Core
 {
-    using Gameplay.Abstracts;
-    using Gameplay.Actors;
-    using Gameplay.ActorSystems;
-    using Gameplay.Autonomy;
-    using Gameplay.Controllers;
-    using Gameplay.Interactions;
-    using Gameplay.Interfaces;
-    using Gameplay.Objects.FoodObjects;
-    using Gameplay.ObjectComponents;
-    using Gameplay.Situations;
-    using Gameplay.Utilities;
-    using SimIFace;
-    using SimIFace.Enums;
+    using Sims3.Gameplay.Abstracts;
+    using Sims3.Gameplay.Actors;
+    using Sims3.Gameplay.ActorSystems;
+    using Sims3.Gameplay.Autonomy;
+    using Sims3.Gameplay.Controllers;
+    using Sims3.Gameplay.Interactions;
+    using Sims3.Gameplay.Interfaces;
+    using Sims3.Gameplay.Objects.FoodObjects;
+    using Sims3.Gameplay.ObjectComponents;
+    using Sims3.Gameplay.Situations;
+    using Sims3.Gameplay.Utilities;
+    using Sims3.SimIFace;
+    using Sims3.SimIFace.Enums;
 
     public class GoInsideAtStart : Interaction<Sim, Lot>, IGoInsideLot
     {
@@ -180,19 +180,19 @@ namespace Sims3.Gameplay.Core
 
 namespace Sims3.Gameplay.Core
 {
-    using Gameplay.Abstracts;
-    using Gameplay.Actors;
-    using Gameplay.ActorSystems;
-    using Gameplay.Autonomy;
-    using Gameplay.Controllers;
-    using Gameplay.Interactions;
-    using Gameplay.Interfaces;
-    using Gameplay.Objects.FoodObjects;
-    using Gameplay.ObjectComponents;
-    using Gameplay.Situations;
-    using SimIFace;
-    using SimIFace.Enums;
-    using Gameplay.Seasons;
+    using Sims3.Gameplay.Abstracts;
+    using Sims3.Gameplay.Actors;
+    using Sims3.Gameplay.ActorSystems;
+    using Sims3.Gameplay.Autonomy;
+    using Sims3.Gameplay.Controllers;
+    using Sims3.Gameplay.Interactions;
+    using Sims3.Gameplay.Interfaces;
+    using Sims3.Gameplay.Objects.FoodObjects;
+    using Sims3.Gameplay.ObjectComponents;
+    using Sims3.Gameplay.Situations;
+    using Sims3.SimIFace;
+    using Sims3.SimIFace.Enums;
+    using Sims3.Gameplay.Seasons;
     public class TakeFoodToLot : Interaction<Sim, Lot>
     {
         public override ThumbnailKey GetIconKey()

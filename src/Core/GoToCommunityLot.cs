@@ -6,7 +6,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Skills;

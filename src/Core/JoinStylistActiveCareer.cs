@@ -3,7 +3,7 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Skills.Styling;
+using static Sims3.Gameplay.Skills.Styling;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;

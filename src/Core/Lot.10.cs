@@ -475,7 +475,7 @@ namespace Sims3.Gameplay.Core
 		{
 			RoutePlanResult result;
 			// Diving lots route to a ring 1 to 5 units from the lot centre at sea level.
-			if (base.IsDivingLot)
+			if (IsDivingLot)
 			{
 				Vector3 centerPosition = GetCenterPosition();
 				centerPosition.y = World.GetSeaLevel();
@@ -509,7 +509,7 @@ namespace Sims3.Gameplay.Core
 		public RoutePlanResult PlanToLot(Route route)
 		{
 			RoutePlanResult result;
-			if (base.IsDivingLot)
+			if (IsDivingLot)
 			{
 				Vector3 centerPosition = GetCenterPosition();
 				centerPosition.y = World.GetSeaLevel();

@@ -17,15 +17,12 @@ using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Opportunities;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Utilities;
-using Sims3.MapUtilityTypes;
 using Sims3.UI;
 using Sims3.Gameplay.UI;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CustomContent;
 using Sims3.Gameplay.Scenarios;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Socializing;
-using Sims3.SimIFace.BodyBlendTypes;
 
 namespace Sims3.Gameplay.Core
 {

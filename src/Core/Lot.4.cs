@@ -7,7 +7,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Actors;
 using Sims3.SimIFace;
-using Sims3.Gameplay.Moods;
 using Sims3.Gameplay.MapTags;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.UI;

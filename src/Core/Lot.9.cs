@@ -15,19 +15,15 @@ using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Seasons;
 using Sims3.Gameplay.RealEstate;
-using Sims3.Gameplay.Abstracts.Relationship;
 using Sims3.Gameplay.Objects.Island;
 using Sims3.Gameplay.Controllers;
 using Sims3.Metadata;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
-using Sims3.SimIFace.Store;
 using Sims3.UI;
 using Sims3.Gameplay;
-using Sims3.Gameplay.Misc;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Tutorialette;
 using Sims3.Gameplay.UI;
 
 namespace Sims3.Gameplay.Core

@@ -16,7 +16,6 @@ using Sims3.SimIFace.CustomContent;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;
 using Sims3.UI.CAS;
-using Sims3.UI.StyledNotification;
 using Queries = Sims3.Gameplay.Queries;
 
 namespace Sims3.Gameplay.Core {

@@ -2270,10 +2270,13 @@ namespace Sims3.Gameplay.Core {
             }
             sim.BuffManager.AddElement(Sims3.Gameplay.ActorSystems.BuffNames.BeeAttack, Sims3.Gameplay.ActorSystems.Origin.FromBeingAttackedByBees);
             AnimateTrapTriggeringSim(sim);
-            Sims3.Gameplay.ObjectComponents.BoobyTrapComponent.OnTrapTriggered(sim);
+            Sims3.Gameplay.ObjectComponents.BoobyTrapComponent trap = base.BoobyTrapComponent;
+            if (trap != null) {
+                trap.OnTrapTriggered(sim);
+            }
             // The prank buff depends on whether the sim has any of the positive-prank traits in
             // the trap tuning.
-            Sims3.Gameplay.ActorSystems.BuffNames prankBuff = sim.TraitManager.HasAnyElement(Sims3.Gameplay.ObjectComponents.BoobyTrapComponent.TrapTuning.PositivePrankTraits) ? (Sims3.Gameplay.ActorSystems.BuffNames)10086937382061335616UL : (Sims3.Gameplay.ActorSystems.BuffNames)13271263770255172384UL;
+            Sims3.Gameplay.ActorSystems.BuffNames prankBuff = (trap != null && trap.TrapTuning != null && sim.TraitManager.HasAnyElement(trap.TrapTuning.PositivePrankTraits)) ? (Sims3.Gameplay.ActorSystems.BuffNames)10086937382061335616UL : (Sims3.Gameplay.ActorSystems.BuffNames)13271263770255172384UL;
             sim.BuffManager.AddElement(prankBuff, Sims3.Gameplay.ActorSystems.Origin.FromFairy);
             sim.BuffManager.AddElement(Sims3.Gameplay.ActorSystems.BuffNames.TrickedByAFairy, Sims3.Gameplay.ActorSystems.Origin.FromFairy);
             return true;
@@ -2404,7 +2407,23 @@ namespace Sims3.Gameplay.Core {
         /// Returns false for an item already held, visible or invisible, so duplicates are never
         /// stored. Invalid item types throw instead of returning false.
         /// </summary>
-        public bool AddMail(Sims3.Gameplay.Interfaces.IGameObject obj, bool isImmediatelyVisible) {
+        /// <summary>Sound played at the mailbox when visible mail raises its flag.</summary>
+        public static string kMailArrivedSound = "mailbox_flag_up";
+
+        /// <summary>
+        /// Mail is invisible by default: it waits for the carrier. Visible mail that raises the
+        /// flag plays the arrival sound unless playSFXAndAnim is false.
+        /// </summary>
+        public bool AddMail(Sims3.Gameplay.Interfaces.IGameObject obj, bool isImmediatelyVisible = false, bool playSFXAndAnim = true) {
+            bool flagWasUp = FlagUp;
+            bool added = AddMailInternal(obj, isImmediatelyVisible);
+            if (added && playSFXAndAnim && isImmediatelyVisible && !flagWasUp && FlagUp) {
+                Sims3.SimIFace.Audio.StartObjectSound(ObjectId, kMailArrivedSound, false);
+            }
+            return added;
+        }
+
+        private bool AddMailInternal(Sims3.Gameplay.Interfaces.IGameObject obj, bool isImmediatelyVisible) {
             // This duplicate check runs before validation, so re-adding an existing item never
             // throws.
             if (this.Inventory.Contains(obj) || mInvisibleObjectList.Contains(obj)) {

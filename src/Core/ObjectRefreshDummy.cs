@@ -1,7 +1,7 @@
 namespace Sims3.Gameplay.Core
 {
-  using Interactions;
   using Sims3.Gameplay.Abstracts;
+  using Sims3.Gameplay.Interactions;
   using Sims3.SimIFace;
   using System;
   using System.Collections.Generic;

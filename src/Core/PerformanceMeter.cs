@@ -12,14 +12,12 @@ using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
-using Sims3.SimIFace.Etree;
 using Sims3.SimIFace.CustomContent;
 using Sims3.SimIFace.Enums;
 using Sims3.UI.Controller;
 using Sims3;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay;
-using Sims3.Gameplay.Gameplay;
 using Sims3.Gameplay.Rewards;
 
 namespace Sims3.Gameplay.Core

@@ -3,7 +3,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Objects.Pets;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interfaces;
@@ -11,7 +10,6 @@ using Queries = Sims3.Gameplay.Queries;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Objects.Beds;
 
 namespace Sims3.Gameplay.Core
 {

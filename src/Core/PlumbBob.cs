@@ -250,7 +250,7 @@ namespace Sims3.Gameplay.Core
                             }
                             else
                             {
-                                BuffMummysCurse.SetCursedScreenFX(BuffMummysCurse.Phase.Innocent, false);
+                                BuffMummysCurse.SetCursedScreenFX(0, false);
                             }
 
                             foreach (Sim sim2 in actor.Household.Sims)

@@ -8,7 +8,6 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Counters;
 using Sims3.Gameplay.Opportunities;
 using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.Utilities;

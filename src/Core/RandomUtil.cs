@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Socializing.FriendsNetworks;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Core;

@@ -1,7 +1,7 @@
 using Sims3.SimIFace;
 using Sims3.SimIFace.CustomContent;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.Simulator;
+using static Sims3.SimIFace.Simulator;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Socializing;

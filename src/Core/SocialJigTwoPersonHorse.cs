@@ -1,5 +1,4 @@
 using Sims3.UI;
-using Sims3.Engine;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
@@ -13,23 +12,16 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Objects.Fishing;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Objects.Seating;
-using Sims3.Gameplay.Objects.BigBoxes;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Roles;
 using Sims3.UI.CAS;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Misc;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Actors.Sims3.Gameplay.ActorSystems.Children;
 using Sims3.Gameplay.Academics;
-using Sims3.Gameplay.Aging;
 using Sims3.Gameplay.StoryProgression;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.ActorSystems.Children;
@@ -40,7 +32,6 @@ using Sims3.Gameplay.Objects.Electronics;
 
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Socializing;
-using Sims3.UI.StyledNotification;
 
 namespace Sims3.Gameplay.Core
 {

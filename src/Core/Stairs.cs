@@ -8,7 +8,7 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Hoverboard;
+using static Sims3.Gameplay.Objects.Hoverboard;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Routing;
 using Sims3.Gameplay.Utilities;

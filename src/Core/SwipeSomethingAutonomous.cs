@@ -8,7 +8,7 @@ using Sims3.SimIFace;
 using Sim = Sims3.Gameplay.Actors.Sim;
 using Lot = Sims3.Gameplay.Core.Lot;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.ActorSystems.TraitFunctions;
+using static Sims3.Gameplay.ActorSystems.TraitFunctions;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Utilities;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Services;
-using Sims3.Gameplay.Actions;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.ActorSystems.Children;
@@ -15,7 +14,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Vehicles;
-using Sims3.Gameplay.Objects.TombObjects;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.Socializing;
@@ -25,12 +23,9 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.BuildBuy;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.Managers;
 using Sims3.UI;
 using Sims3.UI.Hud;
 using Sims3.UI.Controller;
-using Sims3.Store;
-using Sims3.Store.Objects;
 
 namespace Sims3.Gameplay.Core;
 

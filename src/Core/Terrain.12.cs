@@ -268,7 +268,7 @@ namespace Sims3.Gameplay.Core
                     {
                         // The hit type is read and discarded; it plays no part in the result.
                         _ = parameters.Hit.mType;
-                        if (SharedGoHereTests(ref parameters))
+                        if (GoHere.SharedGoHereTests(ref parameters))
                         {
                             Route route = parameters.Actor.CreateRoute();
                             if (route.IsPointRoutable(parameters.Hit.mPoint))

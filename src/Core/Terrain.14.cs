@@ -6,12 +6,9 @@ namespace Sims3.Gameplay.Core
     using Sims3.Gameplay.ActorSystems;
     using Sims3.Gameplay.Autonomy;
     using Sims3.Gameplay.Careers;
-    using Sims3.Gameplay.ClubSystem;
     using Sims3.Gameplay.Controllers;
     using Sims3.Gameplay.CAS;
     using Sims3.Gameplay.EventSystem;
-    using Sims3.Gameplay.Functions;
-    using Sims3.Gameplay.Gameflow;
     using Sims3.Gameplay.Interactions;
     using Sims3.Gameplay.Interfaces;
     using Sims3.Gameplay.ObjectComponents;
@@ -23,10 +20,10 @@ namespace Sims3.Gameplay.Core
     using Sims3.Gameplay.Utilities;
     using Sims3.Gameplay.Socializing;
     using Sims3.Gameplay.Skills;
-    using Sims3.MetaGameData.Sims3.SimIFace.Enums;
     using Sims3.SimIFace;
     using Sims3.UI;
     using System.Collections.Generic;
+    using Queries = Sims3.Gameplay.Queries;
 
 
     public partial class Terrain : Abstracts.GameObject, ICanHaveInvalidObjectId
@@ -42,7 +39,7 @@ namespace Sims3.Gameplay.Core
             private void AbsorbTile(ulong lotId, Vector3 pos, IGameObject jig)
             {
                 LotLocation loc = new LotLocation();
-                World.GetLotLocationAtFloor(pos, out loc);
+                World.GetLotLocationAtFloor(pos, ref loc);
                 if (!RouteToPuddle(lotId, pos, true))
                 {
                     base.Actor.AddExitReason(ExitReason.RouteFailed);
@@ -129,7 +126,7 @@ namespace Sims3.Gameplay.Core
                 base.mCurrentStateMachine.SetActor("mopJig", this.mJig);
                 LotLocation loc = new LotLocation();
                 Vector3 pos = base.Hit.mPoint;
-                ulong lotId = World.GetLotLocation(base.Hit.mPoint, out loc);
+                ulong lotId = World.GetLotLocation(base.Hit.mPoint, ref loc);
                 base.BeginCommodityUpdates();
                 CleanableComponent.ICleaningInteractionDefinition definition = this.InteractionDefinition as CleanableComponent.ICleaningInteractionDefinition;
                 if (definition != null)
@@ -177,7 +174,7 @@ namespace Sims3.Gameplay.Core
             private void MopTile(ulong lotId, Vector3 pos, IGameObject jig)
             {
                 LotLocation loc = new LotLocation();
-                World.GetLotLocationAtFloor(pos, out loc);
+                World.GetLotLocationAtFloor(pos, ref loc);
                 if (!RouteToPuddle(lotId, pos, true))
                 {
                     base.Actor.AddExitReason(ExitReason.RouteFailed);
@@ -241,7 +238,7 @@ namespace Sims3.Gameplay.Core
             protected override Vector3[] GetValidTiles(ulong lotId, Vector3 pos)
             {
                 LotLocation location = new LotLocation();
-                World.GetLotLocationAtFloor(pos, out location);
+                World.GetLotLocationAtFloor(pos, ref location);
                 LotLocation[] puddles = World.GetPuddles(lotId, location);
                 List<Vector3> result = new List<Vector3>();
                 foreach (LotLocation point2 in puddles)
@@ -273,7 +270,7 @@ namespace Sims3.Gameplay.Core
                 if (World.GetTerrainType(pos) == TerrainType.Puddle)
                 {
                     LotLocation loc = LotLocation.Invalid;
-                    ulong lotId = World.GetLotLocation(pos, out loc);
+                    ulong lotId = World.GetLotLocation(pos, ref loc);
                     // Lot id 0 means the point is not on a lot, so there is no lot puddle to mop.
                     return ((lotId != 0) && World.HasPuddle(lotId, loc));
                 }
@@ -318,7 +315,7 @@ namespace Sims3.Gameplay.Core
             protected override Vector3[] GetValidTiles(ulong lotId, Vector3 pos)
             {
                 LotLocation location = new LotLocation();
-                World.GetLotLocationAtFloor(pos, out location);
+                World.GetLotLocationAtFloor(pos, ref location);
                 LotLocation[] burnts = World.GetBurntTiles(lotId, location);
                 List<Vector3> result = new List<Vector3>();
                 foreach (LotLocation point2 in burnts)
@@ -352,7 +349,7 @@ namespace Sims3.Gameplay.Core
                 if (World.GetTerrainType(pos) == TerrainType.Puddle)
                 {
                     LotLocation loc = LotLocation.Invalid;
-                    ulong lotId = World.GetLotLocation(pos, out loc);
+                    ulong lotId = World.GetLotLocation(pos, ref loc);
                     return ((lotId != 0) && World.IsBurnt(lotId, loc));
                 }
 				return false;
@@ -407,7 +404,7 @@ namespace Sims3.Gameplay.Core
             {
                 this.mPuddlePos = base.Hit.mPoint;
                 LotLocation loc = LotLocation.Invalid;
-                ulong lotId = World.GetLotLocation(this.mPuddlePos, out loc);
+                ulong lotId = World.GetLotLocation(this.mPuddlePos, ref loc);
                 // An id of all ones or zero means the point lies outside any lot, so routing falls
                 // back to a radial route around the world position instead of the lot puddle
                 // route.
@@ -517,7 +514,7 @@ namespace Sims3.Gameplay.Core
             {
                 blocker = null;
                 LotLocation lotLoc = LotLocation.Invalid;
-                ulong lotId = World.GetLotLocation(worldPos, out lotLoc);
+                ulong lotId = World.GetLotLocation(worldPos, ref lotLoc);
                 if (outdoorsOnly && !World.IsPositionOutside(worldPos))
                 {
                     return false;
@@ -668,7 +665,7 @@ namespace Sims3.Gameplay.Core
             protected override bool Run()
             {
                 LotLocation loc = new LotLocation();
-                ulong lotId = World.GetLotLocation(base.Destination, out loc);
+                ulong lotId = World.GetLotLocation(base.Destination, ref loc);
                 // Candidate objects are taken around the Sim's current position, not the clicked
                 // destination, within GeniusTraitContemplateDistance.
                 Abstracts.GameObject[] objects = Queries.GetObjects<Abstracts.GameObject>(base.Actor.Position, TraitTuning.GeniusTraitContemplateDistance);

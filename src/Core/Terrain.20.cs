@@ -6,28 +6,19 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.BuildBuy;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.Hud;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.ActorSystems.Children;
-using Sims3.Gameplay.ActorSystems.Interactions;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
-using Sims3.Gameplay.CFG;
 using Sims3.Gameplay.Controllers;
-using Sims3.Gameplay.Data;
-using Sims3.Gameplay.Destinations;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Gameflow;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Localization;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Fishing;
-using Sims3.Gameplay.Objects.Options;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Passport;
 using Sims3.Gameplay.Pools;
@@ -37,6 +28,7 @@ using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.Utilities;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 namespace Sims3.Gameplay.Core
 {
 	public partial class Terrain : GameObject, ICanHaveInvalidObjectId

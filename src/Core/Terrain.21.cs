@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using Sims3.Gameplay.Autonomy;
-using Sims3.Gameplay.WorldBuilder;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Objects.Alarms;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.SimIFace;
@@ -19,16 +16,9 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.ActorSystems.Children;
 using Sims3.Gameplay;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.LiveMode;
-using Sims3.Gameplay.LiveMode.GameFlow;
-using Sims3.Gameplay.Gameflow.GameflowData;
-using Sims3.Gameplay.Gameflow;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.ObjectComponents.EventMarkers;
 using Sims3.Gameplay.UI;
-using Sims3.Gameplay.Tutorialettes;
 using Sims3.Gameplay.CAS;
-using Sims3.Gameplay.OpportunitySystem;
 
 namespace Sims3.Gameplay.Core
 {

@@ -7,30 +7,23 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Controllers;
-using Sims3.Gameplay.Counters;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Moods;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.DebugGameplay;
 using Sims3.Gameplay.Objects.Insect;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.PowerbarSystem;
 using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.Scenarios;
-using Sims3.Gameplay.SimPersistence;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Visitors;
-using Sims3.Gameplay.Vpx;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.Hints;
 using Sims3.SimIFace.RouteDestinations;
 using Sims3.UI;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.Core
 {

@@ -1,12 +1,8 @@
 using Sims3.Gameplay;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Alarms;
 using Sims3.Gameplay.Autonomy;
-using Sims3.Gameplay.AuxiliaryStatus;
-using Sims3.Gameplay.Community;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Idles;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;

@@ -7,19 +7,13 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Bar;
-using Sims3.Gameplay.Objects.Plumbing;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.Lighting;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Socializing.FriendsNetworks;
-using Sims3.Gameplay.Socializing.FriendsNetworks.Subservients;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.RealEstate;
-using Sims3.Gameplay.Scenario;
 using Sims3.UI;
 
 namespace Sims3.Gameplay.Core

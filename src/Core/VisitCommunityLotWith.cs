@@ -6,19 +6,17 @@ using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Objects.CookingObjects;
-using Sims3.Gameplay.Terrain;
 using Sims3.Gameplay.Roles;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Socializing;
 using Sims3.UI;
 using Sims3.UI.ObjectPicker;
-using Sims3.SimIFace.Socializing;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Services;
+using Localization = Sims3.Gameplay.Utilities.Localization;
 
 namespace Sims3.Gameplay.Core
 {

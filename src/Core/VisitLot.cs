@@ -20,7 +20,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Electronics.Phones;
 using Sims3.Gameplay.Objects;
 
 namespace Sims3.Gameplay.Core

@@ -10,7 +10,6 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.StoryProgression;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Pools;
 using Sims3.Gameplay.Roles;

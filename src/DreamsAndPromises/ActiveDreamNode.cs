@@ -19,9 +19,7 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Realestate;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Wishes;
 using Sims3.Gameplay.TuningValues;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
@@ -34,6 +32,7 @@ using Sims3.UI.CAS;
 using Sims3.Gameplay.TimeTravel;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.DreamsAndPromises;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.DreamsAndPromises
 {

@@ -26,7 +26,6 @@ using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.RealEstate;
-using Sims3.Gameplay.SimSurgery;
 using Sims3.Gameplay.TimeTravel;
 
 using SimpleMotive=Sims3.Gameplay.Autonomy.SimpleMotive;
@@ -1090,7 +1089,9 @@ namespace Sims3.Gameplay.DreamsAndPromises
 			kAutoSatisfy,
 			kThrowAway,
 			kMajorDreamComplete,
-			kNotSupported
+			kNotSupported,
+			// A check that passes: the node becomes active.
+			kPass = kBecomeActive
 		}
 
 		public abstract bool IsComplete { get; }

@@ -5,7 +5,6 @@ using Sims3.SimIFace.CustomContent;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.GameObjects;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.Core;

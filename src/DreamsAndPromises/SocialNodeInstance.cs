@@ -2,7 +2,6 @@ using System;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
-using Sims3.UI.Story;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Utilities;
@@ -11,7 +10,6 @@ using Sims3.Gameplay.UI;
 using Sims3.UI;
 using Sims3.SimIFace.CAS;
 using Sims3.Gameplay.Roles;
-using Sims3.Gameplay.StoryProgression.Actions;
 using Sims3.Gameplay.StoryProgression;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects.Decorations;
@@ -19,9 +17,6 @@ using Sims3.Gameplay.Objects.Electronics;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.UI.Hud;
-using Sims3.Gameplay.Objects.Appliances;
-using Sims3.Gameplay.Gameflow;
-using Sims3.Gameplay.OpportunitySpace;
 using Sims3.Gameplay.CAS;
 
 namespace Sims3.Gameplay.DreamsAndPromises

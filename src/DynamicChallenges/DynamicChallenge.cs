@@ -7,24 +7,19 @@ using Sims3.Gameplay;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
-using Sims3.Gameplay.Bonsai;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Drama;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.SimIFace;
-using Sims3.SimIFace.BuildAndBuyProtocol;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.Socializing;
 using Sims3.UI;
 using Sims3.UI.Controller.SocialFeatures;
 
@@ -70,6 +65,8 @@ namespace Sims3.Gameplay.DynamicChallenges
         {
             PC = 0x00000001,
             Console = 0x00000002,
+            // A challenge the challenge server hands out, whatever platform plays it.
+            Server = 0x00000004,
         }
         
         public string[] Themes
@@ -101,7 +98,9 @@ namespace Sims3.Gameplay.DynamicChallenges
             Expression,
             Player,
             Household,
-            Sim
+            Sim,
+            // A challenge made in Create a Sim, before the Sim is in a world.
+            CAS
         }
 
         public DynamicChallengeState ChallengeState

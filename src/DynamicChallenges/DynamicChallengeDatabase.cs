@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
-using Sims3.SimIFace.SocialFeatures;
+using static Sims3.SimIFace.SocialFeatures;
 
 namespace Sims3.Gameplay.DynamicChallenges;
 

@@ -1,27 +1,20 @@
 using Sims3.Gameplay.Academics;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Aging;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.CelebritySystem;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.FeatureFlags;
-using Sims3.Gameplay.Fishing;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Alchemy;
-using Sims3.Gameplay.Objects.Counters;
 using Sims3.Gameplay.Objects.Decorations;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Thoughts;
-using Sims3.Gameplay.Traits;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Visitors;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using System;
@@ -81,6 +74,8 @@ namespace Sims3.Gameplay.DynamicChallenges
         Buff = 14,
         Trait = 15,
         Sim = 16,
+        // The acting Sim of the challenge.
+        Actor = Sim,
         PhotoSubject = 17,
         Pet = 18,
         ChallengeId = 19,

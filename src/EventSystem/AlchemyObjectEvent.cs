@@ -1,10 +1,8 @@
 using System;
 using Sims3.Gameplay;
-using Sims3.Gameplay.Alchemy;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.RabbitHoles.Alchemy;
 using System.Text;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Utilities;

@@ -2,7 +2,6 @@ using Sims3.SimIFace;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Socializing;
-using Sims3.Stories;
 
 namespace Sims3.Gameplay.EventSystem
 {

@@ -2,7 +2,6 @@ using Sims3.Gameplay;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.RabbitHoles.Alchemy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Utilities;
 

@@ -1615,6 +1615,17 @@ namespace Sims3.Gameplay.EventSystem
 		/// kNumEvents, which is the highest id any event in this list can have.
 		/// </summary>
 		kAteFlavorfullBugInDystopia,
+		kBioDrained,
+		kBioBoosted,
+		kSocialInteractionComplete,
+		kExitWorldSubState,
+		kEnterWorldSubState,
+		kSkatingOnIce,
+		kSkateRolling,
+		kWasInvitedToParty,
+		kWasNotInvitedToParty,
+		kMenuLoginOK,
+		kMenuLoginCancel,
 		/// <summary>
 		/// kNumEvents is not an event. It equals the number of members declared before it, because
 		/// the values run from zero without gaps. That makes it usable as the length of an array

@@ -3,15 +3,11 @@ namespace Sims3.Gameplay.EventSystem
     using Sims3.Gameplay.Opportunities;
     using System;
     using Sims3.UI;
-    using Sims3.Gameplay.Mathematics;
     using Sims3.Gameplay.UI;
     using Sims3.Gameplay.Interfaces;
-    using Sims3.Gameplay.GameplayFraming;
     using Sims3.Gameplay.Utilities;
     using Sims3.Gameplay.Autonomy;
     using Sims3.SimIFace;
-    using Sims3.SimIFace.RenderTree;
-    using Sims3.SimIFace.CoreServices;
     using Sims3.SimIFace.Enums;
     using Sims3.Gameplay.Actors;
     using Sims3.Gameplay.Abstracts;

@@ -2,7 +2,7 @@ using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Core.PerformanceMeter;
+using static Sims3.Gameplay.Core.PerformanceMeter;
 using Sims3.Gameplay.Interfaces;
 using Sims3.SimIFace.Enums;
 

@@ -5,16 +5,13 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Skills;
-using Sims3.Gameplay.Social;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Objects.Decorations;
-using Sims3.Gameplay.GameEntry;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Objects.Fishing;
 using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.Objects.RabbitHoles.Alchemy;
 using Sims3.Gameplay.TimeTravel;
 using Sims3.Gameplay.Utilities;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.ActiveCareer.ActiveCareers.PrivateEyeInteractions;
+using static Sims3.Gameplay.ActiveCareer.ActiveCareers.PrivateEyeInteractions;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Interfaces;
 

@@ -7,7 +7,6 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Sound.Lists;
 
 namespace Sims3.Gameplay.EventSystem
 {

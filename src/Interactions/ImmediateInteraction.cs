@@ -4,8 +4,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.DreamsAndPromises;
-using Sims3.Gameplay.Objects.RabbitHoles;
-using Sims3.Gameplay.Objects.RabbitHoles.ToyBox;
 using Sims3.Gameplay.StoryProgression;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.ActorSystems;

@@ -7,7 +7,6 @@ using Sims3.UI.Hud;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Okapi;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.ActorSystems.Children;
@@ -16,15 +15,12 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 using Sims3.UI;
 using Sims3.UI.Controller;
-using Sims3.SimIFace.Animation;
 using Sims3.SimIFace;
 using Sims3.UI.Store;
-using Sims3.Gameplay.Objects.Appliances;
-using Sims3.Gameplay.Objects.Lighting;
 using Sims3.Gameplay.StoryProgression;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.TuningValues;
 
+using ObjectPicker = Sims3.UI.ObjectPicker;
 namespace Sims3.Gameplay.Interactions
 {
     [Persistable]
@@ -258,7 +254,7 @@ namespace Sims3.Gameplay.Interactions
 			{
 				return;
 			}
-			ThumbnailKey key = member.GetThumbnailKey(ThumbnailSize.Large, 0u);
+			ThumbnailKey key = member.GetThumbnailKey(ThumbnailSize.Large, 0);
 			List<ObjectPicker.ColumnInfo> columnInfo = row.ColumnInfo;
 			columnInfo.Add(new ObjectPicker.ThumbAndTextColumn(key, member.FullName));
 			if (Actor != null)

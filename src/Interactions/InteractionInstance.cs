@@ -379,6 +379,11 @@ namespace Sims3.Gameplay.Interactions
             }
         }
 
+        public void SetPosturePrecondition(CommodityKind posture, params CommodityKind[] conditions)
+        {
+            Sims3.Gameplay.ActorSystems.Children.ChildUtils.SetPosturePrecondition(this, posture, conditions);
+        }
+
         /// <summary>
         /// This function is used to destroy an object while cleaning up the
         /// reference lists of objects.
@@ -3361,6 +3366,18 @@ namespace Sims3.Gameplay.Interactions
                 kDefaultStateMachinePriority);
             mCurrentStateMachine.SetActor(actorName, InstanceActor);
             mCurrentStateMachine.EnterState(actorName, entryState);
+        }
+
+        public void EnterStateMachine(string stateMachineName, string entryState, string[] actorNames)
+        {
+            if (actorNames.Length > 1)
+            {
+                EnterStateMachine(stateMachineName, entryState, actorNames[0], actorNames[1]);
+            }
+            else
+            {
+                EnterStateMachine(stateMachineName, entryState, actorNames[0]);
+            }
         }
 
         public void UseAutoParameter(TraitNames trait)

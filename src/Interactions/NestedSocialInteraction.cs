@@ -3,8 +3,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Plumbing;
-using Sims3.Gameplay.ObjectComponents.SocialComponents;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Seating;
 using Sims3.SimIFace;

@@ -7,14 +7,11 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
-using Sims3.Gameplay.ObjectComponents.SocialComponents;
-using Sims3.Gameplay.Objects.Plumbing;
 using Sims3.Gameplay.ActorSystems;
 
 namespace Sims3.Gameplay.Interactions

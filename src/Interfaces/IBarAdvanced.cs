@@ -1,7 +1,7 @@
 namespace Sims3.Gameplay.Interfaces
 {
 	using Sims3.Gameplay.Actors;
-	using Sims3.Gameplay.Skills.Bartending;
+	using static Sims3.Gameplay.Skills.Bartending;
 	using Sims3.SimIFace;
 	using System.Runtime.CompilerServices;
 

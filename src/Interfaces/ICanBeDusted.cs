@@ -1,6 +1,6 @@
 namespace Sims3.Gameplay.Interfaces
 {
-	using Sims3.Gameplay.ActiveCareer.ActiveCareers.PrivateEyeInteractions;
+	using static Sims3.Gameplay.ActiveCareer.ActiveCareers.PrivateEyeInteractions;
 	using Sims3.Gameplay.Interactions;
 	using Sims3.SimIFace;
 	using Sims3.SimIFace.Enums;

@@ -6,7 +6,6 @@ namespace Sims3.Gameplay.Interfaces
 	using Sims3.Gameplay.Interactions;
 	using Sims3.Gameplay.Objects;
 	using Sims3.SimIFace;
-	using Sims3.SimIFace.PathFinding;
 	using System.Runtime.CompilerServices;
 
 	[Persistable]

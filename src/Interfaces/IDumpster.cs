@@ -1,11 +1,8 @@
 namespace Sims3.Gameplay.Interfaces
 {
 	using Sims3.Gameplay.Actors;
-	using Sims3.Gameplay.ActorSystems.MoodManager;
 	using Sims3.Gameplay.Autonomy;
 	using Sims3.Gameplay.Careers;
-	using Sims3.Gameplay.ChallengeGame;
-	using Sims3.Gameplay.CollectionSetSystem;
 	using Sims3.Gameplay.Interactions;
 	using Sims3.Gameplay.Objects;
 	using Sims3.Gameplay.Services;
@@ -13,7 +10,6 @@ namespace Sims3.Gameplay.Interfaces
 	using Sims3.SimIFace.CAS;
 	using Sims3.SimIFace.CustomContent;
 	using Sims3.SimIFace.Enums;
-	using Sims3.SimIFace.Resources;
 	using System.Resources;
 	using System.Runtime.CompilerServices;
 

@@ -1,5 +1,5 @@
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Skills.Bartending;
+using static Sims3.Gameplay.Skills.Bartending;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CustomContent;
 

@@ -1,6 +1,6 @@
 namespace Sims3.Gameplay.Interfaces
 {
-    public interface IGuitar : IGameObject
+    public interface IGuitar : IGameObject, IBandInstrument
     {
     }
 }

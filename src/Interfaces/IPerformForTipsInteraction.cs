@@ -2,11 +2,6 @@ using Sims3.Gameplay.Actors;
 
 namespace Sims3.Gameplay.Interfaces
 {
-    /// <summary>
-    /// Raised once when a performance ends.
-    /// </summary>
-    public delegate void PerformanceFinished();
-
     public interface IPerformForTipsInteraction
     {
         bool Performing

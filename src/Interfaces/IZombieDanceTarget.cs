@@ -1,5 +1,4 @@
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Objects.MusicObjects;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;

@@ -12,7 +12,8 @@ using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
 using Sims3.UI;
 using Sims3.UI.Controller;
-using Sims3.UI.StyledNotification;
+using Responder = Sims3.Gameplay.UI.Responder;
+using static Sims3.UI.StyledNotification;
 
 namespace Sims3.Gameplay.Locations
 {

@@ -8,7 +8,6 @@ using Sims3.SimIFace;
 using Sims3.UI.Hud;
 using Sims3.UI;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.Actions;
 
 namespace Sims3.Gameplay.MapTags
 {

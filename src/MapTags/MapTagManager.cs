@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.Abstracts.RabbitHole;
+using static Sims3.Gameplay.Abstracts.RabbitHole;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.Academics;
 using Sims3.Gameplay.ActorSystems;

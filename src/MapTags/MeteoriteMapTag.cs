@@ -7,7 +7,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Objects.HobbiesSkills;
 using Sims3.UI;
 using Sims3.Gameplay.Services;
-using Sims3.Gameplay.Sims3Packs;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Meteorite = Sims3.Gameplay.Objects.Miscellaneous.Meteorite;
 using Localization = Sims3.Gameplay.Utilities.Localization;

@@ -15,7 +15,7 @@ using Sims3.Gameplay.Opportunities;
 using Sims3.UI;
 
 using OppDef = Sims3.Gameplay.Opportunities.DeliverOpportunity.Definition;
-using Sims3.Gameplay.Services.TimeTraveler;
+using static Sims3.Gameplay.Services.TimeTraveler;
 
 namespace Sims3.Gameplay.MapTags
 {

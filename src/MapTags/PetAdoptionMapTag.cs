@@ -9,7 +9,6 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.PetSystems;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
-using Sims3.Gameplay.Actions;
 using Sims3.UI.Hud;
 using Sims3.UI;
 using Sims3.Gameplay.Interactions;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interfaces;
 using Sims3.UI;

@@ -4,34 +4,25 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Gameobjects;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Fishing;
 using Sims3.Gameplay.Tutorial;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.UI.CAS;
 using Sims3.UI.Hud;
 using Sims3.UI.Controller;
-using Sims3.Gameplay.Easing;
 using Sims3.Gameplay.CAS;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Core.FengShui;
-using Sims3.StoryProgression;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.Situations;
-using Sims3.Gameplay.Objects.Spawners;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.CelebritySystem;
-using Sims3.Gameplay.Actions;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.StoryProgression.Actions;
-using Sims3.Silverlight;
 
 namespace Sims3.Gameplay.MapTags
 {

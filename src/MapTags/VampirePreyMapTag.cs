@@ -1,15 +1,12 @@
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Actions;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.CelebritySystem;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Gardening;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI.Hud;

@@ -4,7 +4,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ActiveCareer;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Utilities;
 using Sims3.Metadata;
 using Sims3.SimIFace;

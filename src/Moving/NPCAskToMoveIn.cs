@@ -4,7 +4,6 @@ namespace Sims3.Gameplay.Moving
 	using Sims3.Gameplay.Actors;
 	using Sims3.Gameplay.Controllers;
 	using Sims3.Gameplay.Core;
-	using Sims3.Gameplay.GameplayFraming;
 	using Sims3.Gameplay.Interactions;
 	using Sims3.Gameplay.Objects.Vehicles;
 	using Sims3.Gameplay.Socializing;

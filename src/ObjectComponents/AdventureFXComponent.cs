@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Destinations;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
 using Sims3.SimIFace;

@@ -28,8 +28,8 @@ using Sims3.SimIFace.Enums;
 using Sims3.SimIFace.RouteDestinations;
 using Sims3.UI;
 using Sims3.UI.Controller;
-using Sims3.UI.StyledNotification;
 using Sims3.Gameplay.Objects.Gardening;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 
 namespace Sims3.Gameplay.ObjectComponents
 {

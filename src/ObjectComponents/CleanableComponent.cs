@@ -17,11 +17,9 @@ using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.TuningValues;
-using Sims3.Gameplay.ActorSystems.OccultGhost;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
-using Sims3.SimIFace.RouteComponents;
 using Sims3.Gameplay;
 
 namespace Sims3.Gameplay.ObjectComponents

@@ -10,8 +10,6 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.MiniSimDatabase;
-using Sims3.Gameplay.Objects.Lifestyle;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.WorldBuilderUtil;

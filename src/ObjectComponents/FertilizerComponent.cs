@@ -8,8 +8,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Gardening;
-using Sims3.SimIFace.Gardening;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.UI;

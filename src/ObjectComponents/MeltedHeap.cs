@@ -2,7 +2,6 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
-using Sims3.Gameplay.Care;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Socializing;

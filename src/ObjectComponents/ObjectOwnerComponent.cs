@@ -9,7 +9,7 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.ActorSystems.TraitFunctions;
+using static Sims3.Gameplay.ActorSystems.TraitFunctions;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CustomContent;
 

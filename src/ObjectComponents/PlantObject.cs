@@ -10,10 +10,8 @@ namespace Sims3.Gameplay.ObjectComponents
     using Sims3.Gameplay.EventSystem;
     using Sims3.Gameplay.Interactions;
     using Sims3.Gameplay.Interfaces;
-    using Sims3.Gameplay.Objects.Appliances;
     using Sims3.Gameplay.Objects.FoodObjects;
     using Sims3.Gameplay.Objects.Gardening;
-    using Sims3.Gameplay.Objects.RabbitHoles;
     using Sims3.Gameplay.UI;
     using Sims3.Gameplay.Utilities;
     using Sims3.SimIFace;
@@ -21,7 +19,6 @@ namespace Sims3.Gameplay.ObjectComponents
     using Sims3.SimIFace.Enums;
     using Sims3.UI;
     using Sims3.UI.GameEntry;
-    using Sims3.UI.Hud.HintArrow;
 
     /// <summary>
     /// Plants a plantable object from the inventory: the active Sim places ghosted soil with the

@@ -751,7 +751,7 @@ namespace Sims3.Gameplay.ObjectComponents
                 return mActionResult;
             }
 
-            private bool WaitInLine(Elevator.ElevatorDoors elevatorDoors)
+            private bool WaitInLine(Sims3.Gameplay.Objects.Elevator.ElevatorDoors elevatorDoors)
             {
                 if (elevatorDoors != null)
                 {
@@ -768,7 +768,7 @@ namespace Sims3.Gameplay.ObjectComponents
                         mRoutingSim.ClearExitReasons();
                         return false;
                     }
-                    bool waitForTurnResult = elevatorDoors.Line.WaitForTurn(mRoutingSim.CurrentInteraction, elevatorDoors, SimQueue.WaitBehavior.DontPlayRouteFail | SimQueue.WaitBehavior.OrderByProximity, ExitReason.MidRoutePushRequested | ExitReason.Default, Elevator.ElevatorInterior.ElevatorSimQueueWaitBeforeTeleportSkipTime);
+                    bool waitForTurnResult = elevatorDoors.Line.WaitForTurn(mRoutingSim.CurrentInteraction, elevatorDoors, SimQueue.WaitBehavior.DontPlayRouteFail | SimQueue.WaitBehavior.OrderByProximity, ExitReason.MidRoutePushRequested | ExitReason.Default, Sims3.Gameplay.Objects.Elevator.ElevatorInterior.ElevatorSimQueueWaitBeforeTeleportSkipTime);
                     if (!waitForTurnResult)
                     {
                         if (mRoutingSim.HasExitReason(ExitReason.TimedOut))
@@ -804,10 +804,10 @@ namespace Sims3.Gameplay.ObjectComponents
 
                 bool preferredLaneSelected;
                 bool isElevatorDoor = (LaneInfoFlags.None != (mPortalObject.PortalComponent.GetLaneFlagsForLaneIndex(0) & LaneInfoFlags.ElevatorDoor));
-                Elevator.ElevatorDoors elevatorDoors = null;
+                Sims3.Gameplay.Objects.Elevator.ElevatorDoors elevatorDoors = null;
                 if (isElevatorDoor)
                 {
-                    elevatorDoors = mPortalObject as Elevator.ElevatorDoors;
+                    elevatorDoors = mPortalObject as Sims3.Gameplay.Objects.Elevator.ElevatorDoors;
                 }
                 if (elevatorDoors != null)
                 {
@@ -856,7 +856,7 @@ namespace Sims3.Gameplay.ObjectComponents
                 ExitReason exitReasons = ExitReason.Canceled;
                 if (isElevatorDoor)
                 {
-                    giveUpTimeMinutes = Elevator.ElevatorInterior.ElevatorGiveUpTime;
+                    giveUpTimeMinutes = Sims3.Gameplay.Objects.Elevator.ElevatorInterior.ElevatorGiveUpTime;
                     Route currentRoute = mRoutingSim.RoutingComponent.GetCurrentRoute();
                     if (currentRoute != null)
                     {

@@ -15,7 +15,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Services;
-using Sims3.Gameplay.Skills.Tattooing;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.ThoughtBalloons;
 using Sims3.Gameplay.Objects;
@@ -29,7 +28,7 @@ using Sims3.UI.Hud;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
-using Sims3.UI.StyledNotification;
+using static Sims3.UI.StyledNotification;
 
 namespace Sims3.Gameplay.ObjectComponents
 {
@@ -114,6 +113,15 @@ namespace Sims3.Gameplay.ObjectComponents
         [TunableComment("Broadcaster for broken broadcaster")]
         private static ReactionBroadcasterParams kBrokenBroadcasterParams = new ReactionBroadcasterParams();
         #endregion
+
+        /// <summary>
+        /// Marks an interaction definition whose interaction repairs the broken object it targets.
+        /// Code that wants any repair an object offers (e.g. a roommate fixing broken things) looks
+        /// for definitions carrying this mark among the object's interactions.
+        /// </summary>
+        public interface IRepairingInteractionDefinition
+        {
+        }
 
         #region Tuning
         [Persistable]
@@ -685,6 +693,15 @@ namespace Sims3.Gameplay.ObjectComponents
         public virtual void ForceRepaired(IActor actor)
         {
             ObjectRepaired(actor);
+        }
+
+        /// <summary>
+        /// Force the object to be repaired with no Sim doing the repair (a spell, a cheat, ...):
+        /// no repair credit or trait tip goes to anyone.
+        /// </summary>
+        public void ForceRepaired()
+        {
+            ForceRepaired(null);
         }
 
         /// <summary>

@@ -25,10 +25,11 @@ using Sims3.SimIFace.CustomContent;
 using Sims3.SimIFace.RouteDests;
 using Sims3.SimIFace.Partitioning;
 using Sims3.UI;
-using Sims3.UI.SetHoursDialog;
+using static Sims3.UI.SetHoursDialog;
 using Sims3.Gameplay.CelebritySystem;
 using Sims3.UI.Resort;
 using Sims3.UI.ObjectPicker;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.ObjectComponents
 {
@@ -483,7 +484,7 @@ namespace Sims3.Gameplay.ObjectComponents
 					GameStates.TransitionToCASStylistMode();
 					// Sleeping zero ticks yields until the state switch into the editor and back
 					// has finished. Only after that can the cancel flag be read.
-					while ((GameStates.NextInWorldStateId != GameStates.WorldStateIds.kInvalid))
+					while ((GameStates.NextInWorldStateId != InWorldState.SubState.None))
 					{
 						Simulator.Sleep(0);
 					}

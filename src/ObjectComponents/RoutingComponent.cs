@@ -14,7 +14,7 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Pools;
-using Sims3.Gameplay.Pools.Ocean;
+using static Sims3.Gameplay.Pools.Ocean;
 using Sims3.Gameplay.Rabbitholes;
 using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.Roles;
@@ -1648,6 +1648,18 @@ namespace Sims3.Gameplay.ObjectComponents
             Route route = this.CreateRoute();
             route.PlanToPointRadialRange(point, minRadius, maxRadius);
             return this.DoRoute(route);
+        }
+
+        /// <summary>Routes to within radius of a possibly moving object, with no route callback.</summary>
+        public bool RouteToDynamicObjectRadius(IGameObject destObj, float radius)
+        {
+            return this.RouteToDynamicObjectRadius(destObj, radius, radius, null);
+        }
+
+        /// <summary>Routes into the ring between minRadius and maxRadius around a possibly moving object.</summary>
+        public bool RouteToDynamicObjectRadius(IGameObject destObj, float minRadius, float maxRadius)
+        {
+            return this.RouteToDynamicObjectRadius(destObj, minRadius, maxRadius, null);
         }
 
         public bool RouteToDynamicObjectRadius(IGameObject destObj, float radius, RouteCallback callback, params Route.RouteOption[] initRouteOptions)

@@ -19,7 +19,7 @@ using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Socializing;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
-using Sims3.Gameplay.ActorSystems.TraitFunctions;
+using static Sims3.Gameplay.ActorSystems.TraitFunctions;
 
 namespace Sims3.Gameplay.ObjectComponents
 {

@@ -2,7 +2,7 @@ namespace Sims3.Gameplay.ObjectComponents
 {
   using Sims3.Gameplay.Abstracts;
   using Sims3.Gameplay.Actors;
-  using Sims3.Gameplay.ActorSystems.OccultWerewolf;
+  using static Sims3.Gameplay.ActorSystems.OccultWerewolf;
   using Sims3.Gameplay.Interfaces;
   using Sims3.Gameplay.InteractionsShared;
   using Sims3.SimIFace;

@@ -8,6 +8,7 @@ using Sims3.Gameplay.Socializing;
 using Sims3.SimIFace;
 using Sims3.UI;
 
+using ObjectPicker = Sims3.UI.ObjectPicker;
 namespace Sims3.Gameplay.ObjectComponents
 {
   internal sealed class SetBoobyTrapFor : Interaction<Sim, IBoobyTrap>

@@ -15,6 +15,11 @@ namespace Sims3.Gameplay.ObjectComponents
 
         protected SitData() { }
 
+        public SitData(PartArea area, Slot routingSlot, Slot containmentSlot, string ikSuffix, SitStyle sitStyle)
+            : this(area, new Slot[] { routingSlot }, new SitDirection[0], containmentSlot, ikSuffix, sitStyle)
+        {
+        }
+
         public SitData(PartArea area, Slot[] routingSlots, SitDirection[] sitDirections,
             Slot containmentSlot, string ikSuffix, SitStyle sitStyle) :
             base(area, routingSlots)

@@ -8,13 +8,10 @@ using Sims3.Gameplay.InteractionsShared;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Seating;
-using Sims3.Gameplay.Physics;
 using Sims3.Gameplay.UI;
-using Sims3.Gameplay.UI.Hud;
 using Sims3.SimIFace;
 using Sims3.UI.Controller;
 using Sims3.UI.Hud;
-using Sims3.UI.Store.Objects;
 using Sims3.Gameplay.CAS;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;
@@ -22,13 +19,10 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
-using Sims3.Gameplay.Gameflow;
-using Sims3.Gameplay.Children;
-using Sims3.Gameplay.GameObjects.Misc;
-using Sims3.Gameplay.ChildAndTeenUpdates.Punishment;
+using Sims3.Gameplay.ActorSystems.Children;
+using static Sims3.Gameplay.ChildAndTeenUpdates.Punishment;
 using Sims3.Gameplay.Objects.HobbiesSkills;
 using Sims3.Gameplay.Objects.Environment;
-using Sims3.Gameplay.Objects.Appliances;
 
 namespace Sims3.Gameplay.ObjectComponents
 {

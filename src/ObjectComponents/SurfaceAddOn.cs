@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.MapTags;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.Objects.Inventions;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Objects.FoodObjects;
-using Sims3.Gameplay.Objects.PetObjects;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 

@@ -5,7 +5,6 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.WorldBuilderUtil;
 using Sims3.SimIFace;

@@ -21,6 +21,7 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.CustomContent;
 using Sims3.UI;
 using System.Runtime.CompilerServices;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 
 namespace Sims3.Gameplay.ObjectComponents
 {

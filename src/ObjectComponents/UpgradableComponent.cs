@@ -1,16 +1,14 @@
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.ActorSystems.Interactions;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Controllers;
-using Sims3.Gameplay.ConsoleCommands;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Alchemy.MagicWand;
+using static Sims3.Gameplay.Objects.Alchemy.MagicWand;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.TuningValues;

@@ -5,7 +5,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.Plugins;
 using Sims3.Gameplay.Actors;
 namespace Sims3.Gameplay.Objects
 

@@ -1,11 +1,9 @@
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.CameraSystem;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interfaces;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Objects.Electronics;
-using Sims3.Gameplay.People;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Socializing;
 using Sims3.UI;

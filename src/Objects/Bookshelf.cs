@@ -40,7 +40,9 @@ namespace Sims3.Gameplay.Objects
             General,
             Skill,
             Kids,
-            Comics
+            Comics,
+            // A shelf on a community lot that also takes the books Sims write.
+            Random
         }
 
         public CommunityLotBookType CommunityLotBooks;

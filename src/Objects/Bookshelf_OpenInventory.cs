@@ -3,6 +3,7 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.UI;
 using Sims3.SimIFace;
 using Sims3.UI;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.Objects
 {

@@ -19,7 +19,6 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.Resources;
 using Sims3.UI;
 using Sims3.UI.Hud;
 using Sims3.Gameplay.CAS;

@@ -2,6 +2,7 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Autonomy;
 using Sims3.UI;
+using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.Objects
 {

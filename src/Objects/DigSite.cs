@@ -5,7 +5,6 @@ namespace Sims3.Gameplay.Objects {
     using Sims3.SimIFace;
     using Sims3.SimIFace.CAS;
     using Sims3.SimIFace.Enums;
-    using Sims3.SimIFace.EventSystem;
     using Sims3.Gameplay.Abstracts;
     using Sims3.Gameplay.Actors;
     using Sims3.Gameplay.Core;

@@ -4,12 +4,9 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
-using Sims3.Store.Objects;
 using Sims3.Gameplay.Interactions;
 using Sims3.UI;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Store;
-using Sims3.Gameplay.Objects.TombService;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Objects.HobbiesSkills;
 namespace Sims3.Gameplay.Objects

@@ -16,7 +16,7 @@ using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Objects.Seating;
 using Sims3.Gameplay.TuningValues;
-using Sims3.Gameplay.Objects.Alchemy.MagicWand;
+using static Sims3.Gameplay.Objects.Alchemy.MagicWand;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.SimIFace.CAS;

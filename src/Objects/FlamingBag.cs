@@ -14,7 +14,7 @@ using Sims3.UI;
 using Sims3.SimIFace.CAS;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.PetSystems.PetReactions;
+using static Sims3.Gameplay.PetSystems.PetReactions;
 using Sims3.SimIFace.CustomContent;
 
 

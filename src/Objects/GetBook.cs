@@ -4,6 +4,7 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Utilities;
+using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.Objects
 {

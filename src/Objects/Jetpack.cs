@@ -61,6 +61,7 @@ using Sims3.Gameplay.ActorSystems.Controls;
 using Sims3.SimIFace.RouteComponents;
 using Sims3.Gameplay.Objects.Fun;
 using Sims3.Gameplay.Objects.CookingObjects.AlienNecterMegaMixer;
+using Sims3.SimIFace.CustomContent;
 
 namespace Sims3.Gameplay.Objects
 {

@@ -55,7 +55,7 @@ namespace Sims3.Gameplay.Objects
         private StateMachineClient GetDefaultStateMachine()
         {
             // Used only when the posture has no read-book state machine of its own.
-            StateMachineClient client = StateMachineClient.Acquire(Proxy.ObjectId, "ReadBook");
+            StateMachineClient client = StateMachineClient.Acquire(Actor.Proxy.ObjectId, "ReadBook");
             client.SetActor("x", Actor);
             client.SetParameter("isSitting", Actor.Posture.Satisfies(CommodityKind.Sitting, Target));
             client.SetParameter("isRelaxing", Actor.Posture.Satisfies(CommodityKind.Relaxing, Target));

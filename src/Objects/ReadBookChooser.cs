@@ -1,13 +1,11 @@
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
-using Sims3.Gameplay.Actions;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Niches;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.StoryProgression;
 using Sims3.Gameplay.Services;

@@ -26,7 +26,7 @@ using Sims3.UI.CAS;
 using Sims3.UI.Hud;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
-using Sims3.Gameplay.Objects.Gardening.ForbiddenFruitTree;
+using static Sims3.Gameplay.Objects.Gardening.ForbiddenFruitTree;
 
 namespace Sims3.Gameplay.Objects
 {

@@ -10,7 +10,6 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.StoryProgression;
-using Sims3.Gameplay.StoryProgression.Actions;
 using Sims3.Gameplay.Utilities;
 using Sims3.Metadata;
 using Sims3.SimIFace;

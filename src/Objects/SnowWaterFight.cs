@@ -14,7 +14,6 @@ using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.TimeTravel;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Objects.Hobbies;
 using Sims3.Gameplay.Seasons;
 using Sims3.SimIFace;
 using Sims3.UI;

@@ -3,8 +3,6 @@ using System;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Objects.Appliances;
-using Sims3.Gameplay.Objects.HobbiesSkills.Guitars;
 using Sims3.Gameplay.Objects.HobbiesSkills;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
@@ -14,7 +12,6 @@ using Sims3.Gameplay.UI;
 using Sims3.UI;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Gameflow;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.TuningValues;
 

@@ -1,7 +1,6 @@
 using Sims3.UI;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Enums;
 using Sims3.Gameplay.UI;
 using System.Collections.Generic;
 using Sims3.SimIFace;
@@ -9,7 +8,6 @@ using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Debugging;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.ActorSystems;

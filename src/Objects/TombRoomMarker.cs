@@ -203,14 +203,14 @@ namespace Sims3.Gameplay.Objects
             this.Target.TombRoomInfo.SetWhetherOrNotHouseholdHasBeenToThisRoom(PlumbBob.SelectedActor.SimDescription.HouseholdMembers, false);
             break;
           case TombRoomMarker.ResetFogForCurrentHousehold.FogResetScope.Lot:
-            using (List<TombRoomMarker>.Enumerator enumerator = this.Target.LotCurrent.GetObjects<TombRoomMarker>().GetEnumerator())
+            using (List<TombRoomMarker>.Enumerator enumerator = new List<TombRoomMarker>(this.Target.LotCurrent.GetObjects<TombRoomMarker>()).GetEnumerator())
             {
               while (enumerator.MoveNext())
                 enumerator.Current.TombRoomInfo.SetWhetherOrNotHouseholdHasBeenToThisRoom(PlumbBob.SelectedActor.SimDescription.HouseholdMembers, false);
               break;
             }
           case TombRoomMarker.ResetFogForCurrentHousehold.FogResetScope.World:
-            using (List<Lot>.Enumerator enumerator = LotManager.Lots.GetEnumerator())
+            using (IEnumerator<Lot> enumerator = LotManager.Lots.GetEnumerator())
             {
               while (enumerator.MoveNext())
               {
@@ -221,7 +221,7 @@ namespace Sims3.Gameplay.Objects
                   current.TombRoomManager.SetWhetherOrNotHouseholdHasBeenToThisLot(PlumbBob.SelectedActor.SimDescription.HouseholdMembers, false);
               }
             }
-            using (List<TombRoomMarker>.Enumerator enumerator = this.Target.LotCurrent.GetObjects<TombRoomMarker>().GetEnumerator())
+            using (List<TombRoomMarker>.Enumerator enumerator = new List<TombRoomMarker>(this.Target.LotCurrent.GetObjects<TombRoomMarker>()).GetEnumerator())
             {
               while (enumerator.MoveNext())
                 enumerator.Current.TombRoomInfo.SetWhetherOrNotHouseholdHasBeenToThisRoom(PlumbBob.SelectedActor.SimDescription.HouseholdMembers, false);

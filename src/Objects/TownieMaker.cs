@@ -15,10 +15,12 @@ namespace Sims3.Gameplay.Objects
     using Sims3.SimIFace.CAS;
     using Sims3.UI;
     using Sims3.UI.ObjectPicker;
-    using Sims3.UI.StyledNotification;
     using System;
     using System.Collections.Generic;
     using System.Text;
+    using Queries = Sims3.Gameplay.Queries;
+    using OneShotFunctionTask = Sims3.Gameplay.OneShotFunctionTask;
+    using Function = Sims3.Gameplay.Function;
 
     public class TownieMaker : GameObject
     {

@@ -11,7 +11,6 @@ namespace Sims3.Gameplay.Objects
     using Sims3.Gameplay.EventSystem;
     using Sims3.Gameplay.Interactions;
     using Sims3.Gameplay.Interfaces;
-    using Sims3.Gameplay.Objects.PetObjects;
     using Sims3.Gameplay.ObjectComponents;
     using Sims3.Gameplay.Passport;
     using Sims3.Gameplay.Socializing;
@@ -20,6 +19,7 @@ namespace Sims3.Gameplay.Objects
     using Sims3.Gameplay.WorldBuilderUtil;
     using Sims3.SimIFace;
     using Sims3.UI;
+    using Queries = Sims3.Gameplay.Queries;
 
     public abstract partial class Urnstone : GameObject, IGraveyardObject, IUrnstone, GameObject.IDoNotDuplicateOnClone, ICanHasTombObjectComponent, IHasWorldBuilderData, Sim.GiveGift.IGiveGiftCustomTest, INonPurgeableFromNPCInventory
     {

@@ -5,25 +5,18 @@ using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Autonomy;
-using Sims3.Gameplay.Autonomy.AutonomyClasses;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.CustomContent;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Locations;
-using Sims3.Gameplay.Moodlets;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Objects.MiscellaneousItems;
-using Sims3.Gameplay.PerkSystem;
 using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.Rewards;
-using Sims3.Gameplay.ScoringLib;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Systems;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
@@ -42,6 +35,7 @@ using Sims3.Gameplay.Scuba;
 using Sims3.Gameplay.PetSystems;
 using System;
 using System.Collections.Generic;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.Objects
 {
@@ -73,6 +67,11 @@ namespace Sims3.Gameplay.Objects
                 mFutureLightEffect.ParentTo(this, (Slot)831137836u);
                 mFutureLightEffect.Start();
             }
+        }
+
+        private void StopFutureVFX()
+        {
+            StopFutureVFX(VisualEffect.TransitionType.SoftTransition);
         }
 
         private void StopFutureVFX(VisualEffect.TransitionType transitionType)

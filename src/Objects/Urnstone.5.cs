@@ -26,6 +26,7 @@ namespace Sims3.Gameplay.Objects
 	using Sims3.SimIFace.CustomContent;
 	using IUpdatable = Interfaces.IUpdatable;
 	using Sims3.Gameplay.WorldBuilderUtil;
+	using Sims3.UI;
 
 	public abstract partial class Urnstone : GameObject, IGraveyardObject, IUrnstone, GameObject.IDoNotDuplicateOnClone, ICanHasTombObjectComponent, IHasWorldBuilderData, Sim.GiveGift.IGiveGiftCustomTest, INonPurgeableFromNPCInventory, IGameObject, IScriptObject, IScriptLogic, IHasScriptProxy, IObjectUI, IExportableContent
 	{

@@ -15,8 +15,9 @@ using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
-using Sims3.SimIFace.SocialFeatures;
+using static Sims3.SimIFace.SocialFeatures;
 using Sims3.UI;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 
 #endregion
 

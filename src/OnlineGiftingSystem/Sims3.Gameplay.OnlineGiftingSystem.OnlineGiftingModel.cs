@@ -3,18 +3,13 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;
 using Sims3.UI;
-using Sims3.UI.Principal;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
-using Sims3.SimIFace.ExportTool;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.Socializing;
-using Sims3.SimIFace.Globalization;
-using Sims3.SimIFace.RenderImpl;
-using Sims3.SimIFace.Store;
-using Sims3.SimIFace.SocialFeatures;
+using static Sims3.SimIFace.SocialFeatures;
 
 namespace Sims3.Gameplay.OnlineGiftingSystem
 {

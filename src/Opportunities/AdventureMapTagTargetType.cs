@@ -7,5 +7,7 @@ public enum AdventureMapTagTargetType : byte
 {
 	None,
 	AdventureKey,
-	LotAddressKey
+	LotAddressKey,
+	// No override: the map tag points at the opportunity's usual target.
+	Default = None
 }

@@ -15,17 +15,14 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Situations;
-using Sims3.Gameplay.GameEffects;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Passport;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Situations.Preferences;
 using Sims3.Gameplay.Pools;
 using Sims3.SimIFace.RouteDestinations;
-using Sims3.SimIFace.MapTags;
 using Sims3.UI.Controller;
 
 namespace Sims3.Gameplay.Opportunities
@@ -69,7 +66,7 @@ namespace Sims3.Gameplay.Opportunities
 						// its proper state. Failing any one of these shows the need-items tooltip.
 						if ((SetupObject == null) || (DestinationInventory.Contains(SetupObject) == false) || (IsSetupObjectInProperState() == false))
 						{
-							greyedOutTooltip = InteractionInstance.CreateTooltipCallback(() => Localization.LocalizeString(actor.IsFemale, "Gameplay/Opportunities:NeedItems", new object[]{}));
+							greyedOutTooltip = InteractionInstance.CreateTooltipCallback(Localization.LocalizeString(actor.IsFemale, "Gameplay/Opportunities:NeedItems", new object[]{}));
 							return false;
 						}
 					}
@@ -108,7 +105,7 @@ namespace Sims3.Gameplay.Opportunities
                 {
                     if (TargetProceduralTestDelegate(actor, target, this) == false)
                     {
-                        greyedOutTooltip = InteractionInstance.CreateTooltipCallback(() => Localization.LocalizeString(actor.IsFemale, "Gameplay/Opportunities:NeedItems", new object[] { }));
+                        greyedOutTooltip = InteractionInstance.CreateTooltipCallback(Localization.LocalizeString(actor.IsFemale, "Gameplay/Opportunities:NeedItems", new object[] { }));
                         return false;
                     }
                 }
@@ -117,7 +114,7 @@ namespace Sims3.Gameplay.Opportunities
 				{
 					if (HasRequiredTurnInItemsInInventory() == false)
 					{
-						greyedOutTooltip = InteractionInstance.CreateTooltipCallback(() => Localization.LocalizeString(actor.IsFemale, "Gameplay/Opportunities:NeedItems", new object[]{}));
+						greyedOutTooltip = InteractionInstance.CreateTooltipCallback(Localization.LocalizeString(actor.IsFemale, "Gameplay/Opportunities:NeedItems", new object[]{}));
 						return false;
 					}
 				}
@@ -130,7 +127,7 @@ namespace Sims3.Gameplay.Opportunities
 					if (!SimClock.IsTimeBetweenTimes(SimClock.HoursPassedOfDay, TargetInteractionStartTime, TargetInteractionEndTime) ||
 						((SimClock.CurrentDayOfWeek & ValidDays) == DaysOfTheWeek.None))
 					{
-						greyedOutTooltip = InteractionInstance.CreateTooltipCallback(() => Localization.LocalizeString(actor.IsFemale, "Gameplay/Opportunities:ComeBackLater", new object[]{SimClockUtils.GetText(TargetInteractionStartTime), SimClockUtils.GetText(TargetInteractionEndTime), ParserFunctions.ParseDayEnumToString(ValidDays)}));
+						greyedOutTooltip = InteractionInstance.CreateTooltipCallback(Localization.LocalizeString(actor.IsFemale, "Gameplay/Opportunities:ComeBackLater", new object[]{SimClockUtils.GetText(TargetInteractionStartTime), SimClockUtils.GetText(TargetInteractionEndTime), ParserFunctions.ParseDayEnumToString(ValidDays)}));
 						return false;
 					}
 				}
@@ -149,7 +146,7 @@ namespace Sims3.Gameplay.Opportunities
                             {
                                 if (sourceSim.RabbitHoleCurrent != targetHole)
                                 {
-                                    greyedOutTooltip = InteractionInstance.CreateTooltipCallback(() => Localization.LocalizeString(actor.IsFemale, "Gameplay/Opportunities:WaitForSimToGetHere", new object[] { sourceSim }));
+                                    greyedOutTooltip = InteractionInstance.CreateTooltipCallback(Localization.LocalizeString(actor.IsFemale, "Gameplay/Opportunities:WaitForSimToGetHere", new object[] { sourceSim }));
                                     return false;
                                 }
                             }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Gameflow;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;

@@ -18,20 +18,13 @@ using Sims3.UI;
 using Sims3.UI.Controller;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Objects.FoodObjects;
-using Sims3.Gameplay.Moodlets;
 using Sims3.Gameplay.Objects.Fishing;
 using Sims3.UI.CAS;
 using Sims3.Gameplay.Objects.Insect;
-using Sims3.Gameplay.Objects.RabbitHole;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Rewards;
-using Sims3.Gameplay.TombObjects;
-using Sims3.Gameplay.Careers.Secret_Agent;
 using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.Gameplay;
-using Sims3.Utilities;
 using Sims3.Gameplay.Careers;
-using Sims3.Cameras;
 
 namespace Sims3.Gameplay.Opportunities
 {

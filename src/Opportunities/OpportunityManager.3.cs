@@ -365,7 +365,7 @@ namespace Sims3.Gameplay.Opportunities
 				string mapTagDisplayType = row.GetString("OppMapDagDisplayType");
 				if (!string.IsNullOrEmpty(mapTagDisplayType))
 				{
-					ParserFunctions.TryParseEnum<Opportunity.OpportunitySharedData.MapTagOppDisplayType>(mapTagDisplayType, out sharedData.MapTagDisplayType, Opportunity.OpportunitySharedData.MapTagOppDisplayType.None);
+					ParserFunctions.TryParseEnum<Opportunity.OpportunitySharedData.MapTagOppDisplayType>(mapTagDisplayType, out sharedData.MapTagDisplayType, Opportunity.OpportunitySharedData.MapTagOppDisplayType.Normal);
 				}
 
 				DaysOfTheWeek eventDay;

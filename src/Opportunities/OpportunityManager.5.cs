@@ -877,7 +877,7 @@ namespace Sims3.Gameplay.Opportunities
                         Inventory inventory = currentOpp.DestinationInventory;
                         if (inventory != null)
                         {
-                            if (currentOpp.SetupObjectType != OpportunityTargetTypes.Void)
+                            if (currentOpp.SetupObjectType != OpportunityObjectTypes.Undefined)
                             {
                                 // The setup object may have been recreated during travel. The copy
                                 // in the destination inventory is found by the opportunity guid

@@ -22,7 +22,6 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Gameplay;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.MapTags;
 using Sims3.Gameplay.Tutorial;

@@ -19,6 +19,7 @@ namespace Sims3.Gameplay.Opportunities
     using Sims3.UI.Controller;
     using System;
     using System.Collections.Generic;
+    using Queries = Sims3.Gameplay.Queries;
 
     public partial class OpportunityManager : GenericManager<OpportunityNames, Opportunity, Opportunity>
     {

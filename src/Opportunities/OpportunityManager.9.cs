@@ -15,19 +15,12 @@ using Sims3.Gameplay.ObjectComponents;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;
 using Sims3.UI.Controller;
-using Sims3.Gameplay.APIExtension;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Gameflow;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using System.Collections.Generic;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.FoodObjects;
-using Sims3.Gameplay.Objects.Ecotech;
-using Sims3.Gameplay.Objects.Appliances;
-using Sims3.Gameplay.Objects.EventObjects;
-using Sims3.Gameplay.Secrets;
-using Sims3.Gameplay.Realestate;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Pools;
@@ -65,7 +58,7 @@ namespace Sims3.Gameplay.Opportunities
                             break;
                         }
                     }
-                    return this.GetSimOfRelationshipType(Actor, simTypes, ltrType, toAdd.SourceObject as Sim, toAdd);
+                    return GetSimOfRelationshipType(Actor, simTypes, ltrType, toAdd.SourceObject as Sim, toAdd);
                 }
                 case OpportunityTargetTypes.SavedStakeoutSim:
                 {

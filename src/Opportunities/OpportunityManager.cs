@@ -10,13 +10,9 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Moodlets;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.GameEffects;
-using Sims3.Gameplay.DramaScheduler;
-using Sims3.Gameplay.Autonomy.Terrains;
 
 namespace Sims3.Gameplay.Opportunities
 {

@@ -12,7 +12,6 @@ using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.ReactionSystem;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Utilities;
 

@@ -4,22 +4,16 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.Gameflow;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Interactions;
 using Sims3.UI;
 using Sims3.SimIFace;
-using Sims3.SimIFace.CoreMath;
-using Sims3.SimIFace.Skills;
 using Sims3.SimIFace.CAS;
-using Sims3.Gameplay.DynamicObjects.Pools;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.DynamicObjects.Appliances;
 using Commodities = Sims3.Gameplay.Skills.Commodities;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.SimIFace.CustomContent;
 using Sims3.Gameplay.CelebritySystem;
-using Sims3.Gameplay.TutorialSystem;
 using Queries = Sims3.Gameplay.Queries;
 
 namespace Sims3.Gameplay.Opportunities

@@ -15,6 +15,7 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Services;
 using System.Runtime.CompilerServices;
 using Sims3.SimIFace.Enums;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.Opportunities
 {

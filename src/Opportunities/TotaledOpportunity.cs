@@ -16,7 +16,6 @@ using Sims3.UI;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.InteractionsShared;
-using Sims3.Gameplay.Core.Opportunities;
 
 namespace Sims3.Gameplay.Opportunities
 {

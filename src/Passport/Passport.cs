@@ -1430,7 +1430,7 @@ namespace Sims3.Gameplay.Passport
             {
                 InWorldSubState state = GameStates.GetInWorldSubState() as InWorldSubState;
 
-                if ((state == null) || (state.StateId != InWorldSubState.InWorldStateId.Playing))
+                if ((state == null) || (state.StateId != (int)InWorldState.SubState.LiveMode))
                 {
                     return ListenerAction.Keep;
                 }

@@ -19,12 +19,8 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.Academics;
 using Sims3.SimIFace.CAS;
-using Sims3.SimIFace.Manipulators;
-using Sims3.SimIFace.ActiveCareer;
 using Sims3.UI;
-using Sims3.SimIFace.SubGraph;
 
 namespace Sims3.Gameplay.Passport
 {

@@ -17,6 +17,7 @@ using Sims3.UI.GameEntry;
 using Sims3.UI.Hud;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.UI;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.Passport
 {

@@ -16,7 +16,7 @@ using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.UI.Controller;
 using Sims3.UI.Hud;
-using Sims3.UI.StyledNotification;
+using Responder = Sims3.Gameplay.UI.Responder;
 using Simulator = Sims3.SimIFace.Simulator;
 using Button = Sims3.UI.Button;
 

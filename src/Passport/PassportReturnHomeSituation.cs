@@ -7,7 +7,7 @@ namespace Sims3.Gameplay.Passport
     using Sims3.Gameplay.Interactions;
     using Sims3.Gameplay.Interfaces;
     using Sims3.Gameplay.Objects.Vehicles;
-    using Sims3.Gameplay.Services.PoliceSituation;
+    using static Sims3.Gameplay.Services.PoliceSituation;
     using Sims3.Gameplay.Utilities;
     using Sims3.SimIFace;
 

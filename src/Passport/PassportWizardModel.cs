@@ -6,7 +6,7 @@ using Sims3.Gameplay.Passport;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CustomContent;
-using Sims3.SimIFace.Gameflow;
+using static Sims3.SimIFace.Gameflow;
 using Sims3.UI;
 using Sims3.UI.CAS;
 using Sims3.UI.Hud;

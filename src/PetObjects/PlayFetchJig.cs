@@ -8,7 +8,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Objects.Pets;
 using Sims3.SimIFace;
 using Sims3.UI;
 

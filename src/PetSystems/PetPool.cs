@@ -4,7 +4,6 @@ using Sims3.Gameplay.Tutorial;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.UI.Hud;
-using Sims3.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -14,23 +14,17 @@ using Sims3.UI.Hud;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Objects.Decorations;
 using Sims3.Gameplay.Objects.Electronics;
-using Sims3.Gameplay.Objects.Lighting;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Opportunities;
-using Sims3.Gameplay.LifeEvents;
 using Sims3.Gameplay.UI;
-using Sims3.StoryProgression;
-using Sims3.Gameplay.Objects.CookingSystem;
 using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Objects.HobbiesSkills;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.EventRelated;
 
 namespace Sims3.Gameplay.PetSystems
 {

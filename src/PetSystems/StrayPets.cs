@@ -4,7 +4,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Classes;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Autonomy;

@@ -8,8 +8,6 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Knowledge;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Skills;
@@ -146,8 +144,8 @@ namespace Sims3.Gameplay.PetSystems
 					relationship.LTR.UpdateLiking(kWatchWildHorseLTRIncrease);
 				}
 				LongTermRelationshipTypes endLtr = relationship.CurrentLTR;
-				SocialComponent.SetSocialFeedback(CommodityTypes.Social, Actor, true, 0, beginLtr, endLtr, SocialInteractionA.HeadlineType.VeryPositive);
-				SocialComponent.SetSocialFeedback(CommodityTypes.Social, Target, true, 0, beginLtr, endLtr, SocialInteractionA.HeadlineType.VeryPositive);
+				SocialComponent.SetSocialFeedback(CommodityTypes.Social, Actor, true, 0, beginLtr, endLtr, SocialInteractionA.HeadlineType.SimToPet);
+				SocialComponent.SetSocialFeedback(CommodityTypes.Social, Target, true, 0, beginLtr, endLtr, SocialInteractionA.HeadlineType.SimToPet);
 				ReactionTypes reactionType = kReactionList[RandomUtil.GetInt(kReactionList.Length - 1)];
 				Actor.PlayReaction(reactionType, ReactionSpeed.ImmediateWithoutOverlay);
 			}

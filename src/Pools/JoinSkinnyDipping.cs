@@ -8,7 +8,6 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.InteractionsShared;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Passport;
-using Sims3.Gameplay.Metrics;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
@@ -16,7 +15,6 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
 using Sims3.UI.Hud;
-using Sims3.SimIFace.Socializing;
 using Sims3.Gameplay.CelebritySystem;
 
 namespace Sims3.Gameplay.Pools

@@ -9,7 +9,7 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.SkatingRink;
+using static Sims3.Gameplay.Objects.SkatingRink;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Routing;
 using Sims3.Gameplay.Utilities;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Sims3.Diagnostics;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;

@@ -11,7 +11,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Skills;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;
-using Sims3.UI.StyledNotification;
 using Sims3.SimIFace;
 using System;
 

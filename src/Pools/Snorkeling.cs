@@ -13,7 +13,7 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.Simulator;
+using static Sims3.SimIFace.Simulator;
 using Sims3.UI;
 using Sims3.UI.CAS;
 

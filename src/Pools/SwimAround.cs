@@ -9,7 +9,6 @@ using Sims3.SimIFace;
 using Sims3.Gameplay.ThoughtBalloons;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.State;
 using Sims3.Gameplay.Situations;
 using Sims3.UI;
 

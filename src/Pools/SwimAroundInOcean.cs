@@ -10,7 +10,6 @@ using Sims3.Gameplay.ThoughtBalloons;
 using System;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.State;
 namespace Sims3.Gameplay.Pools
 {
     internal sealed class SwimAroundInOcean : Interaction<Sim, Sim>

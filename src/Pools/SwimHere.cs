@@ -280,7 +280,7 @@ namespace Sims3.Gameplay.Pools
 						List<Slot> list2 = new List<Slot>();
 						foreach (Slot routingSlot in poolNearestPoint3.PoolPortalComponent.GetRoutingSlotsForGroup(PoolPortalComponent.RoutingSlotGroup.Outside))
 						{
-							if (Route.IsSlotUnobstructed(Actor.ObjectId, poolNearestPoint3.ObjectId, routingSlot, false, Route.RouteOption.None, ObjectGuid.InvalidObjectGuid, Actor.SimDescription.AgeGenderSpecies, false) == Obstinction.None)
+							if (Route.IsSlotUnobstructed(Actor.ObjectId, poolNearestPoint3.ObjectId, routingSlot, false, Route.RouteOption.None, ObjectGuid.InvalidObjectGuid, Actor.SimDescription.AgeGenderSpecies, false) == BlockedStatus.Unblocked)
 							{
 								list2.Add(routingSlot);
 							}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ActorSystems;
@@ -6,13 +7,13 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Core.Terrain;
+using static Sims3.Gameplay.Core.Terrain;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Vehicles;
-using Sims3.Gameplay.Objects.Vehicles.Boat;
+using static Sims3.Gameplay.Objects.Vehicles.Boat;
 using Sims3.Gameplay.Scuba;
 using Sims3.Gameplay.Seasons;
 using Sims3.Gameplay.Skills;
@@ -1047,6 +1048,25 @@ namespace Sims3.Gameplay.Pools
             }
 
             return(0);
+        }
+
+        /// <summary>
+        /// Sends the swimmer out of the pool ahead of whatever it was doing, and records it among
+        /// the shooed Sims.
+        /// </summary>
+        public override void Shoo(bool yield, List<Sim> shooedSims)
+        {
+            if (mSim == null || mSim.HasBeenDestroyed)
+            {
+                return;
+            }
+            InteractionPriority priority = new InteractionPriority(InteractionPriorityLevel.High);
+            InteractionInstance getOutOfPool = GetOutOfPool.Singleton.CreateInstance(Container, mSim, priority, false, true);
+            mSim.InteractionQueue.PushAsContinuation(getOutOfPool, true);
+            if (shooedSims != null && !shooedSims.Contains(mSim))
+            {
+                shooedSims.Add(mSim);
+            }
         }
 
         public void PlayPositiveReaction(bool join)

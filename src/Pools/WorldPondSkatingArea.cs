@@ -3,7 +3,6 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.WorldBuilder;
 using Sims3.SimIFace;
 using System.Collections.Generic;
 

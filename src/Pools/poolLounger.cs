@@ -19,6 +19,7 @@ namespace Sims3.Gameplay.Pools
     using System.Collections.Generic;
     using UI;
     using Utilities;
+    using Sims3.UI;
 
     /// <summary>
     /// Swimming Pool Lounge Chair

@@ -16,6 +16,7 @@ using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
+using Responder = Sims3.Gameplay.UI.Responder;
 using Queries = Sims3.Gameplay.Queries;
 
 namespace Sims3.Gameplay.RealEstate

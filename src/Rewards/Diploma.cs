@@ -1,13 +1,8 @@
 using System;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Careers;
-using Sims3.Gameplay.RouteComponents;
-using Sims3.Gameplay.GameObjects;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Interactions.DateAndPartyInteractions;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Objects.Personal;
-using Sims3.Gameplay.SimIFace;
 using Sims3.Gameplay.Objects.Decorations;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;

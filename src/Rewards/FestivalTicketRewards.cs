@@ -18,6 +18,7 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.BuildBuy;
 using Sims3.SimIFace.CAS;
+using Enums = Sims3.SimIFace.Enums;
 
 namespace Sims3.Gameplay.Rewards
 {

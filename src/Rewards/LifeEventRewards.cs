@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.LifeEvents;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
@@ -11,7 +10,6 @@ using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Abstracts;
 using Sims3.UI;
-using Sims3.Gameplay.Objects.Insurance;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Socializing;
 

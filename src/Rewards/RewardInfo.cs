@@ -9,7 +9,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Enums;
 
 namespace Sims3.Gameplay.Rewards
 {

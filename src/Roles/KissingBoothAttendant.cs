@@ -5,7 +5,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.StoryProgression;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Objects.RabbitHoles;
 
 namespace Sims3.Gameplay.Roles
 {

@@ -16,7 +16,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.PetSystems;
 using Sims3.SimIFace.CAS;
 using Sims3.Gameplay.Skills;
-using Sims3.Gameplay.Interactions.Rewards;
 
 namespace Sims3.Gameplay.Roles
 {

@@ -18,7 +18,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;
-using Sims3.UI.StoryProgression;
 
 namespace Sims3.Gameplay.Roles
 {

@@ -13,9 +13,9 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Skills.Bartending;
-using Sims3.Gameplay.Skills.Styling;
-using Sims3.Gameplay.Skills.Tattooing;
+using static Sims3.Gameplay.Skills.Bartending;
+using static Sims3.Gameplay.Skills.Styling;
+using static Sims3.Gameplay.Skills.Tattooing;
 
 namespace Sims3.Gameplay.Roles
 {

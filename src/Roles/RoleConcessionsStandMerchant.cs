@@ -5,7 +5,6 @@ using Sims3.SimIFace;
 using Sims3.Gameplay.Pools;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.Devices;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Interfaces;
@@ -17,7 +16,6 @@ using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.Seasons;
 using Sims3.UI;
 using Sims3.SimIFace.CAS;
-using Sims3.SimIFace.BCON;
 using Sims3.SimIFace.Enums;
 
 namespace Sims3.Gameplay.Roles

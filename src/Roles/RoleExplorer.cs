@@ -5,7 +5,6 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.Plants;
 using Sims3.Gameplay.Academics;
 using Sims3.Gameplay.Roles;
 using Sims3.SimIFace;

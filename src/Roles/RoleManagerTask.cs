@@ -8,7 +8,6 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Reflection;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Interfaces;
@@ -17,10 +16,10 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Objects.ControlDevices;
 using Sims3.Gameplay.Visa;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
+using Responder = Sims3.Gameplay.UI.Responder;
 using Queries = Sims3.Gameplay.Queries;
 namespace Sims3.Gameplay.Roles
 {

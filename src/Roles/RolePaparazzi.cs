@@ -4,25 +4,21 @@ using Sims3.Gameplay;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;
-using Sims3.Gameplay.Counters;
 using Sims3.Gameplay.CelebritySystem;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Careers;
-using Sims3.Gameplay.ActorSystems.ProgressBars;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;
-using Sims3.Gameplay.Abstracts.ActorComponents;
 
 namespace Sims3.Gameplay.Roles
 {

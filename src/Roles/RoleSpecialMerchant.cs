@@ -6,7 +6,6 @@ using Sims3.SimIFace;
 using Sims3.Gameplay.Pools;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.Devices;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Interfaces;
@@ -18,7 +17,6 @@ using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.MapTags;
 using Sims3.UI;
 using Sims3.SimIFace.CAS;
-using Sims3.SimIFace.BCON;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.Socializing;
 

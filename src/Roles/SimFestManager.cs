@@ -2,7 +2,6 @@ using System;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.ActiveCareer;
 using Sims3.Gameplay.Utilities;
-using Sims3.Media;
 using Sims3.SimIFace;
 using Sims3.UI;
 using System.Collections.Generic;
@@ -13,26 +12,18 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.ThoughtBalloons;
-using Sims3.Gameplay.LifeEvents;
 using Sims3.Gameplay.Controllers;
-using Sims3.Gameplay.Objects.RabbitHoles;
-using Sims3.Gameplay.Interfaces.Notifications;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.CAS;
-using Sims3.Gameplay.Interfaces.PIE;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Objects.RealEstate;
-using Sims3.Gameplay.Utilities.BinToXml;
 using Sims3.UI.GameEntry;
 using Sims3.UI.Hud;
-using Sims3.Gameplay.Autonomy.GroundScoring;
 
 namespace Sims3.Gameplay.Roles
 {

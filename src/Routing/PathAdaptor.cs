@@ -2,11 +2,9 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.SimIFace;
-using Sims3.SimIFace.Animation;
 using Sims3.SimIFace.Enums;
 
 namespace Sims3.Gameplay.Routing

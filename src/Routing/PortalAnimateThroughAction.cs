@@ -5,7 +5,7 @@ using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects.Island;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Core.Stairs;
+using static Sims3.Gameplay.Core.Stairs;
 using Sims3.Gameplay.Pools;
 
 namespace Sims3.Gameplay.Routing

@@ -2,7 +2,6 @@
 using Sims3.Gameplay.Abstracts;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Objects.Plumbing;
 using Sims3.Gameplay.ObjectComponents;
 #endregion
 

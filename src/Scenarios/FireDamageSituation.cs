@@ -6,7 +6,6 @@ using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Objects.SpecialBlocks;
 
 namespace Sims3.Gameplay.Scenarios
 {

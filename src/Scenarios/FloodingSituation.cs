@@ -8,8 +8,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.Plumbing;
-using Sims3.Gameplay.Objects.Appliances;
 
 namespace Sims3.Gameplay.Scenarios
 {
@@ -49,11 +47,11 @@ namespace Sims3.Gameplay.Scenarios
         {
             Worker.Autonomy.Motives.CreateMotive(CommodityKind.BeRepairman);
             Worker.WorkMotive = CommodityKind.BeRepairman;
-            // Repeats every kCheckTime minutes, first firing after one interval; it is persisted
+            // Repeats every Repairman.CheckTime minutes, first firing after one interval; it is persisted
             // so the checks survive a save and load.
-            mHandle = Worker.AddAlarmRepeating(kCheckTime,
+            mHandle = Worker.AddAlarmRepeating(Repairman.CheckTime,
                                                     TimeUnit.Minutes,
-                                                    new AlarmTimerCallback(CheckIfEverythingRepaired), kCheckTime,
+                                                    new AlarmTimerCallback(CheckIfEverythingRepaired), Repairman.CheckTime,
                                                     TimeUnit.Minutes, 
                                                     "Time for repairman to check if everything is repaired", 
                                                     AlarmType.AlwaysPersisted);

@@ -18,6 +18,7 @@ using Sims3.UI;
 using Sims3.UI.Hud;
 using Sims3.UI.ObjectPicker;
 using System.Collections.Generic;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.Scuba
 {

@@ -4,6 +4,7 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
+using Sims3.Gameplay.Interfaces;
 
 namespace Sims3.Gameplay.Scuba
 {

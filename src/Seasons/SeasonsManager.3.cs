@@ -15,24 +15,17 @@ using Sims3.Gameplay.UI;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.SimIFace.CAS;
-using Sims3.SimIFace.EventSystem;
 using System.IO;
-using Sims3.SimIFace.Environment;
-using Sims3.Gameplay.Wants;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Services;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.SimIFace.BuildBuy;
 using Sims3.Gameplay.TuningValues;
-using Sims3.Gameplay.Locales.Sims3;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.ObjectComponents.Interfaces;
-using Sims3.Gameplay.Equality;
 using Sims3.Gameplay.Roles;
-using Sims3.Gameplay.KarmaSystem;
 using Sims3.SimIFace.Weather;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.Seasons
 {

@@ -35,6 +35,7 @@ using Sims3.SimIFace.Snippets;
 using Sims3.SimIFace.Weather;
 using Sims3.UI;
 using Sims3.UI.Store;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.Seasons;
 
@@ -356,6 +357,20 @@ public partial class SeasonsManager : ScriptObject
 			public float mMinTemp;
 
 			public float mMaxTemp;
+
+			// On the current day the weather that is actually happening replaces the forecast.
+			private static void ApplySpecialCases(bool isCurrentDay, WeatherEvent weatherOverride, ref Weather weather, ref PrecipitationIntensity intensity)
+			{
+				if (!isCurrentDay || weatherOverride == null)
+				{
+					return;
+				}
+				weather = weatherOverride.Type;
+				if (!SeasonsManager.IsRaining(out intensity) && !SeasonsManager.IsSnowing(out intensity))
+				{
+					intensity = PrecipitationIntensity.None;
+				}
+			}
 
 			public CheckWeatherDialog.CheckWeatherDayInfo GetCheckWeatherDayInfo(WeatherEvent weatherOverride, bool isCurrentDay)
 			{

@@ -51,7 +51,8 @@ namespace Sims3.Gameplay.Seasons
 					if (pe != null)
 					{
 						windStrength = pe.GetStrength();
-						wi = pe.GetIntensity();
+						// Wind follows the precipitation: light rain brings light wind, and so on.
+						wi = (WindIntensity)pe.GetIntensity();
 					}
 				}
 

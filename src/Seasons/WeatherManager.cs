@@ -25,7 +25,6 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Objects.Environment;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Utilities.SpreadsheetTuning;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.TimeTravel;
 using Object = Sims3.Gameplay.Objects.Object;
@@ -628,7 +627,7 @@ namespace Sims3.Gameplay.Seasons
                     if (terrainStrike)
                     {
                         LotLocation lotLocation = new LotLocation();
-                        ulong lotId = World.GetLotLocation(rainPoint, out lotLocation);
+                        ulong lotId = World.GetLotLocation(rainPoint, ref lotLocation);
                         // A lot id of zero means the point is on no lot, so no tile is burned and
                         // no pets are startled.
                         if (lotId != 0)

@@ -14,17 +14,13 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.FoodObjects;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
 using Sims3.UI;
 using Sims3.SimIFace;
 using Sims3.Gameplay.CAS;
-using Sims3.Gameplay.Autonomy.UtilityFunctionClasses;
-using Sims3.Gameplay.Objects.RabbitHoles;
 
 namespace Sims3.Gameplay.Services
 {

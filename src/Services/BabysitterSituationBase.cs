@@ -157,7 +157,7 @@ namespace Sims3.Gameplay.Services
 						// finds a child-targeted action that scores considerably higher, the
 						// current one is cancelled and this check stops. The next check then acts
 						// on the new state.
-						if (Parent.Worker.CurrentInteraction.GetPriority().Level <= Interactions.InteractionPriorityLevel.Autonomous)
+						if (Parent.Worker.CurrentInteraction.GetPriority().Level <= InteractionPriorityLevel.Autonomous)
 						{
 							InteractionInstance interaction = Parent.Worker.Autonomy.FindBestAction();
 							if (interaction != null && Parent.IsInteractionBetterThanCurrent(interaction))
@@ -532,7 +532,7 @@ namespace Sims3.Gameplay.Services
 					// The current interaction is ended and the chat is queued next. Its priority
 					// is one above the current one, so it is not outranked.
 					Worker.AddExitReason(ExitReason.Finished);
-					InteractionPriority priority = new InteractionPriority(Interactions.InteractionPriorityLevel.NonCriticalNPCBehavior, GetNewInteractionPriorityValue());
+					InteractionPriority priority = new InteractionPriority(InteractionPriorityLevel.NonCriticalNPCBehavior, GetNewInteractionPriorityValue());
 					SocialInteractionA.Definition chatDefinition = new SocialInteractionA.Definition("Chat", new string[0], null, false);
 					Worker.InteractionQueue.AddNext(chatDefinition.CreateInstance(sim, Worker, priority, true, true));
 					return true;
@@ -561,13 +561,13 @@ namespace Sims3.Gameplay.Services
 		{
 			// With no current interaction, or one at level Zero, this returns 1. Otherwise it
 			// returns the current value plus 1, for example 3 becomes 4.
-			InteractionPriority interactionPriority = new InteractionPriority(Interactions.InteractionPriorityLevel.Zero, 0f);
+			InteractionPriority interactionPriority = new InteractionPriority(InteractionPriorityLevel.Zero, 0f);
 			InteractionInstance currentInteraction = Worker.CurrentInteraction;
 			if (currentInteraction != null)
 			{
 				interactionPriority = currentInteraction.GetPriority();
 			}
-			if (interactionPriority.Level == Interactions.InteractionPriorityLevel.Zero)
+			if (interactionPriority.Level == InteractionPriorityLevel.Zero)
 			{
 				return 1f;
 			}

@@ -1,3 +1,4 @@
+using static Sims3.Gameplay.Situations.PetGuardSitutation;
 using System;
 using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
@@ -22,7 +23,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Queries = Sims3.Gameplay.Queries;
-using Sims3.Gameplay.Situations.PetGuardSitutation;
 using Sims3.Gameplay.Controllers;
 using ComeAndSeeObject = Sims3.Gameplay.Objects.ComeAndSeeObject;
 

@@ -8,14 +8,12 @@ using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.Objects.Misc;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.SubSystems.Mailing;
 using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.ActiveCareer;
-using Sims3.Gameplay.Enums;
 using Sims3.Gameplay.Core;
 
 namespace Sims3.Gameplay.Services

@@ -1,4 +1,4 @@
-using Sims3.Gameplay.ActiveCareer.ActiveCareers.MagicianCareer;
+using static Sims3.Gameplay.ActiveCareer.ActiveCareers.MagicianCareer;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;

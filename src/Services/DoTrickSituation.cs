@@ -1,7 +1,5 @@
 using System;
 using Sims3.Gameplay.Autonomy;
-using Sims3.Gameplay.ActiveCareer.ActiveCareers.MagicianCareer;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;

@@ -10,7 +10,6 @@ using Sims3.Gameplay.ObjectComponents;
 using Sims3.SimIFace.CAS;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Objects.HobbiesSkills;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Rewards;
@@ -18,7 +17,6 @@ using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.UI;
 using Sims3.UI;
-using Sims3.Gameplay.ScriptCore;
 
 namespace Sims3.Gameplay.Services
 {

@@ -9,14 +9,9 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Metadata;
-using Sims3.Gameplay.ActiveCareer.ActiveCareers.MagicianCareer;
-using Sims3.Gameplay.Ecology;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Seasons;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.ActiveCareer.SharedEmploymentInteractions;
-using Sims3.Gameplay.ActiveCareer.SharedEmploymentScenarios;
-using Sims3.Gameplay.Visitors;
 using Sims3.SimIFace.CustomContent;
 using Sims3.Gameplay.Skills;
 

@@ -1,10 +1,10 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Enums;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
@@ -13,9 +13,7 @@ using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.ThoughtBalloons;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Metadata;
-using Sims3.Gameplay.Objects.ChildObjects;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.RabbitHole;
 using Sims3.Gameplay.TuningValues;
 using Sims3.UI;
 
@@ -162,7 +160,7 @@ namespace Sims3.Gameplay.Services
             {
                 // The autonomy score grows with the crowd: an empty lot scores 3, ten Sims score
                 // 13.
-                return 3 + Actor.LotCurrent.GetSims().Count;
+                return 3 + Actor.LotCurrent.GetSims().Count();
             }
 
 
@@ -181,7 +179,7 @@ namespace Sims3.Gameplay.Services
                     if (a == target && a.SimDescription.CreatedByService == Magician.Instance
                         && Magician.GetSituation(a) == null
                         && a.LotCurrent.IsCommunityLot
-                        && a.LotCurrent.GetSims().Count >= Magician.kMinimumNumberOfSimsOnLotToAutonomouslyStartMagicShow)
+                        && a.LotCurrent.GetSims().Count() >= Magician.kMinimumNumberOfSimsOnLotToAutonomouslyStartMagicShow)
                     {
                         return true;
                     }

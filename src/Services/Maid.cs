@@ -22,10 +22,6 @@ using Sims3.Gameplay.TuningValues;
 using Sims3.SimIFace;
 using Sims3.Metadata;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.RabbitHoles;
-using Sims3.Gameplay.Objects.Plumbing;
-using Sims3.Gameplay.Moodlets;
-using Sims3.Gameplay.Abstracts.Buffs;
 using Sims3.Gameplay.Scenarios;
 
 namespace Sims3.Gameplay.Services

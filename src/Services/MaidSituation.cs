@@ -6,7 +6,6 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Locations;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Autonomy.Situations.Services;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
@@ -15,7 +14,6 @@ using Sims3.UI;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Interactions;
 using System.Collections.Generic;
-using Sims3.Gameplay.Moles;
 using Queries = Sims3.Gameplay.Queries;
 
 namespace Sims3.Gameplay.Services

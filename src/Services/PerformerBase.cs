@@ -1,21 +1,18 @@
 using System.Collections.Generic;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
+using TraitNames = Sims3.Gameplay.ActorSystems.TraitNames;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.ActiveCareer.ActiveCareers.ReporterCareer;
 using Sims3.Gameplay.ActiveCareer;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Ecology;
 using S3SL = Sims3.SimIFace.CAS;
 using Sims3.Gameplay.Services;
-using Sims3.Gameplay.Visitors;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.ActiveCareer.ActiveCareers.MagicianCareer;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Skills;
@@ -27,7 +24,6 @@ using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.UI;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
-using Sims3.Gameplay.Interactions.Jigs;
 
 namespace Sims3.Gameplay.Services
 {

@@ -8,7 +8,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
-using Sims3.Gameplay.Objects.Outdoors;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.ObjectComponents;

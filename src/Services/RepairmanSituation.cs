@@ -1,22 +1,12 @@
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Objects.Appliances.Cooking;
-using Sims3.Gameplay.Objects.Appliances.Fridge;
-using Sims3.Gameplay.NativeHelpers;
-using Sims3.Gameplay.Referee;
-using Sims3.Gameplay.Map_Tags;
-using Sims3.Gameplay.Objects.Appliances.Washer_Dryer;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Objects.Environment;
-using Sims3.Gameplay.Objects.Plumbing;
-using Sims3.Gameplay.Information;
-using Sims3.Gameplay.Objects.Cooking;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.SimIFace;
@@ -24,7 +14,6 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.UI;
-using Sims3.Gameplay.Objects.RabbitHoles;
 
 namespace Sims3.Gameplay.Services
 {

@@ -12,7 +12,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.RealEstate;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Academics;

@@ -6,13 +6,10 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.GameObjects;
 using Sims3.Gameplay.Objects.Elevator;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Objects.Lighting;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Abstracts.SpawnSystem;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;
 using Sims3.SimIFace;
@@ -21,7 +18,6 @@ using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.Situations;
-using Sims3.Pools;
 using Sims3.Gameplay.Pools;
 using Sims3.Gameplay.Services;
 
@@ -508,7 +504,7 @@ namespace Sims3.Gameplay.Services
             {
                 return true;
             }
-            ServiceNPCSpecifications.NPCAges appropriateAges = ServiceNPCSpecifications.GetAppropriateAges(ServiceType.ToString());
+            CASAgeGenderFlags appropriateAges = ServiceNPCSpecifications.GetAppropriateAges(ServiceType.ToString());
             // The service's allowed ages are a flag mask. A Sim whose age shares no bit with it no
             // longer fits the service.
             if (((sim.AgeAfterInstantiation & (CASAgeGenderFlags)((uint)appropriateAges)) == CASAgeGenderFlags.None))

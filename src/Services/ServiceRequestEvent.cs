@@ -11,34 +11,21 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Appliances;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Cooking;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.UI.Controller;
-using Sims3.Gameplay.ActorSystems.OccupationStates;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Scenarios;
 using Sims3.Gameplay.Objects.Electronics;
-using Sims3.Gameplay.Objects.Plumbing;
 using Sims3.Gameplay.Situations;
-using Sims3.Gameplay.Aspirations;
 using Sims3.Gameplay.Careers;
-using Sims3.Gameplay.Idles;
 using Sims3.Gameplay.Opportunities;
-using Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Objects.Vehicles;
-using Sims3.Gameplay.Autonomy.SocialInteractions;
-using Sims3.Gameplay.Core.Debugger;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.ActorSystems.Children;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.UI.Hud;
-using Sims3.Gameplay.Actors.Sims3.Merge;
 
 namespace Sims3.Gameplay.Services
 {

@@ -8,7 +8,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.Island;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.PetSystems;
-using Sims3.Gameplay.PlumbBob;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;

@@ -18,6 +18,7 @@ using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.TimeTravel;
 using Sims3.SimIFace;
 using Sims3.UI;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.Services
 {

@@ -15,8 +15,6 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Objects.Vehicles;
-using Sims3.Gameplay.Objects.Appliances;
-using Sims3.Gameplay.Objects.Plumbing;
 
 
 namespace Sims3.Gameplay.Services

@@ -8,7 +8,6 @@ using Sims3.Gameplay.Academics;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Careers;
 using Sims3.SimIFace;
-using Sims3.Gameplay.Queries;
 
 namespace Sims3.Gameplay.Situations
 {

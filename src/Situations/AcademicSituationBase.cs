@@ -12,6 +12,7 @@ namespace Sims3.Gameplay.Situations
     using Sims3.SimIFace.Enums;
     using System;
     using System.Collections.Generic;
+    using Sims3.Gameplay.Actors;
 
     /// <summary>
     /// Gathers students of one major plus a professor on a lot, freezes their motive decay and

@@ -10,6 +10,9 @@ namespace Sims3.Gameplay.Situations
     public enum AutographType
     {
         Individual = 0,
-        ForAutographSession = 1
+        ForAutographSession = 1,
+        // Signing for one Sim, as the career level checks name it.
+        GiveAutograph = Individual,
+        Sign = Individual
     }
 }

@@ -16,12 +16,11 @@ using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
 using Sims3.UI;
 using Sims3.UI.Hud;
-using Sims3.UI.Objects;
-using Sims3.UI.StoryProgression;
 using Sims3.Gameplay.ActorSystems.Children;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.SimIFace.Enums;
 using Sims3.UI.CAS;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 
 namespace Sims3.Gameplay.Situations
 {

@@ -20,7 +20,6 @@ namespace Sims3.Gameplay.Situations
     using Sims3.Gameplay.Utilities;
     using Sims3.Gameplay.Services;
     using Sims3.Gameplay.EventSystem;
-    using Sims3.Gameplay.Queries;
     using Sims3.Gameplay.RealEstate;
     using Sims3.Gameplay.Situations;
     using Sims3.Gameplay.Skills;

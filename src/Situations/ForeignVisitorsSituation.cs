@@ -12,6 +12,7 @@ using Sims3.SimIFace;
 using Sims3.UI.StyledNotification;
 using System;
 using System.Collections.Generic;
+using Sims3.UI;
 
 namespace Sims3.Gameplay.Situations;
 public class ForeignVisitorsSituation : HostedSituation

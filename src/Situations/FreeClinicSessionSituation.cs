@@ -1,14 +1,10 @@
 using System.Collections.Generic;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
-using Sims3.Gameplay.ClassSystems;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.DynamicObjects;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Appliances;
-using Sims3.Gameplay.Objects.Santa;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
@@ -62,7 +58,7 @@ namespace Sims3.Gameplay.Situations
             // The "Diagnose" key must match the key checked in IsAskingAlready. If they differ,
             // Sims already being diagnosed would be pushed to ask again.
             SituationSocial.Definition localDefinition = new SituationSocial.Definition("Diagnose", new string[0], (Socializing.ActiveTopic)null, false);
-            AddSituationSpecificInteraction(sim, Vaccinator, localDefinition, null, null, null, typeof(Diagnose.Definition).ToString());
+            AddSituationSpecificInteraction(sim, Vaccinator, localDefinition, null, null, null, "Sims3.Gameplay.Autonomy.Diagnose+Definition");
         }
 
         protected override void PushAskInteraction(Sim s)

@@ -29,6 +29,7 @@ using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Services.Careers;
 using Sims3.SimIFace.CAS;
+using Sims3.SimIFace;
 
 
 namespace Sims3.Gameplay.Situations

@@ -4,7 +4,6 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CelebritySystem;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.GameEntities;
 using Sims3.Gameplay.Abstracts;
 using Sims3.UI;
 using Sims3.Gameplay.ActorSystems.Children;
@@ -18,18 +17,13 @@ using Sims3.Gameplay;
 using Sims3.Gameplay.Passport;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.SimIFace;
-using Sims3.Gameplay.ActorSystems.Preferences;
-using Sims3.Gameplay.Tutorialette;
 using Sims3.Gameplay.ThoughtBalloons;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Services;
 using Sims3.UI.Controller;
 using Sims3.Gameplay.UI;
-using Sims3.Gameplay.Actors.ParentBased;
-using Sims3.Utilities;
 using Sims3.Gameplay.ActiveCareer;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
-using Sims3.Gameplay.Visitors;
 
 namespace Sims3.Gameplay.Situations
 {

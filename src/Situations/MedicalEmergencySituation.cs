@@ -11,12 +11,13 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.Vehicles;
-using Sims3.Gameplay.PetSystems.PetReactions;
+using static Sims3.Gameplay.PetSystems.PetReactions;
 using Sims3.Gameplay.ThoughtBalloons;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;
+using SocialInteraction = Sims3.Gameplay.Socializing.SocialInteraction;
 
 namespace Sims3.Gameplay.Situations
 {

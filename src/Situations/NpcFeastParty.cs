@@ -5,10 +5,8 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
-using Sims3.Gameplay.ActorSystems.Socializing;
 using Sims3.SimIFace.CAS;
 using Sims3.UI.Hud;
-using Sims3.Gameplay.ActorSystems.Instincts;
 using Sims3.Gameplay.Objects;
 
 namespace Sims3.Gameplay.Situations

@@ -26,6 +26,7 @@ using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Opportunities;
 using Sims3.Gameplay.CelebritySystem;
+using Tuple = Sims3.UI.Tuple;
 
 namespace Sims3.Gameplay.Situations {
 	/// <summary>

@@ -17,7 +17,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.UI.Hud;
-using Sims3.UI.StyledNotification;
 using Sims3.Gameplay.ChildAndTeenUpdates;
 
 namespace Sims3.Gameplay.Situations

@@ -14,7 +14,6 @@ using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.Objects.Lighting;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.Objects.Gardening;
@@ -27,7 +26,7 @@ using System.Collections;
 
 namespace Sims3.Gameplay.Situations
 {
-    public abstract class Party : HostedSituation
+    public abstract class Party : HostedSituation, IParty
     {
         public enum PartyOutcomes
         {

@@ -15,6 +15,7 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.RouteDestinations;
+using Environment = System.Environment;
 
 namespace Sims3.Gameplay.Situations
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Interfaces;
 using Sims3.SimIFace;
 using Sims3.Gameplay.UI;
@@ -11,7 +10,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Thumbnails;
 
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Utilities;

@@ -9,25 +9,18 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Vehicles;
-using Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Objects.RabbitHoles;
-using Sims3.Gameplay.Abstracts.RabbitHoles;
 using Sims3.Gameplay;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.Gameplay.Utilities;
 using Sims3.UI;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
-using Sims3.Gameplay.Socializing.Banter;
 using Sims3.Gameplay.Autonomy;
-using Sims3.SimIFace.Etabs;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Objects.Plumbing;
-using Sims3.Gameplay.GroupSystems;
 namespace Sims3.Gameplay.Situations
 {
 	/// <summary>

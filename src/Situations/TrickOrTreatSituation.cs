@@ -25,7 +25,7 @@ namespace Sims3.Gameplay.Situations
         [Tunable, TunableComment("Most NPC trick-or-treaters sent to the active household at once")]
         public static int kNumberOfNPCTrickOrTreaters = 3;
         [Tunable, TunableComment("Outfit resource names of the costumes a trick-or-treater can wear")]
-        public static string[] kCostumeOutfits = new string[] { "cuCostumeGhost", "cuCostumeWitch", "cuCostumePirate", "cuCostumeAstronaut" };
+        public static string[] kCostumeOutfits = new string[0];
         [Tunable, TunableComment("Chance (0 to 1) that a treat is a special object rather than candy")]
         public static float kChanceOfSpecialTreat = 0.05f;
         [Tunable, TunableComment("Instance names of the special objects a treat can be")]

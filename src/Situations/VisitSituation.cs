@@ -18,7 +18,6 @@ using Sims3.Gameplay.Moving;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.Rewards;
-using Sims3.Gameplay.ServiceNpcs;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.TimeTravel;

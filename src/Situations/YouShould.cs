@@ -22,6 +22,7 @@ using Sims3.UI.ObjectPicker;
 using Sims3.Gameplay.CelebritySystem;
 using Sims3.Gameplay.ThoughtBalloons;
 using Sims3.UI.GameEntry;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 
 namespace Sims3.Gameplay.Situations
 {

@@ -17,6 +17,7 @@ namespace Sims3.Gameplay.Skills
 	using Sims3.UI.Hud;
 	using System;
 	using System.Collections.Generic;
+	using Responder = Sims3.Gameplay.UI.Responder;
 
 	public class Athletic : Skill
 	{

@@ -6,8 +6,6 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.FoodObjects;
-using Sims3.Gameplay.Objects.RabbitHoles;
-using Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Tutorial;
@@ -23,13 +21,9 @@ using Sims3.UI.Hud;
 using Sims3.UI.ObjectPicker;
 using System.Linq;
 using Sims3.Gameplay;
-using Sims3.UI.StoryProgression;
 using System;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Actors.Other;
-using ScriptCore;
-using Sims3.Gameplay.Objects.TombObjects;
 namespace Sims3.Gameplay.Skills
 {
     ///<summary>
@@ -141,7 +135,7 @@ namespace Sims3.Gameplay.Skills
                         dataDrinkRows.Add(Bartending.CreateDataDrinkUi(drinkData));
                     }
                 }
-                list.Add(new TabInfo("coupon", this.LocalizeString("RecipeListDataHeaderName", new object[0]), dataDrinkRows));
+                list.Add(new TabInfo("coupon", LocalizeString("RecipeListDataHeaderName", new object[0]), dataDrinkRows));
                 // The unique drinks tab is added only when there is at least one unique drink. The
                 // data drink tab is always present, even when it has no rows.
                 if (this.mUniqueDrinks.Count <= 0)
@@ -153,7 +147,7 @@ namespace Sims3.Gameplay.Skills
                 {
                     uniqueDrinkRows.Add(Bartending.CreateCustomDrinkUi(customDrink, false, this.SkillLevel >= Bartending.kNameDrinkAfterLevelRequired));
                 }
-                list.Add(new TabInfo("coupon", this.LocalizeString("RecipeListHeaderName", new object[0]), uniqueDrinkRows));
+                list.Add(new TabInfo("coupon", LocalizeString("RecipeListHeaderName", new object[0]), uniqueDrinkRows));
                 return list;
             }
         }
@@ -595,8 +589,8 @@ namespace Sims3.Gameplay.Skills
         }
         public void CreateNewDrink()
         {
-            string generatedDrinkName = this.GetGeneratedDrinkName();
-            string text = StringInputDialog.Show(this.LocalizeString("CreateDrinkDialogTitle", new object[0]), this.LocalizeString("CreateDrinkDialogPrompt", new object[0]), generatedDrinkName, false, Bartending.kCustomDrinkTitleMaximumLength);
+            string generatedDrinkName = GetGeneratedDrinkName();
+            string text = StringInputDialog.Show(LocalizeString("CreateDrinkDialogTitle", new object[0]), LocalizeString("CreateDrinkDialogPrompt", new object[0]), generatedDrinkName, false, Bartending.kCustomDrinkTitleMaximumLength);
             // If the dialog is cancelled or left blank, the generated name is kept.
             if (string.IsNullOrEmpty(text))
             {
@@ -608,7 +602,7 @@ namespace Sims3.Gameplay.Skills
             // InterpolatedChance.
             if (RandomUtil.InterpolatedChance(0f, this.MaxSkillLevel, Bartending.kCreateDrinkMoodChanceAtSkillZero * 100f, Bartending.kCreateDrinkMoodChanceAtSkillMax * 100f, this.SkillLevel))
             {
-                drinkMood = Bartending.GetMoodForDrink();
+                drinkMood = GetMoodForDrink();
             }
             // The base quality is interpolated by skill level and truncated to a whole quality
             // step, then shifted at random by kCreateDrinkQualitySkewMin through
@@ -626,7 +620,7 @@ namespace Sims3.Gameplay.Skills
             {
                 key = "CreateNewDrinkMoodTns";
             }
-            this.ShowTNSWindow(this.LocalizeString(this.mSkillOwner.IsFemale, key, new object[]
+            this.ShowTNSWindow(LocalizeString(this.mSkillOwner.IsFemale, key, new object[]
 		    {
 			    this.mSkillOwner, 
 			    text, 

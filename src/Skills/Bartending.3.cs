@@ -10,7 +10,6 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Persistence;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;

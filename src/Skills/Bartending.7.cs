@@ -18,7 +18,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.UI;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
-using Sims3.SimIFace.BuildAndBuy;
 using Sims3.SimIFace.Enums;
 using Sims3.Metadata;
 using Sims3.Gameplay.Autonomy;

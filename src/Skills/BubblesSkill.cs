@@ -8,14 +8,10 @@ namespace Sims3.Gameplay.Skills
     using Sims3.Gameplay.Interfaces;
     using Sims3.Gameplay.Objects;
     using Sims3.Gameplay.Opportunities;
-    using Sims3.Gameplay.Opportunities.Careers;
     using Sims3.Gameplay.ObjectComponents;
     using Sims3.SimIFace;
-    using Sims3.SimIFace.AudioValue;
-    using Sims3.SimIFace.XML;
     using Sims3.UI;
     using System.Xml.Serialization;
-    using Sims3.Gameplay.GlobalFunctions;
 
     /// <summary>
     /// A hidden skill that stays out of the UI at every age.

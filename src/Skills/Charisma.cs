@@ -363,7 +363,7 @@ namespace Sims3.Gameplay.Skills
             // Only a previous social with a valid STC is undone; both the short-term context and
             // the long-term liking are rolled back to the stored values.
             Relationship.PreviousRelationship previousRelationship = rel.PreviousRelationshipAttributes;
-            if (rel != null && previousRelationship != null && previousRelationship.Stc != STCNames.kInvalid)
+            if (rel != null && previousRelationship != null && previousRelationship.Stc != ShortTermContextTypes.Undefined)
             {
                 STCData socialContext = STCData.Get(previousRelationship.Stc);
 

@@ -3,7 +3,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Objects.Skills;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Socializing;

@@ -7,26 +7,20 @@ using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Skills;
-using Sims3.Gameplay.Gameflow;
 using Sims3.Gameplay.EventSystem;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.AI;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace.CAS;
 using Sims3.UI.GameEntry;
-using Sims3.UI.StoryProgression;
-using Sims3.UI.Objects;
 using Sims3.UI.Controller;
-using Sims3.UI.SimHistorian;
 using Sims3.Metadata;
 using Sims3.Gameplay.StoryProgression;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.TombEvents;
 
 namespace Sims3.Gameplay.Skills
 {

@@ -3,7 +3,6 @@ using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Algorithms;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Miscellaneous;
@@ -18,7 +17,6 @@ using Sims3.UI;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
-using Sims3.Gameplay.ObjectComponents.Perks;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
 

@@ -8,9 +8,7 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Objects.Decorations;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.Objects.Electronics;
-using Sims3.Gameplay.Queries;
 using Sims3.Gameplay.ActiveCareer;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Rewards;
@@ -18,7 +16,6 @@ using Sims3.Gameplay.Tutorial;
 using Sims3.UI;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Utilities;
 

@@ -6,7 +6,6 @@ using Sims3.UI.Hud;
 using Sims3.UI.Controller;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.Idles;
 using Sims3.Gameplay.Passport;
 using Sims3.Gameplay.ActiveCareer;
 using Sims3.Gameplay.Actors;
@@ -15,7 +14,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
@@ -23,8 +21,6 @@ using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.Objects.CookingObjects;
-using Sims3.Gameplay.Objects.MiscObjects;
 using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.ActorSystems;
@@ -32,6 +28,7 @@ using Sims3.Gameplay.Socializing;
 using Sims3.SimIFace.RouteDestinations;
 using Sims3.SimIFace.CAS;
 using Sims3.Gameplay.TuningValues;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 
 namespace Sims3.Gameplay.Skills
 {

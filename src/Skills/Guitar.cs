@@ -8,15 +8,11 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.MusicalInstruments;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.UI.Dialogs;
 using Sims3.Gameplay.Objects.Decorations;
-using Sims3.Gameplay.Actors.Abstracts;
-using Sims3.Gameplay.Core.Opportunities;
 using Sims3.Gameplay.Interfaces;
 
 namespace Sims3.Gameplay.Skills

@@ -11,7 +11,6 @@ using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.UI.Hud;
 using Sims3.UI.ObjectPicker;
-using Sims3.UI.StyledNotification;
 using NotificationStyle = Sims3.UI.StyledNotification.NotificationStyle;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.TuningValues;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Sims3.Gameplay.Objects;
 using Sims3.SimIFace;
-using Sims3.Gameplay.Gardening;
+using PlantInfo = Sims3.Gameplay.Skills.Gardening.PlantInfo;
 
 namespace Sims3.Gameplay.Skills
 {

@@ -16,6 +16,7 @@ using Relationship = Sims3.Gameplay.Socializing.Relationship;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Tutorial;
+using Tuple = Sims3.UI.Tuple;
 
 namespace Sims3.Gameplay.Skills
 {

@@ -12,7 +12,6 @@ using Sims3.SimIFace;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.ThoughtBalloons;
 
 namespace Sims3.Gameplay.Skills

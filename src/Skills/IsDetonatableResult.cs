@@ -19,6 +19,8 @@ namespace Sims3.Gameplay.Skills
     /// </summary>
     public enum DetonateEffectSize
     {
+        // No size set: the blast burns only the object's own tile, like a small one.
+        None = -1,
         ExtraSmall,
         Small,
         Medium,

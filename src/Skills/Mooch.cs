@@ -7,11 +7,9 @@ using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.TuningValues;
-using Sims3.Gameplay.TNS.TuningValues;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.StoryProgression.Actions;
 
 namespace Sims3.Gameplay.Skills
 {

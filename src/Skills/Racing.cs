@@ -6,7 +6,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Tutorial;
-using Sims3.Gameplay.UI.Hud;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Socializing;
 using Sims3.SimIFace;

@@ -10,7 +10,7 @@ namespace Sims3.Gameplay.Skills
     using Sims3.Gameplay.Tutorial;
     using Sims3.Gameplay.Utilities;
     using Sims3.Gameplay.UI;
-    using Sims3.UI.Hud.AdventureJournalDialog;
+    using static Sims3.UI.Hud.AdventureJournalDialog;
     using Sims3.Gameplay.Services;
     using Sims3.Metadata;
     using Sims3.SimIFace;

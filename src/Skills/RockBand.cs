@@ -17,7 +17,6 @@ using Sims3.UI;
 using Sims3.SimIFace.BuildBuy;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Careers;
-using Sims3.Gameplay.Abstracts.StateMachine;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Electronics;

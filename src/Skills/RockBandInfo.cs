@@ -15,9 +15,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace.Enums;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;
-using Sims3.SimIFace.PostProcessMaterials;
-using Sims3.SimIFace.ResourceEnums;
-using Sims3.Gameplay.Objects.Lighting;
 
 namespace Sims3.Gameplay.Skills
 {

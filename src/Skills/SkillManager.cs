@@ -19,7 +19,6 @@ using Sims3.SimIFace.Enums;
 using Sims3.UI;
 using Sims3.UI.Hud;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.WorldBuilderUtil;

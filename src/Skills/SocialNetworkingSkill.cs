@@ -1291,6 +1291,11 @@ namespace  Sims3.Gameplay.Skills
         /// The greeter progress copies the met total but is capped at the goal, so the saved value
         /// never exceeds 15 with default tuning.
         /// </summary>
+        public void AddSimsMetViaSimFinderApp()
+        {
+            AddSimsMetViaSimFinderApp(1u);
+        }
+
         public void AddSimsMetViaSimFinderApp(uint simsMet)
         {
             ulong SumSims = ((ulong)mTotalNumberOfNewSimsMetViaSimFinderApp + simsMet);

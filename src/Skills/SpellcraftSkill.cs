@@ -18,6 +18,7 @@ namespace Sims3.Gameplay.Skills
     using System;
     using System.Collections;
     using System.Collections.Generic;
+    using ObjectPicker = Sims3.UI.ObjectPicker;
 
     public class SpellcraftSkill : Skill
     {

@@ -9,7 +9,7 @@ using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
-using Sims3.UI.Hud.AdventureJournalDialog;
+using static Sims3.UI.Hud.AdventureJournalDialog;
 using Sims3.UI.Hud;
 using Sims3.SimIFace.CustomContent;
 

@@ -118,7 +118,7 @@ namespace Sims3.Gameplay.Skills
             // CAS runs while this loop yields. The loop ends only once the transition back into
             // the world is done, so everything below sees the edited outfit and the final change
             // flags.
-            while (GameStates.NextInWorldStateId != SlotManager.SlotId.Invalid)
+            while (GameStates.NextInWorldStateId != InWorldState.SubState.LiveMode)
             {
                 Simulator.Sleep(0);
             }
@@ -1492,9 +1492,8 @@ namespace Sims3.Gameplay.Skills
                 CASAgeGenderFlags genderFlags;
                 // Rows whose age or gender fails to parse are skipped entirely, so none of their
                 // six columns are loaded.
-                bool allParsedSuccessfully = (ParserFunctions.TryParseEnum<CASAgeGenderFlags>(row.GetString("Age"), out ageFlags, CASAgeGenderFlags.Adult)
-                    && ParserFunctions.TryParseEnum<CASAgeGenderFlags>(row.GetString("Gender"), out genderFlags, CASAgeGenderFlags.Male));
-                if (!allParsedSuccessfully)
+                if (!(ParserFunctions.TryParseEnum<CASAgeGenderFlags>(row.GetString("Age"), out ageFlags, CASAgeGenderFlags.Adult)
+                    && ParserFunctions.TryParseEnum<CASAgeGenderFlags>(row.GetString("Gender"), out genderFlags, CASAgeGenderFlags.Male)))
                 {
                     continue;
                 }

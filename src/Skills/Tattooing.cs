@@ -14,7 +14,6 @@ using Sims3.Gameplay.ObjectComponents;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
-using Sims3.Gameplay.Objects.Hobbies;
 using System;
 
 namespace Sims3.Gameplay.Skills

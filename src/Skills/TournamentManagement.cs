@@ -7,6 +7,7 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Interfaces;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Roles;
+using Sim = Sims3.Gameplay.Actors.Sim;
 
 namespace Sims3.Gameplay.Skills
 {

@@ -8,7 +8,7 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.UI.Hud;
-using Sims3.UI.StyledNotification;
+using static Sims3.UI.StyledNotification;
 using Sims3.UI.Controller;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;

@@ -7,7 +7,6 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.ThoughtBalloons;
-using Sims3.Gameplay.Gameflow;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Pools;

@@ -7,14 +7,11 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Data;
 using Sims3.Gameplay.DreamsAndPromises;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Objects.Decorations;
-using Sims3.Gameplay.PerformanceManager;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.TuningValues;
@@ -28,7 +25,6 @@ using Sims3.UI;
 using Sims3.UI.GameEntry;
 using Sims3.UI.Hud;
 using Sims3.UI.ObjectPicker;
-using Sims3.UI.StoryProgression;
 using Queries = Sims3.Gameplay.Queries;
 
 namespace Sims3.Gameplay.Skills

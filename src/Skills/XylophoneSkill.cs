@@ -6,13 +6,10 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Autonomy.Commodities;
-using Sims3.Gameplay.Objects.ChildObjects;
 using Sims3.Gameplay.TuningValues;
 using Sims3.UI;
 using Sims3.Gameplay.Visa;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Utilities.NewInteractionMachine;
 using Sims3.SimIFace.Enums;
 
 namespace Sims3.Gameplay.Skills

@@ -15,7 +15,6 @@ namespace Sims3.Gameplay.Socializing
     using Sims3.UI.Controller;
     using Sims3.UI.GameEntry;
     using Sims3.UI.Hud;
-    using Sims3.UI.Voyage;
     using PieMenu = Sims3.Gameplay.UI.PieMenu;
 
     /// <summary>

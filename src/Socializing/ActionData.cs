@@ -605,7 +605,7 @@ namespace Sims3.Gameplay.Socializing
         {
             if (JazzGraph == "social_greet")
             {
-                if (actor.Posture is Children.CarryingChildPosture || target.Posture is Children.CarryingChildPosture)
+                if (actor.Posture is Sims3.Gameplay.ActorSystems.Children.CarryingChildPosture || target.Posture is Sims3.Gameplay.ActorSystems.Children.CarryingChildPosture)
                 {
                     return false;
                 }

@@ -16,7 +16,6 @@ namespace Sims3.Gameplay.Socializing
     using Sims3.UI.Controller;
     using Sims3.UI.GameEntry;
     using Sims3.UI.Hud;
-    using Sims3.UI.Voyage;
 
     public class ActiveTopicData
     {

@@ -3,7 +3,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.UI.CAS;
@@ -16,8 +15,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Socializing.Gadgets;
-using Sims3.Gameplay.View.Views.Body;
 using Sims3.Gameplay.Tutorial;
 
 namespace Sims3.Gameplay.Socializing

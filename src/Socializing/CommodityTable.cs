@@ -4,7 +4,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;
@@ -18,8 +17,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Socializing.Gadgets;
-using Sims3.Gameplay.View.Views.Body;
 using Sims3.Gameplay.Tutorial;
 
 namespace Sims3.Gameplay.Socializing
@@ -426,7 +423,9 @@ namespace Sims3.Gameplay.Socializing
             Roommates,
             ServoBot,
             InstructBot,
-            TimeTraveler
+            TimeTraveler,
+            // The social sits in the base social menu, under no parent menu.
+            ParentMenu_BaseSocial = None
         }
 
         #region Public Properties

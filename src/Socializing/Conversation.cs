@@ -898,6 +898,40 @@ namespace Sims3.Gameplay.Socializing
 			return null;
 		}
 
+		/// <summary>
+		/// The relationship values the social rules are tested against: the liking, long-term
+		/// relationship and short-term context between the two Sims, and the target's mood. Sims
+		/// without a relationship count as strangers with no liking, in an Ok context. No
+		/// relationship is created here. The action does not change the values yet; it is passed
+		/// so that socials which read the relationship differently can be told apart.
+		/// </summary>
+		private static void GetAdjustedRelationshipValues(Sim actor, Sim targetSim, string action, out float currentLiking, out LongTermRelationshipTypes currentLTR, out ShortTermContextTypes currentSTC, out float targetSimMood)
+		{
+			currentLiking = 0f;
+			currentLTR = LongTermRelationshipTypes.Stranger;
+			currentSTC = ShortTermContextTypes.Ok;
+			targetSimMood = 0f;
+
+			Relationship r = ((actor != null) && (targetSim != null)) ? Relationship.Get(actor, targetSim, false) : null;
+			if (r != null)
+			{
+				if (r.LTR != null)
+				{
+					currentLiking = r.LTR.Liking;
+					currentLTR = r.LTR.CurrentLTR;
+				}
+				if (r.STC != null)
+				{
+					currentSTC = r.STC.CurrentSTC;
+				}
+			}
+
+			if ((targetSim != null) && (targetSim.MoodManager != null))
+			{
+				targetSimMood = targetSim.MoodManager.MoodValue;
+			}
+		}
+
 		public static float CalculateSuitability(string action, Sim actor, Sim targetSim, Sim accordingTo, SocialRuleLHS e, ActiveTopic topic)
 		{
 			ShortTermContextTypes currentSTC;
@@ -1116,7 +1150,7 @@ namespace Sims3.Gameplay.Socializing
 				}
 			}
 
-			if (e.ActorIncreasedEffectiveness != EffectivenessModifierAmount.None)
+			if (e.ActorIncreasedEffectiveness != SocialManager.SocialEffectiveness.None)
 			{
 				if (!actor.SocialComponent.HasIncreasedEffectiveness(e.ActorIncreasedEffectiveness))
 				{
@@ -1124,7 +1158,7 @@ namespace Sims3.Gameplay.Socializing
 				}
 			}
 
-			if (e.ActorReducedEffectiveness != EffectivenessModifierAmount.None)
+			if (e.ActorReducedEffectiveness != SocialManager.SocialEffectiveness.None)
 			{
 				if (!actor.SocialComponent.HasReducedEffectiveness(e.ActorReducedEffectiveness))
 				{
@@ -1132,7 +1166,7 @@ namespace Sims3.Gameplay.Socializing
 				}
 			}
 
-			if (e.TargetIncreasedEffectiveness != EffectivenessModifierAmount.None)
+			if (e.TargetIncreasedEffectiveness != SocialManager.SocialEffectiveness.None)
 			{
 				if (!accordingTo.SocialComponent.HasIncreasedEffectiveness(e.TargetIncreasedEffectiveness))
 				{
@@ -1140,7 +1174,7 @@ namespace Sims3.Gameplay.Socializing
 				}
 			}
 
-			if (e.TargetReducedEffectiveness != EffectivenessModifierAmount.None)
+			if (e.TargetReducedEffectiveness != SocialManager.SocialEffectiveness.None)
 			{
 				if (!accordingTo.SocialComponent.HasReducedEffectiveness(e.TargetReducedEffectiveness))
 				{
@@ -1294,7 +1328,7 @@ namespace Sims3.Gameplay.Socializing
 				if (petReinforcementManager != null)
 				{
 					Trait trait = TraitManager.GetTraitFromDictionary(reinforceData.TraitToReinforce);
-					if (trait != null && trait.ReinforcementAxis != PetTraitReinforcementAxis.kNone && trait.TraitValidForAgeSpecies(pet.SimDescription.GetCASAGSAvailabilityFlags()))
+					if (trait != null && trait.ReinforcementAxis != TraitReinforcementAxis.Undefined && trait.TraitValidForAgeSpecies(pet.SimDescription.GetCASAGSAvailabilityFlags()))
 					{
 						// Accepted or rejected socials produce different reinforcement event text.
 						// The pet is the actor if it is a pet, otherwise the target.

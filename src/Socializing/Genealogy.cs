@@ -15,10 +15,10 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.Socializing;
 using Sims3.UI;
 using Sims3.UI.CAS;
 using Sims3.Gameplay.TimeTravel;
+using Sims3.Gameplay.Autonomy;
 
 namespace Sims3.Gameplay.Socializing
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Sims3.Gameplay.Old;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Core;

@@ -19,7 +19,6 @@ using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Passport;
-using Sims3.Gameplay.Store.Objects;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Skills;
@@ -28,7 +27,6 @@ using Sims3.Gameplay.StoreSystems;
 using Sims3.Gameplay.WorldBuilderUtil;
 using Sims3.Gameplay.TimeTravel;
 using Sims3.Gameplay.CelebritySystem;
-using Sims3.Gameplay.OpportunitySystems;
 using Sims3.UI.Hud;
 using Sims3.Gameplay.CAS;
 

@@ -12,7 +12,6 @@ using Sims3.SimIFace.CAS;
 using Sims3.Gameplay.Actors;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Objects.Pets;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Autonomy;
 

@@ -5,7 +5,7 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Objects.Alchemy.MagicWand;
+using static Sims3.Gameplay.Objects.Alchemy.MagicWand;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
@@ -16,7 +16,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.UI;
 using Sims3.UI.CAS;
 using Sims3.UI.Controller;
-using Sims3.UI.StyledNotification;
 using Queries = Sims3.Gameplay.Queries;
 using Sims3.SimIFace;
 

@@ -5,33 +5,25 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Academics;
-using Sims3.Gameplay.Alarms;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.DreamsAndPromises;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Careers;
-using Sims3.Gameplay.Detective;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Alien;
-using Sims3.Gameplay.Objects.Appliances;
-using Sims3.Gameplay.Objects.Cooking;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.Objects.TombObjects;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Opportunities;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.ThoughtBalloons;
-using Sims3.Gameplay.Traits;
 using Sims3.Gameplay.UI;
 using Sims3.UI;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.Store;
 
 namespace Sims3.Gameplay.Socializing
 {

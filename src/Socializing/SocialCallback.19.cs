@@ -5,28 +5,22 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Lifetime;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Circuits;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Situations;
-using Sims3.StoryProgression;
 using Sims3.Gameplay.Skills;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.UI.CAS;
-using Sims3.Misc;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Opportunities;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Traits;
 using Sims3.Gameplay.CAS;
-using Sims3.Gameplay.LifeEvents;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.ActiveCareer;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
@@ -34,8 +28,8 @@ using Sims3.Gameplay.Rewards;
 using Sims3.Gameplay.TimeTravel;
 using Sims3.Gameplay.Tutorial;
 using Sims3.UI;
-using Sims3.Gameplay.Gameflow;
 using Sims3.Gameplay.Objects.Gardening;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 // used as the class for our reduced/aggregrated Callback methods
 // which are used in many of the interaction thread files.

@@ -19,7 +19,7 @@ namespace Sims3.Gameplay.Socializing
 	using Sims3.Gameplay.Utilities;
 	using Sims3.Gameplay.Seasons;
 	using Sims3.Gameplay.Moving;
-	using Sims3.Gameplay.Skills.Tattooing;
+	using static Sims3.Gameplay.Skills.Tattooing;
 	using Sims3.Gameplay.UI;
 
 	using Sims3.SimIFace;

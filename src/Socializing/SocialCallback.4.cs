@@ -18,7 +18,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.InteractionEngine;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.CelebritySystem;
 using Sims3.Gameplay.UI;

@@ -1,7 +1,6 @@
 using System;
 using Sims3.SimIFace;
 using Sims3.UI.Controller;
-using Sims3.UI.StyledNotification;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
@@ -10,10 +9,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.LifeEvents;
-using Sims3.Gameplay.Moodlets;
-using Sims3.Gameplay.Queries;
-using Sims3.Gameplay.RabbitHoleProxy;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Utilities;
@@ -27,7 +22,6 @@ using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CelebritySystem;
 using Sims3.Gameplay.Controllers;
-using Sims3.Gameplay.Objects.TombObjects;
 using Sims3.UI;
 
 namespace Sims3.Gameplay.Socializing

@@ -8,8 +8,6 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Interactions.DateInteraction;
-using Sims3.Gameplay.Interactions.Socializing;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.Objects.Miscellaneous;
@@ -24,7 +22,6 @@ using Sims3.SimIFace;
 using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.Actors;
 using Sims3.SimIFace.CAS;
-using Sims3.Gameplay.Objects.TombObjects;
 using Sims3.UI;
 
 namespace Sims3.Gameplay.Socializing

@@ -25,7 +25,9 @@ namespace Sims3.Gameplay.Socializing
 	using ActorSystems;
 	using Autonomy;
 	using Core;
-	using SimIFace.CAS;
+	using Sims3.SimIFace.CAS;
+	using Sims3.Gameplay.ActorSystems;
+	using Sims3.Gameplay.Autonomy;
 
 	public partial class SocialCallback
 	{

@@ -1790,6 +1790,11 @@ namespace Sims3.Gameplay.Socializing
 			return FindSimOfRelationshipType(simType, null, LongTermRelationshipTypes.Undefined, null, CASAgeGenderFlags.GenderMask, true);
 		}
 
+		public Sim FindSimOfRelationshipType(OpportunityRelationshipTypes simType, object[] data)
+		{
+			return FindSimOfRelationshipType(simType, data, LongTermRelationshipTypes.Undefined, null, CASAgeGenderFlags.GenderMask, true);
+		}
+
 		public Sim FindSimOfRelationshipType(OpportunityRelationshipTypes simType, object[] data, LongTermRelationshipTypes targetLTR)
 		{
 			return FindSimOfRelationshipType(simType, data, targetLTR, null, CASAgeGenderFlags.GenderMask, true);
@@ -2128,7 +2133,7 @@ namespace Sims3.Gameplay.Socializing
 			}
 			int numSocials = STCData.GetNumSocials(Conversation);
 			SocialInteractionCandidateCollection socialInteractionCandidateCollection = new SocialInteractionCandidateCollection(actor, target, r, Conversation, flag);
-			CommodityTypes[] allPlayableCommodities = CommodityData.AllPlayableCommodities;
+			CommodityTypes[] allPlayableCommodities = CommodityData.AllPlayableCommodities.ToArray();
 			for (int i = 0; i < allPlayableCommodities.Length; i++)
 			{
 				CommodityTypes commodityTypes = allPlayableCommodities[i];
@@ -3601,6 +3606,11 @@ namespace Sims3.Gameplay.Socializing
 					}
 				}
 			}
+		}
+
+		public static void SetSocialFeedback(CommodityTypes commodity, Sim sim, bool isPositive)
+		{
+			SetSocialFeedback(commodity, sim, isPositive, 0, LongTermRelationshipTypes.Undefined, LongTermRelationshipTypes.Undefined);
 		}
 
 		public static void SetSocialFeedback(CommodityTypes commodity, Sim sim, bool isPositive, int ltrOverride, LongTermRelationshipTypes previousLTR, LongTermRelationshipTypes currentLTR)

@@ -25,7 +25,7 @@ using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
 using Sims3.SimIFace.SACS;
 using Sims3.UI;
-using Sims3.UI.StyledNotification;
+using static Sims3.UI.StyledNotification;
 using Color = Sims3.SimIFace.Color;
 using LongTermRelationshipTypes = Sims3.UI.Controller.LongTermRelationshipTypes;
 using MathUtils = Sims3.SimIFace.MathUtils;

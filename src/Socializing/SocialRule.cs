@@ -13,7 +13,6 @@ using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
-using Sims3.SimIFace.Store;
 
 namespace Sims3.Gameplay.Socializing
 {

@@ -1,27 +1,21 @@
 using System;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.ActorSystems.Romance;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.ChallengeMinigames;
-using Sims3.Gameplay.Moodlets;
 using Sims3.Gameplay.Objects.Alchemy;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Objects.Environment;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.HobbiesSkills;
-using Sims3.Gameplay.Objects.Photography;
 using Sims3.Gameplay.Seasons;
 
 
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.TimeTravel;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Abstracts;
@@ -31,7 +25,6 @@ using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Tutorial;
 
 
-using Sims3.Gameplay.Traveling;
 
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.CAS;
@@ -42,10 +35,7 @@ using Sims3.Gameplay;
 using Sims3.Gameplay.TuningValues;
 using Sims3.SimIFace;
 using Sims3.UI.Hud;
-using Sims3.UI.StoryProgression;
-using Sims3.SimIFace.Socializing;
 using Sims3.SimIFace.CAS;
-using Sims3.Gameplay.CommunityServices;
 namespace Sims3.Gameplay.Socializing
 {
 	public partial class SocialTest

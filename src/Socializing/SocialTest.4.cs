@@ -1,11 +1,9 @@
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.ActorSystems.Children;
-using Sims3.Gameplay.ActorSystems.Focus;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Opportunities;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Objects.Miscellaneous;

@@ -244,7 +244,7 @@ namespace Sims3.Gameplay.Socializing
 			// RaspberryRomance buff. A Sim with no trait manager skips it as well.
 			if (isDate && traitManager != null && !traitManager.HasElement(TraitNames.HopelessRomantic) && !actor.BuffManager.HasElement(BuffNames.RaspberryRomance))
 			{
-				Relationship relationship = Relationship.Get(actor, target, createIfNotFound: false);
+				Relationship relationship = Relationship.Get(actor, target, false);
 				// With no relationship record there is no bad date to cool down from.
 				if (relationship != null && SimClock.ElapsedTime(TimeUnit.Hours, relationship.WhenLastHadBadDate) < GroupingSituation.kBadDateCooldownTime)
 				{

@@ -6,6 +6,7 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Utilities;
+using Sims3.SimIFace;
 
 
 namespace Sims3.Gameplay.StoryProgression

@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.CAS;
-using Sims3.Gameplay.Data;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.SimIFace;
-using Sims3.Gameplay.CAS.SimUtils;
+using static Sims3.Gameplay.CAS.SimUtils;
 using static Sims3.Gameplay.StoryProgression.Demographics;
 
 namespace Sims3.Gameplay.StoryProgression

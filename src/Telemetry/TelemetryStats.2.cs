@@ -5,9 +5,10 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Passport;
 using Sims3.Gameplay.UI;
 using Sims3.SimIFace;
-using Sims3.SimIFace.SocialFeatures;
+using static Sims3.SimIFace.SocialFeatures;
 using Sims3.UI;
 using Sims3.UI.Hud;
+using Responder = Sims3.Gameplay.UI.Responder;
 #endregion
 
 namespace Sims3.Gameplay.Telemetry

@@ -57,18 +57,18 @@ namespace Sims3.Gameplay.Telemetry
 		/// </summary>
 		private void StopAllTimers()
 		{
-            TelemetryStats.mTimerUpTime.Stop();
-            TelemetryStats.mTimerSpentAtHome.Stop();
-            TelemetryStats.mTimerBuildBuyMode.Stop();
-            TelemetryStats.mTimerBuildMode.Stop();
-            TelemetryStats.mTimerLiveMode.Stop();
-            TelemetryStats.mTimerCasMode.Stop();
-            TelemetryStats.mTimerEditTown.Stop();
-            TelemetryStats.mTimerCameraNear.Stop();
-            TelemetryStats.mTimerCameraMedium.Stop();
-            TelemetryStats.mTimerCameraFar.Stop();
-            TelemetryStats.mTimerMotivePanel.Stop();
-            TelemetryStats.mTimeInRidingPosture.Stop();
+            mTimerUpTime.Stop();
+            mTimerSpentAtHome.Stop();
+            mTimerBuildBuyMode.Stop();
+            mTimerBuildMode.Stop();
+            mTimerLiveMode.Stop();
+            mTimerCasMode.Stop();
+            mTimerEditTown.Stop();
+            mTimerCameraNear.Stop();
+            mTimerCameraMedium.Stop();
+            mTimerCameraFar.Stop();
+            mTimerMotivePanel.Stop();
+            mTimeInRidingPosture.Stop();
             this.StopAllAgeSpeciesTimers();
         }
 
@@ -77,14 +77,14 @@ namespace Sims3.Gameplay.Telemetry
 		/// </summary>
 		private void StopAllAgeSpeciesTimers()
 		{
-            TelemetryStats.mTimeControllingBaby.Stop();
-            TelemetryStats.mTimeControllingToddler.Stop();
-            TelemetryStats.mTimeControllingChild.Stop();
-            TelemetryStats.mTimeControllingTeen.Stop();
-            TelemetryStats.mTimeControllingYoungAdult.Stop();
-            TelemetryStats.mTimeControllingAdult.Stop();
-            TelemetryStats.mTimeControllingElder.Stop();
-			foreach (KeyValuePair<CASAgeGenderFlags, TelemetryStats.PetTimer> key in TelemetryStats.mPetTimers)
+            mTimeControllingBaby.Stop();
+            mTimeControllingToddler.Stop();
+            mTimeControllingChild.Stop();
+            mTimeControllingTeen.Stop();
+            mTimeControllingYoungAdult.Stop();
+            mTimeControllingAdult.Stop();
+            mTimeControllingElder.Stop();
+			foreach (KeyValuePair<CASAgeGenderFlags, TelemetryStats.PetTimer> key in mPetTimers)
 			{
                 key.Value.StopAllTimers();
 			}
@@ -92,7 +92,7 @@ namespace Sims3.Gameplay.Telemetry
 
 		public void ReportBirth()
         {
-            TelemetryStats.mBirthCount++;
+            mBirthCount++;
 		}
 
 		private ListenerAction OnBirth(Event e)
@@ -106,7 +106,7 @@ namespace Sims3.Gameplay.Telemetry
 
 		public void ReportSelectableSimDeath()
 		{
-            TelemetryStats.mSelectableSimDeathCount++;
+            mSelectableSimDeathCount++;
 		}
 
 		private ListenerAction OnSelectableSimDeath(Event e)
@@ -120,11 +120,11 @@ namespace Sims3.Gameplay.Telemetry
 				SimDescription.DeathType deathStyle = simDescriptionEvent.SimDescription.DeathStyle;
 				// Each counter starts at zero on first sight and is then incremented. The same
 				// pattern is used for every tally in this file.
-				if (!TelemetryStats.mDeathTypeCounts.ContainsKey(deathStyle))
+				if (!mDeathTypeCounts.ContainsKey(deathStyle))
 				{
-					TelemetryStats.mDeathTypeCounts.Add(deathStyle, 0);
+					mDeathTypeCounts.Add(deathStyle, 0);
 				}
-				TelemetryStats.mDeathTypeCounts[deathStyle]++;
+				mDeathTypeCounts[deathStyle]++;
 			}
 			return ListenerAction.Keep;
 		}
@@ -137,28 +137,28 @@ namespace Sims3.Gameplay.Telemetry
 		{
 			foreach (SimDescription simDescription in household.AllSimDescriptions)
 			{
-				if (!TelemetryStats.mAges.ContainsKey(simDescription.Age))
+				if (!mAges.ContainsKey(simDescription.Age))
 				{
-					TelemetryStats.mAges.Add(simDescription.Age, 0);
+					mAges.Add(simDescription.Age, 0);
 				}
-				TelemetryStats.mAges[simDescription.Age]++;
-				if (!TelemetryStats.mGenders.ContainsKey(simDescription.Gender))
+				mAges[simDescription.Age]++;
+				if (!mGenders.ContainsKey(simDescription.Gender))
 				{
-					TelemetryStats.mGenders.Add(simDescription.Gender, 0);
+					mGenders.Add(simDescription.Gender, 0);
 				}
-				TelemetryStats.mGenders[simDescription.Gender]++;
-				if (!TelemetryStats.mSpecies.ContainsKey(simDescription.Species))
+				mGenders[simDescription.Gender]++;
+				if (!mSpecies.ContainsKey(simDescription.Species))
 				{
-					TelemetryStats.mSpecies.Add(simDescription.Species, 0);
+					mSpecies.Add(simDescription.Species, 0);
 				}
-				TelemetryStats.mSpecies[simDescription.Species]++;
+				mSpecies[simDescription.Species]++;
 				foreach (Trait trait in simDescription.TraitManager.List)
 				{
-					if (!TelemetryStats.mTraits.ContainsKey(trait.Guid))
+					if (!mTraits.ContainsKey(trait.Guid))
 					{
-						TelemetryStats.mTraits.Add(trait.Guid, 0);
+						mTraits.Add(trait.Guid, 0);
 					}
-					TelemetryStats.mTraits[trait.Guid]++;
+					mTraits[trait.Guid]++;
 				}
                 foreach (OutfitCategories outfitCategories in simDescription.Outfits.Keys)
                 {
@@ -170,19 +170,19 @@ namespace Sims3.Gameplay.Telemetry
 						{
 							foreach (CASPart casPart in simOutfit.Parts)
 							{
-								if (!TelemetryStats.mParts.ContainsKey(casPart.Key))
+								if (!mParts.ContainsKey(casPart.Key))
 								{
-									TelemetryStats.mParts.Add(casPart.Key, 0);
+									mParts.Add(casPart.Key, 0);
 								}
-								TelemetryStats.mParts[casPart.Key]++;
+								mParts[casPart.Key]++;
 							}
 						}
 					}
 				}
 			}
 			// These are list entries, one per household created, not running totals.
-			TelemetryStats.mNumberOfSimsInHouseHold.Add(household.SimDescriptions.Count);
-			TelemetryStats.mNumberOfPetsInHouseHold.Add(household.PetSimDescriptions.Count);
+			mNumberOfSimsInHouseHold.Add(household.SimDescriptions.Count);
+			mNumberOfPetsInHouseHold.Add(household.PetSimDescriptions.Count);
 		}
 
 		private ListenerAction OnHouseholdCreated(Event e)
@@ -197,33 +197,33 @@ namespace Sims3.Gameplay.Telemetry
 		/// </summary>
 		public void ReportHouseholdSelection(Household household)
 		{
-            TelemetryStats.mNumberOfSimsInSelectedHousehold = household.CurrentMembers.Count;
+            mNumberOfSimsInSelectedHousehold = household.CurrentMembers.Count;
             // The skill and career snapshots are rebuilt on every selection. Celebrity levels are
             // not cleared, so each sim keeps the level recorded when it was first seen.
-            TelemetryStats.mInitialSkillState.Clear();
-            TelemetryStats.mInitialCareerState.Clear();
+            mInitialSkillState.Clear();
+            mInitialCareerState.Clear();
 			foreach (SimDescription simDescription in household.SimDescriptions)
 			{
 				ulong simDescriptionId = simDescription.SimDescriptionId;
 				// A new dictionary is stored for each sim, even one with no skills or careers.
 				// That way every member has an entry.
 				PairedListDictionary<SkillNames, TelemetryStats.LevelPointPair> skillStates = new PairedListDictionary<SkillNames, TelemetryStats.LevelPointPair>();
-                TelemetryStats.mInitialSkillState[simDescriptionId] = skillStates;
+                mInitialSkillState[simDescriptionId] = skillStates;
 				foreach (Skill skill in simDescription.SkillManager.List)
 				{
-                    skillStates[skill.Guid] = new TelemetryStats.LevelPointPair((float)skill.SkillLevel, skill.SkillPoints);
+                    skillStates[skill.Guid] = new TelemetryStats.LevelPointPair(skill.SkillLevel, skill.SkillPoints);
 				}
 				PairedListDictionary<OccupationNames, TelemetryStats.LevelPointPair> careerStates = new PairedListDictionary<OccupationNames, TelemetryStats.LevelPointPair>();
-                TelemetryStats.mInitialCareerState[simDescriptionId] = careerStates;
+                mInitialCareerState[simDescriptionId] = careerStates;
 				foreach (Career career in simDescription.CareerManager.AllCareers)
 				{
-                    careerStates[career.Guid] = new TelemetryStats.LevelPointPair((float)career.CareerLevel, career.Performance);
+                    careerStates[career.Guid] = new TelemetryStats.LevelPointPair(career.CareerLevel, career.Performance);
 				}
 				// Only the first recorded celebrity level for a sim is kept. Later selections do
 				// not overwrite it.
-				if (!TelemetryStats.mInitialCelebrityLevels.ContainsKey(simDescription.SimDescriptionId))
+				if (!mInitialCelebrityLevels.ContainsKey(simDescription.SimDescriptionId))
 				{
-                    TelemetryStats.mInitialCelebrityLevels.Add(simDescription.SimDescriptionId, simDescription.CelebrityLevel);
+                    mInitialCelebrityLevels.Add(simDescription.SimDescriptionId, simDescription.CelebrityLevel);
 				}
 			}
 		}
@@ -239,7 +239,7 @@ namespace Sims3.Gameplay.Telemetry
 		/// </summary>
 		private ListenerAction OnGoHomeClicked(Event e)
 		{
-			TelemetryStats.mGoHomeShortcutUsed = true;
+			mGoHomeShortcutUsed = true;
 			return ListenerAction.Remove;
 		}
 
@@ -250,14 +250,14 @@ namespace Sims3.Gameplay.Telemetry
 			if (lot != null)
 			{
                 // This dictionary is created on first use and stays null until a lot is chosen.
-                Lazy.Allocate<Dictionary<ulong, int>>(ref TelemetryStats.mChosenLotCounts);
-				if (!TelemetryStats.mChosenLotCounts.ContainsKey(lot.LotId))
+                Lazy.Allocate<Dictionary<ulong, int>>(ref mChosenLotCounts);
+				if (!mChosenLotCounts.ContainsKey(lot.LotId))
 				{
-                    TelemetryStats.mChosenLotCounts.Add(lot.LotId, 1);
+                    mChosenLotCounts.Add(lot.LotId, 1);
 				}
 				else
 				{
-					TelemetryStats.mChosenLotCounts[lot.LotId]++;
+					mChosenLotCounts[lot.LotId]++;
 				}
 			}
 			return ListenerAction.Keep;
@@ -265,11 +265,11 @@ namespace Sims3.Gameplay.Telemetry
 
 		public void ReportServiceHire(ServiceType type)
 		{
-            if (!TelemetryStats.mServiceHireCounts.ContainsKey(type))
+            if (!mServiceHireCounts.ContainsKey(type))
 			{
-                TelemetryStats.mServiceHireCounts.Add(type, 0);
+                mServiceHireCounts.Add(type, 0);
 			}
-			TelemetryStats.mServiceHireCounts[type]++;
+			mServiceHireCounts[type]++;
 		}
 
 		private ListenerAction OnServiceHire(Event e)
@@ -284,13 +284,13 @@ namespace Sims3.Gameplay.Telemetry
 
 		private ListenerAction OnChildTakenBySocialWorker(Event e)
 		{
-            TelemetryStats.mChildrenTakenBySocialWorker++;
+            mChildrenTakenBySocialWorker++;
 			return ListenerAction.Keep;
 		}
 
 		private ListenerAction OnPetTakenBySocialWorker(Event e)
 		{
-            TelemetryStats.mPetTakenBySocialWorker++;
+            mPetTakenBySocialWorker++;
 			return ListenerAction.Keep;
 		}
 
@@ -303,25 +303,25 @@ namespace Sims3.Gameplay.Telemetry
 			{
 				return ListenerAction.Keep;
 			}
-            Lazy.Allocate<Dictionary<AfterschoolActivityType, int>>(ref TelemetryStats.mAfterSchoolActivityCounts);
+            Lazy.Allocate<Dictionary<AfterschoolActivityType, int>>(ref mAfterSchoolActivityCounts);
 			AfterschoolActivityType activityType = (e as AfterschoolActivityEvent).ActivityType;
-            if (!TelemetryStats.mAfterSchoolActivityCounts.ContainsKey(activityType))
+            if (!mAfterSchoolActivityCounts.ContainsKey(activityType))
 			{
-                TelemetryStats.mAfterSchoolActivityCounts.Add(activityType, 0);
+                mAfterSchoolActivityCounts.Add(activityType, 0);
 			}
-			TelemetryStats.mAfterSchoolActivityCounts[activityType]++;
+			mAfterSchoolActivityCounts[activityType]++;
 			return ListenerAction.Keep;
 		}
 
 		private ListenerAction OnPrankPulled(Event e)
         {
-            TelemetryStats.mPranksPulled++;
+            mPranksPulled++;
 			return ListenerAction.Keep;
 		}
 
 		private ListenerAction OnHouseholdMoved(Event e)
 		{
-            TelemetryStats.mHouseholdMoved++;
+            mHouseholdMoved++;
 			return ListenerAction.Keep;
 		}
 
@@ -345,10 +345,10 @@ namespace Sims3.Gameplay.Telemetry
 			switch (e.Id)
 			{
 			case EventTypeId.kSimMountsHorse:
-                TelemetryStats.mTimeInRidingPosture.Start();
+                mTimeInRidingPosture.Start();
 				break;
 			case EventTypeId.kSimDismountsHorse:
-                TelemetryStats.mTimeInRidingPosture.Stop();
+                mTimeInRidingPosture.Stop();
                 break;
 			}
 			return ListenerAction.Keep;
@@ -356,61 +356,61 @@ namespace Sims3.Gameplay.Telemetry
 
 		private ListenerAction OnLoginDialogCancel(Event e)
 		{
-            TelemetryStats.mLoginDialogCancelClicked++;
+            mLoginDialogCancelClicked++;
 			return ListenerAction.Keep;
 		}
 
 		private ListenerAction OnLoginDialogOk(Event e)
 		{
-            TelemetryStats.mLoginDialogOKClicked++;
+            mLoginDialogOKClicked++;
 			return ListenerAction.Keep;
 		}
 
 		private ListenerAction OnBuyFeaturedItem(Event e)
 		{
-            TelemetryStats.mBuyFeaturedItemClicked++;
+            mBuyFeaturedItemClicked++;
 			return ListenerAction.Keep;
 		}
 
 		private ListenerAction OnBuyFeaturedItemDialogCanceled(Event e)
 		{
-            TelemetryStats.mBuyFeaturedItemDialogCanceled++;
+            mBuyFeaturedItemDialogCanceled++;
 			return ListenerAction.Keep;
 		}
 
 		private ListenerAction OnBuyFeaturedItemSuccess(Event e)
 		{
-            TelemetryStats.mBuyFeaturedItemSuccess++;
+            mBuyFeaturedItemSuccess++;
 			return ListenerAction.Keep;
 		}
 
 		private ListenerAction OnBuyFeaturedItemNotEnoughSimPoints(Event e)
 		{
-            TelemetryStats.mBuyFeaturedItemNotEnoughSimPoints++;
+            mBuyFeaturedItemNotEnoughSimPoints++;
 			return ListenerAction.Keep;
 		}
 
 		private ListenerAction OnBuyFeaturedItemAlreadyOwned(Event e)
 		{
-            TelemetryStats.mBuyFeaturedItemAlreadyOwned++;
+            mBuyFeaturedItemAlreadyOwned++;
 			return ListenerAction.Keep;
 		}
 
 		private ListenerAction OnBuyFeaturedItemUnknownFailure(Event e)
 		{
-            TelemetryStats.mBuyFeaturedItemUnknownFailure++;
+            mBuyFeaturedItemUnknownFailure++;
 			return ListenerAction.Keep;
 		}
 
 		private ListenerAction OnBuySimPointsOk(Event e)
 		{
-            TelemetryStats.mBuySimPointsOkClicked++;
+            mBuySimPointsOkClicked++;
 			return ListenerAction.Keep;
 		}
 
 		private ListenerAction OnBuySimPointsCanceled(Event e)
 		{
-            TelemetryStats.mBuySimPointsCancelClicked++;
+            mBuySimPointsCancelClicked++;
 			return ListenerAction.Keep;
 		}
 
@@ -425,12 +425,12 @@ namespace Sims3.Gameplay.Telemetry
 				string oFBId = featuredItemEvent.mItem.OFBId;
 				if (!string.IsNullOrEmpty(oFBId))
 				{
-                    Lazy.Allocate<Dictionary<string, int>>(ref TelemetryStats.mFeaturedItemsClicked);
-					if (!TelemetryStats.mFeaturedItemsClicked.ContainsKey(oFBId))
+                    Lazy.Allocate<Dictionary<string, int>>(ref mFeaturedItemsClicked);
+					if (!mFeaturedItemsClicked.ContainsKey(oFBId))
 					{
-                        TelemetryStats.mFeaturedItemsClicked.Add(oFBId, 0);
+                        mFeaturedItemsClicked.Add(oFBId, 0);
 					}
-					TelemetryStats.mFeaturedItemsClicked[oFBId]++;
+					mFeaturedItemsClicked[oFBId]++;
 				}
 			}
 			return ListenerAction.Keep;
@@ -447,12 +447,12 @@ namespace Sims3.Gameplay.Telemetry
 				string oFBId = featuredItemEvent.mItem.OFBId;
 				if (!string.IsNullOrEmpty(oFBId))
 				{
-                    Lazy.Allocate<Dictionary<string, int>>(ref TelemetryStats.mFeaturedItemsViewed);
-					if (!TelemetryStats.mFeaturedItemsViewed.ContainsKey(oFBId))
+                    Lazy.Allocate<Dictionary<string, int>>(ref mFeaturedItemsViewed);
+					if (!mFeaturedItemsViewed.ContainsKey(oFBId))
 					{
-                        TelemetryStats.mFeaturedItemsViewed.Add(oFBId, 0);
+                        mFeaturedItemsViewed.Add(oFBId, 0);
 					}
-					TelemetryStats.mFeaturedItemsViewed[oFBId]++;
+					mFeaturedItemsViewed[oFBId]++;
 				}
 			}
 			return ListenerAction.Keep;
@@ -460,19 +460,19 @@ namespace Sims3.Gameplay.Telemetry
 
 		private ListenerAction OnPetAdopted(Event e)
 		{
-            TelemetryStats.mNumPetsAdopted++;
+            mNumPetsAdopted++;
 			return ListenerAction.Keep;
 		}
 
 		private ListenerAction OnPetPutUpForAdoption(Event e)
 		{
-            TelemetryStats.mPetPutUpForAdoption++;
+            mPetPutUpForAdoption++;
 			return ListenerAction.Keep;
 		}
 
 		private ListenerAction OnPetHadOffspring(Event e)
 		{
-            TelemetryStats.mPetHadOffspring++;
+            mPetHadOffspring++;
 			return ListenerAction.Keep;
 		}
 
@@ -487,13 +487,13 @@ namespace Sims3.Gameplay.Telemetry
 			{
 				return ListenerAction.Keep;
 			}
-            Lazy.Allocate<Dictionary<TraitNames, int>>(ref TelemetryStats.mGainReinforcementTrait);
+            Lazy.Allocate<Dictionary<TraitNames, int>>(ref mGainReinforcementTrait);
 			TraitNames traitName = traitGainedReinforcementEvent.TraitName;
-            if (!TelemetryStats.mGainReinforcementTrait.ContainsKey(traitName))
+            if (!mGainReinforcementTrait.ContainsKey(traitName))
 			{
-                TelemetryStats.mGainReinforcementTrait.Add(traitName, 0);
+                mGainReinforcementTrait.Add(traitName, 0);
 			}
-			TelemetryStats.mGainReinforcementTrait[traitName]++;
+			mGainReinforcementTrait[traitName]++;
 			return ListenerAction.Keep;
 		}
 
@@ -504,13 +504,13 @@ namespace Sims3.Gameplay.Telemetry
 			{
 				return ListenerAction.Keep;
 			}
-            Lazy.Allocate<Dictionary<TraitNames, int>>(ref TelemetryStats.mLoseReinforcementTrait);
+            Lazy.Allocate<Dictionary<TraitNames, int>>(ref mLoseReinforcementTrait);
 			TraitNames traitName = traitLoseReinforcementEvent.TraitName;
-            if (!TelemetryStats.mLoseReinforcementTrait.ContainsKey(traitName))
+            if (!mLoseReinforcementTrait.ContainsKey(traitName))
 			{
-                TelemetryStats.mLoseReinforcementTrait.Add(traitName, 0);
+                mLoseReinforcementTrait.Add(traitName, 0);
 			}
-			TelemetryStats.mLoseReinforcementTrait[traitName]++;
+			mLoseReinforcementTrait[traitName]++;
 			return ListenerAction.Keep;
 		}
 
@@ -521,13 +521,13 @@ namespace Sims3.Gameplay.Telemetry
 			{
 				return ListenerAction.Keep;
 			}
-            Lazy.Allocate<Dictionary<TraitNames, int>>(ref TelemetryStats.mTraitReinforced);
+            Lazy.Allocate<Dictionary<TraitNames, int>>(ref mTraitReinforced);
 			TraitNames traitName = traitReinforcedEvent.TraitName;
-            if (!TelemetryStats.mTraitReinforced.ContainsKey(traitName))
+            if (!mTraitReinforced.ContainsKey(traitName))
 			{
-                TelemetryStats.mTraitReinforced.Add(traitName, 0);
+                mTraitReinforced.Add(traitName, 0);
 			}
-			TelemetryStats.mTraitReinforced[traitName]++;
+			mTraitReinforced[traitName]++;
 			return ListenerAction.Keep;
 		}
 
@@ -540,16 +540,16 @@ namespace Sims3.Gameplay.Telemetry
 			// The key is the ToString of the object looked up again from its ObjectId. Objects
 			// with the same text therefore share one counter.
 			string objectName = ((IScriptObject)obj).ObjectId.ObjectFromId<IGameObject>().ToString();
-            if (!TelemetryStats.mObjectPurchaseCounts.ContainsKey(objectName))
+            if (!mObjectPurchaseCounts.ContainsKey(objectName))
 			{
-                TelemetryStats.mObjectPurchaseCounts.Add(objectName, 0);
+                mObjectPurchaseCounts.Add(objectName, 0);
 			}
-			TelemetryStats.mObjectPurchaseCounts[objectName]++;
-			TelemetryStats.mObjectPurchaseCount++;
+			mObjectPurchaseCounts[objectName]++;
+			mObjectPurchaseCount++;
             // With no active lot, only the general counts go up.
             if (LotManager.ActiveLot != null && LotManager.ActiveLot.WasPurchasedFurnished)
 			{
-                TelemetryStats.mObjectPurchaseOnFurnishedLotCount++;
+                mObjectPurchaseOnFurnishedLotCount++;
 			}
 		}
 
@@ -584,11 +584,11 @@ namespace Sims3.Gameplay.Telemetry
 				return;
             }
             ulong rockId = (ulong)rockGemMetalBase.Guid;
-            if (!TelemetryStats.mCollectedRockCounts.ContainsKey(rockId))
+            if (!mCollectedRockCounts.ContainsKey(rockId))
             {
-                TelemetryStats.mCollectedRockCounts.Add(rockId, 0);
+                mCollectedRockCounts.Add(rockId, 0);
             }
-            TelemetryStats.mCollectedRockCounts[rockId]++;
+            mCollectedRockCounts[rockId]++;
         }
 
 		private ListenerAction OnCollectedRock(Event e)
@@ -611,11 +611,11 @@ namespace Sims3.Gameplay.Telemetry
 				return;
 			}
             ulong insectId = (ulong)hazInsect.InsectType;
-            if (!TelemetryStats.mCaughtBugCounts.ContainsKey(insectId))
+            if (!mCaughtBugCounts.ContainsKey(insectId))
             {
-                TelemetryStats.mCaughtBugCounts.Add(insectId, 0);
+                mCaughtBugCounts.Add(insectId, 0);
             }
-            TelemetryStats.mCaughtBugCounts[insectId]++;
+            mCaughtBugCounts[insectId]++;
         }
 
 		private ListenerAction OnCaughtBug(Event e)
@@ -637,7 +637,7 @@ namespace Sims3.Gameplay.Telemetry
 			{
 				return;
 			}
-            TelemetryStats.mCollectedRelicCount++;
+            mCollectedRelicCount++;
 		}
 
 		/// <summary>
@@ -651,17 +651,17 @@ namespace Sims3.Gameplay.Telemetry
 
 		private ListenerAction OnMagicGnomeCreated(Event e)
 		{
-            TelemetryStats.mMagicGnomesCollected++;
+            mMagicGnomesCollected++;
 			return ListenerAction.Keep;
 		}
 
 		public void ReportCareerSelection(Occupation career)
         {
-            if (!TelemetryStats.mCareerSelections.ContainsKey(career.Guid))
+            if (!mCareerSelections.ContainsKey(career.Guid))
             {
-                TelemetryStats.mCareerSelections.Add(career.Guid, 0);
+                mCareerSelections.Add(career.Guid, 0);
             }
-            TelemetryStats.mCareerSelections[career.Guid]++;
+            mCareerSelections[career.Guid]++;
         }
 
 		private ListenerAction OnCareerSelected(Event e)
@@ -682,11 +682,11 @@ namespace Sims3.Gameplay.Telemetry
 		{
             if (occupation != null)
             {
-                if (!TelemetryStats.mCareerLevels.ContainsKey(occupation.Guid))
+                if (!mCareerLevels.ContainsKey(occupation.Guid))
                 {
-                    TelemetryStats.mCareerLevels.Add(occupation.Guid, new Dictionary<ulong, int>());
+                    mCareerLevels.Add(occupation.Guid, new Dictionary<ulong, int>());
                 }
-                TelemetryStats.mCareerLevels[occupation.Guid][occupation.OwnerDescription.SimDescriptionId] = occupation.Level;
+                mCareerLevels[occupation.Guid][occupation.OwnerDescription.SimDescriptionId] = occupation.Level;
             }
 		}
 

@@ -22,10 +22,10 @@ using Sims3.UI.Hud;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.SocialFeatures;
+using static Sims3.SimIFace.SocialFeatures;
 using Sims3.SimIFace.SocialFeatures.Passport;
 using Sims3.SimIFace.SocialFeatures.Wall;
-using Sims3.SimIFace.World;
+using static Sims3.SimIFace.World;
 
 namespace Sims3.Gameplay.Telemetry
 {

@@ -4,7 +4,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ActiveCareer;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.ActorSystems.Children;
-using Sims3.Gameplay.ActorSystems.PersonalityIdeology;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Controllers;
@@ -13,7 +12,6 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.Electronics;
-using Sims3.Gameplay.Objects.Pools;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Pools;
 using Sims3.Gameplay.Rewards;
@@ -24,15 +22,11 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Community;
 using Sims3.UI.Controller;
 using Sims3.UI.Hud;
-using Sims3.Store;
-using Sims3.Store.Objects;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
-using AcquiredSkill = Sims3.Gameplay.Telemetry.TelemetryStats.AcquiredSkill;
 
 using Common = Sims3.SimIFace.Common;
 using Household = Sims3.Gameplay.Household;
@@ -48,34 +42,18 @@ using IPetControllable = Sims3.Gameplay.Core.IPetControllable;
 using IInteractionWrapper = Sims3.Gameplay.Core.IInteractionWrapper;
 using InteractionWrapper = Sims3.Gameplay.Core.InteractionWrapper;
 using InteractionDefinitionWrapper = Sims3.Gameplay.Core.InteractionDefinitionWrapper;
-using Sims3.SimIFace.AI;
 using Sims3.UI;
-using Sims3.Gameplay.Interactions.CreateObject;
 
 using HashCode = System.Int32;
 using CharacterCreationBlob = Sims3.SimIFace.CAS.CharacterCreationBlob;
-using Sims3.Gameplay.Interactions.Social;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Interactions.Pool;
 
-using Sims3.Gameplay.Api;
 using Sims3.Gameplay.CelebritySystem;
-using Sims3.Gameplay.CrimeSystem;
-using Sims3.Gameplay.FutureRetirement;
-using Sims3.Gameplay.Interactions.Pets;
-using Sims3.Gameplay.Map_Tags;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Hobbies;
-using Sims3.Gameplay.Socializing.Facebook;
 using Sims3.Gameplay.DreamsAndPromises;
-using Sims3.UI.Principal;
-using Sims3.Core;
-using Sims3.Gameplay.Careers.RockBand;
-using Sims3.Gameplay.Objects.Social;
 
 using CASAgeGenderFlags = Sims3.SimIFace.CAS.CASAgeGenderFlags;
 using Sims3.Gameplay.Academics;
-using Sims3.Gameplay.Situations.Catering;
 namespace Sims3.Gameplay.Telemetry
 {
     public partial class TelemetryStats

@@ -5,7 +5,7 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Careers;
-using Sims3.Gameplay.ChildAndTeenUpdates.BoardingSchool;
+using static Sims3.Gameplay.ChildAndTeenUpdates.BoardingSchool;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.DreamsAndPromises;

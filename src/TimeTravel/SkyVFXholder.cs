@@ -7,17 +7,11 @@ using Sims3.Gameplay.Interactions;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.Gameplay.Autonomy;
-using Sims3.Gameplay.Objects.Appliances;
-using Sims3.Gameplay.Visitors;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Objects.Environment;
 using Sims3.SimIFace.Enums;
 using Sims3.UI.Controller;
-using Sims3.Gameplay.Fairies;
-using Sims3.Gameplay.Gameflow;
-using Sims3.Gameplay.Metadata;
-using Sims3.Gameplay.Objects.Lighting;
 using Sims3.Gameplay.ActorSystems;
 
 namespace Sims3.Gameplay.TimeTravel

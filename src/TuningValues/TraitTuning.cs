@@ -4,7 +4,6 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Utilities;
@@ -14,7 +13,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Community;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.ActorSystems.Children;
 using Sims3.Gameplay.ThoughtBalloons;
@@ -24,11 +22,7 @@ using ActiveTopic = Sims3.Gameplay.Socializing.ActiveTopic;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Objects;
 using Sims3.UI.Hud;
-using Urnstone = Sims3.Gameplay.Objects.Decorations.Urnstone;
-using Sims3.Gameplay.Gameflow;
-using Sims3.Gameplay.Motives;
-using Sims3.Gameplay.ObjectComponents.Service;
-using Sims3.Gameplay.Abstracts.Opportunities;
+using Urnstone = Sims3.Gameplay.Objects.Urnstone;
 using Sims3.Gameplay.Careers;
 
 namespace Sims3.Gameplay.TuningValues

@@ -18,6 +18,7 @@ using Sims3.UI;
 using Sims3.UI.CAS;
 using Sims3.UI.Controller;
 using Sims3.UI.Hud;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.Tutorial
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic; //for List<>
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
+using StringTable = Sims3.Gameplay.Core.StringTable;
 using Sims3.Gameplay;
 using Sims3.UI.Hud;
 

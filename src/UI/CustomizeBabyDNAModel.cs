@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.ActorSystems.Pregnancy;
+using static Sims3.Gameplay.ActorSystems.Pregnancy;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.CAS;

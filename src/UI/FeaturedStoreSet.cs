@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Sims3.SimIFace;
+using StringTable = Sims3.Gameplay.Core.StringTable;
 using Sims3.UI.Store;
 namespace Sims3.Gameplay.UI
 {

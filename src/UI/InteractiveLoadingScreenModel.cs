@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Sims3.Gameplay.Utilities;
 using Sims3.UI;
+using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.UI
 {

@@ -16,7 +16,6 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.LifeEvents;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Pools;
 using Sims3.Gameplay.Services;
@@ -26,6 +25,7 @@ using Sims3.Gameplay.Abstracts;
 
 using Sims3.UI;
 using Sims3.UI.Hud;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 
 using ResKey = Sims3.SimIFace.ResourceKey;
 

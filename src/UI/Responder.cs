@@ -549,7 +549,7 @@ namespace Sims3.Gameplay.UI
 			get 
 			{
 				// Uses a type test, so subclasses of LiveModeState also count as live mode.
-				InWorldState.SubState subState = GameStates.GetInWorldSubState();
+				InWorldSubState subState = GameStates.GetInWorldSubState();
 
 				return subState is LiveModeState;
 			}
@@ -739,7 +739,7 @@ namespace Sims3.Gameplay.UI
 		{
 			if (Instance.GameStateChanging != null)
 			{
-				Instance.GameStateChanging(previousState, newState);
+				Instance.GameStateChanging((Sims3.UI.Responder.GameSubState)previousState, (Sims3.UI.Responder.GameSubState)newState);
 			}
 		}
 		/// <summary>

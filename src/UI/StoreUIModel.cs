@@ -4,6 +4,7 @@ using Sims3.Gameplay.EventSystem;
 
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
+using StringTable = Sims3.Gameplay.Core.StringTable;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;

@@ -81,7 +81,7 @@ namespace Sims3.Gameplay.UI
 				doDisplay = true;
 			}
 
-			if (Gameflow.SlowMotion)
+			if (Sims3.Gameplay.Gameflow.SlowMotion)
 			{
 				text += "Slow Motion\n";
 				sDisplayColor.Green = 255;

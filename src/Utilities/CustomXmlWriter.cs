@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using Sims3.SimIFace;
+using Environment = System.Environment;
 
 namespace Sims3.Gameplay.Utilities
 {

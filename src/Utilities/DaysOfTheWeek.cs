@@ -17,6 +17,7 @@ namespace Sims3.Gameplay.Utilities
 		Thursday = 0x10,
 		Friday = 0x20,
 		Saturday = 0x40,
-		All = -1
+		All = -1,
+		Any = All
 	}
 }

@@ -8,6 +8,7 @@ using Sims3.SimIFace;
 using Sims3.Gameplay.Autonomy;
 using Sims3.UI;
 using Sims3.Gameplay.UI;
+using Environment = Sims3.SimIFace.Environment;
 
 namespace Sims3.Gameplay.Utilities
 {

@@ -17,6 +17,7 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;
 using Sims3.UI.CAS;
+using Responder = Sims3.Gameplay.UI.Responder;
 using Math = System.Math;
 
 namespace Sims3.Gameplay.Utilities

@@ -178,6 +178,15 @@ namespace Sims3.Gameplay.Utilities
             return Show(notificationId, actor, target, null, null, null, false, null, actorTargetEtc);
         }
 
+        /// <summary>
+        /// Actor, target, the two button callbacks and the caption genders; the button caption is
+        /// masculine and there are no bullet points or extra parameters.
+        /// </summary>
+        public static StyledNotification Show(TNSNames notificationId, object actor, object target, StyledNotification.ButtonPressed buttonPressedCallback, StyledNotification.ButtonPressed button2PressedCallback, bool[] isTextFemale)
+        {
+            return Show(notificationId, actor, target, buttonPressedCallback, button2PressedCallback, isTextFemale, false, null);
+        }
+
         public static StyledNotification Show(TNSNames notificationId, object actor, object target, StyledNotification.ButtonPressed buttonPressedCallback, StyledNotification.ButtonPressed button2PressedCallback, bool[] isTextFemale, bool isButtonFemale, List<StyledNotification.BulletPoint> bulletPoints, params object[] parameters)
         {
             Format format = new Format();

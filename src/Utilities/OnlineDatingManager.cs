@@ -11,7 +11,7 @@ using Sims3.Gameplay.UI;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.UI.OnlineDating;
-using Sims3.UI.OnlineDating.CheckMessagesDialog;
+using static Sims3.UI.OnlineDating.CheckMessagesDialog;
 
 namespace Sims3.Gameplay.Utilities
 {

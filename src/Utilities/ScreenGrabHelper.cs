@@ -230,7 +230,7 @@ namespace Sims3.Gameplay.Utilities
 			}
 			// The modal capture UI fills in the region, the frame and the style chosen by the
 			// player through the ref fields.
-			if ((UIUtils.IsOkayToStartModalDialog(ScreenGrabHelper.sData.mType == ScreenGrabType.ScreenGrabType_TestInspget)) && (ScreenGrabController.Capture(ScreenGrabHelper.sData.mType, ScreenGrabHelper.sData.mInitialFrame, ScreenGrabHelper.sData.mMinFrame, ScreenGrabHelper.sData.mMaxFrame, (uint)ScreenGrabHelper.sData.mInitialStyle, ref ScreenGrabHelper.sData.mX, ref ScreenGrabHelper.sData.mY, ref ScreenGrabHelper.sData.mW, ref ScreenGrabHelper.sData.mH, ref ScreenGrabHelper.sData.mFrame, ref ScreenGrabHelper.sData.mStyle)))
+			if ((UIUtils.IsOkayToStartModalDialog(ScreenGrabHelper.sData.mType == ScreenGrabType.ScreenGrabType_TestInspget)) && (ScreenGrabController.Capture((uint)ScreenGrabHelper.sData.mType, ScreenGrabHelper.sData.mInitialFrame, ScreenGrabHelper.sData.mMinFrame, ScreenGrabHelper.sData.mMaxFrame, (uint)ScreenGrabHelper.sData.mInitialStyle, ref ScreenGrabHelper.sData.mX, ref ScreenGrabHelper.sData.mY, ref ScreenGrabHelper.sData.mW, ref ScreenGrabHelper.sData.mH, ref ScreenGrabHelper.sData.mFrame, ref ScreenGrabHelper.sData.mStyle)))
 			{
 				// Bohemian is the sentinel for "not forced". Any other forced style overrides what
 				// the player picked.

@@ -3,7 +3,6 @@ namespace Sims3.Gameplay.Visa
   using Sims3.Gameplay.ActorSystems;
   using Sims3.Gameplay.Actors;
   using Sims3.Gameplay.CAS;
-  using Sims3.Gameplay.Destinations;
   using Sims3.Gameplay.Objects.Electronics;
   using Sims3.Gameplay.EventSystem;
   using Sims3.Gameplay.UI;

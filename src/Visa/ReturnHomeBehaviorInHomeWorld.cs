@@ -9,12 +9,12 @@ using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Services;
-using Sims3.Gameplay.Academics.CollegeGraduation;
+using static Sims3.Gameplay.Academics.CollegeGraduation;
 using Sims3.Gameplay.Academics;
 using Sims3.Gameplay.Interactions;
 using Sims3.SimIFace;
 
-using TravelUtil;
+using static Sims3.Gameplay.Visa.TravelUtil;
 
 
 namespace Sims3.Gameplay.Visa

@@ -9,7 +9,6 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Detective;
 using Sims3.Gameplay.DreamsAndPromises;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
@@ -17,19 +16,16 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Passport;
 using Sims3.Gameplay.Pools;
-using Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Abstracts.TriggeredLotEvents;
 using Sims3.Gameplay.Telemetry;
 using Sims3.Gameplay.TimeTravel;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Services.ActiveVacation;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
@@ -37,8 +33,6 @@ using Sims3.UI;
 using Route = Sims3.SimIFace.Route;
 using Sims3.UI.CAS;
 using Sims3.Gameplay.RealEstate;
-using Sims3.Gameplay.EventSystem.MotherLode;
-using Sims3.Gameplay.MiniSims;
 
 namespace Sims3.Gameplay.Visa
 {

@@ -1,13 +1,13 @@
 namespace Sims3.Gameplay.Visa
 {
-  using Actors;
-  using Autonomy;
-  using CAS;
-  using EventSystem;
-  using Interactions;
-  using Interfaces;
   using System;
   using System.Collections.Generic;
+  using Sims3.Gameplay.Actors;
+  using Sims3.Gameplay.Autonomy;
+  using Sims3.Gameplay.CAS;
+  using Sims3.Gameplay.EventSystem;
+  using Sims3.Gameplay.Interactions;
+  using Sims3.Gameplay.Interfaces;
   using Sims3.Gameplay.Utilities;
   using Sims3.SimIFace;
   using Sims3.SimIFace.CustomContent;

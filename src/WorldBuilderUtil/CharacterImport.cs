@@ -9,7 +9,6 @@ using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Pets;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Skills;

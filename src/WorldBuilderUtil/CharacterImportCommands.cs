@@ -12,7 +12,7 @@ namespace Sims3.Gameplay.WorldBuilderUtil
 	using Sims3.Gameplay.Core;
 	using Sims3.Gameplay.DreamsAndPromises;
 	using Sims3.Gameplay.Objects;
-	using Sims3.Gameplay.Objects.TownieMaker;
+	using static Sims3.Gameplay.Objects.TownieMaker;
 	using Sims3.Gameplay.PetSystems;
 	using Sims3.Gameplay.Rewards;
 	using Sims3.Gameplay.Services;
@@ -26,7 +26,9 @@ namespace Sims3.Gameplay.WorldBuilderUtil
 	using Sims3.UI;
 	using Sims3.UI.Controller;
 	using Sims3.UI.CAS;
-	using Sims3.Utilities;
+	using Queries = Sims3.Gameplay.Queries;
+	using OneShotFunctionTask = Sims3.Gameplay.OneShotFunctionTask;
+	using Function = Sims3.Gameplay.Function;
 
 	class CharacterImportCommands
 	{

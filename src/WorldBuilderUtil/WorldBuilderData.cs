@@ -667,6 +667,11 @@ namespace Sims3.Gameplay.WorldBuilderUtil
       }
     }
 
+    public static void Set<T>(string systemName, ObjectGuid id, string key, T value)
+    {
+      Set<T>(systemName, id, key, value, default(T));
+    }
+
     public static void Set<T>(string systemName, ObjectGuid id, string key, T value, T defaultValue)
     {
       WorldBuilderDataHelper<T>.Set(systemName, id, key, value, defaultValue);

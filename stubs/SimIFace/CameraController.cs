@@ -251,6 +251,14 @@ namespace Sims3.SimIFace
             }
         }
 
+        public const float kDefaultShakeIntensity = 1f;
+        public const float kDefaultShakeDuration = 1f;
+
+        public static void Shake()
+        {
+            Shake(kDefaultShakeIntensity, kDefaultShakeDuration);
+        }
+
         public static void Shake(float intensity, float duration)
         {
             sShakeIntensity = intensity;

@@ -5,8 +5,28 @@ using System.IO;
 
 namespace Sims3.SimIFace
 {
+    // The engine also hands the gameplay its game utilities as an object, under the app-domain data key "GameUtils".
+    public interface IGameUtils
+    {
+        uint GetProductFlags();
+    }
+
     public static class GameUtils
     {
+        private sealed class Instance : IGameUtils
+        {
+            public uint GetProductFlags()
+            {
+                return GameUtils.GetProductFlags();
+            }
+        }
+
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Register()
+        {
+            AppDomain.CurrentDomain.SetData("GameUtils", new Instance());
+        }
+
         public static Dictionary<WorldName, WorldType> WorldNameToType = new Dictionary<WorldName, WorldType>();
 
         private static WorldName sCurrentWorld = WorldName.Undefined;

@@ -37,6 +37,11 @@ namespace Sims3.SimIFace
             return mWindows.TryGetValue(exportId, out window) ? window : null;
         }
 
+        public WindowBase GetWindowByExportID(int exportId)
+        {
+            return exportId < 0 ? null : GetWindowByExportID((uint)exportId);
+        }
+
         public void Shutdown()
         {
             mShutDown = true;

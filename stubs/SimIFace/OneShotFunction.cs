@@ -6,7 +6,7 @@ namespace Sims3.SimIFace
 {
     public class OneShotFunction : Task
     {
-        private Function mFunction;
+        private Action mFunction;
 
         protected OneShotFunction()
         {
@@ -14,12 +14,23 @@ namespace Sims3.SimIFace
 
         public OneShotFunction(Function function)
         {
-            mFunction = function;
+            SetFunction(function);
+        }
+
+        // Any parameterless delegate, such as the gameplay's own Function delegate.
+        public OneShotFunction(Delegate function)
+        {
+            SetFunction(function);
         }
 
         protected void SetFunction(Function function)
         {
-            mFunction = function;
+            mFunction = function != null ? new Action(function) : null;
+        }
+
+        protected void SetFunction(Delegate function)
+        {
+            mFunction = function != null ? (Action)Delegate.CreateDelegate(typeof(Action), function.Target, function.Method) : null;
         }
 
         public override void Simulate()
@@ -58,6 +69,12 @@ namespace Sims3.SimIFace
         private float mDelay;
 
         public OneShotFunctionThreaded(Function function, float delay)
+            : base(function)
+        {
+            mDelay = delay;
+        }
+
+        public OneShotFunctionThreaded(Delegate function, float delay)
             : base(function)
         {
             mDelay = delay;

@@ -9,6 +9,8 @@ namespace Sims3.SimIFace
 {
     public delegate void RouteCallback(Route r, RouteEvent re);
 
+    public delegate void RouteEventCallback(Route r, RouteEvent re);
+
     public delegate bool NaturalWaterBodyTest(Vector3 candidatePosition, Vector3 pointInWater);
 
     public class Route : IDisposable
@@ -450,6 +452,7 @@ namespace Sims3.SimIFace
             public RouteCallback Function;
             public RouteCallbackType Type;
             public RouteCallbackCondition Condition;
+            public bool Fired;
         }
 
         public static PostPlanDelegate PostPlanCallback;
@@ -460,6 +463,9 @@ namespace Sims3.SimIFace
         private static readonly Dictionary<ulong, List<PortalHandle>> sPortals = new Dictionary<ulong, List<PortalHandle>>();
         private static readonly Dictionary<ulong, Route> sActiveRoutes = new Dictionary<ulong, Route>();
         private static uint sNextHandle = 1u;
+        private static readonly List<Route> sFollowing = new List<Route>();
+
+        public const float kDefaultSpeedPerTick = 0.05f;
 
         private readonly List<RouteDestination> mDestinations = new List<RouteDestination>();
         private readonly List<Path> mPaths = new List<Path>();
@@ -883,6 +889,16 @@ namespace Sims3.SimIFace
             return PlanToSlotFromPoint(Vector3.Invalid, obj, new Slot[] { slot });
         }
 
+        public RoutePlanResult PlanToSlot(IHasScriptProxy obj, Slot[] slots, float[] weights)
+        {
+            return PlanToSlotFromPoint(Vector3.Invalid, obj, slots, weights);
+        }
+
+        public RoutePlanResult PlanToSlotFromPoint(Vector3 start, IHasScriptProxy obj, Slot slot)
+        {
+            return PlanToSlotFromPoint(start, obj, new Slot[] { slot });
+        }
+
         public RoutePlanResult PlanToSlot(IHasScriptProxy obj, Slot[] slots, ObjectGuid[] objectsToIgnore, bool exitSlot)
         {
             AddObjectsToIgnoreForRoute(objectsToIgnore);
@@ -891,6 +907,11 @@ namespace Sims3.SimIFace
 
         public RoutePlanResult PlanToSlotFromPoint(Vector3 start, IHasScriptProxy obj, Slot[] slots)
         {
+            return PlanToSlotFromPoint(start, obj, slots, null);
+        }
+
+        private RoutePlanResult PlanToSlotFromPoint(Vector3 start, IHasScriptProxy obj, Slot[] slots, float[] weights)
+        {
             SlotArrayDestination destination = new SlotArrayDestination();
             destination.mTargetObject = obj;
             destination.mSlotTargets = new SlotArrayDestination.SlotTarget[slots != null ? slots.Length : 0];
@@ -898,7 +919,7 @@ namespace Sims3.SimIFace
             {
                 destination.mSlotTargets[i] = new SlotArrayDestination.SlotTarget();
                 destination.mSlotTargets[i].mSlot = slots[i];
-                destination.mSlotTargets[i].mWeight = 1f;
+                destination.mSlotTargets[i].mWeight = weights != null && i < weights.Length ? weights[i] : 1f;
             }
             DestObj = obj;
             return PlanTo(destination, start);
@@ -1069,6 +1090,11 @@ namespace Sims3.SimIFace
                 direction = Direction(path.Points[Math.Max(0, path.Points.Length - 2)], path.End);
             }
             return path != null;
+        }
+
+        public void SetPathEndOrientation(uint index, Matrix44 orientation)
+        {
+            SetPathEndOrientation(index, Quaternion.MakeFromForwardVector(orientation.at.V3));
         }
 
         public void SetPathEndOrientation(uint index, Quaternion orientation)
@@ -1418,7 +1444,7 @@ namespace Sims3.SimIFace
             return route;
         }
 
-        // Callbacks: kept per type; FireEvent hands an event to those registered for it (the route follower calls it).
+        // Callbacks: registered with a type and a condition; Notify fires them while the route is followed.
         public void RegisterCallback(RouteCallback function, RouteCallbackType type, RouteCallbackCondition condition)
         {
             Callback callback = new Callback();
@@ -1426,11 +1452,6 @@ namespace Sims3.SimIFace
             callback.Type = type;
             callback.Condition = condition;
             mCallbacks.Add(callback);
-        }
-
-        public void RegisterCallback(RouteCallback function, RouteCallbackType type, RouteCallbackConditions condition)
-        {
-            RegisterCallback(function, type, new RouteCallbackCondition(condition));
         }
 
         public void UnregisterCallback(RouteCallback function)
@@ -1444,12 +1465,47 @@ namespace Sims3.SimIFace
             mCallbacks.Clear();
         }
 
-        public void FireEvent(RouteCallbackType type, RouteEvent routeEvent)
+        // Fires the registered callbacks whose condition matches what just happened on the route; TriggerOnce callbacks
+        // are dropped once fired.
+        private void Notify(string happened, uint segment, RouteEvent routeEvent)
         {
             foreach (Callback callback in new List<Callback>(mCallbacks))
             {
-                if (callback.Type == type)
+                RouteCallbackCondition condition = callback.Condition;
+                bool match;
+                if (condition == null)
                 {
+                    match = happened == "RouteStart" && (callback.Type == RouteCallbackType.RouteStart || callback.Type == RouteCallbackType.AtStart);
+                }
+                else if (condition.Function != null)
+                {
+                    match = condition.Function(this, routeEvent);
+                }
+                else
+                {
+                    switch (condition.Kind)
+                    {
+                        case "EnteringSegment":
+                            match = happened != "Ended" && happened != "Moved" && segment == (uint)condition.Value;
+                            break;
+                        case "EnteringLastSegment":
+                            match = happened != "Ended" && happened != "Moved" && segment == LastSegment;
+                            break;
+                        case "LessThan":
+                            match = happened == "Moved" && routeEvent.DistanceRemaining < condition.Value && !callback.Fired;
+                            break;
+                        default:
+                            match = condition.Kind == happened;
+                            break;
+                    }
+                }
+                if (match)
+                {
+                    callback.Fired = true;
+                    if (callback.Type == RouteCallbackType.TriggerOnce)
+                    {
+                        mCallbacks.Remove(callback);
+                    }
                     callback.Function(this, routeEvent);
                 }
             }
@@ -1468,7 +1524,7 @@ namespace Sims3.SimIFace
             mAnimationSpec = spec;
         }
 
-        public void UpdateRouteAnimationSpec(ObjectGuid id, RouteAnimationSpec spec, ulong[] slaveIds, ObjectGuid[] slaves)
+        public void UpdateRouteAnimationSpec(ObjectGuid id, RouteAnimationSpec spec, uint[] slaveSpecs, ulong[] slaveIds)
         {
             mAnimationSpec = spec;
         }
@@ -1481,6 +1537,7 @@ namespace Sims3.SimIFace
 
         public void Stop(StopMode mode)
         {
+            sFollowing.Remove(this);
             if (Follower != null)
             {
                 sActiveRoutes.Remove(Follower.ObjectId.Value);
@@ -1493,6 +1550,95 @@ namespace Sims3.SimIFace
             if (Follower != null)
             {
                 sActiveRoutes[Follower.ObjectId.Value] = this;
+            }
+        }
+
+        private RouteEventCallback mFollowCallback;
+        private float mSpeedPerTick;
+        private float mDistanceTravelled;
+
+        // The engine's part of following a route: each simulator tick the follower moves along the planned paths by its
+        // speed; segment ends and arrival raise route events to the given handler and to the registered callbacks.
+        public bool StartFollowing(RouteEventCallback callback, float speedPerTick)
+        {
+            if (Follower == null || GetNumSegments() == 0u)
+            {
+                return false;
+            }
+            mFollowCallback = callback;
+            mSpeedPerTick = speedPerTick > 0f ? speedPerTick : kDefaultSpeedPerTick;
+            mDistanceTravelled = 0f;
+            mCurrentSegment = 0u;
+            Start();
+            if (!sFollowing.Contains(this))
+            {
+                sFollowing.Add(this);
+            }
+            Raise(RouteEvent.tEventType.kEventTypeRouteStarted, "RouteStart", GetCurrentStartPoint(), 0u);
+            return true;
+        }
+
+        public bool IsFollowing
+        {
+            get { return sFollowing.Contains(this); }
+        }
+
+        private void Raise(RouteEvent.tEventType type, string happened, Vector3 position, uint segment)
+        {
+            Vector3[] current = Segment(Math.Min(segment, LastSegment));
+            Vector3 direction = current != null ? Direction(current[0], current[1]) : Vector3.Zero;
+            ObjectGuid follower = Follower != null ? Follower.ObjectId : ObjectGuid.InvalidObjectGuid;
+            RouteEvent routeEvent = new RouteEvent(type, position, GetPlanStartPoint(), direction, mDistanceTravelled, GetDistanceRemaining(), follower, segment, segment);
+            if (mFollowCallback != null)
+            {
+                mFollowCallback(this, routeEvent);
+            }
+            Notify(happened, segment, routeEvent);
+        }
+
+        internal static void UpdateFollowers()
+        {
+            foreach (Route route in new List<Route>(sFollowing))
+            {
+                route.Advance();
+            }
+        }
+
+        private void Advance()
+        {
+            float step = mSpeedPerTick;
+            ObjectGuid follower = Follower != null ? Follower.ObjectId : ObjectGuid.InvalidObjectGuid;
+            while (step > 0f && IsFollowing)
+            {
+                Vector3[] segment = Segment(mCurrentSegment);
+                if (segment == null)
+                {
+                    sFollowing.Remove(this);
+                    Raise(RouteEvent.tEventType.kEventTypeAtDestination, "Ended", GetDestPoint(), LastSegment);
+                    Stop(StopMode.StopNow);
+                    return;
+                }
+                Vector3 position = Objects.GetPosition(follower);
+                Vector3 toEnd = segment[1] - position;
+                float left = toEnd.Length();
+                if (left > step)
+                {
+                    Vector3 direction = toEnd / left;
+                    Objects.SetPosition(follower, position + direction * step);
+                    Objects.SetForward(follower, direction);
+                    mDistanceTravelled += step;
+                    Notify("Moved", mCurrentSegment, new RouteEvent(RouteEvent.tEventType.TravellingEvent, position + direction * step, GetPlanStartPoint(), direction, mDistanceTravelled, GetDistanceRemaining() - (segment[1] - segment[0]).Length() + (left - step), follower, mCurrentSegment, mCurrentSegment));
+                    return;
+                }
+                Objects.SetPosition(follower, segment[1]);
+                mDistanceTravelled += left;
+                step -= left;
+                uint done = mCurrentSegment++;
+                Raise(RouteEvent.tEventType.kEventTypeSegmentComplete, "SegmentComplete", segment[1], done);
+                if (mCurrentSegment <= LastSegment && Segment(mCurrentSegment) != null)
+                {
+                    Notify("EnteringSegment", mCurrentSegment, new RouteEvent(RouteEvent.tEventType.TravellingEvent, segment[1], GetPlanStartPoint(), Vector3.Zero, mDistanceTravelled, GetDistanceRemaining(), follower, mCurrentSegment, mCurrentSegment));
+                }
             }
         }
 

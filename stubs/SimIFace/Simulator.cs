@@ -406,6 +406,7 @@ namespace Sims3.SimIFace
                 throw new InvalidOperationException("Simulator.Tick must be called by the host, not by a script task.");
             }
             StateMachineManager.Update();
+            Route.UpdateFollowers();
             List<Entry> entries = new List<Entry>(sEntries);
             foreach (Entry entry in entries)
             {

@@ -172,16 +172,9 @@ namespace Sims3.SimIFace
                 public PASSPORTSLOT Slot;
             }
 
-            public class PassportNotifyEventArgs : EventArgs
-            {
-                public PASSPORTSLOT Slot;
-                public CROSSROADSRETURNVALUE Status;
-            }
-
             public static event EventHandler CancelPassportEvent;
             public static event EventHandler<PassportPostingEventArgs> AcceptHostMySimInviteEvent;
             public static event EventHandler<PassportPostingEventArgs> RejectPassportInviteEvent;
-            public static event EventHandler<PassportNotifyEventArgs> PassportErrorEvent;
 
             public static CROSSROADSRETURNVALUE GetPassportStatus(PASSPORTSLOT slot) { return kOffline; }
             public static PASSPORTSLOT GetAvailableTravelSlot() { return PASSPORTSLOT.kPassportInvalidSlot; }

@@ -175,6 +175,27 @@ namespace Sims3.SimIFace
             return mActors.ContainsKey(name);
         }
 
+        public void RemoveActor(IHasScriptProxy actor)
+        {
+            foreach (KeyValuePair<string, IHasScriptProxy> entry in new List<KeyValuePair<string, IHasScriptProxy>>(mActors))
+            {
+                if (entry.Value == actor)
+                {
+                    RemoveActor(entry.Key);
+                }
+            }
+        }
+
+        public void SetPropActor(string name, ulong id)
+        {
+            SetPropActor(name, new ObjectGuid(id));
+        }
+
+        public void SetParameter(string name, object value)
+        {
+            mParameters[name] = value;
+        }
+
         public void RemoveActor(string name)
         {
             mActors.Remove(name);

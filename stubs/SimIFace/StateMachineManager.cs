@@ -42,7 +42,14 @@ namespace Sims3.SimIFace
             bool changed = false;
             foreach (StateMachine machine in new List<StateMachine>(sMachines))
             {
-                changed |= machine.Update();
+                try
+                {
+                    changed |= machine.Update();
+                }
+                catch (System.Exception e)
+                {
+                    System.Console.Error.WriteLine("Script error in state machine " + machine.Name + ": " + e);
+                }
             }
             return changed;
         }

@@ -40,6 +40,27 @@ namespace Sims3.SimIFace
             mIndex = index;
         }
 
+        public ThumbnailKey(ResourceKey descKey, uint bodyType, uint ageGender, ThumbnailSize size)
+            : this(descKey, size, 0u, 0u)
+        {
+            mIndex = (int)bodyType;
+            mAgeGender = ageGender;
+        }
+
+        public ThumbnailKey(CAS.SimOutfit outfit, int index, ThumbnailSize size, ThumbnailCamera camera)
+            : this(outfit.Key, size, 0u, 0u)
+        {
+            mIndex = index;
+            mCamera = camera;
+            mAgeGender = (uint)outfit.AgeGenderSpecies;
+        }
+
+        public ThumbnailKey(CAS.SimOutfit outfit, int index, ThumbnailSize size, ThumbnailCamera camera, uint ageGender)
+            : this(outfit, index, size, camera)
+        {
+            mAgeGender = ageGender;
+        }
+
         public ThumbnailKey(ObjectGuid templateObjectId, int index, ThumbnailSize size)
             : this(ResourceKey.kInvalidResourceKey, size, 0u, 0u)
         {

@@ -143,9 +143,10 @@ namespace Sims3.SimIFace
             sGenerated.Remove(Id("Lot", lotId, contentId));
         }
 
-        public static void UpdateDirtyLotThumbnails()
+        public static bool UpdateDirtyLotThumbnails()
         {
             sScene.Clear();
+            return true;
         }
 
         public static bool GeneratePhotoBoothPicture(ulong simA, ulong simB, ThumbnailSizeMask sizes, out ResourceKey image)

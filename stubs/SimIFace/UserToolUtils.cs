@@ -36,6 +36,12 @@ namespace Sims3.SimIFace
             Lot
         }
 
+        public enum UnparentingStyle
+        {
+            kUnparentingStyleDefault = 0,
+            kUnparentingStyle16 = 16
+        }
+
         public enum ToolInputID
         {
             None,
@@ -66,13 +72,13 @@ namespace Sims3.SimIFace
             return BuildBuyProduct.Find(key);
         }
 
-        public static List<object> GetObjectProductListFiltered(uint buyCategory, uint buildCategory, ulong subCategory, ulong subCategory2, ulong roomSubCategory, ulong excludeRoomSubCategory, uint includeRoom, List<ResourceKey> exceptions, uint flags)
+        public static List<object> GetObjectProductListFiltered(uint buyCategory, uint buildCategory, ulong subCategory, ulong subCategory2, ulong roomSubCategory, ulong excludeRoomSubCategory, uint includeRoom, uint excludeRoom, uint flags)
         {
             List<object> products = new List<object>();
             foreach (BuildBuyProduct product in BuildBuyProduct.Catalog)
             {
                 bool inBuy = (product.BuyCategoryFlags & buyCategory) != 0u && (subCategory == 0uL || (product.BuySubCategoryFlags & subCategory) != 0uL);
-                bool excluded = exceptions != null && exceptions.Contains(product.ProductResourceKey);
+                bool excluded = (product.RoomTypeFlags & excludeRoom) != 0u || (excludeRoomSubCategory != 0uL && (product.BuySubCategoryFlags & excludeRoomSubCategory) != 0uL);
                 if (product.ShowInCatalog && inBuy && !excluded && (includeRoom == 0u || (product.RoomTypeFlags & includeRoom) != 0u))
                 {
                     products.Add(product);

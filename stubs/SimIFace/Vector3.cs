@@ -28,6 +28,13 @@ namespace Sims3.SimIFace
             z = value;
         }
 
+        public Vector3(Vector3 other)
+        {
+            x = other.x;
+            y = other.y;
+            z = other.z;
+        }
+
         public Vector3(float x, float y, float z)
         {
             this.x = x;

@@ -176,6 +176,11 @@ namespace Sims3.SimIFace
             ParentTo(parent, slot, false);
         }
 
+        public void ParentTo(IHasScriptProxy parent, uint slot)
+        {
+            ParentTo(parent, (Slot)slot, false);
+        }
+
         public void ParentTo(IHasScriptProxy parent, Slot slot, bool useBone)
         {
             mParent = parent != null && parent.Proxy != null ? parent.Proxy.ObjectId : ObjectGuid.InvalidObjectGuid;

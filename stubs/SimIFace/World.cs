@@ -62,6 +62,11 @@ namespace Sims3.SimIFace
             public ulong LotId;
             public int Level;
 
+            public LotLevelInfoChangeEventArgs(ulong lotId)
+                : this(lotId, 0)
+            {
+            }
+
             public LotLevelInfoChangeEventArgs(ulong lotId, int level)
             {
                 LotId = lotId;
@@ -138,6 +143,12 @@ namespace Sims3.SimIFace
             {
                 StartPosition = startPosition;
             }
+
+            public FindGoodLocationParams(Vector3 startPosition, FindGoodLocationBooleans constraints)
+            {
+                StartPosition = startPosition;
+                BooleanConstraints = constraints;
+            }
         }
 
         public delegate void HandToolEventHandler(object sender, HandToolEventArgs eventArgs);
@@ -190,8 +201,8 @@ namespace Sims3.SimIFace
         }
 
         public const float kLevelHeight = 3f;
-        public const int kExteriorRoomId = 0;
-        public const int kInvalidRoomId = -1;
+        public const short kExteriorRoomId = 0;
+        public const short kInvalidRoomId = -1;
         public const uint FacingMaskUseCurrentOrientationOnly = 0x1u;
         public const uint FacingMaskForSquares = 0xFu;
         public static readonly ObjectGuid GlobalObjectManagerId = new ObjectGuid(0xFFFFFFFFFFFFFFF0uL);
@@ -466,24 +477,35 @@ namespace Sims3.SimIFace
             return kExteriorRoomId;
         }
 
-        public static int GetRoomId(Vector3 position)
+        public static short GetRoomId(Vector3 position)
         {
             LotLocation location = LotLocation.Invalid;
-            return GetLotLocation(position, ref location) != 0uL ? location.mRoom : kExteriorRoomId;
+            return GetLotLocation(position, ref location) != 0uL ? (short)location.mRoom : kExteriorRoomId;
         }
 
-        public static int GetRoomId(Vector3 position, eRoomDefinition roomDefinition)
+        public static short GetRoomId(Vector3 position, eRoomDefinition roomDefinition)
         {
             return GetRoomId(position);
         }
 
-        public static int GetRoomId(ulong lotId, LotLocation location)
+        public static short GetRoomId(ulong lotId, Vector3 position)
         {
-            LotData lot = Lot(lotId);
-            return lot != null ? RoomAt(lot, location) : kInvalidRoomId;
+            LotLocation location = LotLocation.Invalid;
+            return GetLotLocation(position, ref location) == lotId ? (short)location.mRoom : kInvalidRoomId;
         }
 
-        public static int GetRoomId(ulong lotId, LotLocation location, eRoomDefinition roomDefinition)
+        public static short GetRoomId(ulong lotId, Vector3 position, eRoomDefinition roomDefinition)
+        {
+            return GetRoomId(lotId, position);
+        }
+
+        public static short GetRoomId(ulong lotId, LotLocation location)
+        {
+            LotData lot = Lot(lotId);
+            return lot != null ? (short)RoomAt(lot, location) : kInvalidRoomId;
+        }
+
+        public static short GetRoomId(ulong lotId, LotLocation location, eRoomDefinition roomDefinition)
         {
             return GetRoomId(lotId, location);
         }
@@ -847,12 +869,12 @@ namespace Sims3.SimIFace
             return lot != null && lot.IsHouseboat;
         }
 
-        public static void ParentLotToHouseboat(ulong lotId, ulong houseboat)
+        public static void ParentLotToHouseboat(ulong lotId, ObjectGuid houseboat)
         {
             LotData lot = Lot(lotId);
             if (lot != null)
             {
-                lot.HouseboatParent = houseboat;
+                lot.HouseboatParent = houseboat.Value;
             }
         }
 
@@ -893,7 +915,7 @@ namespace Sims3.SimIFace
         public static void LotUpdateVisibility(ulong lotId) { SetLotProperty(lotId, "VisibilityUpdated", true); }
         public static void LotShowRoof(ulong lotId, bool show) { SetLotProperty(lotId, "ShowRoof", show); }
         public static void LotRoofUp(ulong lotId) { SetLotProperty(lotId, "ShowRoof", true); }
-        public static void LotSetDetailPriority(ulong lotId, int priority) { SetLotProperty(lotId, "DetailPriority", priority); }
+        public static void LotSetDetailPriority(ulong lotId, LotDetailPriority priority) { SetLotProperty(lotId, "DetailPriority", priority); }
         public static void LotSetForceDoorVisibilityCheck(ulong lotId, bool force) { SetLotProperty(lotId, "ForceDoorVisibilityCheck", force); }
         public static void LotSetHighlightColor(ulong lotId, float red, float green, float blue) { SetLotProperty(lotId, "HighlightColor", new Vector3(red, green, blue)); }
         public static void LotSetHolidayHouseLights(ulong lotId, bool enable, bool multiColored, uint lightsType, float red, float green, float blue) { SetLotProperty(lotId, "HolidayLights", enable); }
@@ -1020,10 +1042,13 @@ namespace Sims3.SimIFace
         // Terrain: flat at TerrainHeight unless a lot tile was given its own height.
         public static float GetTerrainHeight(float x, float z)
         {
-            LotLocation location = LotLocation.Invalid;
-            ulong lotId = GetLotLocation(new Vector3(x, TerrainHeight, z), ref location);
+            LotData lot = LotAt(new Vector3(x, 0f, z));
             float height;
-            return lotId != 0uL && sTerrainHeights.TryGetValue(lotId + ":" + location.mX + ":" + location.mZ, out height) ? height : TerrainHeight;
+            if (lot != null && sTerrainHeights.TryGetValue(lot.Id + ":" + (int)Math.Floor(x - lot.Corner.x) + ":" + (int)Math.Floor(z - lot.Corner.z), out height))
+            {
+                return height;
+            }
+            return TerrainHeight;
         }
 
         public static float GetTerrainHeight(float x, float z, bool includeWater)
@@ -1166,9 +1191,10 @@ namespace Sims3.SimIFace
             return found;
         }
 
-        public static void FindPondRepresentativePositions(ulong lotId, out Vector3[] positions)
+        public static bool FindPondRepresentativePositions(ulong lotId, out Vector3[] positions)
         {
             positions = sPonds.ConvertAll(delegate(PondInfo p) { return (p.mBoundCorner0 + p.mBoundCorner2) * 0.5f; }).ToArray();
+            return positions.Length > 0;
         }
 
         // Placement: the stand-in has no collision data, so a requested location is good as asked.
@@ -1256,7 +1282,7 @@ namespace Sims3.SimIFace
             return FindPlacesOnRoad(proxy, null, near + new Vector3(distance, 0f, 0f), options, 1u, 0f, out positions, out rotations);
         }
 
-        public static bool FindPlacesOnShoreline(IScriptProxy proxy, Vector3 near, int count, bool sort, out Vector3[] positions, out Quaternion[] rotations)
+        public static bool FindPlacesOnShoreline(IScriptProxy proxy, Vector3 near, uint count, bool sort, out Vector3[] positions, out Quaternion[] rotations)
         {
             positions = new Vector3[0];
             rotations = new Quaternion[0];
@@ -1310,7 +1336,7 @@ namespace Sims3.SimIFace
         public static void ObjectSetColorTintTransition(ObjectGuid id, float red1, float green1, float blue1, float time, float red2, float green2, float blue2) { SetObjectState(id, "ColorTint", new Vector3(red2, green2, blue2)); }
         public static void ObjectSetPropagateFade(ObjectGuid id, bool propagate) { SetObjectState(id, "PropagateFade", propagate); }
         public static void ObjectSetNeverFade(ObjectGuid id, bool neverFade) { SetObjectState(id, "NeverFade", neverFade); }
-        public static void ObjectSetGeometryVisibilityState(ObjectGuid id, uint state) { SetObjectState(id, "GeometryVisibility", state); }
+        public static void ObjectSetGeometryVisibilityState(ObjectGuid id, string state) { SetObjectState(id, "GeometryVisibility", state); }
         public static void ObjectSetCustomLightRig(ObjectGuid id, string rig) { SetObjectState(id, "LightRig", rig); }
         public static void ObjectSetElevationOffset(ObjectGuid id, float offset) { SetObjectState(id, "ElevationOffset", offset); }
         public static void ObjectSetCurrentLotFlag(ObjectGuid id, bool onCurrentLot) { SetObjectState(id, "CurrentLot", onCurrentLot); }
@@ -1327,8 +1353,9 @@ namespace Sims3.SimIFace
         public static void LightSetColor(ObjectGuid id, float red, float green, float blue) { SetObjectState(id, "LightColor", new Vector3(red, green, blue)); }
         public static void SetRoomMarkerSeed(ObjectGuid id, RoomMarkerTypes type) { SetObjectState(id, "RoomMarker:" + type, true); }
         public static void ClearRoomMarkerSeed(ObjectGuid id, RoomMarkerTypes type) { SetObjectState(id, "RoomMarker:" + type, false); }
-        public static void OnObjectSoundMaterialUpdated(ObjectGuid id, int index, uint material) { SetObjectState(id, "SoundMaterial:" + index, material); }
+        public static void OnObjectSoundMaterialUpdated(ObjectGuid id, uint index, uint material) { SetObjectState(id, "SoundMaterial:" + index, material); }
         public static bool IsObjectOnScreen(ObjectGuid id) { return ObjectState(id, "OnScreen", false); }
+        public static bool IsObjectOnScreen(IHasScriptProxy obj) { return obj != null && obj.Proxy != null && IsObjectOnScreen(obj.Proxy.ObjectId); }
         public static bool IsLiveDraggingEnabled(ObjectGuid id) { return ObjectState(id, "LiveDrag", true); }
         public static bool StaysAfterEvict(ObjectGuid id) { return ObjectState(id, "StaysAfterEvict", false); }
         public static uint ObjectGetPlacementMode(ObjectGuid id) { return ObjectState(id, "PlacementMode", 1u); }
@@ -1390,14 +1417,15 @@ namespace Sims3.SimIFace
             return point.x >= min.x && point.x <= max.x && point.z >= min.y && point.z <= max.y;
         }
 
-        public static bool ObjectFootprintContainsPoints(ObjectGuid id, uint footprint, ulong[] objectIds, ref bool[] results)
+        public static bool ObjectFootprintContainsPoints(ObjectGuid id, uint footprint, ulong[] objectIds, ref int[] results)
         {
             bool any = false;
-            results = new bool[objectIds.Length];
+            results = new int[objectIds.Length];
             for (int i = 0; i < objectIds.Length; i++)
             {
-                results[i] = ObjectFootprintContainsPoint(id, footprint, Objects.GetPosition(new ObjectGuid(objectIds[i])));
-                any |= results[i];
+                bool inside = ObjectFootprintContainsPoint(id, footprint, Objects.GetPosition(new ObjectGuid(objectIds[i])));
+                results[i] = inside ? 1 : 0;
+                any |= inside;
             }
             return any;
         }

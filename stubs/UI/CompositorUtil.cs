@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Xml;
 using Sims3.Metadata;
 using Sims3.SimIFace;
+using Sims3.SimIFace.CAS;
 
 namespace Sims3.UI
 {
@@ -64,6 +65,18 @@ namespace Sims3.UI
             doc.LoadXml("<preset />");
             top.AddToPreset(doc, preset.Value);
             return doc.OuterXml;
+        }
+
+        public static readonly Dictionary<ResourceKey, string> PartPresets = new Dictionary<ResourceKey, string>();
+
+        public static KeyValuePair<string, Dictionary<string, Complate>> GetPatternsFromCASPart(CASPart part)
+        {
+            string preset;
+            if (!PartPresets.TryGetValue(part.Key, out preset))
+            {
+                preset = CASUtils.PartDataGetMedatorPreset(part.Key);
+            }
+            return GetPresetEntry(preset, 0u, false);
         }
 
         public static int GetNumPatternsInPart(KeyValuePair<string, Dictionary<string, Complate>> preset)

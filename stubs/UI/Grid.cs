@@ -20,19 +20,45 @@ namespace Sims3.UI
             Header
         }
 
-        private readonly List<Dictionary<uint, string>> mRows = new List<Dictionary<uint, string>>();
+        private readonly List<Dictionary<int, string>> mRows = new List<Dictionary<int, string>>();
         private SelectionRule mSelectionRule;
         private int mMaxSelections;
 
         public event UIEventHandler<UIGridMouseEventArgs> SingleClick;
         public event UIEventHandler<UIGridMouseEventArgs> CellMouseOver;
 
-        public uint SelectedColumn { get; private set; }
-        public uint SelectedRow { get; private set; }
+        public int SelectedColumn { get; private set; }
+        public int SelectedRow { get; private set; }
 
-        public uint RowCount
+        private readonly Dictionary<int, float> mRowHeights = new Dictionary<int, float>();
+
+        public int ColumnCount { get; set; }
+
+        public int RowCount
         {
-            get { return (uint)mRows.Count; }
+            get { return mRows.Count; }
+            set
+            {
+                while (mRows.Count < value)
+                {
+                    mRows.Add(new Dictionary<int, string>());
+                }
+                if (mRows.Count > value)
+                {
+                    mRows.RemoveRange(value, mRows.Count - value);
+                }
+            }
+        }
+
+        public void SetRowHeight(int row, float height)
+        {
+            mRowHeights[row] = height;
+        }
+
+        public void GetSelection(ref int column, ref int row)
+        {
+            column = SelectedColumn;
+            row = SelectedRow;
         }
 
         public void SetSelectionRule(SelectionRule rule, int maxSelections)
@@ -41,22 +67,22 @@ namespace Sims3.UI
             mMaxSelections = maxSelections;
         }
 
-        public void SetCellTextValue(uint column, uint row, string text)
+        public void SetCellTextValue(int column, int row, string text)
         {
             while (mRows.Count <= row)
             {
-                mRows.Add(new Dictionary<uint, string>());
+                mRows.Add(new Dictionary<int, string>());
             }
-            mRows[(int)row][column] = text;
+            mRows[row][column] = text;
         }
 
-        public string GetCellTextValue(uint column, uint row)
+        public string GetCellTextValue(int column, int row)
         {
             string text;
-            return row < mRows.Count && mRows[(int)row].TryGetValue(column, out text) ? text : string.Empty;
+            return row < mRows.Count && mRows[row].TryGetValue(column, out text) ? text : string.Empty;
         }
 
-        public void SetSelection(uint column, uint row)
+        public void SetSelection(int column, int row)
         {
             SelectedColumn = column;
             SelectedRow = row;
@@ -67,11 +93,11 @@ namespace Sims3.UI
             mRows.Clear();
         }
 
-        public void Click(uint column, uint row)
+        public void Click(int column, int row)
         {
             UIGridMouseEventArgs args = new UIGridMouseEventArgs();
-            args.Column = (int)column;
-            args.Row = (int)row;
+            args.Column = column;
+            args.Row = row;
             args.CursorHitTestResult = row < mRows.Count ? CursorHitTestResult.OnGridCell : CursorHitTestResult.None;
             if (mSelectionRule != SelectionRule.None && mMaxSelections > 0)
             {
@@ -80,11 +106,11 @@ namespace Sims3.UI
             SingleClick?.Invoke(this, args);
         }
 
-        public void MouseOver(uint column, uint row)
+        public void MouseOver(int column, int row)
         {
             UIGridMouseEventArgs args = new UIGridMouseEventArgs();
-            args.Column = (int)column;
-            args.Row = (int)row;
+            args.Column = column;
+            args.Row = row;
             args.CursorHitTestResult = row < mRows.Count ? CursorHitTestResult.Cell : CursorHitTestResult.None;
             CellMouseOver?.Invoke(this, args);
         }

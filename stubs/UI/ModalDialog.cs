@@ -115,6 +115,10 @@ namespace Sims3.UI
             if (mModalDialogWindow != null)
             {
                 mModalDialogWindow.Visible = false;
+                if (mModalDialogWindow.Parent != null)
+                {
+                    mModalDialogWindow.Parent.RemoveChild(mModalDialogWindow);
+                }
             }
         }
 

@@ -75,6 +75,11 @@ namespace Sims3.UI
             return Show(title, prompt, defaultText, -1, ThumbnailKey.kInvalidThumbnailKey, new Vector2(-1f, -1f), numbersOnly ? Validation.FloatOnly : Validation.None, numbersOnly, pauseMode, false, false);
         }
 
+        public static string Show(string title, string prompt, string defaultText, bool numbersOnly, bool allowCancel)
+        {
+            return Show(title, prompt, defaultText, -1, ThumbnailKey.kInvalidThumbnailKey, new Vector2(-1f, -1f), numbersOnly ? Validation.FloatOnly : Validation.None, numbersOnly, PauseMode.PauseSimulator, allowCancel, false);
+        }
+
         public static string Show(string title, string prompt, string defaultText, bool numbersOnly, int maxLength)
         {
             return Show(title, prompt, defaultText, maxLength, numbersOnly ? Validation.FloatOnly : Validation.None);

@@ -5,5 +5,15 @@ namespace Sims3.UI
     {
         public uint CursorIndex { get; set; }
         public uint AnchorIndex { get; set; }
+
+        public event UIEventHandler<UITextChangeEventArgs> TextChange;
+
+        public void SetText(string text)
+        {
+            Caption = text;
+            UITextChangeEventArgs args = new UITextChangeEventArgs();
+            args.NewText = text;
+            TextChange?.Invoke(this, args);
+        }
     }
 }

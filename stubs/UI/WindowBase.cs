@@ -89,6 +89,15 @@ namespace Sims3.UI
             mChildren.Add(child);
         }
 
+        public void RemoveChild(WindowBase child)
+        {
+            if (child != null && child.mParent == this)
+            {
+                mChildren.Remove(child);
+                child.mParent = null;
+            }
+        }
+
         public WindowBase GetChildByIndex(uint index)
         {
             return index < mChildren.Count ? mChildren[(int)index] : null;

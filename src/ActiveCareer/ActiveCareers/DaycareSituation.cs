@@ -7,7 +7,6 @@ using Sims3.Gameplay.EventSystem;
 using System.Collections.Generic;
 
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Utilities;

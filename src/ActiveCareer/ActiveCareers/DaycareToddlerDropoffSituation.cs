@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems.Children;
-using Sims3.Gameplay.ActorSystems.Pregnancy;
+using static Sims3.Gameplay.ActorSystems.Pregnancy;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;

@@ -22,6 +22,7 @@ using Sims3.Gameplay.Seasons;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 {

@@ -2,14 +2,12 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.DynamicObjects;
 using Sims3.Gameplay.Interfaces;
 using Sims3.SimIFace;
 using Sims3.SimIFace.BuildBuy;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.Sound;
 using Sims3.UI;
 
 namespace Sims3.Gameplay.ActiveCareer.ActiveCareers

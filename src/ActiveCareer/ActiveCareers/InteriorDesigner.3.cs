@@ -191,7 +191,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 			{
 				renovation.CloseAcceptedJobNotification();
 				Sim createdSim = renovation.Occupation.OwnerDescription.CreatedSim;
-				EnterRenovationMode enterRenovationMode = EnterRenovationMode.Singleton.CreateInstance(renovation.Lot, createdSim, new InteractionPriority(InteractionPriorityLevel.UserDirected), auto: false, true) as EnterRenovationMode;
+				EnterRenovationMode enterRenovationMode = EnterRenovationMode.Singleton.CreateInstance(renovation.Lot, createdSim, new InteractionPriority(InteractionPriorityLevel.UserDirected), false, true) as EnterRenovationMode;
 				createdSim.InteractionQueue.Add(enterRenovationMode);
 			}
 
@@ -199,7 +199,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 			{
 				renovation.CloseAcceptedJobNotification();
 				Sim createdSim = renovation.Occupation.OwnerDescription.CreatedSim;
-				VisitLot visitLot = VisitLot.Singleton.CreateInstance(renovation.Lot, createdSim, new InteractionPriority(InteractionPriorityLevel.UserDirected), auto: false, true) as VisitLot;
+				VisitLot visitLot = VisitLot.Singleton.CreateInstance(renovation.Lot, createdSim, new InteractionPriority(InteractionPriorityLevel.UserDirected), false, true) as VisitLot;
 				createdSim.InteractionQueue.Add(visitLot);
 			}
 		}
@@ -292,7 +292,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 				}
 				if (!renovation.Accepted)
 				{
-					ShowOpportunityDialog showOpportunityDialog = ShowOpportunityDialog.Singleton.CreateInstance(Actor, Actor, GetPriority(), auto: false, true) as ShowOpportunityDialog;
+					ShowOpportunityDialog showOpportunityDialog = ShowOpportunityDialog.Singleton.CreateInstance(Actor, Actor, GetPriority(), false, true) as ShowOpportunityDialog;
 					// The definition is a shared singleton, so the renovation is set on it just
 					// before the dialog runs; ShowOpportunityDialog.Run reads it from there.
 					ShowOpportunityDialog.Singleton.Renovation = renovation;

@@ -29,6 +29,7 @@ using Sims3.UI;
 using Sims3.UI.InteriorDesigner;
 using Sims3.UI.Store;
 using Sims3.Gameplay.Rules;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 {

@@ -19,7 +19,6 @@ using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Interfaces;
 using Sims3.UI.Controller;
 using Sims3.UI.GameEntry;
-using Sims3.UI.Responder;
 
 namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 {

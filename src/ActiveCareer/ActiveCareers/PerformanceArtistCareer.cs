@@ -9,8 +9,6 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Objects.Entertainment;
-using Sims3.Gameplay.Objects.RabbitHoles;
-using Sims3.Gameplay.Pathing;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Abstracts;
@@ -25,8 +23,6 @@ using Sims3.Metadata;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.Hobbies;
-using Sims3.Gameplay.Objects.Alternative;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Tutorial;
 

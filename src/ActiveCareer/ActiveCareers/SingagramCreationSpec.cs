@@ -2,17 +2,13 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Engines;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Objects.Entertainment;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Skills;
-using Sims3.Gameplay.MusicianCommon;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.Objects.Gardening;
@@ -22,8 +18,6 @@ using Sims3.UI;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Skewers;
-using Sims3.Gameplay.Aging;
 
 namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 {

@@ -13,7 +13,7 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.BuildBuy;
 using Sims3.SimIFace.CAS;
 using Sims3.UI.CAS;
-using Sims3.UI.StyledNotification;
+using static Sims3.UI.StyledNotification;
 
 namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 {

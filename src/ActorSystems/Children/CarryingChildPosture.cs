@@ -6,7 +6,6 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Counters;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;

@@ -6,6 +6,7 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Utilities;
 using Sims3.UI;
+using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.ActorSystems.Children
 {

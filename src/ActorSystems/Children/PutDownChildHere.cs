@@ -11,7 +11,6 @@ using Sims3.UI;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Metadata;
-using Sims3.SimIFace.Animation;
 
 namespace Sims3.Gameplay.ActorSystems.Children
 {

@@ -11,6 +11,7 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.SimIFace;
+using ObjectInitParameters = Sims3.SimIFace.Simulator.ObjectInitParameters;
 
 namespace Sims3.Gameplay.Objects.Alchemy
 {

@@ -22,6 +22,7 @@ using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.ObjectComponents;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 
 namespace Sims3.Gameplay.Objects.Alchemy
 {

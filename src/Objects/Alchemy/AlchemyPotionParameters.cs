@@ -1,5 +1,5 @@
 using Sims3.SimIFace;
-using Sims3.SimIFace.Simulator;
+using static Sims3.SimIFace.Simulator;
 
 namespace Sims3.Gameplay.Objects.Alchemy
 {

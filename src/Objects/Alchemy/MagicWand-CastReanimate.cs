@@ -13,7 +13,6 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Metrics;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.SimIFace.CAS;

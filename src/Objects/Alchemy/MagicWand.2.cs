@@ -6,7 +6,6 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Skills;
@@ -25,9 +24,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Pools;
-using Sims3.Gameplay.Utilities.ModifierUtilities;
-using Sims3.Gameplay.Appliances;
-using Sims3.Gameplay.FuneralSim;
 using Sims3.Metadata;
 using Sims3.Gameplay.Services;
 namespace Sims3.Gameplay.Objects.Alchemy

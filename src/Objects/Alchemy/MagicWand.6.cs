@@ -12,18 +12,14 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.StateMachine;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Visa;
 using Sims3.SimIFace;
 using Sims3.Gameplay;
-using Sims3.Gameplay.Objects.RabbitHoles;
-using Sims3.Gameplay.Decorators;
 using Sims3.Gameplay.Academics;
 using Sims3.Gameplay.Pools;
 using Sims3.Gameplay.Services;
 using Sims3.UI;
-using Sims3.Gameplay.Objects.Miscellaneous.StatueofSelf;
 
 namespace Sims3.Gameplay.Objects.Alchemy
 {

@@ -15,7 +15,6 @@ using Sims3.Gameplay.Objects.HobbiesSkills;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Thumbnail;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;

@@ -25,6 +25,7 @@ using buffNames = Sims3.Gameplay.ActorSystems.BuffNames;
 using Sims3.SimIFace.CAS;
 using Sims3.UI.CAS;
 using Sims3.Gameplay.UI;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.Objects.Alchemy
 {

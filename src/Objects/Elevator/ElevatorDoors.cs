@@ -20,17 +20,18 @@ using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
 using Sims3.SimIFace.RouteDestinations;
 using Sims3.SimIFace.SACS;
-using Sims3.SimIFace.Simulator;
+using static Sims3.SimIFace.Simulator;
 using Sims3.UI;
 using CommonMathUtils = Sims3.SimIFace.MathUtils;
 using Sims3.UI.ObjectPicker;
 using Sims3.Gameplay.CAS;
 using Converter = System.Converter<object, Sims3.Gameplay.Actors.Sim>;
 using RouteFlags = Sims3.SimIFace.Route.RouteOption;
-using Sims3.Gameplay.ActiveCareer.ActiveCareers.PrivateEyeInteractions;
+using static Sims3.Gameplay.ActiveCareer.ActiveCareers.PrivateEyeInteractions;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Core.Terrain;
+using static Sims3.Gameplay.Core.Terrain;
 using Sims3.Gameplay.Controllers;
+using Sims3.SimIFace.CustomContent;
 
 namespace Sims3.Gameplay.Objects.Elevator
 {

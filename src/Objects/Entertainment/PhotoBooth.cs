@@ -18,6 +18,7 @@ using Sims3.SimIFace;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Interfaces;
 using Sims3.UI;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 
 namespace Sims3.Gameplay.Objects.Entertainment
 {

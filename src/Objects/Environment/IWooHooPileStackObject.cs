@@ -6,34 +6,19 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.BuildBuy;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.ActorSystems.ChildAging;
-using Sims3.Gameplay.CommonQuerys;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Objects.FireFightingObjects;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Pools;
-using Sims3.Gameplay.SimViewer;
-using Sims3.SimIFace.Animation;
 using Sims3.Gameplay.CAS;
-using Sims3.Gameplay.Actors.Sickness;
 using Sims3.SimIFace.CustomContent;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Actors.Sickness.Gastro;
 using Sims3.UI.Hud;
-using Sims3.Gameplay.Objects.Environmental;
-using Sims3.Gameplay.Objects.Plumbing;
-using Sims3.Gameplay.Actors.Sickness.Plague;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Objects.Seasons;
-using Sims3.Gameplay.GameEffects;
-using Sims3.SimIFace.Enums.Converter;
-using Sims3.Gameplay.ActorSystems.Autonomy;
-using Sims3.Gameplay.BeginnerHintsUI;
 
 namespace Sims3.Gameplay.Objects.Environment
 {

@@ -19,6 +19,7 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Objects.Insect;
 using Sims3.UI;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 
 namespace Sims3.Gameplay.Objects.Environment
 {

@@ -23,8 +23,10 @@ using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.Objects;
 using Sims3.UI;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 using Vector3 = Sims3.SimIFace.Vector3;
 using StyledNotification = Sims3.UI.StyledNotification;
+using PlantHeight = Sims3.Gameplay.Objects.Gardening.PlantHeight;
 
 namespace Sims3.Gameplay.Objects.Environment
 {

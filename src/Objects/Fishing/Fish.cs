@@ -26,7 +26,7 @@ using Sims3.Gameplay;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Gameflow;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
-using Sims3.Gameplay.ActorSystems.OccultMermaid;
+using static Sims3.Gameplay.ActorSystems.OccultMermaid;
 
 namespace Sims3.Gameplay.Objects.Fishing
 {

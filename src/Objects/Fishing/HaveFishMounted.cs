@@ -2,10 +2,8 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
-using Sims3.Gameplay.Clubs;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.Electronics;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Opportunities;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Socializing;
@@ -17,9 +15,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.EventSystem;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Interfaces.Arguments.ObjectDef;
-using Sims3.Gameplay.Objects.Counters;
-using Sims3.Gameplay.Objects.Toys;
 
 namespace Sims3.Gameplay.Objects.Fishing
 {

@@ -8,7 +8,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.UI;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Counters;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Opportunities;

@@ -6,7 +6,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Fishing;
-using Sims3.Gameplay.Objects.LightingFixtures;
 using Sims3.Gameplay.Actors;
 
 namespace Sims3.Gameplay.Objects.Fishing

@@ -6,22 +6,16 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.BuildBuy;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.ActorSystems.ChildAging;
-using Sims3.Gameplay.CommonQuerys;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.TuningValues;
-using Sims3.SimIFace.Animation;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.SimIFace.CustomContent;
 using Sims3.Gameplay.Services;
-using Sims3.Gameplay.GameEffects;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.UI.Hud;
-using Sims3.Gameplay.Core.Opportunities;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 
 namespace Sims3.Gameplay.Objects.Fishing

@@ -10,7 +10,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Situations;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Objects.Decorations;
 

@@ -12,36 +12,21 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Abstracts.TerrainPainting;
-using Sims3.Gameplay.Bills;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Interior;
-using Sims3.Gameplay.Objects.BeachObjects;
-using Sims3.Gameplay.Objects.Plumbing;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Objects.Entertainment;
-using Sims3.Gameplay.Objects.Register;
 using Sims3.Gameplay.Objects.HobbiesSkills;
-using Sims3.Gameplay.Objects.HobbiesSkills.Scuba;
-using Sims3.Gameplay.Objects.Community;
-using Sims3.Gameplay.Objects.Cooking;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.Objects.Fishing;
-using Sims3.Gameplay.Objects.Store;
-using Sims3.Gameplay.Objects.Insects;
-using Sims3.Gameplay.Objects.Holidays;
 using Sims3.Gameplay.WorldBuilderUtil;
 using Sims3.SimIFace;
 using Sims3.SimIFace.BuildBuy;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
-using Sims3.SimIFace.Business;
 using Sims3.UI;
-using Sims3.UI.Objects;
 namespace Sims3.Gameplay.Objects.FoodObjects
 {
 	/// <summary>
@@ -70,6 +55,9 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 			BallardBites,
 			RollieLoellieCakes,
 			Invalid,
+			// Names the parsers fall back to: a pack of no particular bar, and the chocolate bar.
+			CandyBarPack = None,
+			Chocolate = ChocolatePBDiscs,
 		}
 
 		protected const string kMedatorInstanceName = "foodVendCandyBar";

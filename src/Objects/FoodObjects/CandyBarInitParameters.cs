@@ -5,8 +5,6 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Appliances;
-using Sims3.Gameplay.Sound;
 using Sims3.Gameplay.Utilities;
 using Sims3.UI;
 using Sims3.Gameplay.Autonomy;
@@ -15,23 +13,15 @@ using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Services;
-using Sims3.Gameplay.Managers;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Situations;
 using Sims3.Metadata;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Core.DynamicMapPicking;
-using Sims3.Gameplay.Interactions.Autonomous;
-using Sims3.Gameplay.Interactions.BroadcastingInteractions;
 using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.Wishes;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Objects.Decorations;
-using Sims3.Gameplay.LightingTuning;
-using Sims3.Gameplay.Objects.FoodPrep;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.CookingObjects;
 
 
 namespace Sims3.Gameplay.Objects.FoodObjects

@@ -1,8 +1,6 @@
 using System;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Objects.ChildAndTeenObjects;
 using Sims3.Gameplay.Objects.FoodObjects;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Utilities;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.EventSystem;
 

@@ -10,8 +10,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.RenderTreeNodes;
-using Vertigo;
 
 namespace Sims3.Gameplay.Objects.FoodObjects;
 

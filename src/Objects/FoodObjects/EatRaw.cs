@@ -9,7 +9,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.Fishing;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
-using Vertigo;
 
 namespace Sims3.Gameplay.Objects.FoodObjects;
 

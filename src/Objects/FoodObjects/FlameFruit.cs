@@ -1,4 +1,5 @@
 using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interfaces;
@@ -124,7 +125,7 @@ namespace Sims3.Gameplay.Objects.FoodObjects
                 // make sure base fields are resolved
                 mIngredientKey = FlameFruit.kKey;
                 // If the key isn't found, Data stays null.
-                FlameFruit.IngredientData.NameToDataMap.TryGetValue(mIngredientKey, out this.Data);
+                IngredientData.NameToDataMap.TryGetValue(mIngredientKey, out this.Data);
             }
 
             // Init parameters are present only when the fruit is created as an ingredient, as at

@@ -1,7 +1,6 @@
 using System;
 using Sims3.Gameplay;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Abstracts;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Sims3.Gameplay;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Abstracts;
@@ -19,6 +18,7 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Skills;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 namespace Sims3.Gameplay.Objects.FoodObjects
 {
     public abstract class Herb : Ingredient, ICustomCarryable, ICarryableHasProductVersion

@@ -11,17 +11,14 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Services;
 using Sims3.Metadata;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.RealEstate.Trade;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.CAS;
-using Sims3.Store.Objects;
 using Sims3.Gameplay.Objects.FoodObjects;
 
 namespace Sims3.Gameplay.Objects.FoodObjects

@@ -3,7 +3,6 @@ using Sims3.Gameplay;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.CommonMethods.StateMachineHelpers;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.EventSystem;

@@ -14,7 +14,6 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.Objects.Consumables;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.Objects.Fishing;
 using Sims3.Gameplay.Objects.Alchemy;

@@ -9,6 +9,7 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.HobbiesSkills;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
+using Enums = Sims3.SimIFace.Enums;
 
 namespace Sims3.Gameplay.Objects.FoodObjects
 {

@@ -1,7 +1,6 @@
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Objects.Environment;
 using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.ActorSystems;
@@ -11,24 +10,17 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.TuningValues;
-using Sims3.Gameplay.ActorSystems.Autonomy;
-using Sims3.Gameplay.Objects.Counter;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.SimIFace;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.BuildBuy;
-using Sims3.Gameplay.ActorSystems.ChildAging;
-using Sims3.Gameplay.CommonQuerys;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.Socializing;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
-using Sims3.SimIFace.Routing;
-using Sims3.Gameplay.Metadata;
 
 namespace Sims3.Gameplay.Objects.FoodObjects
 {

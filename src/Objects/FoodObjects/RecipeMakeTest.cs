@@ -4,7 +4,6 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Alchemy.MagicWand;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Skills;

@@ -8,7 +8,6 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.Destruction;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Skills;
@@ -22,7 +21,6 @@ using Sims3.UI.GameEntry;
 using Sims3.UI.CAS;
 using Sims3.SimIFace.CustomContent;
 using Sims3.SimIFace;
-using Sims3.UI.BuildBuy;
 using Sims3.SimIFace.BuildBuy;
 
 namespace Sims3.Gameplay.Objects.FoodObjects

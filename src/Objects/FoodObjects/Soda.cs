@@ -10,7 +10,6 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.Particles;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
@@ -21,7 +20,6 @@ using Sims3.SimIFace.CustomContent;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;
 using Sims3.SimIFace.RouteDestinations;
-using Sims3.SimIFace.Vfx;
 using Sims3.Metadata;
 
 namespace Sims3.Gameplay.Objects.FoodObjects

@@ -14,6 +14,7 @@ using Sims3.UI;
 using Sims3.UI.ObjectPicker;
 using System;
 using System.Collections.Generic;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 
 namespace Sims3.Gameplay.Objects.Gardening
 {

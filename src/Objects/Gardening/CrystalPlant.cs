@@ -219,7 +219,7 @@ namespace Sims3.Gameplay.Objects.Gardening
                     if (!target.Alive || target.GetHealth() == PlantHealth.Wilted) {
                         return false;
                     }
-                    if (target.GrowthState == GrowthStages.Seed) {
+                    if (target.GrowthState == PlantGrowthState.Seed) {
                         return false;
                     }
                     if (coolDownTime > 0)

@@ -6,7 +6,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.Objects.Plumbing;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 using Sims3.UI;

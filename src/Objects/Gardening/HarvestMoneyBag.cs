@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Animation;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;

@@ -5,14 +5,10 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.BuildBuy;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.ActorSystems.ChildAging;
-using Sims3.Gameplay.CommonQuerys;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.UI;
@@ -20,22 +16,15 @@ using Sims3.SimIFace.CustomContent;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Objects.FireFightingObjects;
-using Sims3.Gameplay.TuningValues.MainTuningClasses;
 using Sims3.SimIFace.BuildBuy;
 using Sims3.Gameplay.Objects.Environment;
-using Sims3.Gameplay.SimViewer;
-using Sims3.SimIFace.Enums.Converter;
-using Sims3.Gameplay.EventsAndBehaviors.Gardening;
 using Sims3.UI.CAS;
-using Sims3.Gameplay.Objects.Sound;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Objects.Fishing;
 using Sims3.UI;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Core.Opportunities;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
-using Sims3.Gameplay.CareerEvents;
 
 namespace Sims3.Gameplay.Objects.Gardening
 {
@@ -104,6 +93,9 @@ namespace Sims3.Gameplay.Objects.Gardening
 		Low = 0,
 		Medium = 1,
 		High = 2,
+		// Names the gardening animation uses for the same heights (e.g. building a snowman).
+		ShortFacingCamera = Low,
+		Tall = High,
 	}
 
 	public enum PlantRarity : int

@@ -15,17 +15,15 @@ using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Objects.FoodObjects;
-using Sims3.Gameplay.Gameflow;
 using Sims3.Gameplay.CAS;
 using Sims3.UI;
 using Sims3.SimIFace.CAS;
-using Sims3.Gameplay.Core.Careers;
 using Sims3.Gameplay.Opportunities;
 using Sims3.Gameplay.Situations;
-using Sims3.Panels;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CustomContent;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 
 
 namespace Sims3.Gameplay.Objects.Gardening

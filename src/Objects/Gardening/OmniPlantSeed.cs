@@ -11,11 +11,8 @@ using Sims3.Gameplay.Utilities;
 using Sims3.UI;
 using Sims3.UI.Hud;
 using Sims3.UI.GameEntry;
-using Sims3.UI.Store.Controller;
-using Sims3.UI.Store.Model;
 
 using Sims3.SimIFace;
-using Sims3.SimIFace.Hud;
 
 
 namespace Sims3.Gameplay.Objects.Gardening

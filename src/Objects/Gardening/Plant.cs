@@ -24,6 +24,7 @@ using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 
 namespace Sims3.Gameplay.Objects.Gardening {
     public abstract class Plant : Sims3.Gameplay.Abstracts.GameObject

@@ -14,7 +14,6 @@ using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.Skills;
-using Sims3.SimIFace.Gardening;
 using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.Objects.Gardening
@@ -181,7 +180,7 @@ namespace Sims3.Gameplay.Objects.Gardening
         }
 
         public static List<IGameObject> CreateRandomPlantableOfQuality(Quality quality,
-                                    bool isSeed, bool wantMushroom, PlayerDisclosure playerKnowledgeOfPlantableType, int numberToCreate)
+                                    bool isSeed, bool wantMushroom, PlayerDisclosure playerKnowledgeOfPlantableType, int numberToCreate = 1)
         {
             List<IngredientData> ingredientSeeds = IngredientData.GetSeeds();
             List<PlantableNonIngredientData> objectSeeds = PlantableNonIngredientData.GetSeeds();

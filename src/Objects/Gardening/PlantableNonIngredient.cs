@@ -10,7 +10,7 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Alchemy.MagicWand;
+using static Sims3.Gameplay.Objects.Alchemy.MagicWand;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.ObjectComponents;

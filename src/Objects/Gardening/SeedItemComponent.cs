@@ -9,7 +9,6 @@ using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Skills;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.UI;
 using Sims3.SimIFace;
 

@@ -21,6 +21,7 @@ using Sims3.SimIFace.CustomContent;
 using Sims3.UI;
 using Sims3.UI.ObjectPicker;
 using Sims3.UI.CAS;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 
 namespace Sims3.Gameplay.Objects.HobbiesSkills
 {

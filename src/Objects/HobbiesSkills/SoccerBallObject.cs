@@ -9,6 +9,7 @@ using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 
 namespace Sims3.Gameplay.Objects.HobbiesSkills
 {

@@ -6,25 +6,16 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.BuildBuy;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.ActorSystems.ChildAging;
-using Sims3.Gameplay.CommonQuerys;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Services;
 using Sims3.SimIFace.CustomContent;
-using Sims3.Misc;
 using Sims3.Gameplay.Pools;
 using Sims3.SimIFace.Enums;
-using Sims3.Gameplay.Destinations;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Actors.Sickness;
-using Sims3.Gameplay.Actors.Sickness.Gastro;
-using Sims3.Gameplay.Actors.Sickness.Plague;
-using Sims3.Gameplay.Enums;
 using Sims3.Gameplay.Objects.Entertainment;
 
 namespace Sims3.Gameplay.Objects.Insect
@@ -49,5 +40,6 @@ namespace Sims3.Gameplay.Objects.Insect
 		Uncommon = 4146126537993194321,
 		Rare = 4146126537993194322,
 		ExtraordinarilyUnusual = 4146126537993194323,
+		ExtraRare = ExtraordinarilyUnusual,
 	}
 }

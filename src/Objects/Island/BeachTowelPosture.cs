@@ -15,7 +15,7 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.Simulator;
+using static Sims3.SimIFace.Simulator;
 
 namespace Sims3.Gameplay.Objects.Island
 {

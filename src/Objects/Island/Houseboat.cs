@@ -23,7 +23,10 @@ using Sims3.SimIFace.CAS;
 using Sims3.UI;
 using Sims3.Gameplay.UI;
 using Sims3.SimIFace.RouteDestinations;
+using Responder = Sims3.Gameplay.UI.Responder;
 
+using ObjectPicker = Sims3.UI.ObjectPicker;
+using Sims3.SimIFace.CustomContent;
 namespace Sims3.Gameplay.Objects.Island
 {
 	public abstract class Houseboat : GameObject, IBoat, ICanExistNotOnLot, IHasWorldBuilderData, ICannotBeDestroyedByMeteor, ICantBeDetonated, INotHauntable

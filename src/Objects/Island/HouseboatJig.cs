@@ -4,7 +4,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Plumbing;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.UI;

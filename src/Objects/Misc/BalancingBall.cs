@@ -5,7 +5,6 @@ using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Skills;
-using Sims3.Gameplay.Carry;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interfaces;
@@ -136,7 +135,7 @@ namespace Sims3.Gameplay.Objects.Misc
 		}
 
 
-		public override void PostPlacedBehavior(Actor actor)
+		public override void PostPlacedBehavior(Sim actor)
 		{
 			base.PostPlacedBehavior(actor);
 			SetGeometryState("matVisible");
@@ -154,7 +153,7 @@ namespace Sims3.Gameplay.Objects.Misc
 			}
 		}
 
-		public override void AddedToShowStage(Actor actor)
+		public override void AddedToShowStage(Sim actor)
 		{
 			SimOwner = actor.SimDescription;
 		}

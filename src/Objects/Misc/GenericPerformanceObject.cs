@@ -15,7 +15,6 @@ using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Objects.TombObjects;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CustomContent;

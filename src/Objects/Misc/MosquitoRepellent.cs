@@ -15,15 +15,12 @@ using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Objects.TombObjects;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.Gameplay.Controllers;
 using Sims3.UI.ObjectPicker;
 using Sims3.Gameplay.TuningValues;
-using Sims3.Gameplay.Socializing.TypeB;
-using Sims3.Gameplay.ObjectComponents.Dynamic;
 using Sims3.Gameplay.Objects.Electronics;
 
 namespace Sims3.Gameplay.Objects.Misc

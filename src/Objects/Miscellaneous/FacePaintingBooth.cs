@@ -13,24 +13,19 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Interactions.Interface;
-using Sims3.Gameplay.Inventory;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Seasons;
-using Sims3.Gameplay.WonderPresenting;
 using Sims3.UI.Controller;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
-using Sims3.SimIFace.RenderTreeModules;
 using Sims3.SimIFace.Enums;
-using Sims3.ThreeD;
 using Sims3.UI.GameEntry;
 using Sims3.UI.Hud;
 using Sims3.UI.Store;
-using Sims3.UI.Controls;
+using ObjectPicker = Sims3.UI.ObjectPicker;
+using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.Objects.Miscellaneous
 {

@@ -60,7 +60,7 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
         public void SetNames(ulong eaterId, HarvestPlant plant)
         {
             mEaterId = eaterId;
-            if (plant.GetPlayerKnowledgeOfPlantType() == HarvestPlant.PlayerKnowledgeOfPlantType.kAllKnown)
+            if (plant.GetPlayerKnowledgeOfPlantType() == PlayerDisclosure.Exposed)
             {
                 mOldPlantLocKey = plant.PlantDef.LocalizationKeyPlantName;
             }

@@ -12,7 +12,6 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Commands;
 using Sims3.UI;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;

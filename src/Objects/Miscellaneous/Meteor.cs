@@ -17,7 +17,7 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.ActorSystems.AlienUtils;
+using static Sims3.Gameplay.ActorSystems.AlienUtils;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Moodlets;
 using Sims3.Gameplay.Pools;

@@ -13,9 +13,6 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.Objects.Appliances;
-using Sims3.Gameplay.Objects.Plumbing;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.CAS;
 using Sims3.SimIFace;
@@ -29,14 +26,6 @@ using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Passport;
-using Sims3.Gameplay.Objects.TombObjects;
-using Sims3.Gameplay.UI.Hud;
-using Sims3.Gameplay.Objects.Electronics.Appliances.Computers;
-using Sims3.Gameplay.Scenario;
-using Sims3.Gameplay.Objects.Usable;
-using Sims3.Gameplay.Objects.RabbitHoles;
-using Sims3.Gameplay.Objects.Skills;
-using Sims3.Gameplay.Objects.ActiveCareer.ActiveCareers;
 
 namespace Sims3.Gameplay.Objects.Miscellaneous
 {

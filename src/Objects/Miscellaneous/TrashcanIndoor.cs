@@ -10,6 +10,7 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
+using Sim = Sims3.Gameplay.Actors.Sim;
 
 namespace Sims3.Gameplay.Objects.Miscellaneous
 {
@@ -20,6 +21,18 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
     /// </summary>
     public class TrashcanIndoor : Trashcan, IHasCustomFreakOutPosition
     {
+        /// <summary>
+        /// Script events of the indoor trashcan's take-out-trash animation: the bag appears in the
+        /// Sim's hand, and (for cans with a lid) the lid comes off and goes back on. The lid events
+        /// use the same numbers as the outdoor can's lid events.
+        /// </summary>
+        public enum EventIds : uint
+        {
+            kInjectCustomTrashBag = 100u,
+            kRemoveLid = 101u,
+            kAddLid = 102u
+        }
+
         #region Variables (Tunables)
         [Tunable]
         private static int kTrashUnitCapacity = 20;

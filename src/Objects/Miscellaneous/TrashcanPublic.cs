@@ -5,7 +5,6 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Abstracts;
 using Sims3.UI.CAS;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Sims3.UI;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.RenderTarget;
 using Sims3.Gameplay.Objects.ScriptedReactions;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Utilities;
@@ -17,7 +16,6 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.UI.Hud;
 using Sims3.Gameplay.EventSystem;
 

@@ -7,6 +7,7 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
+using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.Objects.Seating
 {

@@ -7,7 +7,6 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Interfaces.PropInterfaces;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Socializing;
@@ -15,7 +14,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Objects.Environment;
-using Sims3.Gameplay.Objects.Plumbing;
 
 namespace Sims3.Gameplay.Objects.Seating
 {

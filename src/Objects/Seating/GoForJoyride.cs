@@ -14,6 +14,7 @@ using Sims3.SimIFace;
 using Sims3.UI.Controller;
 
 using Sims3.SimIFace.CAS;
+using Sims3.Gameplay.Interfaces;
 namespace Sims3.Gameplay.Objects.Seating
 {
 	/// <summary>

@@ -5,13 +5,12 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Global;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.ObjectComponents.SocialComponents;
-using Sims3.Gameplay.Objects.Plumbing;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
+using Sims3.Gameplay.Core;
+using Sims3.Gameplay.Interfaces;
 
 namespace Sims3.Gameplay.Objects.Seating
 {

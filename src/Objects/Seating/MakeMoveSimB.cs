@@ -4,10 +4,8 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Objects.Plumbing;
-using Sims3.Gameplay.Queries;
-using Sims3.Gameplay.Sound.Emitters;
 using Sims3.Gameplay.Utilities;
+using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.Objects.Seating
 {

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.ActiveCareer.ActiveCareers.PrivateEyeInteractions;
+using static Sims3.Gameplay.ActiveCareer.ActiveCareers.PrivateEyeInteractions;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.ActorSystems.BuffExhausted;
+using static Sims3.Gameplay.ActorSystems.BuffExhausted;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Interactions;

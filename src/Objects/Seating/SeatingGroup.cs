@@ -4,7 +4,6 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Queries;
 using Sims3.SimIFace;
 using System.Collections;
 using System.Collections.Generic;

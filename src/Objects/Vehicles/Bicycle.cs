@@ -14,6 +14,7 @@ using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
+using Sims3.Gameplay.CAS;
 
 namespace Sims3.Gameplay.Objects.Vehicles
 {

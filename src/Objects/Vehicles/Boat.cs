@@ -21,6 +21,7 @@ using Sims3.UI;
 using System;
 using System.Collections.Generic;
 using Sims3.Gameplay.Routing;
+using ObjectPicker = Sims3.UI.ObjectPicker;
 
 namespace Sims3.Gameplay.Objects.Vehicles
 {

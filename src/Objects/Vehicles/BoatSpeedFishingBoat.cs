@@ -4,26 +4,20 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Fishing;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Passport;
-using Sims3.Gameplay.PropertyManagement;
 using Sims3.Gameplay.Routing;
 using Sims3.Gameplay.Skills;
 using Sims3.Metadata;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
-using Sims3.Gameplay.Destinations;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;
-using Sims3.Utilities;
 using Queries = Sims3.Gameplay.Queries;
 using Sims3.SimIFace.CustomContent;
 using PostureStateSwitching = Sims3.Gameplay.RouteDependent.PostureStateSwitching;
-using Sims3.SimIFace.Postures;
 
 namespace Sims3.Gameplay.Objects.Vehicles
 {

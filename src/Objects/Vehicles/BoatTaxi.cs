@@ -15,6 +15,7 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
+using Enums = Sims3.SimIFace.Enums;
 
 namespace Sims3.Gameplay.Objects.Vehicles
 {

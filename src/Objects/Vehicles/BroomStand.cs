@@ -4,7 +4,6 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Cooking;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;

@@ -4,7 +4,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Tutorial;
-using Sims3.Gameplay.Logic;
 using Sims3.Gameplay.Objects.Vehicles;
 using Responder = Sims3.UI.Responder;
 using Sims3.SimIFace;

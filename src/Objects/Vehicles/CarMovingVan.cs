@@ -4,13 +4,10 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Tutorial;
-using Sims3.Gameplay.Logic;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Targeting;
 using Sims3.Gameplay.Situations;
-using Sims3.Gameplay.Decorators;
 using Responder = Sims3.UI.Responder;
 using Sims3.SimIFace;
 

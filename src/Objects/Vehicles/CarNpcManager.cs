@@ -8,7 +8,6 @@ using Sims3.Gameplay.ThoughtBalloons;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
-using Sims3.Store.Objects;
 using Sims3.UI;
 
 namespace Sims3.Gameplay.Objects.Vehicles

@@ -8,7 +8,6 @@ using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Responder = Sims3.UI.Responder;
 
 namespace Sims3.Gameplay.Objects.Vehicles

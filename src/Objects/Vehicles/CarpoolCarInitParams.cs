@@ -1,4 +1,4 @@
-using Sims3.SimIFace.Simulator;
+using static Sims3.SimIFace.Simulator;
 
 namespace Sims3.Gameplay.Objects.Vehicles
 {

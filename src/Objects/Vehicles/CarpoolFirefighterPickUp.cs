@@ -4,11 +4,9 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.UI;
-using Sims3.ThreeD;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Abstracts.VehicleStates;
 
 namespace Sims3.Gameplay.Objects.Vehicles
 {

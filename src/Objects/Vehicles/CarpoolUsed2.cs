@@ -4,15 +4,12 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.UI;
-using Sims3.ThreeD;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Vehicles;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Routing;
-using Sims3.Gameplay.Abstracts.VehicleStates;
 
 using BoundingBox = Sims3.SimIFace.BoundingBox;
 using Slot = Sims3.SimIFace.Slot;

@@ -13,11 +13,8 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Abstracts.Upgrades;
 using Sims3.Gameplay.Rewards;
 using Sims3.Gameplay.Routing;
-using Sims3.Gameplay.Scoring;
-using Sims3.Gameplay.ScoringMessages;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Socializing;
 

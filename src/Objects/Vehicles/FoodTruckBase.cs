@@ -8,7 +8,6 @@ using Sims3.Gameplay.CelebritySystem;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Skills;

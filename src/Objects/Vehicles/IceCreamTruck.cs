@@ -7,20 +7,15 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Gameobjects.Miscellaneous;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Interactions.Vehicle;
 using Sims3.Gameplay.MapTags;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Objects.Vehicles;
-using Sims3.Gameplay.Scenarios.TheBigFunSchool;
 using Sims3.Gameplay.Seasons;
-using Sims3.Gameplay.SimIFace;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
@@ -28,7 +23,6 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.UI.ObjectPicker;
 using Sims3.Gameplay.StoryProgression;
-using Sims3.Gameplay.Objects.Register;
 
 namespace Sims3.Gameplay.Objects.Vehicles
 {

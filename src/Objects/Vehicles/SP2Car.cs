@@ -5,7 +5,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Tutorial;
-using Sims3.Gameplay.Logic;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interfaces;

@@ -3,21 +3,15 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.SimIFace.Routing;
-using Sims3.SimIFace.RouteNodes;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Routing;
-using Sims3.Gameplay.Objects.Plumbing;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Objects.Fishing;
-using Sims3.Gameplay.Objects.Terrain;
 using Sims3.Gameplay.Skills;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.UI;
 
 

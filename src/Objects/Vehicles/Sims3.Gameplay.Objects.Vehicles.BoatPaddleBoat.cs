@@ -3,18 +3,15 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.UI;
-using Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.EventSystem;
 using Sims3.UI;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.SimIFace.CAS;
-using Sims3.SimIFace.Diagnostics;
 
 using Expression = Sims3.UI.Expression;
 

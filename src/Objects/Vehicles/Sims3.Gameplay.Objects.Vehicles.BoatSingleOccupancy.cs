@@ -1,6 +1,5 @@
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Aging;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;

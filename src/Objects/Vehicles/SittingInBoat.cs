@@ -17,7 +17,6 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Skills;
 using Sims3.UI;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Objects.LearningObjects;
 
 
 namespace Sims3.Gameplay.Objects.Vehicles

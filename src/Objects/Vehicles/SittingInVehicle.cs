@@ -6,7 +6,7 @@ using Sims3.SimIFace.Enums;
 using Sims3.SimIFace.SACS;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.ActorSystems.BuffSoaked;
+using static Sims3.Gameplay.ActorSystems.BuffSoaked;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;

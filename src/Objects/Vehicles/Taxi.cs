@@ -5,7 +5,6 @@ using Sims3.Gameplay.Passport;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Passport.LicenseTypes;
 using Sims3.Gameplay.Tutorial;
 using Sims3.SimIFace;
 using Responder = Sims3.UI.Responder;

@@ -1,6 +1,5 @@
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Objects.TombObjects;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 

@@ -8,8 +8,33 @@ namespace Sims3.SimIFace.BuildBuy
     {
         public enum ePatternType
         {
+            None,
             Floor,
             Wall
+        }
+
+        [System.Flags]
+        public enum eBuyCategory : uint
+        {
+            None = 0x0u
+        }
+
+        [System.Flags]
+        public enum eBuySubCategory : ulong
+        {
+            None = 0x0uL
+        }
+
+        [System.Flags]
+        public enum eBuySubCategory2 : ulong
+        {
+            None = 0x0uL
+        }
+
+        [System.Flags]
+        public enum eBuyRoomSubCategory : ulong
+        {
+            None = 0x0uL
         }
 
         private static readonly Dictionary<ResourceKey, BuildBuyProduct> sCatalog = new Dictionary<ResourceKey, BuildBuyProduct>();
@@ -32,6 +57,8 @@ namespace Sims3.SimIFace.BuildBuy
         public uint FireType;
         public uint PlacementFlags = uint.MaxValue;
         public bool IsStealable;
+        public bool IsGiftable;
+        public ePatternType PatternType;
         public bool CanBeReposesed = true;
         public bool IsWallObject;
         public bool CanPetJumpOn;

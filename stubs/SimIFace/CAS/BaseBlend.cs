@@ -45,6 +45,11 @@ namespace Sims3.SimIFace.CAS
             get { return mDefinition.Name; }
         }
 
+        public uint Region
+        {
+            get { return mDefinition.Regions; }
+        }
+
         public ResourceKey GetKey()
         {
             return mKey;

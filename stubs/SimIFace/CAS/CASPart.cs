@@ -43,6 +43,7 @@ namespace Sims3.SimIFace.CAS
         public uint DisplayIndex;
         public eCASPeltLayerRegionFlags PeltRegion;
         public ResourceKey ParentKey;
+        public ResourceKey NakedKey;
         public string Name;
 
         public CASPart(ResourceKey key)

@@ -239,10 +239,9 @@ namespace Sims3.SimIFace.CAS
             return Extract(preset, kHairTag);
         }
 
-        public static Color ExtractEyebrowColor(string preset)
+        public static Color[] ExtractEyebrowColor(string preset)
         {
-            Color[] colors = Extract(preset, kEyebrowTag);
-            return colors.Length > 0 ? colors[0] : Color.Undefined;
+            return Extract(preset, kEyebrowTag);
         }
 
         public static ResourceKey GetOutfitInGameObject(ObjectGuid id)

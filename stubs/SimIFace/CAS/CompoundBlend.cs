@@ -38,11 +38,6 @@ namespace Sims3.SimIFace.CAS
             }
         }
 
-        public uint Region
-        {
-            get { return mDefinition.Regions; }
-        }
-
         public uint AgeGender
         {
             get { return mDefinition.AgeGender; }

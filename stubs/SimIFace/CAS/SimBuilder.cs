@@ -11,6 +11,14 @@ namespace Sims3.SimIFace.CAS
 
     public delegate string PresetStringFromPresetEntryDelegate(object presetEntry);
 
+    public enum CASHighlightModes : uint
+    {
+        None = 0u,
+        Part = 1u,
+        Region = 2u,
+        Selection = 3u
+    }
+
     public class SimBuilder : IDisposable
     {
         public static event PresetEntryFromPresetStringDelegate PresetEntryFromPresetString;
@@ -48,6 +56,15 @@ namespace Sims3.SimIFace.CAS
         public bool WaitForTextures;
         public bool CacheAtlases;
         public uint TextureSize = 1024u;
+        public ResourceKey SkinToneRamp = ResourceKey.kInvalidResourceKey;
+        public CASHighlightModes HighlightMode;
+        public uint HighlightIndex;
+        public uint SelectionIndex;
+        private bool mDirty;
+        private bool mRigDirty;
+        private CASAgeGenderFlags mBuiltAgeGenderSpecies;
+        private readonly Dictionary<string, Vector3[]> mBoneDeltas = new Dictionary<string, Vector3[]>();
+        private readonly Dictionary<string, string> mSavedPresets = new Dictionary<string, string>();
 
         public uint SimBuilderHandle
         {
@@ -62,6 +79,92 @@ namespace Sims3.SimIFace.CAS
         public IList<CASPart> Parts
         {
             get { return mParts; }
+        }
+
+        public ICollection<ResourceKey> FacialBlends
+        {
+            get { return new List<ResourceKey>(mBlends.Keys); }
+        }
+
+        // Dirty until the next build: something about the look changed; rig-dirty when age, gender or species changed.
+        public bool IsDirty()
+        {
+            return mDirty || IsRigDirty();
+        }
+
+        public bool IsRigDirty()
+        {
+            return mRigDirty || (Age | Gender | Species) != mBuiltAgeGenderSpecies;
+        }
+
+        public bool ResetAnimation()
+        {
+            return true;
+        }
+
+        public void ApplyBoneDeltas()
+        {
+            mDirty = true;
+        }
+
+        public uint GetNumBones()
+        {
+            return (uint)mBoneDeltas.Count;
+        }
+
+        public void SetBoneDelta(string bone, Vector3 position, Quaternion rotation, Vector3 scale)
+        {
+            mBoneDeltas[bone] = new Vector3[] { position, rotation.v, new Vector3(rotation.n, 0f, 0f), scale };
+            mDirty = true;
+        }
+
+        public string GetBoneDelta(uint index, out Vector3 position, out Quaternion rotation, out Vector3 scale)
+        {
+            uint i = 0u;
+            foreach (KeyValuePair<string, Vector3[]> delta in mBoneDeltas)
+            {
+                if (i++ == index)
+                {
+                    position = delta.Value[0];
+                    rotation = new Quaternion(delta.Value[1], delta.Value[2].x);
+                    scale = delta.Value[3];
+                    return delta.Key;
+                }
+            }
+            position = Vector3.Zero;
+            rotation = Quaternion.Identity;
+            scale = Vector3.Zero;
+            return null;
+        }
+
+        // Pick data packs a body type and a part region into one id.
+        public uint GetPickDataFromBodyTypeAndRegion(int bodyType, int partRegion)
+        {
+            return ((uint)bodyType << 16) | ((uint)partRegion & 0xFFFFu);
+        }
+
+        public void GetBodyTypeAndRegionFromPickData(int pickData, ref int bodyType, ref int partRegion)
+        {
+            bodyType = (int)((uint)pickData >> 16);
+            partRegion = pickData & 0xFFFF;
+        }
+
+        public void SavePartPreset(ResourceKey part, string name, string preset)
+        {
+            mSavedPresets[name] = preset;
+        }
+
+        public ResourceKey SaveCompoundBlend(uint region, string name)
+        {
+            ResourceKey key = new ResourceKey(ResourceUtils.HashString64(name), ResourceUtils.HashString32("ResourceType:CompoundBlend"), 0u);
+            List<CompoundBlend.BlendInfo> blends = new List<CompoundBlend.BlendInfo>();
+            foreach (KeyValuePair<ResourceKey, float> blend in mBlends)
+            {
+                blends.Add(new CompoundBlend.BlendInfo(blend.Key, blend.Value));
+            }
+            CompoundBlend.RegisterComponents(key, blends.ToArray());
+            BaseBlend.Register(key, name, region, (uint)(Age | Gender | Species), false);
+            return key;
         }
 
         public static object GetPresetEntryFromPresetString(string preset)
@@ -92,8 +195,14 @@ namespace Sims3.SimIFace.CAS
         }
 
         // A part replaces whatever was worn on its body type.
+        public bool AddPart(ResourceKey part)
+        {
+            return AddPart(new CASPart(part));
+        }
+
         public bool AddPart(CASPart part)
         {
+            mDirty = true;
             mParts.RemoveAll(delegate(CASPart p) { return p.BodyType == part.BodyType || p.Key == part.Key; });
             mParts.Add(part);
             return true;
@@ -177,7 +286,7 @@ namespace Sims3.SimIFace.CAS
             return mBlends.TryGetValue(blend, out amount) ? amount : 0f;
         }
 
-        public IDictionary GetFacialBlends()
+        public Hashtable GetFacialBlends()
         {
             Hashtable blends = new Hashtable();
             foreach (KeyValuePair<ResourceKey, float> blend in mBlends)
@@ -199,9 +308,14 @@ namespace Sims3.SimIFace.CAS
 
         public void SetSecondaryNormalMapWeight(int index, float weight)
         {
+            SetSecondaryNormalMapWeight((uint)index, weight);
+        }
+
+        public void SetSecondaryNormalMapWeight(uint index, float weight)
+        {
             if (index >= mSecondaryNormalMapWeights.Length)
             {
-                Array.Resize(ref mSecondaryNormalMapWeights, index + 1);
+                Array.Resize(ref mSecondaryNormalMapWeights, (int)index + 1);
             }
             mSecondaryNormalMapWeights[index] = weight;
         }
@@ -223,12 +337,15 @@ namespace Sims3.SimIFace.CAS
 
         public bool BuildModel(int lod)
         {
-            return BuildModel(lod, 1);
+            return BuildModel(lod, 1u);
         }
 
-        public bool BuildModel(int lod, int maxIterations)
+        public bool BuildModel(int lod, uint maxIterations)
         {
             mModelHandle = sNextHandle++;
+            mDirty = false;
+            mRigDirty = false;
+            mBuiltAgeGenderSpecies = Age | Gender | Species;
             if (mSceneObject.IsValid)
             {
                 CASUtils.SetOutfitInGameObject(CacheOutfit("Model_" + mSceneObject.Value), mSceneObject);

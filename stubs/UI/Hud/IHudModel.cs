@@ -25,6 +25,7 @@ namespace Sims3.UI.Hud
         void CloseSecondaryInventory();
         void SendSkewerNotfication(SkewerNotificationType type, ObjectGuid simId, bool show);
         void OnLunarUpdate();
+        IBotCompetitionInteractionInstance GetCurrentBotCompetitionInteraction();
 
         event AutonomousInteractionCancelledFromUIHandler AutonomousInteractionCancelledFromUI;
     }

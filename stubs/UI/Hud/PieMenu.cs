@@ -8,6 +8,8 @@ namespace Sims3.UI.Hud
         public delegate void MenuItemSelectedHandler(MenuItem item);
         public delegate void MenuItemHighlightedHandler(MenuItem item, bool acquired);
 
+        public static bool sIncrementalButtonIndexing;
+
         private static bool sLoaded;
         private static MenuTree sShownTree;
         private static Vector2 sPosition;

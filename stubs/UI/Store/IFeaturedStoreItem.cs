@@ -6,6 +6,7 @@ namespace Sims3.UI.Store
     public interface IFeaturedStoreItem
     {
         string Name { get; }
+        string OFBId { get; }
         int Price { get; }
         ulong InstanceID { get; }
         uint MoodletIconFlag { get; set; }

@@ -1,0 +1,6 @@
+namespace Sims3.Gameplay.Interactions
+{
+    public interface IOnlineInteraction
+    {
+    }
+}

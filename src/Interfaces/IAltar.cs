@@ -1,0 +1,7 @@
+namespace Sims3.Gameplay.Interfaces
+{
+    // An altar.
+    public interface IAltar : IGameObject
+    {
+    }
+}

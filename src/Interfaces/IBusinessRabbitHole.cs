@@ -1,0 +1,7 @@
+namespace Sims3.Gameplay.Interfaces
+{
+    // Marks a business rabbit hole.
+    public interface IBusinessRabbitHole : IGameObject
+    {
+    }
+}

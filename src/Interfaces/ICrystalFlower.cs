@@ -1,0 +1,7 @@
+namespace Sims3.Gameplay.Interfaces
+{
+    // Marks a crystal flower.
+    public interface ICrystalFlower : IGameObject
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Sims3.Gameplay.Interfaces
+{
+    public interface IHamper : IGameObject
+    {
+        bool HasSpaceLeft();
+        void AddClothingPile();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sims3.Gameplay.Interfaces
+{
+    // The helm of a houseboat; every houseboat lot keeps one.
+    public interface IHelm : IGameObject
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sims3.Gameplay.Interfaces
+{
+    // Marks a hospital rabbit hole.
+    public interface IHospital : IGameObject
+    {
+    }
+}

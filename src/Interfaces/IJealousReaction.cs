@@ -1,0 +1,7 @@
+namespace Sims3.Gameplay.Interfaces
+{
+    // Marks an interaction that is a jealous reaction.
+    public interface IJealousReaction
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sims3.Gameplay.Interfaces
+{
+    // Marks a sprinkler.
+    public interface ISprinkler : IGameObject
+    {
+    }
+}

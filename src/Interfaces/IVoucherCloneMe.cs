@@ -1,0 +1,7 @@
+namespace Sims3.Gameplay.Interfaces
+{
+    // Marks a voucher for cloning a Sim.
+    public interface IVoucherCloneMe : IGameObject
+    {
+    }
+}

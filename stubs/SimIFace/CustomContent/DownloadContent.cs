@@ -1,0 +1,237 @@
+// Stand-in for the engine's DownloadContent: stored household, lot and inventory contents (kept in memory by content id,
+// as the gameplay hands them over), exports to the export bin (see ExportBin), travel and imported sims, challenge
+// downloads and package switches. Online exchanges (challenge downloads, passport invites) need a service the stand-in
+// has not: they find nothing and fail.
+using System.Collections.Generic;
+
+namespace Sims3.SimIFace.CustomContent
+{
+    public enum ContentSourceType
+    {
+        Unknown,
+        BaseGame,
+        LocalPackage,
+        Downloaded
+    }
+
+    public enum ExportContentType
+    {
+        Household,
+        Lot,
+        SimPickerTool
+    }
+
+    public static class DownloadContent
+    {
+        private static readonly Dictionary<ulong, object> sHouseholdContents = new Dictionary<ulong, object>();
+        private static readonly Dictionary<ulong, object> sLotContents = new Dictionary<ulong, object>();
+        private static readonly Dictionary<ulong, object> sInventories = new Dictionary<ulong, object>();
+        private static readonly Dictionary<ResourceKey, object> sSims = new Dictionary<ResourceKey, object>();
+        private static readonly Dictionary<ulong, bool> sPackages = new Dictionary<ulong, bool>();
+        private static readonly HashSet<ResourceKey> sCustomContent = new HashSet<ResourceKey>();
+        private static readonly List<ResourceKey> sImportedSims = new List<ResourceKey>();
+        private static ulong sNextGuid = 0x5000uL;
+        private static ulong sTravelBin;
+
+        public static ulong GenerateGUID()
+        {
+            return sNextGuid++;
+        }
+
+        public static void RegisterCustomContent(ResourceKey key)
+        {
+            sCustomContent.Add(key);
+        }
+
+        public static bool IsCustomContent(ResourceKey key)
+        {
+            return sCustomContent.Contains(key);
+        }
+
+        public static ContentSourceType GetContentSource(ResourceKey key)
+        {
+            return sCustomContent.Contains(key) ? ContentSourceType.LocalPackage : ContentSourceType.BaseGame;
+        }
+
+        public static void SetPackageEnabled(ulong packageId, bool enabled)
+        {
+            sPackages[packageId] = enabled;
+        }
+
+        public static bool IsPackageEnabled(ulong packageId)
+        {
+            bool enabled;
+            return !sPackages.TryGetValue(packageId, out enabled) || enabled;
+        }
+
+        // Household and lot contents.
+        public static bool StoreHouseholdContents(object contents, ulong contentId)
+        {
+            if (contents == null)
+            {
+                return false;
+            }
+            sHouseholdContents[contentId] = contents;
+            return true;
+        }
+
+        public static bool ImportHouseholdContents(object contents, ulong contentId)
+        {
+            object stored;
+            return sHouseholdContents.TryGetValue(contentId, out stored) && (contents == null || ReferenceEquals(stored, contents) || stored.GetType() == contents.GetType());
+        }
+
+        public static object GetHouseholdContents(ulong contentId)
+        {
+            object stored;
+            return sHouseholdContents.TryGetValue(contentId, out stored) ? stored : null;
+        }
+
+        public static void DeleteHouseholdContents(ulong contentId)
+        {
+            sHouseholdContents.Remove(contentId);
+        }
+
+        public static ulong StoreLotContents(object lot, ulong lotId)
+        {
+            ulong contentId = GenerateGUID();
+            sLotContents[contentId] = lot;
+            return contentId;
+        }
+
+        public static bool ImportLotContents(ulong contentId, object lot, ulong lotId, ref LotRotationAngle angle, ref LotPosition position)
+        {
+            return sLotContents.ContainsKey(contentId) && lot != null;
+        }
+
+        public static void DeleteLotContents(ulong contentId)
+        {
+            sLotContents.Remove(contentId);
+        }
+
+        public static bool ImportInventory(ulong inventoryId, object inventory)
+        {
+            return sInventories.ContainsKey(inventoryId) && inventory != null;
+        }
+
+        public static void StoreInventory(ulong inventoryId, object inventory)
+        {
+            sInventories[inventoryId] = inventory;
+        }
+
+        public static void DeleteInventory(ulong inventoryId)
+        {
+            sInventories.Remove(inventoryId);
+        }
+
+        // Exports go to the export bin under the package name.
+        public static bool ExportHousehold(string packageName, object householdContents)
+        {
+            return ExportBin.AddPackage(packageName, householdContents);
+        }
+
+        public static bool ExportLot(string packageName, object lotContents)
+        {
+            return ExportBin.AddPackage(packageName, lotContents);
+        }
+
+        public static string ExportLotContentsToExportBin(ulong contentId)
+        {
+            object contents;
+            if (!sLotContents.TryGetValue(contentId, out contents) && !sHouseholdContents.TryGetValue(contentId, out contents))
+            {
+                return null;
+            }
+            string package = "Lot_" + contentId;
+            ExportBin.AddPackage(package, contents);
+            return package;
+        }
+
+        public static ulong ImportHouseholdContentsFromExportBin(string package)
+        {
+            object contents = ExportBin.GetPackage(package);
+            if (contents == null)
+            {
+                return 0uL;
+            }
+            ulong contentId = GenerateGUID();
+            sHouseholdContents[contentId] = contents;
+            return contentId;
+        }
+
+        public static ulong ImportLotContentsFromExportBin(string package, ref ulong ownerIdOfLotContents)
+        {
+            object contents = ExportBin.GetPackage(package);
+            if (contents == null)
+            {
+                return 0uL;
+            }
+            ulong contentId = GenerateGUID();
+            sLotContents[contentId] = contents;
+            ownerIdOfLotContents = 0uL;
+            return contentId;
+        }
+
+        public static void ExportLotContentsToTravelBin(ulong contentId)
+        {
+            sTravelBin = contentId;
+        }
+
+        public static ulong ImportHouseholdContentsFromTravelBin()
+        {
+            return sHouseholdContents.ContainsKey(sTravelBin) ? sTravelBin : 0uL;
+        }
+
+        public static bool ExportContent(ExportContentType type, string name, int flags, object content, object description, int context)
+        {
+            return ExportBin.AddPackage(type + "_" + name, content);
+        }
+
+        // Sims handed over for travel or imported by key.
+        public static bool SaveTravelSim(object simDescription, ResourceKey outfit, ref ResourceKey travelKey)
+        {
+            travelKey = new ResourceKey(GenerateGUID(), ResourceUtils.HashString32("ResourceType:SimDescription"), 0u);
+            sSims[travelKey] = simDescription;
+            sImportedSims.Add(travelKey);
+            return true;
+        }
+
+        public static bool ImportSimDescription(ResourceKey key, object simDescription, ref ResourceKeyContentCategory category)
+        {
+            category = ResourceKeyContentCategory.kSimDescription;
+            return sSims.ContainsKey(key) && simDescription != null;
+        }
+
+        public static ResKeyTable GetImportedSimResourceKeys(bool travelOnly)
+        {
+            ResKeyTable table = new ResKeyTable();
+            foreach (ResourceKey key in sImportedSims)
+            {
+                table.AddKey(key);
+            }
+            return table;
+        }
+
+        public static bool DeleteCustomSim(ResourceKey key)
+        {
+            sImportedSims.Remove(key);
+            return sSims.Remove(key);
+        }
+
+        // Online exchanges: no service.
+        public static void DownloadChallenges() { }
+        public static void LoadNewlyDownloadedChallenges() { }
+        public static uint GetNumChallengeManifestEntries() { return 0u; }
+        public static bool ChallengeManifestContainsEntry(string guid) { return false; }
+
+        public static bool CreateHostMySimInvite(long friend, int challenge, uint slot, long passportGuid, long number, int level, string occupation, string careerGuid, string careerLevel, string venue, object simDescription, object miniSimDescription)
+        {
+            return false;
+        }
+
+        public static bool AcceptSendMeYourSimInvite(uint postId, int challenge, uint slot, long passportGuid, long number, int level, string occupation, object simDescription, object miniSimDescription)
+        {
+            return false;
+        }
+    }
+}

@@ -1,0 +1,39 @@
+// Stand-in for the engine UI's edit-town panel: loaded while the town editor is open; it asks before leaving a filled clipboard.
+namespace Sims3.UI.GameEntry
+{
+    public class EditTownController
+    {
+        private static EditTownController sInstance;
+
+        public static bool EditTownEnabled = true;
+        public static int ClipboardCount;
+
+        public static EditTownController Instance
+        {
+            get { return sInstance; }
+        }
+
+        public uint LastTrigger { get; private set; }
+
+        public static void Load()
+        {
+            sInstance = new EditTownController();
+        }
+
+        public static void Unload()
+        {
+            sInstance = null;
+        }
+
+        public static bool PromptForNonEmptyClipboard()
+        {
+            return ClipboardCount == 0 || AcceptCancelDialog.Show(string.Empty);
+        }
+
+        public bool OnTriggerDown(UITriggerEventArgs eventArgs)
+        {
+            LastTrigger = eventArgs.TriggerCode;
+            return false;
+        }
+    }
+}

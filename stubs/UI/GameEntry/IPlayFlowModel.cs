@@ -1,0 +1,7 @@
+// Stand-in for the engine UI's play flow model: the screen's view of the gameplay's new-game play flow.
+namespace Sims3.UI.GameEntry
+{
+    public interface IPlayFlowModel
+    {
+    }
+}

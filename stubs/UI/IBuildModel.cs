@@ -1,0 +1,8 @@
+// Stand-in for the engine UI's build mode model.
+namespace Sims3.UI
+{
+    public interface IBuildModel
+    {
+        bool FromGameEntry { get; }
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the engine UI's content manager model: the screen's view of the gameplay model that implements it.
+namespace Sims3.UI
+{
+    public interface IContentManagerModel
+    {
+    }
+}

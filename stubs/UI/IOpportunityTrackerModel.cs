@@ -1,0 +1,7 @@
+// Stand-in for the engine UI's opportunity tracker model: the screen's view of the gameplay model that implements it.
+namespace Sims3.UI
+{
+    public interface IOpportunityTrackerModel
+    {
+    }
+}
