@@ -7,7 +7,7 @@ namespace Sims3.Gameplay
     /// </summary>
     public abstract class BuildBuyModeStateBase : InWorldSubState
     {
-        public BuildBuyModeStateBase(int id, string name)
+        public BuildBuyModeStateBase(InWorldState.SubState id, string name)
             : base(id, name)
         {
         }

@@ -9,7 +9,7 @@ namespace Sims3.Gameplay
 {
     public class CASModeState : InWorldSubState
     {
-        public CASModeState(InWorldState.SubState state, string stateName) : base((int)state, stateName)
+        public CASModeState(InWorldState.SubState state, string stateName) : base(state, stateName)
         {
         }
 

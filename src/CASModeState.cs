@@ -416,7 +416,7 @@ namespace Sims3.Gameplay
 		/// CAS mode.
 		/// </summary>
 		public CABModeState()
-			: base(InWorldState.SubState.CABMode, "CABot Mode")
+			: base(InWorldState.SubState.CABotMode, "CABot Mode")
 		{}
 
 		public override void Startup()

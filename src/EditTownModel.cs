@@ -1820,7 +1820,7 @@ namespace Sims3.Gameplay
 
 		public string CommercialSubTypeLocalizedName(CommercialLotSubType lotType)
 		{
-			for (int i = 0; i < Lot.sCommnunityTypeData.Length; ++i)
+			for (int i = 0; i < Lot.sCommnunityTypeData.Count; ++i)
 			{
 				Lot.CommercialSubTypeData data = Lot.sCommnunityTypeData[i];
 				if (data.CommercialLotSubType == lotType)
@@ -1841,7 +1841,7 @@ namespace Sims3.Gameplay
 			WorldName worldName = GameUtils.GetCurrentWorld();
 			WorldType worldType = GameUtils.GetCurrentWorldType();
 
-			for (int i = 0; i < Lot.sCommnunityTypeData.Length; ++i)
+			for (int i = 0; i < Lot.sCommnunityTypeData.Count; ++i)
 			{
 				Lot.CommercialSubTypeData data = Lot.sCommnunityTypeData[i];
 				// Edit-in-game from world builder mode bypasses every filter.
@@ -1866,7 +1866,7 @@ namespace Sims3.Gameplay
 				WorldName worldName = GameUtils.GetCurrentWorld();
 				WorldType worldType = GameUtils.GetCurrentWorldType();
 
-				for (int i = 0; i < Lot.sResidentialTypeData.Length; ++i)
+				for (int i = 0; i < Lot.sResidentialTypeData.Count; ++i)
 				{
 					Lot.ResidentialSubTypeData data = Lot.sResidentialTypeData[i];
 
@@ -1921,7 +1921,7 @@ namespace Sims3.Gameplay
 					WorldName worldName = GameUtils.GetCurrentWorld();
 					WorldType worldType = GameUtils.GetCurrentWorldType();
 
-					for (int i = 0; i < Lot.sCommnunityTypeData.Length; ++i)
+					for (int i = 0; i < Lot.sCommnunityTypeData.Count; ++i)
 					{
 						Lot.CommercialSubTypeData data = Lot.sCommnunityTypeData[i];
 

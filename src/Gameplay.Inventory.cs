@@ -772,6 +772,11 @@ namespace Sims3.Gameplay
 			return null;
 		}
 
+		public List<T> FindAll<T>()
+			where T : class, IGameObject {
+			return FindAll<T>(false, null, null);
+		}
+
 		public List<T> FindAll<T>(bool checkInUse)
 			where T : class, IGameObject {
 			return FindAll<T>(checkInUse, null, null);

@@ -988,6 +988,27 @@ namespace Sims3.Gameplay
             return FindGoodLocationNearby(obj, null, ref position, ref forward, offset, searches, fglBools);
         }
 
+        public static bool FindGoodLocationNearby(IGameObject obj, ObjectGuid[] objectsToIgnore, ref Vector3 position, ref Vector3 forward, float offset, FindGoodLocationStrategies searches, FindGoodLocationBooleans fglBools)
+        {
+            if (obj == null || searches == 0)
+            {
+                return false;
+            }
+            World.FindGoodLocationParams fglParams = new World.FindGoodLocationParams(position + forward * offset, fglBools);
+            if ((searches & ~(FindGoodLocationStrategies.SamePosition | FindGoodLocationStrategies.SameRoom)) == 0)
+            {
+                fglParams.RequiredRoomID = obj.RoomId;
+            }
+            Vector3 foundPosition;
+            Vector3 foundForward;
+            if (!World.FindGoodLocation(obj.ObjectId, fglParams, objectsToIgnore, out foundPosition, out foundForward))
+            {
+                return false;
+            }
+            position = foundPosition;
+            return true;
+        }
+
         /// <summary>
         /// sets position and forward according to floorPosition, originalForward, offset, and angle (radians).
         /// position is floorPosition + forward*offset
@@ -1350,7 +1371,7 @@ namespace Sims3.Gameplay
         /// <param name="posZ">Z value of the position.</param>
         /// <param name="absAngle">This is absolute, between -PI and +PI.</param>
         /// <returns>True if inside.</returns>
-        public static bool IsInside(float posX, float posY, float posZ, float absAngle)
+        public static bool IsInside(float posX, float posY, float posZ, float absAngle = 0f)
         {
             // A positive room id means inside. Zero means outside, so a negative id counts as
             // neither here nor in IsOutside.
@@ -1477,7 +1498,7 @@ namespace Sims3.Gameplay
         /// <param name="deleteOnFailure">Flag that specifies whether the object should be deleted 
         /// if a good location cannot be determined.</param>
         /// <returns>True if the object has been placed, false otherwise.</returns>
-        public static bool PlaceAtGoodLocation(IGameObject obj, FindGoodLocationParams fglParams, bool deleteOnFailure)
+        public static bool PlaceAtGoodLocation(IGameObject obj, FindGoodLocationParams fglParams, bool deleteOnFailure = false)
         {
             Vector3 newPosition;
             Vector3 newFwd;
@@ -1663,7 +1684,7 @@ namespace Sims3.Gameplay
         /// <summary>
         /// Finds the closest object to relativeObject on its lot.  Favors objects on the current level, as opposed to other levels.
         /// </summary>
-        public static T GetClosestObject<T>(IGameObject relativeObject, bool skipObjectsInUse, bool searchAllRooms, List<T> objectsToIgnore, FindObjectValidityTest testMethod) where T : class, IGameObject
+        public static T GetClosestObject<T>(IGameObject relativeObject, bool skipObjectsInUse, bool searchAllRooms, List<T> objectsToIgnore = null, FindObjectValidityTest testMethod = null) where T : class, IGameObject
         {
             return GetClosestObject<T>(relativeObject, skipObjectsInUse, searchAllRooms, false, relativeObject.RoomId, objectsToIgnore, testMethod);
         }

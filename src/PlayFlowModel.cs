@@ -1576,10 +1576,10 @@ namespace Sims3.Gameplay
             if (sceneWindow != null)
             {
                 Vector2 position = sceneWindow.WindowToScreen(Vector2.Zero);
-                uint x = (uint)position.x;
-                uint y = (uint)position.y;
-                uint width = (uint)sceneWindow.Area.Width;
-                uint height = (uint)sceneWindow.Area.Height;
+                int x = (int)position.x;
+                int y = (int)position.y;
+                int width = (int)sceneWindow.Area.Width;
+                int height = (int)sceneWindow.Area.Height;
                 return UIManager.CaptureSceneAsImage(PaintingStyle.Stretch, x, y, width, height, 0);
             }
 

@@ -86,6 +86,16 @@ namespace Sims3.Gameplay
 		/// The empty fallback array has the requested element type, so callers can cast it to that
 		/// array type.
 		/// </summary>
+		public static Array GetObjects(Type type)
+		{
+			return SimIFace.Queries.GetObjects(type);
+		}
+
+		public static uint CountObjects(Type type, ulong lotId)
+		{
+			return SimIFace.Queries.CountObjects(type, lotId);
+		}
+
 		public static Array GetObjects(Type type, Lot lot)
 		{
 		    Array objs = SimIFace.Queries.GetObjects(type, lot.LotId);

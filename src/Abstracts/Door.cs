@@ -55,7 +55,7 @@ namespace Sims3.Gameplay.Abstracts
 			{
 			}
 		}
-		[VersionAttribute(2U)]
+		[VersionAttribute(2)]
 		public class DoorPortalComponent : PortalComponent
 		{
 			private Door OwnerDoor;

@@ -248,7 +248,7 @@ namespace Sims3.Gameplay.Abstracts
 
 		public GameObject()
 		{
-			base.TypeCompareDelegate = IsThisObjectOfSameType;
+			TypeCompareDelegate = IsThisObjectOfSameType;
 		}
 
 		/// <summary>
@@ -270,7 +270,7 @@ namespace Sims3.Gameplay.Abstracts
 			// and depreciation never see it.
 			if (sNewPurchases != null)
 			{
-				SetFlags(FlagField.JustPurchased, flag: false);
+				SetFlags(FlagField.JustPurchased, false);
 				sNewPurchases.Remove(this);
 			}
 			if (LotCurrent != null)
@@ -471,7 +471,7 @@ namespace Sims3.Gameplay.Abstracts
 					// routing default.
 					pushAwayDistanceMin = halfLength;
 				}
-				result = RoutingComponent.PushSimsStatic(actor, simsToPush, pushAwayDistanceMin, pushAwayDistanceMax, bNotify: false, waitForPushes, new InteractionPriority(InteractionPriorityLevel.Zero), bThrowExitReason: true);
+				result = RoutingComponent.PushSimsStatic(actor, simsToPush, pushAwayDistanceMin, pushAwayDistanceMax, false, waitForPushes, new InteractionPriority(InteractionPriorityLevel.Zero), true);
 			}
 			return result;
 		}
@@ -514,22 +514,22 @@ namespace Sims3.Gameplay.Abstracts
 				}
 			}
 			// Sims are pushed at least one radius away and at most 2 * radius + 1.
-			return RoutingComponent.PushSimsStatic(actor, list, radius, 2f * radius + 1f, bNotify: false, waitForPushes, new InteractionPriority(InteractionPriorityLevel.Zero), bThrowExitReason: true);
+			return RoutingComponent.PushSimsStatic(actor, list, radius, 2f * radius + 1f, false, waitForPushes, new InteractionPriority(InteractionPriorityLevel.Zero), true);
 		}
 
 		public bool DisableFootprint(uint footprintNameHash)
 		{
-			return World.ObjectEnableFootprint(ObjectId, footprintNameHash, bEnable: false);
+			return World.ObjectEnableFootprint(ObjectId, footprintNameHash, false);
 		}
 
 		public bool EnableFootprint(string footprintName)
 		{
-			return World.ObjectEnableFootprint(ObjectId, ResourceUtils.HashString32(footprintName), bEnable: true);
+			return World.ObjectEnableFootprint(ObjectId, ResourceUtils.HashString32(footprintName), true);
 		}
 
 		public bool DisableFootprint(string footprintName)
 		{
-			return World.ObjectEnableFootprint(ObjectId, ResourceUtils.HashString32(footprintName), bEnable: false);
+			return World.ObjectEnableFootprint(ObjectId, ResourceUtils.HashString32(footprintName), false);
 		}
 
 		public bool IsFootprintEnabled(uint footprintNameHash)
@@ -812,7 +812,7 @@ namespace Sims3.Gameplay.Abstracts
 		{
 			// Runs once a day and is never persisted, so it must be registered again after every
 			// load.
-			sAppreciationDepreciationAlarm = AlarmManager.Global.AddAlarmDay(0f, DaysOfTheWeek.All, AppreciationDepreciationCallback, "Global appreciation/depreciation", AlarmType.NeverPersisted);
+			sAppreciationDepreciationAlarm = AlarmManager.Global.AddAlarmDay(0f, DaysOfTheWeek.All, AppreciationDepreciationCallback, "Global appreciation/depreciation", AlarmType.NeverPersisted, null);
 		}
 
 		public static void ShutdownAppreciationDepreciation()
@@ -892,7 +892,7 @@ namespace Sims3.Gameplay.Abstracts
 						EventTracker.SendEvent(new IncrementalEvent(EventTypeId.kHomeValueIncreasedInBB, sim, null, 0f - sFundsDeltaInBuildBuy));
 					}
 				}
-				household.SendEventsOnFundsChanged(household.FamilyFunds - sFundsDeltaInBuildBuy);
+				household.SendEventsOnFundsChanged((int)(household.FamilyFunds - sFundsDeltaInBuildBuy));
 			}
 			sFundsDeltaInBuildBuy = 0f;
 		}

@@ -740,7 +740,7 @@ namespace Sims3.Gameplay.Abstracts
 			{
 				SortedList<string, bool> patchNames = new SortedList<string, bool>();
 				SortedList<string, Complate> patternList = Complate.ExtractPatterns(ObjectId, patchNames);
-				DesignModeSwap pTransactionRec = Complate.SetupDesignSwap(gameObject.ObjectId, patternList, bApply: false, patchNames);
+				DesignModeSwap pTransactionRec = Complate.SetupDesignSwap(gameObject.ObjectId, patternList, false, patchNames);
 				if (pTransactionRec != null)
 				{
 					pTransactionRec.ApplyToObject();
@@ -797,7 +797,7 @@ namespace Sims3.Gameplay.Abstracts
 				originalsToClones?.Add(((IScriptObject)obj).ObjectId, ((IScriptObject)candidate).ObjectId);
 				SortedList<string, bool> patchNames = new SortedList<string, bool>();
 				SortedList<string, Complate> patternList = Complate.ExtractPatterns(((IScriptObject)obj).ObjectId, patchNames);
-				DesignModeSwap pTransactionRec = Complate.SetupDesignSwap(((IScriptObject)candidate).ObjectId, patternList, bApply: false, patchNames);
+				DesignModeSwap pTransactionRec = Complate.SetupDesignSwap(((IScriptObject)candidate).ObjectId, patternList, false, patchNames);
 				if (pTransactionRec != null)
 				{
 					pTransactionRec.ApplyToObject();

@@ -370,7 +370,7 @@ namespace Sims3.Gameplay.Abstracts
 					{
 						parameters.SetInteractionObjectPair(current2);
 						GreyedOutTooltipCallback greyedOutTooltipCallback = null;
-						if (current2.InteractionDefinition.Test(ref parameters, ref greyedOutTooltipCallback) == TestResult.True)
+						if (current2.InteractionDefinition.Test(ref parameters, ref greyedOutTooltipCallback) == InteractionTestResult.Pass)
 						{
 							return true;
 						}

@@ -602,7 +602,7 @@ namespace Sims3.Gameplay.Abstracts
             }
             else if (GameStates.IsEditTownState)
             {
-                return GameEntry.EditTownController.CanPickupObjectInNeighborhoodPloppablesMode(Product);
+                return Sims3.UI.GameEntry.EditTownController.CanPickupObjectInNeighborhoodPloppablesMode(Product);
             }
             else if (VideoGrabHelper.InUse)
             {

@@ -325,7 +325,7 @@ public abstract partial class GameObject : ScriptObject, IGameObject, IScriptObj
 				bool flag3 = true;
 				if (flag)
 				{
-					float terrainHeight = World.GetTerrainHeight(vector2.x, vector2.z, offsetRoot: false);
+					float terrainHeight = World.GetTerrainHeight(vector2.x, vector2.z, false);
 					float num7 = World.GetSeaLevel() - terrainHeight;
 					// Depth is sea level minus terrain height; negative depth means dry ground and
 					// is always rejected, even when minDepth is negative.
@@ -449,7 +449,7 @@ public abstract partial class GameObject : ScriptObject, IGameObject, IScriptObj
 		// object is ignored so the path can cross it.
 		if (skatingObject is SkatableTerrain)
 		{
-			route.SetOption(Route.RouteOption.DisallowGoToStart, bSet: true);
+			route.SetOption(Route.RouteOption.DisallowGoToStart, true);
 			pathType = PathType.Run;
 		}
 		else
@@ -465,7 +465,7 @@ public abstract partial class GameObject : ScriptObject, IGameObject, IScriptObj
 			// The given points are used as the path as they are, and the plan is marked successful
 			// with replanning disabled, so no planner runs. With an empty list a plain, unplanned
 			// route comes back.
-			route.InsertCustomPathAtIndex(0u, targetPoints.ToArray(), looping, footprintBoundaryConstrained: true, pathType);
+			route.InsertCustomPathAtIndex(0u, targetPoints.ToArray(), looping, true, pathType);
 			route.ReplanAllowed = false;
 			RoutePlanResult mResult = route.PlanResult;
 			mResult.mType = RoutePlanResultType.Success;
@@ -638,11 +638,11 @@ public abstract partial class GameObject : ScriptObject, IGameObject, IScriptObj
 		Route route = CreateRoute();
 		if (route != null)
 		{
-			route.SetOption(Route.RouteOption.KeepAwayFromGhosts, bSet: true);
-			route.SetOption(Route.RouteOption.PreferOutside, bSet: true);
-			route.SetOption(Route.RouteOption.PreferKnownWorld, bSet: true);
-			route.SetOption(Route.RouteOption.ConsiderIndoor, bSet: true);
-			route.SetOption(Route.RouteOption.ConsiderObjectsOffLimits, bSet: true);
+			route.SetOption(Route.RouteOption.KeepAwayFromGhosts, true);
+			route.SetOption(Route.RouteOption.PreferOutside, true);
+			route.SetOption(Route.RouteOption.PreferKnownWorld, true);
+			route.SetOption(Route.RouteOption.ConsiderIndoor, true);
+			route.SetOption(Route.RouteOption.ConsiderObjectsOffLimits, true);
 			if (considerValidRooms)
 			{
 				route.SetValidRooms(LotCurrent.LotId, validRooms);
@@ -652,13 +652,13 @@ public abstract partial class GameObject : ScriptObject, IGameObject, IScriptObj
 			while (routeOptionAddFlags > 0)
 			{
 				ulong num = MathUtils.IsolateLowestBit(routeOptionAddFlags);
-				route.SetOption((Route.RouteOption)num, bSet: true);
+				route.SetOption((Route.RouteOption)num, true);
 				routeOptionAddFlags &= ~num;
 			}
 			while (routeOption2AddFlags > 0)
 			{
 				ulong num2 = MathUtils.IsolateLowestBit(routeOption2AddFlags);
-				route.SetOption2((Route.RouteOption2)num2, bSet: true);
+				route.SetOption2((Route.RouteOption2)num2, true);
 				routeOption2AddFlags &= ~num2;
 			}
 		}

@@ -1590,7 +1590,7 @@ namespace Sims3.Gameplay.Abstracts
             AddInventoryInteraction(PutInTerrarium.Singleton);
             AddInventoryInteraction(SetFree.Singleton);
             AddInventoryInteraction(PlayWith.Singleton);
-            Objects.EnableDropShadow(ObjectId, false);
+            Sims3.SimIFace.Objects.EnableDropShadow(ObjectId, false);
         }
 
         protected override void AddDebugInteractions(List<InteractionDefinition> debugInteractions)

@@ -270,7 +270,7 @@ namespace Sims3.Gameplay.Abstracts
                     }
                     // The same call handles both a first investment and a buyout; a null result
                     // means nothing was bought and the interaction reports failure.
-                    PropertyData propertyData = Actor.Household.RealEstateManager.PurchaseorUpgradeRabbitHole(Target);
+                    PropertyData propertyData = Actor.Household.RealEstateManager.PurchaseorUpgradeRabbitHole(Target) as PropertyData;
                     flag = (propertyData != null);
                     if (flag)
                     {

@@ -245,6 +245,96 @@ namespace Sims3.Gameplay.Abstracts
             }
         }
 
+        private sealed class DEBUGStartRabbitHoleSound : ImmediateInteraction<Sim, RabbitHole>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+
+            protected override bool Run()
+            {
+                Target.RabbitHoleProxy.StartAmbientSounds(Actor, Target);
+                return true;
+            }
+
+            [DoesntRequireTuning]
+            private sealed class Definition : ImmediateInteractionDefinition<Sim, RabbitHole, DEBUGStartRabbitHoleSound>
+            {
+                protected override string GetInteractionName(Sim a, RabbitHole target, InteractionObjectPair interaction)
+                {
+                    return "DEBUG Start Rabbit Hole Sound";
+                }
+
+                protected override bool Test(Sim a, RabbitHole target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+                {
+                    return target.AmbientSounds.Count > 0;
+                }
+            }
+        }
+
+        private sealed class DEBUGStopRabbitHoleSound : ImmediateInteraction<Sim, RabbitHole>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+
+            protected override bool Run()
+            {
+                Target.RabbitHoleProxy.StopAmbientSounds(Target);
+                return true;
+            }
+
+            [DoesntRequireTuning]
+            private sealed class Definition : ImmediateInteractionDefinition<Sim, RabbitHole, DEBUGStopRabbitHoleSound>
+            {
+                protected override string GetInteractionName(Sim a, RabbitHole target, InteractionObjectPair interaction)
+                {
+                    return "DEBUG Stop Rabbit Hole Sound";
+                }
+
+                protected override bool Test(Sim a, RabbitHole target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+                {
+                    return target.AmbientSounds.Count > 0;
+                }
+            }
+        }
+
+        // Opens every door on the first use and closes them again on the next.
+        private sealed class DEBUG_AnimateDoors : ImmediateInteraction<Sim, RabbitHole>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+
+            protected override bool Run()
+            {
+                RabbitHole rabbitHole = Target.RabbitHoleProxy;
+                rabbitHole.mDebugDoorsOpen = !rabbitHole.mDebugDoorsOpen;
+                for (int i = 0; i < rabbitHole.mDoorOpenCounts.Length; i++)
+                {
+                    if (rabbitHole.mDebugDoorsOpen)
+                    {
+                        rabbitHole.AnimateDoorOpen(i);
+                    }
+                    else
+                    {
+                        rabbitHole.AnimateDoorClose(i);
+                    }
+                }
+                return true;
+            }
+
+            [DoesntRequireTuning]
+            private sealed class Definition : ImmediateInteractionDefinition<Sim, RabbitHole, DEBUG_AnimateDoors>
+            {
+                protected override string GetInteractionName(Sim a, RabbitHole target, InteractionObjectPair interaction)
+                {
+                    return "DEBUG Animate Doors";
+                }
+
+                protected override bool Test(Sim a, RabbitHole target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+                {
+                    return true;
+                }
+            }
+        }
+
+        private bool mDebugDoorsOpen;
+
         public class EnterAndExitRabbitHole : RabbitHoleInteraction<Sim, RabbitHole>
         {
             public static readonly InteractionDefinition Singleton = new Definition();

@@ -891,7 +891,7 @@ namespace Sims3.Gameplay.Abstracts
             if (!cancellable)
             {
                 // Nothing can interrupt a route that is not cancellable.
-                route.ExitReasonsInterrupt = ExitReason.None;
+                route.ExitReasonsInterrupt = (int)ExitReason.None;
             }
             if (s.IsInRidingPosture)
             {

@@ -12,7 +12,7 @@ namespace Sims3.Gameplay.Abstracts
         public float MinWeight;
         public float MaxWeight;
         public float MinPrice;
-        public float MaxPrice;
+        public int MaxPrice;
         public float PriceWeightSlope;
         public int LookAtInterestValue;
         public RGMHuntableData HuntingData;

@@ -16,6 +16,11 @@ namespace Sims3.Gameplay.Abstracts
 	/// </summary>
 	public abstract class StaircaseSpiralWithRailing : StaircaseSpiral
 	{
+		// The railing is slid down: from where Sims step onto the stairs at the top to where they
+		// step off at the bottom.
+		protected const Slot kStartSlot = kEnterTop;
+		protected const Slot kEndSlot = kExitBottom;
+
 		#region Definitions
 		sealed private class Slide : Interaction<Sim, StaircaseSpiralWithRailing>
 		{

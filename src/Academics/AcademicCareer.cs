@@ -1029,7 +1029,7 @@ namespace Sims3.Gameplay.Academics
                     Motive performance = OwnerSim.Motives.GetMotive(CommodityKind.AcademicPerformance);
                     if (performance != null)
                     {
-                        performance.SetValue(OwnerSim, (performance.Value + (skillPoints * multipler)));
+                        performance.SetValue(OwnerSim, (performance.Value + (skillPoints * multipler)), 1f);
                     }
                 }
             }

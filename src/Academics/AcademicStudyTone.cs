@@ -29,7 +29,7 @@ namespace Sims3.Gameplay.Academics
         {
         }
 
-        public AcademicStudyTone(string stringKeyName, float motiveMultiplier, bool disableToneIfFatigued)
+        public AcademicStudyTone(string stringKeyName, float motiveMultiplier, bool disableToneIfFatigued = false)
         {
             this.mStringKeyName = stringKeyName;
             this.mMotiveMultiplier = motiveMultiplier;

@@ -229,7 +229,7 @@ namespace Sims3.Gameplay.Academics
 			List<ISurface> surfaces = new List<ISurface>(instanceActor.LotCurrent.GetObjects<ISurface>());
 			ISurface surface = null;
 
-			surface = GlobalFunctions.FindNearestSurfaceOfType(instanceActor, SurfaceType.Homework, academicTextBook, surfaces, tryToPlaceNextToTargetObject: true);
+			surface = GlobalFunctions.FindNearestSurfaceOfType(instanceActor, SurfaceType.Homework, academicTextBook, surfaces, true);
 
 			// With no homework surface, or a failed put-down, the book goes to the inventory (or
 			// the floor if that fails) only when the Sim has the Default exit reason, and then the
@@ -540,8 +540,8 @@ namespace Sims3.Gameplay.Academics
 					}
 				}
 				mDefaultTone = new AcademicStudyTone("StudyLight", kAcademicPerformanceGainMultiplierForLightStudying + degreeMult + perfectScoreMult);
-				AcademicStudyTone item = new AcademicStudyTone("StudyNormal", kAcademicPerformanceGainMultiplierForNormalStudying + degreeMult + perfectScoreMult, isRandomToneChoice: true);
-				AcademicStudyTone item2 = new AcademicStudyTone("StudyHard", kAcademicPerformanceGainMultiplierForHeavyStudying + degreeMult + perfectScoreMult, isRandomToneChoice: true);
+				AcademicStudyTone item = new AcademicStudyTone("StudyNormal", kAcademicPerformanceGainMultiplierForNormalStudying + degreeMult + perfectScoreMult, true);
+				AcademicStudyTone item2 = new AcademicStudyTone("StudyHard", kAcademicPerformanceGainMultiplierForHeavyStudying + degreeMult + perfectScoreMult, true);
 				// Light is not in the selectable list; it is only the default, so the player picks
 				// between normal and hard.
 				list.Add(item);
@@ -615,7 +615,7 @@ namespace Sims3.Gameplay.Academics
 				{
 					mCurrentStateMachine = Actor.Posture.GetPostureStateMachine(PostureInteractions.ReadBook, GetDefaultStateMachine);
 					SetActor("book", Target);
-					SetParameter("inInventory", value: false);
+					SetParameter("inInventory", false);
 				}
 				StandardEntry(addToUseList);
 				BeginCommodityUpdates();
@@ -698,12 +698,12 @@ namespace Sims3.Gameplay.Academics
 					if (FromInventory)
 					{
 						InteractionInstance interactionInstance = PutInInventory.Singleton.CreateInstanceWithCallbacks(Target, Actor, GetPriority(), isAutonomous: false, CancellableByPlayer, null, null, PutInInvetoryFailureCallback);
-						Actor.InteractionQueue.PushAsContinuation(interactionInstance, doErrorTrap: true);
+						Actor.InteractionQueue.PushAsContinuation(interactionInstance, true);
 					}
 					else
 					{
 						InteractionInstance interactionInstance2 = PutBookDown.Singleton.CreateInstance(Target, Actor, GetPriority(), Autonomous, CancellableByPlayer);
-						Actor.InteractionQueue.PushAsContinuation(interactionInstance2, doErrorTrap: true);
+						Actor.InteractionQueue.PushAsContinuation(interactionInstance2, true);
 					}
 				}
 			}
@@ -714,7 +714,7 @@ namespace Sims3.Gameplay.Academics
 			private void PutInInvetoryFailureCallback(Sim s, float f)
 			{
 				InteractionInstance interactionInstance = PutBookDown.Singleton.CreateInstance(Target, Actor, GetPriority(), Autonomous, CancellableByPlayer);
-				Actor.InteractionQueue.PushAsContinuation(interactionInstance, doErrorTrap: true);
+				Actor.InteractionQueue.PushAsContinuation(interactionInstance, true);
 			}
 
 			protected override bool TargetInventoryChangeIsValid(Inventory newInventory)
@@ -1013,7 +1013,7 @@ namespace Sims3.Gameplay.Academics
 				// On a failed posture change the book is returned to the inventory, not left on
 				// the desk.
 				InteractionInstance interactionInstance = PutInInventory.Singleton.CreateInstance(Target, Actor, GetPriority(), isAutonomous: false, CancellableByPlayer);
-				Actor.InteractionQueue.PushAsContinuation(interactionInstance, doErrorTrap: true);
+				Actor.InteractionQueue.PushAsContinuation(interactionInstance, true);
 			}
 
 			private void EventCallbackParentToSurface(StateMachineClient sender, IEvent evt)

@@ -52,6 +52,12 @@ namespace Sims3.Gameplay.Academics
             mGraduationLocation = graduationLocation;
         }
 
+        // The graduation keeps no Sims of its own (no fields or lists of participants), so a Sim
+        // that is deleted leaves nothing to clean up here.
+        protected override void OnParticipantDeleted(Sim participant)
+        {
+        }
+
         protected static CollegeGraduation CreateCollegeGraduationSituation(RabbitHole graduationLocation)
         {
             CollegeGraduation situation = new CollegeGraduation(graduationLocation);

@@ -248,7 +248,7 @@ namespace Sims3.Gameplay.ActorSystems
 			{
 				// Sims within 1 unit of the point one unit in front of the actor are pushed 1.5 to
 				// 4 units away (tunable) to clear room for the animation.
-				using (IEnumerator<Sim> enumerator = Queries.GetObjects<Sim>(Actor.Position + (Actor.ForwardVector), 1f).GetEnumerator())
+				using (IEnumerator<Sim> enumerator = ((IEnumerable<Sim>)Queries.GetObjects<Sim>(Actor.Position + (Actor.ForwardVector), 1f)).GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{

@@ -2114,7 +2114,7 @@ namespace Sims3.Gameplay.ActorSystems
             } else if ( msd.IsVampire && msd.YoungAdultOrAbove ) {
                 length *= kVampireLifeSpanMultiplier;
                 // Unless they never die
-                if ( msd.HasTrait(TraitNames.Undead) ) {
+                if ( msd.HasTrait((ulong)TraitNames.Undead) ) {
                     // float.MaxValue keeps the comparison false from then on. The wish multiplier
                     // below can turn it into infinity, which still never compares as reached.
                     length = float.MaxValue;
@@ -2136,7 +2136,7 @@ namespace Sims3.Gameplay.ActorSystems
                 length *= kFairyLifeSpanMultiplier;
             }
 
-            if ( msd.HasTrait(TraitNames.LongLifeWished) ) {
+            if ( msd.HasTrait((ulong)TraitNames.LongLifeWished) ) {
                 length *= kWishLongLifeMultiplier;
             }
 

@@ -60,7 +60,7 @@ namespace Sims3.Gameplay.ActorSystems
             // On travel re-addition the halo comes back without the sting sound.
             if (!travelReaddition)
             {
-                Audio.StartObjectSound(bm.Actor.ObjectId, "sting_life_great", looping: false);
+                Audio.StartObjectSound(bm.Actor.ObjectId, "sting_life_great", false);
             }
             base.OnAddition(bm, bi, travelReaddition);
         }

@@ -253,8 +253,8 @@ namespace Sims3.Gameplay.ActorSystems
                         {
                             Polarity polarity;
                             ParserFunctions.TryParseEnum<Polarity>(row["PolarityOverride"], out polarity, Polarity.Unspecified, true);
-                            Buff.BuffData data = new Buff.BuffData();
-                            ParserFunctions.TryParseEnum<ProductVersion>(row["SKU"], out data.mProductVersion, ProductVersion.BaseGame);
+                            Buff.BuffData buffData = new Buff.BuffData();
+                            ParserFunctions.TryParseEnum<ProductVersion>(row["SKU"], out buffData.mProductVersion, ProductVersion.BaseGame);
                             ResourceKey kInvalidResourceKey = ResourceKey.kInvalidResourceKey;
                             string thumbFilename = null;
                             // Thumbnails are resolved only when the UI manager is present. The
@@ -262,7 +262,7 @@ namespace Sims3.Gameplay.ActorSystems
                             if (AppDomain.CurrentDomain.GetData("UIManager") != null)
                             {
                                 thumbFilename = row["ThumbFilename"];
-                                kInvalidResourceKey = ResourceKey.CreatePNGKey(thumbFilename, ResourceUtils.ProductVersionToGroupId(data.mProductVersion));
+                                kInvalidResourceKey = ResourceKey.CreatePNGKey(thumbFilename, ResourceUtils.ProductVersionToGroupId(buffData.mProductVersion));
                                 if (!World.ResourceExists(kInvalidResourceKey))
                                 {
                                     kInvalidResourceKey = ResourceKey.CreatePNGKey(thumbFilename, 0);
@@ -272,56 +272,56 @@ namespace Sims3.Gameplay.ActorSystems
                             {
                                 version = Convert.ToDouble(row["Version"]);
                             }
-                            data.mBuffGuid = guid;
-                            data.mBuffName = buffName;
-                            data.mDescription = description;
-                            data.mHelpText = helpString;
-                            data.mBuffCategory = category;
-                            data.mVersion = version;
-                            data.SetFlags(Buff.BuffData.FlagField.PermaMoodlet, ParserFunctions.ParseBool(row["PermaMoodlet"]));
+                            buffData.mBuffGuid = guid;
+                            buffData.mBuffName = buffName;
+                            buffData.mDescription = description;
+                            buffData.mHelpText = helpString;
+                            buffData.mBuffCategory = category;
+                            buffData.mVersion = version;
+                            buffData.SetFlags(Buff.BuffData.FlagField.PermaMoodlet, ParserFunctions.ParseBool(row["PermaMoodlet"]));
                             string string_permacolor = row.GetString("PermaMoodletColor");
-                            ParserFunctions.TryParseEnum<MoodColor>(string_permacolor, out data.mMoodletColor, MoodColor.kMoodColorUndefined);
-                            data.mAxisEffected = axisEffected;
-                            data.mPolarityOverride = polarity;
-                            data.mEffectValue = ParserFunctions.ParseInt(row["EffectValue"], 0);
-                            data.mDelayTimer = ParserFunctions.ParseInt(row["DelayTimer"], 0);
+                            ParserFunctions.TryParseEnum<MoodColor>(string_permacolor, out buffData.mMoodletColor, MoodColor.kMoodColorUndefined);
+                            buffData.mAxisEffected = axisEffected;
+                            buffData.mPolarityOverride = polarity;
+                            buffData.mEffectValue = ParserFunctions.ParseInt(row["EffectValue"], 0);
+                            buffData.mDelayTimer = ParserFunctions.ParseInt(row["DelayTimer"], 0);
                             // A timeout of -1 means the buff never times out. UpdateBuffs and
                             // TimeoutSources both test for exactly -1.
-                            data.mTimeoutSimMinutes = ParserFunctions.ParseFloat(row["TimeoutLength"], -1f);
-                            data.mSolveCommodity = solveCommodity;
-                            data.mSolveTime = ParserFunctions.ParseFloat(row["SolveTime"], float.MinValue);
-                            data.SetFlags(Buff.BuffData.FlagField.AttemptAutoSolve, ParserFunctions.ParseBool(row["AttemptAutoSolve"]));
-                            ParserFunctions.ParseCommaSeparatedString(row["FacialIdle"], out data.mFacialIdles);
-                            data.SetFlags(Buff.BuffData.FlagField.IsExtreme, ParserFunctions.ParseBool(row["IsExtreme"]));
-                            data.mNeededTraitList = neededTraitList;
-                            data.mIncreasedEffectivenessList = list3;
-                            data.mReducedEffectivenessList = list4;
-                            data.mThumbKey = kInvalidResourceKey;
-                            data.mThumbString = thumbFilename;
-                            data.mTopic = topic;
-                            data.SetFlags(Buff.BuffData.FlagField.ShowBalloon, row.GetBool("ShowBallon"));
-                            data.SetFlags(Buff.BuffData.FlagField.Travel, row.GetBool("Travel"));
-                            ParserFunctions.TryParseCommaSeparatedList<OccultTypes>(row["DisallowedOccults"], out data.mDisallowedOccults, OccultTypes.None);
+                            buffData.mTimeoutSimMinutes = ParserFunctions.ParseFloat(row["TimeoutLength"], -1f);
+                            buffData.mSolveCommodity = solveCommodity;
+                            buffData.mSolveTime = ParserFunctions.ParseFloat(row["SolveTime"], float.MinValue);
+                            buffData.SetFlags(Buff.BuffData.FlagField.AttemptAutoSolve, ParserFunctions.ParseBool(row["AttemptAutoSolve"]));
+                            ParserFunctions.ParseCommaSeparatedString(row["FacialIdle"], out buffData.mFacialIdles);
+                            buffData.SetFlags(Buff.BuffData.FlagField.IsExtreme, ParserFunctions.ParseBool(row["IsExtreme"]));
+                            buffData.mNeededTraitList = neededTraitList;
+                            buffData.mIncreasedEffectivenessList = list3;
+                            buffData.mReducedEffectivenessList = list4;
+                            buffData.mThumbKey = kInvalidResourceKey;
+                            buffData.mThumbString = thumbFilename;
+                            buffData.mTopic = topic;
+                            buffData.SetFlags(Buff.BuffData.FlagField.ShowBalloon, row.GetBool("ShowBallon"));
+                            buffData.SetFlags(Buff.BuffData.FlagField.Travel, row.GetBool("Travel"));
+                            ParserFunctions.TryParseCommaSeparatedList<OccultTypes>(row["DisallowedOccults"], out buffData.mDisallowedOccults, OccultTypes.None);
                             // An empty list is stored as null, so code that reads it must check
                             // for null rather than for an empty list.
-                            if (data.mDisallowedOccults.Count == 0)
+                            if (buffData.mDisallowedOccults.Count == 0)
                             {
-                                data.mDisallowedOccults = null;
+                                buffData.mDisallowedOccults = null;
                             }
                             string speciesJazzStateSuffix = row.GetString("JazzStateSuffix");
                             if (string.IsNullOrEmpty(speciesJazzStateSuffix))
                             {
                                 speciesJazzStateSuffix = buffName;
                             }
-                            data.mJazzStateSuffix = speciesJazzStateSuffix;
+                            buffData.mJazzStateSuffix = speciesJazzStateSuffix;
                             string string_availability = row.GetString("SpeciesAvailability");
                             if (string.IsNullOrEmpty(string_availability))
                             {
-                                data.mAvailabilityFlags = CASAGSAvailabilityFlags.ALL;
+                                buffData.mAvailabilityFlags = CASAGSAvailabilityFlags.ALL;
                             }
                             else
                             {
-                                data.mAvailabilityFlags = ParserFunctions.ParseAllowableAgeSpecies(string_availability);
+                                buffData.mAvailabilityFlags = ParserFunctions.ParseAllowableAgeSpecies(string_availability);
                             }
                             string customClassName = row["CustomClassName"];
                             // CustomClassName must read "Type,Assembly". Spaces are removed. Store
@@ -357,14 +357,14 @@ namespace Sims3.Gameplay.ActorSystems
                                     {
                                         Type[] types = new Type[] { typeof(Buff.BuffData) };
                                         ConstructorInfo constructor = type.GetConstructor(types);
-                                        object obj2 = constructor.Invoke(new object[] { data });
+                                        object obj2 = constructor.Invoke(new object[] { buffData });
                                         buff = (Buff)obj2;
                                     }
                                 }
                             }
                             else
                             {
-                                buff = new Buff(data);
+                                buff = new Buff(buffData);
                             }
                         }
                         if (!flag && (buff != null))

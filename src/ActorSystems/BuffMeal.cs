@@ -12,36 +12,6 @@ namespace Sims3.Gameplay.ActorSystems
     /// </summary>
     public class BuffMeal : Buff
     {
-        public static class GoodMealBuffTuning
-        {
-            [Tunable, TunableComment("Meal buff effect value at and above which the good meal name and description show")]
-            public static int kBuffThreshold = 0;
-            [Tunable, TunableComment("Localization key of the good meal buff name")]
-            public static string kBuffNameKey = "Gameplay/ActorSystems/BuffMeal:GoodMealName";
-            [Tunable, TunableComment("Localization key of the good meal buff description")]
-            public static string kBuffDescriptionKey = "Gameplay/ActorSystems/BuffMeal:GoodMealDescription";
-        }
-
-        public static class GreatMealBuffTuning
-        {
-            [Tunable, TunableComment("Meal buff effect value at and above which the great meal name and description show")]
-            public static int kBuffThreshold = 10;
-            [Tunable, TunableComment("Localization key of the great meal buff name")]
-            public static string kBuffNameKey = "Gameplay/ActorSystems/BuffMeal:GreatMealName";
-            [Tunable, TunableComment("Localization key of the great meal buff description")]
-            public static string kBuffDescriptionKey = "Gameplay/ActorSystems/BuffMeal:GreatMealDescription";
-        }
-
-        public static class AmazingMealBuffTuning
-        {
-            [Tunable, TunableComment("Meal buff effect value at and above which the amazing meal name and description show")]
-            public static int kBuffThreshold = 20;
-            [Tunable, TunableComment("Localization key of the amazing meal buff name")]
-            public static string kBuffNameKey = "Gameplay/ActorSystems/BuffMeal:AmazingMealName";
-            [Tunable, TunableComment("Localization key of the amazing meal buff description")]
-            public static string kBuffDescriptionKey = "Gameplay/ActorSystems/BuffMeal:AmazingMealDescription";
-        }
-
         public class BuffInstanceMeal : BuffInstance
         {
             /// <summary>
@@ -96,20 +66,20 @@ namespace Sims3.Gameplay.ActorSystems
         {
             // Thresholds are tested highest first; with Great at 10 and Amazing at 20, a value of
             // 25 shows Amazing and 15 shows Great. Anything below Great falls back to Good.
-            if (bi.mEffectValue >= AmazingMealBuffTuning.kBuffThreshold)
+            if (bi.mEffectValue >= Cooking.AmazingMealBuffTuning.kBuffThreshold)
             {
-                bi.mBuffName = AmazingMealBuffTuning.kBuffNameKey;
-                bi.mDescription = AmazingMealBuffTuning.kBuffDescriptionKey;
+                bi.mBuffName = Cooking.AmazingMealBuffTuning.kBuffNameKey;
+                bi.mDescription = Cooking.AmazingMealBuffTuning.kBuffDescriptionKey;
             }
-            else if (bi.mEffectValue >= GreatMealBuffTuning.kBuffThreshold)
+            else if (bi.mEffectValue >= Cooking.GreatMealBuffTuning.kBuffThreshold)
             {
-                bi.mBuffName = GreatMealBuffTuning.kBuffNameKey;
-                bi.mDescription = GreatMealBuffTuning.kBuffDescriptionKey;
+                bi.mBuffName = Cooking.GreatMealBuffTuning.kBuffNameKey;
+                bi.mDescription = Cooking.GreatMealBuffTuning.kBuffDescriptionKey;
             }
             else
             {
-                bi.mBuffName = GoodMealBuffTuning.kBuffNameKey;
-                bi.mDescription = GoodMealBuffTuning.kBuffDescriptionKey;
+                bi.mBuffName = Cooking.GoodMealBuffTuning.kBuffNameKey;
+                bi.mDescription = Cooking.GoodMealBuffTuning.kBuffDescriptionKey;
             }
 
             // The cast yields null for other instance types, which then skip only the per-meal

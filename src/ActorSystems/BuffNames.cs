@@ -1080,6 +1080,15 @@ namespace Sims3.Gameplay.ActorSystems
             ABPNeedRestorationUrgent = 11821737797313359539ul,
             HappyHairWet = 11548673558359520827ul,
             IndifferentFursWet = 8440891133442434367ul,
+            Dwarf = 15797796952673646007ul,
+            BabyForm = 16089873067148072995ul,
+            Fairy = 16018972439293419180ul,
+            Pixie = 6290160045961169466ul,
+            Mermaid = 1868422815568260998ul,
+            Valla = 583152429675517263ul,
+            BatFly = 14575753908902332873ul,
+            PetCondPositive = 598454027652308133ul,
+            PetCondNegative = 336174899535593321ul,
 
             // Other names the files use for existing buffs.
             Pranked = PrankedPositive,

@@ -12,7 +12,7 @@ namespace Sims3.Gameplay.ActorSystems
         {
         }
 
-        public override void OnAddition(BuffManager bm, BuffInstance bi)
+        public override void OnAddition(BuffManager bm, BuffInstance bi, bool travelReaddition)
         {
 
         }

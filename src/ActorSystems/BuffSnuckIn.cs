@@ -210,7 +210,7 @@ namespace Sims3.Gameplay.ActorSystems
 				}
 			}
 			// Only a VIP of higher celebrity adds chance; an equal or lower VIP adds nothing.
-			int num = s.CelebrityManager.Level - buffHolder.CelebrityManager.Level;
+			int num = (int)s.CelebrityManager.Level - (int)buffHolder.CelebrityManager.Level;
 			if (num > 0)
 			{
 				chance += (float)num * kSnuckInNoticeChancePerCelebLevel;

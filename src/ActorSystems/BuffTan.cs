@@ -115,7 +115,7 @@ namespace Sims3.Gameplay.ActorSystems
 			// The skin is reset only while the Sim object is still valid, since removal can happen
 			// after the Sim has gone.
 			Sim actor = bm.Actor;
-			if (Objects.IsValid(actor.ObjectId))
+			if (Sims3.SimIFace.Objects.IsValid(actor.ObjectId))
 			{
 				bool isInstalled = GameUtils.IsInstalled(ProductVersion.EP8);
 				SimTemperature.SetSkinColoration(actor, eSkinDiscolorations.None, isInstalled);

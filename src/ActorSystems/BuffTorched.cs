@@ -92,7 +92,7 @@ namespace Sims3.Gameplay.ActorSystems
         {
             if (FireSource.ShouldReactToFire(s, broadcaster))
             {
-                FireSource.ReactToFire reactToFire = FireSource.ReactToFire.Singleton.CreateInstance(broadcaster.BroadcastingObject, s, new InteractionPriority(InteractionPriorityLevel.Fire, 0f), isAutonomous: false, canCancel: true) as FireSource.ReactToFire;
+                FireSource.ReactToFire reactToFire = FireSource.ReactToFire.Singleton.CreateInstance(broadcaster.BroadcastingObject, s, new InteractionPriority(InteractionPriorityLevel.Fire, 0f), false, true) as FireSource.ReactToFire;
                 // Hidden and without a walk style, so the panic runs without its own queue entry
                 // or changed gait.
                 reactToFire.Hidden = true;
@@ -129,7 +129,7 @@ namespace Sims3.Gameplay.ActorSystems
                 // Singed buff was present.
                 if (RandomUtil.RandomChance01(kChanceOfPassingOutWhenSinged))
                 {
-                    BuffExhausted.PassOut item = BuffExhausted.PassOut.Singleton.CreateInstance(actor, actor, new InteractionPriority(InteractionPriorityLevel.High), isAutonomous: false, isAutoInvocable: false) as BuffExhausted.PassOut;
+                    BuffExhausted.PassOut item = BuffExhausted.PassOut.Singleton.CreateInstance(actor, actor, new InteractionPriority(InteractionPriorityLevel.High), false, false) as BuffExhausted.PassOut;
                     item.IgnoreExhaustedBuff = true;
                     item.IsKnockedOut = true;
                     // Overrides the normal pass-out length with kTimePassedOut, 30 Sim minutes by

@@ -46,7 +46,7 @@ namespace Sims3.Gameplay.ActorSystems
 		{
 			// Two specific guids are always allowed through; apart from them, only negative anger
 			// or stress buffs are blocked.
-			return (b.Guid != (BuffNames)13069727813687623584UL && b.Guid != (BuffNames)13069727813687623568UL) && (b.AxisEffected == MoodAxis.Angry || b.AxisEffected == MoodAxis.Stressed) && b.EffectValue < 0;
+			return ((BuffNames)b.Guid != (BuffNames)13069727813687623584UL && (BuffNames)b.Guid != (BuffNames)13069727813687623568UL) && (b.AxisEffected == MoodAxis.Angry || b.AxisEffected == MoodAxis.Stressed) && b.EffectValue < 0;
 		}
 	}
 }

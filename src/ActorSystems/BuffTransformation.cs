@@ -337,7 +337,7 @@ namespace Sims3.Gameplay.ActorSystems
 					ArrayList outfits = TargetSim.GetOutfits(OutfitCategories.Supernatural);
 					for (int index = outfits.Count - 1; index >= firstIndex; index--)
 					{
-						TargetSim.RemoveOutfit(OutfitCategories.Supernatural, index, removeFromSim: true);
+						TargetSim.RemoveOutfit(OutfitCategories.Supernatural, index, true);
 					}
 				}
 			}

@@ -275,7 +275,7 @@ namespace Sims3.Gameplay.ActorSystems
                 Actor.CarryStateMachine.AddSynchronousSacsEventHandler(6U, eventID, pickUpEvent,
                     eventID != 0U);
             Actor.CarryStateMachine.SetActor("surface", (IHasScriptProxy) surface);
-            Objects.EnableDropShadow(gameObject.ObjectId, false);
+            Sims3.SimIFace.Objects.EnableDropShadow(gameObject.ObjectId, false);
             // The look-at threshold is restored right after the pick-up animation, before the
             // carry loop starts, so it applies only to the reach.
             CarryUtils.Request(Actor, "PickUp");
@@ -404,7 +404,7 @@ namespace Sims3.Gameplay.ActorSystems
             // graph has one.
             if (Actor.CarryStateMachine.HasActorDefinition("surface"))
                 Actor.CarryStateMachine.SetActor("surface", (IHasScriptProxy) surface);
-            Objects.EnableDropShadow(((IScriptObject) Target).ObjectId, false);
+            Sims3.SimIFace.Objects.EnableDropShadow(((IScriptObject) Target).ObjectId, false);
             CarryUtils.Request(Actor, "PickUpAnother");
             // Stacking happens between the pick-up-another and carry states, so the item joins the
             // stack while the hand animation runs.
@@ -451,7 +451,7 @@ namespace Sims3.Gameplay.ActorSystems
             // surface or the floor.
             a.CarryStateMachine.SetParameter("Height", (object) SurfaceHeight.Pocket);
             target.AddToUseList(a);
-            Objects.EnableDropShadow(((IScriptObject) target).ObjectId, false);
+            Sims3.SimIFace.Objects.EnableDropShadow(((IScriptObject) target).ObjectId, false);
             CarryUtils.Request(a, "PickUp");
             target.SetHiddenFlags(HiddenFlags.Nothing);
             CarryUtils.Request(a, "Carry");
@@ -469,7 +469,7 @@ namespace Sims3.Gameplay.ActorSystems
             CarrySystem.Enter(a, (IGameObject) target, target.CustomCarryGraphObjectName);
             a.CarryStateMachine.SetParameter("Height", (object) SurfaceHeight.Pocket);
             target.AddToUseList(a);
-            Objects.EnableDropShadow(((IScriptObject) target).ObjectId, false);
+            Sims3.SimIFace.Objects.EnableDropShadow(((IScriptObject) target).ObjectId, false);
             CarryUtils.Request(a, "PickUp");
             target.SetHiddenFlags(HiddenFlags.Nothing);
             CarryUtils.Request(a, "Carry");
@@ -577,8 +577,8 @@ namespace Sims3.Gameplay.ActorSystems
             CarryUtils.VerifyAnimationParent(target, a);
         }
 
-        public static bool PutDownOnSpot(Sim sim, Vector3 posistion, Vector3 forward, SacsEventHandler putDownEvent,
-            uint eventID)
+        public static bool PutDownOnSpot(Sim sim, Vector3 posistion, Vector3 forward, SacsEventHandler putDownEvent = null,
+            uint eventID = 0u)
         {
             IGameObject objectInRightHand = sim.GetContainedObject(Sim.ContainmentSlots.RightHand);
             if (objectInRightHand == null)
@@ -624,7 +624,7 @@ namespace Sims3.Gameplay.ActorSystems
                     r.SetOption(Route.RouteOption.AvoidFootprints, true);
                     // With no interrupting exit reasons the route is not cut short while the Sim
                     // is carrying.
-                    r.ExitReasonsInterrupt = ExitReason.None;
+                    r.ExitReasonsInterrupt = (int)ExitReason.None;
                     r.PlanToPointRadius(jig.Position, num);
                     if (!sim.DoRoute(r))
                         return false;

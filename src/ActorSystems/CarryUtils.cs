@@ -54,7 +54,7 @@ namespace Sims3.Gameplay.ActorSystems
                 {
                     containedObject.RemoveFromUseList(a);
                 }
-                Objects.EnableDropShadow(containedObject.ObjectId, true);
+                Sims3.SimIFace.Objects.EnableDropShadow(containedObject.ObjectId, true);
             }
         }
 
@@ -243,7 +243,7 @@ namespace Sims3.Gameplay.ActorSystems
             // The jig is ignored during planning so it does not block the route to its own
             // position.
             route.AddObjectToIgnoreForRoute(gameObject.ObjectId);
-            route.ExitReasonsInterrupt = ExitReason.None;
+            route.ExitReasonsInterrupt = (int)ExitReason.None;
             route.PlanToPointRadius(gameObject.Position, radius);
             return sim.DoRoute(route);
         }

@@ -347,7 +347,7 @@ namespace Sims3.Gameplay.ActorSystems
 			bool flag = createdSim.SimInRabbitHolePosture;
 			if (!flag)
 			{
-				flag = createdSim.RoomId != 0uL;
+				flag = createdSim.RoomId != 0;
 				// For selectable sims, a pool with no roof overhead counts as outdoors even though
 				// it lies inside a room.
 				if (flag && createdSim.IsSelectable)

@@ -84,7 +84,7 @@ namespace Sims3.Gameplay.ActorSystems {
 		public override Sims3.SimIFace.Enums.ScriptPosture GetSacsPostureParameter() {
 			return Sims3.SimIFace.Enums.ScriptPosture.Default;
 		}
-		public override Sims3.SimIFace.BridgeOrigin Idle() {
+		public override Sims3.Gameplay.Actors.BridgeOrigin Idle() {
 			base.Idle();
 			return this.mHorse.Standing.Idle();
 		}

@@ -1,4 +1,5 @@
 using Sims3.Gameplay.Actors;
+using Sims3.SimIFace.SACS;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
@@ -932,7 +933,7 @@ namespace Sims3.Gameplay.ActorSystems
         public void StopFacialIdle(bool isJazzGraph)
         {
             // Once the sim object is gone, no stop request is sent to it.
-            if (!Objects.IsValid(mSim.ObjectId))
+            if (!Sims3.SimIFace.Objects.IsValid(mSim.ObjectId))
             {
                 return;
             }

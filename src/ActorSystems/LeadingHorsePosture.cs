@@ -81,7 +81,7 @@ namespace Sims3.Gameplay.ActorSystems {
 		/// <summary>
 		/// The walker idles like a standing Sim while leading.
 		/// </summary>
-		public override Sims3.SimIFace.BridgeOrigin Idle() {
+		public override Sims3.Gameplay.Actors.BridgeOrigin Idle() {
 			base.Idle();
 			return this.mWalker.Standing.Idle();
 		}

@@ -2516,7 +2516,7 @@ namespace Sims3.Gameplay.ActorSystems
 					// The picker allows at most kNumberOfSummonableFairies selections (4 by
 					// default).
 					NumSelectableRows = kNumberOfSummonableFairies;
-					PopulateSimPicker(ref parameters, out listObjs, out headers, GetSims(parameters.Actor as Sim));
+					PopulateSimPicker(ref parameters, out listObjs, out headers, GetSims(parameters.Actor as Sim), false);
 				}
 
 				public List<Sim> GetSims(Sim actor)

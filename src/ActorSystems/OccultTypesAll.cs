@@ -1,12 +1,10 @@
 namespace Sims3.Gameplay.ActorSystems
 {
-    /// <summary>
-    /// Every kind of supernatural a Sim can be, as flags, for dreams, challenges and life events
-    /// that name an occult (OccultTypes, the HUD's list, lacks some of them). SimBot stands for
-    /// the created Sims (Frankenstein's), Robot for the built robots; ImaginaryFriendDoll is the
-    /// doll form of an imaginary friend, Ghost a dead Sim and Child a Sim born to an occult
-    /// parent. OccultManager converts between these and OccultTypes.
-    /// </summary>
+    // Every kind of supernatural a Sim can be, as flags, for dreams, challenges and life events
+    // that name an occult (OccultTypes, the HUD's list, lacks some of them). SimBot stands for
+    // the created Sims (Frankenstein's), Robot for the built robots; ImaginaryFriendDoll is the
+    // doll form of an imaginary friend, Ghost a dead Sim and Child a Sim born to an occult
+    // parent. OccultManager converts between these and OccultTypes.
     [System.Flags]
     public enum OccultTypesAll : uint
     {

@@ -1793,7 +1793,7 @@ namespace Sims3.Gameplay.ActorSystems
 
             if (lunarCycleEvent != null)
             {
-                if (lunarCycleEvent.mLunarPhase == Sims3.SimIFace.Phase.Full)
+                if (lunarCycleEvent.mLunarPhase == Sims3.Gameplay.Controllers.LunarCycleManager.LunarPhase.kFullMoon)
                 {
                     if (mWerewolfFullMoonAlarm == AlarmHandle.kInvalidHandle)
                     {
@@ -1815,7 +1815,7 @@ namespace Sims3.Gameplay.ActorSystems
         {
             // The alarm polls every sCheckFullMoonInterval minutes and cancels itself once the
             // phase is no longer Full.
-            if (World.GetLunarPhase() != Sims3.SimIFace.Phase.Full)
+            if ((Sims3.Gameplay.Controllers.LunarCycleManager.LunarPhase)World.GetLunarPhase() != Sims3.Gameplay.Controllers.LunarCycleManager.LunarPhase.kFullMoon)
             {
                 mOwningSim.RemoveAlarm(mWerewolfFullMoonAlarm);
                 mWerewolfFullMoonAlarm = AlarmHandle.kInvalidHandle;

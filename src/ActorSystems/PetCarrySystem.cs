@@ -140,7 +140,7 @@ namespace Sims3.Gameplay.ActorSystems
             Enter(a, target);
             a.CarryStateMachine.SetParameter("Height", SurfaceHeight.SimInventory);
             target.AddToUseList(a);
-            Objects.EnableDropShadow(target.ObjectId, false);
+            Sims3.SimIFace.Objects.EnableDropShadow(target.ObjectId, false);
             CarryUtils.Request(a, "PickUp");
             target.SetHiddenFlags(HiddenFlags.Nothing);
             CarryUtils.Request(a, "Carry");
@@ -234,7 +234,7 @@ namespace Sims3.Gameplay.ActorSystems
                 // last argument is false.
                 sim.CarryStateMachine.AddSynchronousSacsEventHandler(6u, eventID, pickUpEvent, eventID != 0);
             }
-            Objects.EnableDropShadow(gameObject.ObjectId, false);
+            Sims3.SimIFace.Objects.EnableDropShadow(gameObject.ObjectId, false);
             CarryUtils.Request(sim, "PickUp");
             CarryUtils.Request(sim, "Carry");
             CarryUtils.VerifyAnimationParent(gameObject, sim);
@@ -329,7 +329,7 @@ namespace Sims3.Gameplay.ActorSystems
                         route.SetOption(Route.RouteOption.DoLineOfSight, true);
                         route.SetOption(Route.RouteOption.DoRequirePlayerIntent, true);
                         route.SetOption(Route.RouteOption.DoRouteFail, false);
-                        route.ExitReasonsInterrupt = ExitReason.None;
+                        route.ExitReasonsInterrupt = (int)ExitReason.None;
                         // This plans to the jig's position within routeRadius. If the route fails,
                         // the method returns false and the object stays in the mouth.
                         route.PlanToPointRadius(gameObject, gameObject.Position, routeRadius);

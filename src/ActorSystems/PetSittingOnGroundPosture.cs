@@ -262,7 +262,7 @@ namespace Sims3.Gameplay.ActorSystems
             DisposeStateMachine();
             // A new machine is only acquired while the actor is still a valid object. Otherwise
             // CurrentStateMachine stays null.
-            if (Objects.IsValid(mActor.ObjectId))
+            if (Sims3.SimIFace.Objects.IsValid(mActor.ObjectId))
             {
                 AcquireStateMachine();
             }

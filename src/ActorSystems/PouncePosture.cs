@@ -27,7 +27,7 @@ namespace Sims3.Gameplay.ActorSystems {
 		/// <summary>
 		/// Returns null, so this posture never hands back a bridge origin from its idle.
 		/// </summary>
-		public override Sims3.SimIFace.BridgeOrigin Idle() {
+		public override Sims3.Gameplay.Actors.BridgeOrigin Idle() {
 			base.Idle();
 			return null;
 		}

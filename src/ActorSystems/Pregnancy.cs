@@ -2533,7 +2533,7 @@ namespace Sims3.Gameplay.ActorSystems
 
 			// check to see if we are already waiting in hospital so we don't need to tell the mom to go to the hospital...
 			bool momIsInHospital = false;
-			List<InteractionInstance> instancesInQueue = mMom.InteractionQueue.InteractionList;
+			IEnumerable<InteractionInstance> instancesInQueue = mMom.InteractionQueue.InteractionList;
 			foreach (InteractionInstance instance in instancesInQueue)
 			{
 				HaveBabyHospital hospital = instance as HaveBabyHospital;

@@ -1,11 +1,9 @@
 namespace Sims3.Gameplay.ActorSystems
 {
-    /// <summary>
-    /// How a robot Sim gets about: on two legs or hovering. The two forms are 0 and 1, so a form
-    /// can be stored as a number and a random one drawn with a coin flip. None marks robot data
-    /// whose form is not known yet and Random asks for either form to be drawn. The other names
-    /// are the ones different callers use for the same two forms.
-    /// </summary>
+    // How a robot Sim gets about: on two legs or hovering. The two forms are 0 and 1, so a form
+    // can be stored as a number and a random one drawn with a coin flip. None marks robot data
+    // whose form is not known yet and Random asks for either form to be drawn. The other names
+    // are the ones different callers use for the same two forms.
     public enum RobotForms
     {
         None = -1,

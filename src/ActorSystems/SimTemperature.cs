@@ -636,7 +636,7 @@ namespace Sims3.Gameplay.ActorSystems
                         break;
                     case OutfitCategories.Employee:
                     {
-                        ActiveCareer simsCareer = sim.OccupationAsActiveCareer;
+                        Sims3.Gameplay.ActiveCareer.ActiveCareer simsCareer = sim.OccupationAsActiveCareer;
                         // The Employee outfit gets the same floor as outerwear, but only during
                         // the Sim's active career work hours.
                         if (simsCareer != null && simsCareer.IsWorkHour(now) && worldTemperatureTranslatedToSimTemperature < kMinTemperatureWhenWearingWinterClothes)

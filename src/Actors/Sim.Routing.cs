@@ -37,7 +37,7 @@ namespace Sims3.Gameplay.Actors
         private int mLastNumRouteFailsPerHour;
         private float mRouteFailHourStart = -1f;
         private bool mDisableHoverboardForNextRoute;
-        private bool mSavedExitReasonsInterrupt;
+        private int? mSavedExitReasonsInterrupt;
         private IOwnableVehicle mReservedVehicle;
         private Vehicle mReservedAnyVehicle;
         private IOwnableVehicle mPreferredVehicle;
@@ -333,7 +333,7 @@ namespace Sims3.Gameplay.Actors
             mDisableHoverboardForNextRoute = true;
         }
 
-        public bool ConsumeDisableHoverboardForNextRoute()
+        private bool ConsumeDisableHoverboardForNextRoute()
         {
             bool value = mDisableHoverboardForNextRoute;
             mDisableHoverboardForNextRoute = false;
@@ -345,9 +345,9 @@ namespace Sims3.Gameplay.Actors
         public void SetExitReasonsInterruptForMultiPortalRoute()
         {
             Route r = mSimRoutingComponent.GetCurrentRoute();
-            if (r != null)
+            if (r != null && mSavedExitReasonsInterrupt == null)
             {
-                mSavedExitReasonsInterrupt = r.ExitReasonsInterrupt != 0;
+                mSavedExitReasonsInterrupt = r.ExitReasonsInterrupt;
                 r.ExitReasonsInterrupt = 0;
             }
         }
@@ -355,10 +355,11 @@ namespace Sims3.Gameplay.Actors
         public void RestoreExitReasonsInterruptForMultiPortalRoute()
         {
             Route r = mSimRoutingComponent.GetCurrentRoute();
-            if (r != null && mSavedExitReasonsInterrupt)
+            if (r != null && mSavedExitReasonsInterrupt != null)
             {
-                r.ExitReasonsInterrupt = unchecked((uint)ExitReason.Default);
+                r.ExitReasonsInterrupt = mSavedExitReasonsInterrupt.Value;
             }
+            mSavedExitReasonsInterrupt = null;
         }
 
         public void SetExitReasonsInterruptForMultiPortalRouteWithValidation()

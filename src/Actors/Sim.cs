@@ -831,11 +831,6 @@ namespace Sims3.Gameplay.Actors
             return (mExitReasons & reason) != ExitReason.None;
         }
 
-        public bool HasExitReason(uint reasons)
-        {
-            return HasExitReason((ExitReason)reasons);
-        }
-
         public bool HasNoExitReason()
         {
             return mExitReasons == ExitReason.None;

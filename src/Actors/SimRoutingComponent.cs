@@ -4443,7 +4443,7 @@ namespace Sims3.Gameplay.Actors
                     EnterHouseboatThroughGangway(srcPos, routingObject, r, houseboatLot, houseboat, jig, false);
                 }
                 else if (CanUseLadder(sim) 
-                    && houseboat.CurrentStatus == Houseboat.Status.Squawking
+                    && houseboat.CurrentStatus == Houseboat.Status.StationaryAtSea
                     && sim != null
                     && sim.Posture is SwimmingInPool)
                 {

@@ -3153,11 +3153,11 @@ namespace Sims3.Gameplay.Autonomy
 			}
 			if (availability.OccultRestrictionType != OccultRestrictionType.None)
 			{
-				if (availability.HasFlags(Availability.FlagField.OccultRestrictionsHumanDisallowed) && mActor.CurrentOccultType == OccultTypes.None && availability.OccultRestrictionType == OccultRestrictionType.Inclusive)
+				if (availability.HasFlags(Availability.FlagField.OccultRestrictionsHumanDisallowed) && mActor.CurrentOccultType == Sims3.UI.Hud.OccultTypes.None && availability.OccultRestrictionType == OccultRestrictionType.Inclusive)
 				{
 					return InteractionTestResult.Tuning_OccultTypeNotAllowed;
 				}
-				if (!availability.HasFlags(Availability.FlagField.OccultRestrictionsHumanDisallowed) && mActor.CurrentOccultType == OccultTypes.None && availability.OccultRestrictionType == OccultRestrictionType.Exclusive)
+				if (!availability.HasFlags(Availability.FlagField.OccultRestrictionsHumanDisallowed) && mActor.CurrentOccultType == Sims3.UI.Hud.OccultTypes.None && availability.OccultRestrictionType == OccultRestrictionType.Exclusive)
 				{
 					return InteractionTestResult.Tuning_OccultTypeNotAllowed;
 				}

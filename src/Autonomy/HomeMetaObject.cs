@@ -60,7 +60,7 @@ public class HomeMetaObject : GameObject, IMetaObject, IGameObject, IScriptObjec
 
 	public int NumRecentVenueCounts => 0;
 
-	public VenueCount GetVenueCount(int i)
+	public Autonomy.VenueCount GetVenueCount(int i)
 	{
 		return null;
 	}

@@ -117,7 +117,7 @@ namespace Sims3.Gameplay.Autonomy
             get { return 0; }
         }
 
-        public VenueCount GetVenueCount(int i)
+        public Autonomy.VenueCount GetVenueCount(int i)
         {
             return null;
         }

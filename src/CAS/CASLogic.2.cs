@@ -6,7 +6,7 @@ using Sims3.UI.Hud;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using static Sims3.SimIFace.World;
-using Sims3.SimIFace.Objects;
+using static Sims3.SimIFace.Objects;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Actors;
@@ -355,7 +355,7 @@ namespace Sims3.Gameplay.CAS
 			IScriptProxy casSim = Simulator.GetProxy(mPreviewSimScriptHandle);
 			if (casSim != null)
 			{
-				Objects.SetRotation(casSim.ObjectId, angle);
+				Sims3.SimIFace.Objects.SetRotation(casSim.ObjectId, angle);
 
 				//adjust when rotating
                 if (mCurrentSimOffset != 0.0f)
@@ -461,11 +461,11 @@ namespace Sims3.Gameplay.CAS
 			IScriptProxy casSim = Simulator.GetProxy(mPreviewSimScriptHandle);
 			if (casSim != null)
 			{
-				Vector3 position = Objects.GetPosition(casSim.ObjectId);
+				Vector3 position = Sims3.SimIFace.Objects.GetPosition(casSim.ObjectId);
 				// Only x and z are replaced, so the character keeps its current height.
 				position.x = offset.x;
 				position.z = offset.z;
-				Objects.SetPosition(casSim.ObjectId, position);
+				Sims3.SimIFace.Objects.SetPosition(casSim.ObjectId, position);
 				return true;
 			}
 			return false;

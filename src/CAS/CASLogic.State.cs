@@ -158,7 +158,7 @@ namespace Sims3.Gameplay.CAS
         internal CASCameraLerp mLerp;
 
         internal GameObject mCASRoom;
-        internal uint mCASRoomGeoState;
+        internal string mCASRoomGeoState;
 
         internal ulong mCurrentCompoundBlendInstance;
         internal float mCurrentCompoundBlendAmount;
@@ -1248,8 +1248,8 @@ namespace Sims3.Gameplay.CAS
 
         private void SetCASRoom(SimDescription simDesc)
         {
-            // The room shows the occult look of the sim being edited: 0 is the plain room.
-            mCASRoomGeoState = simDesc != null && simDesc.SupernaturalData != null ? (uint)simDesc.SupernaturalData.OccultType : 0u;
+            // The room shows the occult look of the sim being edited, by the occult type's name.
+            mCASRoomGeoState = (simDesc != null && simDesc.SupernaturalData != null ? simDesc.SupernaturalData.OccultType : OccultTypes.None).ToString();
             UpdateCASRoom();
         }
 

@@ -48,7 +48,7 @@ namespace Sims3.Gameplay.CAS
 					ObjectGuid simGuid = simProxy.ObjectId;
 					// Attach our Builder to this script object so it will always update its model.
 					mBuilder.AttachToSceneObject( simGuid );
-					Objects.SetPosition( simGuid, mPosition );
+					Sims3.SimIFace.Objects.SetPosition( simGuid, mPosition );
 					
 					if(mSimDescEditExisting != null)
 					{

@@ -41,7 +41,7 @@ namespace Sims3.Gameplay.CAS
 			{
 				IScriptProxy proxy = Simulator.GetProxy(mPreviewSimScriptHandle);
 
-				Vector3 pos = Objects.GetPosition(proxy.ObjectId);
+				Vector3 pos = Sims3.SimIFace.Objects.GetPosition(proxy.ObjectId);
 				// Lifts the anchor straight up from the preview Sim's root by height, then shifts
 				// it sideways along world X by horizontalOffset, so a positive offset always moves
 				// the same world direction.

@@ -255,7 +255,7 @@ namespace Sims3.Gameplay.CAS
 		/// The facial map is rebuilt only when missing or forced, but form, hover effect and the
 		/// hidden form trait are set again on every call.
 		/// </summary>
-		public void SetupVFXDataIfNeeded(SimDescription robot, bool forceUpdate)
+		public void SetupVFXDataIfNeeded(SimDescription robot, bool forceUpdate = false)
 		{
 			if (robot == null)
 			{

@@ -433,11 +433,11 @@ namespace Sims3.Gameplay.CAS
 		{
 			get
 			{
-				return Objects.GetPosition(Proxy.ObjectId);
+				return Sims3.SimIFace.Objects.GetPosition(Proxy.ObjectId);
 			}
 			set
 			{
-				Objects.SetPosition(Proxy.ObjectId, value);
+				Sims3.SimIFace.Objects.SetPosition(Proxy.ObjectId, value);
 			}
 		}
 

@@ -10,7 +10,6 @@ using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.PetSystems;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Services;

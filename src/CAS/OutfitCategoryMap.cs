@@ -197,7 +197,7 @@ public class OutfitCategoryMap : Hashtable, IPersistable, IExportableContent
 		{
 			IPropertyStreamReader child = reader.GetChild(num);
 			child.ReadUint32(kHashCategory, out var value2, 0u);
-			child.ReadInt32(kHashOutfitKeys, out var value3);
+			child.ReadInt32(kHashOutfitKeys, out int[] value3);
 			ArrayList arrayList = new ArrayList(value3.Length);
 			int[] array = value3;
 			foreach (int index in array)

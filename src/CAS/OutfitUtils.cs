@@ -1148,14 +1148,14 @@ namespace Sims3.Gameplay.CAS
 					TextureCompositor compositor = de.Value as TextureCompositor;
 
 					byte[] diffuse = compositor.ExportData(null, null, null);
-					SetPartCompositor(builder, part, compositor.PartType, false, keyName, diffuse);
+					SetPartCompositor(builder, part, (CASPartFlags)compositor.PartType, false, keyName, diffuse);
 				}
 				else if (keyName.Contains("specular"))
 				{
 					TextureCompositor compositor = de.Value as TextureCompositor;
 
 					byte[] specular = compositor.ExportData(null, null, null);
-					SetPartCompositor(builder, part, compositor.PartType, true, keyName, specular);
+					SetPartCompositor(builder, part, (CASPartFlags)compositor.PartType, true, keyName, specular);
 				}
 			}
 		}

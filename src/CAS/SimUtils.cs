@@ -632,8 +632,8 @@ namespace Sims3.Gameplay.CAS
                 // SelectOneRandomBit keeps exactly one bit of the mask, so kGenderEither becomes
                 // one gender and kAgeAny becomes one age. A value that already has a single bit
                 // stays the same.
-                Gender = RandomUtil.SelectOneRandomBit((uint)Gender);
-                Age = RandomUtil.SelectOneRandomBit((uint)Age);
+                Gender = (CASAgeGenderFlags)RandomUtil.SelectOneRandomBit((uint)Gender);
+                Age = (CASAgeGenderFlags)RandomUtil.SelectOneRandomBit((uint)Age);
 
                 if (GivenName == null)
                 {
@@ -942,10 +942,10 @@ namespace Sims3.Gameplay.CAS
             /// </summary>
             public override void Normalize()
             {
-                Gender = RandomUtil.SelectOneRandomBit((uint)Gender);
+                Gender = (CASAgeGenderFlags)RandomUtil.SelectOneRandomBit((uint)Gender);
                 // Pet age is always redrawn from kPetAgeAny, so any Age set on the spec is
                 // ignored.
-                Age = RandomUtil.SelectOneRandomBit((uint)kPetAgeAny);
+                Age = (CASAgeGenderFlags)RandomUtil.SelectOneRandomBit((uint)kPetAgeAny);
 
                 if (GivenName == null)
                 {

@@ -1,12 +1,10 @@
 namespace Sims3.Gameplay.CAS
 {
-    /// <summary>
-    /// A Sim's star sign. The twelve signs come first, numbered 0 to 11 in calendar order, so
-    /// that signs of the same element (fire, earth, air, water) share the same number modulo 4
-    /// and a random sign is a random number below LENGTH. LENGTH (also COUNT, and AutoZodiac
-    /// when a sign should be picked automatically) marks a sign not chosen yet; None (Unknown)
-    /// marks a record whose sign is not known.
-    /// </summary>
+    // A Sim's star sign. The twelve signs come first, numbered 0 to 11 in calendar order, so
+    // that signs of the same element (fire, earth, air, water) share the same number modulo 4
+    // and a random sign is a random number below LENGTH. LENGTH (also COUNT, and AutoZodiac
+    // when a sign should be picked automatically) marks a sign not chosen yet; None (Unknown)
+    // marks a record whose sign is not known.
     public enum Zodiac
     {
         Aries = 0,

@@ -605,6 +605,21 @@ namespace Sims3.Gameplay.Careers
             return clone;
         }
 
+        public Career CloneCareerAtNewStartingLevel(int startingLevel)
+        {
+            Career clone = (Career)Clone();
+            foreach (Dictionary<int, CareerLevel> branch in CareerLevels.Values)
+            {
+                CareerLevel level;
+                if (branch.TryGetValue(startingLevel, out level))
+                {
+                    clone.mCurLevel = level;
+                    break;
+                }
+            }
+            return clone;
+        }
+
         public override string GetLocalizedCareerName(bool bIsFemale)
         {
             return LocalizeCareerName(bIsFemale, "CareerName");
@@ -1274,7 +1289,7 @@ namespace Sims3.Gameplay.Careers
             return careers;
         }
 
-        public static bool AskForJob(Sim sim, CareerLocation location, bool showUI, int level, bool forceAutomaticChange, bool characterImport)
+        public static bool AskForJob(SimDescription sim, CareerLocation location, bool showUI, CareerLevel level, bool forceAutomaticChange, bool characterImport)
         {
             if (sim == null || location == null || location.Career == null)
             {
@@ -1283,18 +1298,10 @@ namespace Sims3.Gameplay.Careers
             AcquireOccupationParameters parameters = new AcquireOccupationParameters(location, showUI, false);
             parameters.ForceAutomaticChange = forceAutomaticChange;
             parameters.CharacterImportRequest = characterImport;
-            CareerLevel jumpStart = null;
-            foreach (Dictionary<int, CareerLevel> branch in location.Career.CareerLevels.Values)
-            {
-                if (branch.TryGetValue(level, out jumpStart))
-                {
-                    break;
-                }
-            }
-            if (jumpStart != null && level > 1)
+            if (level != null && level.Level > 1)
             {
                 parameters.JumpStartJob = true;
-                parameters.JumpStartLevel = jumpStart;
+                parameters.JumpStartLevel = level;
             }
             return sim.CareerManager.AcquireOccupation(parameters);
         }

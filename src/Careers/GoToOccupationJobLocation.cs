@@ -193,7 +193,7 @@ namespace Sims3.Gameplay.Careers
 					}
 					if (lot != null)
 					{
-						Job result = occupation.FindJobForLot(lot, inAC: true);
+						Job result = occupation.FindJobForLot(lot, true);
 						// Renovation jobs are excluded and treated as having no job.
 						if (!(result is Renovation))
 						{

@@ -505,7 +505,7 @@ namespace Sims3.Gameplay.Careers
                 CareerLocation location;
                 // The target must host this school's location and that location must be the one
                 // the school currently uses.
-                if (!target.CareerLocations.TryGetValue(school.Guid, out location) || school.CareerLoc != location)
+                if (!target.CareerLocations.TryGetValue((ulong)school.Guid, out location) || school.CareerLoc != location)
                 {
                     return false;
                 }

@@ -169,7 +169,7 @@ namespace Sims3.Gameplay.Careers
 			InteractionInstance instance = SingerCareer.SingAGram.Singleton.CreateInstanceFromParameters(ref parameters);
 			if (instance != null)
 			{
-				Actor.InteractionQueue.PushAsContinuation(instance, forceOutsideAutonomy: false);
+				Actor.InteractionQueue.PushAsContinuation(instance, false);
 			}
 			return true;
 		}

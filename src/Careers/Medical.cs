@@ -892,7 +892,7 @@ namespace Sims3.Gameplay.Careers
             }
         }
 
-        private ListenerAction OnNewLot(Event e)
+        private ListenerAction OnNewLot(Sims3.Gameplay.EventSystem.Event e)
         {
             Sim sim = e.Actor as Sim;
             Lot lot = e.TargetObject as Lot;

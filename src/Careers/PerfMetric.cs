@@ -6,18 +6,16 @@ using Sims3.Gameplay.Utilities;
 
 namespace Sims3.Gameplay.Careers
 {
-    /// <summary>
-    /// One measure of how well a Sim is doing at the current career level (a skill, the mood, the
-    /// relationship with the boss, meetings held, ...). A career level row names up to
-    /// kMaxMetrics metrics in the columns "Metric1", "Metric2", ...: each column holds the class
-    /// name of a PerfMetric subclass, and the column "Args" plus the same number holds that
-    /// metric's argument (e.g. the skill of MetricSkillX).
-    ///
-    /// The raw value a subclass measures (FindMetricValue) is turned into a score from kMinScore
-    /// (very bad) to kMaxScore (very good) by four ascending thresholds, read from the column
-    /// "Thresholds" plus the number as a comma separated list. A negative score means the Sim
-    /// is falling short on this measure; zero or more means it meets it.
-    /// </summary>
+    // One measure of how well a Sim is doing at the current career level (a skill, the mood, the
+    // relationship with the boss, meetings held, ...). A career level row names up to
+    // kMaxMetrics metrics in the columns "Metric1", "Metric2", ...: each column holds the class
+    // name of a PerfMetric subclass, and the column "Args" plus the same number holds that
+    // metric's argument (e.g. the skill of MetricSkillX).
+    //
+    // The raw value a subclass measures (FindMetricValue) is turned into a score from kMinScore
+    // (very bad) to kMaxScore (very good) by four ascending thresholds, read from the column
+    // "Thresholds" plus the number as a comma separated list. A negative score means the Sim
+    // is falling short on this measure; zero or more means it meets it.
     public abstract class PerfMetric
     {
         public const int kMaxMetrics = 6;
@@ -39,32 +37,32 @@ namespace Sims3.Gameplay.Careers
             mThresholds = ParseThresholds(row, metricNumber);
         }
 
-        /// <summary>Position of this metric in its level's row (1 for "Metric1").</summary>
+        // Position of this metric in its level's row (1 for "Metric1").
         public int MetricNumber
         {
             get { return mMetricNumber; }
         }
 
-        /// <summary>The raw "Args" column of this metric.</summary>
+        // The raw "Args" column of this metric.
         public string Args
         {
             get { return mArgs; }
         }
 
-        /// <summary>The four ascending boundaries between the five scores.</summary>
+        // The four ascending boundaries between the five scores.
         public float[] Thresholds
         {
             get { return (float[])mThresholds.Clone(); }
         }
 
-        /// <summary>The measured value for the career's owner, before scoring.</summary>
+        // The measured value for the career's owner, before scoring.
         protected abstract float FindMetricValue(Career career);
 
         public abstract string MetricTitle(Career career);
 
         public abstract string MetricDescription(Career career);
 
-        /// <summary>The raw measured value (0 when there is no career).</summary>
+        // The raw measured value (0 when there is no career).
         public float GetMetricValue(Career career)
         {
             if (career == null)
@@ -74,10 +72,8 @@ namespace Sims3.Gameplay.Careers
             return FindMetricValue(career);
         }
 
-        /// <summary>
-        /// The score of the owner on this measure, from kMinScore to kMaxScore: each threshold the
-        /// value reaches raises it by one, starting from kMinScore.
-        /// </summary>
+        // The score of the owner on this measure, from kMinScore to kMaxScore: each threshold the
+        // value reaches raises it by one, starting from kMinScore.
         public int CalcMetric(Career career)
         {
             return ScoreFor(GetMetricValue(career));
@@ -96,10 +92,8 @@ namespace Sims3.Gameplay.Careers
             return Math.Min(kMaxScore, score);
         }
 
-        /// <summary>
-        /// Builds the metrics a career level row names. Columns that are empty, name no known
-        /// PerfMetric class, or whose class cannot be built from (row, number) are skipped.
-        /// </summary>
+        // Builds the metrics a career level row names. Columns that are empty, name no known
+        // PerfMetric class, or whose class cannot be built from (row, number) are skipped.
         public static List<PerfMetric> CreateMetrics(XmlDbRow row)
         {
             List<PerfMetric> metrics = new List<PerfMetric>();
@@ -136,10 +130,8 @@ namespace Sims3.Gameplay.Careers
 
         private static Dictionary<string, Type> sMetricTypesByName;
 
-        /// <summary>
-        /// A metric class by its full name (as Type.GetType takes it) or, failing that, by its
-        /// short name or its name within the career class that declares it ("Music.MetricX").
-        /// </summary>
+        // A metric class by its full name (as Type.GetType takes it) or, failing that, by its
+        // short name or its name within the career class that declares it ("Music.MetricX").
         public static Type FindMetricType(string typeName)
         {
             if (string.IsNullOrEmpty(typeName))

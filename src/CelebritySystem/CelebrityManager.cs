@@ -2662,7 +2662,7 @@ namespace Sims3.Gameplay.CelebritySystem
             SimDescription target = SimDescription.Find(evt.TargetId);
             bool showJealousyStings = (disgracefulActionType == DisgracefulActionType.Cheating && !ownerSim.HasTrait(TraitNames.NoJealousy));
 
-            List<Relationship> relList = ownerSim.SocialComponent.Relationships;
+            IEnumerable<Relationship> relList = ownerSim.SocialComponent.Relationships;
             foreach (Relationship rel in relList)
             {
                 // Every relationship except the one with the action's target loses liking.

@@ -1016,7 +1016,7 @@ namespace Sims3.Gameplay.ChildAndTeenUpdates
             }
         }
 
-        public static bool Remove(Sim removingSim, SimDescription student, RemovalReasons removalReason, bool showConfirmation)
+        public static bool Remove(Sim removingSim, SimDescription student, RemovalReasons removalReason, bool showConfirmation = false)
         {
             BoardingSchoolData boardingSchoolData = null;
             // Nothing happens for a student whose school type has no data row, including one not

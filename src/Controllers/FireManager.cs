@@ -516,7 +516,7 @@ namespace Sims3.Gameplay.Controllers
 
                 UIManager.CancelAnyDragDrop();
 
-                List<IBird> birds = lot.GetObjects<IBird>();
+                List<IBird> birds = new List<IBird>(lot.GetObjects<IBird>());
                 foreach (IBird bird in birds)
                 {
                     bird.StartPanicBehavior();
@@ -716,7 +716,7 @@ namespace Sims3.Gameplay.Controllers
                     onDutyJob.StartFireCompleteAlarm();
                 }
 
-                List<IBird> birds = lot.GetObjects<IBird>();
+                List<IBird> birds = new List<IBird>(lot.GetObjects<IBird>());
                 foreach (IBird bird in birds)
                 {
                     bird.EndPanicBehavior();

@@ -2,8 +2,6 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.CustomContent;
 using Sims3.UI.CAS;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Ambitions;
-using Sims3.Gameplay.BoardingSchools;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Utilities;

@@ -40,7 +40,7 @@ namespace Sims3.Gameplay.Controllers
 			Route route = Target.CreateRoute();
 			// Lets the boat route inside the caller's zone, which otherwise would block the plan
 			// to the jig.
-			route.SetOption2(Route.RouteOption2.AllowCallersZone, bitVal: true);
+			route.SetOption2(Route.RouteOption2.AllowCallersZone, true);
 			if (!route.PlanToSlot(mJig, (Slot)824351308).Succeeded())
 			{
 				return false;

@@ -2003,7 +2003,7 @@ namespace Sims3.Gameplay.Controllers
                 BuildableObjectCategory landscapingObjectBuildCategoryFlags = BuildableObjectCategory.kLandscapeAndGrass;
                 landscapingObjectBuildCategoryFlags |= BuildableObjectCategory.kHedges;
                 landscapingObjectBuildCategoryFlags |= BuildableObjectCategory.kTree;
-                if (((gameObject.BuildCategoryFlags & landscapingObjectBuildCategoryFlags) != BuildableObjectCategory.kNone) && (mAmenityScoreData.NumLandscapingObjects * occupancyPercent <= kLandscapingObjectRequired))
+                if ((((BuildableObjectCategory)gameObject.BuildCategoryFlags & landscapingObjectBuildCategoryFlags) != BuildableObjectCategory.kNone) && (mAmenityScoreData.NumLandscapingObjects * occupancyPercent <= kLandscapingObjectRequired))
                 {
                     bonusApplied = true;
                 }
@@ -2159,7 +2159,7 @@ namespace Sims3.Gameplay.Controllers
                 BuildableObjectCategory landscapingObjectBuildCategoryFlags = BuildableObjectCategory.kLandscapeAndGrass;
                 landscapingObjectBuildCategoryFlags |= BuildableObjectCategory.kHedges;
                 landscapingObjectBuildCategoryFlags |= BuildableObjectCategory.kTree;
-                if ((theGameObject.BuildCategoryFlags & landscapingObjectBuildCategoryFlags) != BuildableObjectCategory.kNone) 
+                if (((BuildableObjectCategory)theGameObject.BuildCategoryFlags & landscapingObjectBuildCategoryFlags) != BuildableObjectCategory.kNone) 
                 {                    
                     // Landscaping counts speed-tree instances, not placed objects, so one hedge
                     // object may count several times.

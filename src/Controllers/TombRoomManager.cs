@@ -1142,7 +1142,7 @@ namespace Sims3.Gameplay.Controllers
                         Quaternion quaternion = Quaternion.MakeFromForwardVector(marker.ForwardVector);
                         bb.min = Quaternion.VRotate(quaternion, marker.BoundingBox.min) + marker.Position;
                         bb.max = Quaternion.VRotate(quaternion, marker.BoundingBox.max) + marker.Position;
-                        DebugDraw.DrawBoxTimed(bb, Color.Red, 3.0f);
+                        DebugDraw.DrawBoxTimed(bb, Color.Preset.Red, 3.0f);
                     }
                 }
             }

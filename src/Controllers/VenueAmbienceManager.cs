@@ -317,7 +317,7 @@ namespace Sims3.Gameplay.Controllers
             }
             mRoomAmbiences.Clear();
             // Go over all sims
-            List<Sim> sims = mLot.GetObjects<Sim>();
+            List<Sim> sims = new List<Sim>(mLot.GetObjects<Sim>());
             foreach (Sim sim in sims)
             {
                 AddSimToRoom(sim);
@@ -366,7 +366,7 @@ namespace Sims3.Gameplay.Controllers
             // If we can't find the room position using the portal openings, just use the sim's position (which we know is in the room)
             if (roomPos == Vector3.Invalid)
             {
-                List<Sim> sims = mLot.GetObjects<Sim>();
+                List<Sim> sims = new List<Sim>(mLot.GetObjects<Sim>());
                 // There is no break here, so the last matching sim on the lot wins. The sim being
                 // added is in this room, so a position is normally found.
                 foreach (Sim s in sims)

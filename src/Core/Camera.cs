@@ -1716,7 +1716,7 @@ the position."
 		}
 
 		public static void FocusOnSim(Sim actor, float customZoom, float customPitch, 
-			float customDuration, bool waitForLerpToComplete, bool disallowZoom)
+			float customDuration, bool waitForLerpToComplete = false, bool disallowZoom = false)
 		{
 			if (actor == null)
 			{

@@ -28,7 +28,7 @@ using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.UI;
 using Sims3.SimIFace;
 using Sims3.SimIFace.RouteDebugging;
-using Sims3.SimIFace.Environment;
+using static Sims3.SimIFace.Environment;
 using Sims3.SimIFace.EventSystem;
 using Sims3.SimIFace.BuildBuy;
 using Sims3.SimIFace.CAS;
@@ -1221,7 +1221,7 @@ namespace Sims3.Gameplay.Core
 
                // Requires a career based at this rabbit hole, no career opportunity already held,
                // and at least one opportunity event available.
-               return (((career != null) && (rh != null) && (rh.CareerLocations.TryGetValue(career.Guid, out loc)) &&
+               return (((career != null) && (rh != null) && (rh.CareerLocations.TryGetValue((ulong)career.Guid, out loc)) &&
                        (career.CareerLoc == loc)) &&
                        (!a.HasOpportunity(OpportunityCategory.Career)) &&
                        (career.CareerEventManager.HasAvailableOpportunityEvent()));
@@ -1267,7 +1267,7 @@ namespace Sims3.Gameplay.Core
 
                // Same location check as ForceOpportunity, but it requires an ordinary career event
                // instead.
-               return (((career != null) && (rh != null) && (rh.CareerLocations.TryGetValue(career.Guid, out loc)) &&
+               return (((career != null) && (rh != null) && (rh.CareerLocations.TryGetValue((ulong)career.Guid, out loc)) &&
                        (career.CareerLoc == loc)) &&
                        (career.CareerEventManager.HasAvailableCareerEvent()));
             }
@@ -1309,7 +1309,7 @@ namespace Sims3.Gameplay.Core
                RabbitHole rh = target as RabbitHole;
                CareerLocation loc;
 
-               return (((career != null) && (rh != null) && (rh.CareerLocations.TryGetValue(career.Guid, out loc)) &&
+               return (((career != null) && (rh != null) && (rh.CareerLocations.TryGetValue((ulong)career.Guid, out loc)) &&
                        (career.CareerLoc == loc)) &&
                        (career.CareerEventManager.HasAvailableCareerEvent()));
             }

@@ -95,12 +95,12 @@ namespace Sims3.Gameplay.Core
                         if (allRouteToFrontDoor)
                         {
                             //place and route car
-                            Vector3 v;
+                            Vector3 v = Vector3.Zero;
                             // numPathsIndex still holds the first car segment found by the loop
                             // above. The car is placed at that segment's start and facing.
-                            r.GetPathStartPoint(numPathsIndex, out v);
-                            Vector3 dir;
-                            r.GetPathStartDirection(numPathsIndex, out dir);
+                            r.GetPathStartPoint(numPathsIndex, ref v);
+                            Vector3 dir = Vector3.Zero;
+                            r.GetPathStartDirection(numPathsIndex, ref dir);
                             car.PlaceAt(v, dir, Actor);
                             Actor.FadeIn(true);
                             car.RouteToAndGetIn(Actor, true);
@@ -182,7 +182,7 @@ namespace Sims3.Gameplay.Core
                                 {
                                     Door door = null;
                                     (Target as Lot).RouteToFrontDoorOrMailbox(simsDroppedOffAtLot[0], Sim.MinDistanceFromDoorWhenVisiting,
-                                        Sim.MaxDistanceFromDoorWhenVisiting, out door, true, true, null,
+                                        Sim.MaxDistanceFromDoorWhenVisiting, ref door, true, true, null,
                                         Service.kMaxDistanceToRouteFromServiceCarToLotWithoutTeleporting);
                                 }
                             }
@@ -212,7 +212,7 @@ namespace Sims3.Gameplay.Core
                 
                 Door routeDoor = null;
                 if (!(Target as Lot).RouteToFrontDoorOrMailbox(Actor as Sim, Sim.MinDistanceFromDoorWhenVisiting,
-                        Sim.MaxDistanceFromDoorWhenVisiting, out routeDoor, true, true))
+                        Sim.MaxDistanceFromDoorWhenVisiting, ref routeDoor, true, true))
                 {
                     return success;
                 }

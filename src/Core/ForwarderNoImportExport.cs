@@ -2,6 +2,7 @@ namespace Sims3.Gameplay.Core
 {
   using Sims3.SimIFace;
   using Sims3.SimIFace.CustomContent;
+  using Interactions;
 
   /// <summary>
   /// Forwarder that refuses import and export of content by always returning false from both.

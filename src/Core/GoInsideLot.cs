@@ -39,7 +39,7 @@ namespace Sims3.Gameplay.Core
             Door routeDoor = null;
             bool success = Target.RouteToFrontDoorOrMailbox(Actor as Sim, Sim.MinDistanceFromDoorWhenGoingInside,
                 Sim.MaxDistanceFromDoorWhenGoingInside, 
-                out routeDoor, false, false);
+                ref routeDoor, false, false);
             return success;
         }
 
@@ -95,7 +95,7 @@ namespace Sims3.Gameplay.Core
                 Simulator.Sleep((uint)SimClock.ConvertToTicks(seconds, TimeUnit.Seconds));
             }
             bool success = Target.LotCurrent.RouteToFrontDoorOrMailbox(Actor as Sim, Sim.MinDistanceFromDoorWhenGoingInside,
-                Sim.MaxDistanceFromDoorWhenGoingInside, out routeDoor,  false, false);
+                Sim.MaxDistanceFromDoorWhenGoingInside, ref routeDoor,  false, false);
 
             if (success)
             {
@@ -154,7 +154,7 @@ namespace Sims3.Gameplay.Core
             Route route = null;
 
             bool success = Actor.LotCurrent.RouteToFrontDoor(Actor as Sim, Sim.MinDistanceFromDoorWhenGoingInside,
-                Sim.MaxDistanceFromDoorWhenGoingInside, out routeDoor, false, out route, true);
+                Sim.MaxDistanceFromDoorWhenGoingInside, ref routeDoor, false, ref route, true);
             return success;
         }
 
@@ -226,7 +226,7 @@ namespace Sims3.Gameplay.Core
 
 
             bool success = Target.RouteToFrontDoorOrMailbox(Actor as Sim, Sim.MinDistanceFromDoorWhenVisiting,
-                Sim.MaxDistanceFromDoorWhenGoingInside, out routeDoor, false);
+                Sim.MaxDistanceFromDoorWhenGoingInside, ref routeDoor, false);
 
             if (!CarrySystem.PickUpWithoutRouting(Actor, foodContainer as ICarryable))
             {

@@ -127,7 +127,7 @@ namespace Sims3.Gameplay.Core
 							// idle, so the chat goes ahead of what it is doing. For example, a
 							// current value of 3 gives 4.
 							InteractionPriority priority2 = new InteractionPriority(InteractionPriorityLevel.CriticalNPCBehavior, (priority.Level != InteractionPriorityLevel.Zero) ? (priority.Value + 1) : 1f);
-							simDescription.CreatedSim.InteractionQueue.AddNext(new SocialInteractionA.Definition("Chat", new string[0], null, false).CreateInstance(base.Actor, simDescription.CreatedSim, priority2, isAutonomous: true, isAutonomousDirected: true));
+							simDescription.CreatedSim.InteractionQueue.AddNext(new SocialInteractionA.Definition("Chat", new string[0], null, false).CreateInstance(base.Actor, simDescription.CreatedSim, priority2, true, true));
 						}
 						socialNetworkingSkill.AddSimsMetViaSimFinderApp();
 						socialNetworkingSkill.AddPoints(SocialNetworkingSkill.SimFinderSocialNetworkingSkill);

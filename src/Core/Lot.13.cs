@@ -273,7 +273,7 @@ namespace Sims3.Gameplay.Core
 							{
 								foreach (int room2 in rooms)
 								{
-									if (room1 != room2 && IsRoomPublic (room1) != IsRoomPublic (room2) && portalObject.IsAllowedThrough (room1, room2, actor) == ExitReason.None)
+									if (room1 != room2 && IsRoomPublic (room1) != IsRoomPublic (room2) && portalObject.IsAllowedThrough (room1, room2, actor) == PortalRestriction.None)
 									{
 										connected = true;
 										break;

@@ -685,9 +685,9 @@ namespace Sims3.Gameplay.Core
 			return mSims.Exists(test);
 		}
 
-		public IEnumerable<Sim> GetSims()
+		public List<Sim> GetSims()
 		{
-			return mSims;
+			return new List<Sim>(mSims);
 		}
 
 		public List<Sim> GetSims(Predicate<Sim> test)

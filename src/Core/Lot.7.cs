@@ -32,7 +32,7 @@ namespace Sims3.Gameplay.Core
 		{
 			if (isAutonomous && a.IsSelectable)
 			{
-				if (AutonomyRestrictions.GetLevel(a.IsHuman) < AutonomyRestrictions.RestrictionLevel.LTR_008)
+				if (AutonomyRestrictions.GetLevel(a.IsHuman) < AutonomyLevel.High)
 				{
 					return false;
 				}

@@ -757,7 +757,7 @@ namespace Sims3.Gameplay.Core
 
 		public void UpdateSimDesires()
 		{
-			Sim[] sims = GetSims();
+			Sim[] sims = GetSims().ToArray();
 			for (int i = 0; i < sims.Length; i++)
 			{
 				sims[i].Autonomy.UpdateMotivesWhenTuningsChange();

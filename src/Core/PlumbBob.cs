@@ -258,7 +258,7 @@ namespace Sims3.Gameplay.Core
                                 Conversation conversation = sim2.Conversation;
                                 if (conversation != null)
                                 {
-                                    List<Sim> members = conversation.Members;
+                                    ICollection<Sim> members = conversation.Members;
                                     foreach (Sim member in members)
                                     {
                                         // Hides the impress meters that belonged to the previous

@@ -2,18 +2,16 @@ using System;
 
 namespace Sims3.Gameplay.Core
 {
-    /// <summary>
-    /// The game's shared random number source. RandomUtil and the other helpers draw from here
-    /// unless they are handed a Random of their own. Calls come from the simulator's single
-    /// thread, but the generator is locked anyway so a stray caller on another thread cannot
-    /// corrupt its state.
-    /// </summary>
+    // The game's shared random number source. RandomUtil and the other helpers draw from here
+    // unless they are handed a Random of their own. Calls come from the simulator's single
+    // thread, but the generator is locked anyway so a stray caller on another thread cannot
+    // corrupt its state.
     public static class RandomGen
     {
         private static readonly object sLock = new object();
         private static Random sRandom = new Random();
 
-        /// <summary>A value in [0, 1).</summary>
+        // A value in [0, 1).
         public static double NextDouble()
         {
             lock (sLock)
@@ -22,7 +20,7 @@ namespace Sims3.Gameplay.Core
             }
         }
 
-        /// <summary>A non-negative value below int.MaxValue.</summary>
+        // A non-negative value below int.MaxValue.
         public static int Next()
         {
             lock (sLock)
@@ -31,7 +29,7 @@ namespace Sims3.Gameplay.Core
             }
         }
 
-        /// <summary>A value in [0, maxValue).</summary>
+        // A value in [0, maxValue).
         public static int Next(int maxValue)
         {
             lock (sLock)
@@ -40,7 +38,7 @@ namespace Sims3.Gameplay.Core
             }
         }
 
-        /// <summary>A value in [minValue, maxValue).</summary>
+        // A value in [minValue, maxValue).
         public static int Next(int minValue, int maxValue)
         {
             lock (sLock)
@@ -49,9 +47,7 @@ namespace Sims3.Gameplay.Core
             }
         }
 
-        /// <summary>
-        /// Restarts the sequence from a fixed seed, so a run (e.g. a test) can be repeated.
-        /// </summary>
+        // Restarts the sequence from a fixed seed, so a run (e.g. a test) can be repeated.
         public static void Seed(int seed)
         {
             lock (sLock)

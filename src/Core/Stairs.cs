@@ -172,8 +172,8 @@ namespace Sims3.Gameplay.Core
 
 			public override List<Slot> GetStartSlotsForApproachingSim(Sim s, Vector3 preferredPos, ref bool preferredLaneSelected)
 			{
-				Vector3 positionOfSlot = Owner.GetPositionOfSlot(RoutingSlots.Stairs_Bottom0, s.SimDescription.AgeGenderSpecies);
-				Vector3 positionOfSlot2 = Owner.GetPositionOfSlot(RoutingSlots.Stairs_Top0, s.SimDescription.AgeGenderSpecies);
+				Vector3 positionOfSlot = Owner.GetPositionOfSlot(RoutingSlots.Stairs_Bottom0, s.SimDescription.AgeGenderSpecies, false);
+				Vector3 positionOfSlot2 = Owner.GetPositionOfSlot(RoutingSlots.Stairs_Top0, s.SimDescription.AgeGenderSpecies, false);
 				// Squared distances are enough to compare; a tie picks the bottom side.
 				float num = (preferredPos - positionOfSlot).LengthSqr();
 				float num2 = (preferredPos - positionOfSlot2).LengthSqr();
@@ -192,7 +192,7 @@ namespace Sims3.Gameplay.Core
 				// Also requires the exit position to be free. The top slot is tested with its own
 				// orientation, the bottom without.
 				routeOptions |= Route.RouteOption.TestFreeAtJIPExitPosition;
-				return !Owner.IsRoutingSlotObstructed(sim, laneSlots[0], sim, usePersonalSpace: false, routeOptions, sim.SimDescription.AgeGenderSpecies, orientUsingRotation: false) && !Owner.IsRoutingSlotObstructed(sim, laneSlots[1], sim, usePersonalSpace: false, routeOptions, sim.SimDescription.AgeGenderSpecies, orientUsingRotation: true);
+				return !Owner.IsRoutingSlotObstructed(sim, laneSlots[0], sim, false, routeOptions, sim.SimDescription.AgeGenderSpecies, false) && !Owner.IsRoutingSlotObstructed(sim, laneSlots[1], sim, false, routeOptions, sim.SimDescription.AgeGenderSpecies, true);
 			}
 
 			public override void OnStartup()
@@ -259,15 +259,15 @@ namespace Sims3.Gameplay.Core
 				}
 				if (GetLaneInfo(s, out var laneInfo))
 				{
-					Vector3 positionOfSlot = Owner.GetPositionOfSlot(laneInfo.mLaneSlots[0], s.SimDescription.AgeGenderSpecies);
+					Vector3 positionOfSlot = Owner.GetPositionOfSlot(laneInfo.mLaneSlots[0], s.SimDescription.AgeGenderSpecies, false);
 					Quaternion quaternion = new Quaternion(0f, 0f, 0f, 1f);
-					Vector3 positionOfSlot2 = Owner.GetPositionOfSlot(laneInfo.mLaneSlots[1], s.SimDescription.AgeGenderSpecies, useOrientationOfSlot: true);
+					Vector3 positionOfSlot2 = Owner.GetPositionOfSlot(laneInfo.mLaneSlots[1], s.SimDescription.AgeGenderSpecies, true);
 					Quaternion quaternion2 = new Quaternion(0f, 0f, 0f, 1f);
 					SimScriptAdaptor.CheckForClothingChangesBeforeRouting(s, positionOfSlot2);
 					bool flag = false;
 					if (s.IsActiveSim)
 					{
-						Camera.SetOnStairs(val: true);
+						Camera.SetOnStairs(true);
 						flag = true;
 					}
 					float num = SimClock.ElapsedTime(TimeUnit.Minutes);
@@ -357,7 +357,7 @@ namespace Sims3.Gameplay.Core
 											i++;
 										}
 									}
-									s.RoutingComponent.PushSims(list, forceInstantAnimation: false);
+									s.RoutingComponent.PushSims(list, false);
 								}
 							}
 						}
@@ -370,7 +370,7 @@ namespace Sims3.Gameplay.Core
 						}
 						if (flag)
 						{
-							Camera.SetOnStairs(val: false);
+							Camera.SetOnStairs(false);
 						}
 						return activeUserEntry.mbResult;
 					}
@@ -380,13 +380,13 @@ namespace Sims3.Gameplay.Core
 					{
 						if (flag)
 						{
-							Camera.SetOnStairs(val: false);
+							Camera.SetOnStairs(false);
 						}
 						return true;
 					}
 					if (flag)
 					{
-						Camera.SetOnStairs(val: false);
+						Camera.SetOnStairs(false);
 					}
 					return false;
 				}
@@ -630,9 +630,9 @@ namespace Sims3.Gameplay.Core
 		{
 			CASAgeGenderFlags ageGenderSpecies = actor.SimDescription.AgeGenderSpecies;
 			Route route = actor.CreateRoute();
-			CreateRouteToSlots(stairs, route, stairs.GetSlotsForSide(isBottomSide: true), ageGenderSpecies);
+			CreateRouteToSlots(stairs, route, stairs.GetSlotsForSide(true), ageGenderSpecies);
 			Route route2 = actor.CreateRoute();
-			CreateRouteToSlots(stairs, route2, stairs.GetSlotsForSide(isBottomSide: false), ageGenderSpecies);
+			CreateRouteToSlots(stairs, route2, stairs.GetSlotsForSide(false), ageGenderSpecies);
 			Route route3 = route2;
 			if (MathUtils.IsSimilar(actor.Position.y, stairs.GetSlotPosition(stairs.TopSlot).y))
 			{
@@ -719,7 +719,7 @@ namespace Sims3.Gameplay.Core
 		private bool PushSimsFromStairCover()
 		{
 			World.StairsGetFloorCoverExtents(ObjectId, out var min, out var max);
-			LotLocation[] allLotLocations = Lot.GetAllLotLocations(min, max);
+			IEnumerable<LotLocation> allLotLocations = Lot.GetAllLotLocations(min, max);
 			// Puddles and burn marks under the cover are cleared before it opens.
 			foreach (LotLocation location in allLotLocations)
 			{
@@ -741,7 +741,7 @@ namespace Sims3.Gameplay.Core
 
 		private bool PushSimsFromExtents(Vector3 min, Vector3 max)
 		{
-			return RoutingComponent.PushSimsOutOfRectStatic(null, new List<Sim>(), ref min, ref max, affectOnlyFriends: true, new InteractionPriority(InteractionPriorityLevel.High));
+			return RoutingComponent.PushSimsOutOfRectStatic(null, new List<Sim>(), ref min, ref max, true, new InteractionPriority(InteractionPriorityLevel.High));
 		}
 
 		private void SetHiddenState()

@@ -310,9 +310,9 @@ namespace Sims3.Gameplay.Core
                 ActivateTone();
                 mRoute = sim.CreateRoute();
                 mRoute.ExecutionFromNonSimTaskIsSafe = true;
-                mRoute.SetOption(Route.RouteOption.DoLines, bEnable: true);
-                mRoute.SetOption(Route.RouteOption.AudibleForSims, bEnable: true);
-                mRoute.SetOption(Route.RouteOption.UseCheckpoints, bEnable: true);
+                mRoute.SetOption(Route.RouteOption.DoLines, true);
+                mRoute.SetOption(Route.RouteOption.AudibleForSims, true);
+                mRoute.SetOption(Route.RouteOption.UseCheckpoints, true);
                 RouteDestinations.RadialRangeDestination radialRangeDestination = new RouteDestinations.RadialRangeDestination();
                 radialRangeDestination.mCenterPoint = Destination;
                 radialRangeDestination.mfMinRadius = 0f;
@@ -341,10 +341,10 @@ namespace Sims3.Gameplay.Core
                         // canHandleClosedOrRoutingFail lets the follow-up GoHere deal with closed
                         // or failed routes itself; clearIfFailed: false keeps the clicked spot
                         // even if it fails validation.
-                        GoHere goHere = GoHere.GetSingleton(Actor, Destination).CreateInstance(Terrain.Singleton, Actor, GetPriority(), isAutonomous: false, canHandleClosedOrRoutingFail: true) as GoHere;
-                        goHere.SetDestination(Destination, clearIfFailed: false);
+                        GoHere goHere = GoHere.GetSingleton(Actor, Destination).CreateInstance(Terrain.Singleton, Actor, GetPriority(), false, true) as GoHere;
+                        goHere.SetDestination(Destination, false);
                         Actor.InteractionQueue.AddNext(goHere);
-                        Sim.Dismount dismount = Sim.Dismount.Singleton.CreateInstance(sim, Actor, GetPriority(), isAutonomous: false, canHandleClosedOrRoutingFail: true) as Sim.Dismount;
+                        Sim.Dismount dismount = Sim.Dismount.Singleton.CreateInstance(sim, Actor, GetPriority(), false, true) as Sim.Dismount;
                         dismount.NextInteraction = this;
                         Actor.InteractionQueue.AddNext(dismount);
                         canRoute = false;

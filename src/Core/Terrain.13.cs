@@ -70,10 +70,10 @@ namespace Sims3.Gameplay.Core
 
 				List<Tone> tones = new List<Tone>
 				{
-					new GoodPacingTone(),
-					new NoSweatTone(hygienePause, hygieneResume),
-					new PushSelfTone(),
-					new QuickBurstTone()
+					new Athletic.GoodPacingTone(),
+					new Athletic.NoSweatTone(hygienePause, hygieneResume),
+					new Athletic.PushSelfTone(),
+					new Athletic.QuickBurstTone()
 				};
 
 				SetAvailableTones(tones);

@@ -244,7 +244,7 @@ namespace Sims3.Gameplay.Core
                 foreach (LotLocation point2 in puddles)
                 {
                     Vector3 item = Vector3.Invalid;
-                    World.GetWorldPosition(lotId, point2, out item);
+                    World.GetWorldPosition(lotId, point2, ref item);
                     result.Add(item);
                 }
                 return result.ToArray();
@@ -321,7 +321,7 @@ namespace Sims3.Gameplay.Core
                 foreach (LotLocation point2 in burnts)
                 {
                     Vector3 item = Vector3.Invalid;
-                    World.GetWorldPosition(lotId, point2, out item);
+                    World.GetWorldPosition(lotId, point2, ref item);
                     result.Add(item);
                 }
 				return result.ToArray();

@@ -85,7 +85,7 @@ namespace Sims3.Gameplay.Core
 
                 // Rotate the forward vector by pi radians about the vertical axis, so the cat ends
                 // up facing away from the direction it was facing when the animation ended.
-                Matrix4x4 Matrix = Quaternion.MakeFromEulerAngles(0f, 3.1415927f, 0f).ToMatrix();
+                Matrix44 Matrix = Quaternion.MakeFromEulerAngles(0f, 3.1415927f, 0f).ToMatrix();
                 vector = Matrix.TransformVector(vector);
                 // Step 0.283 units along the reversed forward vector; for example, facing +z, the
                 // cat moves to z - 0.283.
@@ -525,7 +525,7 @@ namespace Sims3.Gameplay.Core
                     }
 
                     // The stage does not loop, and it stops early once motives are maxed.
-                    TimedStage timedStage = new TimedStage(GetInteractionName(), totalTime, loop: false, stopWhenMotivesMax: true, canCancel: true);
+                    TimedStage timedStage = new TimedStage(GetInteractionName(), totalTime, false, true, true);
                     Stages = new List<Stage>(new Stage[] { timedStage });
                     ActiveStage = timedStage;
                 }						

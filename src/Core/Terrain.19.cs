@@ -158,7 +158,7 @@ namespace Sims3.Gameplay.Core
                 MakeIgloo makeIgloo = MakeIgloo.Singleton.CreateInstance(Terrain.Singleton, base.Actor, GetPriority(), Autonomous, base.CancellableByPlayer) as MakeIgloo;
                 makeIgloo.Hit = new GameObjectHit(GameObjectHitType.Terrain);
                 makeIgloo.Hit.mPoint = base.Actor.Position;
-                return base.Actor.InteractionQueue.PushAsContinuation(makeIgloo, doExitReasonProcessing: false);
+                return base.Actor.InteractionQueue.PushAsContinuation(makeIgloo, false);
             }
         }
 
@@ -313,7 +313,7 @@ namespace Sims3.Gameplay.Core
                 if (base.Actor.LotCurrent != mLot)
                 {
                     mRoute = base.Actor.CreateRoute();
-                    mRoute.SetOption(Route.RouteOption.DebugOffLotToLotIndoorPreferred, bool1: true);
+                    mRoute.SetOption(Route.RouteOption.DebugOffLotToLotIndoorPreferred, true);
                     mRoute.SetRouteMetaType(Route.RouteMetaType.EnteringLot);
                     mLot.PlanToLotEx(mRoute);
                     // If planning to the lot fails, tries routes to each shell on the lot and
@@ -477,12 +477,12 @@ namespace Sims3.Gameplay.Core
                     if (createdSim.CurrentInteraction is Sims3.Gameplay.ActiveCareer.ActiveCareers.Lifeguard.PanicAttack)
                     {
                         Sims3.Gameplay.ActiveCareer.ActiveCareers.Lifeguard.Rescue rescue = Sims3.Gameplay.ActiveCareer.ActiveCareers.Lifeguard.Rescue.Singleton.CreateInstance(createdSim, base.Actor, GetPriority(), Autonomous, base.CancellableByPlayer) as Sims3.Gameplay.ActiveCareer.ActiveCareers.Lifeguard.Rescue;
-                        base.Actor.InteractionQueue.PushAsContinuation(rescue, doExitReasonProcessing: false);
+                        base.Actor.InteractionQueue.PushAsContinuation(rescue, false);
                     }
                     else if (createdSim.CurrentInteraction is Sims3.Gameplay.ActiveCareer.ActiveCareers.Lifeguard.FakeInjury)
                     {
                         Sims3.Gameplay.ActiveCareer.ActiveCareers.Lifeguard.GiveCPR continuation = Sims3.Gameplay.ActiveCareer.ActiveCareers.Lifeguard.GiveCPR.Singleton.CreateInstance(createdSim, base.Actor, GetPriority(), Autonomous, base.CancellableByPlayer) as Sims3.Gameplay.ActiveCareer.ActiveCareers.Lifeguard.GiveCPR;
-                        base.Actor.InteractionQueue.PushAsContinuation(continuation, doExitReasonProcessing: false);
+                        base.Actor.InteractionQueue.PushAsContinuation(continuation, false);
                     }
                     smc.RequestState("x", "routing");
                     base.Actor.AddExitReason(ExitReason.Finished);
@@ -590,7 +590,7 @@ namespace Sims3.Gameplay.Core
                 {
                     return false;
                 }
-                Route succeededPlanRouteToOcean = base.GetSucceededPlanRouteToOcean(base.Actor, mJig, canCache: true);
+                Route succeededPlanRouteToOcean = GetSucceededPlanRouteToOcean(base.Actor, mJig, true);
                 if (succeededPlanRouteToOcean == null)
                 {
                     if (!definition.mAutonomyCall)
@@ -603,7 +603,7 @@ namespace Sims3.Gameplay.Core
                 base.Actor.SwitchToOutfitWithSpin(Sim.ClothesChangeReason.GoingToSwim);
                 // Placement-mode steering stays on for the walk into the water and is switched off
                 // in Cleanup.
-                base.Actor.SimRoutingComponent.SetSteeringOption(Route.SteeringOptions.PlacementMode, turnOn: true);
+                base.Actor.SimRoutingComponent.SetSteeringOption(Route.SteeringOptions.PlacementMode, true);
                 if (!base.Actor.DoRoute(succeededPlanRouteToOcean))
                 {
                     return false;
@@ -614,7 +614,7 @@ namespace Sims3.Gameplay.Core
                     OccultFrankenstein.PushFrankensteinShortOut(base.Actor);
                     return false;
                 }
-                StandardEntry(concurrent: false);
+                StandardEntry(false);
                 // Removed before adding so that the actor never carries two JoinOcean
                 // interactions. Cleanup removes it again.
                 base.Actor.RemoveInteractionByType(typeof(JoinOcean.Definition));
@@ -632,7 +632,7 @@ namespace Sims3.Gameplay.Core
                 AnimateSim("Exit");
                 EndCommodityUpdates(succeeded: true);
                 RemoveMotiveDelta(CommodityKind.Hygiene);
-                StandardExit(noThought: false, doEquip: false);
+                StandardExit(false, false);
                 return true;
             }
 
@@ -657,7 +657,7 @@ namespace Sims3.Gameplay.Core
 
             public override void Cleanup()
             {
-                base.Actor.SimRoutingComponent.SetSteeringOption(Route.SteeringOptions.PlacementMode, turnOn: false);
+                base.Actor.SimRoutingComponent.SetSteeringOption(Route.SteeringOptions.PlacementMode, false);
                 base.Actor.RemoveInteractionByType(typeof(JoinOcean.Definition));
                 // The jig is destroyed on every exit path, including early failures after
                 // placement.

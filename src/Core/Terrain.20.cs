@@ -193,7 +193,7 @@ namespace Sims3.Gameplay.Core
 						this.Actor.PlayRouteFailure(carryingChildPosture.Child);
 						return false;
 					}
-					PostureTransitionProxyInteraction standingTransition = carryingChildPosture.GetStandingTransition();
+					InteractionInstance standingTransition = carryingChildPosture.GetStandingTransition();
 					if (!this.Actor.InteractionQueue.TryPushAsContinuation(this, standingTransition))
 					{
 						this.Actor.PlayRouteFailure(carryingChildPosture.Child);

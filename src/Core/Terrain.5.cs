@@ -730,10 +730,10 @@ namespace Sims3.Gameplay.Core
                         // Raised slightly so the marker is drawn above the road surface.
                         posStreet.y += 0.1f;
                         // The markers disappear after 5 seconds.
-                        DebugDraw.DrawCircleTimed(posStreet, 0.1f, Color.Blue, 5f);
+                        DebugDraw.DrawCircleTimed(posStreet, 0.1f, Color.Preset.Blue, 5f);
                         // Each line points along the spot's orientation, one unit long in the
                         // rotated forward axis.
-                        DebugDraw.DrawLineTimed(posStreet, posStreet + orientations[i].ToMatrix().TransformVector(Vector3.UnitZ), Color.Blue, 5f);
+                        DebugDraw.DrawLineTimed(posStreet, posStreet + orientations[i].ToMatrix().TransformVector(Vector3.UnitZ), Color.Preset.Blue, 5f);
 
                     }
                 }

@@ -162,10 +162,10 @@ namespace Sims3.Gameplay.Core
 							PondInfo pondInfo = default(PondInfo);
 							if (World.GetPondInfo(pondId, lotAtPoint.LotId, ref pondInfo))
 							{
-								DebugDraw.DrawLineTimed(pondInfo.mBoundCorner0, pondInfo.mBoundCorner1, Color.Red, 5f);
-								DebugDraw.DrawLineTimed(pondInfo.mBoundCorner1, pondInfo.mBoundCorner2, Color.Red, 5f);
-								DebugDraw.DrawLineTimed(pondInfo.mBoundCorner2, pondInfo.mBoundCorner3, Color.Red, 5f);
-								DebugDraw.DrawLineTimed(pondInfo.mBoundCorner3, pondInfo.mBoundCorner0, Color.Red, 5f);
+								DebugDraw.DrawLineTimed(pondInfo.mBoundCorner0, pondInfo.mBoundCorner1, Color.Preset.Red, 5f);
+								DebugDraw.DrawLineTimed(pondInfo.mBoundCorner1, pondInfo.mBoundCorner2, Color.Preset.Red, 5f);
+								DebugDraw.DrawLineTimed(pondInfo.mBoundCorner2, pondInfo.mBoundCorner3, Color.Preset.Red, 5f);
+								DebugDraw.DrawLineTimed(pondInfo.mBoundCorner3, pondInfo.mBoundCorner0, Color.Preset.Red, 5f);
 							}
 						}
 						// The result of this call is discarded.

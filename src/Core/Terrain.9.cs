@@ -406,7 +406,7 @@ namespace Sims3.Gameplay.Core
 					if (lot.IsResidentialLot && !World.IsPositionOutside(mPoint))
 					{
 						FireManager fireManager = lot.FireManager;
-						if (fireManager.EmergencyFireSituation != FireManager.EmergencyFireSituationType.None)
+						if (fireManager.EmergencyFireSituation != FireManager.FireSituationTypes.None)
 						{
 							if (fireManager.HasMajorWindowFires())
 							{

@@ -282,7 +282,7 @@ namespace Sims3.Gameplay.Core
 		/// <param name="lot">Lot to turn lights objects on.</param>
 		protected static void TurnOnAllLightsOnLot(Lot lot)
 		{
-			List<LightGameObject> lightObjects = Queries.GetObjects<LightGameObject>(lot);
+			List<LightGameObject> lightObjects = new List<LightGameObject>(Queries.GetObjects<LightGameObject>(lot));
 			foreach (LightGameObject lightObj in lightObjects)
 			{
 				// Outdoor lights are left alone. Only indoor lights follow the venue hours.
@@ -299,7 +299,7 @@ namespace Sims3.Gameplay.Core
 		/// <param name="lot">Lot to turn off light objects on.</param>
 		protected static void TurnOffAllLightsOnLot(Lot lot)
 		{
-			List<LightGameObject> lightObjects = Queries.GetObjects<LightGameObject>(lot);
+			List<LightGameObject> lightObjects = new List<LightGameObject>(Queries.GetObjects<LightGameObject>(lot));
 			foreach (LightGameObject lightObj in lightObjects)
 			{
 			    // Indoor only, matching TurnOnAllLightsOnLot, so outdoor lights are never switched
@@ -358,7 +358,7 @@ namespace Sims3.Gameplay.Core
 		/// <param name="lot">Lot to deactivate the music objects on.</param>
 		protected static void TurnOffAllMusicOnLot(Lot lot)
 		{
-			List<IDisturbingElectronicObject> musicObjects = Queries.GetObjects<IDisturbingElectronicObject>(lot);
+			List<IDisturbingElectronicObject> musicObjects = new List<IDisturbingElectronicObject>(Queries.GetObjects<IDisturbingElectronicObject>(lot));
 			foreach (IDisturbingElectronicObject musicObj in musicObjects)
 			{
 				musicObj.TurnOff();
@@ -400,14 +400,14 @@ namespace Sims3.Gameplay.Core
 			}
 
 			// clean up any show controller object (usefull if party is requested during a show)
-			List<IShowController> showControllers = lot.GetObjects<IShowController>();
+			List<IShowController> showControllers = new List<IShowController>(lot.GetObjects<IShowController>());
 			foreach (IShowController showController in showControllers)
 			{
                 showController.PostShowCleanUp();
 			}
 
 			// cleanup any show floor
-			List<IShowFloor> showFloorObjs = lot.GetObjects<IShowFloor>();
+			List<IShowFloor> showFloorObjs = new List<IShowFloor>(lot.GetObjects<IShowFloor>());
 			foreach(IShowFloor showFloorObj in showFloorObjs)
 			{
 				showFloorObj.ResetShowFloor();
@@ -567,7 +567,7 @@ namespace Sims3.Gameplay.Core
 			// the Sim-talking style with no owner is used.
 			if (GameUtils.IsInstalled(ProductVersion.EP3))
 			{
-				List<IShowController> showControllers = lot.GetObjects<IShowController>();
+				List<IShowController> showControllers = new List<IShowController>(lot.GetObjects<IShowController>());
 
 				foreach (IShowController showController in showControllers)
 				{

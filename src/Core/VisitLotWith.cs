@@ -179,7 +179,7 @@ namespace Sims3.Gameplay.Core
 				}
 				// Outside a group the actor needs at least one valid follower, or there would be
 				// nobody to bring.
-				if (!a.IsInGroupingSituation() && Terrain.GoHereWith.GetValidFollowers(a, searchOnlyForFirst: false).Count == 0)
+				if (!a.IsInGroupingSituation() && Terrain.GoHereWith.GetValidFollowers(a, false).Count == 0)
 				{
 					return false;
 				}
@@ -210,7 +210,7 @@ namespace Sims3.Gameplay.Core
 				else
 				{
 					NumSelectableRows = -1;
-					PopulateSimPicker(ref parameters, out listObjs, out headers, Terrain.GoHereWith.GetValidFollowers(parameters.Actor), orColumns: false);
+					PopulateSimPicker(ref parameters, out listObjs, out headers, Terrain.GoHereWith.GetValidFollowers(parameters.Actor), false);
 				}
 			}
 		}

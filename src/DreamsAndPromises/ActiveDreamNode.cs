@@ -2071,7 +2071,6 @@ namespace Sims3.Gameplay.DreamsAndPromises
 
         private float mRepeatTimer = 0;
 
-        [Flags]
         public struct PluralLocalizationData
         {
             public int number;

@@ -137,7 +137,7 @@ namespace Sims3.Gameplay.DynamicChallenges
                     case ChallengeSubjectType.Wish:
                         // Read by indexer with the wish id, not through a checked lookup like the
                         // other cases, so the primitive for EnumValue has to be present.
-                        DreamsAndPromisesManager.DnPNodePrimitive primitive = DreamsAndPromisesManager.sNodePrimitves[(uint)EnumValue];
+                        DreamNodePrimitive primitive = DreamsAndPromisesManager.sNodePrimitves[(uint)EnumValue];
                         return GameUtils.IsInstalled(primitive.RequiredProductVersions);
                     case ChallengeSubjectType.AlchemyObject:
                         return AlchemyRecipe.IsSupportedWithCurrentInstall(KeyValue);

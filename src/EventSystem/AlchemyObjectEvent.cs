@@ -48,8 +48,8 @@ namespace Sims3.Gameplay.EventSystem
         /// rejected here.
         /// </summary>
         public AlchemyObjectEvent(EventTypeId id, Sim actor, Sim target, string alchemyRecipeKey, 
-            int quantity, bool isMixedDrink, bool gaveAtLeastOneConsumptionEffect, 
-            uint previousOccultTypes)
+            int quantity, bool isMixedDrink = false, bool gaveAtLeastOneConsumptionEffect = false, 
+            uint previousOccultTypes = 0u)
             : base(id, actor, target)
         {
             mAlchemyRecipeKey = alchemyRecipeKey;

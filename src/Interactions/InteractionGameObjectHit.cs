@@ -7,14 +7,9 @@ namespace Sims3.Gameplay.Interactions
         where TActor : class, IActor
         where TTarget : class, IGameObject
     {
-        private GameObjectHit mHit;
+        public GameObjectHit Hit;
         private Vector3 mDestination;
         private bool mDestinationSet;
-
-        public GameObjectHit Hit
-        {
-            get { return mHit; }
-        }
 
         public Vector3 Destination
         {
@@ -28,7 +23,7 @@ namespace Sims3.Gameplay.Interactions
 
         public override void Init(ref InteractionInstanceParameters parameters)
         {
-            mHit = parameters.Hit;
+            Hit = parameters.Hit;
             if (!mDestinationSet)
             {
                 mDestination = parameters.Hit.mPoint;
@@ -44,7 +39,7 @@ namespace Sims3.Gameplay.Interactions
         public override InteractionInstanceParameters GetInteractionParameters()
         {
             InteractionInstanceParameters parameters = base.GetInteractionParameters();
-            parameters.SetHit(ref mHit);
+            parameters.SetHit(ref Hit);
             return parameters;
         }
     }

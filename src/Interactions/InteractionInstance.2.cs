@@ -289,7 +289,7 @@ namespace Sims3.Gameplay.Interactions {
 
 					InteractionInstanceParameters iip = new InteractionInstanceParameters(chosenIOP, Actor, GetPriority(), Autonomous, CancellableByPlayer);
 					GreyedOutTooltipCallback testCallback = null;
-					if (chosenIOP.InteractionDefinition.Test(ref iip, ref testCallback) != TestResult.True) {
+					if (chosenIOP.InteractionDefinition.Test(ref iip, ref testCallback) != InteractionTestResult.Pass) {
 						// See if we can use some other object
 						++i;
 						// Failed test: step past this object, then pull the nearest of the rest
@@ -422,10 +422,10 @@ namespace Sims3.Gameplay.Interactions {
 			}
 
 			Relationship relationship = Relationship.Get(actorSim, targetSim, true);
-			if (SocialEffect.RHS.InteractionBitsAdded != InteractionBit.None) {
+			if (SocialEffect.RHS.InteractionBitsAdded != LongTermRelationship.InteractionBits.None) {
 				relationship.LTR.AddInteractionBit(SocialEffect.RHS.InteractionBitsAdded);
 			}
-			if (SocialEffect.RHS.InteractionBitsRemoved != InteractionBit.None) {
+			if (SocialEffect.RHS.InteractionBitsRemoved != LongTermRelationship.InteractionBits.None) {
 				relationship.LTR.RemoveInteractionBit(SocialEffect.RHS.InteractionBitsRemoved);
 			}
 			actorSim.Conversation.UpdateConversationAfterInteraction(actorSim, targetSim, socialName, null, SocialEffect, GetInteractionName(), Autonomous);

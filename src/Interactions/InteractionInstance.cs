@@ -8,7 +8,7 @@ namespace Sims3.Gameplay.Interactions
     using Sims3.Gameplay.Autonomy;
     using Sims3.Gameplay.CAS;
     using Sims3.Gameplay.Core;
-    using Sims3.Gameplay.Core.Terrain;
+    using static Sims3.Gameplay.Core.Terrain;
     using Sims3.Gameplay.EventSystem;
     using Sims3.Gameplay.Interfaces;
     using Sims3.Gameplay.ObjectComponents;
@@ -553,7 +553,7 @@ namespace Sims3.Gameplay.Interactions
             // Example: with a ratio of 1.5 and another score of 10, this priority must be above
             // 15.
             return (this.mPriority.Value > 
-                (otherScore * Autonomy.Autonomy.MinInterruptabilityRatio)); 
+                (otherScore * Sims3.Gameplay.Autonomy.Autonomy.MinInterruptabilityRatio)); 
         }
 
         /// <summary>
@@ -1179,7 +1179,7 @@ namespace Sims3.Gameplay.Interactions
                 // counts from time zero.
                 float hoursInteractionRunning = SimClock.ElapsedTime(TimeUnit.Hours, InteractionStartedAt);
                 return (hoursInteractionRunning >
-                    Autonomy.Autonomy.InteractionTimeBeforeConsideringFunExit);
+                    Sims3.Gameplay.Autonomy.Autonomy.InteractionTimeBeforeConsideringFunExit);
             }
         }
 
@@ -1583,7 +1583,7 @@ namespace Sims3.Gameplay.Interactions
                         // few hours and move on.  Using fun check and stress check isn't accurate for
                         // all interactions, so we don't want to use it for more random interactions.
                         if (SimClock.ElapsedTime(TimeUnit.Hours, InteractionStartedAt) > 
-                            Autonomy.Autonomy.TimeoutForFunOrStressInteractions)
+                            Sims3.Gameplay.Autonomy.Autonomy.TimeoutForFunOrStressInteractions)
                         {
                             InstanceActor.AddExitReason(ExitReason.Finished);
                         }
@@ -2393,7 +2393,7 @@ namespace Sims3.Gameplay.Interactions
         /// </summary>
         /// <param name="motive">The motive that needs the delta modification</param>
         /// <param name="isPositive">Indicates the effect of the delta movement</param>
-        public void AddMotiveArrow(CommodityKind motive, bool isPositive)
+        public void AddMotiveArrow(CommodityKind motive, bool isPositive = true)
         {
             if (isPositive)
             {
@@ -2712,7 +2712,7 @@ namespace Sims3.Gameplay.Interactions
         /// </summary>
         internal void OnRemovedFromQueue(bool isHeadInteraction)
         {
-            Gameflow.NotifyOfInteractionRemoval(this);
+            Sims3.Gameplay.Gameflow.NotifyOfInteractionRemoval(this);
 
             // If this was the top of queue interaction, make sure the lookat 
             // manager is cleared.

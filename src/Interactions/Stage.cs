@@ -221,6 +221,12 @@ namespace Sims3.Gameplay.Interactions
             mCompletionTest = new CompletionTest(CompletionFraction);
         }
 
+        // A stage that shows its progress and can be picked, without showing the time left.
+        public TimedStage(string name, float timeToCompletion)
+            : this(name, timeToCompletion, false, true, true)
+        {
+        }
+
         protected TimedStage() { }
 
         public override void Start()

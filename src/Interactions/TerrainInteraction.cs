@@ -8,7 +8,7 @@ namespace Sims3.Gameplay.Interactions
     {
         private Vector3 mDestination;
         private bool mDestinationSet;
-        private GameObjectHit mHit;
+        public GameObjectHit Hit;
 
         public Vector3 Destination
         {
@@ -20,14 +20,9 @@ namespace Sims3.Gameplay.Interactions
             }
         }
 
-        public GameObjectHit Hit
-        {
-            get { return mHit; }
-        }
-
         public override void Init(ref InteractionInstanceParameters parameters)
         {
-            mHit = parameters.Hit;
+            Hit = parameters.Hit;
             if (!mDestinationSet)
             {
                 mDestination = parameters.Hit.mPoint;

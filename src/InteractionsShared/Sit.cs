@@ -193,7 +193,7 @@ namespace Sims3.Gameplay.InteractionsShared
             SitData sitData2;
             Slot containerSlot;
             object userData;
-            if (!sittable.RouteToForSitting(Actor, slot, fCanConvertPointOnPath: true, out sitData2, out containerSlot, out userData))
+            if (!sittable.RouteToForSitting(Actor, slot, true, out sitData2, out containerSlot, out userData))
             {
                 return false;
             }
@@ -260,7 +260,7 @@ namespace Sims3.Gameplay.InteractionsShared
                 Actor.BuffManager.AddElement(BuffNames.Comfy, sittable.ComfyScore, Origin.FromComfyObject);
             }
             EndCommodityUpdates(succeeded: true);
-            StandardExit(ignoreOk: false, ignoreOutOfLine: false);
+            StandardExit(false, false);
             // A user cancel during the sit is re-tagged as a posture cancel, and any remaining
             // exit reason makes the run report failure even though the Sim sat down.
             if (Actor.HasExitReason(ExitReason.UserCanceled))

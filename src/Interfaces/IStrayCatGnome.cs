@@ -1,8 +1,6 @@
 namespace Sims3.Gameplay.Interfaces
 {
-    public interface IStrayCatGnome : IGameObject
+    public interface IStrayCatGnome : IStrayGnome
     {
-        bool AllowStrayPets { get; }
-        float ChanceOfStrayGoingToLotFromGnome { get; }
     }
 }

@@ -1,8 +1,6 @@
 namespace Sims3.Gameplay.Interfaces
 {
-    public interface IStrayDogGnome : IGameObject
+    public interface IStrayDogGnome : IStrayGnome
     {
-        bool AllowStrayPets { get; }
-        float ChanceOfStrayGoingToLotFromGnome { get; }
     }
 }

@@ -84,6 +84,19 @@ public class ItemComponent : StaticObjectComponent
 
     public Type[] ValidInventories => mValidInventories;
 
+    // Whether the owner stacks with another object in an inventory. Here: when both have the
+    // same resource key. Components of seeds and plantables override this with their own rules.
+    // It does not call back into the owner's StacksWith, so the owner can ask its component.
+    public virtual bool StacksWith(IGameObject other)
+    {
+        GameObject owner = Owner;
+        if ((owner == null) || (other == null))
+        {
+            return false;
+        }
+        return other.GetResourceKey() == owner.GetResourceKey();
+    }
+
     /// <summary>
     /// These type lists are shared by every item built with them, so adding to one changes the
     /// valid inventories of all later items.
@@ -105,6 +118,18 @@ public class ItemComponent : StaticObjectComponent
     public ItemComponent(GameObject o, List<Type> validInventories)
         : this(o, null, ReactionTypes.None, validInventories)
     {
+    }
+
+    // The inventories are given one by one. With displayCasesToo the object also goes into the
+    // display case, treasure chest and terrarium, as with the other constructors; without it only
+    // into the inventories given.
+    public ItemComponent(GameObject o, bool displayCasesToo, params Type[] validInventories)
+        : this(o, null, ReactionTypes.None, new List<Type>(validInventories ?? new Type[0]))
+    {
+        if (!displayCasesToo)
+        {
+            mValidInventories = (Type[])(validInventories ?? new Type[0]).Clone();
+        }
     }
 
     public ItemComponent(GameObject o, BuffNames inventoryBuff, ReactionTypes reaction, List<Type> validInventories)

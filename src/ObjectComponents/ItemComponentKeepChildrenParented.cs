@@ -24,7 +24,7 @@ namespace Sims3.Gameplay.ObjectComponents
         {
         }
 
-        public override bool ShouldAddChildren(UnparentingStyle unparentingStyle)
+        public override bool ShouldAddChildren(UserToolUtils.UnparentingStyle unparentingStyle)
         {
             return false;
         }

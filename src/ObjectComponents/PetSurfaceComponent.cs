@@ -8,7 +8,6 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.InteractionsShared;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Objects.Seating;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;

@@ -29,6 +29,7 @@ using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using static Sims3.UI.StyledNotification;
+using static Sims3.Gameplay.Skills.Tattooing;
 
 namespace Sims3.Gameplay.ObjectComponents
 {

@@ -38,7 +38,7 @@ namespace Sims3.Gameplay.ObjectComponents
 	/// the localization sub-key from args[2]. Changing the version or that argument order breaks
 	/// loading of saved components.
 	/// </summary>
-	[Version(version: 1)]
+	[Version(1)]
 	public class ResortStaffedObjectComponent : StaticObjectComponent
 	{
 		// Fields

@@ -15,7 +15,6 @@ using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Pools;
 using static Sims3.Gameplay.Pools.Ocean;
-using Sims3.Gameplay.Rabbitholes;
 using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Routing;

@@ -267,7 +267,7 @@ namespace Sims3.Gameplay.ObjectComponents
             List<GameObject> problemObjects = new List<GameObject>();
             List<string> problemKeys = new List<string>();
 
-            List<GameObject> objs = Queries.GetObjects<GameObject>();
+            List<GameObject> objs = new List<GameObject>(Queries.GetObjects<GameObject>());
             foreach (GameObject obj in objs)
             {
                 TreasureComponent tc = obj.TreasureComponent;

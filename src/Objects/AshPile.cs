@@ -84,7 +84,7 @@ namespace Sims3.Gameplay.Objects
 				// The ash pile is destroyed once the bag is in hand, so from here Target may be
 				// gone and the icon falls back to the bag.
 				DestroyObject(Target);
-				this.mbThrewAwaySuccessfully = TrashPile.PutHeldTrashInCan(this, playVictoryLap: false, 1);
+				this.mbThrewAwaySuccessfully = TrashPile.PutHeldTrashInCan(this, false, 1);
 				EndCommodityUpdates(this.mbThrewAwaySuccessfully);
 				StandardExit();
 				return this.mbThrewAwaySuccessfully;

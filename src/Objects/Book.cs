@@ -764,7 +764,7 @@ namespace Sims3.Gameplay.Objects
 			{
 				return num;
 			}
-			if (ReadBookData.HasSimStartedBook(actor, book.Data.ID, checkNotification: false))
+			if (ReadBookData.HasSimStartedBook(actor, book.Data.ID, false))
 			{
 				// A book already started gets the largest single boost, so unfinished books are
 				// preferred.

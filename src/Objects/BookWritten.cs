@@ -29,7 +29,7 @@ namespace Sims3.Gameplay.Objects
 				Writing skill = bookWrittenObjectInitParameters.Writer.SkillManager.GetSkill<Writing>(SkillNames.Writing);
 				if (skill != null)
 				{
-					BookWrittenData randomBook = skill.CreateRandomBook(bookWrittenObjectInitParameters.Genre);
+					BookWrittenData randomBook = skill.CreateRandomBook(bookWrittenObjectInitParameters.Genre) as BookWrittenData;
 					InitBookCommon(randomBook);
 				}
 			}

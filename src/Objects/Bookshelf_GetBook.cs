@@ -104,7 +104,7 @@ namespace Sims3.Gameplay.Objects
 			// If the move fails the book stays on the shelf and only its look is refreshed.
 			if (Actor.Inventory.TryToMove(book))
 			{
-				Target.AnimateGetBook(Actor, book, forceAdult: true);
+				Target.AnimateGetBook(Actor, book, true);
 				StandardExit();
 				return true;
 			}

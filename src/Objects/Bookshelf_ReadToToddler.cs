@@ -160,7 +160,7 @@ namespace Sims3.Gameplay.Objects
 			mToddler = (InteractionDefinition as Definition).Toddler;
 			if (mToddler == null)
 			{
-				mToddler = GlobalFunctions.GetClosestObject<Sim>(Actor, includeInventories: false, visibleOnly: true, null, IsToddler);
+				mToddler = GlobalFunctions.GetClosestObject<Sim>(Actor, false, true, null, IsToddler);
 			}
 		}
 
@@ -229,7 +229,7 @@ namespace Sims3.Gameplay.Objects
 			{
 				StandardExit();
 			}
-			Target.AnimateGetBook(Actor, bookToddler, forceAdult: false);
+			Target.AnimateGetBook(Actor, bookToddler, false);
 			CarrySystem.EnterWhileHolding(Actor, bookToddler);
 			Target.UpdateVisualState();
 			// Remembering the shelf lets the book go back to it afterwards.
@@ -238,7 +238,7 @@ namespace Sims3.Gameplay.Objects
 			if (Actor.HasExitReason(ExitReason.Canceled))
 			{
 				Actor.RemoveExitReason(ExitReason.Canceled);
-				bookToddler.PutBookAway(Actor, reRead: false);
+				bookToddler.PutBookAway(Actor, false);
 				StandardExit();
 				EndCommodityUpdates(succeeded: false);
 				return false;
@@ -246,7 +246,7 @@ namespace Sims3.Gameplay.Objects
 			// Reading itself is pushed as a continuation on the book, aimed at the resolved
 			// toddler.
 			InteractionInstance interaction = new BookToddler_ReadWithMenu.SubDefinition(mToddler).CreateInstance(bookToddler, Actor, GetPriority(), Autonomous, CancellableByPlayer);
-			Actor.InteractionQueue.PushAsContinuation(interaction, doShiftFocus: true);
+			Actor.InteractionQueue.PushAsContinuation(interaction, true);
 			StandardExit();
 			EndCommodityUpdates(succeeded: true);
 			return true;

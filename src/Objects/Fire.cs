@@ -784,7 +784,7 @@ namespace Sims3.Gameplay.Objects
 			{
 				// During an emergency fire, loose objects that can detonate may explode instead of
 				// burning; a detonated object skips the char and ash handling.
-				if (isEmergencyFire && current.Parent == null && InventingSkill.IsDetonateable(current) == Quality.None)
+				if (isEmergencyFire && current.Parent == null && InventingSkill.IsDetonateable(current) == IsDetonatableResult.CanDetonate)
 				{
 					DetonateObjectData detonateObjectData = InventingSkill.GetDetonateObjectData(current);
 					if (detonateObjectData != null && RandomUtil.RandomChance(detonateObjectData.ChanceDetonateOccurFromEmergencyFire))

@@ -53,7 +53,7 @@ using Sims3.Gameplay.Interfaces.Autonomy;
 using Sims3.Gameplay.Visitors;
 using Sims3.Gameplay.Actors.Infection;
 using Sims3.Gameplay.Academics;
-using Sims3.SimIFace.Audio;
+using static Sims3.SimIFace.Audio;
 using Sims3.SimIFace.CoreSocials.Stadium;
 using Sims3.UI.CoreSocials;
 using Sims3.Gameplay.Objects;
@@ -120,7 +120,7 @@ namespace Sims3.Gameplay.Objects
         /// <summary>
         /// Only Sim inventories clear the flag. Other inventories leave UsingJetpack as it was.
         /// </summary>
-        private void OnAddToInventoryEvent(Sims3.Gameplay.Interfaces.IGameObject objAdded, Sims3.Gameplay.Objects.Inventory inventory)
+        private void OnAddToInventoryEvent(Sims3.Gameplay.Interfaces.IGameObject objAdded, Sims3.Gameplay.Inventory inventory)
         {
             if (inventory.Owner as Sim != null)
             {
@@ -131,7 +131,7 @@ namespace Sims3.Gameplay.Objects
         /// <summary>
         /// Fading back in undoes the fade-out the posture applies before removing the jetpack.
         /// </summary>
-        private void OnRemoveFromInventoryEvent(Sims3.Gameplay.Interfaces.IGameObject objRemoved, Sims3.Gameplay.Objects.Inventory inventory)
+        private void OnRemoveFromInventoryEvent(Sims3.Gameplay.Interfaces.IGameObject objRemoved, Sims3.Gameplay.Inventory inventory)
         {
             if (inventory.Owner as Sim != null)
             {

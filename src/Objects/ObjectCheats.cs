@@ -20,6 +20,8 @@ using Sims3.SimIFace;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Tutorial;
 using StyledNotification = Sims3.UI.StyledNotification;
+using IDaySpa = Sims3.Gameplay.Interfaces.IDaySpa;
+using IPricedInteraction = Sims3.Gameplay.Interfaces.IPricedInteraction;
 
 namespace Sims3.Gameplay.Objects
 {

@@ -556,7 +556,7 @@ namespace Sims3.Gameplay.Objects
 
             void EventCallbackHideSim(StateMachineClient sender, IEvent evt)
             {
-                Actor.SetHiddenFlags(unchecked((HiddenFlags)-1));
+                Actor.SetHiddenFlags(unchecked((HiddenFlags)(-1)));
             }
 
             /// <summary>

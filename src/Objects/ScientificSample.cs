@@ -1487,7 +1487,7 @@ namespace Sims3.Gameplay.Objects
 				case CommodityKind.IsTarget:
 					// A null target, the baby itself or the station counts as satisfied, so
 					// autonomy keeps the baby in place.
-					if (target == null || target == this.Child || target == base.Container)
+					if (target == null || target == this.Child || target == this.Container)
 					{
 						return 1f;
 					}

@@ -126,7 +126,7 @@ namespace Sims3.Gameplay.Objects
 				// The instrument builds the learn interaction, and it runs as a continuation of
 				// this one; this interaction ends as soon as it is pushed.
 				InteractionInstance entry = bandInstrument.CreateLearnInstance(base.Actor, GetPriority(), base.Target);
-				base.Actor.InteractionQueue.PushAsContinuation(entry, requestTakeRoute: false);
+				base.Actor.InteractionQueue.PushAsContinuation(entry, false);
 				return true;
 			}
 
@@ -165,7 +165,7 @@ namespace Sims3.Gameplay.Objects
 				TargetType val = s.Inventory.Find<TargetType>();
 				if (val != null)
 				{
-					if (((IBandInstrument)val).CanUseSharedTest(s, checkRoom: false))
+					if (((IBandInstrument)val).CanUseSharedTest(s, false))
 					{
 						return val;
 					}
@@ -194,7 +194,7 @@ namespace Sims3.Gameplay.Objects
 						// instrument is returned.
 						if (distanceToObject < num2 && !((IGameObject)item).InUse && !((IGameObject)item).Charred && (num == int.MinValue || num != ((IGameObject)item).RoomId))
 						{
-							if (((IBandInstrument)item).CanUseSharedTest(s, checkRoom: false))
+							if (((IBandInstrument)item).CanUseSharedTest(s, false))
 							{
 								val2 = item;
 								num2 = distanceToObject;

@@ -674,7 +674,7 @@ namespace Sims3.Gameplay.Objects
 			{
 				SortedList<string, Complate> originalPatterns = OriginalPatterns;
 				SortedList<string, bool> originalStencils = OriginalStencils;
-				DesignModeSwap swap = Complate.SetupDesignSwap(((IScriptObject)suiteCounter).ObjectId, originalPatterns, bUndoable: false, originalStencils);
+				DesignModeSwap swap = Complate.SetupDesignSwap(((IScriptObject)suiteCounter).ObjectId, originalPatterns, false, originalStencils);
 				ApplyDesignModeSwap(suiteCounter, originalPatterns, swap);
 			}
 		}
@@ -791,7 +791,7 @@ namespace Sims3.Gameplay.Objects
 			}
 			ChangeSectionAndReslotObjects(unitInHandTool, newSection);
 			ObjectDesigner.ClearObjectDesignPreset(objectId);
-			DesignModeSwap designModeSwap = Complate.SetupDesignSwap(objectId, patterns, bUndoable: false, propertyStencils);
+			DesignModeSwap designModeSwap = Complate.SetupDesignSwap(objectId, patterns, false, propertyStencils);
 			if (designModeSwap != null)
 			{
 				ApplySwap(designModeSwap);
@@ -973,7 +973,7 @@ namespace Sims3.Gameplay.Objects
 				if (!leftPartner.BuyModeIgnore)
 				{
 					leftPartner.BuyModeSuite.SectionDirty = true;
-					leftPartner.OnHandToolMovement(shouldPlace: false, placementCanceled: true);
+					leftPartner.OnHandToolMovement(false, true);
 				}
 			}
 			if ((object)rightPartner != null)
@@ -982,7 +982,7 @@ namespace Sims3.Gameplay.Objects
 				if (!rightPartner.BuyModeIgnore)
 				{
 					rightPartner.BuyModeSuite.SectionDirty = true;
-					rightPartner.OnHandToolMovement(shouldPlace: false, placementCanceled: true);
+					rightPartner.OnHandToolMovement(false, true);
 				}
 			}
 		}
@@ -1096,7 +1096,7 @@ namespace Sims3.Gameplay.Objects
 				if (keyTable == null)
 				{
 					val.BuyModeSuite.SectionDirty = true;
-					val.OnHandToolMovement(shouldPlace: false, placementCanceled: true);
+					val.OnHandToolMovement(false, true);
 				}
 				val.OnWorldLoad();
 			}

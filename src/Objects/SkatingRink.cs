@@ -883,16 +883,16 @@ namespace Sims3.Gameplay.Objects
 				switch (i)
 				{
 					case 0:
-						color = Color.Red;
+						color = Color.Preset.Red;
 						break;
 					case 1:
-						color = Color.Blue;
+						color = Color.Preset.Blue;
 						break;
 					case 2:
 						color = Color.Yellow;
 						break;
 					case 3:
-						color = Color.Green;
+						color = Color.Preset.Green;
 						break;
 				}
 				DrawVertexList(vertList[i], color, ref drawObjects);

@@ -135,7 +135,7 @@ namespace Sims3.Gameplay.Objects
         {
             bool revealedSomething = false;
             Lot simLot = sim.LotCurrent;
-            List<ISpirit> spiritsOnLot = simLot.GetObjects<ISpirit>();
+            List<ISpirit> spiritsOnLot = new List<ISpirit>(simLot.GetObjects<ISpirit>());
             foreach (ISpirit spirit in spiritsOnLot)
             {
                 // A spirit still out of the world is skipped even when flagged hidden, so only

@@ -47,7 +47,7 @@ namespace Sims3.Gameplay.Objects
       base.OnStartup();
       // Flags and seed are applied only for a valid object id, since the seed is keyed on
       // ObjectId.
-      if (Objects.IsValid(this.ObjectId))
+      if (Sims3.SimIFace.Objects.IsValid(this.ObjectId))
         this.SetFlagsAndSeed();
       this.AddComponent<AdventureComponent>((object[]) new ObjectComponent[0]);
     }

@@ -143,7 +143,7 @@ namespace Sims3.Gameplay.Objects
                 Vector3 sinkPt = Vector3.Zero;
                 // Point 1 of the current route is where the Sim will be after this portal, so its
                 // height decides the destination floor.
-                route.GetPathStartPoint(1, out sinkPt);
+                route.GetPathStartPoint(1, ref sinkPt);
 
                 // Converts the height gap between the entry slot and the next path point into
                 // whole floors. With a tube 3 units tall and a point 6 units above the slot, the
@@ -165,7 +165,7 @@ namespace Sims3.Gameplay.Objects
 
             public void AddTubeElevatorPortals()
             {
-                if (!Objects.IsValid(Owner.ObjectId)) return;
+                if (!Sims3.SimIFace.Objects.IsValid(Owner.ObjectId)) return;
 
                 // The column includes this tube. An empty column adds nothing, and the removal
                 // below still runs over whatever was found.
@@ -726,7 +726,7 @@ namespace Sims3.Gameplay.Objects
                     // extra tube check stuff
                     // need to check if its basement level or not
                     LotLocation location = LotLocation.Invalid;
-                    ulong lotLocation = World.GetLotLocation(target.Position, out location);
+                    ulong lotLocation = World.GetLotLocation(target.Position, ref location);
                     // A deck foundation raises the ground floor to level 1, so only levels below
                     // it count as basements.
                     int deckLevel = World.IsDeckFoundationAtLotLoc(lotLocation, (float)location.mX, (float)location.mZ, 0) ? 1 : 0;
@@ -1151,7 +1151,7 @@ namespace Sims3.Gameplay.Objects
             // because the ground level elevators that touch the ground don't have a level... we have to create this special level case
             // get the level
             LotLocation llocation = LotLocation.Invalid;
-            ulong lotlocation = World.GetLotLocation(x.Position, out llocation);
+            ulong lotlocation = World.GetLotLocation(x.Position, ref llocation);
 
             // consume def foundation level as a valid level to create the elevator connection
             if (World.IsDeckFoundationAtLotLoc(lotlocation, (float)llocation.mX, (float)llocation.mZ, 0))

@@ -645,7 +645,7 @@ namespace Sims3.Gameplay.Objects
         {
             // Does nothing when the game can switch into edit mode, so deaths placed in the world
             // are handled only in normal play.
-            if (Environment.HasEditInGameModeSwitch)
+            if (Sims3.SimIFace.Environment.HasEditInGameModeSwitch)
             {
                 return;
             }

@@ -67,7 +67,7 @@ namespace Sims3.Gameplay.Opportunities
                     return false;
                 }
 
-                if (!SocialInteractionA.Definition.CanSocializeWith(null, a, target, false, ref greyedOutTooltipCallback))
+                if (!InteractionDefinitionUtilities.IsPass(SocialInteractionA.Definition.CanSocializeWith(null, a, target, false, ref greyedOutTooltipCallback)))
                 {
                     // Keeps any reason the social check already gave and only adds the unavailable
                     // message when none was set.

@@ -103,7 +103,7 @@ namespace Sims3.Gameplay.Opportunities
                         Type objectType = Type.GetType(TargetData);
                         if ((objectType != null) && (Actor.LotHome != null))
                         {
-                            Array objectsList = Queries.GetObjects(objectType, Actor.LotHome.LotId);
+                            Array objectsList = Queries.GetObjects(objectType, Actor.LotHome);
                             foreach (object obj in objectsList)
                             {
                                 IOpportunityObject oppObject = obj as IOpportunityObject;

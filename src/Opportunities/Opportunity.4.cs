@@ -44,7 +44,7 @@ using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects.Seasons;
 using Sims3.Gameplay.Objects.Seasons.Blowfish;
-using Sims3.Gameplay.Objects.BookData;
+using static Sims3.Gameplay.Objects.BookData;
 
 namespace Sims3.Gameplay.Opportunities
 {
@@ -533,7 +533,7 @@ namespace Sims3.Gameplay.Opportunities
 				{
 					return false;
 				}
-				Relationship relationship = Relationship.Get(s.SimDescription, liveFormSimDescription, canCreate: false);
+				Relationship relationship = Relationship.Get(s.SimDescription, liveFormSimDescription, false);
 				// The relationship is looked up with canCreate false, so a missing relationship
 				// counts as failing rather than creating one.
 				if (relationship == null || relationship.CurrentLTRLiking < OccultImaginaryFriend.kRelationshipThresholdBeforeCanTurnFriendReal)

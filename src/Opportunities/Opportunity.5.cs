@@ -1101,7 +1101,7 @@ namespace Sims3.Gameplay.Opportunities
                 {
                     // Camera mode binds the actor's own inventory. The cameras are then found
                     // inside it below.
-                    if (this.DestinationInventoryType == OpportunitySharedData.DestinationInventoryType.ActorInventory || this.DestinationInventoryType == OpportunitySharedData.DestinationInventoryType.CameraInventory)
+                    if (this.DestinationInventoryType == OpportunitySharedData.DestinationInventoryType.SimInventory || this.DestinationInventoryType == OpportunitySharedData.DestinationInventoryType.CameraInventory)
                     {
                         this.mDestinationInventory = this.Actor.Inventory;
                     }

@@ -793,7 +793,7 @@ namespace Sims3.Gameplay.Opportunities
             {
                 if (s.SimDescription.TraitChipManager != null)
                 {
-                    if (!(s.SimDescription.TraitChipManager.HasElement((ulong)TraitChipUids.EP11BotBuiltIn)))
+                    if (!(s.SimDescription.TraitChipManager.HasElement((ulong)ActorSystems.TraitChipUids.EP11BotBuiltIn)))
                     {
                         return false;
                     }

@@ -1015,7 +1015,7 @@ namespace Sims3.Gameplay.Opportunities
             // reassigns.
             foreach (Opportunity op in List)
             {
-                ICanBeDusted newTarget = op.FindNewTargetForDustForPrints(target);
+                ICanBeDusted newTarget = op.FindNewTargetForDustForPrints(target) as ICanBeDusted;
                 if (newTarget != null)
                 {
                     break;

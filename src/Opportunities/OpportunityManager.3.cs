@@ -137,7 +137,7 @@ namespace Sims3.Gameplay.Opportunities
 			opportunitiesData.Tables.TryGetValue("OpportunitiesSetup", out setupTable);
 			foreach (XmlDbRow row in setupTable.Rows)
 			{
-				OpportunityNames guid = ParseGuid(row["GUID"]);
+				OpportunityNames guid = (OpportunityNames)ParseGuid(row["GUID"]);
 				if (!sDictionary.ContainsKey((ulong)guid))
 				{
 					continue;
@@ -399,8 +399,8 @@ namespace Sims3.Gameplay.Opportunities
 			opportunitiesData.Tables.TryGetValue("OpportunitiesCompletion", out completionTable);
 			foreach (XmlDbRow row in completionTable.Rows)
 			{
-				OpportunityNames guid = ParseGuid(row["GUID"]);
-				OpportunityNames triggerOpportunity = ParseGuid(row["TriggerOpportunityOnCompletion"]);
+				OpportunityNames guid = (OpportunityNames)ParseGuid(row["GUID"]);
+				OpportunityNames triggerOpportunity = (OpportunityNames)ParseGuid(row["TriggerOpportunityOnCompletion"]);
 				if (!sDictionary.ContainsKey((ulong)guid))
 				{
 					continue;

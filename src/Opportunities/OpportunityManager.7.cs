@@ -517,7 +517,7 @@ namespace Sims3.Gameplay.Opportunities
             // The final flag is true here and false in SetupLoss. This flag is the only difference
             // between the timeout and loss listeners. A null listener means there is nothing to
             // register.
-            EventListener listener = base.CreateTimeoutListener(toAdd, toAdd.Timeout, toAdd.TimeoutData, true);
+            EventListener listener = CreateTimeoutListener(toAdd, toAdd.Timeout, toAdd.TimeoutData, true);
             if (listener != null)
             {
                 // The listener is attached to the opportunity before it is added to the tracker,
@@ -529,7 +529,7 @@ namespace Sims3.Gameplay.Opportunities
 
         private void SetupLoss(Opportunity toAdd)
         {
-            EventListener listener = base.CreateTimeoutListener(toAdd, toAdd.Loss, toAdd.LossData, false);
+            EventListener listener = CreateTimeoutListener(toAdd, toAdd.Loss, toAdd.LossData, false);
             if (listener != null)
             {
                 toAdd.AddLossListener(listener);

@@ -428,7 +428,7 @@ namespace Sims3.Gameplay.Opportunities
 				Opportunity.OpportunitySharedData opportunitySharedData = new Opportunity.OpportunitySharedData();
 				string text = xmlDbRow.GetString("ProductVersion");
 				ParserFunctions.TryParseEnum<ProductVersion>(text, out opportunitySharedData.mProductVersion, ProductVersion.BaseGame);
-				opportunitySharedData.mGuid = OpportunityManager.ParseGuid(xmlDbRow["GUID"]);
+				opportunitySharedData.mGuid = (OpportunityNames)OpportunityManager.ParseGuid(xmlDbRow["GUID"]);
 				// Rows from products that are not installed are skipped entirely, so their guids
 				// never reach sDictionary and the later tables ignore them.
 				if (GameUtils.IsInstalled(opportunitySharedData.mProductVersion))
@@ -666,7 +666,7 @@ namespace Sims3.Gameplay.Opportunities
 			opportunitiesData.Tables.TryGetValue("Names", out table);
 			foreach (XmlDbRow xmlDbRow in table.Rows)
 			{
-				OpportunityNames opportunityNames = OpportunityManager.ParseGuid(xmlDbRow["GUID"]);
+				OpportunityNames opportunityNames = (OpportunityNames)OpportunityManager.ParseGuid(xmlDbRow["GUID"]);
 				if (OpportunityManager.sDictionary.ContainsKey((ulong)opportunityNames))
 				{
 					Opportunity.OpportunitySharedData sharedData = OpportunityManager.sDictionary[(ulong)opportunityNames].SharedData;
@@ -695,7 +695,7 @@ namespace Sims3.Gameplay.Opportunities
 			opportunitiesData.Tables.TryGetValue("OpportunitiesRequirements", out table);
 			foreach (XmlDbRow xmlDbRow in table.Rows)
 			{
-				OpportunityNames opportunityNames = OpportunityManager.ParseGuid(xmlDbRow["GUID"]);
+				OpportunityNames opportunityNames = (OpportunityNames)OpportunityManager.ParseGuid(xmlDbRow["GUID"]);
 				if (OpportunityManager.sDictionary.ContainsKey((ulong)opportunityNames))
 				{
 					Opportunity.OpportunitySharedData sharedData = OpportunityManager.sDictionary[(ulong)opportunityNames].SharedData;

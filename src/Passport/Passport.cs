@@ -474,7 +474,7 @@ namespace Sims3.Gameplay.Passport
                                 mUploadSim.SimDescription.IsAwayForPassport = false;
                                 // Game speed is unlocked after the upload is abandoned. The
                                 // current speed that is read here is not used.
-                                float currentSpeed = Sims3.UI.Responder.Instance.ClockSpeedModel.CurrentGameSpeed;
+                                Sims3.SimIFace.Gameflow.GameSpeed currentSpeed = Sims3.UI.Responder.Instance.ClockSpeedModel.CurrentGameSpeed;
                                 Sims3.UI.Responder.Instance.ClockSpeedModel.UnlockGameSpeed();
                             }
                             // Let them know their sim is gone.
@@ -491,7 +491,7 @@ namespace Sims3.Gameplay.Passport
                                 mUploadSim.SimDescription.mCurrentPassportChallengeID = PassportChallenges.ChallengeIds.InvalidChallenge;
                                 mUploadSim.SimDescription.IsTravelingForPassport = false;
                                 mUploadSim.SimDescription.IsAwayForPassport = false;
-                                float currentSpeed = Sims3.UI.Responder.Instance.ClockSpeedModel.CurrentGameSpeed;
+                                Sims3.SimIFace.Gameflow.GameSpeed currentSpeed = Sims3.UI.Responder.Instance.ClockSpeedModel.CurrentGameSpeed;
                                 Sims3.UI.Responder.Instance.ClockSpeedModel.UnlockGameSpeed();
                                 OnPassportErrorNotify(result);
                             }

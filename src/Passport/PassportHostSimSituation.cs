@@ -173,7 +173,7 @@ namespace Sims3.Gameplay.Passport
                     Actor.ClearExitReasons();
                     // Home is read before the teleport, so the drive ends at the active
                     // household's home lot.
-                    CarNpcManager.Singleton.DriveToLotInCar(mCar, mCar.Driver, lotHome, allowSimToSit: false);
+                    CarNpcManager.Singleton.DriveToLotInCar(mCar, mCar.Driver, lotHome, false);
                 }
                 return result;
             }
@@ -233,7 +233,7 @@ namespace Sims3.Gameplay.Passport
                 mLeaveForAnotherWorldBroadcaster = new ReactionBroadcaster(Actor, kLeaveForAnotherWorldBroadcasterParams, OnEnterCallback);
                 // If routing to the car fails, the Sim is placed in the car directly, so it always
                 // ends up as a passenger.
-                if (!mCar.RouteToAndGetIn(Actor, mustUseDoor: false))
+                if (!mCar.RouteToAndGetIn(Actor, false))
                 {
                     mCar.PutInPassenger(Actor);
                 }

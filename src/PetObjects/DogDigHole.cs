@@ -79,7 +79,7 @@ namespace Sims3.Gameplay.PetObjects
 				return false;
 			}
 			Route route = actorA.CreateRoute();
-			route.SetOption(Route.RouteOption.PlaceRoutingSimAtStartSlot, bValue: false);
+			route.SetOption(Route.RouteOption.PlaceRoutingSimAtStartSlot, false);
 			route.SetLockKeys(new ulong[] { ObjectId.mValue });
 			route.AddObjectToIgnoreForRoute(ObjectId);
 			if (actorA.SimDescription.IsLittleDog)

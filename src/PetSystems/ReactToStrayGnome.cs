@@ -29,12 +29,12 @@ namespace Sims3.Gameplay.PetSystems
             // gnome of the right kind may not be the one that was clicked.
             if (Actor.IsCat)
             {
-                closestObject = GlobalFunctions.GetClosestObject<IStrayCatGnome>(Actor);
+                closestObject = GlobalFunctions.GetClosestObject<IStrayCatGnome>(Actor, false, true);
             }
             else
             {
                 // Actor must be a dog if they are a stray
-                closestObject = GlobalFunctions.GetClosestObject<IStrayDogGnome>(Actor);
+                closestObject = GlobalFunctions.GetClosestObject<IStrayDogGnome>(Actor, false, true);
             }
 
             if (closestObject == null)

@@ -153,9 +153,9 @@ namespace Sims3.Gameplay.PetSystems
 
             // Determine how many strays are currently in world.  If there are already too many strays we should not try to spawn more in an attempt to keep performance acceptable.
             int strayCount = 0;
-            foreach (SimDescription stray in strays)
+            foreach (SimDescription strayDescription in strays)
             {
-                if (stray.CreatedSim != null)
+                if (strayDescription.CreatedSim != null)
                     strayCount++;
             }
             if (strayCount >= kMaxStraysInWorld)

@@ -99,7 +99,7 @@ namespace Sims3.Gameplay.Pools
                 // edge slot it cannot stand on.
                 foreach (Slot current in poolNearestPoint.PoolPortalComponent.GetRoutingSlotsForGroup(PoolPortalComponent.RoutingSlotGroup.Outside))
                 {
-                    if (Route.IsSlotUnobstructed(this.Actor.ObjectId, poolNearestPoint.ObjectId, current, false, Route.RouteOption.None, ObjectGuid.InvalidObjectGuid, this.Actor.SimDescription.AgeGenderSpecies, false) == RoutingResult.FullSuccess)
+                    if (Route.IsSlotUnobstructed(this.Actor.ObjectId, poolNearestPoint.ObjectId, current, false, Route.RouteOption.None, ObjectGuid.InvalidObjectGuid, this.Actor.SimDescription.AgeGenderSpecies, false) == BlockedStatus.Unblocked)
                     {
                         list.Add(current);
                     }
@@ -181,7 +181,7 @@ namespace Sims3.Gameplay.Pools
                     List<Slot> list2 = new List<Slot>();
                     foreach (Slot current2 in poolNearestPoint.PoolPortalComponent.GetRoutingSlotsForGroup(PoolPortalComponent.RoutingSlotGroup.Outside))
                     {
-                        if (Route.IsSlotUnobstructed(this.Actor.ObjectId, poolNearestPoint.ObjectId, current2, false, Route.RouteOption.None, ObjectGuid.InvalidObjectGuid, this.Actor.SimDescription.AgeGenderSpecies, false) == RoutingResult.FullSuccess)
+                        if (Route.IsSlotUnobstructed(this.Actor.ObjectId, poolNearestPoint.ObjectId, current2, false, Route.RouteOption.None, ObjectGuid.InvalidObjectGuid, this.Actor.SimDescription.AgeGenderSpecies, false) == BlockedStatus.Unblocked)
                         {
                             list2.Add(current2);
                         }

@@ -685,7 +685,7 @@ namespace Sims3.Gameplay.Pools
 
                 try
                 {
-                    if (routingSim.HasExitReason(mRoute.ExitReasonsInterrupt))
+                    if (routingSim.HasExitReason((ExitReason)mRoute.ExitReasonsInterrupt))
                     {
                         AddFailureExplanation(FailureExplanation.CancelledByScript);
                         return RouteAction.ActionResult.Terminate;

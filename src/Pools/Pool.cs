@@ -762,7 +762,7 @@ namespace Sims3.Gameplay.Pools
             LotLocation lotLocation = new LotLocation();
             ulong lotDestinationId = World.GetLotLocation(position, ref lotLocation);
             bool isDestinationOutdoors = World.IsPositionOutside(position);
-            short roomDestinationId = lotLocation.mRoom;
+            short roomDestinationId = (short)lotLocation.mRoom;
             List<Sim> skinnyDippersToCheck = new List<Sim>(LotManager.GetLot(lotDestinationId).GetSims());
             if (isDestinationOutdoors)
             {
@@ -1776,7 +1776,7 @@ namespace Sims3.Gameplay.Pools
                                          pool.GetPositionOfSlot(nearestRoutingSlot) + 
 										 "\nPaired Slot (Black): " + component.DebugGetNameOfSlot(pairedSlot) + " " +
                                          pool.GetPositionOfSlot(pairedSlot);
-                        DebugDraw.DrawCircleTimed(pool.GetPositionOfSlot(nearestRoutingSlot), 0.1f, Color.Red, 5f);
+                        DebugDraw.DrawCircleTimed(pool.GetPositionOfSlot(nearestRoutingSlot), 0.1f, Color.Preset.Red, 5f);
                         DebugDraw.DrawCircleTimed(pool.GetPositionOfSlot(pairedSlot), 0.1f, Color.Black, 5f);
                         StyledNotification.Format format = new StyledNotification.Format(message, Actor.ObjectId, StyledNotification.NotificationStyle.kGameMessagePositive);
                         StyledNotification.Show(format);

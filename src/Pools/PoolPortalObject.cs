@@ -359,7 +359,7 @@ namespace Sims3.Gameplay.Pools
 				{
 					newPosture.ContainerPool = poolNearestPoint;
 					bool atDestination;
-					Sims3.Gameplay.ObjectComponents.PortalComponent.LaneInfo laneInfo;
+					Sims3.Gameplay.ObjectComponents.PortalComponent.LaneInfo laneInfo = default(Sims3.Gameplay.ObjectComponents.PortalComponent.LaneInfo);
 					bool flag3 = poolNearestPoint.PortalComponent.LockRoutingLane(s, this.GetPositionOfSlot(outsideSlot), false, Route.RouteOption.None, out atDestination) && poolNearestPoint.PortalComponent.GetLaneInfo(s, out laneInfo);
 					if (flag3)
 					{

@@ -8,7 +8,6 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Counters;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Situations;

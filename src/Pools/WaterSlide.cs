@@ -480,7 +480,7 @@ namespace Sims3.Gameplay.Pools
 						}
 						else
 						{
-							InteractionInstance interactionInstance = SwimAround.Singleton.CreateInstance(Target.GetSwimmingPool(), Actor, new InteractionPriority(InteractionPriorityLevel.Autonomous, -1f), isAutonomous: true, isContinuation: true);
+							InteractionInstance interactionInstance = SwimAround.Singleton.CreateInstance(Target.GetSwimmingPool(), Actor, new InteractionPriority(InteractionPriorityLevel.Autonomous, -1f), true, true);
 							Actor.InteractionQueue.AddNextIfPossible(interactionInstance);
 						}
 					}

@@ -1,24 +1,23 @@
 namespace Sims3.Gameplay.Pools
 {
-    using Abstracts;
-    using ActorSystems;
-    using Actors;
-    using Appliances;
-    using Autonomy;
-    using Core;
-    using EventSystem;
-    using Interactions;
-    using Interfaces;
-    using ObjectComponents;
-    using Objects.Miscellaneous;
-    using SimIFace;
-    using SimIFace.CAS;
-    using SimIFace.Enums;
-    using Socializing;
+    using Sims3.Gameplay.Abstracts;
+    using Sims3.Gameplay.ActorSystems;
+    using Sims3.Gameplay.Actors;
+    using Sims3.Gameplay.Autonomy;
+    using Sims3.Gameplay.Core;
+    using Sims3.Gameplay.EventSystem;
+    using Sims3.Gameplay.Interactions;
+    using Sims3.Gameplay.Interfaces;
+    using Sims3.Gameplay.ObjectComponents;
+    using Sims3.Gameplay.Objects.Miscellaneous;
+    using Sims3.SimIFace;
+    using Sims3.SimIFace.CAS;
+    using Sims3.SimIFace.Enums;
+    using Sims3.Gameplay.Socializing;
     using System;
     using System.Collections.Generic;
-    using UI;
-    using Utilities;
+    using Sims3.Gameplay.UI;
+    using Sims3.Gameplay.Utilities;
     using Sims3.UI;
 
     /// <summary>

@@ -984,7 +984,7 @@ namespace Sims3.Gameplay.RealEstate
 		{
 			PropertyData data = FindProperty(lot);
 			RemoveFromProperties(data);
-			EditTownModel.ChangeLotType(lot, LotType.Commercial, CommercialLotSubType.kResortCommunityLot);
+			EditTownModel.ChangeLotType(lot, LotType.Commercial, CommercialLotSubType.kResortCommunityLot, ResidentialLotSubType.kUndefined);
 			PropertyData data2 = new PropertyData.Venue(lot, this);
 			AddToProperties(data2);
 			foreach (Sims3.Gameplay.Actors.Sim allActor in mOwningHousehold.AllActors)
@@ -1065,7 +1065,7 @@ namespace Sims3.Gameplay.RealEstate
 			if (!lot2.IsCommunityLot || lot2.CommercialLotSubType != CommercialLotSubType.kResortCommunityLot)
 			{
 				flag = true;
-				EditTownModel.ChangeLotType(lot2, LotType.Commercial, CommercialLotSubType.kResortCommunityLot);
+				EditTownModel.ChangeLotType(lot2, LotType.Commercial, CommercialLotSubType.kResortCommunityLot, ResidentialLotSubType.kUndefined);
 			}
 			realEstateManager.PurchaseVenue(lot2);
 			if (!flag || sim.Household == null)

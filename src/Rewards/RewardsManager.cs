@@ -4299,7 +4299,7 @@ namespace Sims3.Gameplay.Rewards
 
                                         if (recipe != null)
                                         {
-                                            AlchemyPotion newPotion = AlchemyPotion.CreatePotion(recipe);
+                                            AlchemyPotion newPotion = AlchemyPotion.CreatePotion(recipe, false, 0uL);
 
                                             if (newPotion != null)
                                             {

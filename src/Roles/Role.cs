@@ -545,7 +545,7 @@ namespace Sims3.Gameplay.Roles
             // mIsActive stays false and a later alarm can retry.
             if (mSim.CreatedSim != null)
             {
-                CommodityKind[] motives = Data.Motives;
+                IEnumerable<CommodityKind> motives = Data.Motives;
                 foreach (CommodityKind commodity in motives)
                 {
                     mSim.CreatedSim.Motives.CreateMotive(commodity);
@@ -606,7 +606,7 @@ namespace Sims3.Gameplay.Roles
                 mIsActive = false;
                 if (mSim.CreatedSim != null)
                 {
-                    CommodityKind[] motives = Data.Motives;
+                    IEnumerable<CommodityKind> motives = Data.Motives;
                     foreach (CommodityKind commodity in motives)
                     {
                         mSim.CreatedSim.Motives.RemoveMotive(commodity);

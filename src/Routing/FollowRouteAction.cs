@@ -217,7 +217,7 @@ namespace Sims3.Gameplay.Routing
             }
         }
 
-        public void Kill(KillType killType, StopMode stopMode)
+        public virtual void Kill(KillType killType, StopMode stopMode)
         {
             if (mKillType != KillType.None)
             {

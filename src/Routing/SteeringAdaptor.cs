@@ -4,17 +4,15 @@ using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.Routing
 {
-    /// <summary>
-    /// The part of a FollowRouteAction that drives the routing object along its planned route:
-    /// it builds the route context (which object, which route, which locomotion animation), starts
-    /// the engine following the route, turns the route events the engine raises into the
-    /// HandleEvent... calls, and ends the route action when the route is done. Subclasses pick the
-    /// locomotion animation (CreateRouteAnimationSpec) and react to the events they care about.
-    ///
-    /// A handler asks for the route to end by setting KillRequested on the context, with Success,
-    /// StopMode and PlayRouteFail saying how; the request is carried out once the handler returns.
-    /// Arriving at the destination ends the route as a success.
-    /// </summary>
+    // The part of a FollowRouteAction that drives the routing object along its planned route:
+    // it builds the route context (which object, which route, which locomotion animation), starts
+    // the engine following the route, turns the route events the engine raises into the
+    // HandleEvent... calls, and ends the route action when the route is done. Subclasses pick the
+    // locomotion animation (CreateRouteAnimationSpec) and react to the events they care about.
+    //
+    // A handler asks for the route to end by setting KillRequested on the context, with Success,
+    // StopMode and PlayRouteFail saying how; the request is carried out once the handler returns.
+    // Arriving at the destination ends the route as a success.
     [Persistable]
     public abstract class SteeringAdaptor
     {
@@ -33,10 +31,8 @@ namespace Sims3.Gameplay.Routing
             mRouteContext.State = RouteContext.eState.Running;
         }
 
-        /// <summary>
-        /// A route that moves slaves along with its master (a stroller, a child led by the hand).
-        /// The slaves keep their own animation unless a subclass gives them specs.
-        /// </summary>
+        // A route that moves slaves along with its master (a stroller, a child led by the hand).
+        // The slaves keep their own animation unless a subclass gives them specs.
         public virtual void Init(FollowRouteAction routeAction, GameObject masterRoutingObject, List<GameObject> slaveRoutingObjects, bool bSlavesRoute, Route r)
         {
             mRouteAction = routeAction;
@@ -51,10 +47,10 @@ namespace Sims3.Gameplay.Routing
             mRouteContext.State = RouteContext.eState.Running;
         }
 
-        /// <summary>The locomotion animation the routing object moves with on this route.</summary>
+        // The locomotion animation the routing object moves with on this route.
         public abstract RouteAnimationSpec CreateRouteAnimationSpec(Route r);
 
-        /// <summary>Called just before the route starts; resets the progress kept on the context.</summary>
+        // Called just before the route starts; resets the progress kept on the context.
         public virtual void PreRoute(Route r)
         {
             if (mRouteContext != null)
@@ -65,10 +61,8 @@ namespace Sims3.Gameplay.Routing
             }
         }
 
-        /// <summary>
-        /// Starts the engine following the route. A planned route with nothing left to walk counts
-        /// as already arrived. False when there is no route or it cannot be followed.
-        /// </summary>
+        // Starts the engine following the route. A planned route with nothing left to walk counts
+        // as already arrived. False when there is no route or it cannot be followed.
         public virtual bool RouteStart(RouteStartFlags routeStartFlags)
         {
             if (mRouteContext == null)
@@ -100,18 +94,14 @@ namespace Sims3.Gameplay.Routing
             return route.StartFollowing(OnRouteEvent, GetSpeedPerTick());
         }
 
-        /// <summary>
-        /// Distance covered per simulator tick; 0 lets the engine use its own speed.
-        /// </summary>
+        // Distance covered per simulator tick; 0 lets the engine use its own speed.
         public virtual float GetSpeedPerTick()
         {
             return 0f;
         }
 
-        /// <summary>
-        /// Called once the route action has stopped, for whatever reason: stops the engine
-        /// following the route and records how it ended.
-        /// </summary>
+        // Called once the route action has stopped, for whatever reason: stops the engine
+        // following the route and records how it ended.
         public virtual void PostRoute(FollowRouteAction.KillType killType)
         {
             if (mRouteContext == null)
@@ -130,7 +120,7 @@ namespace Sims3.Gameplay.Routing
             mRouteContext.State = RouteContext.eState.Completed;
         }
 
-        /// <summary>Hash of the current locomotion state's name (0 before Init).</summary>
+        // Hash of the current locomotion state's name (0 before Init).
         public uint GetWalkStyleNameHash()
         {
             if (mRouteContext == null || mRouteContext.RouteAnimSpec.mLocomotionState == null)
@@ -140,10 +130,8 @@ namespace Sims3.Gameplay.Routing
             return ResourceUtils.HashString32(mRouteContext.RouteAnimSpec.mLocomotionState);
         }
 
-        /// <summary>
-        /// The engine's route event handler: passes each event to its HandleEvent... method, then
-        /// carries out a kill request a handler made.
-        /// </summary>
+        // The engine's route event handler: passes each event to its HandleEvent... method, then
+        // carries out a kill request a handler made.
         public void OnRouteEvent(Route r, RouteEvent re)
         {
             RouteContext context = mRouteContext;
@@ -169,10 +157,8 @@ namespace Sims3.Gameplay.Routing
             ApplyKillRequest();
         }
 
-        /// <summary>
-        /// Reports objects in the way (from obstacle detection); true when the adaptor asked for a
-        /// replan around them.
-        /// </summary>
+        // Reports objects in the way (from obstacle detection); true when the adaptor asked for a
+        // replan around them.
         public bool NotifyEncounteredObstacles(List<ObjectGuid> obstacles, bool bForceReplan)
         {
             if (mRouteContext == null)
@@ -185,7 +171,7 @@ namespace Sims3.Gameplay.Routing
             return replanning;
         }
 
-        /// <summary>Reports that the route's destination has become blocked.</summary>
+        // Reports that the route's destination has become blocked.
         public void NotifyDestinationObstructed(RouteEvent re)
         {
             if (mRouteContext == null)
@@ -196,7 +182,7 @@ namespace Sims3.Gameplay.Routing
             ApplyKillRequest();
         }
 
-        /// <summary>Reports that the routing object has left the road it was following.</summary>
+        // Reports that the routing object has left the road it was following.
         public void NotifyStopFollowingRoad(RouteEvent re)
         {
             if (mRouteContext == null)
@@ -207,7 +193,7 @@ namespace Sims3.Gameplay.Routing
             ApplyKillRequest();
         }
 
-        /// <summary>Reports progress through a portal: approaching it, at it, or through it.</summary>
+        // Reports progress through a portal: approaching it, at it, or through it.
         public void NotifyPortalEvent(RouteEvent re, bool approaching, bool completed)
         {
             if (mRouteContext == null)
@@ -268,7 +254,7 @@ namespace Sims3.Gameplay.Routing
             context.CurrentSegment = re.Data + 1u;
         }
 
-        /// <summary>Arrival ends the route as a success.</summary>
+        // Arrival ends the route as a success.
         protected virtual void HandleEventAtDestination(RouteContext context, RouteEvent re)
         {
             context.AtDestination = true;
@@ -281,7 +267,7 @@ namespace Sims3.Gameplay.Routing
         {
         }
 
-        /// <summary>By default nothing is done about obstacles (no replan).</summary>
+        // By default nothing is done about obstacles (no replan).
         protected virtual bool HandleEventEncounteredObstacles(RouteContext context, ref List<ObjectGuid> obstacles, bool bForceReplan)
         {
             return false;

@@ -215,7 +215,7 @@ namespace Sims3.Gameplay.Seasons
 
 			if (lot != null)
 			{
-				List<Sim> objInstanceList = lot.GetObjects<Sim>();
+				List<Sim> objInstanceList = new List<Sim>(lot.GetObjects<Sim>());
 				foreach (Sim sim in objInstanceList)
 				{
 					// Effects on each Sim on the lot are removed while in BuildBuy; on exit, deep

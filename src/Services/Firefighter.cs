@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.ActorSystems.Instincts;
 using Sims3.Gameplay.Autonomy;
@@ -197,7 +198,7 @@ namespace Sims3.Gameplay.Services
 
 			// When the lot already has an emergency fire situation, normal firefighters are not
 			// assigned.
-			if (lot.FireManager.EmergencyFireSituation != FireManager.EmergencyType.kNone)
+			if (lot.FireManager.EmergencyFireSituation != FireManager.FireSituationTypes.None)
 			{
 				return false;
 			}
@@ -272,7 +273,7 @@ namespace Sims3.Gameplay.Services
 				}
 			}
 
-			if (lot.FireManager.EmergencyFireSituation != FireManager.EmergencyType.kNone)
+			if (lot.FireManager.EmergencyFireSituation != FireManager.FireSituationTypes.None)
 			{
 				return;
 			}

@@ -552,7 +552,7 @@ namespace Sims3.Gameplay.Services
 					if (fires != null && fires.Count > 0)
 					{
 						mFireToExtinguish = RandomUtil.GetRandomObjectFromList(fires);
-						ForceSituationSpecificInteraction(mFireToExtinguish, parent.Worker, Fire.Extinguish.Singleton,
+						ForceSituationSpecificInteraction(mFireToExtinguish, parent.Worker, Sims3.Gameplay.Objects.Fire.Extinguish.Singleton,
 							null, new Callback(ExtinguishSuccessful), new Callback(FailedToExtinguish), new InteractionPriority(
 								InteractionPriorityLevel.Fire, 5f));
 						return;

@@ -872,7 +872,7 @@ public class PoliceSituation : ServiceSituation
     {
       if (this.Parent.CheckForBurglar ())
         return;
-      this.mAlarmHandle = AlarmManager.AddAlarm (Police.DelayBeforeLeaving, TimeUnit.Hours, new AlarmTimerCallback (this.TimeToRoute), "Policeman waiting to leave", AlarmType.DeleteOnReset, (IScriptProxy) parent.Worker);
+      this.mAlarmHandle = AlarmManager.AddAlarm (Police.DelayBeforeLeaving, TimeUnit.Hours, new AlarmTimerCallback (this.TimeToRoute), "Policeman waiting to leave", AlarmType.DeleteOnReset, parent.Worker);
     }
 
     private void TimeToRoute ()
@@ -1245,7 +1245,7 @@ public class PoliceSituation : ServiceSituation
         this.Parent.PoliceCar.FadeOut (false);
         this.Parent.PoliceCar.Destroy ();
         this.Parent.PoliceCar = (CarService) null;
-        this.Parent.Car = (Car) null;
+        this.Parent.Car = (CarService) null;
       }
       else {
         if (this.Lot.StreetParking != null)

@@ -42,6 +42,19 @@ namespace Sims3.Gameplay.Services
 
         public override PerformerServiceTuning PerformerTuning => kPerformerServiceTuning;
 
+        public static new MagicianSituation GetSituation(Sim target)
+        {
+            foreach (Situation situation in target.Autonomy.SituationComponent.Situations)
+            {
+                MagicianSituation magicianSituation = situation as MagicianSituation;
+                if (magicianSituation != null)
+                {
+                    return magicianSituation;
+                }
+            }
+            return null;
+        }
+
         public Magician()
         {
             // Create relies on this assignment; calling new without keeping the result still

@@ -352,8 +352,8 @@ namespace Sims3.Gameplay.Services
                         CanSeeActor = World.CanSeeObject(TargetPoint, this.Actor.ObjectId, true);
                         if (ReactionBroadcaster.sDebugDraw)
                         {
-                            DebugDraw.DrawLineTimed(Bystander.GetPositionOfSlot(Sim.ContainmentSlots.Glasses), TargetPoint, CanSeeActor ? Color.Green : Color.Red, 8f);
-                            DebugDraw.DrawLineTimed(TargetPoint, Actor.GetPositionOfSlot(Sim.ContainmentSlots.Glasses), CanSeeActor ? Color.Green : Color.Red, 8f);
+                            DebugDraw.DrawLineTimed(Bystander.GetPositionOfSlot(Sim.ContainmentSlots.Glasses), TargetPoint, CanSeeActor ? Color.Preset.Green : Color.Preset.Red, 8f);
+                            DebugDraw.DrawLineTimed(TargetPoint, Actor.GetPositionOfSlot(Sim.ContainmentSlots.Glasses), CanSeeActor ? Color.Preset.Green : Color.Preset.Red, 8f);
                         }
                     }
                     else if (Bystander.CanSeeObject(this.Actor))
@@ -362,7 +362,7 @@ namespace Sims3.Gameplay.Services
 
                         if (ReactionBroadcaster.sDebugDraw)
                         {
-                            DebugDraw.DrawLineTimed(Bystander.GetPositionOfSlot(Sim.ContainmentSlots.Glasses), Actor.GetPositionOfSlot(Sim.ContainmentSlots.Glasses), Color.Green, 8f);
+                            DebugDraw.DrawLineTimed(Bystander.GetPositionOfSlot(Sim.ContainmentSlots.Glasses), Actor.GetPositionOfSlot(Sim.ContainmentSlots.Glasses), Color.Preset.Green, 8f);
                         }
                     }
                     else if (ReactionBroadcaster.sDebugDraw)
@@ -381,7 +381,10 @@ namespace Sims3.Gameplay.Services
                         }
                         else
                         {
-                            Bystander.ThoughtBalloonManager.ShowBalloon(ThoughtBalloonTypes.kThoughtBalloon, ThoughtBalloonPriority.High, ThoughtBalloonDuration.Short, ThoughtBalloonCooldown.None, ThoughtBalloonAxis.kNeutral, Actor.GetThoughtBalloonThumbnailKey());
+                            ThoughtBalloonManager.BalloonData balloonData = new ThoughtBalloonManager.BalloonData(Actor.GetThoughtBalloonThumbnailKey());
+                            balloonData.mPriority = ThoughtBalloonPriority.High;
+                            balloonData.mCoolDown = ThoughtBalloonCooldown.None;
+                            Bystander.ThoughtBalloonManager.ShowBalloon(balloonData);
                         }
                     }
                 }

@@ -306,7 +306,7 @@ namespace Sims3.Gameplay.Services
 							bool flag5 = lot.FindAllObjectsToClean().Count >= Maid.kDirtyObjectsForSecondMaid;
 							if (flag5)
 							{
-								Maid.AssignAnother = true;
+								AssignAnother = true;
 							}
 							return true;
 						}

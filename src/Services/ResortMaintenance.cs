@@ -154,7 +154,7 @@ namespace Sims3.Gameplay.Services
         /// </summary>
         protected override bool NeedsAssignment(Lot lot)
         {
-            ServiceRequest requestInfo = null;
+            ServiceRequest requestInfo = default(ServiceRequest);
             if (mLotsRequested.TryGetValue(lot.LotId, out requestInfo))
             {
                 if ((requestInfo.mbRequested) && (requestInfo.mNumSims > NumSimsAssignedToLot(lot)))

@@ -13,6 +13,9 @@ namespace Sims3.Gameplay.Situations
         ForAutographSession = 1,
         // Signing for one Sim, as the career level checks name it.
         GiveAutograph = Individual,
-        Sign = Individual
+        Sign = Individual,
+        Normal = Individual,
+        // Signing inside an autograph session.
+        Exclusive = ForAutographSession
     }
 }

@@ -9,7 +9,6 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
-using Sims3.UI.StyledNotification;
 using System;
 using System.Collections.Generic;
 using Sims3.UI;
@@ -684,7 +683,7 @@ public class ForeignVisitorsSituation : HostedSituation
                 Household.CreateTouristHousehold();
                 Household.TouristHousehold.AddTemporary(simDescription);
                 miniDescription.Instantiated = true;
-                (Responder.Instance.HudModel as HudModel).OnSimCurrentWorldChanged(true, miniDescription);
+                (Sims3.UI.Responder.Instance.HudModel as HudModel).OnSimCurrentWorldChanged(true, miniDescription);
                 GuestDescriptions.Add(simDescription);
                 simDescription.AgingState.MergeTravelInformation(miniDescription);
             }

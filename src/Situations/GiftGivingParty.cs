@@ -194,7 +194,7 @@ namespace Sims3.Gameplay.Situations
                     list.Remove(sim);
                 }
             }
-            mGiftPile.SetPresentCount(list.Count, initialConstruction: true);
+            mGiftPile.SetPresentCount(list.Count, true);
             mGiftPile.SetPosition(position);
             mGiftPile.SetForward(forward);
             mGiftPile.AddToWorld();

@@ -27,7 +27,7 @@ namespace Sims3.Gameplay.Situations
         [Sims3.SimIFace.Tunable]
         static float kTakeNotesDuration = 30f;
 
-        public static readonly Sims3.Gameplay.Interactions.ISoloInteractionDefinition Singleton = new Sims3.Gameplay.Situations.TakeNotes.Definition();
+        public static readonly Sims3.Gameplay.Interactions.InteractionDefinition Singleton = new Sims3.Gameplay.Situations.TakeNotes.Definition();
 
         IGameObject mNotePad;
         ITableDining mDeskSurface;
@@ -183,7 +183,7 @@ namespace Sims3.Gameplay.Situations
         [Sims3.SimIFace.TunableComment("Duration of the SleepAtDesk interaction in Sim minutes")]
         static float kSleepDuration = 30f;
 
-        public static readonly Sims3.Gameplay.Interactions.ISoloInteractionDefinition Singleton = new Sims3.Gameplay.Situations.SleepAtDesk.Definition();
+        public static readonly Sims3.Gameplay.Interactions.InteractionDefinition Singleton = new Sims3.Gameplay.Situations.SleepAtDesk.Definition();
 
         float mSleepTimer;
         float mSnoreTimer;

@@ -194,7 +194,7 @@ namespace Sims3.Gameplay.Situations
                 Lot lot = definition.breakupSituation.Lot;
                 // The cop has 40 sim minutes to reach the lot; a missing car or a late arrival
                 // fails the interaction and triggers OnFailure.
-                if (copCar == null || !CarNpcManager.Singleton.DriveToLotInServiceCarWithinTime(copCar, parkingPerson, lot, 40f, doSpin: true))
+                if (copCar == null || !CarNpcManager.Singleton.DriveToLotInServiceCarWithinTime(copCar, parkingPerson, lot, 40f, true))
                 {
                     return false;
                 }
@@ -268,15 +268,15 @@ namespace Sims3.Gameplay.Situations
                 {
                     Actor.RouteToDynamicObjectRadius(sim, 1f, null, null);
                     SocialInteractionA.Definition definition = new SocialInteractionA.Definition("Cop Lecture Student", new string[0], null, false);
-                    InteractionInstance interactionInstance = definition.CreateInstanceWithCallbacks(sim, Actor, new InteractionPriority(InteractionPriorityLevel.RequiredNPCBehavior), isAutonomous: false, notAutonomous: false, null, OnScoldCompletion, OnScoldCompletion);
-                    Actor.InteractionQueue.PushAsContinuation(interactionInstance, allowSelf: true);
+                    InteractionInstance interactionInstance = definition.CreateInstanceWithCallbacks(sim, Actor, new InteractionPriority(InteractionPriorityLevel.RequiredNPCBehavior), false, false, null, OnScoldCompletion, OnScoldCompletion);
+                    Actor.InteractionQueue.PushAsContinuation(interactionInstance, true);
                 }
                 else
                 {
                     Actor.RouteToDynamicObjectRadius(sim, 1f, null, null);
                     SocialInteractionA.Definition definition2 = new SocialInteractionA.Definition("Chat", new string[0], null, false);
-                    InteractionInstance interactionInstance2 = definition2.CreateInstanceWithCallbacks(sim, Actor, new InteractionPriority(InteractionPriorityLevel.RequiredNPCBehavior), isAutonomous: false, notAutonomous: false, null, OnWarningCompletion, OnWarningCompletion);
-                    Actor.InteractionQueue.PushAsContinuation(interactionInstance2, allowSelf: true);
+                    InteractionInstance interactionInstance2 = definition2.CreateInstanceWithCallbacks(sim, Actor, new InteractionPriority(InteractionPriorityLevel.RequiredNPCBehavior), false, false, null, OnWarningCompletion, OnWarningCompletion);
+                    Actor.InteractionQueue.PushAsContinuation(interactionInstance2, true);
                 }
                 return true;
             }

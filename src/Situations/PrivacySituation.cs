@@ -376,7 +376,7 @@ namespace Sims3.Gameplay.Situations
 								list.Add(elevatorDoors2.RoomId);
 								World.GetLotLocation(routeDestinationForElevator.mCenterPoint, ref outLocation);
 								list.Add(outLocation.mRoom);
-								List<IElevatorObject> elevatorColumnObjects = ElevatorInterior.GetElevatorColumnObjects(elevatorDoors2, includeInteriors: true);
+								List<IElevatorObject> elevatorColumnObjects = ElevatorInterior.GetElevatorColumnObjects(elevatorDoors2, true);
 								foreach (IElevatorObject item2 in elevatorColumnObjects)
 								{
 									ElevatorShaft elevatorShaft = item2 as ElevatorShaft;

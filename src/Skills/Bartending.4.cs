@@ -25,7 +25,7 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.BuildBuy;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;
-using Sims3.UI.StyledNotification;
+using static Sims3.UI.StyledNotification;
 
 namespace Sims3.Gameplay.Skills
 {

@@ -675,7 +675,7 @@ namespace Sims3.Gameplay.Skills
 				/// animation-table entries and autonomous set to false.
 				/// </summary>
 				public Definition(string name, IBarAdvanced bar, DrinkDescription description)
-					: base(name, new string[0], null, autonomous: false)
+					: base(name, new string[0], null, false)
 				{
 					mBar = bar;
 					mDescription = description;

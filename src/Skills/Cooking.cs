@@ -250,7 +250,7 @@ namespace Sims3.Gameplay.Skills
 		protected override void SkillLevelUpText()
 		{
 			// LevelUpStrings is indexed from zero, so level 1 reads slot 0.
-			string text = Skill.LevelUpStrings[this.SkillLevel - 1];
+			string text = LevelUpStrings[this.SkillLevel - 1];
 			if (text != null && text != string.Empty)
 			{
 				if (base.mSkillOwner.TraitManager.HasElement(TraitNames.Vegetarian) && Localization.HasLocalizationString(text + "_Vegetarian"))

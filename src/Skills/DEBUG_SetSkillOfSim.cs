@@ -62,7 +62,7 @@ namespace Sims3.Gameplay.Skills
                 SelectedSkill = chosenSkill;
             }
 
-            public override string[] GetPath()
+            public override string[] GetPath(bool isFemale)
             {
                 return MenuPath;
             }

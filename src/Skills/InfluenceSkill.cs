@@ -74,7 +74,7 @@ namespace Sims3.Gameplay.Skills
 
     public float MaxUnlockLevels
     {
-      get { return Skill.MaxSkillLevel / 2f; }
+      get { return MaxSkillLevel / 2f; }
     }
 
     public const string kParticpantEffect = "ep3Grouping";

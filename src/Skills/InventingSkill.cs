@@ -407,7 +407,7 @@ namespace Sims3.Gameplay.Skills
 				// Ownership of the detonator passes to the wait interaction only if the push
 				// succeeds. Otherwise mDetonator stays set, and Cleanup either detonates it or
 				// destroys it.
-				if (Actor.InteractionQueue.PushAsContinuation(detonate_Wait, allowSameSuper: true))
+				if (Actor.InteractionQueue.PushAsContinuation(detonate_Wait, true))
 				{
 					mDetonator = null;
 				}
@@ -496,8 +496,8 @@ namespace Sims3.Gameplay.Skills
 				radialRangeDestination.mTargetObject = gameObject;
 				radialRangeDestination.ScoreFunctionWeights[2] = 1f;
 				route.AddDestination(radialRangeDestination);
-				route.SetOption(Route.RouteOption.FavorDestLevel, value: true);
-				route.SetOption(Route.RouteOption.ForceInteraction, value: false);
+				route.SetOption(Route.RouteOption.FavorDestLevel, true);
+				route.SetOption(Route.RouteOption.ForceInteraction, false);
 				route.SetValidRooms(Target.LotCurrent.LotId, new int[1] { Target.RoomId });
 				routePlanResult = route.Plan();
 				// If no path is found on the target's own level, the level preference is dropped
@@ -505,7 +505,7 @@ namespace Sims3.Gameplay.Skills
 				// plan returns.
 				if (!routePlanResult.Succeeded())
 				{
-					route.SetOption(Route.RouteOption.FavorDestLevel, value: false);
+					route.SetOption(Route.RouteOption.FavorDestLevel, false);
 					routePlanResult = route.Plan();
 				}
 				return Actor.DoRoute(route);
@@ -631,7 +631,7 @@ namespace Sims3.Gameplay.Skills
 					// Once the continuation is queued, the failure interaction owns the detonator.
 					// Clearing the field here stops this Cleanup from exploding or destroying it a
 					// second time.
-					if (Actor.InteractionQueue.PushAsContinuation(detonate_Failure, allowSameSuper: true))
+					if (Actor.InteractionQueue.PushAsContinuation(detonate_Failure, true))
 					{
 						Detonator = null;
 					}
@@ -775,8 +775,8 @@ namespace Sims3.Gameplay.Skills
 				radialRangeDestination.mTargetObject = Target;
 				radialRangeDestination.ScoreFunctionWeights[2] = 1f;
 				route.AddDestination(radialRangeDestination);
-				route.SetOption(Route.RouteOption.FavorDestLevel, value: true);
-				route.SetOption(Route.RouteOption.ForceInteraction, value: false);
+				route.SetOption(Route.RouteOption.FavorDestLevel, true);
+				route.SetOption(Route.RouteOption.ForceInteraction, false);
 				route.SetValidRooms(Target.LotCurrent.LotId, new int[1] { Target.RoomId });
 				route.Plan();
 				return Actor.DoRoute(route);
@@ -820,13 +820,13 @@ namespace Sims3.Gameplay.Skills
 			protected override bool Run()
 			{
 				RunAway();
-				StandardEntry(showUnreservedDialog: false);
+				StandardEntry(false);
 				BeginCommodityUpdates();
 				Actor.LoopIdle();
 				PlayReactionAndUpdateRelationship(Actor, SimWhoDetonated);
 				Actor.LoopIdle();
 				EndCommodityUpdates(succeeded: true);
-				StandardExit(showUnreservedDialog: false);
+				StandardExit(false);
 				return true;
 			}
 
@@ -870,7 +870,7 @@ namespace Sims3.Gameplay.Skills
 				// kLtrIncrease, which is negative despite its name.
 				if (simWhoDetonated != null && OccultImaginaryFriend.CanSimSocializeWithSim(s, simWhoDetonated))
 				{
-					Relationship relationship = Relationship.Get(s, simWhoDetonated, canCreate: true);
+					Relationship relationship = Relationship.Get(s, simWhoDetonated, true);
 					if (relationship != null)
 					{
 						relationship.LTR.UpdateLiking(kLtrIncrease);
@@ -1371,7 +1371,7 @@ namespace Sims3.Gameplay.Skills
 					ThumbAndTextColumn thumbAndTextColumn = new ThumbAndTextColumn(new ThumbnailKey(UIUtils.GetModelResourceKey(value.MedatorName, value.ProdVersion), ThumbnailSize.Medium), value.GetCatalogName());
 					list2.Add(thumbAndTextColumn);
 					// The scrap column always shows the non-master cost.
-					int scrapCost = value.GetScrapCost(this, IsMasterInvention: false);
+					int scrapCost = value.GetScrapCost(this, false);
 					textColumn = new TextColumn(Sims3.Gameplay.Utilities.LocalizationHelper.Number(scrapCost));
 					textColumn.SortValue = scrapCost;
 					list2.Add(textColumn);
@@ -1605,7 +1605,7 @@ namespace Sims3.Gameplay.Skills
 			{
 				KnownInventions = new List<string>();
 			}
-			reader.ReadString(kExportGuidKnownInventions, out var result);
+			reader.ReadString(kExportGuidKnownInventions, out string[] result);
 			string[] array = result;
 			foreach (string item in array)
 			{
@@ -1643,12 +1643,12 @@ namespace Sims3.Gameplay.Skills
 			{
 				mNumInventionsMadeMap = new Dictionary<string, int>();
 			}
-			result = reader.ReadString(kExportGuidInventionsMadeString, out var result2);
+			result = reader.ReadString(kExportGuidInventionsMadeString, out string[] result2);
 			if (!result)
 			{
 				return false;
 			}
-			result = reader.ReadInt32(kExportGuidInventionsMadeCount, out var result3);
+			result = reader.ReadInt32(kExportGuidInventionsMadeCount, out int[] result3);
 			if (!result)
 			{
 				return false;

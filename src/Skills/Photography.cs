@@ -12,7 +12,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Careers;
-using Sims3.Gameplay.Reactions;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interfaces;
@@ -1516,7 +1515,7 @@ namespace Sims3.Gameplay.Skills
 
                 bool landmarkBonus = false;
 
-                List<ScreenGrabEntity> entities = result.KeyObjects;
+                List<ScreenGrabEntity> entities = new List<ScreenGrabEntity>(result.KeyObjects);
 
                 // Tracked stats are counted per key entity per photo. Three burglars in one shot
                 // add three, and the same stranger photographed twice adds to mStatStrangers

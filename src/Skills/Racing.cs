@@ -501,7 +501,7 @@ namespace Sims3.Gameplay.Skills
                     if (miniSimDescription != null)
                     {
                         List<ColumnInfo> list2 = new List<ColumnInfo>();
-                        ThumbnailKey thumbnailKey = miniSimDescription.GetThumbnailKey(ThumbnailSize.ExtraLarge, 0u);
+                        ThumbnailKey thumbnailKey = miniSimDescription.GetThumbnailKey(ThumbnailSize.ExtraLarge, 0);
                         list2.Add(new ThumbAndTextColumn(thumbnailKey, miniSimDescription.FullName));
                         SimDescription simDescription = miniSimDescription as SimDescription;
                         if (simDescription != null && simDescription.CreatedSim != null)

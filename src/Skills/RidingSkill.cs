@@ -428,7 +428,7 @@ namespace Sims3.Gameplay.Skills
             {
                 // A Sim without the skill always gets a Moderate mount and never NearFail or
                 // Excellent.
-                return SkillLevel.Moderate;
+                return Sims3.SimIFace.Enums.SkillLevel.Moderate;
             }
 
             // The near-fail roll comes first, and the skilled roll happens only when it misses. If
@@ -437,14 +437,14 @@ namespace Sims3.Gameplay.Skills
             float nearFailMountChance = skill.InterpolateSkillValue(kNearFailMountChance[1], kNearFailMountChance[0], skill.MaxSkillLevel);
             if (RandomUtil.RandomChance01(nearFailMountChance))
             {
-                return SkillLevel.NearFail;
+                return Sims3.SimIFace.Enums.SkillLevel.NearFail;
             }
             float skilledMountChance = skill.InterpolateSkillValue(kSkilledMountChance[1], kSkilledMountChance[0], skill.MaxSkillLevel);
             if (RandomUtil.RandomChance01(skilledMountChance))
             {
-                return SkillLevel.Excellent;
+                return Sims3.SimIFace.Enums.SkillLevel.Excellent;
             }
-            return SkillLevel.Moderate;
+            return Sims3.SimIFace.Enums.SkillLevel.Moderate;
         }
         
         public static float GetRandomChanceForNpcToRideHorse(SimDescription simDesc)

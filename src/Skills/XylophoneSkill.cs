@@ -59,15 +59,15 @@ namespace Sims3.Gameplay.Skills
             switch (SkillLevel)
             {
                 case 0:
-                    return SkillLevel.One;
+                    return Sims3.SimIFace.Enums.SkillLevel.One;
                 case 1:
-                    return SkillLevel.Two;
+                    return Sims3.SimIFace.Enums.SkillLevel.Two;
                 case 2:
-                    return SkillLevel.Three;
+                    return Sims3.SimIFace.Enums.SkillLevel.Three;
                 case 3:
-                    return SkillLevel.Four;
+                    return Sims3.SimIFace.Enums.SkillLevel.Four;
                 default:
-                    return SkillLevel.One;
+                    return Sims3.SimIFace.Enums.SkillLevel.One;
             }
         }
 

@@ -9,7 +9,6 @@ namespace Sims3.Gameplay.Socializing
 	using Sims3.Gameplay.Core;
 	using Sims3.Gameplay.Interactions;
 	using Sims3.Gameplay.Interfaces;
-	using Sims3.Gameplay.Pregnancy;
 	using Sims3.Gameplay.Situations;
 	using Sims3.Gameplay.Skills;
 	using Sims3.Gameplay.ThoughtBalloons;

@@ -29,7 +29,7 @@ namespace Sims3.Gameplay.Socializing
 		public GrayedOutTooltipHelper()
 		{
 		}
-		public GrayedOutTooltipHelper(bool isFemale, string key, object parameter)
+		public GrayedOutTooltipHelper(bool isFemale, string key, object parameter = null)
 		{
 			IsFemale = isFemale;
 			Key = key;

@@ -276,7 +276,7 @@ namespace Sims3.Gameplay.Socializing
 					return;
 				}
 			}
-			Sim.GroupChatBWhileMounted groupChatBWhileMounted = Sim.GroupChatBWhileMounted.GroupChatBWhileMountedSingleton.CreateInstance(Actor, Target, GetPriority(), autonomous: false, true) as Sim.GroupChatBWhileMounted;
+			Sim.GroupChatBWhileMounted groupChatBWhileMounted = Sim.GroupChatBWhileMounted.GroupChatBWhileMountedSingleton.CreateInstance(Actor, Target, GetPriority(), false, true) as Sim.GroupChatBWhileMounted;
 			if (groupChatBWhileMounted != null)
 			{
 				SetupPassiveText(InteractionDefinition as SocialInteractionA.Definition);

@@ -3,20 +3,16 @@ using Sims3.UI.Controller;
 
 namespace Sims3.Gameplay.Socializing
 {
-    /// <summary>
-    /// Helpers the relationship panels and known-info rows use to show a long-term relationship.
-    /// </summary>
+    // Helpers the relationship panels and known-info rows use to show a long-term relationship.
     public static class RelationshipFunctions
     {
         // Prefix of the image names for relationship states; the pet-to-pet variant adds kPetSuffix.
         public const string kLTRImagePrefix = "rel_ltr_";
         public const string kPetSuffix = "_pet";
 
-        /// <summary>
-        /// The image key for a long-term relationship state. The name is built from the state's
-        /// name (lower case), with the pet suffix when both sides are pets. None, Invalid and
-        /// Undefined have no image and give the invalid key.
-        /// </summary>
+        // The image key for a long-term relationship state. The name is built from the state's
+        // name (lower case), with the pet suffix when both sides are pets. None, Invalid and
+        // Undefined have no image and give the invalid key.
         public static ResourceKey GetLTRRelationshipImageKey(LongTermRelationshipTypes ltr, bool isPetToPet)
         {
             switch (ltr)

@@ -621,7 +621,7 @@ namespace Sims3.Gameplay.Socializing
             if ((mCurrentStc == ShortTermContextTypes.Flirty))
             {
                 Relationship rel = Relationship.Get(actor, target, true);
-                rel.LastDayFlirty = (uint)SimClock.ElapsedCalendarDays();
+                rel.LastDayFlirty = (int)SimClock.ElapsedCalendarDays();
             }
         }
 

@@ -253,8 +253,8 @@ namespace Sims3.Gameplay.Socializing
                 // The prop starts fully transparent. Event 101 runs the actor's unhide-toy
                 // callback.
                 World.ObjectSetOpacity(accessoryId, 0.0f, 0.0f); // Start fully down
-                Objects.SetPosition(accessoryId, ii.Actor.Position);
-                Objects.SetForward(accessoryId, ii.Actor.ForwardVector);
+                Sims3.SimIFace.Objects.SetPosition(accessoryId, ii.Actor.Position);
+                Sims3.SimIFace.Objects.SetForward(accessoryId, ii.Actor.ForwardVector);
                 ii.PropActor = accessoryId;
                 ii.mCurrentStateMachine.SetPropActor(propName, accessoryId);
                 ii.mCurrentStateMachine.AddOneShotScriptEventHandler(101u, new SacsEventHandler(ii.Actor.OnUnHideToyEventCallback));

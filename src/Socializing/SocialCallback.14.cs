@@ -226,7 +226,7 @@ namespace Sims3.Gameplay.Socializing
             // UserDirected priority whatever the social's priority was. It is pushed as a
             // continuation of the actor's current interaction.
             InteractionInstance interactionToQueue =
-                SpellcastingDuel.Singleton.CreateInstance((target as IGameObject), (actor as IGameObject),
+                SpellcastingDuel.Singleton.CreateInstance((target as IGameObject), actor,
                     new InteractionPriority(InteractionPriorityLevel.UserDirected), false, false);
             actor.InteractionQueue.PushAsContinuation(interactionToQueue, true);
         }
@@ -365,7 +365,7 @@ namespace Sims3.Gameplay.Socializing
         public static List<PhoneSimPicker.SimPickerInfo> GetDareCandidates(Sim actor, Sim target, string interactionName)
         {
             Lot currentLot = actor.LotCurrent;
-            Sim[] sims = currentLot.GetSims();
+            Sim[] sims = currentLot.GetSims().ToArray();
             List<PhoneSimPicker.SimPickerInfo> list = new List<PhoneSimPicker.SimPickerInfo>();
             foreach (Sim sim in sims)
             {
@@ -420,7 +420,7 @@ namespace Sims3.Gameplay.Socializing
                 item.SimDescription = simDescription;
                 item.FirstName = simDescription.FirstName;
                 item.LastName = simDescription.LastName;
-                item.Thumbnail = simDescription.GetThumbnailKey(ThumbnailSize.Medium, 0u);
+                item.Thumbnail = simDescription.GetThumbnailKey(ThumbnailSize.Medium, 0);
                 // The relationship is looked up between the candidate and the dare target, not the
                 // actor. With no relationship, the picker shows Acquaintance with zero liking.
                 Relationship relationship = Relationship.Get(sim, target, false);
@@ -513,7 +513,7 @@ namespace Sims3.Gameplay.Socializing
             // The streak is created with the target as both actor and object, and uses the
             // target's inherited priority, not the dare's priority.
             InteractionInstance instance = Sim.Streak.Singleton.CreateInstance((target as IGameObject),
-                (target as IGameObject), target.InheritedPriority(), false, true);
+                target, target.InheritedPriority(), false, true);
             target.InteractionQueue.AddNext(instance);
         }
 

@@ -19,7 +19,7 @@ using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Objects.Useful;
 using Sims3.Gameplay.Opportunities;
 using Sims3.Gameplay.Services;
-using Sims3.Gameplay.Services.TimeTraveler;
+using static Sims3.Gameplay.Services.TimeTraveler;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.TimeTravel;

@@ -20,7 +20,7 @@ using Sims3.Gameplay.Academics;
 using Sims3.SimIFace;
 using Sims3.UI.Hud;
 using Sims3.Gameplay.CelebritySystem;
-using Sims3.UI.StyledNotification;
+using static Sims3.UI.StyledNotification;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Objects.FoodObjects;

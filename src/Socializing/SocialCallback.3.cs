@@ -219,10 +219,10 @@ namespace Sims3.Gameplay.Socializing
     
     public static void OnMarried(Sim actor, Sim target, string interaction, ActiveTopic topic, InteractionInstance i)
     {
-    GreyedOutTooltipCallback callback;
+    GreyedOutTooltipCallback callback = null;
     // The marriage is rechecked at the moment it completes, since conditions may have changed
     // since the interaction began.
-    if (!SocialTest.CanGetMarriedNow(actor, target, false, out callback))
+    if (!SocialTest.CanGetMarriedNow(actor, target, false, ref callback))
     {
     return;
     }
@@ -231,7 +231,7 @@ namespace Sims3.Gameplay.Socializing
     // editing is not valid for the active household's lot; nothing has changed yet at that point.
     if (actor.Household != target.Household)
     {
-    if (MovingSituation.MovingInProgress || (Household.ActiveHousehold != null && !InWorldSubState.IsEditTownValid(Household.ActiveHousehold.LotHome, out reason)))
+    if (MovingSituation.MovingInProgress || (Household.ActiveHousehold != null && !InWorldSubState.IsEditTownValid(Household.ActiveHousehold.LotHome, ref reason)))
     {
     return;
     }

@@ -236,7 +236,7 @@ namespace Sims3.Gameplay.Socializing
 				}
 				else
 				{
-					PrivacySituation.BeShooedToNextRoom.Kind singleton = PrivacySituation.BeShooedToNextRoom.Singleton;
+					InteractionDefinition singleton = PrivacySituation.BeShooedToNextRoom.Singleton;
 					InteractionPriority priority = new InteractionPriority(InteractionPriorityLevel.Privacy);
 					InteractionInstance interaction2 = singleton.CreateInstance(actor, target, priority, false, true);
 					target.InteractionQueue.Add(interaction2);

@@ -425,7 +425,7 @@ namespace Sims3.Gameplay.Socializing
                             {
                                 InteractionInstanceParameters parameters = new InteractionInstanceParameters(interactionObjectPair, target, new InteractionPriority(InteractionPriorityLevel.UserDirected), false, true);
                                 GreyedOutTooltipCallback tooltipCallback = null;
-                                if (interactionDefinition.Test(ref parameters, ref tooltipCallback) == TestResult.True)
+                                if (interactionDefinition.Test(ref parameters, ref tooltipCallback) == InteractionTestResult.Pass)
                                 {
                                     Sim.IAskToJoinCustomTest test = interactionDefinition as Sim.IAskToJoinCustomTest;
                                     if ((test == null) || test.AskToJoinTest(target, sim2, interactionObjectPair, false))

@@ -22,9 +22,6 @@ namespace Sims3.Gameplay.Socializing
 	using Sims3.UI.CAS;
 	using Sims3.UI.Controller;
 	using Sims3.UI.Hud;
-	using ActorSystems;
-	using Autonomy;
-	using Core;
 	using Sims3.SimIFace.CAS;
 	using Sims3.Gameplay.ActorSystems;
 	using Sims3.Gameplay.Autonomy;

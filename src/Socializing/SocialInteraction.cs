@@ -179,6 +179,11 @@ namespace Sims3.Gameplay.Socializing
 		/// <summary>
 		/// The separation distance defaults to the target's social radius with the actor.
 		/// </summary>
+		public bool BeginSocialInteraction(InteractionDefinition socialToPushToTarget)
+		{
+			return BeginSocialInteraction(socialToPushToTarget, true, false);
+		}
+
 		public bool BeginSocialInteraction(InteractionDefinition socialToPushToTarget, bool pairedSocial, bool doCallOver)
 		{
 			return BeginSocialInteraction(socialToPushToTarget, pairedSocial, Target.GetSocialRadiusWith(Actor), doCallOver);

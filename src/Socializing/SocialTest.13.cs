@@ -150,7 +150,7 @@ namespace Sims3.Gameplay.Socializing
 
             // The jig from the space check is discarded here. Only whether there is room matters.
             SocialJig socialJig = null;
-            if (!Jetpack.CheckSpaceForFlyAroundJig(actor, target, out socialJig, true, true))
+            if (!Jetpack.CheckSpaceForFlyAroundJig(actor, target, ref socialJig, true, true))
             {
                 // This is the only failure in this test that shows a reason to the player.
                 // Pregnant or younger targets are hidden without a tooltip.
@@ -176,7 +176,7 @@ namespace Sims3.Gameplay.Socializing
             }
 
             SocialJig socialJig = null;
-            if (!Jetpack.CheckSpaceForFlyAroundJig(actor, target, out socialJig, true, true))
+            if (!Jetpack.CheckSpaceForFlyAroundJig(actor, target, ref socialJig, true, true))
             {
                 greyedOutTooltipCallback = InteractionInstance.CreateTooltipCallback(Localization.LocalizeString("Gameplay/Objects/EP11/Jetpack:NotEnoughSpace", new object[] {target}));
                 return false;

@@ -755,7 +755,7 @@ namespace Sims3.Gameplay.Socializing
 
         public static bool TestINamedAStarAfterYou(Sim actor, Sim target, ActiveTopic topic, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
         {
-            using (List<ActiveTopic>.Enumerator enumerator = target.SocialComponent.ActiveTopics.GetEnumerator())
+            using (IEnumerator<ActiveTopic> enumerator = target.SocialComponent.ActiveTopics.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {

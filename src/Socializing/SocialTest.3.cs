@@ -17,7 +17,7 @@ using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.ChildAndTeenUpdates.BoardingSchool;
+using static Sims3.Gameplay.ChildAndTeenUpdates.BoardingSchool;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.UI.CAS;
@@ -688,7 +688,7 @@ namespace Sims3.Gameplay.Socializing
             // BFF bit with anyone counts.
             foreach (Relationship rel in Relationship.Get(target))
             {
-                if ((rel.LTR.LTRInteractionBits & LongTermRelationship.InteractionBits.BFF) != LongTermRelationship.InteractionBits.Undefined)
+                if ((rel.LTR.LTRInteractionBits & LongTermRelationship.InteractionBits.BFF) != LongTermRelationship.InteractionBits.None)
                 {
                     return true;
                 }

@@ -418,12 +418,12 @@ namespace Sims3.Gameplay.Socializing
 			{
 				return false;
 			}
-			return ActiveCareers.Daycare.CanSimPerformInteraction(actor, ActiveCareers.Daycare.DaycareInteractions.AdmonishChild);
+			return ActiveCareer.ActiveCareers.Daycare.CanSimPerformInteraction(actor, ActiveCareer.ActiveCareers.Daycare.DaycareInteractions.AdmonishChild);
 		}
 
 		public static bool TestJoysOfChildren(Sim actor, Sim target, ActiveTopic topic, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
 		{
-			if (ActiveCareers.Daycare.CanSimPerformInteraction(actor, ActiveCareers.Daycare.DaycareInteractions.JoysOfChildren))
+			if (ActiveCareer.ActiveCareers.Daycare.CanSimPerformInteraction(actor, ActiveCareer.ActiveCareers.Daycare.DaycareInteractions.JoysOfChildren))
 			{
 				return !target.IsSelectable;
 			}
@@ -432,7 +432,7 @@ namespace Sims3.Gameplay.Socializing
 
 		public static bool TestGoPlayWithOthers(Sim actor, Sim target, ActiveTopic topic, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
 		{
-			return ActiveCareers.Daycare.CanSimPerformInteraction(actor, ActiveCareers.Daycare.DaycareInteractions.GoPlay);
+			return ActiveCareer.ActiveCareers.Daycare.CanSimPerformInteraction(actor, ActiveCareer.ActiveCareers.Daycare.DaycareInteractions.GoPlay);
 		}
 
 		public static bool TestTargetStressExit(Sim actor, Sim target, ActiveTopic topic, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
@@ -583,7 +583,7 @@ namespace Sims3.Gameplay.Socializing
 		{
 			// Selectable Sims never drink autonomously. Genie targets explain the failure with a
 			// no-plasma tooltip.
-			if ((isAutonomous && actor.IsSelectable) || !OccultVampire.CanSimProvidePlasma(actor, target, displayMessage: false))
+			if ((isAutonomous && actor.IsSelectable) || !OccultVampire.CanSimProvidePlasma(actor, target, false))
 			{
 				if (target.SimDescription.IsGenie)
 				{
@@ -603,7 +603,7 @@ namespace Sims3.Gameplay.Socializing
 				greyedOutTooltipCallback = () => Localization.LocalizeString("Gameplay/ActorSystems/OccultGenie/MakeWish:GenieNoPlasma");
 				return false;
 			}
-			if (target.SimDescription.IsVampire && OccultVampire.CanBecomeVampire(actor.SimDescription, displayMessage: true))
+			if (target.SimDescription.IsVampire && OccultVampire.CanBecomeVampire(actor.SimDescription, true))
 			{
 				return !actor.BuffManager.HasElement(BuffNames.VampireBite);
 			}
@@ -621,7 +621,7 @@ namespace Sims3.Gameplay.Socializing
 				}
 				return false;
 			}
-			if (actor.SimDescription.IsVampire && OccultVampire.CanBecomeVampire(target.SimDescription, displayMessage: true))
+			if (actor.SimDescription.IsVampire && OccultVampire.CanBecomeVampire(target.SimDescription, true))
 			{
 				return !target.BuffManager.HasElement(BuffNames.VampireBite);
 			}

@@ -472,7 +472,7 @@ namespace Sims3.Gameplay.Socializing
 		public static bool TestTalkAboutBoardingSchoolNeutral(Sim actor, Sim target, ActiveTopic topic, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
 		{
 			ChildAndTeenUpdates.BoardingSchool.BoardingSchoolInfo actorInfo = actor.SimDescription.BoardingSchool;
-			if ((actorInfo == null) || (actorInfo.GraduatedHigh == ChildAndTeenUpdates.BoardingSchool.BoardingSchoolSchools.None))
+			if ((actorInfo == null) || (actorInfo.GraduatedHigh == ChildAndTeenUpdates.BoardingSchool.BoardingSchoolTypes.None))
 			{
 				return false;
 			}

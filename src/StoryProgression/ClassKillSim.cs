@@ -180,7 +180,7 @@ namespace Sims3.Gameplay.StoryProgression
 			}
 			// The death style is set first so the later finalize and grave steps see it, and
 			// andRefresh is false because the Sim's instance is destroyed below anyway.
-			target.SetDeathStyle(deathStyle, andRefresh: false);
+			target.SetDeathStyle(deathStyle, false);
 			// True when the player would care about this Sim: it is protected from the player or
 			// has a significant relationship with the player's household. Only then is an urn kept
 			// in a mausoleum; otherwise the description is disposed at once.
@@ -224,7 +224,7 @@ namespace Sims3.Gameplay.StoryProgression
 				IMausoleum randomObjectFromList = RandomUtil.GetRandomObjectFromList(list);
 				if (randomObjectFromList != null)
 				{
-					Urnstone urnstone = Urnstone.CreateGrave(target, legacyGrave: false, yearOfDeath: true);
+					Urnstone urnstone = Urnstone.CreateGrave(target, false, true);
 					if (urnstone != null)
 					{
 						if (target.CreatedSim != null)
@@ -244,7 +244,7 @@ namespace Sims3.Gameplay.StoryProgression
 			}
 			else
 			{
-				target.Dispose(immediate: true, moveSimsOut: false, forceDeath: true);
+				target.Dispose(true, false, true);
 			}
 		}
 

@@ -57,7 +57,7 @@ namespace Sims3.Gameplay.StoryProgression
                 // and no branch, for demographic comparison.
                 mNewSim = SimCreationSpec.MakeFromSimDescription(sim);
                 mNewSim.CareerChoice = OccupationNames.Undefined;
-                mNewSim.CareerLevel = 0u;
+                mNewSim.CareerLevel = 0;
                 mNewSim.CareerBranch = null;
             }            
         }

@@ -90,7 +90,7 @@ namespace Sims3.Gameplay.StoryProgression
             Career career = FindCareer();
             // FindCareer returns null when the career is gone or has no locations, and career.Guid
             // would then throw.
-            CareerLocation bestCareerLocation = Career.FindClosestCareerLocation(sim, career.Guid);
+            CareerLocation bestCareerLocation = Career.FindClosestCareerLocation(sim.CreatedSim, career.Guid);
             bool skipDisplay = bestCareerLocation == null;
             bool join = false;
             if (!skipDisplay)

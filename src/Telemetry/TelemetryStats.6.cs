@@ -14,17 +14,17 @@ using Sims3.Gameplay.Passport;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Situations;
 
-using Sims3.Gameplay.Passport.PassportChallenges;
+using static Sims3.Gameplay.Passport.PassportChallenges;
 using Sims3.Gameplay.Telemetry;
 using Sims3.UI;
-using Sims3.UI.BuildController;
+using static Sims3.UI.BuildController;
 using Sims3.UI.Hud;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
 using static Sims3.SimIFace.SocialFeatures;
-using Sims3.SimIFace.SocialFeatures.Passport;
-using Sims3.SimIFace.SocialFeatures.Wall;
+using static Sims3.SimIFace.SocialFeatures.Passport;
+using static Sims3.SimIFace.SocialFeatures.Wall;
 using static Sims3.SimIFace.World;
 
 namespace Sims3.Gameplay.Telemetry
@@ -137,7 +137,7 @@ namespace Sims3.Gameplay.Telemetry
         /// <summary>
         /// Result codes are kept in arrival order. Repeated codes are stored once per error.
         /// </summary>
-        void OnPassportError(object sender, Passport.PassportNotifyEventArgs eventArgs)
+        void OnPassportError(object sender, Passport.Passport.PassportNotifyEventArgs eventArgs)
         {           
             if (mSimportErrors == null)
             {

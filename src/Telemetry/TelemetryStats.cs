@@ -11,14 +11,14 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.DreamsAndPromises;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Opportunities;
-using Sims3.Gameplay.Passport.PassportChallenges;
+using static Sims3.Gameplay.Passport.PassportChallenges;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
-using Sims3.SimIFace.SocialFeatures.Passport;
-using Sims3.UI.BuildController;
+using static Sims3.SimIFace.SocialFeatures.Passport;
+using static Sims3.UI.BuildController;
 
 
 namespace Sims3.Gameplay.Telemetry

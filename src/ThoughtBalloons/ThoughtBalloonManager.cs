@@ -1041,8 +1041,8 @@ namespace Sims3.Gameplay.ThoughtBalloons
 				}
 				if (!sim.SimDescription.IsGhost || sim.InteractionQueue.GetCurrentInteraction() is Urnstone.KillSim)
 				{
-					Urnstone.DeathStyle deathStyle = sim.SimDescription.DeathStyle;
-					if (deathStyle != Urnstone.DeathStyle.None)
+					Sims3.Gameplay.CAS.SimDescription.DeathType deathStyle = sim.SimDescription.DeathStyle;
+					if (deathStyle != Sims3.Gameplay.CAS.SimDescription.DeathType.None)
 					{
 						return;
 					}

@@ -130,7 +130,7 @@ namespace Sims3.Gameplay.Tutorial
 	public void ForceExitTutorial()
 	    { Sims3.Gameplay.Tutorial.IntroTutorial.ForceExitTutorial(); }
 
-        public void ExitTutorial(Sims3.UI.Function callIfExited) { IntroTutorial.ExitTutorial(callIfExited); }
+        public void ExitTutorial(Sims3.UI.Function callIfExited) { IntroTutorial.ExitTutorial(callIfExited == null ? null : new Sims3.Gameplay.Function(callIfExited)); }
         public bool AreYouExitingTutorial() { return Sims3.Gameplay.Tutorial.IntroTutorial.AreYouExitingTutorial(); }
 
 

@@ -116,6 +116,18 @@ namespace Sims3.Gameplay.UI
             model.mSecondaryInventory = gameObject != null && gameObject.InventoryComp != null ? gameObject.InventoryComp.InventoryUIModel : null;
         }
 
+        // The servo-bot competition the selected Sim is taking part in now, for the competition
+        // panel: its current interaction when that is a competition, otherwise null.
+        public IBotCompetitionInteractionInstance GetCurrentBotCompetitionInteraction()
+        {
+            Sim sim = PlumbBob.SelectedActor;
+            if (sim == null)
+            {
+                return null;
+            }
+            return sim.CurrentInteraction as IBotCompetitionInteractionInstance;
+        }
+
         public void CloseSecondaryInventory()
         {
             mSecondaryInventory = null;
@@ -246,8 +258,9 @@ namespace Sims3.Gameplay.UI
             NotifySimChanged(simId);
         }
 
-        public void OnSimCurrentWorldChanged(bool inCurrentWorld, SimDescription simDescription)
+        public void OnSimCurrentWorldChanged(bool inCurrentWorld, IMiniSimDescription miniSimDescription)
         {
+            SimDescription simDescription = miniSimDescription as SimDescription;
             if (simDescription != null && simDescription.CreatedSim != null)
             {
                 mSimInfos.Remove(simDescription.CreatedSim.ObjectId);

@@ -103,7 +103,7 @@ namespace Sims3.Gameplay.UI
             List<IForSalePropertyData> data = new List<IForSalePropertyData>();
 
             // INVESTMENT PROPERTIES
-            List<RabbitHole> rabbitHoles = Queries.GetObjects<RabbitHole>();
+            List<RabbitHole> rabbitHoles = new List<RabbitHole>(Queries.GetObjects<RabbitHole>());
             foreach (RabbitHole rabbitHole in rabbitHoles)
             {
                 // Only rabbit holes whose tuning allows investment, and only those placed in the

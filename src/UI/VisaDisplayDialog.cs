@@ -5,13 +5,8 @@ namespace Sims3.Gameplay.UI
   using Sims3.Gameplay.Autonomy;
   using Sims3.Gameplay.Core;
   using Sims3.Gameplay.CAS;
-	using Sims3.Gameplay.Detective;
-  using Sims3.Gameplay.Functors;
   using Sims3.Gameplay.Interfaces;
-  using Sims3.Gameplay.Persistence;
 	using Sims3.Gameplay.Objects;
-	using Sims3.Gameplay.Objects.CookingObjects;
-  using Sims3.Gameplay.Objects.RabbitHoles;
   using Sims3.Gameplay.Objects.Vehicles;
   using Sims3.Gameplay.Utilities;
   using Sims3.Gameplay.Visa;

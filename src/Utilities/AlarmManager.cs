@@ -464,7 +464,7 @@ namespace Sims3.Gameplay.Utilities
         /// <param name="alarmName">Name of alarm (for debugging)</param>
         /// <param name="objectRef">Game object that owns the alarm, may be null for public alarms</param>
 
-        public AlarmHandle AddAlarm(float time, TimeUnit unitOfTime, AlarmTimerCallback func, string alarmName, AlarmType alarmType, IAlarmOwner objectRef)
+        public AlarmHandle AddAlarm(float time, TimeUnit unitOfTime, AlarmTimerCallback func, string alarmName, AlarmType alarmType, IAlarmOwner objectRef = null)
         {
             long ticks = SimClock.ConvertToTicks(time, unitOfTime);
 
@@ -514,7 +514,7 @@ namespace Sims3.Gameplay.Utilities
         /// <param name="objectRef">Game object that owns the alarm, may be null for public alarms</param>
         /// <returns>an AlarmHandle or invalid Handle if hourOfDay is less than 0.0f</returns>
 
-        public AlarmHandle AddAlarmDay(float hourOfDay, DaysOfTheWeek daysToTrigger, AlarmTimerCallback func, string alarmName, AlarmType alarmType, IAlarmOwner objectRef)
+        public AlarmHandle AddAlarmDay(float hourOfDay, DaysOfTheWeek daysToTrigger, AlarmTimerCallback func, string alarmName, AlarmType alarmType, IAlarmOwner objectRef = null)
         {
             if (hourOfDay < 0)
                 return AlarmHandle.kInvalidHandle;

@@ -122,7 +122,7 @@ namespace Sims3.Gameplay.Utilities
 		/// Indents two spaces per open element, writes names and values without escaping, and
 		/// pushes the name so that WriteEndElement can close it.
 		/// </summary>
-		public void WriteStartElement(string localName, CustomXmlAttribute[] attributes)
+		public void WriteStartElement(string localName, params CustomXmlAttribute[] attributes)
 		{
 			GetIndentation();
 

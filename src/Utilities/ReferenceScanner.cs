@@ -458,11 +458,11 @@ namespace Sims3.Gameplay.Utilities
         {
           if (mField != null)
           {
-            FieldInfo field = mField as FieldInfo;
+            FieldInfo fieldInfo = mField as FieldInfo;
 
-            if (field != null)
+            if (fieldInfo != null)
             {
-              return field.Name;
+              return fieldInfo.Name;
             }
             else
             {

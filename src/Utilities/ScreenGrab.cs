@@ -5,13 +5,11 @@ using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.Utilities
 {
-    /// <summary>
-    /// A captured picture (photo, painting, memory): the image resource, its size in pixels, the
-    /// frame size and painting style chosen, and what can be seen in it. GetObjectScreenCoverageData
-    /// works out what is seen from the camera: the frame looks at the camera target, its width in
-    /// world units grows with the camera zoom and the frame size, and each object inside it is
-    /// seen with a coverage that falls from 1 at the centre to 0 at the frame's edge.
-    /// </summary>
+    // A captured picture (photo, painting, memory): the image resource, its size in pixels, the
+    // frame size and painting style chosen, and what can be seen in it. GetObjectScreenCoverageData
+    // works out what is seen from the camera: the frame looks at the camera target, its width in
+    // world units grows with the camera zoom and the frame size, and each object inside it is
+    // seen with a coverage that falls from 1 at the centre to 0 at the frame's edge.
     public class ScreenGrab
     {
         // World units the frame spans per unit of camera zoom at frame size 1; each larger frame
@@ -65,10 +63,8 @@ namespace Sims3.Gameplay.Utilities
             get { return mStyle; }
         }
 
-        /// <summary>
-        /// Fills VisibleObjects with the objects inside the frame, most covered first. Visual
-        /// effects are not tracked by the stand-in camera, so VisibleEffects is left empty.
-        /// </summary>
+        // Fills VisibleObjects with the objects inside the frame, most covered first. Visual
+        // effects are not tracked by the stand-in camera, so VisibleEffects is left empty.
         public void GetObjectScreenCoverageData()
         {
             VisibleObjects = new List<ScreenGrabEntity>();

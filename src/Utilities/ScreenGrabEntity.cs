@@ -4,17 +4,21 @@ using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.Utilities
 {
-    /// <summary>
-    /// One thing seen in a photo or painting frame: which object (or visual effect), how much of
-    /// the frame it fills (mCoverage, 0 to 1) and where its centre falls in the frame, in pixels.
-    /// Photo subjects are scored from these.
-    /// </summary>
+    // One thing seen in a photo or painting frame: which object (or visual effect), how much of
+    // the frame it fills (mCoverage, 0 to 1) and where its centre falls in the frame, in pixels.
+    // Photo subjects are scored from these.
     public class ScreenGrabEntity
     {
+        public enum Type
+        {
+            GameEntity,
+            VisualEffect
+        }
+
         public ObjectGuid mObjectId;
         public float mCoverage;
         public Vector2 mScreenPosition;
-        public ScreenGrabEntityType mType;
+        public Type mType;
 
         // Objects looked up while one grab is scored; emptied when the grab is done.
         private static Dictionary<ulong, GameObject> sObjectCache = new Dictionary<ulong, GameObject>();
@@ -24,13 +28,33 @@ namespace Sims3.Gameplay.Utilities
             mObjectId = objectId;
             mCoverage = coverage;
             mScreenPosition = screenPosition;
-            mType = type;
+            mType = (type == ScreenGrabEntityType.VisualEffect) ? Type.VisualEffect : Type.GameEntity;
         }
 
-        /// <summary>The object seen, or null for an effect or an object that is gone.</summary>
+        public ScreenGrabEntityType EntityType
+        {
+            get { return (mType == Type.VisualEffect) ? ScreenGrabEntityType.VisualEffect : ScreenGrabEntityType.GameObject; }
+        }
+
+        // The class name of the object seen (empty for an effect or a vanished object); subjects
+        // match on it, e.g. "Fish" or "Sim".
+        public string GetTypeName()
+        {
+            GameObject obj = GetObject();
+            return (obj != null) ? obj.GetType().Name : string.Empty;
+        }
+
+        // The catalog instance name of the object seen (empty when it has none).
+        public string GetInstanceName()
+        {
+            GameObject obj = GetObject();
+            return (obj != null) ? (obj.ObjectInstanceName ?? string.Empty) : string.Empty;
+        }
+
+        // The object seen, or null for an effect or an object that is gone.
         public GameObject GetObject()
         {
-            if (mType != ScreenGrabEntityType.GameObject)
+            if (mType != Type.GameEntity)
             {
                 return null;
             }

@@ -1,12 +1,10 @@
 namespace Sims3.Gameplay.Utilities
 {
-    /// <summary>
-    /// What a screen grab captures and what for. The low bits say what goes into the picture (the
-    /// game view, with lighting and effects, centred on the subject) and may be combined; the
-    /// ScreenGrabType_ values name the purposes a grab is taken for (each a distinct value that
-    /// also carries the parts it captures), so a grab can be told apart by its purpose. The
-    /// engine's capture takes the value as a number.
-    /// </summary>
+    // What a screen grab captures and what for. The low bits say what goes into the picture (the
+    // game view, with lighting and effects, centred on the subject) and may be combined; the
+    // ScreenGrabType_ values name the purposes a grab is taken for (each a distinct value that
+    // also carries the parts it captures), so a grab can be told apart by its purpose. The
+    // engine's capture takes the value as a number.
     [System.Flags]
     public enum ScreenGrabType : uint
     {

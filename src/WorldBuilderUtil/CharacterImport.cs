@@ -768,7 +768,7 @@ namespace Sims3.Gameplay.WorldBuilderUtil
 		if (ParserFunctions.TryParseEnum(careerName, out careerNameEnum, CareerNames.Undefined))
 		{
 		    // First check if 'staticCareer' is a valid career.
-		    Career staticCareer = CareerManager.GetStaticCareer(careerNameEnum);
+		    Career staticCareer = CareerManager.GetStaticCareer((ulong)careerNameEnum);
 
 		    // Then determine which location they should be working at.
 		    ulong careerLoc = dr.GetUlong("CareerLocation");
@@ -915,7 +915,7 @@ namespace Sims3.Gameplay.WorldBuilderUtil
 	    if (relationshipString != null && relationshipString.Length > 0 && relationshipString != "Stranger")
 	    {
 		// Grab a Relationship object.
-		Relationship.Get(simA, simB, true).ForceChangeState(relationshipString);
+		Relationship.Get(simA, simB, true).ForceChangeState((Sims3.UI.Controller.LongTermRelationshipTypes)System.Enum.Parse(typeof(Sims3.UI.Controller.LongTermRelationshipTypes), relationshipString));
 
 		// Only these three states count toward FriendSims. The count is per row Sim and replaces
 		// the old value.

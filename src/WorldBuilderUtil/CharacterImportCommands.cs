@@ -1219,7 +1219,7 @@ namespace Sims3.Gameplay.WorldBuilderUtil
 		{
 			uint version = 0;
 
-			string fileName = Simulator.CreateExportFile(ref version, "Character");
+			string fileName = Simulator.CreateExportFile(out version, "Character");
 
 			if (version != 0)
 			{
@@ -1257,7 +1257,7 @@ namespace Sims3.Gameplay.WorldBuilderUtil
 
 			// This asks for an export file of the same kind as the visible export. Output is
 			// written only when a nonzero version is returned.
-			string fileName = Simulator.CreateExportFile(ref version, "Character");
+			string fileName = Simulator.CreateExportFile(out version, "Character");
 
 			if (version != 0)
 			{

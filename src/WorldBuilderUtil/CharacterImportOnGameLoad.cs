@@ -687,7 +687,7 @@ namespace Sims3.Gameplay.WorldBuilderUtil
 
 		private static void ResetInteractionQueue()
 		{
-			List<Sim> Sims = Queries.GetObjects<Sim>();
+			List<Sim> Sims = new List<Sim>(Queries.GetObjects<Sim>());
 			foreach (Sim sim in Sims)
 			{
 				sim.InteractionQueue.CancelAllInteractions();

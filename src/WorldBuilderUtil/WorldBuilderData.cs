@@ -9,6 +9,7 @@ namespace Sims3.Gameplay.WorldBuilderUtil
   using Sims3.SimIFace;
   using System;
   using Sims3.UI;
+  using Queries = Sims3.Gameplay.Queries;
 
   [Persistable]
   public class WorldBuilderData

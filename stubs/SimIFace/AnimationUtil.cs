@@ -31,6 +31,47 @@ namespace Sims3.SimIFace
             {
                 get { return mClips[(int)index]; }
             }
+
+            // Two snapshots are equal when they hold the same clips in the same order.
+            public static bool operator ==(ActiveClips a, ActiveClips b)
+            {
+                if (ReferenceEquals(a, b))
+                {
+                    return true;
+                }
+                if (ReferenceEquals(a, null) || ReferenceEquals(b, null) || a.mClips.Count != b.mClips.Count)
+                {
+                    return false;
+                }
+                for (int i = 0; i < a.mClips.Count; i++)
+                {
+                    if (!a.mClips[i].Equals(b.mClips[i]))
+                    {
+                        return false;
+                    }
+                }
+                return true;
+            }
+
+            public static bool operator !=(ActiveClips a, ActiveClips b)
+            {
+                return !(a == b);
+            }
+
+            public override bool Equals(object obj)
+            {
+                return this == (obj as ActiveClips);
+            }
+
+            public override int GetHashCode()
+            {
+                int hash = mClips.Count;
+                foreach (ClipInfo clip in mClips)
+                {
+                    hash = hash * 31 + (clip.mName != null ? clip.mName.GetHashCode() : 0);
+                }
+                return hash;
+            }
         }
 
         private static readonly Dictionary<ulong, uint> sUninterruptible = new Dictionary<ulong, uint>();

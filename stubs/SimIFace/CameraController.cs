@@ -72,6 +72,13 @@ namespace Sims3.SimIFace
             SetMapView(false);
         }
 
+        // Leaves map view and settles the camera at the given zoom and pitch, keeping its yaw.
+        public static void DisableMapViewMode(float zoom, float pitch)
+        {
+            SetMapView(false);
+            Apply(zoom, pitch, sYaw);
+        }
+
         public static void EnableCameraMapView(bool enable)
         {
             sMapViewAllowed = enable;
@@ -204,8 +211,18 @@ namespace Sims3.SimIFace
 
         public static void TetherToLot(ulong lotId)
         {
+            TetherToLot(lotId, false);
+        }
+
+        // With focusPreference the lot also becomes the lot the camera is biased toward.
+        public static void TetherToLot(ulong lotId, bool focusPreference)
+        {
             sTetheredLot = lotId;
             sTetheredObject = ObjectGuid.InvalidObjectGuid;
+            if (focusPreference)
+            {
+                sFocusedLot = lotId;
+            }
         }
 
         public static void TetherToObject(ObjectGuid obj)

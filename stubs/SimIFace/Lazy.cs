@@ -1,6 +1,8 @@
 // Stand-in for the engine's Lazy: helpers for collections that exist only while they hold something (allocated on the first add, released when emptied; a null collection reads as empty).
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace Sims3.SimIFace
 {
@@ -87,14 +89,35 @@ namespace Sims3.SimIFace
             return true;
         }
 
-        public static bool RemoveKey<TDict, TKey>(ref TDict dictionary, TKey key) where TDict : class, IDictionary
+        public static bool RemoveKey<TDict, TKey>(ref TDict dictionary, TKey key) where TDict : class, IEnumerable
         {
-            if (dictionary == null || !dictionary.Contains(key))
+            if (dictionary == null)
             {
                 return false;
             }
-            dictionary.Remove(key);
-            if (dictionary.Count == 0)
+            int count;
+            IDictionary plain = dictionary as IDictionary;
+            if (plain != null)
+            {
+                if (!plain.Contains(key))
+                {
+                    return false;
+                }
+                plain.Remove(key);
+                count = plain.Count;
+            }
+            else
+            {
+                // A generic dictionary whose value type the caller leaves out: reach its Remove(key) and Count by name.
+                Type type = dictionary.GetType();
+                MethodInfo remove = type.GetMethod("Remove", new Type[] { typeof(TKey) });
+                if (remove == null || !(bool)remove.Invoke(dictionary, new object[] { key }))
+                {
+                    return false;
+                }
+                count = (int)type.GetProperty("Count").GetValue(dictionary);
+            }
+            if (count == 0)
             {
                 dictionary = null;
             }

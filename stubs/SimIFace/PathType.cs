@@ -1,7 +1,7 @@
 // Stand-in for the engine's PathType: the kinds of paths a route can follow.
 namespace Sims3.SimIFace
 {
-    public enum PathType
+    public enum PathType : uint
     {
         Ghost = 0,
         Boat = 1,

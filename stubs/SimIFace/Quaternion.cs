@@ -28,6 +28,11 @@ namespace Sims3.SimIFace
             return new Quaternion(b.v * a.n + a.v * b.n + Vector3.CrossProduct(a.v, b.v), a.n * b.n - a.v * b.v);
         }
 
+        public static Quaternion operator ~(Quaternion q)
+        {
+            return new Quaternion(-q.v, q.n);
+        }
+
         public static Quaternion MakeFromAxisAngle(Vector3 axis, float angle)
         {
             axis.Normalize();

@@ -33,6 +33,11 @@ namespace Sims3.SimIFace
             set { BottomRight.y = TopLeft.y + value; }
         }
 
+        public bool Contains(Vector2 point)
+        {
+            return point.x >= TopLeft.x && point.x <= BottomRight.x && point.y >= TopLeft.y && point.y <= BottomRight.y;
+        }
+
         public void Set(float left, float top, float right, float bottom)
         {
             TopLeft = new Vector2(left, top);

@@ -493,13 +493,13 @@ namespace Sims3.SimIFace
         public uint FollowerAgeGenderSpecies;
         public RoutePlanResult PlanResult;
         public bool DoRouteFail = true;
-        public uint ExitReasonsInterrupt;
+        public int ExitReasonsInterrupt;
         public bool ExecutionFromNonSimTaskIsSafe;
         public bool ReplanAllowed = true;
         public bool RouteBackwards;
         public bool IgnoreGreetedStatusOnLot;
         public bool CanPlayReactionsAtEndOfRoute;
-        public object DestObj;
+        public IHasScriptProxy DestObj;
         public float MinRadius;
         public float MaxRadius;
         public readonly uint Handle;

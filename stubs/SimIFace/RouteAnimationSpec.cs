@@ -9,6 +9,7 @@ namespace Sims3.SimIFace
         public uint mAge;
         public uint mGender;
         public uint mSpecies;
+        public uint mStyleNameHash;
 
         public RouteAnimationSpec(string locomotionState)
             : this(locomotionState, 0u, 0u, 0u)
@@ -21,6 +22,7 @@ namespace Sims3.SimIFace
             mAge = age;
             mGender = gender;
             mSpecies = species;
+            mStyleNameHash = locomotionState != null ? ResourceUtils.HashString32(locomotionState) : 0u;
         }
 
         public bool Equals(RouteAnimationSpec other)

@@ -150,7 +150,7 @@ namespace Sims3.SimIFace
             public static string GetGiftPostGiftName(long nucleusId, long postId) { return string.Empty; }
             public static string GetGiftPostObjectParams(long nucleusId, long postId) { return string.Empty; }
             public static string GetGiftPostImageKey(long nucleusId, long postId) { return string.Empty; }
-            public static uint GetGiftPostGiftRequiredEP(long nucleusId, long postId) { return 0u; }
+            public static CRGAMES GetGiftPostGiftRequiredEP(long nucleusId, long postId) { return (CRGAMES)0; }
             public static bool GetGiftPostIsSystemGift(long nucleusId, long postId) { return false; }
             public static long GetWallPostNucleusID(long nucleusId, long postId) { return 0L; }
             public static bool MarkGiftPostAsAccepted(long nucleusId, long postId) { return false; }

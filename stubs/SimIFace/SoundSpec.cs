@@ -32,13 +32,14 @@ namespace Sims3.SimIFace
             get { return mHandles.Count > 0; }
         }
 
-        public void Start()
+        public bool Start()
         {
             Stop();
             foreach (SoundSpec sound in mSounds)
             {
                 mHandles.Add(Audio.StartObjectSound(new ObjectGuid(sound.ObjectId), sound.Name, false));
             }
+            return mHandles.Count > 0;
         }
 
         // New sounds take the place of the old; if the array was playing, the new ones play.

@@ -209,6 +209,7 @@ namespace Sims3.SimIFace
         public void SetParameter(string name, uint value) { mParameters[name] = value; }
         public void SetParameter(string name, ulong value) { mParameters[name] = value; }
         public void SetParameter(string name, Enum value) { mParameters[name] = value; }
+        public void SetParameter(uint nameHash, uint valueHash) { mParameters[nameHash.ToString("X8")] = valueHash; }
 
         public void SetParameter(string name, string value, ProductVersion version)
         {

@@ -23,4 +23,10 @@ namespace Sims3.SimIFace
             get { return mComment; }
         }
     }
+
+    // Marks a member whose value each instance keeps in its own tuning, rather than the class's.
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = false, Inherited = true)]
+    public sealed class InstanceTunableAttribute : Attribute
+    {
+    }
 }

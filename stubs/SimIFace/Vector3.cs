@@ -111,6 +111,11 @@ namespace Sims3.SimIFace
             return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         }
 
+        public static Vector3 operator -(Vector3 a, float s)
+        {
+            return new Vector3(a.x - s, a.y - s, a.z - s);
+        }
+
         public static Vector3 operator -(Vector3 a)
         {
             return new Vector3(-a.x, -a.y, -a.z);

@@ -27,6 +27,12 @@ namespace Sims3.SimIFace
         public Vector3 V3
         {
             get { return new Vector3(x, y, z); }
+            set
+            {
+                x = value.x;
+                y = value.y;
+                z = value.z;
+            }
         }
 
         public Vector4 Normalize()

@@ -116,9 +116,10 @@ namespace Sims3.SimIFace
             mStarted = false;
         }
 
-        public void Start()
+        public bool Start()
         {
             mStarted = !mDisposed;
+            return mStarted;
         }
 
         public void Start(TransitionType transition)
@@ -136,21 +137,28 @@ namespace Sims3.SimIFace
             return mStarted;
         }
 
-        public void Stop()
+        public bool Stop()
         {
-            Stop(TransitionType.Normal);
+            return Stop(TransitionType.Normal);
         }
 
-        public void Stop(TransitionType transition)
+        void IScriptLogic.Stop()
         {
-            if (mStarted)
+            Stop();
+        }
+
+        public bool Stop(TransitionType transition)
+        {
+            if (!mStarted)
             {
-                mStarted = false;
-                if (OnEffectFinishedEventHandler != null)
-                {
-                    OnEffectFinishedEventHandler(this, new EffectFinishedEventArgs(ObjectId));
-                }
+                return false;
             }
+            mStarted = false;
+            if (OnEffectFinishedEventHandler != null)
+            {
+                OnEffectFinishedEventHandler(this, new EffectFinishedEventArgs(ObjectId));
+            }
+            return true;
         }
 
         // A one-shot effect plays and finishes at once: it starts, stops and frees itself.
@@ -171,17 +179,27 @@ namespace Sims3.SimIFace
             SubmitOneShotEffect(transition);
         }
 
-        public void ParentTo(IHasScriptProxy parent, Slot slot)
+        public bool ParentTo(IHasScriptProxy parent, Slot slot)
         {
-            ParentTo(parent, slot, false);
+            return ParentTo(parent, slot, false);
         }
 
-        public void ParentTo(IHasScriptProxy parent, uint slot)
+        public bool ParentTo(IHasScriptProxy parent, uint slot)
         {
-            ParentTo(parent, (Slot)slot, false);
+            return ParentTo(parent, (Slot)slot, false);
         }
 
-        public void ParentTo(IHasScriptProxy parent, Slot slot, bool useBone)
+        public bool ParentTo(IHasScriptProxy parent, Slot slot, ref Vector3 offset)
+        {
+            bool parented = ParentTo(parent, slot, false);
+            if (parented && ObjectId.IsValid)
+            {
+                Objects.SetPosition(ObjectId, Slots.GetPositionOfSlot(mParent, slot) + offset);
+            }
+            return parented;
+        }
+
+        public bool ParentTo(IHasScriptProxy parent, Slot slot, bool useBone)
         {
             mParent = parent != null && parent.Proxy != null ? parent.Proxy.ObjectId : ObjectGuid.InvalidObjectGuid;
             mParentSlot = slot;
@@ -189,6 +207,7 @@ namespace Sims3.SimIFace
             {
                 Objects.SetPosition(ObjectId, Slots.GetPositionOfSlot(mParent, slot));
             }
+            return mParent.IsValid;
         }
 
         public void SetParentObjectId(ObjectGuid parent)

@@ -55,6 +55,7 @@ namespace Sims3.SimIFace
 
         public class OnFinishedLoadingSaveGameEventArgs : EventArgs
         {
+            public int warnings;
         }
 
         public class LotLevelInfoChangeEventArgs : EventArgs
@@ -214,7 +215,7 @@ namespace Sims3.SimIFace
         public static event EventHandler OnWorldLoadFinishedEventHandler;
         public static event EventHandler OnWorldLoadFailedEventHandler;
         public static event EventHandler OnFinishedLoadingWorldFileEventHandler;
-        public static event EventHandler OnFinishedLoadingSaveGameEventHandler;
+        public static event EventHandler<OnFinishedLoadingSaveGameEventArgs> OnFinishedLoadingSaveGameEventHandler;
         public static event EventHandler OnWorldQuitEventHandler;
         public static event EventHandler OnEnterNotInWorldEventHandler;
         public static event EventHandler OnObjectPendingDestructionEventHandler;
@@ -303,7 +304,12 @@ namespace Sims3.SimIFace
                 case "WorldLoadFinished": handler = OnWorldLoadFinishedEventHandler; break;
                 case "WorldLoadFailed": handler = OnWorldLoadFailedEventHandler; break;
                 case "FinishedLoadingWorldFile": handler = OnFinishedLoadingWorldFileEventHandler; break;
-                case "FinishedLoadingSaveGame": handler = OnFinishedLoadingSaveGameEventHandler; break;
+                case "FinishedLoadingSaveGame":
+                    if (OnFinishedLoadingSaveGameEventHandler != null)
+                    {
+                        OnFinishedLoadingSaveGameEventHandler(null, new OnFinishedLoadingSaveGameEventArgs());
+                    }
+                    break;
                 case "WorldQuit": handler = OnWorldQuitEventHandler; break;
                 case "EnterNotInWorld": handler = OnEnterNotInWorldEventHandler; break;
             }

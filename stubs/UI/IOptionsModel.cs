@@ -7,7 +7,7 @@ namespace Sims3.UI
     {
         string SaveName { get; set; }
         bool SaveGameInProgress { get; }
-        bool IsCelcius { get; }
+        bool IsCelcius { get; set; }
         void SaveGame();
         bool SaveGame(bool synchronous);
         bool CanShowConnectedTNS();

@@ -7,6 +7,13 @@ namespace Sims3.UI
 
         public static string LastPage { get; private set; }
 
+        public static int SharePrompts { get; private set; }
+
+        public static void StartPromptForShareCredentialsTask()
+        {
+            SharePrompts++;
+        }
+
         public static void Show(string page)
         {
             if (Enable)

@@ -45,7 +45,7 @@ namespace Sims3.UI
     public class UITriggerEventArgs : UIEventArgs
     {
         public uint TriggerCode { get; set; }
-        public uint Context { get; set; }
+        public InputContext Context { get; set; }
     }
 
     public class UIFocusChangeEventArgs : UIEventArgs

@@ -511,12 +511,12 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 			private void PhoneCallback()
 			{
 				Actor.ShowTNSIfSelectable(TNSNames.RenovationCompleteOnMyWayMessage, Renovation.Client, null, null);
-				Actor.InteractionQueue.PushAsContinuation(this, forceInsert: true);
+				Actor.InteractionQueue.PushAsContinuation(this, true);
 			}
 
 			public override bool Test()
 			{
-				InteractionTestResult x = TestHelper(Actor, GetTargetLot(), GetInteractionParameters().Target as Sim, false);
+				InteractionTestResult x = TestHelper(Actor, GetTargetLot(), GetInteractionParameters().Target as Sim, false, GetInteractionName());
 				return x.IsPass();
 			}
 
@@ -590,13 +590,13 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 							callGeneric.CallbackGetInteractionName = GetInteractionName;
 							callGeneric.CallbackOnCompletion = PhoneCallback;
 							PushedFromPhone = true;
-							return Actor.InteractionQueue.PushAsContinuation(callGeneric, forceInsert: true);
+							return Actor.InteractionQueue.PushAsContinuation(callGeneric as InteractionInstance, true);
 						}
 					}
 				}
 				CompleteRenovationSocial completeRenovationSocial = CompleteRenovationSocial.Singleton.CreateInstance(Renovation.Client, Actor, new InteractionPriority(InteractionPriorityLevel.High), Autonomous, CancellableByPlayer) as CompleteRenovationSocial;
 				completeRenovationSocial.Renovation = Renovation;
-				return Actor.InteractionQueue.PushAsContinuation(completeRenovationSocial, forceInsert: true);
+				return Actor.InteractionQueue.PushAsContinuation(completeRenovationSocial, true);
 			}
 		}
 

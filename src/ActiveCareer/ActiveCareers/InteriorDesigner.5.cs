@@ -691,10 +691,12 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 				}
 			}
 
+			private VoidEventHandler OnUpdate;
+
 			public event VoidEventHandler ModelUpdated
 			{
-				add { lq += value; }
-				remove { lq -= value; }
+				add { OnUpdate += value; }
+				remove { OnUpdate -= value; }
 			}
 
 			public string GetLabelText(Labels label)

@@ -4,14 +4,11 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Text;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.ActiveCareer.ActiveCareerTypes;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.CustomContent;
-using Sims3.Gameplay.DynamicHouses;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
@@ -22,13 +19,10 @@ using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Abstracts.PowerTypes;
-using Sims3.GameplayEffects;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.UI.InteriorDesigner;
 using Sims3.UI.Store;
-using Sims3.Gameplay.Rules;
 using Responder = Sims3.Gameplay.UI.Responder;
 
 namespace Sims3.Gameplay.ActiveCareer.ActiveCareers

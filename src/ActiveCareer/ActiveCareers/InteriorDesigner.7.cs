@@ -20,11 +20,9 @@ using Sims3.UI.Controller;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Socializing;
 using Sims3.UI.InteriorDesigner;
-using Sims3.Gameplay.Actors.TraitNamespace;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Pools;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Interfaces.CareerInterfaces;
 using Sims3.Gameplay.UI;
 using Sims3.SimIFace.BuildBuy;
 

@@ -16,7 +16,6 @@ using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.SimIFace;
 using Sims3.SimIFace.RouteDestinations;
 using Sims3.UI.InteriorDesigner;
-using Sims3.Gameplay.StoryProgression.Actions;
 
 namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 {

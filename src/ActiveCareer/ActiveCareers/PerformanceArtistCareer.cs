@@ -508,7 +508,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 			protected override bool RouteToPerformanceJig()
 			{
 				SocialJigOnePerson socialJigOnePerson = null;
-				bool result = PerformanceCareer.CareerRouteToPerformanceJig(out socialJigOnePerson, this.Actor, "KitPerformerJig", new Slot(824351308u));
+				bool result = PerformanceCareer.CareerRouteToPerformanceJig(out socialJigOnePerson, this.Actor, "KitPerformerJig", (Slot)824351308u);
 				this.mPerformerJig = socialJigOnePerson;
 				return result;
 			}
@@ -713,9 +713,9 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 					this.mTorchEffect1 = VisualEffect.Create("ep6fireTorch_main");
 					this.mTorchEffect2 = VisualEffect.Create("ep6fireTorch_main");
 					this.mTorchEffect3 = VisualEffect.Create("ep6fireTorch_main");
-					this.mTorchEffect1.ParentTo(this.mProp1, new Slot(831137836u));
-					this.mTorchEffect2.ParentTo(this.mProp2, new Slot(831137836u));
-					this.mTorchEffect3.ParentTo(this.mProp3, new Slot(831137836u));
+					this.mTorchEffect1.ParentTo(this.mProp1, (Slot)831137836u);
+					this.mTorchEffect2.ParentTo(this.mProp2, (Slot)831137836u);
+					this.mTorchEffect3.ParentTo(this.mProp3, (Slot)831137836u);
 					this.mTorchEffect1.Start();
 					this.mTorchEffect2.Start();
 					this.mTorchEffect3.Start();
@@ -737,7 +737,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 			protected override bool RouteToPerformanceJig()
 			{
 				SocialJigOnePerson socialJigOnePerson = null;
-				bool result = PerformanceCareer.CareerRouteToPerformanceJig(out socialJigOnePerson, this.Actor, "KitPerformerJig", new Slot(824351308u));
+				bool result = PerformanceCareer.CareerRouteToPerformanceJig(out socialJigOnePerson, this.Actor, "KitPerformerJig", (Slot)824351308u);
 				this.mPerformerJig = socialJigOnePerson;
 				return result;
 			}
@@ -1068,7 +1068,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 			protected override bool RouteToPerformanceJig()
 			{
 				SocialJigOnePerson socialJigOnePerson = null;
-				bool result = PerformanceCareer.CareerRouteToPerformanceJig(out socialJigOnePerson, this.Actor, "KitPerformerJig", new Slot(824351308u));
+				bool result = PerformanceCareer.CareerRouteToPerformanceJig(out socialJigOnePerson, this.Actor, "KitPerformerJig", (Slot)824351308u);
 				this.mPerformerJig = socialJigOnePerson;
 				return result;
 			}
@@ -1250,7 +1250,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 			protected override bool RouteToPerformanceJig()
 			{
 				SocialJigOnePerson socialJigOnePerson = null;
-				bool result = PerformanceCareer.CareerRouteToPerformanceJig(out socialJigOnePerson, this.Actor, "KitPerformerJig", new Slot(824351308u));
+				bool result = PerformanceCareer.CareerRouteToPerformanceJig(out socialJigOnePerson, this.Actor, "KitPerformerJig", (Slot)824351308u);
 				this.mPerformerJig = socialJigOnePerson;
 				return result;
 			}
@@ -1330,7 +1330,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 				if (performanceCareer != null && !performanceCareer.IsPerformingAShow && !(this.Actor.CurrentInteraction is PerformanceCareer.PerformerPerformForTips))
 				{
 					SocialJigOnePerson socialJigOnePerson = null;
-					if (!PerformanceCareer.CareerRouteToPerformanceJig(out socialJigOnePerson, this.Actor, "KitPerformerJig", new Slot(824351308u)))
+					if (!PerformanceCareer.CareerRouteToPerformanceJig(out socialJigOnePerson, this.Actor, "KitPerformerJig", (Slot)824351308u))
 					{
 						this.Actor.AddExitReason(ExitReason.RouteFailed);
 						this.Actor.PlayRouteFailure();

@@ -2795,7 +2795,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 
           // don't push interaction if the singer Sim is in the interaction queue
           Sim singer = Parent.Job.Occupation.OwnerDescription.CreatedSim;
-          List<InteractionInstance> iiList = owner.InteractionQueue.InteractionList;
+          IEnumerable<InteractionInstance> iiList = owner.InteractionQueue.InteractionList;
           foreach(InteractionInstance ii in iiList)
           {
             if(ii is ListenToSingAGram && ii.LinkedInteractionInstance != null && ii.LinkedInteractionInstance.InstanceActor == singer)

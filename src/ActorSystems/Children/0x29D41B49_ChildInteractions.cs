@@ -122,7 +122,7 @@ namespace Sims3.Gameplay.ActorSystems.Children
             // not just any child.
             ChildUtils.SetPosturePrecondition(interactionInstance2, CommodityKind.CarryingChild, CommodityKind.IsTarget);
 
-            Actor.InteractionQueue.PushAsContinuation(interactionInstance2, doCheckForImmediateCancel: true);
+            Actor.InteractionQueue.PushAsContinuation(interactionInstance2, true);
 
             return true;
         }
@@ -219,7 +219,7 @@ namespace Sims3.Gameplay.ActorSystems.Children
 
         private void FeedInChairCallback(Sim s, float x)
         {
-            Actor.InteractionQueue.PushAsContinuation(mFeedInst, doCheckForImmediateCancel: true);
+            Actor.InteractionQueue.PushAsContinuation(mFeedInst, true);
         }
     }
 
@@ -305,7 +305,7 @@ namespace Sims3.Gameplay.ActorSystems.Children
 
             InteractionInstance interactionInstance = crib.PutInCrib(Actor);
 
-            Actor.InteractionQueue.PushAsContinuation(interactionInstance, doCheckForImmediateCancel: true);
+            Actor.InteractionQueue.PushAsContinuation(interactionInstance, true);
 
             EndCommodityUpdates(succeeded: true);
 
@@ -455,7 +455,7 @@ namespace Sims3.Gameplay.ActorSystems.Children
             // The drink continuation reuses this state machine, so the toddler keeps the "y" actor
             // role it entered with.
             drinkBottle.mCurrentStateMachine = mCurrentStateMachine;
-            Target.InteractionQueue.PushAsContinuation(drinkBottle, doCheckForImmediateCancel: true);
+            Target.InteractionQueue.PushAsContinuation(drinkBottle, true);
 
             // The feeder leaves the shared state machine; the toddler continues alone in
             // DrinkBottle.

@@ -49,7 +49,7 @@ namespace Sims3.Gameplay.ActorSystems.Children
 		protected override bool Run()
 		{
 			// If the trip home cannot be queued, the interaction fails.
-			if (Actor.InteractionQueue.PushAsContinuation(GoInsideLot.Singleton, Actor.LotHome, doNow: true) == null)
+			if (Actor.InteractionQueue.PushAsContinuation(GoInsideLot.Singleton, Actor.LotHome, true) == null)
 			{
 				return false;
 			}

@@ -170,12 +170,7 @@ namespace Sims3.Gameplay.ActorSystems.Children
             this.Actor.CheckAndAddDislikesChildrenBuff(this.Target);
             this.Actor.LookAtManager.SetInteractionLookAtThreshold(TeachToWalk.kLookAtThresholdAdult);
             this.Target.LookAtManager.SetInteractionLookAtThreshold(TeachToWalk.kLookAtThresholdToddler);
-            base.EnterStateMachine("TeachToWalk", new string[]
-            {
-			"EnterStanding",
-			"x",
-			"y"
-            });
+            base.EnterStateMachine("TeachToWalk", "EnterStanding", "x", "y");
             // Only the first threshold is used, because LeveledUp ends the loop once level 1 is
             // reached.
             this.mLearnToWalk = (this.Target.SkillManager.AddElement(SkillNames.LearnToWalk) as ToddlerSkill);
@@ -277,7 +272,7 @@ namespace Sims3.Gameplay.ActorSystems.Children
                     // not get those exit checks from DoLoop.
                     if (base.InteractionObjectPair.Tuning != null)
                     {
-                        bool tradeoff = base.InteractionObjectPair.Tuning.mTradeoff;
+                        Tradeoff tradeoff = base.InteractionObjectPair.Tuning.mTradeoff;
                         if (base.DoFunExit())
                         {
                             bool notProvidingFun = !base.IsInteractionProvidingSatiableMotive(CommodityKind.Fun);

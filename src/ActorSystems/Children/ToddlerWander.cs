@@ -78,7 +78,7 @@ namespace Sims3.Gameplay.ActorSystems.Children
 				// lot itself when there is no mailbox; homeless toddlers stay put.
 				if (base.Actor.LotHome != null)
 				{
-					gameObject = (base.Actor.LotHome.FindMailbox() ?? base.Actor.LotHome);
+					gameObject = ((GameObject)base.Actor.LotHome.FindMailbox() ?? base.Actor.LotHome);
 				}
 				else
 				{

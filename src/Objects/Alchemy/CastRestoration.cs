@@ -235,7 +235,7 @@ namespace Sims3.Gameplay.Objects.Alchemy
                     RepairableComponent repairableComponent;
                     ISpoilable iSpoilableobject;
                     IFridge fridge;
-                List<GameObject> objects = Actor.LotCurrent.GetObjects<GameObject>();
+                List<GameObject> objects = new List<GameObject>(Actor.LotCurrent.GetObjects<GameObject>());
                 foreach (GameObject obj in objects)
                 {
                     // Objects that are in use or not in the world are skipped, so no running
@@ -318,7 +318,7 @@ namespace Sims3.Gameplay.Objects.Alchemy
                     RepairableComponent repairableComponent;
                     ISpoilable iSpoilableobject;
                     CleanableComponent cleanableComponent;
-                List<GameObject> objects = Actor.LotCurrent.GetObjects<GameObject>();
+                List<GameObject> objects = new List<GameObject>(Actor.LotCurrent.GetObjects<GameObject>());
                 foreach (GameObject obj in objects)
                 {
                     if (!obj.InUse && obj.InWorld)

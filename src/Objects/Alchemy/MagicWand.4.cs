@@ -5,7 +5,7 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.ActorSystems.BuffTransformation;
+using static Sims3.Gameplay.ActorSystems.BuffTransformation;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Core;
@@ -19,7 +19,7 @@ using Sims3.Gameplay.Objects.Counters;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.Objects.Plumbing;
 using Sims3.Gameplay.PropertyLogic;
-using Sims3.Gameplay.Queries;
+using static Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.UI;
@@ -721,6 +721,10 @@ namespace Sims3.Gameplay.Objects.Alchemy
             {
                 public CommodityKind mMotiveAffected;
                 public int mSpellLevel;
+
+                public Definition()
+                {
+                }
             }
         }
     }

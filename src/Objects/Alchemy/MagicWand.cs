@@ -18,7 +18,7 @@ using Sims3.UI.Hud;
 using Sims3.Gameplay.Core;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.Skills;
-using Sims3.UI.StyledNotification;
+using static Sims3.UI.StyledNotification;
 using Sims3.SimIFace.ObjectComponents;
 using Sims3.SimIFace;
 using buffNames = Sims3.Gameplay.ActorSystems.BuffNames;

@@ -88,7 +88,7 @@ namespace Sims3.Gameplay.Objects.Electronics
 		private void SetVisualState()
 		{
 			// Geometry state can only be set on an object that is valid in the world.
-			if (!Objects.IsValid(base.ObjectId))
+			if (!Sims3.SimIFace.Objects.IsValid(base.ObjectId))
 			{
 				return;
 			}

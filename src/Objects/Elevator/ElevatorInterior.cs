@@ -228,7 +228,7 @@ namespace Sims3.Gameplay.Objects.Elevator
 			{
 				// A rider whose object is gone can't reach OnPortalStop, so all of its elevator
 				// state is cleared here.
-				if (!Objects.IsValid(s.ObjectId))
+				if (!Sims3.SimIFace.Objects.IsValid(s.ObjectId))
 				{
 					UnregisterSim(s);
 					PortalOwner.RemoveElevatorColumnFromUseList(s, exclude: false);

@@ -610,7 +610,7 @@ namespace Sims3.Gameplay.Objects.Entertainment
                         route.AddDestination(radialRangeDestination);
                         // Setting ExitReasonsInterrupt to None lets the route keep running even if
                         // the interaction is cancelled, so the Sim does not stop halfway out.
-                        route.ExitReasonsInterrupt = ExitReason.None;
+                        route.ExitReasonsInterrupt = (int)ExitReason.None;
                         route.Plan();
                         success = actor.DoRoute(route);
                         
@@ -623,7 +623,7 @@ namespace Sims3.Gameplay.Objects.Entertainment
                         // animation and report failure.
                         Route route4 = actor.CreateRoute();
                         route4.SetOption(Route.RouteOption.AllowRunPath, false);
-                        route4.ExitReasonsInterrupt = ExitReason.None;
+                        route4.ExitReasonsInterrupt = (int)ExitReason.None;
                         route4.PlanToSlot(ii.Target, Slot.RoutingSlot_2);
                         success = actor.DoRoute(route4);
                         if (success)
@@ -640,7 +640,7 @@ namespace Sims3.Gameplay.Objects.Entertainment
                     {
                         Route route2 = actor.CreateRoute();
                         route2.SetOption(Route.RouteOption.AllowRunPath, false);
-                        route2.ExitReasonsInterrupt = ExitReason.None;
+                        route2.ExitReasonsInterrupt = (int)ExitReason.None;
                         route2.PlanToSlot(ii.Target, Slot.RoutingSlot_2);
                         success = actor.DoRoute(route2);
                         if (success)
@@ -657,7 +657,7 @@ namespace Sims3.Gameplay.Objects.Entertainment
                     {
                         Route route3 = actor.CreateRoute();
                         route3.SetOption(Route.RouteOption.AllowRunPath, false);
-                        route3.ExitReasonsInterrupt = ExitReason.None;
+                        route3.ExitReasonsInterrupt = (int)ExitReason.None;
                         route3.PlanToSlot(ii.Target, Slot.RoutingSlot_2);
                         success = actor.DoRoute(route3);
                         if (success)

@@ -12,11 +12,11 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 	/// </summary>
 	public class Pemmican : Morsel, IAdventureRewards
 	{
-		public Rewards.AdventureRewardNames RewardType
+		public Sims3.Gameplay.Rewards.AdventureRewardNames RewardType
 		{
 			get
 			{
-				return Rewards.AdventureRewardNames.Pemmican;
+				return Sims3.Gameplay.Rewards.AdventureRewardNames.Pemmican;
 			}
 		}
 

@@ -130,7 +130,7 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 
 		public static void CleanupFridgeRecipeCaches()
 		{
-			List<SharedFridgeInventory> objects = Queries.GetObjects<SharedFridgeInventory>();
+			List<SharedFridgeInventory> objects = new List<SharedFridgeInventory>(Queries.GetObjects<SharedFridgeInventory>());
 			foreach (SharedFridgeInventory current in objects)
 			{
 				// 0 means never computed and 1 is the default, so only those are recomputed; any
@@ -140,7 +140,7 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 					current.UpdateFridgeSpoilageMultiplier(null);
 				}
 			}
-			List<Ingredient> objects2 = Queries.GetObjects<Ingredient>();
+			List<Ingredient> objects2 = new List<Ingredient>(Queries.GetObjects<Ingredient>());
 			foreach (Ingredient current2 in objects2)
 			{
 				// An ingredient that is not in use, not in any inventory and sits at the origin

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Destinations;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Interfaces;
@@ -18,7 +17,6 @@ using Sims3.Gameplay.WorldBuilderUtil;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.SimIFace.Routing;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;
 using Sims3.Gameplay.UI;
@@ -1960,7 +1958,7 @@ namespace Sims3.Gameplay.Objects.Island
 			Lot houseboatLot = GetHouseboatLot();
 			if (houseboatLot != null)
 			{
-				Sim[] sims = houseboatLot.GetSims();
+				Sim[] sims = houseboatLot.GetSims().ToArray();
 				foreach (Sim s in sims)
 				{
 					s.BuffManager.UnpauseBuff(BuffNames.Seasick);
@@ -1973,7 +1971,7 @@ namespace Sims3.Gameplay.Objects.Island
 			Lot houseboatLot = GetHouseboatLot();
 			if (houseboatLot != null)
 			{
-				Sim[] sims = houseboatLot.GetSims();
+				Sim[] sims = houseboatLot.GetSims().ToArray();
 				foreach (Sim s in sims)
 				{
 					s.BuffManager.PauseBuff(BuffNames.Seasick);

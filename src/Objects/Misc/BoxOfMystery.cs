@@ -62,7 +62,7 @@ namespace Sims3.Gameplay.Objects.Misc
 				{
 					NumSelectableRows = 1;
 					Sim target = parameters.Actor as Sim;
-					PopulateSimPicker(ref parameters, out listObjs, out headers, GetPotentialLovers(target, target.LotCurrent, tryForBaby: false), noSelectables: false);
+					PopulateSimPicker(ref parameters, out listObjs, out headers, GetPotentialLovers(target, target.LotCurrent, tryForBaby: false), false);
 				}
 			}
 
@@ -186,7 +186,7 @@ namespace Sims3.Gameplay.Objects.Misc
 					list.Add(mWooHooee);
 					// With push set to false, no Sims are pushed away, and only the partner is
 					// listed. The footprint is removed in Cleanup.
-					Target.EnableFootprintAndPushSims(sFootprintPathingHash, Actor, list, push: false);
+					Target.EnableFootprintAndPushSims(sFootprintPathingHash, Actor, list, false);
 				}
 				// StartSync takes true only on the initiator's side. The linked instance waits on
 				// mAnimating, which the initiator sets and clears around the shared animation.
@@ -326,7 +326,7 @@ namespace Sims3.Gameplay.Objects.Misc
 				{
 					NumSelectableRows = 1;
 					Sim target = parameters.Actor as Sim;
-					PopulateSimPicker(ref parameters, out listObjs, out headers, GetPotentialLovers(target, target.LotCurrent, tryForBaby: true), noSelectables: false);
+					PopulateSimPicker(ref parameters, out listObjs, out headers, GetPotentialLovers(target, target.LotCurrent, tryForBaby: true), false);
 				}
 			}
 
@@ -669,7 +669,7 @@ namespace Sims3.Gameplay.Objects.Misc
 					Sim target = parameters.Actor as Sim;
 					MagicianCareer mCareer = target.Occupation as MagicianCareer;
 					// This assumes the actor is a MagicianCareer; Test has already required that.
-					PopulateSimPicker(ref parameters, out listObjs, out headers, GetPotentialVolunteers(target, target.LotCurrent, mCareer.StagePerformingOn != null), noSelectables: false);
+					PopulateSimPicker(ref parameters, out listObjs, out headers, GetPotentialVolunteers(target, target.LotCurrent, mCareer.StagePerformingOn != null), false);
 				}
 
 				protected override InteractionInstance CreateInstance(ref InteractionInstanceParameters parameters)
@@ -811,7 +811,7 @@ namespace Sims3.Gameplay.Objects.Misc
 				}
 				List<Sim> list = new List<Sim>();
 				list.Add(mVolunteerSim);
-				Target.EnableFootprintAndPushSims(sFootprintPathingHash, Actor, list, push: false);
+				Target.EnableFootprintAndPushSims(sFootprintPathingHash, Actor, list, false);
 				// RouteLock keeps the volunteer looping in place for the whole trick. It is
 				// cleared only after the exit state is requested, and after Success is set.
 				participateInMagicTrick.RouteLock = true;
@@ -905,7 +905,7 @@ namespace Sims3.Gameplay.Objects.Misc
 					// A failed trick lowers the meter by the positive tuning value, lowers liking
 					// and adds embarrassment, and it still grants fail XP.
 					PerformanceMeter.AddPerformanceProgress(Actor, -amountToSubtract, trickPerformed, Autonomous);
-					Relationship relationship = Relationship.Get(Actor, mVolunteerSim, createIfMissing: true);
+					Relationship relationship = Relationship.Get(Actor, mVolunteerSim, true);
 					relationship.LTR.UpdateLiking(-kLTRDecreaseOnFail);
 					MagicianCareer magicianCareer = Actor.Occupation as MagicianCareer;
 					magicianCareer.UpdateXp(kXptoGrantonFail);
@@ -915,7 +915,7 @@ namespace Sims3.Gameplay.Objects.Misc
 				{
 					mCurrentStateMachine.RequestState(true, "x", "Success");
 					PerformanceMeter.AddPerformanceProgress(Actor, amountToAdd, trickPerformed, Autonomous);
-					Relationship relationship2 = Relationship.Get(Actor, mVolunteerSim, createIfMissing: true);
+					Relationship relationship2 = Relationship.Get(Actor, mVolunteerSim, true);
 					relationship2.LTR.UpdateLiking(kLTRIncreaseOnSuccess);
 					MagicianCareer magicianCareer2 = Actor.Occupation as MagicianCareer;
 					magicianCareer2.UpdateXp(kXptoGrantonSuccess);

@@ -282,7 +282,7 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
                 CameraController.Shake(cameraShakeIntensity, Meteor.kCameraShakeDuration);
 
                 // Hide all meteor visuals.
-                this.SetHiddenFlags(unchecked((HiddenFlags)-1));
+                this.SetHiddenFlags(unchecked((HiddenFlags)(-1)));
                 // Alien reactions read this flag to stop laughing and finish.
                 this.mHasImpacted = true;
 

@@ -426,7 +426,7 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
                             p.InteractionQueue.CancelAllInteractions();
                             Vector3 positionForSim = p.Position;
                             Vector3 forwardVector = p.ForwardVector;
-                            if (GlobalFunctions.FindGoodLocationNearby(p, ref positionForSim, ref forwardVector, kMeteorShowerCraterRadius))
+                            if (GlobalFunctions.FindGoodLocationNearby(p, ref positionForSim, ref forwardVector, kMeteorShowerCraterRadius, GlobalFunctions.FindGoodLocationStrategies.All, FindGoodLocationBooleans.None))
                             {
                                 // A sim that isn't standing is reset and unparented before being
                                 // moved. Otherwise it would stay attached to the object it was

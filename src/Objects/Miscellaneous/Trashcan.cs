@@ -125,7 +125,7 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
         {
             // Skipped when the object id is not valid, such as during creation or import before
             // registration.
-            if (Objects.IsValid(ObjectId))
+            if (Sims3.SimIFace.Objects.IsValid(ObjectId))
             {
                 // Lidded (outside) cans always show the full model; the full or empty state only
                 // changes lidless cans.

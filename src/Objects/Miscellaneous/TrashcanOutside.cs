@@ -107,10 +107,11 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
 
             protected override bool Run()
             {
-                if ((!Actor.RouteToSlot(Target, Slot.RoutingSlot_4) || Target.InUse) || !StandardEntry())
+                if (!Actor.RouteToSlot(Target, Slot.RoutingSlot_4) || Target.InUse)
                 {
                     return false;
                 }
+                StandardEntry();
                 BeginCommodityUpdates();
                 StateMachineClient smc = Target.GetStateMachine(Actor, false);
                 // Event 103 in the animation removes the lid mid-animation. The handler must be
@@ -156,10 +157,11 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
             {
                 // Full-size dogs route to a dedicated slot. All other pets use routing slot 4,
                 // like sims do.
-                if (!Actor.RouteToSlotAndCheckInUse(Target, Actor.IsFullSizeDog ? (Slot)0xA678E707 : Slot.RoutingSlot_4) || !StandardEntry())
+                if (!Actor.RouteToSlotAndCheckInUse(Target, Actor.IsFullSizeDog ? (Slot)0xA678E707 : Slot.RoutingSlot_4))
                 {
                     return false;
                 }
+                StandardEntry();
                 // The state is checked again after routing, because another actor may have tipped
                 // the can over while this one was on the way.
                 if (Target.IsTippedOver)

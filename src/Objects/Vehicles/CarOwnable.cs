@@ -135,7 +135,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 				else
 				{
 					Sims3.Gameplay.Core.GoHome goHome = Sims3.Gameplay.Core.GoHome.Singleton.CreateInstance(base.Actor.LotHome, base.Actor, GetPriority(), Autonomous, CancellableByPlayer) as Sims3.Gameplay.Core.GoHome;
-					base.Actor.InteractionQueue.PushAsContinuation(goHome, doImmediately: false);
+					base.Actor.InteractionQueue.PushAsContinuation(goHome, false);
 				}
 				base.Actor.SetReservedVehicle(base.Target as Vehicle);
 				return true;
@@ -184,7 +184,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 					return false;
 				}
 				base.Actor.DisableHoverboardForNextRoute();
-				base.Actor.InteractionQueue.PushAsContinuation(shoppingRabbitHole.GetShoppingInteraction().CreateInstance(shoppingRabbitHole, base.Actor, GetPriority(), Autonomous, CancellableByPlayer), doImmediately: false);
+				base.Actor.InteractionQueue.PushAsContinuation(shoppingRabbitHole.GetShoppingInteraction().CreateInstance(shoppingRabbitHole, base.Actor, GetPriority(), Autonomous, CancellableByPlayer), false);
 				base.Actor.SetReservedVehicle(base.Target as Vehicle);
 				return true;
 			}
@@ -239,7 +239,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 				if (lot != null)
 				{
 					base.Actor.DisableHoverboardForNextRoute();
-					base.Actor.InteractionQueue.PushAsContinuation(Sims3.Gameplay.Core.VisitLot.Singleton.CreateInstance(lot, base.Actor, GetPriority(), Autonomous, CancellableByPlayer), doImmediately: false);
+					base.Actor.InteractionQueue.PushAsContinuation(Sims3.Gameplay.Core.VisitLot.Singleton.CreateInstance(lot, base.Actor, GetPriority(), Autonomous, CancellableByPlayer), false);
 					base.Actor.SetReservedVehicle(base.Target as Vehicle);
 					return true;
 				}
@@ -299,7 +299,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 					// instead of a community visit.
 					InteractionDefinition interactionDefinition = ((!lot.IsBaseCampLotType && !lot.IsDormitoryLot) || !(lot == base.Actor.LotHome)) ? Sims3.Gameplay.Core.VisitCommunityLot.Singleton : Sims3.Gameplay.Core.GoHome.Singleton;
 					base.Actor.DisableHoverboardForNextRoute();
-					base.Actor.InteractionQueue.PushAsContinuation(interactionDefinition.CreateInstance(lot, base.Actor, GetPriority(), Autonomous, CancellableByPlayer), doImmediately: false);
+					base.Actor.InteractionQueue.PushAsContinuation(interactionDefinition.CreateInstance(lot, base.Actor, GetPriority(), Autonomous, CancellableByPlayer), false);
 					base.Actor.SetReservedVehicle(base.Target as Vehicle);
 					return true;
 				}
@@ -449,8 +449,8 @@ namespace Sims3.Gameplay.Objects.Vehicles
 					// anywhere and is not failed over stroller limits.
 					if (stroller != null && list.Count == 1)
 					{
-						route.SetOption(Route.RouteOption.AllowDoNotRouteUsingStrollerAnywhere, value: true);
-						route.SetOption(Route.RouteOption.FailOnDoNotRouteUsingStroller, value: false);
+						route.SetOption(Route.RouteOption.AllowDoNotRouteUsingStrollerAnywhere, true);
+						route.SetOption(Route.RouteOption.FailOnDoNotRouteUsingStroller, false);
 						if (base.Actor.CarryingChildPosture != null)
 						{
 							base.Actor.CarryingChildPosture.PreferredStroller = stroller;
@@ -621,8 +621,8 @@ namespace Sims3.Gameplay.Objects.Vehicles
 					Route route = base.Actor.CreateRoute();
 					if (stroller != null && followersFromSelectedObjects.Count == 1)
 					{
-						route.SetOption(Route.RouteOption.AllowDoNotRouteUsingStrollerAnywhere, value: true);
-						route.SetOption(Route.RouteOption.FailOnDoNotRouteUsingStroller, value: false);
+						route.SetOption(Route.RouteOption.AllowDoNotRouteUsingStrollerAnywhere, true);
+						route.SetOption(Route.RouteOption.FailOnDoNotRouteUsingStroller, false);
 						if (base.Actor.CarryingChildPosture != null)
 						{
 							base.Actor.CarryingChildPosture.PreferredStroller = stroller;
@@ -1042,7 +1042,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 		/// Beyond age and drag checks, a sim may use the car only if it belongs to the sim's home
 		/// lot.
 		/// </summary>
-		public virtual bool CanBeUsedBy(Sim s, bool bIgnoreCanDrive)
+		public virtual bool CanBeUsedBy(Sim s, bool bIgnoreCanDrive = false)
 		{
 			if (OwnableCarCanBeUsedBy(s, bIgnoreCanDrive))
 			{

@@ -2587,17 +2587,17 @@ namespace Sims3.Gameplay.Objects.Vehicles
 			while (num < numPaths)
 			{
 				PathData pathData = route.GetPathData(num);
-				if ((pathData.PathType == PathNodeType.DrivePath || pathData.PathType == PathNodeType.VehicleDrivePath) && !flag)
+				if (((PathNodeType)pathData.PathType == PathNodeType.DrivePath || (PathNodeType)pathData.PathType == PathNodeType.VehicleDrivePath) && !flag)
 				{
 					useCar = true;
 					break;
 				}
-				if (pathData.PathType == PathNodeType.PondBoatPath)
+				if ((PathNodeType)pathData.PathType == PathNodeType.PondBoatPath)
 				{
 					useBoat = true;
 					break;
 				}
-				if (pathData.PathType == PathNodeType.RabbitHoleConstraint)
+				if ((PathNodeType)pathData.PathType == PathNodeType.RabbitHoleConstraint)
 				{
 					useHoverTrain = true;
 					// The first rabbit-hole leg only sets StandingOutsideRabbitHole and returns a

@@ -22,7 +22,7 @@ public interface IOwnableVehicle : IGameObject, IScriptObject, IScriptLogic, IHa
 	/// <summary>
 	/// The flag lets a caller skip the driving check and test only the other conditions.
 	/// </summary>
-	bool CanBeUsedBy(Sim s, bool bIgnoreCanDrive);
+	bool CanBeUsedBy(Sim s, bool bIgnoreCanDrive = false);
 
 	void Park(Lot targetlot, Sim driver);
 

@@ -86,7 +86,7 @@ public class ParkingSpace : GameObject, INotHauntable, IVehicleContainer, ISuppo
             {
                 // With a fade, the vehicle is hidden first and shown again by the FadeCarIn alarm
                 // after kGlobalObjectFadeTime minutes.
-                vehicle.FadeOut(doFade: false);
+                vehicle.FadeOut(false);
             }
             // The reservation is set before parenting, so FadeCarIn later finds this vehicle even
             // though the fade runs on a delayed alarm.
@@ -94,7 +94,7 @@ public class ParkingSpace : GameObject, INotHauntable, IVehicleContainer, ISuppo
             vehicle.ParentToSlot(this, GetSlot(vehicle));
             // Sims standing on the spot's first footprint are pushed off so the vehicle does not
             // land on them.
-            PushSimsFromFootprint(GetFootprintNameHashes()[0], null, new List<Sim>(), doAnimate: false);
+            PushSimsFromFootprint(GetFootprintNameHashes()[0], null, new List<Sim>(), false);
             if (doFade)
             {
                 AddAlarm(kGlobalObjectFadeTime, TimeUnit.Minutes, FadeCarIn, "Fade Car In", AlarmType.AlwaysPersisted);
@@ -122,7 +122,7 @@ public class ParkingSpace : GameObject, INotHauntable, IVehicleContainer, ISuppo
         IUsesParkingSpace usesParkingSpace = mReservedVehicle;
         if (usesParkingSpace != null)
         {
-            usesParkingSpace.FadeIn(doFade: false);
+            usesParkingSpace.FadeIn(false);
             usesParkingSpace.EnterParkingSpace();
             // Only a CarOwnable whose home lot is this lot keeps its reservation after fading in;
             // any other vehicle frees the spot for reuse.

@@ -50,7 +50,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 		/// <summary>
 		/// The same hashed slot name as the hover service siren vehicles.
 		/// </summary>
-		private static Slot mFxSlot = ResourceUtils.HashString32("_FX_2");
+		private static Slot mFxSlot = (Slot)ResourceUtils.HashString32("_FX_2");
 
 		const string mSirenEffectName = "policeSirenLights";
 		const string mSirenSoundName = "veh_start_loop_police";

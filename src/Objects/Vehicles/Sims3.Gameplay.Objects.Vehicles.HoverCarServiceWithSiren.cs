@@ -45,7 +45,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 		/// <summary>
 		/// The slot is hashed once from the name "_FX_2" and shared by every subclass.
 		/// </summary>
-		private static Slot mFxSlot = ResourceUtils.HashString32("_FX_2");
+		private static Slot mFxSlot = (Slot)ResourceUtils.HashString32("_FX_2");
 
 		public abstract string SirenEffectName
 		{

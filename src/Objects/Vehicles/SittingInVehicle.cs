@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Sims3.SimIFace;
-using Sims3.SimIFace.Animation;
+using static Sims3.SimIFace.Animation;
 using Sims3.SimIFace.Enums;
 using Sims3.SimIFace.SACS;
 using Sims3.Gameplay.Actors;
@@ -233,7 +233,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 					// Read before GetOut, since getting out may clear the driver.
 					bool wasDriver = vehicle.Driver == this.mSim;
 					vehicle.GetOut(this.mSim, true);
-					if (Objects.IsValid(this.mSim.ObjectId))
+					if (Sims3.SimIFace.Objects.IsValid(this.mSim.ObjectId))
 					{
 						this.mSim.SetObjectToReset();
 						// A lot-less car generated for an NPC goes into the driver's inventory so

@@ -20,14 +20,11 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.StoryProgression;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Actors.Buffs.InteractionBuffs;
 using ResourceKey = Sims3.SimIFace.ResourceKey;
 using RouteEvent = Sims3.SimIFace.RouteEvent;
 using Sims3.Gameplay.InteractionsShared;
-using Sims3.Gameplay.Pools.Lap;
 using Sims3.Gameplay.Routing;
 using Sims3.Metadata;
-using Sims3.Gameplay.Objects.CookingSkill;
 using Sims3.SimIFace.CustomContent;
 
 namespace Sims3.Gameplay.Objects.Vehicles

@@ -6,6 +6,10 @@ namespace Sims3.SimIFace.CAS
         public CASPart mPart;
         public string mPresetString;
 
+        public CASPartPreset()
+        {
+        }
+
         public CASPartPreset(CASPart part, string presetString)
         {
             mPart = part;

@@ -1,9 +1,10 @@
 // Stand-in for the engine's KeySearch: walks the keys of all resources of one type that the host handed the simulator.
 using System.Collections;
+using System.Collections.Generic;
 
 namespace Sims3.SimIFace.CAS
 {
-    public class KeySearch : IEnumerable, IEnumerator
+    public class KeySearch : IEnumerable<ResourceKey>, IEnumerator<ResourceKey>
     {
         private readonly ResourceKey[] mKeys;
         private int mIndex = -1;
@@ -13,7 +14,12 @@ namespace Sims3.SimIFace.CAS
             mKeys = Simulator.FindResourceKeys(typeId);
         }
 
-        public object Current
+        public ResourceKey Current
+        {
+            get { return mIndex >= 0 && mIndex < mKeys.Length ? mKeys[mIndex] : default(ResourceKey); }
+        }
+
+        object IEnumerator.Current
         {
             get { return mIndex >= 0 && mIndex < mKeys.Length ? (object)mKeys[mIndex] : null; }
         }
@@ -28,10 +34,19 @@ namespace Sims3.SimIFace.CAS
             mIndex = -1;
         }
 
-        public IEnumerator GetEnumerator()
+        public void Dispose()
+        {
+        }
+
+        public IEnumerator<ResourceKey> GetEnumerator()
         {
             Reset();
             return this;
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
     }
 }

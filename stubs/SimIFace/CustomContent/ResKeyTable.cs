@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Sims3.SimIFace.CustomContent
 {
-    public class ResKeyTable
+    public class ResKeyTable : IEnumerable<ResourceKey>
     {
         private readonly List<ResourceKey> mKeys = new List<ResourceKey>();
 
@@ -27,6 +27,16 @@ namespace Sims3.SimIFace.CustomContent
         public ResourceKey this[int index]
         {
             get { return index >= 0 && index < mKeys.Count ? mKeys[index] : ResourceKey.kInvalidResourceKey; }
+        }
+
+        public IEnumerator<ResourceKey> GetEnumerator()
+        {
+            return mKeys.GetEnumerator();
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
     }
 }

@@ -11,6 +11,7 @@ namespace Sims3.SimIFace.Enums
         RearLeft = 5,
         Passenger = 6,
         Driver = 7,
-        Captain = 8
+        Captain = 8,
+        Front = 9
     }
 }

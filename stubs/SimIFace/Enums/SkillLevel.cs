@@ -24,6 +24,9 @@ namespace Sims3.SimIFace.Enums
         eExpert = 18,
         eNormal = 19,
         eSkilled = 20,
-        Decent = 21
+        Decent = 21,
+        Moderate = 22,
+        NearFail = 23,
+        Excellent = 24
     }
 }

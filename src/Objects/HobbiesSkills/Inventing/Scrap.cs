@@ -354,7 +354,7 @@ namespace Sims3.Gameplay.Objects.HobbiesSkills.Inventing
 				BeginCommodityUpdates();
 				AnimateSim("Eat");
 
-				Actor.BuffManager.AddElement(Sims3.Gameplay.ActorSystems.BuffNames.Meal, GreatMealBuffTuning.kBuffThreshold, GreatMealBuffTuning.kBuffDuration, Origin.FromEatingScrap);
+				Actor.BuffManager.AddElement(Sims3.Gameplay.ActorSystems.BuffNames.Meal, Sims3.Gameplay.Skills.Cooking.GreatMealBuffTuning.kBuffThreshold, Sims3.Gameplay.Skills.Cooking.GreatMealBuffTuning.kBuffDuration, Origin.FromEatingScrap);
 
 				EndCommodityUpdates(true);
 				AnimateSim("Exit");

@@ -1,5 +1,5 @@
 // Stand-in for the engine UI's CAS basics panel; the gameplay uses its name length limit.
-namespace Sims3.UI
+namespace Sims3.UI.CAS
 {
     public static class CASBasics
     {
