@@ -1949,7 +1949,7 @@ namespace Sims3.Gameplay
                                 // one with a single slot.
                                 foreach (Slot slot in containmentSlots)
                                 {
-                                    if (Slots.CanAttachToSlot(objToPlace.ObjectId, current.ObjectId, (uint)slot, true) == ParentToSlotErrorCode.None)
+                                    if (Slots.CanAttachToSlot(objToPlace.ObjectId, current.ObjectId, (uint)slot, true) == TransformParentingReturnCode.Success)
                                     {
                                         weights.Add(new WeightableObject(current, slot, desirability));
                                     }

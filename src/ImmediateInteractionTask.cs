@@ -32,7 +32,8 @@ namespace Sims3.Gameplay
 			}
 			catch (Exception exec1)
 			{
-				if (!ScriptErrorWindow.DisplayScriptError(null, exec1))
+				UI.ScriptErrorWindow scriptErrorWindow = AppDomain.CurrentDomain.GetData("ScriptErrorWindow") as UI.ScriptErrorWindow;
+				if (scriptErrorWindow == null || !scriptErrorWindow.DisplayScriptError(null, exec1))
 				{
 					// The exception is rethrown only when the error window does not handle it.
 					throw;

@@ -8,15 +8,12 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Objects.FoodObjects;
-using Sims3.Gameplay.Objects.TombObjects;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;
 using Sims3.UI.Hud;
 using Sims3.UI.CAS;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Commands;
-
 namespace Sims3.Gameplay
 {
     /// <summary>

@@ -9,7 +9,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.UI.CAS;
-using Sims3.UI.Controller.Smartphone;
 using System;
 using System.Collections.Generic;
 

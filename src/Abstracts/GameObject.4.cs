@@ -14,10 +14,8 @@ using Sims3.Gameplay.StoryProgression;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
-using Sims3.SimIFace.CoreScripting;
 using Sims3.SimIFace.CustomContent;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.Focus;
 using Sims3.UI;
 
 namespace Sims3.Gameplay.Abstracts

@@ -41,7 +41,6 @@ using Sims3.Gameplay.StoryProgression;
 using Sims3.Gameplay.DreamsAndPromises;
 using Sims3.Gameplay.Roles;
 using Sims3.UI.Controller;
-using CacheItem = System.Collections.Generic.KeyValuePair<Sims3.Gameplay.Autonomy.InteractionDefinition, Sims3.Gameplay.Autonomy.AutonomyTryScore>;
 
 namespace Sims3.Gameplay.Abstracts
 {

@@ -480,6 +480,11 @@ namespace Sims3.Gameplay.Abstracts
 			}
 		}
 
+		public int GetRoomId()
+		{
+			return RoomId;
+		}
+
 		public int GetRoomId(eRoomDefinition roomDef)
 		{
 			return Sims3.SimIFace.World.GetRoomId(this.Position, roomDef);
@@ -959,6 +964,11 @@ namespace Sims3.Gameplay.Abstracts
 		public void SetMaterialTransitionFromOverlay(string materialSetName, float transitionTime)
 		{
 			World.ObjectSetMaterial(base.ObjectId, materialSetName, transitionTime, false);
+		}
+
+		public void SetOpacity(float opacity)
+		{
+			SetOpacity(opacity, 0f);
 		}
 
 		public virtual void SetOpacity(float opacity, float transitionTime)

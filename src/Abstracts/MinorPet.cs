@@ -18,11 +18,9 @@ using Sims3.Gameplay.WorldBuilderUtil;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CustomContent;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.StoryProgression;
 using Sims3.UI;
 using Sims3.UI.CAS;
 using Sims3.UI.Hud;
-using Sims3.UI.Story;
 using System;
 using System.Collections.Generic;
 

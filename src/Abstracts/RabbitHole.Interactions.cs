@@ -182,6 +182,14 @@ namespace Sims3.Gameplay.Abstracts
 
         public abstract class ModalDialogRabbitHoleInteraction<TRabbitHole> : RabbitHoleInteraction<Sim, TRabbitHole> where TRabbitHole : RabbitHole
         {
+            // While the dialog is up the sim is out of sight inside, so the camera stops following it.
+            protected void TryDisablingCameraFollow(Sim actor)
+            {
+                if (Camera.sCameraFollow != null && Camera.sCameraFollow.IsSimBeingFollowed(actor))
+                {
+                    CameraController.DisableObjectFollow();
+                }
+            }
         }
 
         public abstract class MetaRabbitHoleInteraction<TActor, TRabbitHole> : RabbitHoleInteraction<TActor, TRabbitHole> where TActor : Sim where TRabbitHole : RabbitHole

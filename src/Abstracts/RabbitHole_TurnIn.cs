@@ -104,7 +104,7 @@ namespace Sims3.Gameplay.Abstracts
                 Opportunity opp = definition.Opportunity;
                 // The opportunity can become invalid between queueing and arriving, so it is
                 // checked again, silently, before anything starts.
-                if (!opp.IsValid(Actor, Target, showFailureMessage: false))
+                if (!opp.IsValid(Actor, Target))
                 {
                     Actor.AddExitReason(ExitReason.FailedToStart);
                     return false;

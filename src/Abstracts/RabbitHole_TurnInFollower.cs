@@ -42,7 +42,7 @@ namespace Sims3.Gameplay.Abstracts
                 base.ConfigureInteraction();
                 // The stage repeats and does not auto-complete, so it never ends by itself. Only
                 // an exit reason, such as a cancel from the leader, ends it.
-                TimedStage timedStage = new TimedStage(GetInteractionName(), mTimeToWaitInside, shouldAutoComplete: false, repeating: true, isRealtimeStage: true);
+                TimedStage timedStage = new TimedStage(GetInteractionName(), mTimeToWaitInside);
                 Stages = new List<Stage>(new Stage[1] { timedStage });
                 ActiveStage = timedStage;
             }

@@ -104,8 +104,8 @@ namespace Sims3.Gameplay.Abstracts
                 float timedStageDuration = ((baseDefinition.ActiveCareerVisitLength != 0f) ? baseDefinition.ActiveCareerVisitLength : baseDefinition.VisitTuning.VisitLength);
                 // The first stage is the visit and the second the woohoo. Durations of 60 or more
                 // run in real time.
-                TimedStage timedStage = new TimedStage(Localization.LocalizeString(Actor.IsFemale, baseDefinition.InteractionName), timedStageDuration, shouldAutoComplete: false, repeating: false, isRealtimeStage: timedStageDuration >= 60f);
-                TimedStage timedStage2 = new TimedStage(Localization.LocalizeString(Actor.IsFemale, baseDefinition.InteractionName), baseDefinition.VisitTuning.VisitWooHooLength, shouldAutoComplete: false, repeating: false, isRealtimeStage: true);
+                TimedStage timedStage = new TimedStage(Localization.LocalizeString(Actor.IsFemale, baseDefinition.InteractionName), timedStageDuration);
+                TimedStage timedStage2 = new TimedStage(Localization.LocalizeString(Actor.IsFemale, baseDefinition.InteractionName), baseDefinition.VisitTuning.VisitWooHooLength);
                 Stages = new List<Stage>(new Stage[2] { timedStage, timedStage2 });
                 ActiveStage = timedStage;
             }

@@ -62,7 +62,7 @@ namespace Sims3.Gameplay.Abstracts
             clone = descriptionText.Area;
             // Only growth is added; text that shrinks never shrinks the window.
             if (clone.Height > lastTextAreaHeight)
-              lastTextAreaHeightDelta += descriptionText.Area.Height - lastTextAreaHeight;
+              lastAreaHeightDelta += descriptionText.Area.Height - lastTextAreaHeight;
           }
 
           Text weightValueText = mTooltipWindow.GetChildByID((uint)ControlID.kWeightValueID, true) as Text;
@@ -75,7 +75,7 @@ namespace Sims3.Gameplay.Abstracts
             weightValueText.AutoSize(true);
             clone = weightValueText.Area;
             if (clone.Height > lastTextAreaHeight)
-              lastTextAreaHeightDelta += weightValueText.Area.Height - lastTextAreaHeight;
+              lastAreaHeightDelta += weightValueText.Area.Height - lastTextAreaHeight;
           }
 
           Rect clone1 = mTooltipWindow.Area;

@@ -23,7 +23,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.ChildAndTeenUpdates;
-using Sims3.Gameplay.ChildAndTeenUpdates.BoardingSchool;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Interactions;
 

@@ -136,7 +136,7 @@ namespace Sims3.Gameplay.ActorSystems
             }
 
             Interactions.InteractionPriority priority = head != null ? head.GetPriority() :
-                              new Interactions.InteractionPriority(Interactions.InteractionPriorityLevel.UserDirected);
+                              new Interactions.InteractionPriority(Sims3.Gameplay.Interactions.InteractionPriorityLevel.UserDirected);
             bool cancellableByPlayer = head != null ? head.CancellableByPlayer : true;
             // Same put-down as from the parent side, with the arguments in the other order.
             return Sim.PutDownPet.Singleton.CreateInstance(Parent, CarriedPet, priority, false, cancellableByPlayer);

@@ -10,8 +10,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.SimIFace;
 using Sims3.UI;
-using Sims3.Gameplay.Spells;
-using Sims3.Gameplay.ActorSystems.Werewolf;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Skills;
 
@@ -136,7 +134,7 @@ namespace Sims3.Gameplay.ActorSystems
             // Lycanthropic werewolves are forced back to human form unless the moon is full.
             if (bm.Actor.SimDescription.IsWerewolf && bm.Actor.TraitManager.HasElement(TraitNames.LycanthropyWerewolf))
             {
-                if (World.GetLunarPhase() != LunarCycle.FullMoon)
+                if ((Controllers.LunarCycleManager.LunarPhase)World.GetLunarPhase() != Controllers.LunarCycleManager.LunarPhase.kFullMoon)
                 {
                     OccultWerewolf.ForceHumanformation(bm.Actor);
                 }

@@ -154,7 +154,7 @@ namespace Sims3.Gameplay.ActorSystems
         {
             // Death needs all three: a real elapsed timeout, the sim still in the pool, and not
             // pregnant; other timeout reasons just end the buff.
-            if (reason == OnTimeoutReasons.MinutesElapsed && bm.Actor.Posture is SwimmingInPool && !bm.Actor.SimDescription.IsPregnant)
+            if (reason == OnTimeoutReasons.kBuffTimedOut && bm.Actor.Posture is SwimmingInPool && !bm.Actor.SimDescription.IsPregnant)
             {
                 //if the sim is still not out of the pool then then the buff expired. kill the sim
                 ThoughtBalloonManager.BalloonData bd = new ThoughtBalloonManager.BalloonData("balloon_moodlet_drowning");

@@ -13,7 +13,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.RealEstate;
-using Sims3.Gameplay.MetaAutonomy;
 using Sims3.Gameplay.ActorSystems.Children;
 
 namespace Sims3.Gameplay.ActorSystems
@@ -28,7 +27,7 @@ namespace Sims3.Gameplay.ActorSystems
         /// <summary>
         /// Only Sims with the Rebellious trait can get this buff.
         /// </summary>
-        public override bool ShouldAdd(BuffManager bm, Autonomy.MoodAxis axisEffected, int moodValue)
+        public override bool ShouldAdd(BuffManager bm, MoodAxis axisEffected, int moodValue)
         {
             return bm.Actor.HasTrait(TraitNames.Rebellious) && base.ShouldAdd(bm, axisEffected, moodValue);
         }

@@ -13,7 +13,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.RealEstate;
-using Sims3.Gameplay.MetaAutonomy;
 using Sims3.Gameplay.ActorSystems.Children;
 
 namespace Sims3.Gameplay.ActorSystems
@@ -29,7 +28,7 @@ namespace Sims3.Gameplay.ActorSystems
         /// SomeoneToWatchOverMe blocks this buff only while another Sim on the same lot has
         /// PromiseToProtect. Children and younger never get it.
         /// </summary>
-        public override bool ShouldAdd(BuffManager bm, Autonomy.MoodAxis axisEffected, int moodValue)
+        public override bool ShouldAdd(BuffManager bm, MoodAxis axisEffected, int moodValue)
         {
             bool fail = true;
             if (bm.HasElement(BuffNames.SomeoneToWatchOverMe))

@@ -3,7 +3,6 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.BuffFilters;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Seasons;
@@ -67,7 +66,7 @@ namespace Sims3.Gameplay.ActorSystems
         /// Toddlers and younger, and Stone Hearted Sims, never get this buff; everyone else goes
         /// through the base check.
         /// </summary>
-        public override bool ShouldAdd(BuffManager bm, Sims3.Gameplay.Moods.MoodAxis axisEffected, int moodValue)
+        public override bool ShouldAdd(BuffManager bm, MoodAxis axisEffected, int moodValue)
         {
             if (bm.Actor.SimDescription.ToddlerOrBelow)
             {

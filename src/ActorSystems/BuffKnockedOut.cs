@@ -16,8 +16,6 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Skills;
 using Sims3.SimIFace;
-using StateMachineClient = Sims3.Gameplay.Interactions.StateMachineClient;
-using State = Sims3.SimIFace.State;
 
 namespace Sims3.Gameplay.ActorSystems
 {

@@ -3,7 +3,6 @@ using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Upgrades;
 using Sims3.Gameplay;
 
 namespace Sims3.Gameplay.ActorSystems
@@ -56,7 +55,7 @@ namespace Sims3.Gameplay.ActorSystems
         /// PromiseToProtect. In every other case it is added, and the base ShouldAdd is never
         /// consulted.
         /// </summary>
-        public override bool ShouldAdd(BuffManager bm, Sims3.Gameplay.Moods.MoodAxis axisEffected, int moodValue)
+        public override bool ShouldAdd(BuffManager bm, MoodAxis axisEffected, int moodValue)
         {
             if (bm.HasElement(BuffNames.SomeoneToWatchOverMe))
             {

@@ -7,7 +7,6 @@ using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.ObjectComponents;
-using teleData = Sims3.Gameplay.Core.Telemetry.TelemetryData;
 using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.ActorSystems

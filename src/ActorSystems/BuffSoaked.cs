@@ -196,7 +196,7 @@ namespace Sims3.Gameplay.ActorSystems
                     // Null until OnAddition runs, and then the base polarity is shown.
                     if (AlarmOwner != null && AlarmOwner.SimDescription.IsMermaid)
                     {
-                        return BuffPolarity.Positive;
+                        return Sims3.UI.Hud.BuffPolarity.Positive;
                     }
                     return base.UIBuffPolarity;
                 }

@@ -1,5 +1,6 @@
 using Sims3.UI;
 using Sims3.SimIFace;
+using Sims3.SimIFace.CAS;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Core;
@@ -13,7 +14,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.RealEstate;
-using Sims3.Gameplay.MetaAutonomy;
 using Sims3.Gameplay.ActorSystems.Children;
 using Sims3.Gameplay.ObjectComponents;
 

@@ -12,10 +12,7 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Academics;
 using Sims3.SimIFace;
-using Common = Sims3.Gameplay.Utilities.Common;
 using Queries = Sims3.Gameplay.Queries;
-using Relationship = Sims3.Gameplay.Relationships.Relationship;
-using Bachelor = Sims3.Gameplay.ActiveCareer.CareerOccupations.Bachelor;
 
 namespace Sims3.Gameplay.ActorSystems
 {

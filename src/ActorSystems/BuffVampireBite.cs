@@ -14,7 +14,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.RealEstate;
-using Sims3.Gameplay.MetaAutonomy;
 using Sims3.Gameplay.ActorSystems.Children;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Situations;
@@ -171,7 +170,7 @@ namespace Sims3.Gameplay.ActorSystems
         /// <summary>
         /// The Grim Reaper service Sim can never be bitten.
         /// </summary>
-        public override bool ShouldAdd(BuffManager bm, Autonomy.MoodAxis axisEffected, int moodValue)
+        public override bool ShouldAdd(BuffManager bm, MoodAxis axisEffected, int moodValue)
         {
             if (bm.Actor.Service is GrimReaper)
             {

@@ -242,7 +242,7 @@ namespace Sims3.Gameplay.ActorSystems
                 {
                     // Autonomous litter is refused on lots whose restriction level is below
                     // public. DoInteraction queues this as autonomous, so the check applies there.
-                    if ((isAutonomous) && (AutonomyRestrictions.GetLevel() < LotObject.LotObjectLevel.PublicRestrictions))
+                    if ((isAutonomous) && (AutonomyRestrictions.GetLevel() < AutonomyLevel.High))
                     {
                         return false;
                     }

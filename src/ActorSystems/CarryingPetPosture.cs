@@ -117,7 +117,7 @@ namespace Sims3.Gameplay.ActorSystems
 
             // With an empty queue the put-down is user-directed and cancellable.
             Interactions.InteractionPriority priority = head != null ? head.GetPriority() :
-                              new Interactions.InteractionPriority(Interactions.InteractionPriorityLevel.UserDirected);
+                              new Interactions.InteractionPriority(Sims3.Gameplay.Interactions.InteractionPriorityLevel.UserDirected);
             bool cancellableByPlayer = head != null ? head.CancellableByPlayer : true;
 
             return Sim.PutDownPet.Singleton.CreateInstance(CarriedPet, Parent, priority, false, cancellableByPlayer);

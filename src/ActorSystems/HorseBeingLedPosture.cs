@@ -73,7 +73,7 @@ namespace Sims3.Gameplay.ActorSystems {
 			Sims3.Gameplay.Interactions.InteractionInstance ii = this.mHorse.InteractionQueue.GetHeadInteraction();
 			Sims3.Gameplay.Interactions.InteractionPriority priority = ((ii != null) ? ii.GetPriority() : new Sims3.Gameplay.Interactions.InteractionPriority(Sims3.Gameplay.Interactions.InteractionPriorityLevel.UserDirected));
 			if (!this.mHorse.Motives.InMotiveDistress) {
-				Sims3.Gameplay.World.Lot currentLot = this.mHorse.LotCurrent;
+				Sims3.Gameplay.Core.Lot currentLot = this.mHorse.LotCurrent;
 				if (currentLot == null || !currentLot.IsFireOnLot()) {
 					bool cancellable = (ii != null) ? ii.CancellableByPlayer : true;
 					return Sims3.Gameplay.Actors.Sim.ReleaseHorse.Singleton.CreateInstance(this.mWalker, this.mHorse, priority, false, cancellable);

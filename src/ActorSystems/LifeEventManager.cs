@@ -2919,7 +2919,7 @@ namespace Sims3.Gameplay.ActorSystems
         /// </summary>
         private static bool HasReachedMaximumLimit(ISimDescription actor)
         {
-            LifeEventManager manager = (LifeEventManager)actor.LifeEventManager;
+            LifeEventManager manager = (LifeEventManager)((SimDescription)actor).LifeEventManager;
             if (manager != null)
             {
                 return manager.HasReachedMaximumLimit();
@@ -2944,7 +2944,7 @@ namespace Sims3.Gameplay.ActorSystems
 
         private static void OnLifeEventBecameVisible(ISimDescription actor)
         {
-            LifeEventManager manager = (LifeEventManager)actor.LifeEventManager;
+            LifeEventManager manager = (LifeEventManager)((SimDescription)actor).LifeEventManager;
             if (manager != null)
             {
                 manager.OnLifeEventBecameVisible();
@@ -2970,7 +2970,7 @@ namespace Sims3.Gameplay.ActorSystems
 
         private static void OnLifeEventBecameInvisible(ISimDescription actor)
         {
-            LifeEventManager manager = (LifeEventManager)actor.LifeEventManager;
+            LifeEventManager manager = (LifeEventManager)((SimDescription)actor).LifeEventManager;
             if (manager != null)
             {
                 manager.OnLifeEventBecameInvisible();

@@ -3,7 +3,6 @@ namespace Sims3.Gameplay.ActorSystems
     using Sims3.Gameplay;
     using Sims3.Gameplay.Actors;
     using Sims3.Gameplay.ActiveCareer.ActiveCareers;
-    using Sims3.Gameplay.AppreciationSystem;
     using Sims3.Gameplay.Autonomy;
     using Sims3.Gameplay.CAS;
     using Sims3.Gameplay.Controllers;
@@ -28,7 +27,6 @@ namespace Sims3.Gameplay.ActorSystems
     using Sims3.SimIFace;
     using Sims3.SimIFace.CAS;
     using Sims3.SimIFace.Enums;
-    using Sims3.Gameplay.Objects.ChildDevelopment;
     using System.Collections.Generic;
     using Sims3.UI;
     using Sims3.UI.Controller;
@@ -36,8 +34,6 @@ namespace Sims3.Gameplay.ActorSystems
     using Sims3.UI.Hud;
     using Sims3.UI.ObjectPicker;
     using System;
-    using Sims3.UI.Story;
-
     public class OccultGenie : OccultBaseClass
     {
         [Tunable, TunableComment("How close a genie needs to get before s/he can ensorcel a Sim")]

@@ -2883,7 +2883,7 @@ namespace Sims3.Gameplay.ActorSystems
 				// not be reachable by land.
 				route.SetOption2(Route.RouteOption2.DropAdjacencyRequirement, false);
 
-				PlanPathResult lotPath = base.Target.PlanToLotEx(route);
+				RoutePlanResult lotPath = base.Target.PlanToLotEx(route);
 				if (lotPath.Succeeded())
 				{
 					// The grouping situation is started before the walk, so the follower travels

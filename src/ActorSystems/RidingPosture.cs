@@ -1,5 +1,3 @@
-using fBridge = Sims3.SimIFace.Bridge;
-using fRouter = Sims3.SimIFace.Routing;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.SimIFace.SACS;
@@ -29,7 +27,6 @@ using System.Collections.Generic;
 using Sims3.UI;
 using Sims3.Gameplay.Rewards;
 using Sims3.Metadata;
-using Version = Sims3.Metadata.Version;
 using ThoughtBalloonAxis = Sims3.Gameplay.ThoughtBalloons.ThoughtBalloonAxis;
 using ThoughtBalloonPriority = Sims3.Gameplay.ThoughtBalloons.ThoughtBalloonPriority;
 

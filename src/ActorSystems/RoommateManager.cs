@@ -33,7 +33,6 @@ using Sims3.UI;
 using Sims3.Gameplay.Services;
 using Sims3.UI.Controller;
 using Sims3.UI.CAS;
-using Common = Sims3.Gameplay.Utilities.Common;
 namespace Sims3.Gameplay.ActorSystems
 {
 	/// <summary>

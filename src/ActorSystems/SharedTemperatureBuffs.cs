@@ -40,7 +40,7 @@ namespace Sims3.Gameplay.ActorSystems
 			Sim actor = bm.Actor;
 			if (actor != null && actor.IsSelectable)
 			{
-				Lesson instance = Lessons.SimTemperature;
+				Lessons instance = Lessons.SimTemperature;
 				Tutorialette.TriggerLesson(instance, actor);
 			}
 		}

@@ -18,14 +18,11 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Seasons;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Systems;
 using Sims3.Gameplay.Tutorial;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;
 using Sims3.UI.Hud;
-using Message = Sims3.UI.Message;
 
 namespace Sims3.Gameplay.ActorSystems
 {
@@ -1529,7 +1526,7 @@ namespace Sims3.Gameplay.ActorSystems
             // older. Other Sims never get the wet buff from here.
             if ((sim.IsHuman && sim.SimDescription.ChildOrAbove) || (sim.IsADogSpecies && sim.SimDescription.TeenOrAbove))
             {
-                if (SeasonsManager.CurrentWeather == Enums.Weather.Rain)
+                if (SeasonsManager.CurrentWeather == Sims3.SimIFace.Enums.Weather.Rain)
                 {
                     if (isOutside && !protectedFromTheSun)
                     {

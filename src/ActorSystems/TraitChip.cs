@@ -44,7 +44,12 @@ namespace Sims3.Gameplay.ActorSystems
     {
         public enum ChipID : ulong
         {
-            Sentience = TraitChipName.Sentience
+            Sentience = TraitChipName.Sentience,
+            Cook = TraitChipName.Chef,
+            Gardner = TraitChipName.Gardener,
+            Handibot = TraitChipName.HandiBot,
+            Hologram = TraitChipName.HoloProjector,
+            Mood = TraitChipName.MoodAdjuster
         }
 
         #region Tuning

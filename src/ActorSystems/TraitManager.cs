@@ -9,33 +9,21 @@ using Sims3.UI;
 using Sims3.UI.CAS;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Drama;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.AudioEffects;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
-using Sims3.Gameplay.ActorSystems.HouseholdBills;
 using Sims3.SimIFace.Enums;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CustomContent;
 using Sims3.Gameplay.WorldBuilderUtil;
-using Sims3.Gameplay.Skills.MedicalSkillTypes;
-using Sims3.Gameplay.GameObjects;
 using Sims3.Gameplay.UI;
-using Sims3.Gameplay.Engine;
-using Sims3.Gameplay.ActorSystems.TraitAdvancement;
-using Sims3.Gameplay.Actors.DnP;
-using Sims3.Gameplay.Objects.LandProvisioning;
 using Sims3.UI.Hud;
-using Sims3.Gameplay.ActorSystems.TraitAdvancement.TraitAdvancementTypes;
-using Sims3.Gameplay.MiniSimDescriptions;
-
 namespace Sims3.Gameplay.ActorSystems
 {
 	/// <summary>

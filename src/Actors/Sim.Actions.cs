@@ -14,6 +14,7 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.ThoughtBalloons;
 using Sims3.Gameplay.Utilities;
+using Sims3.Gameplay.Skills;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;
@@ -26,10 +27,38 @@ namespace Sims3.Gameplay.Actors
     {
         public static float kReactionTimeout = 30f;
         public static int LookAtPriorityForSocializingSim = 5;
-        public static float LookAtInterestingnessOfTargetWhenRunningTransition = 1f;
+        public static int LookAtInterestingnessOfTargetWhenRunningTransition = 1;
         public static float AutonomyThoughtBalloonPercentageChance = 10f;
-        public static float AudioEventModifier = 1f;
-        public static float AudioEventSkillModifier = 1f;
+
+        // The engine's sound system asks this for each sound a sim makes: the sim's age, voice pitch and gender.
+        public static void AudioEventModifier(ulong objectId, ref string name, out float age, out float voicePitchModifier, out uint flags)
+        {
+            Sim sim = new ObjectGuid(objectId).ObjectFromId<Sim>();
+            age = 0f;
+            voicePitchModifier = 0.5f;
+            flags = 0u;
+            if (sim != null && sim.SimDescription != null)
+            {
+                age = (float)(uint)sim.SimDescription.Age;
+                voicePitchModifier = sim.SimDescription.VoicePitchModifier;
+                flags = (uint)sim.SimDescription.Gender;
+            }
+        }
+
+        // Skill sounds get the sim's best skill level as a suffix, as object sounds get their quality.
+        public static void AudioEventSkillModifier(ulong objectId, ref string name, out int skillLevel)
+        {
+            Sim sim = new ObjectGuid(objectId).ObjectFromId<Sim>();
+            skillLevel = 0;
+            if (sim != null && sim.SkillManager != null)
+            {
+                foreach (Skill skill in sim.SkillManager.List)
+                {
+                    skillLevel = Math.Max(skillLevel, skill.SkillLevel);
+                }
+            }
+            name += "_" + skillLevel;
+        }
 
         private List<InteractionDefinition> mSoloInteractions = new List<InteractionDefinition>();
         private Dictionary<Sim, List<InteractionObjectPair>> mSituationSpecificInteractions = new Dictionary<Sim, List<InteractionObjectPair>>();
@@ -173,14 +202,9 @@ namespace Sims3.Gameplay.Actors
             PlaySoloAnimation(animName, loopOutcome, version, true);
         }
 
-        // A one-actor clip through a throwaway state machine; the clip is remembered for debugging.
+        // A one-actor clip through a throwaway state machine.
         public void PlaySoloAnimation(string animName, bool loop, ProductVersion version, bool yieldToInterrupts)
         {
-            HistoryOfClips.Add(new HistoryOfAnimationClips(animName, animName));
-            if (HistoryOfClips.Count > 20)
-            {
-                HistoryOfClips.RemoveAt(0);
-            }
             StateMachineClient smc = StateMachineClient.Acquire(ObjectId, "single_animation", AnimationPriority.kAPDefault, false);
             smc.SetActor("x", this);
             smc.EnterState("x", "Enter");

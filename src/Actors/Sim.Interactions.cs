@@ -1026,7 +1026,7 @@ namespace Sims3.Gameplay.Actors
             [DoesntRequireTuning]
             public sealed class Definition : InteractionDefinition<Sim, Sim, AskToBehave>
             {
-                public string TnsText;
+                public VisitSituation.LocalizedStringCallback TnsText;
 
                 protected override bool Test(Sim a, Sim target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
@@ -1042,9 +1042,9 @@ namespace Sims3.Gameplay.Actors
                 }
                 Actor.RouteTurnToFace(Target.Position);
                 Definition definition = InteractionDefinition as Definition;
-                if (definition != null && !string.IsNullOrEmpty(definition.TnsText))
+                if (definition != null && definition.TnsText != null)
                 {
-                    Target.ShowTNSIfSelectable(definition.TnsText, Sims3.UI.StyledNotification.NotificationStyle.kSimTalking, Actor.ObjectId, Target.ObjectId);
+                    Target.ShowTNSIfSelectable(definition.TnsText(Actor, Target), Sims3.UI.StyledNotification.NotificationStyle.kSimTalking, Actor.ObjectId, Target.ObjectId);
                 }
                 Target.AddExitReason(ExitReason.CanceledByScript);
                 return SimInteractionHelper.React(Target, Actor, ReactionTypes.Embarrassed, 1f);
@@ -2554,8 +2554,8 @@ namespace Sims3.Gameplay.Actors
 
                 public GoWhere GoingWhere = GoWhere.LeaveHouse;
                 public string AnimationName;
-                public string TnsText;
-                public string Reason;
+                public VisitSituation.LocalizedStringCallback TnsText;
+                public VisitSituation.GuestLeaveReason Reason;
 
                 public Definition()
                 {
@@ -2582,9 +2582,9 @@ namespace Sims3.Gameplay.Actors
                 {
                     Actor.PlaySoloAnimation(definition.AnimationName);
                 }
-                if (definition != null && !string.IsNullOrEmpty(definition.TnsText))
+                if (definition != null && definition.TnsText != null)
                 {
-                    Target.ShowTNSIfSelectable(definition.TnsText, Sims3.UI.StyledNotification.NotificationStyle.kSimTalking, Actor.ObjectId, Target.ObjectId);
+                    Target.ShowTNSIfSelectable(definition.TnsText(Actor, Target), Sims3.UI.StyledNotification.NotificationStyle.kSimTalking, Actor.ObjectId, Target.ObjectId);
                 }
                 switch (where)
                 {
@@ -2824,9 +2824,9 @@ namespace Sims3.Gameplay.Actors
 
         public sealed class PushBathOnLargeDog : Interaction<Sim, Sim>
         {
-            public static float kRejectBathRunAwayRadius = 8f;
+            public static float[] kRejectBathRunAwayRadius = new float[] { 4f, 8f };
             public static readonly InteractionDefinition Singleton = new Definition();
-            public IGameObject Tub;
+            public IBathtub Tub;
 
             [DoesntRequireTuning]
             private sealed class Definition : InteractionDefinition<Sim, Sim, PushBathOnLargeDog>
@@ -2845,7 +2845,7 @@ namespace Sims3.Gameplay.Actors
                 }
                 if (Target.MoodManager != null && Target.MoodManager.MoodValue < 0)
                 {
-                    Target.RouteAway(kRejectBathRunAwayRadius / 2f, kRejectBathRunAwayRadius);
+                    Target.RouteAway(kRejectBathRunAwayRadius[0], kRejectBathRunAwayRadius[1]);
                     return false;
                 }
                 if (Tub != null)

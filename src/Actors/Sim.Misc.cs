@@ -71,7 +71,7 @@ namespace Sims3.Gameplay.Actors
             return skill != null && skill.SkillLevel >= 1;
         }
 
-        public Dictionary<ulong, ReadBookData> ReadBookDataList
+        public Dictionary<string, ReadBookData> ReadBookDataList
         {
             get { return mSimDescription.ReadBookDataList; }
         }

@@ -273,9 +273,11 @@ namespace Sims3.Gameplay.Actors
             SwitchToOutfitWithoutSpin(category, 0);
         }
 
-        public void SwitchToOutfitWithoutSpin(OutfitCategories category, int index)
+        public bool SwitchToOutfitWithoutSpin(OutfitCategories category, int index)
         {
+            bool hasOutfit = index >= 0 && index < mSimDescription.GetOutfitCount(category);
             SetCurrentOutfit(category, index);
+            return hasOutfit;
         }
 
         public void SwitchToOutfitWithoutSpin(ClothesChangeReason reason)
@@ -492,12 +494,14 @@ namespace Sims3.Gameplay.Actors
                 && sim.CurrentOutfitCategory != OutfitCategories.Formal;
         }
 
-        public static void SwitchToFormalOutfitIfCocktail(Sim sim, Lot lot)
+        public static bool SwitchToFormalOutfitIfCocktail(Sim sim, Lot lot)
         {
             if (ShouldSwitchToFormalOutfitIfCocktail(sim, lot))
             {
                 sim.SwitchToOutfitWithSpin(ClothesChangeReason.Force, OutfitCategories.Formal);
+                return true;
             }
+            return false;
         }
 
         public void MarkUserDirectedClothingChange()

@@ -397,7 +397,8 @@ namespace Sims3.Gameplay.Actors
         }
 
         // Route failures are counted per sim hour; past the limit they play no more balloons.
-        public void CheckAndUpdatePlayRouteFailFrequency()
+        // Counts this route failure in the current hour and says whether a failure may still play.
+        public bool CheckAndUpdatePlayRouteFailFrequency()
         {
             float now = SimClock.ElapsedTime(TimeUnit.Hours);
             if (mRouteFailHourStart < 0f || now - mRouteFailHourStart >= 1f)
@@ -407,6 +408,7 @@ namespace Sims3.Gameplay.Actors
                 mNumRouteFailsPerHour = 0;
             }
             mNumRouteFailsPerHour++;
+            return CheckPlayRouteFailFrequency();
         }
 
         public bool CheckPlayRouteFailFrequency()
@@ -435,8 +437,7 @@ namespace Sims3.Gameplay.Actors
 
         public void PlayRouteFailure(ThumbnailKey key)
         {
-            CheckAndUpdatePlayRouteFailFrequency();
-            if (CheckPlayRouteFailFrequency())
+            if (CheckAndUpdatePlayRouteFailFrequency())
             {
                 PlayRouteFailThoughtBalloon(key);
                 PlayReaction(ReactionTypes.Shrug, ReactionSpeed.Immediate);

@@ -53,7 +53,7 @@ namespace Sims3.Gameplay.Actors
         public bool CanIndividualSimReact { get; set; }
         public bool CanBeFired { get; set; }
         public bool IsPlayingAudio { get; set; }
-        public string CharityName { get; set; }
+        public string[] CharityName { get; set; }
         public int CharityDay { get; set; }
         public int DonatedToCharityTime { get; set; }
         public DateAndTime LastVisitedSomeone { get; set; }
@@ -670,9 +670,9 @@ namespace Sims3.Gameplay.Actors
             }
         }
 
-        public void CheckForBeautifulVista(GameObject lookingFrom, bool force)
+        public void CheckForBeautifulVista(bool hasWindowToOutside, bool isOutside)
         {
-            if ((force || IsOutside) && !mBuffManager.HasElement(BuffNames.BeautifulVista) && HasTrait(TraitNames.LovesTheOutdoors))
+            if ((hasWindowToOutside || isOutside) && !mBuffManager.HasElement(BuffNames.BeautifulVista) && HasTrait(TraitNames.LovesTheOutdoors))
             {
                 mBuffManager.AddElement(BuffNames.BeautifulVista, Origin.FromView);
             }

@@ -136,21 +136,13 @@ namespace Sims3.Gameplay.Actors
             void OnRouteFinished(Route r, bool routeSuccess, bool atDestination);
         }
 
-        // One remembered animation clip, for the animation debug window.
-        public class HistoryOfAnimationClips
+        // One snapshot of the clips a sim was playing, taken by the animation debug window.
+        public struct HistoryOfAnimationClips
         {
-            public float SimTime;
+            public string SimTime;
             public long SimTimeInTicks;
-            public string ActiveClipAtSimTime;
+            public AnimationUtil.ActiveClips ActiveClipAtSimTime;
             public string ToolTip;
-
-            public HistoryOfAnimationClips(string clip, string toolTip)
-            {
-                SimTime = SimClock.ElapsedTime(TimeUnit.Minutes);
-                SimTimeInTicks = Simulator.TicksElapsed();
-                ActiveClipAtSimTime = clip;
-                ToolTip = toolTip;
-            }
         }
 
         public List<HistoryOfAnimationClips> HistoryOfClips = new List<HistoryOfAnimationClips>();

@@ -929,12 +929,18 @@ namespace Sims3.Gameplay.Actors
             get { return FindPosture<BeingRiddenPosture>(); }
         }
 
+        // Pets keep one sitting-on-the-ground posture and reuse it.
+        private PetSittingOnGroundPosture mPetSittingOnGround;
+
         public PetSittingOnGroundPosture PetSittingOnGround
         {
             get
             {
-                PetSittingOnGroundPosture sitting = FindPosture<PetSittingOnGroundPosture>();
-                return sitting ?? new PetSittingOnGroundPosture(this);
+                if (mPetSittingOnGround == null)
+                {
+                    mPetSittingOnGround = FindPosture<PetSittingOnGroundPosture>() ?? new PetSittingOnGroundPosture(this);
+                }
+                return mPetSittingOnGround;
             }
         }
 
@@ -1116,6 +1122,11 @@ namespace Sims3.Gameplay.Actors
             ShowTNSIfSelectable(message, style, speaker, ObjectGuid.InvalidObjectGuid);
         }
 
+        public void ShowTNSIfSelectable(string message, StyledNotification.NotificationStyle style, ObjectGuid[] ids)
+        {
+            ShowTNSIfSelectable(message, style, ids.Length > 0 ? ids[0] : ObjectGuid.InvalidObjectGuid, ids.Length > 1 ? ids[1] : ObjectGuid.InvalidObjectGuid);
+        }
+
         public void ShowTNSIfSelectable(string message, StyledNotification.NotificationStyle style, ObjectGuid speaker, ObjectGuid target)
         {
             if (IsSelectable)
@@ -1175,6 +1186,11 @@ namespace Sims3.Gameplay.Actors
                     Audio.StartSound(sting);
                 }
             }
+        }
+
+        public void ShowTNSAndPlayStingIfSelectable(string message, StyledNotification.NotificationStyle style, ObjectGuid speaker)
+        {
+            ShowTNSAndPlayStingIfSelectable(message, style, speaker, ObjectGuid.InvalidObjectGuid, string.Empty);
         }
 
         public void ShowTNSAndPlayStingIfSelectable(string message, StyledNotification.NotificationStyle style, SimDescription speaker, SimDescription target)

@@ -12,8 +12,6 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Objects.Elevator;
-using Sims3.Gameplay.Objects.FireAndWater;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Pools;
 using Sims3.Gameplay.Routing;

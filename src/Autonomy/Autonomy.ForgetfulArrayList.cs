@@ -1,6 +1,4 @@
 using System;
-using StatisticIndex = Sims3.Gameplay.ActorSystems.Motives.Statistics;
-using MotiveKind = Sims3.Gameplay.ActorSystems.Motives.Motive;
 using Sims3.UI;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Abstracts;

@@ -11,7 +11,6 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Utilities;
-using Element = Sims3.Gameplay.Skills.Element;
 using SkillNames = Sims3.Gameplay.Skills.SkillNames;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Actors;

@@ -33,13 +33,9 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.UI.GameEntry;
 using Sims3.Gameplay.Roles;
 using PlumbBob = Sims3.Gameplay.Core.PlumbBob;
-using StoryProgression = Sims3.Gameplay.StoryProgression.StoryProgression;
-using Collections = Sims3.Gameplay.Collections;
-using Register = Sims3.Gameplay.Services.Register;
+using static Sims3.Gameplay.ActorSystems.Pregnancy;
 using Queries = Sims3.Gameplay.Queries;
 using Services = Sims3.Gameplay.Services;
-using Text = Sims3.Gameplay.Text;
-using static Sims3.Gameplay.ActorSystems.Pregnancy;
 
 namespace Sims3.Gameplay.CAS
 {

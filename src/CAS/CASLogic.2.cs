@@ -12,11 +12,8 @@ using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Registries;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Rewards;
-using Sims3.Gameplay.MatchMaking;
-using Sims3.Gameplay.Objects.TombObjects;
 using Sims3.Gameplay.CAS;
 
 namespace Sims3.Gameplay.CAS

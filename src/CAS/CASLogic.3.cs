@@ -14,7 +14,6 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Objects.FoodObjects;
-using Sims3.Gameplay.Objects.Pets;
 using Sims3.Gameplay.DreamsAndPromises;
 using Sims3.UI.GameEntry;
 using Sims3.Gameplay.EventSystem;

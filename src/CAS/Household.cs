@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Xml;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
@@ -731,7 +730,7 @@ namespace Sims3.Gameplay.CAS
             return true;
         }
 
-        public void CharacterExport(XmlWriter writer)
+        public void CharacterExport(CustomXmlWriter writer)
         {
             writer.WriteStartElement("Household");
             writer.WriteElementString("Name", mName ?? string.Empty);

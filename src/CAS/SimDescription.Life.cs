@@ -44,7 +44,7 @@ namespace Sims3.Gameplay.CAS
         public HorseManager HorseManager { get { return mPetManager as HorseManager; } }
         public CatManager CatManager { get { return mPetManager as CatManager; } }
         public CharismaStatistics CharismaStats { get { return mCharismaStats; } }
-        public Dictionary<ulong, ReadBookData> ReadBookDataList { get { return mReadBookDataList; } }
+        public Dictionary<string, ReadBookData> ReadBookDataList { get { return mReadBookDataList; } }
 
         public HealthManager HealthManager
         {
@@ -299,16 +299,17 @@ namespace Sims3.Gameplay.CAS
             return mCareerManager.AcquireOccupation(parameters);
         }
 
-        public void AssignSchool()
+        public bool AssignSchool()
         {
             if (Child)
             {
-                AcquireOccupation(new AcquireOccupationParameters(OccupationNames.SchoolElementary, false, false));
+                return AcquireOccupation(new AcquireOccupationParameters(OccupationNames.SchoolElementary, false, false));
             }
-            else if (Teen)
+            if (Teen)
             {
-                AcquireOccupation(new AcquireOccupationParameters(OccupationNames.SchoolHigh, false, false));
+                return AcquireOccupation(new AcquireOccupationParameters(OccupationNames.SchoolHigh, false, false));
             }
+            return false;
         }
 
         public void AssignSchool(CareerLocation location, bool forceAutomaticChange)
@@ -330,6 +331,20 @@ namespace Sims3.Gameplay.CAS
         public string SchoolFinishTimeText
         {
             get { return SimClockUtils.GetText(SchoolFinishTime); }
+        }
+
+        public List<IAfterschoolActivity> GetAfterschoolActivities
+        {
+            get
+            {
+                List<IAfterschoolActivity> activities = new List<IAfterschoolActivity>();
+                School school = mCareerManager != null ? mCareerManager.School : null;
+                if (school != null && school.AfterschoolActivities != null)
+                {
+                    activities.AddRange(school.AfterschoolActivities.ToArray());
+                }
+                return activities;
+            }
         }
 
         public ulong LastStudiedDegree
@@ -489,7 +504,17 @@ namespace Sims3.Gameplay.CAS
 
         public void SetPregnancy(float amount)
         {
+            SetPregnancy(amount, true);
+        }
+
+        // The shape follows the amount; an amount of 0 ends the pregnancy, as the delivering callers expect.
+        public void SetPregnancy(float amount, bool fromDelivery)
+        {
             mCurrentShape.Pregnant = Math.Max(0f, Math.Min(1f, amount));
+            if (amount == 0f)
+            {
+                mPregnancy = null;
+            }
         }
 
         public void NullOutPregnancy()

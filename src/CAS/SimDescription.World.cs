@@ -5,6 +5,7 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;
 using Sims3.UI.CAS;
+using Sims3.Metadata;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
@@ -24,6 +25,11 @@ namespace Sims3.Gameplay.CAS
         public Sim Instantiate(Vector3 position)
         {
             return Instantiate(position, DefaultOutfitKey, true, false);
+        }
+
+        public Sim Instantiate(Vector3 position, bool addInitialObjects)
+        {
+            return Instantiate(position, DefaultOutfitKey, addInitialObjects, false);
         }
 
         public Sim Instantiate(Vector3 position, ResourceKey outfitKey)
@@ -273,6 +279,28 @@ namespace Sims3.Gameplay.CAS
         {
             SimBuilder builder = new SimBuilder();
             RemoveBodyTypeOnAllOutfits(bodyType, builder);
+            builder.Dispose();
+        }
+
+        public void FixData(SimFixes simFixes)
+        {
+            SimBuilder builder = new SimBuilder();
+            foreach (OutfitCategories category in ListOfCategories)
+            {
+                for (int i = 0; i < GetOutfitCount(category); i++)
+                {
+                    SimOutfit outfit = GetOutfit(category, i);
+                    if (outfit == null || !OutfitUtils.FixOutfit(outfit, simFixes)) continue;
+                    builder.Clear();
+                    OutfitUtils.SetOutfit(builder, outfit, this);
+                    ResourceKey key = builder.CacheOutfit("FixData_" + category + "_" + i + "_" + mSimDescriptionId);
+                    if (key.InstanceId != 0)
+                    {
+                        RemoveOutfit(category, i, true);
+                        AddOutfit(new SimOutfit(key), category, i);
+                    }
+                }
+            }
             builder.Dispose();
         }
 

@@ -72,7 +72,7 @@ namespace Sims3.Gameplay.CAS
         private RelicStatTracking mRelicStats;
         private TombStatTracking mTombStats;
         private CharismaStatistics mCharismaStats = new CharismaStatistics();
-        private Dictionary<ulong, ReadBookData> mReadBookDataList = new Dictionary<ulong, ReadBookData>();
+        private Dictionary<string, ReadBookData> mReadBookDataList = new Dictionary<string, ReadBookData>();
 
         private bool mAgingEnabled = true;
         private bool mMarryable = true;

@@ -484,9 +484,9 @@ namespace Sims3.Gameplay.Careers
 			{
 				AgingManager agingManager = AgingManager.Singleton;
 				float stageLengthInStatDays = agingManager.AgingYearsToSimDays(agingManager.GetCurrentAgingStageLength(actor.SimDescription));
-				float totalStageLengthInStatDays = AgingManager.GetSimDaysPerAgingYear(AgingStage.Child);
-				// The divisor is the ratio of this Sim's current stage length to the child stage
-				// length per aging year, clamped to
+				float totalStageLengthInStatDays = SimClock.kDaysInWeek;
+				// The divisor is this Sim's current stage length in weeks (the tunables' "number
+				// of weeks a child activity will last"), clamped to
 				// kMinChildSkillRateDivisor..kMaxChildSkillRateDivisor (default 1..4). For
 				// example, a stage ratio of 2.5 divides a base rate of 3 down to 1.2, and a ratio
 				// of 6 is capped at 4, giving 0.75.
@@ -1598,7 +1598,7 @@ namespace Sims3.Gameplay.Careers
 			DaysOfTheWeek combinedActivityDays = DaysOfTheWeek.None;
 			
 			//Simple run through all activities and check their days, combine the days into 1 enum
-			foreach (IAfterschoolActivity activity in simDesc.GetAfterschoolActivities)
+			foreach (IAfterschoolActivity activity in ((SimDescription)simDesc).GetAfterschoolActivities)
 			{
 				// The flags go through uint and int because the interface exposes days only as an
 				// unsigned integer.
@@ -1611,9 +1611,9 @@ namespace Sims3.Gameplay.Careers
 
 		public string GetWorkHoursText(ISimDescription simDesc)
 		{
-			float activityFinishTime = simDesc.SchoolFinishTime + kAfterschoolActivityLength;
+			float activityFinishTime = ((SimDescription)simDesc).SchoolFinishTime + kAfterschoolActivityLength;
 
-			return simDesc.SchoolFinishTimeText + " - " + SimClockUtils.GetText(activityFinishTime);
+			return ((SimDescription)simDesc).SchoolFinishTimeText + " - " + SimClockUtils.GetText(activityFinishTime);
 		}
 
 		public List<String> GetActivityNamesByDay(ISimDescription simDesc)
@@ -1628,7 +1628,7 @@ namespace Sims3.Gameplay.Careers
 			}
 
 			//We run through all the activities and we store the name of each activity at every weekday index it takes place on
-			foreach (IAfterschoolActivity activity in simDesc.GetAfterschoolActivities)
+			foreach (IAfterschoolActivity activity in ((SimDescription)simDesc).GetAfterschoolActivities)
 			{
 				DaysOfTheWeek activityDays = (DaysOfTheWeek)((int)activity.DayForActivityAsInt);
 				string name = Localization.LocalizeString("Gameplay/Abstracts/Careers/AfterschoolActivity:" + activity.ActivityTypeAsString);

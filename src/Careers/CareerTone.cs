@@ -9,8 +9,8 @@ namespace Sims3.Gameplay.Careers
     public abstract class CareerTone : Tone
     {
         private Career mCareer;
-        private DateAndTime mBeginTime = DateAndTime.Invalid;
         private DateAndTime mLastUpdateTime = DateAndTime.Invalid;
+        protected float mTotalTime;
 
         public Career Career
         {
@@ -45,8 +45,8 @@ namespace Sims3.Gameplay.Careers
             {
                 mCareer = interactionInstance.InstanceActor.Occupation as Career;
             }
-            mBeginTime = SimClock.CurrentTime();
-            mLastUpdateTime = mBeginTime;
+            mTotalTime = 0f;
+            mLastUpdateTime = SimClock.CurrentTime();
             if (mCareer != null)
             {
                 mCareer.LastTone = this;
@@ -61,10 +61,10 @@ namespace Sims3.Gameplay.Careers
 
         public override void Update(InteractionInstance interactionInstance)
         {
-            float totalTime = SimClock.ElapsedTime(TimeUnit.Minutes, mBeginTime);
             float deltaTime = SimClock.ElapsedTime(TimeUnit.Minutes, mLastUpdateTime);
             mLastUpdateTime = SimClock.CurrentTime();
-            OnTimePassed(interactionInstance, totalTime, deltaTime);
+            mTotalTime += deltaTime;
+            OnTimePassed(interactionInstance, mTotalTime, deltaTime);
         }
 
         public virtual void OnTimePassed(InteractionInstance interactionInstance, float totalTime, float deltaTime)

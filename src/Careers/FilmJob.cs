@@ -7,7 +7,6 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.CommunityWork;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
@@ -502,19 +501,19 @@ namespace Sims3.Gameplay.Careers
                     }
                 }
 
-                CAS.SimOutfit outfit = Career.GetRandomCareerOutfit(Film.kIconicRabbitHoleCareerLevelOutfitRange[0], Film.kIconicRabbitHoleCareerLevelOutfitRange[1], Actor.SimDescription, otherCareers);
+                Sims3.SimIFace.CAS.SimOutfit outfit = Career.GetRandomCareerOutfit(Film.kIconicRabbitHoleCareerLevelOutfitRange[0], Film.kIconicRabbitHoleCareerLevelOutfitRange[1], Actor.SimDescription, otherCareers);
                 if (outfit.IsValid)
                 {
                     film.UpdateWorkCostume(outfit);
 
                     // A sim already in career clothes first switches back, so the forced switch
                     // below shows the new costume.
-                    if (Actor.CurrentOutfitCategory == CAS.OutfitCategories.Career)
+                    if (Actor.CurrentOutfitCategory == Sims3.SimIFace.CAS.OutfitCategories.Career)
                     {
                         Actor.SwitchToPreviousOutfitWithSpin();
                     }
 
-                    Actor.SwitchToOutfitWithSpin(Sim.ClothesChangeReason.Force, CAS.OutfitCategories.Career);
+                    Actor.SwitchToOutfitWithSpin(Sim.ClothesChangeReason.Force, Sims3.SimIFace.CAS.OutfitCategories.Career);
                     break;
                 }
             }

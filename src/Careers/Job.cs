@@ -12,7 +12,6 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.MapTags;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.ProSports;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
@@ -406,7 +405,7 @@ namespace Sims3.Gameplay.Careers
                 actor.InteractionQueue.CancelAllInteractionsByType(CarpoolManager.GetInCarpool.Singleton);
                 actor.InteractionQueue.CancelAllInteractionsByType(GoToSchoolInRabbitHole.Singleton);
                 actor.InteractionQueue.CancelAllInteractionsByType(WorkInRabbitHole.Singleton);
-                actor.InteractionQueue.CancelAllInteractionsByType(PlayGame.Singleton);
+                actor.InteractionQueue.CancelAllInteractionsByType(ProSports.PlayGame.Singleton);
                 actor.InteractionQueue.CancelAllInteractionsByType(GoToOccupationJobLocation.Singleton);
 
                 InteractionInstance interaction = this.Occupation.CreateGoToActiveCareerJobInteraction(this);

@@ -15,7 +15,6 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Situations;
-using RabbitHole = Sims3.Gameplay.Objects.RabbitHoles.RabbitHole;
 
 namespace Sims3.Gameplay.Careers
 {

@@ -11,7 +11,6 @@ using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
-using Responder = Sims3.Gameplay.Core.Responder;
 
 namespace Sims3.Gameplay.Careers
 {

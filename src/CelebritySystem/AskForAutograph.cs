@@ -156,7 +156,7 @@ namespace Sims3.Gameplay.CelebritySystem
                     return false;
                 }
 
-                if (!target.CelebrityManager.ReactionToCelebrityTypeTest(ReactionToCelebrity.Autograph))
+                if (!target.CelebrityManager.ReactionToCelebrityTypeTest(ReactionToCelebrity.Ep3AskForAutograph))
                 {
                     return false;
                 }

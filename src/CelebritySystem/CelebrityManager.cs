@@ -7,7 +7,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Destinations;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.EventSystem;

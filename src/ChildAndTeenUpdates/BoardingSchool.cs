@@ -16,7 +16,6 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Utilities.Tunables;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;

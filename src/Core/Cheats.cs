@@ -5,10 +5,8 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Seasons;
 using Sims3.Gameplay.CAS;
-using Sims3.Gameplay.International;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Alien;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Socializing;
@@ -19,20 +17,13 @@ using Sims3.Gameplay.Opportunities;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Controllers;
-using Sims3.Gameplay.GroupActivities;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.Objects.Electronics;
-using Sims3.Gameplay.Objects.EntertainmentObjects;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.UI;
 using Sims3.SimIFace;
-using Sims3.SimIFace.RouteDebugging;
 using static Sims3.SimIFace.Environment;
-using Sims3.SimIFace.EventSystem;
 using Sims3.SimIFace.BuildBuy;
 using Sims3.SimIFace.CAS;
-using Sims3.Store;
 using Sims3.UI;
 using Sims3.UI.CAS;
 using Sims3.UI.Controller;
@@ -464,7 +455,7 @@ namespace Sims3.Gameplay.Core
                // Expands the single menu entry into one entry per service, each with its own
                // Definition carrying that service. The meta-autonomy placeholder service and the
                // magician are left out.
-               foreach (Service s in Services.AllServices)
+               foreach (Service s in Services.Services.AllServices)
                {
                   if (s.ServiceType != ServiceType.FakeMetaAutonomy && (!(s is Magician)))
                   {

@@ -14,7 +14,6 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;
 using Responder = Sims3.Gameplay.UI.Responder;
-using SubData = Sims3.Gameplay.UI.SubData;
 
 namespace Sims3.Gameplay.Core
 {

@@ -86,7 +86,7 @@ namespace Sims3.Gameplay.Core
                 success = Target.RouteToFrontDoorOrMailbox(Actor as Sim, 
                         Sim.MinDistanceFromDoorWhenVisiting,
                         Sim.MaxDistanceFromDoorWhenVisiting, 
-                        out routeDoor, true, true, RouteOptions, MaxDistanceToRoute, Followers);
+                        ref routeDoor, true, true, RouteOptions, MaxDistanceToRoute, Followers);
             }
 
             if (!success)

@@ -13,7 +13,6 @@ using Sims3.UI.Hud;
 using Sims3.SimIFace;
 using Sims3.SimIFace.RouteDestinations;
 using Effect = Sims3.SimIFace.VisualEffect;
-using xObject = Sims3.Gameplay.Objects.Object;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace.CAS;
 using ProductVersion = Sims3.SimIFace.ProductVersion;

@@ -647,6 +647,10 @@ namespace Sims3.Gameplay.Core
 			result = RouteToDoor(FindOutsideDoor(actor.Position), actor, minDistance, maxDistance, ref door, wantToBeOutside, ref r, doRoute);
 			return result;
 		}
+		public bool RouteToDoor(Door outsideDoor, Sim actor, float minDistance, float maxDistance, ref Door door, bool wantToBeOutside, ref Route r)
+		{
+			return RouteToDoor(outsideDoor, actor, minDistance, maxDistance, ref door, wantToBeOutside, ref r, true);
+		}
 		private bool RouteToDoor(Door outsideDoor, Sim actor, float minDistance, float maxDistance, ref Door door, bool wantToBeOutside, ref Route r, bool doRoute)
 		{
 			bool result;
@@ -821,6 +825,10 @@ namespace Sims3.Gameplay.Core
 				result = false;
 			}
 			return result;
+		}
+		public bool RouteToMailbox(Sim actor, float minDistance, float maxDistance, ref Route r)
+		{
+			return RouteToMailbox(actor, minDistance, maxDistance, ref r, true);
 		}
 		public bool RouteToMailbox(Sim actor, float minDistance, float maxDistance, ref Route r, bool doRoute)
 		{

@@ -34,7 +34,6 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
 using Sims3.UI;
-using PathData = Sims3.Gameplay.PathfindingServices.PathData;
 using Island = Sims3.Gameplay.Objects.Island;
 
 namespace Sims3.Gameplay.Core
@@ -722,9 +721,9 @@ namespace Sims3.Gameplay.Core
 			return list;
 		}
 
-		public IEnumerable<Sim> GetAnimals()
+		public List<Sim> GetAnimals()
 		{
-			return mAnimals;
+			return new List<Sim>(mAnimals);
 		}
 
 		public List<Sim> GetAnimals(Predicate<Sim> test)

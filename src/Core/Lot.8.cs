@@ -489,6 +489,11 @@ namespace Sims3.Gameplay.Core
 			}
 		}
 
+		public Vector3 GetRandomPosition(bool insideValid)
+		{
+			return GetRandomPosition(insideValid, true);
+		}
+
 		public Vector3 GetRandomPosition(bool insideValid, bool outsideValid)
 		{
 			return GetRandomPosition(insideValid, outsideValid, (TerrainType)48);

@@ -19,7 +19,6 @@ using System.Collections.Generic;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.TuningValues;
-using Sims3.Gameplay.GameEffects;
 using Sims3.Gameplay.Academics;
 using Sims3.Gameplay.ObjectComponents;
 
@@ -657,7 +656,7 @@ namespace Sims3.Gameplay.Core
 
                 // Hits typed as Outside skip the lot lookup and pass. Any other hit must resolve
                 // to a lot, because Run needs a lot to set the front on.
-                if ((result == InteractionTestResult.Pass) && (parameters.Hit.mType != IntersectionTestResult.HitType.Outside))
+                if ((result == InteractionTestResult.Pass) && (parameters.Hit.mType != GameObjectHitType.Outside))
                 {
                     Lot lot = LotManager.GetLot(parameters.Hit.mId);
                     if (lot == null)
@@ -744,7 +743,7 @@ namespace Sims3.Gameplay.Core
             {
                 InteractionTestResult result = base.Test(ref parameters, ref greyedOutTooltipCallback);
 
-                if ((result == InteractionTestResult.Pass) && (parameters.Hit.mType != IntersectionTestResult.HitType.Outside))
+                if ((result == InteractionTestResult.Pass) && (parameters.Hit.mType != GameObjectHitType.Outside))
                 {
                     Lot lot = LotManager.GetLot(parameters.Hit.mId);
                     // The option is offered only when the lot's entrance was set from a target

@@ -135,7 +135,7 @@ namespace Sims3.Gameplay.Core
                     {
                         return true;
                     }
-                    foreach(var eventInfo in opp.EventList)
+                    foreach(Opportunity.OpportunitySharedData.EventInfo eventInfo in opp.EventList)
                     {
                         if(eventInfo.mEventId == EventTypeId.kSimEnterSpecificTombRoom)
                         {

@@ -338,9 +338,8 @@ namespace Sims3.Gameplay.Core
                     route.PlanToPoint(Destination);
                     if (route.PlanResult.Succeeded())
                     {
-                        // canHandleClosedOrRoutingFail lets the follow-up GoHere deal with closed
-                        // or failed routes itself; clearIfFailed: false keeps the clicked spot
-                        // even if it fails validation.
+                        // The follow-up GoHere is cancellable by the player and keeps the clicked
+                        // spot as an off-road destination.
                         GoHere goHere = GoHere.GetSingleton(Actor, Destination).CreateInstance(Terrain.Singleton, Actor, GetPriority(), false, true) as GoHere;
                         goHere.SetDestination(Destination, false);
                         Actor.InteractionQueue.AddNext(goHere);

@@ -11,13 +11,11 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.ActorSystems.Children;
-using Sims3.Gameplay.GameEffects;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.WorldBuilder;
 using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.Core

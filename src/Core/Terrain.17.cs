@@ -6,17 +6,13 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects.Fishing;
-using Sims3.Gameplay.Objects.Hobbies;
 using Sims3.Gameplay.Pools;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Destinations;
 using Sims3.Gameplay.ActorSystems.Children;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.ActorSystems.Genetics;
-using Sims3.Gameplay.Actors.Parties.SimOps;
 using Sims3.UI;
 using Sims3.UI.Controller;
 using Sims3.UI.Hud;
@@ -27,7 +23,6 @@ using Sims3.Gameplay.Services;
 using Sims3.UI.GameEntry;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.EOM;
 
 namespace Sims3.Gameplay.Core
 {

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic.Tiny;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ActorSystems;

@@ -16,8 +16,6 @@ using Sims3.UI;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.RealEstate;
-using Sims3.Gameplay.Objects.CookingObjects;
-using Sims3.Gameplay.Objects.TombObjects;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Skills;
 using Sims3.SimIFace.CAS;
@@ -474,7 +472,7 @@ namespace Sims3.Gameplay.Core
                 return false;
             }
 
-            if (isAutonomous && a.IsSelectable && AutonomyRestrictions.GetLevel(a.IsHuman) < AutonomySettingLevel.CommunityVenues)
+            if (isAutonomous && a.IsSelectable && AutonomyRestrictions.GetLevel(a.IsHuman) < AutonomyLevel.One)
             {
                 return false;
             }

@@ -206,7 +206,7 @@ namespace Sims3.Gameplay.Core
 
                     // A hit type of None means there is no clicked destination, so the go-here and
                     // route checks are skipped.
-                    if (parameters.Hit.mType != PostureHitTarget.Type.None)
+                    if (parameters.Hit.mType != GameObjectHitType.None)
                     {
                         if (!GoHere.SharedGoHereTests(ref parameters)) { return InteractionTestResult.GenericFail; }
 
@@ -370,7 +370,7 @@ namespace Sims3.Gameplay.Core
 
 
 
-                    if (parameters.Hit.mType != PostureHitTarget.Type.None)
+                    if (parameters.Hit.mType != GameObjectHitType.None)
                     {
                         if (!GoHere.SharedGoHereTests(ref parameters)) { return InteractionTestResult.GenericFail; }
 

@@ -28,8 +28,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.TimeTravel;
 
-using SimpleMotive=Sims3.Gameplay.Autonomy.SimpleMotive;
-using MotiveEnum=Sims3.SimIFace.CAS.MotiveEnum;
 
 using DreamInternal = Sims3.Gameplay.DreamsAndPromises.DreamsAndPromisesManager;
 

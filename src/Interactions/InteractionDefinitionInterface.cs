@@ -85,6 +85,7 @@ namespace Sims3.Gameplay.Interactions
         Autonomous = 1,
         CriticalNPCBehavior = 6,
         ESRB = 12,
+        Tutorial = 13,
         Fire = 7,
         High = 4,
         MaxDeath = 10,

@@ -10,45 +10,28 @@ using Sims3.UI.Controller;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.CAS;
-using Sims3.Gameplay.DynamicRabbitHoles;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Informative;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.Objects.Pools;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.ActorSystems.Children;
-using Sims3.Gameplay.ActorSystems.MapTags;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Metadata;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
-using Sims3.Numerics;
-using Sims3.Gameplay.Objects.Cooking;
 using Sims3.Gameplay.Objects.Decorations;
-using Sims3.Gameplay.ObjectComponents.Extensions;
-using Sims3.Gameplay.Objects.Lighting;
-using Sims3.Gameplay.Objects.Plumbing;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.Opportunities;
-using Sims3.Gameplay.Pathing;
-using Sims3.Gameplay.ObjectComponents.CategoryItemSelector;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.UI.CAS;
-using Sims3.Gameplay.GameplayObjectStates;
 using Sims3.Gameplay.Services;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.RealEstate;
-using Sims3.Gameplay.ActorSystems.TimedChoice;
-using Sims3.Gameplay.Model;
-using Sims3.Gameplay.Situations.Scripts;
 
 
 
@@ -112,6 +95,10 @@ namespace Sims3.Gameplay.Interactions {
 
 		public bool DoLoop(ExitReason loopExitReasons) {
 			return DoLoop(loopExitReasons, null, null, Sim.kWaitForExitReasonDefaultTime);
+		}
+
+		public bool DoLoop(ExitReason loopExitReasons, InsideLoopFunction loopMe) {
+			return DoLoop(loopExitReasons, loopMe, null);
 		}
 
 		public virtual bool DoLoop(ExitReason loopExitReasons, InsideLoopFunction loopMe, StateMachineClient smc) {
@@ -402,6 +389,10 @@ namespace Sims3.Gameplay.Interactions {
 		/// target has left the conversation. The rule is cleared at the end so it is not applied
 		/// twice.
 		/// </summary>
+		protected void FinishSocial(string socialName) {
+			FinishSocial(socialName, true);
+		}
+
 		protected void FinishSocial(string socialName, bool bApplySocialEffect) {
 			Sim actorSim = Actor as Sim;
 			Sim targetSim = Target as Sim;

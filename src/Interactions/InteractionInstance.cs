@@ -4,7 +4,6 @@ namespace Sims3.Gameplay.Interactions
     using Sims3.Gameplay.Academics;
     using Sims3.Gameplay.Actors;
     using Sims3.Gameplay.ActorSystems;
-    using Sims3.Gameplay.ActorSystems.CareerSituations;
     using Sims3.Gameplay.Autonomy;
     using Sims3.Gameplay.CAS;
     using Sims3.Gameplay.Core;

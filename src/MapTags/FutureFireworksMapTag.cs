@@ -36,7 +36,7 @@ namespace Sims3.Gameplay.MapTags
                 (this.Target as ICityHall).AddInteractionsForFutureFireworks(list = new List<InteractionObjectPair>());
                 // The list is filled by AddInteractionsForFutureFireworks before the menu is
                 // tested, so an empty list leaves nothing to offer.
-                PieMenu.TestAndBringUpPieMenu(this.Owner, eventArgs, hit, list, InteractionMenuTypes.Normal);
+                PieMenu.TestAndBringUpPieMenu(this.Owner, eventArgs, hit, list, Sims3.Gameplay.Core.InteractionMenuTypes.Normal);
             }
         }
 

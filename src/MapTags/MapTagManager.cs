@@ -10,7 +10,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.GameConfigs;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.PetSystems;
 using Sims3.Gameplay.RealEstate;

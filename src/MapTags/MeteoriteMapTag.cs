@@ -8,7 +8,6 @@ using Sims3.Gameplay.Objects.HobbiesSkills;
 using Sims3.UI;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Meteorite = Sims3.Gameplay.Objects.Miscellaneous.Meteorite;
 using Localization = Sims3.Gameplay.Utilities.Localization;
 
 namespace Sims3.Gameplay.MapTags

@@ -6,7 +6,6 @@ namespace Sims3.Gameplay.ObjectComponents
     using Sims3.Gameplay.Abstracts;
     using Sims3.SimIFace;
     using Sims3.Gameplay.Core;
-    using Sims3.SimIFace.UserToolUtils;
 
     /// <summary>
     /// An item component that keeps child objects attached. It never lets children be added when

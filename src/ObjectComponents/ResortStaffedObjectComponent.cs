@@ -8,7 +8,6 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Controllers;
-using Sims3.Gameplay.Objects.RealEstate;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Actors;
@@ -22,8 +21,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
-using Sims3.SimIFace.RouteDests;
-using Sims3.SimIFace.Partitioning;
 using Sims3.UI;
 using static Sims3.UI.SetHoursDialog;
 using Sims3.Gameplay.CelebritySystem;
@@ -770,7 +767,7 @@ namespace Sims3.Gameplay.ObjectComponents
 
 		public ResortWorker GetService()
 		{
-			foreach (Service service in Services.AllServices)
+			foreach (Service service in Services.Services.AllServices)
 			{
 				if (service.ServiceType == mServiceType)
 				{

@@ -11,7 +11,6 @@ using Sims3.Metadata;
 using Sims3.SimIFace;
 using Sims3.SimIFace.BuildBuy;
 using Sims3.Gameplay.ObjectComponents;
-using Common = Sims3.Gameplay.CommonChargen;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
 

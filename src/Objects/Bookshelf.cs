@@ -18,7 +18,6 @@ using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;
-using Common = Sims3.Gameplay.Utilities.Common;
 
 namespace Sims3.Gameplay.Objects
 {

@@ -17,7 +17,6 @@ using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;
-using Common = Sims3.Gameplay.Utilities.Common;
 using Queries = Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Objects.HobbiesSkills;
 using Sims3.Gameplay.ObjectComponents;

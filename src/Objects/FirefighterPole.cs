@@ -9,7 +9,6 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Objects.Counters;
 using Sims3.Gameplay.Routing;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Utilities;
@@ -120,7 +119,7 @@ namespace Sims3.Gameplay.Objects
 		public override void OnStartup()
 		{
 			base.OnStartup();
-			DesignModeSwap.DesignModeSwapComplete += DesignModeSwapComplete;
+			Sims3.Metadata.DesignModeSwap.DesignModeSwapComplete += DesignModeSwapComplete;
 			AddComponent<PolePortalComponent>();
 
 			AddInteraction(SlideDown.Singleton);
@@ -190,7 +189,7 @@ namespace Sims3.Gameplay.Objects
 		{
 			// The handler is removed before destroying, so that a destroyed pole gets no further
 			// design-mode swap calls.
-			DesignModeSwap.DesignModeSwapComplete -= DesignModeSwapComplete;
+			Sims3.Metadata.DesignModeSwap.DesignModeSwapComplete -= DesignModeSwapComplete;
 			mFloorCutoutRim.Destroy();
 			base.Destroy();
 		}

@@ -6,9 +6,8 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Interactions;
 using Sims3.SimIFace;
-using Buff = Sims3.Gameplay.Abstracts.Buff;
-using Responder = Sims3.UI.Responder;
 using Sims3.Gameplay.Situations;
+using Responder = Sims3.UI.Responder;
 
 namespace Sims3.Gameplay.Objects
 {

@@ -213,6 +213,21 @@ namespace Sims3.Gameplay.Objects
 					((IGameObject)val).Cleanable.CopyDirtyState((IGameObject)mUnitInWorld);
 				}
 			}
+
+			private void SwapObject()
+			{
+				UnitType newUnit = mSections[mDesiredSection];
+				if ((object)newUnit == null || (object)newUnit == (object)mUnitInWorld || !newUnit.CanSwap(mDesiredSection))
+				{
+					return;
+				}
+				UnitType oldUnit = mUnitInWorld;
+				HideUnit(oldUnit);
+				ShowUnit(newUnit);
+				newUnit.EnableFootprint();
+				newUnit.CompleteSwap(oldUnit);
+				mUnitInWorld = newUnit;
+			}
 		}
 
 		private sealed class RefreshModularObjects : ImmediateInteractionGameObjectHit<Sim, Terrain>

@@ -17,7 +17,7 @@ using System.Collections.Generic;
 
 namespace Sims3.Gameplay.Objects
 {
-  public class TombRoomMarker : GameObject, IBuildBuyListener, IHasWorldBuilderData, ICanHasTombObjectComponent<ITombObjectComponent>
+  public class TombRoomMarker : GameObject, IBuildBuyListener, IHasWorldBuilderData, ICanHasTombObjectComponent
   {
     public TombRoomInfo TombRoomInfo = new TombRoomInfo();
     protected const string kWorldBuilderSystemName = "TombRoomMarker";

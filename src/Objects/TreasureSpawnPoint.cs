@@ -299,7 +299,7 @@ namespace Sims3.Gameplay.Objects
         {
             // A spawner already holding a treasure, not in the world, or in edit-in-game mode
             // spawns nothing.
-            if (mSpawnedTreasure == null && InWorld && !Environment.HasEditInGameModeSwitch)
+            if (mSpawnedTreasure == null && InWorld && !Sims3.SimIFace.Environment.HasEditInGameModeSwitch)
             {
                 ITreasureSpawnableObject treasureSpawnableObject = null;
                 // A clobbered treasure takes priority over new standard treasure and is revealed

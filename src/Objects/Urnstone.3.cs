@@ -23,7 +23,6 @@ using Sims3.SimIFace.BuildBuy;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.Scenegraph;
 using ReactionTypes = Sims3.Gameplay.ActorSystems.ReactionTypes;
 using ReactionSpeed = Sims3.Gameplay.ActorSystems.ReactionSpeed;
 

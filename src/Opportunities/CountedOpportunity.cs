@@ -64,7 +64,7 @@ namespace Sims3.Gameplay.Opportunities
 				// listener's count is used, else zero.
 				if (mListenerList.Count > 0)
 				{
-					EventListener inListener = mListenerList[0];
+					EventListener inListener = (EventListener)mListenerList[0];
 					if (inListener is CountListener)
 					{
 						CountListener inCounterListener = inListener as CountListener;
@@ -93,7 +93,7 @@ namespace Sims3.Gameplay.Opportunities
 				}
 				if (mListenerList.Count > 0)
 				{
-					EventListener inListener = mListenerList[0];
+					EventListener inListener = (EventListener)mListenerList[0];
 					if (inListener is CountListener)
 					{
 						CountListener inCounterListener = inListener as CountListener;

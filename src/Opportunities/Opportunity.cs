@@ -9,11 +9,8 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Passport;
-using Sims3.Gameplay.GameEffects;
-using Sims3.Gameplay.Core.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Situations;
@@ -21,10 +18,8 @@ using Sims3.Gameplay.Pools;
 using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.MapTags;
 using Sims3.Gameplay.Skills;
-using Sims3.Gameplay.Opportunities.OpportunityListeners;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
-using Sims3.Gameplay.Actors.Interfaces;
 using Sims3.UI;
 
 namespace Sims3.Gameplay.Opportunities

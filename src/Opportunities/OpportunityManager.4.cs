@@ -25,7 +25,6 @@ using Sims3.UI.Hud;
 using Sims3.Metadata;
 using Type = System.Type;
 using ArrayList = System.Collections.ArrayList;
-using Wall = Sims3.Gameplay.Objects.Wall;
 using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.ActiveCareer;
 using Sims3.Gameplay.Objects.Entertainment;

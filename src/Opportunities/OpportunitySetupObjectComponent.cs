@@ -10,7 +10,6 @@ using Sims3.UI;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.Gameplay.Socializing;
-using Commodities = Sims3.Gameplay.Skills.Commodities;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.SimIFace.CustomContent;
 using Sims3.Gameplay.CelebritySystem;

@@ -209,7 +209,7 @@ namespace Sims3.Gameplay.Passport
                 // from RequestStatus or RequestInitialHWAs.
                 if (!this.mCallbackDictionary.ContainsKey(Sims3.SimIFace.CR_FUNC_ID.CRWALL_GET_WALL)) {
                     this.mCallbackDictionary.Add(Sims3.SimIFace.CR_FUNC_ID.CRWALL_GET_WALL, callback);
-                    Sims3.Gameplay.Passport.SocialFeaturesEventSystem.Instance.GetWall(nucleusID, ((uint)0u), this.MaxWallPosts, ((uint)Sims3.SimIFace.CRWALLQUERYTYPE.WALLQUERY_CACHE_AND_SERVER), filter);
+                    Sims3.Gameplay.SocialFeaturesEventSystem.Instance.GetWall(nucleusID, ((uint)0u), this.MaxWallPosts, ((uint)Sims3.SimIFace.CRWALLQUERYTYPE.WALLQUERY_CACHE_AND_SERVER), filter);
                 }
 			}
 		}
@@ -234,7 +234,7 @@ namespace Sims3.Gameplay.Passport
 			if (!this.mCallbackDictionary.ContainsKey(Sims3.SimIFace.CR_FUNC_ID.CRWALL_GET_WALL))
 			{
 				this.mCallbackDictionary.Add(Sims3.SimIFace.CR_FUNC_ID.CRWALL_GET_WALL, callback);
-				Sims3.Gameplay.Passport.SocialFeaturesEventSystem.Instance.GetWall(nucleusID, ((uint)0u), ((uint)1u), ((uint)Sims3.SimIFace.CRWALLQUERYTYPE.WALLQUERY_CACHE_ONLY), Sims3.SimIFace.CROSSROADSWALLFILTERTYPE.CROSSROADSWALLFILTERTYPE_POSTS);
+				Sims3.Gameplay.SocialFeaturesEventSystem.Instance.GetWall(nucleusID, ((uint)0u), ((uint)1u), ((uint)Sims3.SimIFace.CRWALLQUERYTYPE.WALLQUERY_CACHE_ONLY), Sims3.SimIFace.CROSSROADSWALLFILTERTYPE.CROSSROADSWALLFILTERTYPE_POSTS);
 			}
 		}
 		
@@ -243,7 +243,7 @@ namespace Sims3.Gameplay.Passport
 			if (!this.mCallbackDictionary.ContainsKey(Sims3.SimIFace.CR_FUNC_ID.CRWALL_GET_SYSTEM_MESSAGE))
 			{
 				this.mCallbackDictionary.Add(Sims3.SimIFace.CR_FUNC_ID.CRWALL_GET_SYSTEM_MESSAGE, callback);
-				Sims3.Gameplay.Passport.SocialFeaturesEventSystem.Instance.GetSystemWall(nucleusID, 0, this.MaxWallPosts, Sims3.SimIFace.CROSSROADSSYSTEMWALLFILTERTYPE.CROSSROADSSYSTEMWALLFILTERTYPE_ALL);
+				Sims3.Gameplay.SocialFeaturesEventSystem.Instance.GetSystemWall(nucleusID, 0, this.MaxWallPosts, Sims3.SimIFace.CROSSROADSSYSTEMWALLFILTERTYPE.CROSSROADSSYSTEMWALLFILTERTYPE_ALL);
 			}
 		}
 		
@@ -316,7 +316,7 @@ namespace Sims3.Gameplay.Passport
 				this.mCallbackDictionary.Add(Sims3.SimIFace.CR_FUNC_ID.CRWALL_GET_COMMENTS, callback);
 				// Asks for up to 30 comments. The result arrives as a GET_COMMENTS notification
 				// and goes through the shared wall handler.
-				Sims3.Gameplay.Passport.SocialFeaturesEventSystem.Instance.GetWallPostComments(nucleusId, postId, 30u);
+				Sims3.Gameplay.SocialFeaturesEventSystem.Instance.GetWallPostComments(nucleusId, postId, 30u);
 			}
 		}
 		
@@ -326,7 +326,7 @@ namespace Sims3.Gameplay.Passport
 			{
 				this.mCallbackDictionary.Add(Sims3.SimIFace.CR_FUNC_ID.CRWALL_GET_WALL, callback);
 				// Reads the cache only, up to MaxWallPosts posts, filtered to HWA posts.
-				Sims3.Gameplay.Passport.SocialFeaturesEventSystem.Instance.GetWall(nucleusId, ((uint)0u), this.MaxWallPosts, ((uint)Sims3.SimIFace.CRWALLQUERYTYPE.WALLQUERY_CACHE_ONLY), Sims3.SimIFace.CROSSROADSWALLFILTERTYPE.CROSSROADSWALLFILTERTYPE_HWA);
+				Sims3.Gameplay.SocialFeaturesEventSystem.Instance.GetWall(nucleusId, ((uint)0u), this.MaxWallPosts, ((uint)Sims3.SimIFace.CRWALLQUERYTYPE.WALLQUERY_CACHE_ONLY), Sims3.SimIFace.CROSSROADSWALLFILTERTYPE.CROSSROADSWALLFILTERTYPE_HWA);
 			}
 		}
 		
@@ -388,7 +388,7 @@ namespace Sims3.Gameplay.Passport
 				this.mCallbackDictionary.Add(Sims3.SimIFace.CR_FUNC_ID.CRFRIEND_GET_FRIENDS, callback);
 				// The unsigned index and count are cast to int for the event system. Values above
 				// int.MaxValue would turn negative.
-				Sims3.Gameplay.Passport.SocialFeaturesEventSystem.Instance.GetFriends(nucleusID, ((int)startIndex), searchType, ((int)maxResults), sortType, isAscending);
+				Sims3.Gameplay.SocialFeaturesEventSystem.Instance.GetFriends(nucleusID, ((int)startIndex), searchType, ((int)maxResults), sortType, isAscending);
 			}
 		}
 		
@@ -397,7 +397,7 @@ namespace Sims3.Gameplay.Passport
 			if (!this.mCallbackDictionary.ContainsKey(Sims3.SimIFace.CR_FUNC_ID.CRFRIEND_SEARCH_USER))
 			{
 				this.mCallbackDictionary.Add(Sims3.SimIFace.CR_FUNC_ID.CRFRIEND_SEARCH_USER, callback);
-				Sims3.Gameplay.Passport.SocialFeaturesEventSystem.Instance.GetUserSearchResults(nucleusID, searchParams, isFriendSearch, ep, pageNumber, totalUsersToFind, sortFilter, sortType);
+				Sims3.Gameplay.SocialFeaturesEventSystem.Instance.GetUserSearchResults(nucleusID, searchParams, isFriendSearch, ep, pageNumber, totalUsersToFind, sortFilter, sortType);
 			}
 		}
 		
@@ -406,7 +406,7 @@ namespace Sims3.Gameplay.Passport
 			if (!this.mCallbackDictionary.ContainsKey(Sims3.SimIFace.CR_FUNC_ID.CRFRIEND_GET_FRIENDS_COMPLETE_COUNT))
 			{
 				this.mCallbackDictionary.Add(Sims3.SimIFace.CR_FUNC_ID.CRFRIEND_GET_FRIENDS_COMPLETE_COUNT, callback);
-				Sims3.Gameplay.Passport.SocialFeaturesEventSystem.Instance.GetFriendCount(nucleusID, searchFlag);
+				Sims3.Gameplay.SocialFeaturesEventSystem.Instance.GetFriendCount(nucleusID, searchFlag);
 			}
 		}
 		
@@ -472,7 +472,7 @@ namespace Sims3.Gameplay.Passport
 				if (!this.mCallbackDictionary.ContainsKey(Sims3.SimIFace.CR_FUNC_ID.CRPROFILE_GET_PROFILE))
 				{
 					this.mCallbackDictionary.Add(Sims3.SimIFace.CR_FUNC_ID.CRPROFILE_GET_PROFILE, callback);
-					Sims3.Gameplay.Passport.SocialFeaturesEventSystem.Instance.GetProfile(nucleusID, numBadges, numRegGames);
+					Sims3.Gameplay.SocialFeaturesEventSystem.Instance.GetProfile(nucleusID, numBadges, numRegGames);
 				}
 			}
 		}
@@ -482,7 +482,7 @@ namespace Sims3.Gameplay.Passport
 			if (!this.mCallbackDictionary.ContainsKey(Sims3.SimIFace.CR_FUNC_ID.CRBILLING_GET_ENTITLEMENTS))
 			{
 				this.mCallbackDictionary.Add(Sims3.SimIFace.CR_FUNC_ID.CRBILLING_GET_ENTITLEMENTS, callback);
-				Sims3.Gameplay.Passport.SocialFeaturesEventSystem.Instance.GetEntitlements(nucleusID);
+				Sims3.Gameplay.SocialFeaturesEventSystem.Instance.GetEntitlements(nucleusID);
 			}
 		}
 		
@@ -491,7 +491,7 @@ namespace Sims3.Gameplay.Passport
 			if (!this.mCallbackDictionary.ContainsKey(Sims3.SimIFace.CR_FUNC_ID.CRWALL_GET_GIFT_ASSET_DATA))
 			{
 				this.mCallbackDictionary.Add(Sims3.SimIFace.CR_FUNC_ID.CRWALL_GET_GIFT_ASSET_DATA, callback);
-				Sims3.Gameplay.Passport.SocialFeaturesEventSystem.Instance.DownloadSim(nucleusID, postID);
+				Sims3.Gameplay.SocialFeaturesEventSystem.Instance.DownloadSim(nucleusID, postID);
 			}
 		}
 		
@@ -502,7 +502,7 @@ namespace Sims3.Gameplay.Passport
 				if (!this.mCallbackDictionary.ContainsKey(Sims3.SimIFace.CR_FUNC_ID.CRCROSSROADS_SET_CROSSROADSDESC))
 				{
 					this.mCallbackDictionary.Add(Sims3.SimIFace.CR_FUNC_ID.CRCROSSROADS_SET_CROSSROADSDESC, callback);
-					Sims3.Gameplay.Passport.SocialFeaturesEventSystem.Instance.SetCrossroadsDesc(nucleusID, bioText);
+					Sims3.Gameplay.SocialFeaturesEventSystem.Instance.SetCrossroadsDesc(nucleusID, bioText);
 				}
 			}
 		}
@@ -512,7 +512,7 @@ namespace Sims3.Gameplay.Passport
 			if (!this.mCallbackDictionary.ContainsKey(Sims3.SimIFace.CR_FUNC_ID.CRBADGES_GET_EARNED_BADGES))
 			{
 				this.mCallbackDictionary.Add(Sims3.SimIFace.CR_FUNC_ID.CRBADGES_GET_EARNED_BADGES, callback);
-				Sims3.Gameplay.Passport.SocialFeaturesEventSystem.Instance.GetEarnedBadges(nucleusID, startIndex, endIndex);
+				Sims3.Gameplay.SocialFeaturesEventSystem.Instance.GetEarnedBadges(nucleusID, startIndex, endIndex);
 			}
 		}
 		
@@ -521,7 +521,7 @@ namespace Sims3.Gameplay.Passport
 			if (!this.mCallbackDictionary.ContainsKey(Sims3.SimIFace.CR_FUNC_ID.CRBADGES_GET_BADGES))
 			{
 				this.mCallbackDictionary.Add(Sims3.SimIFace.CR_FUNC_ID.CRBADGES_GET_BADGES, callback);
-				Sims3.Gameplay.Passport.SocialFeaturesEventSystem.Instance.GetBadges(startIndex, numBadges);
+				Sims3.Gameplay.SocialFeaturesEventSystem.Instance.GetBadges(startIndex, numBadges);
 			}
 		}
 		

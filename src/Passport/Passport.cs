@@ -1352,7 +1352,7 @@ namespace Sims3.Gameplay.Passport
                                 if (s.mStoredSlot != PASSPORTSLOT.kPassportInvalidSlot)
                                 {
                                     // Only slots sent by the current account are reconciled.
-                                    if (s.mSenderNucleusID == Sims3.SimIFace.SocialFeatures.Accounts.GetID())
+                                    if (s.mSenderNucleusID == (ulong)Sims3.SimIFace.SocialFeatures.Accounts.GetID())
                                     {
                                         #region Host Change Check
                                         // A GUID mismatch means the slot now belongs to a

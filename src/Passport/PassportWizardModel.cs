@@ -407,7 +407,7 @@ namespace Sims3.Gameplay.Passport
                     this.mChosenSim.SimDescription.mStoredSlot = SocialFeatures.Passport.GetAvailableTravelSlot();
                     long num = System.Convert.ToInt64(this.mChosenSim.Occupation.Guid);
                     int level = this.mChosenSim.Occupation.Level;
-                    this.mChosenSim.SimDescription.mSenderNucleusID = SocialFeatures.Accounts.GetID();
+                    this.mChosenSim.SimDescription.mSenderNucleusID = (ulong)SocialFeatures.Accounts.GetID();
                     string occupationName = this.mChosenSim.SimDescription.CareerManager.Occupation.StageName;
                     // An empty stage name falls back to the sim's name, matching the display name
                     // used for the notification.
@@ -438,7 +438,7 @@ namespace Sims3.Gameplay.Passport
                     // while the upload progress dialog is showing.
                     Responder.Instance.ClockSpeedModel.UnlockGameSpeed();
                     Responder.Instance.ClockSpeedModel.LockGameSpeed(GameSpeed.Pause);
-                    GameEntry.ScreenCaptureOverlay.Display(true);
+                    Sims3.UI.GameEntry.ScreenCaptureOverlay.Display(true);
                     ProgressDialog.Show(localizationModel.LocalizeString("Ui/Caption/SocialFeatures:UploadingSim"), false);
                     break;
                     
@@ -472,7 +472,7 @@ namespace Sims3.Gameplay.Passport
                     this.mChosenSim.SimDescription.mStoredSlot = SocialFeatures.Passport.GetAvailableTravelSlot();
                     long theNum = System.Convert.ToInt64(this.mChosenSim.Occupation.Guid);
                     int theLevel = this.mChosenSim.Occupation.Level;
-                    this.mChosenSim.SimDescription.mSenderNucleusID = SocialFeatures.Accounts.GetID();
+                    this.mChosenSim.SimDescription.mSenderNucleusID = (ulong)SocialFeatures.Accounts.GetID();
                     string theOccupationName = this.mChosenSim.SimDescription.CareerManager.Occupation.StageName;
                     if (theOccupationName == string.Empty)
                     {
@@ -499,7 +499,7 @@ namespace Sims3.Gameplay.Passport
                     GameSpeed currentGameSpeed1 = Responder.Instance.ClockSpeedModel.CurrentGameSpeed;
                     Responder.Instance.ClockSpeedModel.UnlockGameSpeed();
                     Responder.Instance.ClockSpeedModel.LockGameSpeed(GameSpeed.Pause);
-                    GameEntry.ScreenCaptureOverlay.Display(true);
+                    Sims3.UI.GameEntry.ScreenCaptureOverlay.Display(true);
                     ProgressDialog.Show(localizationModel.LocalizeString("Ui/Caption/SocialFeatures:UploadingSim"), false);
                     
                     break;

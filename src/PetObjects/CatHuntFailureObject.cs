@@ -16,7 +16,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.SimIFace;
 using Sims3.UI;
-using Thumbnail = Sims3.Gameplay.Thumbnail;
 
 namespace Sims3.Gameplay.PetObjects
 {

@@ -17,7 +17,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.UI;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.SimIFace;
-using Thumbnail = Sims3.Gameplay.Thumbnail;
 
 namespace Sims3.Gameplay.PetObjects
 {

@@ -192,7 +192,7 @@ namespace Sims3.Gameplay.Pools
 		public Route CreateGetInRoute(Sim s, Slot outsideSlot)
 		{
 			Route route = this.PoolPortalComponent.ComponentCreateRoute(s);
-			route.ExitReasonsInterrupt = ExitReasonFlags.None;
+			route.ExitReasonsInterrupt = (int)ExitReason.None;
 			route.PlanToSlot(this, outsideSlot, true);
 			return route;
 		}
@@ -446,7 +446,7 @@ namespace Sims3.Gameplay.Pools
 		public Route CreateGetOutRoute(Sim s, Slot insideSlot)
 		{
 			Route route = this.PoolPortalComponent.ComponentCreateRoute(s);
-			route.ExitReasonsInterrupt = ExitReasonFlags.None;
+			route.ExitReasonsInterrupt = (int)ExitReason.None;
 			route.PlanToSlot(this, insideSlot, true);
 			return route;
 		}

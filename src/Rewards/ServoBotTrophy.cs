@@ -19,12 +19,9 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;
 
-using CommonSpace=Sims3.Gameplay.Core.CommonSpace;
-using Event=Sims3.Gameplay.Core.Event;
-using Skills=Sims3.Gameplay.Skills;
 using Sims3.UI.Controller;
 using Sims3.UI.Hud;
-using AcademicPerformance = Sims3.Gameplay.Objects.GameEffects.AcademicPerformance;
+using Skills = Sims3.Gameplay.Skills;
 
 namespace Sims3.Gameplay.Rewards
 {

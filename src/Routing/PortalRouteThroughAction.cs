@@ -139,8 +139,9 @@ namespace Sims3.Gameplay.Routing
             // hoverboard posture is dropped before the route and pushed again after it.
             Vector3 portalLanePosition = mPortalObject.GetPositionOfSlot(laneInfo.mLaneSlots[1]);
 
-            if (!World.IsPositionOutside(portalLanePosition) && mRoutingSim.PopHoverboardPostureIfNecessary())
+            if (!World.IsPositionOutside(portalLanePosition))
             {
+                mRoutingSim.PopHoverboardPostureIfNecessary();
                 SimSteeringAdaptor ssa = mSteeringAdaptor as SimSteeringAdaptor;
                 Route currentRoute = mRoutingSim.RoutingComponent.GetCurrentRoute();
                 if ((ssa != null) && (currentRoute != null))

@@ -37,6 +37,7 @@ namespace Sims3.Gameplay.Routing
                ContinueAndPopPathAndReplan = 3,
                ContinueAndFollowPath      = 4,
                ContinueAndPopPathAndRestart = 5,
+               NotComplete                = Terminate, // the action stopped before finishing
             }
 
             public abstract GameObject RoutingObject { get; }

@@ -9,7 +9,6 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.Island;
 using Sims3.Gameplay.Pools;
-using Sims3.Gameplay.SoundSystem;
 using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
@@ -280,7 +279,7 @@ namespace Sims3.Gameplay.Routing
             {
                 // Monitoring starts only below Tutorial priority, and only when a
                 // toddler-or-younger household member is on the same lot as this sim.
-                if (mRoutingSim.Household != null && mRoutingSim.Household.LotHome != null && mRoutingSim.InheritedPriority().Level < InteractionPriorityLevel.Tutorial)
+                if (mRoutingSim.Household != null && mRoutingSim.Household.LotHome != null && mRoutingSim.InheritedPriority().Level < Sims3.Gameplay.Interactions.InteractionPriorityLevel.Tutorial)
                 {
                     foreach (Sim member in mRoutingSim.Household.Sims)
                     {

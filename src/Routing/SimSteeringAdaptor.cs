@@ -5,7 +5,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Utilities;
-using Sims3.GameplayEnums;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;

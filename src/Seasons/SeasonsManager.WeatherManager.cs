@@ -70,7 +70,7 @@ namespace Sims3.Gameplay.Seasons
 			private static void UpdateFlagState(WindIntensity wi)
 			{
 				// Update flag state based on windIntensity:
-				IFlagPole[] flagPoles = Queries.GetObjects<IFlagPole>();
+				IFlagPole[] flagPoles = Sims3.Gameplay.Queries.GetObjects<IFlagPole>();
 				if (flagPoles != null && flagPoles.Length > 0)
 				{
 					// Flags wave at kWindIntensityForWavyFlags and above, relying on the enum

@@ -27,7 +27,6 @@ using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.TimeTravel;
-using Object = Sims3.Gameplay.Objects.Object;
 using Rect = Sims3.SimIFace.Rect;
 
 namespace Sims3.Gameplay.Seasons

@@ -68,7 +68,7 @@ namespace Sims3.Gameplay.Services
         }
         if (num1 == 0)
         {
-          Sim[] objects = Sims3.Gameplay.Core.Queries.GetObjects<Sim>(this.Parent.Parent.Worker.Position, (float) PerformerBase.kWatchMaxRadius);
+          Sim[] objects = Sims3.Gameplay.Queries.GetObjects<Sim>(this.Parent.Parent.Worker.Position, (float) PerformerBase.kWatchMaxRadius);
           for (int index = 0; index < objects.Length; ++index)
           {
             if (!objects[index].IsSleeping && objects[index] != this.Parent.Parent.Worker && objects[index].RoomId == this.Parent.Parent.Worker.RoomId)

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.ActorSystems.Instincts;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
@@ -11,7 +10,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Careers;
-using Sims3.Gameplay.Sinker;
 using Sims3.UI.Hud;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.Roles;

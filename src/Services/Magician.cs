@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using ReactionTypes = Sims3.Gameplay.ActorSystems.ReactionTypes;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
@@ -26,6 +28,59 @@ namespace Sims3.Gameplay.Services
         private static ServiceTuning kServiceTuning = new ServiceTuning();
         [Tunable]
         private static PerformerServiceTuning kPerformerServiceTuning = new PerformerServiceTuning();
+
+        // Magic show tuning: who watches and how they react, how long the story runs, how often
+        // a trick is done and which objects a trick can make appear (parallel lists: catalog
+        // name, pick weight, whether it is a big reveal).
+        [Tunable]
+        public static ReactionBroadcasterParams kWatchMagicShowBroadcaster = new ReactionBroadcasterParams();
+        [Tunable]
+        public static ReactionBroadcasterParams kBystanderReactToTrickBroadcaster = new ReactionBroadcasterParams();
+        [Tunable]
+        public static int kMinimumNumberOfSimsOnLotToAutonomouslyStartMagicShow = 3;
+        [Tunable]
+        public static float kButterflyChance = 0.25f;
+        [Tunable]
+        public static string[] kObjectsToMakeAppearInMagicTricks = new string[0];
+        [Tunable]
+        public static float[] kObjectsToMakeAppearInMagicTrickWeights = new float[0];
+        [Tunable]
+        public static bool[] kObjectsToMakeAppearInMagicTrickIsBig = new bool[0];
+        [Tunable]
+        public static List<ReactionTypes> kTrickReactions = new List<ReactionTypes> { ReactionTypes.Amazed, ReactionTypes.Wow, ReactionTypes.Cheer };
+        [Tunable]
+        public static int kTricksInARowCap = 3;
+        [Tunable]
+        public static float kTrickChance = 0.5f;
+        [Tunable]
+        public static float kStoryLengthMinInMinutes = 10f;
+        [Tunable]
+        public static float kStoryLengthMaxInMinutes = 30f;
+        [Tunable]
+        public static List<ReactionTypes> kWatchMagicShowPunchlineReactionsOverlay = new List<ReactionTypes> { ReactionTypes.Giggle, ReactionTypes.Wow, ReactionTypes.Excited };
+        [Tunable]
+        public static float kWatchMagicShowPeriodicReactionsFullBodyChance = 0.2f;
+        [Tunable]
+        public static List<ReactionTypes> kWatchMagicShowPeriodicReactionsFullBody = new List<ReactionTypes> { ReactionTypes.Cheer, ReactionTypes.Amazed };
+        [Tunable]
+        public static float kWatchMagicShowPeriodicReactionsOverlayChance = 0.4f;
+        [Tunable]
+        public static List<ReactionTypes> kWatchMagicShowPeriodicReactionsOverlay = new List<ReactionTypes> { ReactionTypes.Awe, ReactionTypes.Happy, ReactionTypes.WhatisThis };
+
+        // Where on the lot a show is put on: where the magician stands when on that lot, else the
+        // lot's centre.
+        public static Vector3 GetPositionForMagicShow(Sim magician, Lot lot)
+        {
+            if (lot == null)
+            {
+                return (magician != null) ? magician.Position : Vector3.Invalid;
+            }
+            if (magician != null && magician.LotCurrent == lot)
+            {
+                return magician.Position;
+            }
+            return lot.GetCenterPosition();
+        }
 
         [PersistableAttribute]
         public interface ITrickObject : IGameObject, IScriptObject, IScriptLogic, IHasScriptProxy, IObjectUI, IExportableContent

@@ -255,7 +255,8 @@ namespace Sims3.Gameplay.Services
                 this.AddOneShotScriptEventHandler(201u, this.React);
                 this.StandardEntry();
                 this.BeginCommodityUpdates();
-                if (RandomUtil.RandomChance01(Magician.kButterflyChance))
+                // With no objects tuned to conjure, every trick is the butterfly trick.
+                if (RandomUtil.RandomChance01(Magician.kButterflyChance) || Magician.kObjectsToMakeAppearInMagicTricks.Length == 0)
                 {
                     AnimateSim("ButterflyTrick");
                 }

@@ -146,7 +146,7 @@ namespace Sims3.Gameplay.Situations
     {
       if (!this.mIsPoliceCalled)
       {
-        IPoliceStation[] objects = Queries.GetObjects<IPoliceStation>();
+        IPoliceStation[] objects = Sims3.Gameplay.Queries.GetObjects<IPoliceStation>();
         if (objects.Length > 0)
         {
           RandomUtil.GetRandomObjectFromList<IPoliceStation>(objects);
@@ -890,7 +890,7 @@ namespace Sims3.Gameplay.Situations
         this.AddBlocker(GetSlotLeft(parentContainmentSlot), child);
         this.AddBlocker(GetSlotRight(parentContainmentSlot), child);
         Vector3 position = child.Position;
-        foreach (BarBrawlJig jig in Queries.GetObjects<BarBrawlJig>(child.Position, 0.7f))
+        foreach (BarBrawlJig jig in Sims3.Gameplay.Queries.GetObjects<BarBrawlJig>(child.Position, 0.7f))
         {
           foreach (Slot slot in jig.GetContainmentSlots())
           {

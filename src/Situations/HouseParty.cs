@@ -12,7 +12,6 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.Objects.Seating;
-using Sims3.Gameplay.Objects.Warming;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Socializing;
@@ -29,11 +28,7 @@ using Sims3.UI;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using System.Linq;
-using Sims3.Gameplay.Objects.TombObjects;
-using Sims3.UI.Ambitions;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.Performance;
-
 namespace Sims3.Gameplay.Situations
 {
 	public class HouseParty : Party

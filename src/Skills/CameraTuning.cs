@@ -4,12 +4,10 @@ using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Objects.Plumbing;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Skills;
 using Sims3.UI.GameEntry;
-using Sims3.Gameplay.Objects.RealEstate;
 using Sims3.Gameplay.Objects.Fishing;
 using Sims3.UI;
 

@@ -10,7 +10,6 @@ using Sims3.UI;
 using Sims3.UI.CAS;
 using Sims3.UI.Hud;
 using Sims3.UI.ObjectPicker;
-using ActionInterruptionOption = Sims3.UI.Hud.RabbitHoleWindow.ActionInterruptionOption;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.ThoughtBalloons;
 using Sims3.Gameplay.TuningValues;

@@ -18,7 +18,6 @@ using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
 using Sims3.UI.Hud;
 using Sims3.UI;
-using CustomLotObject = Sims3.Gameplay.Objects.Lots.CustomLotObject;
 
 namespace Sims3.Gameplay.Skills
 {

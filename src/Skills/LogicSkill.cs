@@ -18,16 +18,11 @@ using Sims3.Gameplay.Utilities;
 using Sims3.UI;
 using Sims3.UI.Hud;
 using Sims3.UI.ObjectPicker;
-using Sims3.Store.Objects;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Situations;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.Autonomy;
-using Sims3.Gameplay.Objects.Appliances;
-using Sims3.Store;
-using Sims3.Gameplay.Objects.RabbitHoles;
-
 namespace Sims3.Gameplay.Skills
 {
 	public class LogicSkill : Skill

@@ -24,9 +24,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Pools;
 using Sims3.Metadata;
 
-using Common = Sims3.SimIFace.Common;
-using Household = Sims3.Gameplay.Household;
-using Terrain = Sims3.Gameplay.Terrain;
 using Vector3 = Sims3.SimIFace.Vector3;
 
 using Sims3.Gameplay.Tutorial;

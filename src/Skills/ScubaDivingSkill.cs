@@ -10,7 +10,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.UI.Hud;
-using CustomLotObject = Sims3.Gameplay.Objects.Lots.CustomLotObject;
 
 namespace Sims3.Gameplay.Skills
 {

@@ -781,7 +781,7 @@ namespace Sims3.Gameplay.Skills
 			foreach (ScreenGrabEntity item in entities)
 			{
 				global::Sims3.Gameplay.Abstracts.MinorPet minorPet = item.GetObject() as global::Sims3.Gameplay.Abstracts.MinorPet;
-				if (minorPet != null && !minorPet.IsDead && minorPet.SpeciesType == global::Sims3.Gameplay.Abstracts.MinorPetType.Bird)
+				if (minorPet != null && !minorPet.IsDead && minorPet.SpeciesType == global::Sims3.Gameplay.Abstracts.PetSpeciesType.Bird)
 				{
 					subjectScoringFunctionResult.AddKeyObject(item);
 				}
@@ -811,7 +811,7 @@ namespace Sims3.Gameplay.Skills
 			foreach (ScreenGrabEntity item in entities)
 			{
 				global::Sims3.Gameplay.Abstracts.MinorPet minorPet = item.GetObject() as global::Sims3.Gameplay.Abstracts.MinorPet;
-				if (minorPet != null && minorPet.IsDead && minorPet.SpeciesType == global::Sims3.Gameplay.Abstracts.MinorPetType.Bird)
+				if (minorPet != null && minorPet.IsDead && minorPet.SpeciesType == global::Sims3.Gameplay.Abstracts.PetSpeciesType.Bird)
 				{
 					subjectScoringFunctionResult.AddKeyObject(item);
 				}

@@ -19,8 +19,6 @@ using Sims3.UI.Hud;
 using Sims3.Metadata;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
-using RemovalReason = Sims3.Gameplay.Interfaces.Removalable.RemovalReason;
-using Common = Sims3.Gameplay.Utilities.Common;
 using Queries = Sims3.Gameplay.Queries;
 
 namespace Sims3.Gameplay.Skills

@@ -8,7 +8,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
 
-using PropertyChangedEventArgs = Sims3.UI.PropertyChangedEventArgs;
 
 namespace Sims3.Gameplay.Socializing
 {

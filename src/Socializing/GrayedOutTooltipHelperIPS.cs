@@ -1,8 +1,6 @@
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Actors;
-using StatisticIndex = Sims3.Gameplay.ActorSystems.Motives.Statistics;
-using MotiveKind = Sims3.Gameplay.ActorSystems.Motives.Motive;
 using Sims3.UI;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Objects;

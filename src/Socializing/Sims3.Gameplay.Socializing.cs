@@ -610,7 +610,7 @@ namespace Sims3.Gameplay.Socializing
 							}
 						}
 					}
-					else if (bestEffect.LHS.TargetIncreasedEffectiveness != global::Sims3.Gameplay.ActorSystems.TraitIncreasedEffectivenessType.None)
+					else if (bestEffect.LHS.TargetIncreasedEffectiveness != SocialManager.SocialEffectiveness.None)
 					{
 						foreach (global::Sims3.Gameplay.ActorSystems.Trait current2 in targetSim.TraitManager.List)
 						{
@@ -621,7 +621,7 @@ namespace Sims3.Gameplay.Socializing
 							}
 						}
 					}
-					else if (bestEffect.LHS.TargetReducedEffectiveness != global::Sims3.Gameplay.ActorSystems.TraitReducedEffectivenessType.None)
+					else if (bestEffect.LHS.TargetReducedEffectiveness != SocialManager.SocialEffectiveness.None)
 					{
 						foreach (global::Sims3.Gameplay.ActorSystems.Trait current3 in targetSim.TraitManager.List)
 						{

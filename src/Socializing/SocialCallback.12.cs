@@ -4,9 +4,7 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Localization;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Psychology;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
@@ -17,14 +15,11 @@ using Sims3.SimIFace.CAS;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.Socializing.PetSocials;
 using Sims3.Gameplay.Actors;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Skewers;
 using Sims3.Gameplay.PetSystems;
 using Sims3.Gameplay.ActorSystems.Children;
-using Sims3.Gameplay.ActorSystems.Interactions;
 
 
 
@@ -328,7 +323,7 @@ namespace Sims3.Gameplay.Socializing
 
                     // The current first name is the default text. The input is limited to letters
                     // and to the CAS maximum name length.
-                    target.SimDescription.FirstName = StringInputDialog.Show(HorseNameTitle, HorseNameDescription, target.SimDescription.FirstName, CASBasics.GetMaxNameLength(), StringInputDialog.Validation.OnlyLetters);
+                    target.SimDescription.FirstName = StringInputDialog.Show(HorseNameTitle, HorseNameDescription, target.SimDescription.FirstName, Sims3.UI.CAS.CASBasics.GetMaxNameLength(), StringInputDialog.Validation.OnlyLetters);
                     Audio.StartSound("sting_pet_adopt_wild_horse");
                 }
 

@@ -6,7 +6,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.Moods;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ChildAndTeenUpdates;
@@ -24,7 +23,6 @@ using static Sims3.UI.StyledNotification;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Objects.FoodObjects;
-using Sims3.Gameplay.EventSystem.AAR;
 
 namespace Sims3.Gameplay.Socializing
 {

@@ -1222,11 +1222,11 @@ namespace Sims3.Gameplay.Socializing
 				{
 					list.Add("Favorite Color");
 				}
-				if (actor.SimDescription.FavoriteMusic != SimDescription.FavoriteMusicType.None)
+				if (actor.SimDescription.FavoriteMusic != FavoriteMusicType.None)
 				{
 					list.Add("Favorite Music");
 				}
-				if (actor.SimDescription.FavoriteFood != SimDescription.FavoriteFoodType.None)
+				if (actor.SimDescription.FavoriteFood != FavoriteFoodType.None)
 				{
 					list.Add("Favorite Food");
 				}

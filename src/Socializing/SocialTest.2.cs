@@ -26,7 +26,6 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.Opportunities;
 using Sims3.Gameplay.Skills;
-using florist = Sims3.Gameplay.Objects.Decorations.Florist;
 using Sims3.Gameplay.Roles;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.DreamsAndPromises;

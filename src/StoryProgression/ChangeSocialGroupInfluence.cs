@@ -134,7 +134,7 @@ namespace Sims3.Gameplay.StoryProgression
         {
             SimDescription sim = SimDescription.Find(mSimDescriptionId);
             // Update household
-            foreach (Gameplay.Demographics.Demographic demographic in demographics)
+            foreach (Demographics.Demographic demographic in demographics)
             {
                 demographic.Modify(sim, mNewSim);
             }

@@ -166,7 +166,7 @@ namespace Sims3.Gameplay.StoryProgression
                 }
                 newHousehold.Sims.Add(SimUtils.SimCreationSpec.MakeFromSimDescription(sim));
 
-                foreach (Gameplay.Demographics.Demographic demographic in demographics)
+                foreach (Demographics.Demographic demographic in demographics)
                 {
                     if (oldHousehold.Sims.Count > 0)
                     {

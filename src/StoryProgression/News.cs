@@ -674,7 +674,7 @@ namespace Sims3.Gameplay.StoryProgression
                     InWorldSubState state = GameStates.GetInWorldSubState();
                     if (state != null)
                     {
-                        if (state.StateId == WorldSubStateID.Live)
+                        if (state.StateId == (int)InWorldState.SubState.LiveMode)
                         {
                             return true;
                         }

@@ -28,32 +28,19 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
 
-using Common = Sims3.SimIFace.Common;
-using Household = Sims3.Gameplay.Household;
-using Terrain = Sims3.Gameplay.Terrain;
-using Vector3 = Sims3.SimIFace.Vector3;
-using Vector2 = Sims3.SimIFace.Vector2;
-using LotDirection = Sims3.Gameplay.Core.LotDirection;
-using Point = Sims3.SimIFace.Point;
-using Relationship = Sims3.Gameplay.RelationshipSystem.Relationship;
-using AcquaintanceshipInfo = Sims3.Gameplay.RelationshipSystem.AcquaintanceshipInfo;
-using TerrainPaintPreset = Sims3.Gameplay.Abstracts.TerrainPaintPreset;
-using IPetControllable = Sims3.Gameplay.Core.IPetControllable;
-using IInteractionWrapper = Sims3.Gameplay.Core.IInteractionWrapper;
-using InteractionWrapper = Sims3.Gameplay.Core.InteractionWrapper;
-using InteractionDefinitionWrapper = Sims3.Gameplay.Core.InteractionDefinitionWrapper;
 using Sims3.UI;
 
-using HashCode = System.Int32;
-using CharacterCreationBlob = Sims3.SimIFace.CAS.CharacterCreationBlob;
 using Sims3.Gameplay.Actors;
 
 using Sims3.Gameplay.CelebritySystem;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.DreamsAndPromises;
 
-using CASAgeGenderFlags = Sims3.SimIFace.CAS.CASAgeGenderFlags;
 using Sims3.Gameplay.Academics;
+using Vector3 = Sims3.SimIFace.Vector3;
+using Vector2 = Sims3.SimIFace.Vector2;
+using HashCode = System.Int32;
+using CASAgeGenderFlags = Sims3.SimIFace.CAS.CASAgeGenderFlags;
 namespace Sims3.Gameplay.Telemetry
 {
     public partial class TelemetryStats

@@ -549,7 +549,7 @@ namespace Sims3.Gameplay.UI
             {
                 if (s != null)
                 {
-                    uint casAgSaFlags = s.SimDescription.GetCASAGSAvailabilityFlags();
+                    uint casAgSaFlags = (uint)s.SimDescription.GetCASAGSAvailabilityFlags();
                     List<string> reactionEnumValues = new List<string>();
                     foreach (ReactionTypes reactionType in Enum.GetValues(typeof(ReactionTypes)))
                     {

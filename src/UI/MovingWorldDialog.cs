@@ -4,7 +4,6 @@ using Sims3;
 using Sims3.Gameplay;
 using Sims3.Gameplay.UI;
 using Sims3.SimIFace;
-using Sims3.Store.UI;
 using Sims3.UI;
 using Sims3.UI.GameEntry;
 

@@ -2,20 +2,16 @@ using Sims3.UI;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Abstracts.Hit_n_Run;
 using Sims3.Gameplay.Objects.Decorations;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
 using Sims3.Metadata;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Objects.Plants;
-
 namespace Sims3.Gameplay.UI
 {
 	/// <summary>

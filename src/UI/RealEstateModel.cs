@@ -12,8 +12,6 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Objects;
-using Sims3.Gameplay.Objects.RummageableObjects;
-using Sims3.Gameplay.Objects.Appliances;
 using Sims3.Gameplay.Objects.Miscellaneous;
 
 namespace Sims3.Gameplay.UI

@@ -20,7 +20,6 @@ namespace Sims3.Gameplay.UI
   using Sims3.UI.Controller;
   using Sims3.UI.GameEntry;
   using Sims3.UI.Hud;
-  using IGZWin = Sims3.UI.IGZWin;
 
 	/// <summary>
 	/// Shows debug state such as pause, slow motion, autonomy and move-objects overrides. It is

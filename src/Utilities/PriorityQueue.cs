@@ -1,9 +1,10 @@
+using System.Collections;
 using System.Collections.Generic;
 
 namespace Sims3.Gameplay.Utilities
 {
     // The alarm queue: values kept in ascending key order (the alarm's tick); equal keys keep the order they were added in.
-    public class PriorityQueue
+    public class PriorityQueue : IEnumerable
     {
         private readonly List<long> mKeys = new List<long>();
         private readonly List<object> mValues = new List<object>();
@@ -33,6 +34,11 @@ namespace Sims3.Gameplay.Utilities
         {
             mKeys.RemoveAt(index);
             mValues.RemoveAt(index);
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return mValues.GetEnumerator();
         }
     }
 }

@@ -205,7 +205,7 @@ namespace Sims3.Gameplay.Utilities
 		private const float kSimulatorTicksPerSimYear = 364f * kSimulatorTicksPerSimDay;
 		#endregion
 
-		private static long sSimTickCnt;
+		private static long sSimTickCnt => Sims3.SimIFace.Simulator.TicksElapsed();
 		private static DateAndTime sStartTime;
 		private static long sTicksAdvanced;
 

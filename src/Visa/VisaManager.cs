@@ -13,7 +13,6 @@ namespace Sims3.Gameplay.Visa
   using Sims3.SimIFace.CustomContent;
   using Sims3.UI;
   using Sims3.UI.Hud;
-  using IGZWin = Sims3.UI.IGZWin;
 
 	/// <summary>
 	/// Holds one sim's visas, keyed by WorldName cast to ulong. The static sDictionary holds the

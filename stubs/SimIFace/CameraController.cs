@@ -243,9 +243,15 @@ namespace Sims3.SimIFace
             return position == Vector3.Invalid ? float.MaxValue : (position - sTarget).Length();
         }
 
-        public static void SetControllerType(CameraControllerType type)
+        // Answers whether the camera took the controller type: only a known type is taken.
+        public static bool SetControllerType(CameraControllerType type)
         {
+            if (!Enum.IsDefined(typeof(CameraControllerType), type))
+            {
+                return false;
+            }
             sType = type;
+            return true;
         }
 
         public static CameraControllerType GetControllerType()

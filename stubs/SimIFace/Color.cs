@@ -126,6 +126,11 @@ namespace Sims3.SimIFace
             return new Color((uint)preset);
         }
 
+        public static implicit operator Color(uint argb)
+        {
+            return new Color(argb);
+        }
+
         public static Color operator +(Color a, Color b)
         {
             return new Color(a.Red + b.Red, a.Green + b.Green, a.Blue + b.Blue, a.Alpha + b.Alpha);

@@ -139,6 +139,7 @@ namespace Sims3.SimIFace
         Column = 133,
         BuildBuyPortalRemovalMode = 134,
         BuildBuyDeleteMode = 135,
-        Bridge = 136
+        Bridge = 136,
+        Outside = 137
     }
 }

@@ -35,6 +35,7 @@ namespace Sims3.SimIFace
             public HiddenFlags HiddenFlags;
             public bool SafeToRefresh;
             public bool OutOfWorld;
+            public bool AddToObjectManager = true;
 
             public ObjectInitParameters()
             {

@@ -14,11 +14,12 @@ namespace Sims3.SimIFace
         {
             public long NucleusId;
             public long PostId;
+            public bool mIsSelf;
         }
 
         public class PostToSocialEventArgs : EventArgs
         {
-            public CRSOCIALNETWORKS Network;
+            public CRSOCIALNETWORKS mPostType;
         }
 
         private static SocialFeaturesDelegate sCallbacks;
@@ -170,6 +171,8 @@ namespace Sims3.SimIFace
             {
                 public long PostId;
                 public PASSPORTSLOT Slot;
+                public long mTime;
+                public uint mPostType;
             }
 
             public static event EventHandler CancelPassportEvent;

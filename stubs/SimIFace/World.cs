@@ -77,13 +77,15 @@ namespace Sims3.SimIFace
 
         public class DoorRoutingEventArgs : EventArgs
         {
-            public ObjectGuid DoorId;
-            public ObjectGuid SimId;
+            public ObjectGuid DoorObjId;
+            public ObjectGuid SimObjId;
+            public uint DoorData;
 
-            public DoorRoutingEventArgs(ObjectGuid doorId, ObjectGuid simId)
+            public DoorRoutingEventArgs(ObjectGuid doorId, ObjectGuid simId, uint doorData)
             {
-                DoorId = doorId;
-                SimId = simId;
+                DoorObjId = doorId;
+                SimObjId = simId;
+                DoorData = doorData;
             }
         }
 
@@ -987,7 +989,17 @@ namespace Sims3.SimIFace
         public static bool HasPuddle(ulong lotId, LotLocation location) { return HasTile("Puddle", lotId, location); }
         public static ushort GetPuddleMask(ulong lotId, LotLocation location) { return (ushort)(HasPuddle(lotId, location) ? 0xFFFF : 0); }
         public static LotLocation[] GetPuddles(ulong lotId, LotLocation near) { return Tiles("Puddle", lotId); }
-        public static LotLocation[] GetRainPuddles(ulong lotId) { return Tiles("RainPuddle", lotId); }
+        public static List<Vector3> GetRainPuddles(ulong lotId)
+        {
+            List<Vector3> positions = new List<Vector3>();
+            foreach (LotLocation location in Tiles("RainPuddle", lotId))
+            {
+                Vector3 position = Vector3.Invalid;
+                GetWorldPosition(lotId, location, ref position);
+                positions.Add(position);
+            }
+            return positions;
+        }
 
         public static bool HasRainPuddle(ulong lotId, Vector3 position)
         {

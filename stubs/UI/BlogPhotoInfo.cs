@@ -5,7 +5,7 @@ namespace Sims3.UI
 {
     public class BlogPhotoInfo
     {
-        public ObjectGuid PhotoId { get; set; }
+        public ObjectGuid PhotoId;
         public string Caption { get; set; }
         public ResourceKey ImageData { get; set; }
         public bool IsLandscape { get; set; }

@@ -5,6 +5,27 @@ namespace Sims3.UI
 {
     public static class BuildController
     {
+        // The build mode panels, as reported when one is opened.
+        public enum ItemState
+        {
+            None,
+            Walls,
+            Floors,
+            Doors,
+            Windows,
+            Stairs,
+            Terrain,
+            Foundation,
+            Roof,
+            Fences,
+            Pools,
+            Fireplaces,
+            Landscaping,
+            Sledgehammer,
+            Eyedropper,
+            Design
+        }
+
         public static ulong LotId { get; private set; }
         public static bool IsLoaded { get; private set; }
         public static bool IsShowing { get; private set; }

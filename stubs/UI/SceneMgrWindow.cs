@@ -36,10 +36,6 @@ namespace Sims3.UI
             get { return mDraggedObjects.Count > 0 ? mDraggedObjects[mDraggedObjects.Count - 1] : ObjectGuid.InvalidObjectGuid; }
         }
 
-        public virtual void Init()
-        {
-        }
-
         public void StartForwardingEventsToGame()
         {
             ForwardingEventsToGame = true;

@@ -33,6 +33,7 @@ namespace Sims3.UI
 
         public string Entry { get; set; }
         public Color Color { get; set; }
+        public int SortValue { get; set; }
     }
 
     public class TableThumbAndTextController : TableTextController
@@ -176,6 +177,30 @@ namespace Sims3.UI
             {
                 ItemDoubleClicked(this, row);
             }
+        }
+    }
+
+    // A table whose rows also stand in a grid of text cells, and which remembers its area to resize from.
+    public class AnimationTableContainer : TableContainer
+    {
+        private readonly Grid mGrid = new Grid();
+
+        public AnimationTableContainer()
+        {
+            mGrid.ColumnCount = TableRow.kColumns;
+            AddChild(mGrid);
+        }
+
+        public Grid InternalGrid
+        {
+            get { return mGrid; }
+        }
+
+        public Rect InitialArea { get; private set; }
+
+        public void InitializeResizeVariables()
+        {
+            InitialArea = Area;
         }
     }
 }

@@ -10,12 +10,30 @@ namespace Sims3.UI
         public bool Handled { get; set; }
     }
 
+    // The key codes the engine reports for mouse buttons.
     public enum MouseKeys : uint
     {
-        kMouseNone,
-        kMouseLeft,
-        kMouseRight,
-        kMouseMiddle
+        kMouseNone = 0,
+        kMouseLeft = 1002,
+        kMouseRight = 1004,
+        kMouseMiddle = 1008
+    }
+
+    // The input key names some callers use for the same mouse key codes and modifiers.
+    public static class InputKey
+    {
+        public const MouseKeys None = MouseKeys.kMouseNone;
+        public const MouseKeys LeftButton = MouseKeys.kMouseLeft;
+        public const MouseKeys RightButton = MouseKeys.kMouseRight;
+        public const MouseKeys MiddleButton = MouseKeys.kMouseMiddle;
+    }
+
+    public static class ModifierKeys
+    {
+        public const Modifiers None = Modifiers.kModifierMaskNone;
+        public const Modifiers Shift = Modifiers.kModifierShift;
+        public const Modifiers Control = Modifiers.kModifierControl;
+        public const Modifiers Alt = Modifiers.kModifierAlt;
     }
 
     [System.Flags]
@@ -51,6 +69,7 @@ namespace Sims3.UI
     public class UIFocusChangeEventArgs : UIEventArgs
     {
         public bool InFocus { get; set; }
+        public InputContext InputContext { get; set; }
     }
 
     public enum WindowsInput

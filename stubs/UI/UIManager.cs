@@ -1,4 +1,5 @@
 // Stand-in for the engine UI's window manager: the window tree, the modal stack, images, cursor and content-install events.
+using System;
 using System.Collections.Generic;
 using Sims3.SimIFace;
 
@@ -176,9 +177,37 @@ namespace Sims3.UI
             return new UIImage(new ResourceKey(ResourceUtils.HashString64("SceneCapture:" + x + "," + y + "," + width + "," + height), ResourceKey.kPNGType, 0u));
         }
 
+        // The stand-in has no layout resources: the host registers, per layout key, the windows a layout makes
+        // (by export id, each with the function that makes it from a window handle).
+        private static readonly Dictionary<ResourceKey, SortedDictionary<uint, Func<uint, WindowBase>>> sLayoutWindows = new Dictionary<ResourceKey, SortedDictionary<uint, Func<uint, WindowBase>>>();
+        private static uint sNextWinHandle = 1;
+
+        public static void RegisterLayoutWindow(ResourceKey layoutKey, uint exportId, Func<uint, WindowBase> create)
+        {
+            SortedDictionary<uint, Func<uint, WindowBase>> windows;
+            if (!sLayoutWindows.TryGetValue(layoutKey, out windows))
+            {
+                windows = new SortedDictionary<uint, Func<uint, WindowBase>>();
+                sLayoutWindows[layoutKey] = windows;
+            }
+            windows[exportId] = create;
+        }
+
         public static Layout LoadLayout(ResourceKey key)
         {
-            return new Layout(key);
+            Layout layout = new Layout(key);
+            SortedDictionary<uint, Func<uint, WindowBase>> windows;
+            if (sLayoutWindows.TryGetValue(key, out windows))
+            {
+                foreach (KeyValuePair<uint, Func<uint, WindowBase>> entry in windows)
+                {
+                    WindowBase window = entry.Value(sNextWinHandle++);
+                    window.ID = entry.Key;
+                    layout.Windows[entry.Key] = window;
+                    window.Init();
+                }
+            }
+            return layout;
         }
 
         public static Layout LoadLayoutAndAddToWindow(ResourceKey key, UICategory category)

@@ -35,8 +35,8 @@ namespace Sims3.UI
         public bool Visible { get; set; } = true;
         public bool Enabled { get; set; } = true;
         public string TooltipText { get; set; }
-        public uint FillColor { get; set; }
-        public uint ShadeColor { get; set; }
+        public Color FillColor { get; set; }
+        public Color ShadeColor { get; set; } = new Color(0xFFFFFFFFu);
         public CreateTooltipCallback CreateTooltipCallbackFunction { get; set; }
 
         public event UIEventHandler<UIFocusChangeEventArgs> FocusLost;
@@ -163,6 +163,10 @@ namespace Sims3.UI
         public void RemoveTriggerHook(uint hook)
         {
             mTriggerHooks.Remove(hook);
+        }
+
+        public virtual void Init()
+        {
         }
 
         public virtual void Invalidate()

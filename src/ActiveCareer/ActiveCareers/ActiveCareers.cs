@@ -14,7 +14,6 @@ using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
-using EventType = Sims3.Gameplay.EventSystem.EventType;
 
 namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 {

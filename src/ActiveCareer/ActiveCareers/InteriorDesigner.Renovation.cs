@@ -507,13 +507,13 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 				int numInitialUnlitRooms = 0;
 				int numInitialUndecoratedRooms = 0;
 
-				foreach (RoomScore score in mInitialEnvironmentScores)
+				foreach (RoomScore roomScore in mInitialEnvironmentScores)
 				{
-					if (score.IsValid)
+					if (roomScore.IsValid)
 					{
-						totalInitialScore += score.EnvironmentScore;
-						numInitialUnlitRooms += score.IsLit ? 0 : 1;
-						numInitialUndecoratedRooms += score.IsDecorated ? 0 : 1;
+						totalInitialScore += roomScore.EnvironmentScore;
+						numInitialUnlitRooms += roomScore.IsLit ? 0 : 1;
+						numInitialUndecoratedRooms += roomScore.IsDecorated ? 0 : 1;
 					}
 				}
 

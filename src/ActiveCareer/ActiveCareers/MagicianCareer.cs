@@ -20,10 +20,8 @@ using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.CAS;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
-using Sims3.SimIFace.CelebritySystem;
 using Sims3.SimIFace.CustomContent;
 using Sims3.SimIFace.Enums;
-using Sims3.SimIFace.Roles;
 using Sims3.Gameplay.Services;
 
 namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
@@ -1500,7 +1498,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 			return true;
 		}
 
-		protected override void LeaveJobNow(LeaveJobReason reason)
+		protected override void LeaveJobNow(Career.LeaveJobReason reason)
 		{
 			base.LeaveJobNow(reason);
 		}

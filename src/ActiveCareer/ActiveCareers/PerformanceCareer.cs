@@ -36,7 +36,6 @@ using Vector3 = Sims3.SimIFace.Vector3;
 using Vector2 = Sims3.SimIFace.Vector2;
 using VisualEffect = Sims3.SimIFace.VisualEffect;
 using Sims3.UI;
-using Sims3.UI.HUD;
 using Sims3.UI.Controller;
 
 namespace Sims3.Gameplay.ActiveCareer.ActiveCareers

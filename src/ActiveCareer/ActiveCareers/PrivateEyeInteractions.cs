@@ -1505,14 +1505,11 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 				{
 					return false;
 				}
-				using (List<Opportunity.OpportunitySharedData.EventInfo>.Enumerator enumerator = activeOpportunity.EventList.GetEnumerator())
+				foreach (Opportunity.OpportunitySharedData.EventInfo eventInfo in activeOpportunity.EventList)
 				{
-					while (enumerator.MoveNext())
+					if (eventInfo.mEventId == EventTypeId.kDeliveredToSim)
 					{
-						if (enumerator.Current.mEventId == EventTypeId.kDeliveredToSim)
-						{
-							return false;
-						}
+						return false;
 					}
 				}
 				// The lot matches when it is the case target itself, the home of a target sim, or

@@ -489,7 +489,7 @@ namespace Sims3.Gameplay.ActorSystems.Children
             InteractionInstanceParameters parameters = new InteractionInstanceParameters(iop,
                 sim, new InteractionPriority(InteractionPriorityLevel.ESRB), false, false, hit);
 
-            Terrain.TeleportMeHere instance = teleport.CreateInstanceFromParameters(ref parameters) as Terrain.TeleportMeHere;
+            Terrain.TeleportMeHere instance = ((InteractionDefinition)teleport).CreateInstanceFromParameters(ref parameters) as Terrain.TeleportMeHere;
             instance.SetAndReserveDestination(goHere);
             sim.InteractionQueue.AddNext(instance);
         }

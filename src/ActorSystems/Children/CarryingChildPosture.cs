@@ -13,7 +13,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.UI.Controller;
-using Label=Sims3.SimIFace.Enums.Label;
 using Slot=Sims3.SimIFace.Slot;
 using Sims3.Gameplay.ActorSystems;
 

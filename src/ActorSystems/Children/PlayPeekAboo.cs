@@ -4,7 +4,6 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
-using RelationshipDepth = Sims3.Gameplay.Socializing.RelationshipDepth;
 using SocialInteraction = Sims3.Gameplay.Socializing.SocialInteraction;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Core;

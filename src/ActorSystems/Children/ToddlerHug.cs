@@ -3,7 +3,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Utilities;
-using RelationshipDepth = Sims3.Gameplay.Socializing.RelationshipDepth;
 using SocialInteraction = Sims3.Gameplay.Socializing.SocialInteraction;
 using Sims3.SimIFace;
 

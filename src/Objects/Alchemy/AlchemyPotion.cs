@@ -497,7 +497,7 @@ namespace Sims3.Gameplay.Objects.Alchemy
                     geometryState = ResourceUtils.HashString32(mGeometryState);
                 if (!string.IsNullOrEmpty(mMaterialName))
                     materialState = ResourceUtils.HashString32(mMaterialName);
-                return new ThumbnailKey(UI.UIUtils.GetModelResourceKey(mModelName, mRequiredDataVersion), thumbnailSize, geometryState, materialState);
+                return new ThumbnailKey(Sims3.UI.UIUtils.GetModelResourceKey(mModelName, mRequiredDataVersion), thumbnailSize, geometryState, materialState);
             }
             return mAlchemyRecipe.GetThumbnailKey(thumbnailSize, 0);
         }

@@ -28,12 +28,7 @@ using Sims3.UI;
 using Sims3.UI.CAS;
 using Sims3.UI.GameEntry;
 using Queries = Sims3.SimIFace.Queries;
-using Expression = Sims3.Gameplay.Abstracts.Expression;
-using Label = Sims3.Gameplay.UI.Label;
-using AgeGenderFlags = Sims3.SimIFace.CAS.AgeGenderFlags;
 using Urnstone = Sims3.Gameplay.Objects.Urnstone;
-using CASBodyType = Sims3.SimIFace.CAS.BodyType;
-using MoodAxis = Sims3.SimIFace.MoodAxis;
 using Trait = Sims3.Gameplay.ActorSystems.Trait;
 using Vector3 = Sims3.SimIFace.Vector3;
 

@@ -21,7 +21,6 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Skills;
 using Sims3.SimIFace;
 using Sims3.UI;
-using LocalizationCons = Sims3.Gameplay.Localization.Constants;
 
 namespace Sims3.Gameplay.Objects.Alchemy
 {

@@ -19,7 +19,6 @@ using Sims3.Gameplay.Core;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.Skills;
 using static Sims3.UI.StyledNotification;
-using Sims3.SimIFace.ObjectComponents;
 using Sims3.SimIFace;
 using buffNames = Sims3.Gameplay.ActorSystems.BuffNames;
 using Sims3.SimIFace.CAS;

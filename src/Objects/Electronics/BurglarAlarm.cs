@@ -6,7 +6,6 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.Destruction;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Autonomy;

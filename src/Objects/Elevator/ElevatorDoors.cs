@@ -210,7 +210,7 @@ namespace Sims3.Gameplay.Objects.Elevator
         {
             // The interior is created only for a valid object with an empty slot, so calling this
             // again never makes a second interior.
-            if (Objects.IsValid(ObjectId))
+            if (Sims3.SimIFace.Objects.IsValid(ObjectId))
             {
                 if (!IsSlotOccupied(kInteriorObjSlot))
                 {
@@ -585,7 +585,7 @@ namespace Sims3.Gameplay.Objects.Elevator
             
             public void AddPortals()
             {
-                if (Objects.IsValid(PortalOwner.ObjectId))
+                if (Sims3.SimIFace.Objects.IsValid(PortalOwner.ObjectId))
                 {
                     // Calculate our offset.
                     Vector3 vForward = new Vector3(0f, 0f, 1f);
@@ -786,7 +786,7 @@ namespace Sims3.Gameplay.Objects.Elevator
             {
                 // This cleanup runs only for Sims whose object is no longer valid, such as a Sim
                 // destroyed mid-traversal.
-                if (!Objects.IsValid(s.ObjectId))
+                if (!Sims3.SimIFace.Objects.IsValid(s.ObjectId))
                 {
                     ElevatorInterior interiorObj = PortalOwner.InteriorObj;
                     if (interiorObj != null)

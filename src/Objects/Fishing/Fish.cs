@@ -13,7 +13,6 @@ using Sims3.Gameplay.Objects.Alchemy;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects.Fishing;
 using Sims3.Gameplay.Autonomy;
-using Sims3.Gameplay.Objects.CatHuntingObjects;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Utilities;
@@ -24,7 +23,6 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.CustomContent;
 using Sims3.Gameplay;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.Gameflow;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 using static Sims3.Gameplay.ActorSystems.OccultMermaid;
 

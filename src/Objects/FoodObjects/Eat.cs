@@ -90,7 +90,7 @@ internal sealed class Eat : Interaction<Sim, Ingredient>
                 // A seated Sim cannot pick up a world object, so the interaction requeues itself
                 // with a standing precondition and ends here.
                 ChildUtils.SetPosturePrecondition(this, CommodityKind.Standing);
-                Actor.InteractionQueue.PushAsContinuation(this, linkToInteraction: false);
+                Actor.InteractionQueue.PushAsContinuation(this, false);
                 return true;
             }
         }

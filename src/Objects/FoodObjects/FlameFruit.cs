@@ -3,12 +3,9 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Inventory;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Gameflow;
 using Sims3.Gameplay.Objects.Environment;
 using Sims3.Metadata;
 using Sims3.SimIFace;
@@ -26,7 +23,7 @@ namespace Sims3.Gameplay.Objects.FoodObjects
     /// score, and gives a carrying Sim a CozyFire or DryingUp buff. Below Perfect quality, the
     /// benefits end after an alarm.
     /// </summary>
-    public class FlameFruit : Ingredient, IDoNotDuplicateOnClone
+    public class FlameFruit : Ingredient, GameObject.IDoNotDuplicateOnClone
     {
         #region Fields & Properties
 

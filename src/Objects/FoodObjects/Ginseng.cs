@@ -10,7 +10,6 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Actors;
 using Sims3.UI;
-using S3Items = Sims3.Store.Objects;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.Gameplay.Skills;

@@ -13,7 +13,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.UI;
-using S3Items = Sims3.Store.Objects;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Skills;
 using Sims3.SimIFace;

@@ -7,12 +7,11 @@ using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Utilities;
-using StringTable = Sims3.Gameplay.Localization.StringTable;
-using Ingredient = Sims3.Gameplay.Objects.Gardening.Ingredient;
+using Ingredient = Sims3.Gameplay.Objects.FoodObjects.Ingredient;
 
 namespace Sims3.Gameplay.Objects.FoodObjects
 {
-    public class LifeFruit : Ingredient, IDoNotDuplicateOnClone
+    public class LifeFruit : Ingredient, GameObject.IDoNotDuplicateOnClone
     {
         public const string kKey = "Lifefruit";
 

@@ -2,7 +2,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Objects.Cooking;
 using Sims3.Gameplay.Rewards;
 
 namespace Sims3.Gameplay.Objects.FoodObjects

@@ -13,8 +13,6 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
-using GIDL = Sims3.Gameplay.Interfaces.DualLists;
-using ReportCard = Sims3.Gameplay.ActorSystems.ReportCard;
 using Sims3.SimIFace.CustomContent;
 
 namespace Sims3.Gameplay.Objects.Gardening

@@ -27,7 +27,6 @@ using Sims3.Gameplay;
 using Sims3.Gameplay.DreamsAndPromises;
 using Sims3.UI;
 using Sims3.Gameplay.Autonomy;
-using Enums = Sims3.Gameplay.Utilities.Enums;
 using Sims3.Gameplay.Rewards;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Skills;

@@ -4,7 +4,6 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay.AI;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.CAS;
@@ -12,10 +11,8 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.Objects.Spawners;
 using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Skills;
 using Sims3.UI;
 using Sims3.UI.Dialogs;
@@ -223,7 +220,7 @@ namespace Sims3.Gameplay.Objects.Gardening
 				for (int i = 0; i < 5; ++i)
 				{
 					PlantRarity rarity = rarities[RandomUtil.GetInt(0, 3)];
-					Sims3.Gameplay.Objects.Gardening.Quality quality = Quality.Neutral;
+					Quality quality = Quality.Neutral;
 					PlayerDisclosure playerDisclosure = PlayerDisclosure.Exposed;
 					Sims3.Gameplay.Interfaces.IGameObject objSpawned = null;
 					bool isMushrooms = true;

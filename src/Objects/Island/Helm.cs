@@ -1422,7 +1422,7 @@ namespace Sims3.Gameplay.Objects.Island
 		/// </summary>
 		public override void OnStartup()
 		{
-			AddComponent<HelmRepairable>(RepairableType.Electrical, kRepairableTuning);
+			AddComponent<HelmRepairable>(RepairableComponent.RepairableType.Electrical, kRepairableTuning);
 			List<Upgrade> list = new List<Upgrade>();
 			list.Add(Upgrade.HouseboatAutoPilot);
 			list.Add(Upgrade.HouseboatEngineSpeed);

@@ -19,7 +19,6 @@ using Sims3.Gameplay.Services;
 using Sims3.Gameplay.ObjectComponents;
 using static Sims3.Gameplay.ActorSystems.AlienUtils;
 using Sims3.Gameplay.Skills;
-using Sims3.Gameplay.Moodlets;
 using Sims3.Gameplay.Pools;
 
 namespace Sims3.Gameplay.Objects.Miscellaneous

@@ -11,7 +11,6 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.Utilities;
 using Sims3.Gameplay.InteractionsShared;
 using Sims3.Gameplay.ChildAndTeenUpdates;
@@ -22,7 +21,6 @@ using Sims3.SimIFace.CustomContent;
 using Sims3.SimIFace.Enums;
 using StateMachine = Sims3.SimIFace.StateMachine;
 using Sims3.Gameplay.Skills;
-using Common = Sims3.UI.Common;
 using Vector3 = Sims3.SimIFace.Vector3;
 
 
@@ -1178,7 +1176,7 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
             {
                 if (Target.Parent == null)
                 {
-                    ISurface surface = global::Sims3.Gameplay.Core.GlobalFunctions.FindNearestSurfaceOfType(Target, SurfaceType.Normal, Target);
+                    ISurface surface = global::Sims3.Gameplay.GlobalFunctions.FindNearestSurfaceOfType(Target, SurfaceType.Normal, Target);
                     if (surface == null)
                     {
                         Actor.AddExitReason(ExitReason.FailedToStart);

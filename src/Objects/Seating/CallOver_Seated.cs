@@ -93,7 +93,7 @@ namespace Sims3.Gameplay.Objects.Seating
             float shortestFreeDistance = float.MaxValue;
             float shortestDistance = float.MaxValue;
             // Only objects within 6 units of the actor are candidates.
-            List<GameObject> list = Queries.GetObjects<GameObject>(Actor.Position, 6f);
+            List<GameObject> list = new List<GameObject>(Sims3.Gameplay.Queries.GetObjects<GameObject>(Actor.Position, 6f));
             IHasSeatingGroup container = Actor.Posture.Container as IHasSeatingGroup;
             // A free slot in the actor's own seating group wins outright, before any nearby object
             // is weighed.

@@ -6,7 +6,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.Plumbing;
 using Sims3.Gameplay.Objects.Miscellaneous;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Socializing;

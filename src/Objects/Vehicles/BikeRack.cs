@@ -8,7 +8,6 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
-using Common = Sims3.Gameplay.Utilities.Common;
 using Sims3.Gameplay.EventSystem;
 using Sims3.UI;
 using Queries = Sims3.Gameplay.Queries;

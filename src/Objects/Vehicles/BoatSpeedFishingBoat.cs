@@ -17,7 +17,6 @@ using Sims3.SimIFace.Enums;
 using Sims3.UI;
 using Queries = Sims3.Gameplay.Queries;
 using Sims3.SimIFace.CustomContent;
-using PostureStateSwitching = Sims3.Gameplay.RouteDependent.PostureStateSwitching;
 
 namespace Sims3.Gameplay.Objects.Vehicles
 {

@@ -10,7 +10,6 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects;
-using Common = Sims3.Gameplay.Utilities.Common;
 using Sims3.UI;
 
 namespace Sims3.Gameplay.Objects.Vehicles

@@ -480,7 +480,7 @@ public abstract class GoHereWithHoldingInteraction : TerrainInteraction, ISyncVi
                                 route.SetOption(Route.RouteOption.IsFollowerRoute, !isHorse && !snapToSidewalk);
                                 if (parent.HasFlag(GoHereWithSituation.GoHereWithSituationFlags.HorseUseHorseLane))
                                 {
-                                    route.SetOption(Route.RouteOption.HorseIsOnLot, intval: false);
+                                    route.SetOption(Route.RouteOption.HorseIsOnLot, false);
                                 }
                                 route.SetValidRooms(lotLocation, validRooms);
                                 Vector3 coneVector = coneDir;
@@ -518,16 +518,16 @@ public abstract class GoHereWithHoldingInteraction : TerrainInteraction, ISyncVi
                                     coneVector.Set(0f - coneVector.x, coneVector.y, 0f - coneVector.z);
                                     spacing = AddRouteDest(route, ref coneVector, ref meetingPoint, spacing, GoHereWithSituation.kFollowerArcDegs);
                                 }
-                                route.SetOption(Route.RouteOption.DoLineOfSight, intval: true);
-                                route.SetOption(Route.RouteOption.BlockDestIfGoalLotDoesntMatch, intval: true);
-                                route.SetOption(Route.RouteOption.PadDestinationByMotive, intval: true);
+                                route.SetOption(Route.RouteOption.DoLineOfSight, true);
+                                route.SetOption(Route.RouteOption.BlockDestIfGoalLotDoesntMatch, true);
+                                route.SetOption(Route.RouteOption.PadDestinationByMotive, true);
                                 if (leader != null && leader.InteractionQueue.GetHeadInteraction() is SwimHereWith)
                                 {
                                     route.SetValidRooms(0uL, null);
-                                    route.SetOption(Route.RouteOption.RouteExtendsOutsideLot, intval: true);
-                                    route.SetOption2(Route.RouteOption2.GoingOutdoors, intval: false);
-                                    route.SetOption(Route.RouteOption.PassageAndExit, intval: true);
-                                    route.SetOption(Route.RouteOption.PadDestinationByMotive, intval: true);
+                                    route.SetOption(Route.RouteOption.RouteExtendsOutsideLot, true);
+                                    route.SetOption2(Route.RouteOption2.GoingOutdoors, false);
+                                    route.SetOption(Route.RouteOption.PassageAndExit, true);
+                                    route.SetOption(Route.RouteOption.PadDestinationByMotive, true);
                                 }
                                 // Route failure is handled here by retrying, moving the point or
                                 // accepting nearness, so the route's own failure handling is
@@ -689,7 +689,7 @@ public abstract class GoHereWithHoldingInteraction : TerrainInteraction, ISyncVi
             interactionDefinition = freeHitchingPost.GetTieUpMountedDefinition();
             target = freeHitchingPost;
         }
-        Actor.InteractionQueue.PushAsContinuation(interactionDefinition.CreateInstance(target, Actor, Actor.ForcePushPriority(), Autonomous, CancellableByPlayer), doQueueSort: true);
+        Actor.InteractionQueue.PushAsContinuation(interactionDefinition.CreateInstance(target, Actor, Actor.ForcePushPriority(), Autonomous, CancellableByPlayer), true);
     }
 
     private IHitchingPost GetFreeHitchingPost()

@@ -2716,7 +2716,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 			hit.mPoint = s.Position;
 			Terrain.TeleportMeHere.Definition definition = new Terrain.TeleportMeHere.Definition(false);
 			InteractionInstanceParameters parameters = new InteractionInstanceParameters(new IopWithCallbacks(definition, Terrain.Singleton, null, null, new Callback(GoHereWithSituation.PlaceSimInSafeLocation)), s, priority, false, true, hit);
-			Terrain.TeleportMeHere teleportMeHere = definition.CreateInstanceFromParameters(ref parameters) as Terrain.TeleportMeHere;
+			Terrain.TeleportMeHere teleportMeHere = ((InteractionDefinition)definition).CreateInstanceFromParameters(ref parameters) as Terrain.TeleportMeHere;
 			teleportMeHere.SetAndReserveDestination(gameObject);
 			teleportMeHere.StartTimeout();
 			teleportMeHere.MustRun = true;

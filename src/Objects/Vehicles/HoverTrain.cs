@@ -322,7 +322,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
         // Looping idle is only done for the sim whose task is running and not during a reset.
         bool bLoopMyselfIfCurrent = a.ObjectId == Simulator.CurrentTask && !bOnReset;
         a.RoutingComponent.RoutingParent = null;
-        a.FadeOut(false, 0.0f);
+        a.FadeOut(false, false, 0.0f);
         a.UnParent();
         IHoverTrainStation objectGuid1 = GameObject.GetObject(this.StartingStationGuid) as IHoverTrainStation;
         IHoverTrainStation objectGuid2 = GameObject.GetObject(this.DestinationStationGuid) as IHoverTrainStation;

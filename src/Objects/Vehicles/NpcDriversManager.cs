@@ -8,7 +8,7 @@ using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
-using Household = Sims3.Gameplay.Abstracts.Household;
+using Household = Sims3.Gameplay.CAS.Household;
 namespace Sims3.Gameplay.Objects.Vehicles
 {
 	[PersistableAttribute]

@@ -13,7 +13,6 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.SimIFace.CAS;
 
-using Expression = Sims3.UI.Expression;
 
 namespace Sims3.Gameplay.Objects.Vehicles
 {

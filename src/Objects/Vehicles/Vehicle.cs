@@ -4,7 +4,6 @@ using Sims3.UI;
 using Sims3.UI.Hud;
 using Sims3.SimIFace;
 using Sims3.SimIFace.BuildBuy;
-using Sims3.SimIFace.Store;
 using Sims3.SimIFace.Enums;
 using Sims3.SimIFace.RouteDestinations;
 using Sims3.Gameplay.Abstracts;
@@ -28,7 +27,6 @@ using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.Seasons;
 using Sims3.Gameplay.Pools;
 using Sims3.Gameplay.Tutorial;
-using Sims3.SimIFace.Posture;
 using Sims3.SimIFace.CustomContent;
 
 namespace Sims3.Gameplay.Objects.Vehicles
@@ -1269,7 +1267,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 
                         if (manager != null)
                         {
-                            Property prop = manager.FindProperty(lotToTest);
+                            PropertyData prop = manager.FindProperty(lotToTest);
 
                             if (prop != null)
                             {

@@ -44,7 +44,7 @@ namespace Sims3.SimIFace.BuildBuy
         public ResourceKey ProxyCatalogObjectKey = ResourceKey.kInvalidResourceKey;
         public string ObjectInstanceName = string.Empty;
         public string CatalogName = string.Empty;
-        public string CatalogNameKey = string.Empty;
+        public ulong CatalogNameKey;
         public string Description = string.Empty;
         public int Price;
         public bool ShowInCatalog = true;

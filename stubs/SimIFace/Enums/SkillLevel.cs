@@ -27,6 +27,10 @@ namespace Sims3.SimIFace.Enums
         Decent = 21,
         Moderate = 22,
         NearFail = 23,
-        Excellent = 24
+        Excellent = 24,
+        One = 25,
+        Two = 26,
+        Three = 27,
+        Four = 28
     }
 }

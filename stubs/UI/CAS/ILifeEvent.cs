@@ -8,5 +8,7 @@ namespace Sims3.UI.CAS
         uint Id { get; }
         ResourceKey Snapshot { get; }
         bool IsVisible { get; }
+        string GetLocalizedName(ISimDescription actor);
+        string GetLocalizedDescription(ISimDescription actor);
     }
 }

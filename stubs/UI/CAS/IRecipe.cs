@@ -4,5 +4,6 @@ namespace Sims3.UI.CAS
     public interface IRecipe
     {
         bool IsVegetarian { get; }
+        bool HasVegetarianAlternative { get; }
     }
 }

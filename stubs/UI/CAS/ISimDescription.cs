@@ -3,5 +3,6 @@ namespace Sims3.UI.CAS
 {
     public interface ISimDescription : IMiniSimDescription
     {
+        void SetPartner(ISimDescription partner);
     }
 }

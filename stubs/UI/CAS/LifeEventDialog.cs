@@ -1,4 +1,4 @@
-// Stand-in for the engine UI's life event box: shows one memory of a sim.
+// Stand-in for the engine UI's life event box: shows one memory of a sim; unanswered, it is not confirmed.
 namespace Sims3.UI.CAS
 {
     public class LifeEventDialog : ModalDialog
@@ -10,14 +10,27 @@ namespace Sims3.UI.CAS
         {
             LifeEvent = lifeEvent;
             IsCustom = isCustom;
+            OkayID = 1;
+            CancelID = 2;
         }
 
-        public static void Show(ILifeEvent lifeEvent, bool isCustom)
+        public bool Confirmed { get; private set; }
+
+        protected override bool OnEnd(uint endID)
         {
-            if (EnableModalDialogs)
+            Confirmed = endID == OkayID;
+            return true;
+        }
+
+        public static bool Show(ILifeEvent lifeEvent, bool isCustom)
+        {
+            if (!EnableModalDialogs)
             {
-                new LifeEventDialog(lifeEvent, isCustom).StartModal();
+                return false;
             }
+            LifeEventDialog dialog = new LifeEventDialog(lifeEvent, isCustom);
+            dialog.StartModal();
+            return dialog.Confirmed;
         }
     }
 }

@@ -7,17 +7,28 @@ namespace Sims3.UI.CAS
     {
         public interface IDestinationInfo
         {
+            string Image { get; }
+            string Name { get; }
+            string Description { get; }
+            string ConfirmImage { get; }
+            string ConfirmDescription { get; }
+            int Index { get; }
         }
 
         public interface ISimTravelInfo
         {
+            ISimDescription SimDescription { get; }
+            int Cost { get; }
+            int DurationModifier(int locationIndex);
+            string InvalidReason { get; }
         }
 
         public class Result
         {
             public IDestinationInfo Destination;
             public int Duration;
-            public List<ISimTravelInfo> TravelingSims = new List<ISimTravelInfo>();
+            public int Cost;
+            public List<ISimDescription> Sims = new List<ISimDescription>();
         }
 
         public readonly List<IDestinationInfo> Destinations;

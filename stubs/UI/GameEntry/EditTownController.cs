@@ -25,6 +25,12 @@ namespace Sims3.UI.GameEntry
             sInstance = null;
         }
 
+        // In the neighborhood ploppables mode only objects that the catalog offers may be picked up.
+        public static bool CanPickupObjectInNeighborhoodPloppablesMode(Sims3.SimIFace.BuildBuy.BuildBuyProduct product)
+        {
+            return product != null && product.ShowInCatalog;
+        }
+
         public static bool PromptForNonEmptyClipboard()
         {
             return ClipboardCount == 0 || AcceptCancelDialog.Show(string.Empty);

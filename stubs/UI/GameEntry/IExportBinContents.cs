@@ -4,5 +4,6 @@ namespace Sims3.UI.GameEntry
     public interface IExportBinContents
     {
         int HouseholdFunds { get; }
+        ulong LotId { get; }
     }
 }

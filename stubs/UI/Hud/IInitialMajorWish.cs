@@ -3,5 +3,6 @@ namespace Sims3.UI.Hud
 {
     public interface IInitialMajorWish
     {
+        uint PrimitiveId { get; }
     }
 }

@@ -3,5 +3,8 @@ namespace Sims3.UI.Hud
 {
     public interface ISkillJournalEntry
     {
+        int SkillGuid { get; }
+        int SkillLevel { get; }
+        int MaxSkillLevel { get; }
     }
 }

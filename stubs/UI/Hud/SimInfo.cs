@@ -12,7 +12,7 @@ namespace Sims3.UI.Hud
             Count
         }
 
-        public struct SimOccultInfo
+        public class SimOccultInfo
         {
             public OccultTypes OccultType;
             public ProductVersion OccultProductVersion;
@@ -40,6 +40,8 @@ namespace Sims3.UI.Hud
         public string mName;
         public bool mIsFemale;
         public CASAgeGenderFlags mAge;
+        // The sim's star sign, an enum of the gameplay's that the portrait only displays.
+        public System.Enum mZodiac;
         public Color mMoodBackColor;
         public Color mMoodFillColor;
         public Color mMoodSingleColor;

@@ -171,7 +171,7 @@ namespace Sims3.UI.ObjectPicker
         public ProductVersion IconVersion;
         public string TabText;
         public List<RowInfo> RowInfo;
-        public int MinRowHeight;
+        public uint MinRowHeight;
 
         public TabInfo(string iconName, string tabText, List<RowInfo> rowInfo)
         {

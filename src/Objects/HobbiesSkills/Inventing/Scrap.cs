@@ -16,7 +16,6 @@ using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Tutorial;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
-using Sims3.Gameplay.Skills.Cooking;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CustomContent;
 using Sims3.Gameplay.ActorSystems;

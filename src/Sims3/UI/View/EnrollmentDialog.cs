@@ -759,7 +759,7 @@ namespace Sims3.UI.View
                     oldEnrollData = new EnrollmentData();
                     oldEnrollData.AcademicDegreeText = status.FullName;
                     oldEnrollData.EnrollingSimDesc = status;
-                    oldEnrollData.AcademicDegreeName = status.LastStudiedDegree;
+                    oldEnrollData.AcademicDegreeName = ((SimDescription)status).LastStudiedDegree;
                     // A sim with no studied degree defaults to Business.
                     if (oldEnrollData.AcademicDegreeName == (ulong)AcademicDegreeNames.Undefined)
                     {
@@ -798,7 +798,7 @@ namespace Sims3.UI.View
                     enrollData = new EnrollmentData();
                     enrollData.AcademicDegreeText = sim.FullName;
                     enrollData.EnrollingSimDesc = sim;
-                    enrollData.AcademicDegreeName = sim.LastStudiedDegree;
+                    enrollData.AcademicDegreeName = ((SimDescription)sim).LastStudiedDegree;
                     if (enrollData.AcademicDegreeName == (ulong)AcademicDegreeNames.Undefined)
                     {
                         enrollData.AcademicDegreeName = (ulong)AcademicDegreeNames.Business;

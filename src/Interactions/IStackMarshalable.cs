@@ -1,0 +1,7 @@
+namespace Sims3.Gameplay.Interactions
+{
+    public interface IStackMarshalable
+    {
+        IStackReference ConvertToStackReference();
+    }
+}

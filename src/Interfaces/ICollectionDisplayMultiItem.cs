@@ -1,0 +1,6 @@
+namespace Sims3.Gameplay.Interfaces
+{
+    public interface ICollectionDisplayMultiItem
+    {
+    }
+}
