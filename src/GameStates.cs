@@ -381,8 +381,8 @@ namespace Sims3.Gameplay
             Secrets.ResetStatics();
             ParentsLeavingTownSituation.ResetStatics();
             PlayDateManager.ClearStatics();
-            Type.GetType("Sims3.Gameplay.Objects.Environment.MagicGnome, Sims3GameplayObjects").GetMethod("ClearSpawnToddlerAlarm", BindingFlags.Static | BindingFlags.Public).Invoke(null, new object[0]);
-            Type.GetType("Sims3.Gameplay.Objects.Electronics.DataDisc, Sims3GameplayObjects").GetField("sDataDiscCount", BindingFlags.Static | BindingFlags.Public).SetValue(null, 0);
+            Type.GetType("Sims3.Gameplay.Objects.Environment.MagicGnome, Sims3GameplayObjects")?.GetMethod("ClearSpawnToddlerAlarm", BindingFlags.Static | BindingFlags.Public)?.Invoke(null, new object[0]);
+            Type.GetType("Sims3.Gameplay.Objects.Electronics.DataDisc, Sims3GameplayObjects")?.GetField("sDataDiscCount", BindingFlags.Static | BindingFlags.Public)?.SetValue(null, 0);
             SleepDreamManager.ClearStatics();
             Punishment.ClearStatics();
             ScavengerManager.ClearStatics();
@@ -401,9 +401,9 @@ namespace Sims3.Gameplay
             sInstalledWorldList.Clear();
             sPriorWorldTicksPlayed = 0;
             sResetTheFuture = false;
-            Type.GetType("Sims3.Gameplay.Objects.Miscellaneous.TimePortal, Sims3GameplayObjects").GetMethod("ClearStatics", BindingFlags.Static | BindingFlags.Public).Invoke(null, new object[0]);
-            Type.GetType("Sims3.Gameplay.Objects.Electronics.HoloComputer, Sims3GameplayObjects").GetMethod("ClearStatics", BindingFlags.Static | BindingFlags.Public).Invoke(null, new object[0]);
-            Type.GetType("Sims3.Gameplay.Objects.Miscellaneous.Sims4VideoWallProgram, Sims3GameplayObjects").GetMethod("ClearStatics", BindingFlags.Static | BindingFlags.Public).Invoke(null, new object[0]);
+            Type.GetType("Sims3.Gameplay.Objects.Miscellaneous.TimePortal, Sims3GameplayObjects")?.GetMethod("ClearStatics", BindingFlags.Static | BindingFlags.Public)?.Invoke(null, new object[0]);
+            Type.GetType("Sims3.Gameplay.Objects.Electronics.HoloComputer, Sims3GameplayObjects")?.GetMethod("ClearStatics", BindingFlags.Static | BindingFlags.Public)?.Invoke(null, new object[0]);
+            Type.GetType("Sims3.Gameplay.Objects.Miscellaneous.Sims4VideoWallProgram, Sims3GameplayObjects")?.GetMethod("ClearStatics", BindingFlags.Static | BindingFlags.Public)?.Invoke(null, new object[0]);
             FutureDescendantService.ClearStaticMembers();
             CauseEffectService.ClearStaticMembers();
         }

@@ -325,7 +325,7 @@ public abstract partial class GameObject : ScriptObject, IGameObject, IScriptObj
 				bool flag3 = true;
 				if (flag)
 				{
-					float terrainHeight = World.GetTerrainHeight(vector2.x, vector2.z, false);
+					float terrainHeight = World.GetTerrainHeight(vector2.x, vector2.z);
 					float num7 = World.GetSeaLevel() - terrainHeight;
 					// Depth is sea level minus terrain height; negative depth means dry ground and
 					// is always rejected, even when minDepth is negative.

@@ -48,7 +48,7 @@ namespace Sims3.Gameplay.ActorSystems
         {
             // Queued as a hidden, non-autonomous interaction at the actor's inherited priority
             // with neverKick set, so the posture change does not show in the queue UI.
-            InteractionInstance interactionInstance = PetSittingOnGroundPosture.PetSitOnGround.Singleton.CreateInstance(mActor, mActor, mActor.InheritedPriority(), true, false);
+            InteractionInstance interactionInstance = PetSittingOnGroundPosture.PetSitOnGround.Singleton.CreateInstance(mActor, mActor, mActor.InheritedPriority(), false, false);
             interactionInstance.Hidden = true;
             mActor.InteractionQueue.Add(interactionInstance);
         }

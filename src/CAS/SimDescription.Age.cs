@@ -209,7 +209,7 @@ namespace Sims3.Gameplay.CAS
                 {
                     return mAge;
                 }
-                return mAge == CASAgeGenderFlags.Elder ? mAge : (CASAgeGenderFlags)((uint)mAge << 1);
+                return AgingState.GetNextOlderAge(mAge, mSpecies);
             }
         }
 

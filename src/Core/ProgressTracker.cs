@@ -80,7 +80,7 @@ public class ProgressTracker
 
 	public void ConfigureStages(InteractionInstance inst, float totalTime)
 	{
-		TimedStage item = new TimedStage(inst.GetInteractionName(), totalTime * mProgressPercentageRemaining, false, true, true);
+		TimedStage item = new TimedStage(inst.GetInteractionName(), totalTime * mProgressPercentageRemaining);
 		inst.Stages = new List<Stage>(new Stage[1] { item });
 	}
 

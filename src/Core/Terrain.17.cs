@@ -520,7 +520,7 @@ namespace Sims3.Gameplay.Core
                     }
 
                     // The stage does not loop, and it stops early once motives are maxed.
-                    TimedStage timedStage = new TimedStage(GetInteractionName(), totalTime, false, true, true);
+                    TimedStage timedStage = new TimedStage(GetInteractionName(), totalTime);
                     Stages = new List<Stage>(new Stage[] { timedStage });
                     ActiveStage = timedStage;
                 }						

@@ -1300,7 +1300,7 @@ namespace Sims3.Gameplay.ObjectComponents
                 // "x" is the default actor name used in Animate unless the target is a tattoo
                 // chair. For a tattoo chair, the name comes from the chair.
                 String coven = "x";
-                ITattooChair tattooChair = Target as ITattooChair;
+                Sims3.Gameplay.Skills.Tattooing.ITattooChair tattooChair = Target as Sims3.Gameplay.Skills.Tattooing.ITattooChair;
                 if( tattooChair != null )
                 {
                     coven = tattooChair.GetTattooerActor();

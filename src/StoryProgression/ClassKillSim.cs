@@ -244,7 +244,7 @@ namespace Sims3.Gameplay.StoryProgression
 			}
 			else
 			{
-				target.Dispose(true, false, true);
+				target.Dispose();
 			}
 		}
 

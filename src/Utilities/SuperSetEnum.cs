@@ -13,7 +13,8 @@ namespace Sims3.Gameplay.Utilities
         {
             foreach (EnumType enumType in Enum.GetValues(typeof(EnumType)))
             {
-                this.mEnumData.Add(enumType.ToString(), enumType);
+                // Indexer, not Add: an alias (SkillNames.InvalidSkill = None) repeats a value and its name.
+                this.mEnumData[enumType.ToString()] = enumType;
             }
         }
 

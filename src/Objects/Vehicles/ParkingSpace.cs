@@ -86,7 +86,7 @@ public class ParkingSpace : GameObject, INotHauntable, IVehicleContainer, ISuppo
             {
                 // With a fade, the vehicle is hidden first and shown again by the FadeCarIn alarm
                 // after kGlobalObjectFadeTime minutes.
-                vehicle.FadeOut(false);
+                vehicle.FadeOut();
             }
             // The reservation is set before parenting, so FadeCarIn later finds this vehicle even
             // though the fade runs on a delayed alarm.
@@ -122,7 +122,7 @@ public class ParkingSpace : GameObject, INotHauntable, IVehicleContainer, ISuppo
         IUsesParkingSpace usesParkingSpace = mReservedVehicle;
         if (usesParkingSpace != null)
         {
-            usesParkingSpace.FadeIn(false);
+            usesParkingSpace.FadeIn();
             usesParkingSpace.EnterParkingSpace();
             // Only a CarOwnable whose home lot is this lot keeps its reservation after fading in;
             // any other vehicle frees the spot for reuse.
