@@ -119,9 +119,13 @@ namespace Sims3.Gameplay
 				this.mSubStates[(int)InWorldState.SubState.CABotMode] = new CABModeState();
 				this.mSubStates[(int)InWorldState.SubState.CABEditMode] = new CABModeEditState();
 
+				// CareerSelectionMode has no state of its own, so its slot stays empty.
 				foreach (InWorldSubState subState in mSubStates)
 				{
-					mStateMachine.AddState(subState);
+					if (subState != null)
+					{
+						mStateMachine.AddState(subState);
+					}
 				}
 
 				StateMachineManager.AddMachine(this.mStateMachine);

@@ -1,0 +1,242 @@
+// The start: does the engine's part (constructs Gameflow, raises the startup events, loads a world with one
+// residential lot, ticks the simulator) and prints what the gameplay computes. Usage: dotnet run --project host [hours]
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using Sims3.Gameplay;
+using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.Autonomy;
+using Sims3.Gameplay.CAS;
+using Sims3.Gameplay.Core;
+using Sims3.Gameplay.EventSystem;
+using Sims3.Gameplay.Interactions;
+using Sims3.Gameplay.Utilities;
+using Sims3.SimIFace;
+using Sims3.SimIFace.CAS;
+using Sims3.UI.GameEntry;
+
+namespace Host
+{
+    public static class Start
+    {
+        public const string kWorldFile = "SunsetValley.world";
+        public const long kMaxTicksPerStep = 20000;
+        public static Lot HomeLot;
+        public static Household Family;
+        private static bool sNotInWorld;
+        private static TextWriter sOut = TextWriter.Null;
+        private static readonly Dictionary<string, int> sEvents = new Dictionary<string, int>();
+
+        // Engine start-up: construct Gameflow, run it as the top script task, raise post-init and app start-up,
+        // then, as the player picks the world in the main menu, load the world and wait for live mode.
+        public static void Boot(TextWriter output)
+        {
+            sOut = output ?? TextWriter.Null;
+            ResolveGameplayAssemblies();
+            LoadData();
+            World.OnEnterNotInWorldEventHandler += delegate { sNotInWorld = true; };
+            World.OnFinishedLoadingWorldFileEventHandler += delegate { LoadWorldFileContents(); };
+            Sims3.Gameplay.Gameflow gameflow = new Sims3.Gameplay.Gameflow();
+            Simulator.AddObject(gameflow);
+            Simulator.RaisePostInit();
+            Simulator.Tick();
+            World.RaiseEvent("StartupApp");
+            Step("main menu", delegate { return sNotInWorld; });
+            Simulator.RunTicks(2);
+            Say("state: main menu reached");
+            WorldFileMetadata meta = new WorldFileMetadata();
+            meta.mWorldFile = kWorldFile;
+            GameStates.TransitionToGameStateToInWorld(kWorldFile, meta, InWorldState.SubState.LiveMode, true);
+            Step("live mode", delegate { return GameStates.IsLiveState; });
+            Say("state: live mode, world " + GameUtils.GetCurrentWorld());
+            MakeFamily();
+            foreach (EventTypeId id in Enum.GetValues(typeof(EventTypeId)))
+            {
+                EventTracker.AddListener(id, OnEvent);
+            }
+        }
+
+        // The engine loaded the gameplay as Sims3GameplaySystems and Sims3GameplayObjects; here both are this one assembly.
+        public static void ResolveGameplayAssemblies()
+        {
+            AppDomain.CurrentDomain.AssemblyResolve += delegate(object sender, ResolveEventArgs e)
+            {
+                string name = new AssemblyName(e.Name).Name;
+                return name == "Sims3GameplaySystems" || name == "Sims3GameplayObjects" ? typeof(Sims3.Gameplay.Gameflow).Assembly : null;
+            };
+        }
+
+        // The data the engine's package holds for the gameplay: the initializer lists (src/Utilities/Initializers.xml).
+        public static void LoadData()
+        {
+            string text = File.ReadAllText(FindData(Path.Combine("src", "Utilities", "Initializers.xml")));
+            foreach (string name in new string[] { "GameplayInitializers", "PreWorldInitializers", "PostWorldInitializers" })
+            {
+                Simulator.AddXmlResource(name, text);
+            }
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("PlumbBob"), typeof(PlumbBob).FullName);
+        }
+
+        public static string FindData(string relative)
+        {
+            string copied = Path.Combine(AppContext.BaseDirectory, Path.GetFileName(relative));
+            if (File.Exists(copied))
+            {
+                return copied;
+            }
+            for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+            {
+                string path = Path.Combine(dir.FullName, relative);
+                if (File.Exists(path))
+                {
+                    return path;
+                }
+            }
+            throw new FileNotFoundException("Data file not found: " + relative);
+        }
+
+        // What the engine loads from the world file: the world lot and one residential lot, as script objects.
+        private static void LoadWorldFileContents()
+        {
+            WorldLot worldLot = new WorldLot();
+            Simulator.AddObject(worldLot);
+            LotManager.AddObjectResourceCallback(worldLot);
+            ulong lotId = World.AddLot(0uL, new Vector3(10f, 0f, 10f), 30f, 20f, LotType.Residential, "Home");
+            World.AddRoom(lotId, 1, 0, new Rect(12f, 12f, 28f, 24f), false);
+            HomeLot = new Lot(lotId);
+            Simulator.AddObject(HomeLot);
+            LotManager.AddObjectResourceCallback(HomeLot);
+        }
+
+        // Two adults and a child made by the project's sim creation, moved in, made active, instantiated.
+        private static void MakeFamily()
+        {
+            SimUtils.HouseholdCreationSpec spec = new SimUtils.HouseholdCreationSpec();
+            spec.Sims.Add(NewSpec(CASAgeGenderFlags.Adult, CASAgeGenderFlags.Male, "Adam"));
+            spec.Sims.Add(NewSpec(CASAgeGenderFlags.Adult, CASAgeGenderFlags.Female, "Beth"));
+            spec.Sims.Add(NewSpec(CASAgeGenderFlags.Child, CASAgeGenderFlags.Female, "Cleo"));
+            spec.HomeLotId = HomeLot.LotId;
+            Family = spec.Instantiate(GameUtils.GetCurrentWorld());
+            Family.SetFamilyFunds(Household.kInitialFamilyFunds);
+            Family.PrepareToBecomeActiveHousehold();
+            HomeLot.MoveIn(Family);
+            List<Sim> sims = new List<Sim>();
+            foreach (SimDescription desc in Family.AllSimDescriptions)
+            {
+                Sim sim = desc.Instantiate(HomeLot);
+                if (sim != null)
+                {
+                    sims.Add(sim);
+                }
+            }
+            if (sims.Count > 0)
+            {
+                PlumbBob.ForceSelectActor(sims[0]);
+            }
+            Simulator.RunTicks(2);
+            Say("household " + Family.Name + ": " + Family.AllSimDescriptions.Count + " sims, " + sims.Count + " in the world, active: " + (Household.ActiveHousehold == Family));
+        }
+
+        // The names are the player's part in the game (typed in CAS); the rest is rolled by the creation code.
+        private static SimUtils.SimCreationSpec NewSpec(CASAgeGenderFlags age, CASAgeGenderFlags gender, string name)
+        {
+            SimUtils.SimCreationSpec s = new SimUtils.SimCreationSpec();
+            s.GivenName = name;
+            s.FamilyName = "Hale";
+            s.Age = age;
+            s.Gender = gender;
+            return s;
+        }
+
+        private static ListenerAction OnEvent(Event e)
+        {
+            Sim sim = e.Actor as Sim;
+            string key = e.Id + (sim != null && sim.SimDescription != null ? " (" + sim.SimDescription.FirstName + ")" : "");
+            int n;
+            sEvents.TryGetValue(key, out n);
+            sEvents[key] = n + 1;
+            return ListenerAction.Keep;
+        }
+
+        // Ticks until the condition holds; a start that never gets there is an error.
+        public static void Step(string what, Func<bool> done)
+        {
+            for (long i = 0; i < kMaxTicksPerStep; i++)
+            {
+                if (done())
+                {
+                    return;
+                }
+                Simulator.Tick();
+            }
+            throw new InvalidOperationException("The game did not reach " + what + " in " + kMaxTicksPerStep + " ticks.");
+        }
+
+        // Runs the simulator until the game clock has advanced the given game hours, reporting each hour.
+        public static void RunHours(float hours)
+        {
+            long start = SimClock.CurrentTicks;
+            long hourTicks = SimClock.ConvertToTicks(1f, TimeUnit.Hours);
+            long end = start + SimClock.ConvertToTicks(hours, TimeUnit.Hours);
+            long nextReport = start + hourTicks;
+            long guard = (end - start) * 4 + kMaxTicksPerStep;
+            Report();
+            while (SimClock.CurrentTicks < end && guard-- > 0)
+            {
+                Simulator.Tick();
+                if (SimClock.CurrentTicks >= nextReport)
+                {
+                    Report();
+                    nextReport += hourTicks;
+                }
+            }
+        }
+
+        public static void Report()
+        {
+            Say("== " + SimClock.CurrentTime() + " (" + SimClock.CurrentDayOfWeek + " " + SimClock.Hours24.ToString("00") + ":" + SimClock.Minutes60.ToString("00") + ")  funds: " + (Family != null ? Family.FamilyFunds.ToString(CultureInfo.InvariantCulture) : "-"));
+            if (Family != null)
+            {
+                foreach (Sim sim in Family.AllActors)
+                {
+                    Motives m = sim.Motives;
+                    InteractionInstance current = sim.CurrentInteraction;
+                    Say(string.Format(CultureInfo.InvariantCulture, "  {0,-22} hunger {1,6:0.0} energy {2,6:0.0} bladder {3,6:0.0} hygiene {4,6:0.0} social {5,6:0.0} fun {6,6:0.0}  doing: {7}",
+                        sim.SimDescription.FullName,
+                        m != null ? m.GetMotiveValue(CommodityKind.Hunger) : 0f, m != null ? m.GetMotiveValue(CommodityKind.Energy) : 0f,
+                        m != null ? m.GetMotiveValue(CommodityKind.Bladder) : 0f, m != null ? m.GetMotiveValue(CommodityKind.Hygiene) : 0f,
+                        m != null ? m.GetMotiveValue(CommodityKind.Social) : 0f, m != null ? m.GetMotiveValue(CommodityKind.Fun) : 0f,
+                        current != null ? current.GetInteractionName() : "nothing"));
+                }
+            }
+            foreach (KeyValuePair<string, int> entry in sEvents)
+            {
+                Say("  event " + entry.Key + (entry.Value > 1 ? " x" + entry.Value : ""));
+            }
+            sEvents.Clear();
+        }
+
+        private static void Say(string text)
+        {
+            sOut.WriteLine(text);
+        }
+    }
+
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            float hours = 24f;
+            if (args.Length > 0 && !float.TryParse(args[0], NumberStyles.Float, CultureInfo.InvariantCulture, out hours))
+            {
+                Console.Error.WriteLine("usage: dotnet run --project host [game hours, default 24]");
+                return 2;
+            }
+            Start.Boot(Console.Out);
+            Start.RunHours(hours);
+            return 0;
+        }
+    }
+}
