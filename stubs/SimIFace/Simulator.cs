@@ -327,7 +327,7 @@ namespace Sims3.SimIFace
             Entry entry = new Entry();
             entry.Task = task;
             entry.Id = id;
-            entry.Threaded = type != ScriptExecuteType.Normal && type != ScriptExecuteType.ParentSpaceThatRequiresSimulation
+            entry.Threaded = type != ScriptExecuteType.Normal
                 && type != ScriptExecuteType.kScriptExecute_IfLoaded;
             entry.WakeTick = sTicks;
             sEntries.Add(entry);
