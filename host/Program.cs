@@ -15,6 +15,7 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
+using Sims3.UI;
 using Sims3.UI.GameEntry;
 
 namespace Host
@@ -68,33 +69,35 @@ namespace Host
             };
         }
 
-        // The data the engine's package holds for the gameplay: the initializer lists (src/Utilities/Initializers.xml).
+        // The data the engine's package holds for the gameplay ships in src/ as XML files, each a resource named by its
+        // file name; the initializer lists (src/Utilities/Initializers.xml) also go under the names Initializers reads.
         public static void LoadData()
         {
-            string text = File.ReadAllText(FindData(Path.Combine("src", "Utilities", "Initializers.xml")));
+            string src = FindSource();
+            foreach (string path in Directory.GetFiles(src, "*.xml", SearchOption.AllDirectories))
+            {
+                Simulator.AddXmlResource(Path.GetFileNameWithoutExtension(path), File.ReadAllText(path));
+            }
+            string lists = File.ReadAllText(Path.Combine(src, "Utilities", "Initializers.xml"));
             foreach (string name in new string[] { "GameplayInitializers", "PreWorldInitializers", "PostWorldInitializers" })
             {
-                Simulator.AddXmlResource(name, text);
+                Simulator.AddXmlResource(name, lists);
             }
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("PlumbBob"), typeof(PlumbBob).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("FailureObject"), typeof(FailureObject).FullName);
         }
 
-        public static string FindData(string relative)
+        // The src folder of this checkout, found upwards from the program.
+        public static string FindSource()
         {
-            string copied = Path.Combine(AppContext.BaseDirectory, Path.GetFileName(relative));
-            if (File.Exists(copied))
-            {
-                return copied;
-            }
             for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
             {
-                string path = Path.Combine(dir.FullName, relative);
-                if (File.Exists(path))
+                if (File.Exists(Path.Combine(dir.FullName, "src", "Utilities", "Initializers.xml")))
                 {
-                    return path;
+                    return Path.Combine(dir.FullName, "src");
                 }
             }
-            throw new FileNotFoundException("Data file not found: " + relative);
+            throw new DirectoryNotFoundException("src/ not found above " + AppContext.BaseDirectory);
         }
 
         // What the engine loads from the world file: the world lot and one residential lot, as script objects.
@@ -108,6 +111,19 @@ namespace Host
             HomeLot = new Lot(lotId);
             Simulator.AddObject(HomeLot);
             LotManager.AddObjectResourceCallback(HomeLot);
+            ShowHud();
+        }
+
+        // The engine's HUD: the windows live mode shows and hides, and the map tags model the HUD creates.
+        private static void ShowHud()
+        {
+            foreach (uint id in new uint[] { 0x0372D50Du, 0x0372D510u })
+            {
+                Window window = new Window();
+                window.ID = id;
+                UIManager.GetUITopWindow().AddChild(window);
+            }
+            Responder.Instance.CreateMapTagsModel();
         }
 
         // Two adults and a child made by the project's sim creation, moved in, made active, instantiated.

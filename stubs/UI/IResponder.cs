@@ -20,6 +20,7 @@ namespace Sims3.UI
         IOnlineGiftingWizardModel OnlineGiftingWizardModel { get; }
         IConnectedDialogModel ConnectedDialogModel { get; }
         bool InLiveMode { get; }
+        IMapTagsModel CreateMapTagsModel();
 
         event GameStateChangingDelegate GameStateChanging;
     }

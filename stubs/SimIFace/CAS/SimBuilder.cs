@@ -32,7 +32,8 @@ namespace Sims3.SimIFace.CAS
         private readonly Dictionary<ResourceKey, float> mBlends = new Dictionary<ResourceKey, float>();
         private readonly Dictionary<string, ResourceKey> mPatterns = new Dictionary<string, ResourceKey>();
         private readonly HashSet<ResourceKey> mCachedParts = new HashSet<ResourceKey>();
-        private float[] mSecondaryNormalMapWeights = new float[0];
+        // The sim model has two secondary normal maps (the gameplay weighs maps 0 and 1).
+        private float[] mSecondaryNormalMapWeights = new float[2];
         private readonly uint mHandle = sNextHandle++;
         private uint mModelHandle;
         private ObjectGuid mSceneObject = ObjectGuid.InvalidObjectGuid;

@@ -28,7 +28,7 @@ namespace Sims3.SimIFace.CAS
             public CASAgeGenderFlags AgeGenderSpecies;
             public ResourceKey SkinToneKey = ResourceKey.kInvalidResourceKey;
             public float SkinToneIndex;
-            public float[] SecondaryNormalMapWeights = new float[0];
+            public float[] SecondaryNormalMapWeights = new float[2];
             public float MorphWeightA;
             public float MorphWeightB;
             public float MorphWeightC;
