@@ -103,8 +103,8 @@ namespace Sims3.Gameplay.Abstracts
                 Definition definition = InteractionDefinition as Definition;
                 Opportunity opp = definition.Opportunity;
                 // The opportunity can become invalid between queueing and arriving, so it is
-                // checked again, silently, before anything starts.
-                if (!opp.IsValid(Actor, Target))
+                // checked again, without the time window, before anything starts.
+                if (!opp.IsValid(Actor, Target, false))
                 {
                     Actor.AddExitReason(ExitReason.FailedToStart);
                     return false;

@@ -40,8 +40,8 @@ namespace Sims3.Gameplay.Abstracts
             public override void ConfigureInteraction()
             {
                 base.ConfigureInteraction();
-                // The stage repeats and does not auto-complete, so it never ends by itself. Only
-                // an exit reason, such as a cancel from the leader, ends it.
+                // The stage completes once the follower has waited inside for the given time;
+                // an exit reason, such as a cancel from the leader, ends it earlier.
                 TimedStage timedStage = new TimedStage(GetInteractionName(), mTimeToWaitInside);
                 Stages = new List<Stage>(new Stage[1] { timedStage });
                 ActiveStage = timedStage;

@@ -102,10 +102,10 @@ namespace Sims3.Gameplay.Abstracts
                 BaseDefinition baseDefinition = InteractionDefinition as BaseDefinition;
                 // A nonzero active-career length overrides the tuned visit length.
                 float timedStageDuration = ((baseDefinition.ActiveCareerVisitLength != 0f) ? baseDefinition.ActiveCareerVisitLength : baseDefinition.VisitTuning.VisitLength);
-                // The first stage is the visit and the second the woohoo. Durations of 60 or more
-                // run in real time.
-                TimedStage timedStage = new TimedStage(Localization.LocalizeString(Actor.IsFemale, baseDefinition.InteractionName), timedStageDuration);
-                TimedStage timedStage2 = new TimedStage(Localization.LocalizeString(Actor.IsFemale, baseDefinition.InteractionName), baseDefinition.VisitTuning.VisitWooHooLength);
+                // The first stage is the visit and the second the woohoo. Neither can be picked,
+                // and the visit shows its progress only when it lasts 60 or more.
+                TimedStage timedStage = new TimedStage(Localization.LocalizeString(Actor.IsFemale, baseDefinition.InteractionName), timedStageDuration, false, false, timedStageDuration >= 60f);
+                TimedStage timedStage2 = new TimedStage(Localization.LocalizeString(Actor.IsFemale, baseDefinition.InteractionName), baseDefinition.VisitTuning.VisitWooHooLength, false, false, true);
                 Stages = new List<Stage>(new Stage[2] { timedStage, timedStage2 });
                 ActiveStage = timedStage;
             }

@@ -540,8 +540,8 @@ namespace Sims3.Gameplay.Academics
 					}
 				}
 				mDefaultTone = new AcademicStudyTone("StudyLight", kAcademicPerformanceGainMultiplierForLightStudying + degreeMult + perfectScoreMult);
-				AcademicStudyTone item = new AcademicStudyTone("StudyNormal", kAcademicPerformanceGainMultiplierForNormalStudying + degreeMult + perfectScoreMult);
-				AcademicStudyTone item2 = new AcademicStudyTone("StudyHard", kAcademicPerformanceGainMultiplierForHeavyStudying + degreeMult + perfectScoreMult);
+				AcademicStudyTone item = new AcademicStudyTone("StudyNormal", kAcademicPerformanceGainMultiplierForNormalStudying + degreeMult + perfectScoreMult, true);
+				AcademicStudyTone item2 = new AcademicStudyTone("StudyHard", kAcademicPerformanceGainMultiplierForHeavyStudying + degreeMult + perfectScoreMult, true);
 				// Light is not in the selectable list; it is only the default, so the player picks
 				// between normal and hard.
 				list.Add(item);

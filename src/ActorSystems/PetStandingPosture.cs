@@ -46,9 +46,9 @@ namespace Sims3.Gameplay.ActorSystems
 
         private void SwitchPosture()
         {
-            // Queued as a hidden, non-autonomous interaction at the actor's inherited priority
-            // with neverKick set, so the posture change does not show in the queue UI.
-            InteractionInstance interactionInstance = PetSittingOnGroundPosture.PetSitOnGround.Singleton.CreateInstance(mActor, mActor, mActor.InheritedPriority(), false, false);
+            // Queued as a hidden, autonomous interaction at the actor's inherited priority that
+            // the player cannot cancel, so the posture change does not show in the queue UI.
+            InteractionInstance interactionInstance = PetSittingOnGroundPosture.PetSitOnGround.Singleton.CreateInstance(mActor, mActor, mActor.InheritedPriority(), true, false);
             interactionInstance.Hidden = true;
             mActor.InteractionQueue.Add(interactionInstance);
         }

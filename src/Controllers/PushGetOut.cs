@@ -58,7 +58,7 @@ namespace Sims3.Gameplay.Controllers
 				{
 					PlumbBob.HidePlumbBob();
 				}
-				definition.mBoat.GetOut(sims);
+				definition.mBoat.GetOut(sims, false, true, false);
 				PanicOnWater value = PanicOnWater.Singleton.CreateInstance(Actor, Actor, new InteractionPriority(InteractionPriorityLevel.UserDirected), false, false) as PanicOnWater;
 				// If the panic cannot be queued, nothing else would fade the sim back in or
 				// restore the plumb bob, so it is done here.

@@ -189,8 +189,8 @@ namespace Sims3.Gameplay.Core
 
 			public override bool IsLaneUnobstructed(Slot[] laneSlots, Sim sim, bool checkForSims, Route.RouteOption routeOptions)
 			{
-				// Also requires the exit position to be free. The top slot is tested with its own
-				// orientation, the bottom without.
+				// Also requires the exit position to be free. The lane's second slot is tested as
+				// its exit slot, the first as its entry.
 				routeOptions |= Route.RouteOption.TestFreeAtJIPExitPosition;
 				return !Owner.IsRoutingSlotObstructed(sim, laneSlots[0], sim, false, routeOptions, sim.SimDescription.AgeGenderSpecies, false) && !Owner.IsRoutingSlotObstructed(sim, laneSlots[1], sim, false, routeOptions, sim.SimDescription.AgeGenderSpecies, true);
 			}

@@ -519,7 +519,7 @@ namespace Sims3.Gameplay.Core
                         totalTime = RandomUtil.GetFloat(kLoopTimeMin, kLoopTimeMax);
                     }
 
-                    // The stage does not loop, and it stops early once motives are maxed.
+                    // The stage completes once the rolled play time is up.
                     TimedStage timedStage = new TimedStage(GetInteractionName(), totalTime);
                     Stages = new List<Stage>(new Stage[] { timedStage });
                     ActiveStage = timedStage;

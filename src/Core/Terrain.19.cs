@@ -614,7 +614,7 @@ namespace Sims3.Gameplay.Core
                     OccultFrankenstein.PushFrankensteinShortOut(base.Actor);
                     return false;
                 }
-                StandardEntry();
+                StandardEntry(false);
                 // Removed before adding so that the actor never carries two JoinOcean
                 // interactions. Cleanup removes it again.
                 base.Actor.RemoveInteractionByType(typeof(JoinOcean.Definition));
@@ -632,7 +632,7 @@ namespace Sims3.Gameplay.Core
                 AnimateSim("Exit");
                 EndCommodityUpdates(succeeded: true);
                 RemoveMotiveDelta(CommodityKind.Hygiene);
-                StandardExit();
+                StandardExit(false, false);
                 return true;
             }
 

@@ -179,7 +179,7 @@ namespace Sims3.Gameplay.Core
 				}
 				// Outside a group the actor needs at least one valid follower, or there would be
 				// nobody to bring.
-				if (!a.IsInGroupingSituation() && Terrain.GoHereWith.GetValidFollowers(a).Count == 0)
+				if (!a.IsInGroupingSituation() && Terrain.GoHereWith.GetValidFollowers(a, false).Count == 0)
 				{
 					return false;
 				}

@@ -260,7 +260,7 @@ namespace Sims3.Gameplay.InteractionsShared
                 Actor.BuffManager.AddElement(BuffNames.Comfy, sittable.ComfyScore, Origin.FromComfyObject);
             }
             EndCommodityUpdates(succeeded: true);
-            StandardExit();
+            StandardExit(false, false);
             // A user cancel during the sit is re-tagged as a posture cancel, and any remaining
             // exit reason makes the run report failure even though the Sim sat down.
             if (Actor.HasExitReason(ExitReason.UserCanceled))

@@ -672,7 +672,7 @@ namespace Sims3.Gameplay.Skills
 
 				/// <summary>
 				/// Bar socials are built at runtime per bar and drink description, with no
-				/// animation-table entries and autonomous set to false.
+				/// animation-table entries and initialGreet set to false.
 				/// </summary>
 				public Definition(string name, IBarAdvanced bar, DrinkDescription description)
 					: base(name, new string[0], null, false)

@@ -820,13 +820,13 @@ namespace Sims3.Gameplay.Skills
 			protected override bool Run()
 			{
 				RunAway();
-				StandardEntry();
+				StandardEntry(false);
 				BeginCommodityUpdates();
 				Actor.LoopIdle();
 				PlayReactionAndUpdateRelationship(Actor, SimWhoDetonated);
 				Actor.LoopIdle();
 				EndCommodityUpdates(succeeded: true);
-				StandardExit();
+				StandardExit(false);
 				return true;
 			}
 

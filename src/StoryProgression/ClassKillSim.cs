@@ -179,7 +179,7 @@ namespace Sims3.Gameplay.StoryProgression
 				return;
 			}
 			// The death style is set first so the later finalize and grave steps see it, and
-			// andRefresh is false because the Sim's instance is destroyed below anyway.
+			// with isSelectable false the partner link is left as it is.
 			target.SetDeathStyle(deathStyle, false);
 			// True when the player would care about this Sim: it is protected from the player or
 			// has a significant relationship with the player's household. Only then is an urn kept

@@ -117,7 +117,7 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 				}
 				StandardEntry();
 				Actor.PlaySoloAnimation("a2o_object_genericSwipe_x", loopOutcome: true);
-				Target.FadeOut();
+				Target.FadeOut(true);
 				// If the bar cannot go into the inventory, the eat is abandoned and the bar stays
 				// in the world.
 				bool flag = Actor.Inventory.TryToAdd(Target);
@@ -133,7 +133,7 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 				EndCommodityUpdates(flag);
 				if (flag)
 				{
-					StandardExit();
+					StandardExit(false);
 					return RunFromInventory();
 				}
 				StandardExit();

@@ -61,7 +61,7 @@ internal sealed class EatRaw : Interaction<Sim, Ingredient>
         Actor.PlaySoloAnimation("a2o_object_genericSwipe_x", loop: true);
         // A temporary fade hides the pickup; opacity is restored whether or not the inventory add
         // succeeds.
-        Target.FadeOut();
+        Target.FadeOut(true);
         if (Actor.Inventory.TryToAdd(Target))
         {
             Target.SetOpacity(1f, 0f);

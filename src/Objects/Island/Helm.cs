@@ -488,7 +488,7 @@ namespace Sims3.Gameplay.Objects.Island
 				{
 					return false;
 				}
-				StandardEntry();
+				StandardEntry(false);
 				BeginCommodityUpdates();
 				// Exit reuses the posture's state machine instead of entering a new one.
 				mCurrentStateMachine = helmPosture.CurrentStateMachine;
@@ -574,7 +574,7 @@ namespace Sims3.Gameplay.Objects.Island
 				{
 					return false;
 				}
-				StandardEntry();
+				StandardEntry(false);
 				BeginCommodityUpdates();
 				// A docked boat leaves port first. Then the new gangway is set and ReturnToPort is
 				// chained, which sails the boat there.
@@ -839,7 +839,7 @@ namespace Sims3.Gameplay.Objects.Island
 			protected override bool Run()
 			{
 				Houseboat houseboat = Target.GetHouseboat();
-				StandardEntry();
+				StandardEntry(false);
 				BeginCommodityUpdates();
 				// Test already ensured a houseboat exists, so no null check is made here.
 				bool succeeded = houseboat.ReturnToPort(Actor);
@@ -884,7 +884,7 @@ namespace Sims3.Gameplay.Objects.Island
 				// cancelled map or a bad point ends without moving the boat, yet still returns
 				// true.
 				ConsiderShowingBoatMapViewTNS(houseboat);
-				StandardEntry();
+				StandardEntry(false);
 				BeginCommodityUpdates();
 				bool succeeded = false;
 				if (Camera.GetHitFromMapView(Actor, out var hit) && hit.mType == GameObjectHitType.BreakTerrain)
@@ -1250,7 +1250,7 @@ namespace Sims3.Gameplay.Objects.Island
 				// Event 201 in the animation fires the sound reaction. It must be registered
 				// before the animation plays.
 				AddOneShotScriptEventHandler(201u, new SacsEventHandler(PlayFoghornSound));
-				StandardEntry();
+				StandardEntry(false);
 				BeginCommodityUpdates();
 				AnimateSim("BlowFoghorn");
 				EndCommodityUpdates(succeeded: true);

@@ -184,8 +184,8 @@ namespace Sims3.Gameplay.Objects.Misc
 				{
 					List<Sim> list = new List<Sim>();
 					list.Add(mWooHooee);
-					// With push set to false, no Sims are pushed away, and only the partner is
-					// listed. The footprint is removed in Cleanup.
+					// Sims are pushed off without waiting for the pushes, and the partner in the
+					// list is left where it is. The footprint is removed in Cleanup.
 					Target.EnableFootprintAndPushSims(sFootprintPathingHash, Actor, list, false);
 				}
 				// StartSync takes true only on the initiator's side. The linked instance waits on
