@@ -111,6 +111,7 @@ namespace Host
             HomeLot = new Lot(lotId);
             Simulator.AddObject(HomeLot);
             LotManager.AddObjectResourceCallback(HomeLot);
+            HomeLot.PostWorldLoad();
             ShowHud();
         }
 
@@ -212,7 +213,7 @@ namespace Host
 
         public static void Report()
         {
-            Say("== " + SimClock.CurrentTime() + " (" + SimClock.CurrentDayOfWeek + " " + SimClock.Hours24.ToString("00") + ":" + SimClock.Minutes60.ToString("00") + ")  funds: " + (Family != null ? Family.FamilyFunds.ToString(CultureInfo.InvariantCulture) : "-"));
+            Say("== " + SimClock.CurrentDayOfWeek + " " + SimClock.Hours24.ToString("00") + ":" + SimClock.Minutes60.ToString("00") + "  funds: " + (Family != null ? Family.FamilyFunds.ToString(CultureInfo.InvariantCulture) : "-"));
             if (Family != null)
             {
                 foreach (Sim sim in Family.AllActors)

@@ -160,6 +160,13 @@ namespace Sims3.SimIFace
                     return null;
                 }
                 state = new State();
+                // A new object stands where its creation put it.
+                Simulator.ObjectInitParameters init = Simulator.GetObjectInitParameters(id);
+                if (init != null)
+                {
+                    state.Position = init.CreateAtPosition;
+                    state.Forward = init.CreateFacing;
+                }
                 sStates[id.Value] = state;
             }
             return state;
