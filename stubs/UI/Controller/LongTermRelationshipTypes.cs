@@ -1,4 +1,5 @@
-// Stand-in for the engine UI's long-term relationship states shown in the relationship panel.
+// Stand-in for the engine UI's long-term relationship states shown in the relationship panel. Names the
+// gameplay uses for one state (Married and Spouse; Fiance, Engaged and Fiancee) are one value.
 namespace Sims3.UI.Controller
 {
     public enum LongTermRelationshipTypes
@@ -19,11 +20,9 @@ namespace Sims3.UI.Controller
         GoodFriend,
         ExSpouse,
         Ex,
-        Married,
         DistantFriend,
         OldFriend,
         Neutral,
-        Fiance,
         Dislike,
         BestFriendsForever,
         Rival,
@@ -31,7 +30,6 @@ namespace Sims3.UI.Controller
         Acquaintances,
         OldEnemies,
         Neighbor,
-        Engaged,
         Divorced,
         BestBestFriend,
         Any,
@@ -55,6 +53,9 @@ namespace Sims3.UI.Controller
         BBF,
         ArchEnemy,
         Aquaintence,
-        All
+        All,
+        Married = Spouse,
+        Fiance = Fiancee,
+        Engaged = Fiancee
     }
 }

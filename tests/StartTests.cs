@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using Sims3.Gameplay;
+using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.CAS;
+using Sims3.Gameplay.Core;
+using Xunit;
+
+namespace Start.Tests
+{
+    // Starts the game as the README's start command does (host/): Gameflow, the engine's start-up events,
+    // a world with one lot, a household of two adults and a child; then checks live mode, the sims and the clock.
+    public class StartTests
+    {
+        [Fact]
+        public void StartReachesLiveModeWithTheHouseholdAndTheClockAdvances()
+        {
+            StringWriter output = new StringWriter();
+            StringWriter errors = new StringWriter();
+            TextWriter console = Console.Error;
+            Console.SetError(errors);
+            try
+            {
+                Host.Start.Boot(output);
+                Host.Start.RunHours(2f);
+            }
+            finally
+            {
+                Console.SetError(console);
+            }
+
+            Household household = Host.Start.Family;
+            Assert.True(GameStates.IsLiveState);
+            Assert.Equal(3, household.AllSimDescriptions.Count);
+            Assert.Same(household, Household.ActiveHousehold);
+            Assert.Same(Host.Start.HomeLot, household.LotHome);
+            Assert.Equal(3, household.AllActors.Count);
+            foreach (Sim sim in household.AllActors)
+            {
+                Assert.True(sim.InWorld);
+            }
+            Assert.Contains("== Monday 08:00", output.ToString());
+            Assert.Contains("== Monday 10:00", output.ToString());
+            Assert.Equal("", errors.ToString());
+            // The other tests run with no sim selected.
+            PlumbBob.ForceSelectActor(null);
+        }
+    }
+}
