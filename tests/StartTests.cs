@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Xunit;
@@ -9,7 +11,7 @@ using Xunit;
 namespace Start.Tests
 {
     // Starts the game as the README's start command does (host/): Gameflow, the engine's start-up events,
-    // a world with one lot, a household of two adults and a child; then checks live mode, the sims and the clock.
+    // a world with one lot, a household of two adults and a child; then checks live mode, the sims, their motives and the clock.
     public class StartTests
     {
         [Fact]
@@ -17,11 +19,16 @@ namespace Start.Tests
         {
             StringWriter output = new StringWriter();
             StringWriter errors = new StringWriter();
+            Dictionary<Sim, float> hunger = new Dictionary<Sim, float>();
             TextWriter console = Console.Error;
             Console.SetError(errors);
             try
             {
                 Host.Start.Boot(output);
+                foreach (Sim sim in Host.Start.Family.AllActors)
+                {
+                    hunger[sim] = sim.Motives.GetMotiveValue(CommodityKind.Hunger);
+                }
                 Host.Start.RunHours(2f);
             }
             finally
@@ -38,6 +45,7 @@ namespace Start.Tests
             foreach (Sim sim in household.AllActors)
             {
                 Assert.True(sim.InWorld);
+                Assert.True(sim.Motives.GetMotiveValue(CommodityKind.Hunger) < hunger[sim]);
             }
             Assert.Contains("== Monday 08:00", output.ToString());
             Assert.Contains("== Monday 10:00", output.ToString());
