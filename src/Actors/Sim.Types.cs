@@ -241,6 +241,17 @@ namespace Sims3.Gameplay.Actors
                 return condition == CommodityKind.Standing ? 1f : 0f;
             }
 
+            // An interaction with no posture preconditions runs standing: standing is where the
+            // queue's null-precondition transition leads.
+            public override bool Satisfies(PreconditionOptions options, IGameObject target, CommodityKind requiredCheck)
+            {
+                if (options == null && requiredCheck == CommodityKind.None)
+                {
+                    return true;
+                }
+                return base.Satisfies(options, target, requiredCheck);
+            }
+
             public override InteractionInstance GetStandingTransition()
             {
                 return null;
