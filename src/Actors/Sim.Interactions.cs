@@ -2957,14 +2957,19 @@ namespace Sims3.Gameplay.Actors
                 }
             }
 
-            // A pet with no name yet gets one from the name list of its species and gender.
+            // A pet not yet named (young pets carry a placeholder) gets a name from the name list of its
+            // species and gender.
             public static void SetupNameForPet(SimDescription pet, bool force)
             {
-                if (pet == null || (!force && !string.IsNullOrEmpty(pet.FirstName)))
+                if (pet == null || (!force && (pet.PetManager == null || pet.PetManager.HasBeenNamed)))
                 {
                     return;
                 }
-                pet.FirstName = SimUtils.GetRandomGivenName(pet.IsMale, GameUtils.GetCurrentWorld());
+                pet.FirstName = SimUtils.GetRandomPetName(pet.IsMale, pet.Species, true);
+                if (pet.PetManager != null)
+                {
+                    pet.PetManager.HasBeenNamed = true;
+                }
             }
 
             protected override bool Run()

@@ -369,6 +369,11 @@ namespace Sims3.Gameplay.Actors
             if (lot != null)
             {
                 mGreetedLots.Remove(lot.LotId);
+                if (Household != null)
+                {
+                    Household.RemoveGreetedLotForHousehold(lot, ObjectId);
+                }
+                RecalculateAllowedRooms();
             }
         }
 

@@ -50,7 +50,7 @@ namespace Sims3.Gameplay.Actors
         public bool DaredevilPerforming { get; set; }
         public int DaredevilWatchThisTime { get; set; }
         public bool WasHiddenForLowAutonomy { get; set; }
-        public bool CanIndividualSimReact { get; set; }
+        public bool CanIndividualSimReact { get; set; } = true;
         public bool CanBeFired { get; set; }
         public bool IsPlayingAudio { get; set; }
         public string[] CharityName { get; set; }
@@ -72,7 +72,7 @@ namespace Sims3.Gameplay.Actors
         public int KleptomaniacLastObjectStolenDay { get; set; }
         public int FailedFlirtsOnLot { get; set; }
         public float TimeOfLastUserDirectedAction { get; set; }
-        public bool CanSleepDream { get; set; }
+        public bool CanSleepDream { get { return IsHuman && (mSimDescription.Child || mSimDescription.Teen); } }
         public bool CanLookBehind { get; set; }
         public bool CanSocializeAtWork { get; set; }
         public bool CanBePunished
