@@ -1127,7 +1127,12 @@ namespace Sims3.Gameplay.Actors
 
             protected override bool Run()
             {
-                Target.AddExitReason(ExitReason.CanceledByScript);
+                Sim walker = Target.Posture is LeadingHorsePosture ? Target : Actor;
+                LeadingHorsePosture leading = walker.Posture as LeadingHorsePosture;
+                if (leading != null)
+                {
+                    LeadingHorsePosture.ReleaseHorseFromLeadingPosture(walker, leading.Horse, false);
+                }
                 return true;
             }
         }
@@ -1149,8 +1154,10 @@ namespace Sims3.Gameplay.Actors
             {
                 Sim horse = Target.IsHorse ? Target : Actor;
                 Sim walker = horse == Target ? Actor : Target;
-                walker.AddExitReason(ExitReason.CanceledByScript);
-                horse.AddExitReason(ExitReason.CanceledByScript);
+                if (walker.Posture is LeadingHorsePosture)
+                {
+                    LeadingHorsePosture.ReleaseHorseFromLeadingPosture(walker, horse, true);
+                }
                 return true;
             }
         }
@@ -1244,9 +1251,13 @@ namespace Sims3.Gameplay.Actors
 
             protected override bool Run()
             {
-                if (Target.IsInBeingRiddenPosture)
+                if (Target.IsInRidingPosture)
                 {
                     Target.PopPosture();
+                }
+                if (Actor.IsInBeingRiddenPosture)
+                {
+                    Actor.PopPosture();
                 }
                 return true;
             }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.CAS;
+using Sims3.Gameplay.CelebritySystem;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
@@ -343,13 +344,15 @@ namespace Sims3.Gameplay.Actors
                     mImpressedBy = actor;
                     mImpressProgress = 0f;
                 }
+                CelebrityManager.ShowImpressProgressMeterIfNecessary(actor, mActor);
             }
 
             public void UpdateCelebrityImpressProgressMeter(Sim actor)
             {
                 EnsureCelebrityImpressProgressMeter(actor);
-                Relationship r = actor.GetRelationship(mTarget, false);
-                mImpressProgress = r != null ? Math.Max(0f, Math.Min(1f, r.LTR.Liking / 100f)) : 0f;
+                uint points;
+                mImpressProgress = CelebrityManager.TryGetImpressCelebrityPoints(actor, mActor, false, out points) ? Math.Min(1f, (float)points / CelebrityManager.kAbsoluteCelebrityImpressThreshold) : 0f;
+                ProgressMeter.UpdateProgressMeterBase(mActor, mImpressProgress, ProgressMeter.GlowType.Strong);
             }
 
             public float CelebrityImpressProgress
