@@ -208,8 +208,11 @@ namespace Sims3.Gameplay.Routing
             switch (mKillType)
             {
                 case KillType.Success:
-                case KillType.KillNoStop:
                     return ActionResult.ContinueAndPopPath;
+                // A follow is killed to let the action queued after it run.
+                case KillType.Kill:
+                case KillType.KillNoStop:
+                    return ActionResult.Continue;
                 case KillType.Dont:
                     return ActionResult.ContinueAndFollowPath;
                 default:

@@ -24,6 +24,18 @@ namespace Sims3.Gameplay.Routing
             mAllowWait = allowWait;
         }
 
+        // PerformAction replans the interrupted route and has it followed anew, so no copy of the
+        // interrupted follow is queued.
+        public override void OnEnqueue()
+        {
+            FollowRouteAction before = mRoutingSim.RoutingComponent.GetRouteActionBefore(this) as FollowRouteAction;
+            if (before != null)
+            {
+                mInterruptedPath = before.RouteToBeFollowed;
+                before.Kill(mCallStop ? FollowRouteAction.KillType.Kill : FollowRouteAction.KillType.KillNoStop, mStopMode);
+            }
+        }
+
         // A sim that is itself on the move will clear the way by itself.
         public static bool IsSimAvoidable(Sim routingSim, Sim other)
         {

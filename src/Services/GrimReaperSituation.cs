@@ -83,6 +83,10 @@ namespace Sims3.Gameplay.Services
                     grave.SetPosition(position);
                     grave.AddToWorld();
                 }
+                if (household != null)
+                {
+                    household.Remove(soul);
+                }
                 Urnstone.FinalizeSimDeath(soul, household);
                 if (!Target.HasBeenDestroyed)
                 {

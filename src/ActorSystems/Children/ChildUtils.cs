@@ -70,13 +70,14 @@ namespace Sims3.Gameplay.ActorSystems.Children
                     }
                     position = mTargetLocation;
                 }
-                else if (mJig != null)
-                {
-                    position = mJig.Position;
-                }
                 else
                 {
                     position = mActor.Position + mActor.ForwardVector;
+                    if (mJig != null)
+                    {
+                        mJig.SetPosition(position);
+                        mJig.SetForward(mActor.ForwardVector);
+                    }
                 }
                 mChild.UnParent();
                 mChild.SetPosition(position);
@@ -286,8 +287,7 @@ namespace Sims3.Gameplay.ActorSystems.Children
 
         public static bool FinishInteractionWithCarriedChild(SocialInteraction ii)
         {
-            CarryingChildPosture carrying = ii.Actor.CarryingChildPosture;
-            return carrying != null && carrying.Child == ii.Target;
+            return ii.Target != null && !ii.Target.HasBeenDestroyed;
         }
 
         public static bool StartObjectInteractionWithChild(InteractionInstance ii, Sim child, CommodityKind childPosture, string childInteractionName)

@@ -68,6 +68,7 @@ namespace Sims3.Gameplay.ActorSystems.Children
                 return false;
             }
             Target.InteractionQueue.CancelAllInteractions();
+            Target.ParentToSlot(Actor, ChildUtils.ToddlerCarrySlot);
             StateMachineClient smc = StateMachineClient.Acquire(Actor, "CarryToddler");
             smc.SetActor("x", Actor);
             smc.SetActor("y", Target);
