@@ -308,7 +308,8 @@ namespace Sims3.Gameplay.Abstracts
         {
             RemoveInteractionsWhere(delegate(InteractionDefinition definition)
             {
-                return definition is T;
+                VisitRabbitHoleWithPet.Definition visit = definition as VisitRabbitHoleWithPet.Definition;
+                return definition is T && (visit == null || (visit.Actor == actor && visit.Opportunity == opportunity));
             });
         }
 

@@ -362,7 +362,7 @@ namespace Sims3.Gameplay.Abstracts
 
                 protected override bool Test(Sim a, RabbitHole target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
-                    return !isAutonomous;
+                    return true;
                 }
             }
         }
@@ -412,7 +412,7 @@ namespace Sims3.Gameplay.Abstracts
 
                 protected override bool Test(Sim a, RabbitHole target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
-                    return !isAutonomous;
+                    return true;
                 }
             }
         }

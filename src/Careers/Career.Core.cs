@@ -324,6 +324,7 @@ namespace Sims3.Gameplay.Careers
         protected AlarmHandle mHungerSolverHandle = AlarmHandle.kInvalidHandle;
         protected AlarmHandle mSkippingWorkAlarm = AlarmHandle.kInvalidHandle;
         protected List<float> mHistoryOfTimeToReachWork = new List<float>();
+        private bool mReachedNewHighestLevel;
 
         protected Career()
         {
@@ -549,6 +550,28 @@ namespace Sims3.Gameplay.Careers
         public override float FinishTime
         {
             get { return mCurLevel == null ? -1f : (StartTime + DayLength) % 24f; }
+        }
+
+        public override float NumHoursEarlyCanShowUpForWork
+        {
+            get { return kNumHoursEarlyCanShowUpForWork; }
+        }
+
+        public override float AverageTimeToReachWork
+        {
+            get
+            {
+                if (mHistoryOfTimeToReachWork.Count == 0)
+                {
+                    return base.AverageTimeToReachWork;
+                }
+                float total = 0f;
+                foreach (float hours in mHistoryOfTimeToReachWork)
+                {
+                    total += hours;
+                }
+                return total / mHistoryOfTimeToReachWork.Count;
+            }
         }
 
         #region Occupation members
@@ -852,6 +875,9 @@ namespace Sims3.Gameplay.Careers
             CareerLevel old = mCurLevel;
             SetLevel(next);
             OnPromoteDemote(old, next);
+            EventTracker.SendEvent(new CareerEvent(EventTypeId.kEventCareerPromotion, this));
+            EventTracker.SendEvent(new CareerEvent(EventTypeId.kEventCareerPromoteOrDemote, this));
+            EventTracker.SendEvent(new CareerEvent(EventTypeId.kCareerDataChanged, this));
         }
 
         public override void DemoteSim()
@@ -863,6 +889,47 @@ namespace Sims3.Gameplay.Careers
             CareerLevel old = mCurLevel;
             SetLevel(mCurLevel.LastLevel);
             OnPromoteDemote(old, mCurLevel);
+            EventTracker.SendEvent(new CareerEvent(EventTypeId.kCareerDemotion, this));
+            EventTracker.SendEvent(new CareerEvent(EventTypeId.kEventCareerPromoteOrDemote, this));
+            EventTracker.SendEvent(new CareerEvent(EventTypeId.kCareerDataChanged, this));
+        }
+
+        public override void SetAttributesForNewJob(CareerLocation location, ulong lotId, bool bRequestFromCharacterImport)
+        {
+            base.SetAttributesForNewJob(location, lotId, bRequestFromCharacterImport);
+            AssignOccupation(this);
+            TransferBetweenCareerLocations(location, false);
+            SetupWorkDayAlarms();
+        }
+
+        public override void JumpStartJob(AcquireOccupationParameters jobParameters)
+        {
+            if (jobParameters.JumpStartLevel != null)
+            {
+                SetLevel(jobParameters.JumpStartLevel);
+            }
+        }
+
+        public override void LeaveJob(bool showTNS, LeaveJobReason reason)
+        {
+            base.LeaveJob(showTNS, reason);
+            LeaveJobNow(reason);
+        }
+
+        protected override void LeaveJobNow(LeaveJobReason reason)
+        {
+            base.LeaveJobNow(reason);
+            if (mCareerLoc != null)
+            {
+                mCareerLoc.Workers.Remove(OwnerDescription);
+                mCareerLoc = null;
+            }
+        }
+
+        public override void FireSim(bool FromDemandRaise)
+        {
+            // The callers show their own notice of the firing, so the quit notice is not shown.
+            LeaveJob(false, LeaveJobReason.kFired);
         }
         #endregion
 
@@ -872,10 +939,12 @@ namespace Sims3.Gameplay.Careers
             mCurLevel = level;
             mPerformance = 0f;
             mWhenCurLevelStarted = SimClock.CurrentTime();
-            if (level != null && level.Level > mHighestLevelAchievedVal)
+            mReachedNewHighestLevel = level != null && level.Level > mHighestLevelAchievedVal;
+            if (mReachedNewHighestLevel)
             {
                 mHighestLevelAchievedVal = level.Level;
             }
+            SetupWorkDayAlarms();
         }
 
         protected virtual void OnPromoteDemote(CareerLevel oldLevel, CareerLevel newLevel)
@@ -889,7 +958,7 @@ namespace Sims3.Gameplay.Careers
 
         public virtual void GivePromotionRewardObjectsIfShould(CareerLevel newLevel)
         {
-            if (newLevel != null && newLevel.Level > mHighestLevelAchievedVal - 1)
+            if (newLevel != null && mReachedNewHighestLevel)
             {
                 GivePromotionRewardObjects(newLevel);
             }
@@ -1040,7 +1109,13 @@ namespace Sims3.Gameplay.Careers
 
         public virtual void WhileWorking()
         {
-            AddPerformance(PerformanceBonusPerHour);
+            // Called once per work loop pass, every Sim.kWaitForExitReasonDefaultTime minutes.
+            AddPerformance(PerformanceBonusPerHour * Sim.kWaitForExitReasonDefaultTime / 60f);
+        }
+
+        public override void FinishWorking()
+        {
+            mIsAtWork = false;
         }
 
         public virtual bool IsMissingWork()
@@ -1086,6 +1161,49 @@ namespace Sims3.Gameplay.Careers
             }
         }
 
+        protected override void OnSetupWorkDayAlarms(bool removeJobCreationAlarms)
+        {
+            AlarmManager alarms = AlarmManager.Global;
+            alarms.RemoveAlarm(mRegularWorkDayStartHandle);
+            alarms.RemoveAlarm(mRegularWorkDayEndHandle);
+            alarms.RemoveAlarm(mRegularWorkDayTwoHoursBeforeStartHandle);
+            if (mCurLevel == null)
+            {
+                return;
+            }
+            DaysOfTheWeek days = DaysOfWeekToWork;
+            mRegularWorkDayStartHandle = alarms.AddAlarmDay(StartTime, days, RegularWorkDayStartAlarmHandler, "Career: Work day start", AlarmType.NeverPersisted, OwnerDescription);
+            SetupTwoHourBeforeStartHandle();
+            // A shift that crosses midnight ends on the day after each work day.
+            DaysOfTheWeek endDays = days;
+            if (FinishTime <= StartTime)
+            {
+                List<DaysOfTheWeek> daysAfter = new List<DaysOfTheWeek>();
+                foreach (DaysOfTheWeek day in ParserFunctions.ParseDayFlagFieldToDayList(days))
+                {
+                    daysAfter.Add(SimClock.DayAfter(day));
+                }
+                endDays = ParserFunctions.ParseListOfDaysToFlagEnum(daysAfter);
+            }
+            mRegularWorkDayEndHandle = alarms.AddAlarmDay(FinishTime, endDays, RegularWorkDayEndAlarmHandler, "Career: Work day end", AlarmType.NeverPersisted, OwnerDescription);
+        }
+
+        protected override void RegularWorkDayStartAlarmHandler()
+        {
+            base.RegularWorkDayStartAlarmHandler();
+            SetUpSkippingWorkAlarm();
+        }
+
+        protected override void RegularWorkDayGoToWorkHandle()
+        {
+            Sim sim = OwnerDescription.CreatedSim;
+            InteractionInstance work = CreateWorkInteractionInstance();
+            if (work != null && !sim.InteractionQueue.HasInteractionOfType(work.InteractionDefinition))
+            {
+                sim.InteractionQueue.Add(work);
+            }
+        }
+
         protected virtual void RegularWorkDayHourAfterStartAlarmHandler()
         {
             if (IsMissingWork())
@@ -1110,6 +1228,7 @@ namespace Sims3.Gameplay.Careers
             List<Tone> tones = new List<Tone>();
             foreach (CareerTone tone in Tones)
             {
+                tone.Career = this;
                 if (tone.ShouldAddTone(this))
                 {
                     tones.Add(tone);

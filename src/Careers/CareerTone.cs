@@ -15,6 +15,7 @@ namespace Sims3.Gameplay.Careers
         public Career Career
         {
             get { return mCareer; }
+            set { mCareer = value; }
         }
 
         public override string Name()
