@@ -107,7 +107,7 @@ namespace Host
             Simulator.AddObject(worldLot);
             LotManager.AddObjectResourceCallback(worldLot);
             ulong lotId = World.AddLot(0uL, new Vector3(10f, 0f, 10f), 30f, 20f, LotType.Residential, "Home");
-            World.AddRoom(lotId, 1, 0, new Rect(12f, 12f, 28f, 24f), false);
+            World.AddRoom(lotId, 1, 0, new Rect(2f, 2f, 18f, 14f), false);
             HomeLot = new Lot(lotId);
             Simulator.AddObject(HomeLot);
             LotManager.AddObjectResourceCallback(HomeLot);

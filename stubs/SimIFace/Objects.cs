@@ -90,11 +90,10 @@ namespace Sims3.SimIFace
             return state != null ? state.Position.y : 0f;
         }
 
-        // Objects have no meshes here, so an object's box is the point where it stands.
+        // Objects have no meshes here, so an object's box, in its own space, is its origin.
         public static BoundingBox GetBoundingBox(ObjectGuid id)
         {
-            Vector3 position = GetPosition(id);
-            return new BoundingBox(position, position);
+            return new BoundingBox(Vector3.Zero, Vector3.Zero);
         }
 
         public static void EnableDropShadow(ObjectGuid id, bool enable)

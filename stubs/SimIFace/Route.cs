@@ -776,7 +776,7 @@ namespace Sims3.SimIFace
             destination.mfMinRadius = min;
             destination.mfMaxRadius = max;
             destination.mConeVector = coneVector;
-            destination.mfConeAngle = coneDegrees;
+            destination.mfConeAngle = coneDegrees * (float)Math.PI / 180f;
             destination.mfPreferredSpacing = 0f;
             destination.mFacingPreference = orientation;
             MinRadius = min;
@@ -1486,10 +1486,10 @@ namespace Sims3.SimIFace
                     switch (condition.Kind)
                     {
                         case "EnteringSegment":
-                            match = happened != "Ended" && happened != "Moved" && segment == (uint)condition.Value;
+                            match = (happened == "RouteStart" || happened == "EnteringSegment") && segment == (uint)condition.Value;
                             break;
                         case "EnteringLastSegment":
-                            match = happened != "Ended" && happened != "Moved" && segment == LastSegment;
+                            match = (happened == "RouteStart" || happened == "EnteringSegment") && segment == LastSegment;
                             break;
                         case "LessThan":
                             match = happened == "Moved" && routeEvent.DistanceRemaining < condition.Value && !callback.Fired;

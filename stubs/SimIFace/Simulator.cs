@@ -308,6 +308,10 @@ namespace Sims3.SimIFace
             {
                 return false;
             }
+            if (ScriptProxy.Find(id) != null)
+            {
+                World.RaiseObjectPendingDestruction(id);
+            }
             Entry entry;
             if (sEntriesById.TryGetValue(id.Value, out entry))
             {

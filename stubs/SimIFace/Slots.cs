@@ -184,7 +184,8 @@ namespace Sims3.SimIFace
         public static Matrix44 GetMatrixOfSlot(ObjectGuid owner, Slot slot)
         {
             Vector3 position = GetPositionOfSlot(owner, slot);
-            return new Matrix44(Vector4.UnitX, Vector4.UnitY, Vector4.UnitZ, position.P4);
+            Matrix44 transform = Objects.GetTransform(owner);
+            return new Matrix44(transform.right, transform.up, transform.at, position.P4);
         }
 
         public static Vector3 GetForwardOfSlot(ObjectGuid owner, Slot slot)

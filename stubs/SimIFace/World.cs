@@ -275,6 +275,7 @@ namespace Sims3.SimIFace
             return new List<ulong>(sLots.Keys).ToArray();
         }
 
+        // The room's area is in the lot's own tiles, counted from its corner.
         public static void AddRoom(ulong lotId, int roomId, int level, Rect area, bool isPool)
         {
             LotData lot = Lot(lotId);

@@ -25,12 +25,12 @@ namespace Sims3.SimIFace.RouteDestinations
                 away = mConeVector.LengthSqr() > 0f ? mConeVector : Vector3.UnitZ;
             }
             away.Normalize();
-            if (mConeVector.LengthSqr() > 0f && mfConeAngle < 360f)
+            if (mConeVector.LengthSqr() > 0f && mfConeAngle < 2f * (float)Math.PI)
             {
                 Vector3 cone = mConeVector;
                 cone.y = 0f;
                 cone.Normalize();
-                double halfAngle = mfConeAngle * Math.PI / 360.0;
+                double halfAngle = mfConeAngle * 0.5;
                 if (Math.Acos(Math.Clamp(away * cone, -1f, 1f)) > halfAngle)
                 {
                     away = cone;
