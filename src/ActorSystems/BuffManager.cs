@@ -1046,6 +1046,7 @@ namespace Sims3.Gameplay.ActorSystems
         // handling (moods, effects, reference counts) as it would when removed alone.
         public void RemoveAllElements()
         {
+            this.mDelayedBuffs.Clear();
             List<ulong> guids = new List<ulong>(base.mValues.Keys);
             foreach (ulong guid in guids)
             {

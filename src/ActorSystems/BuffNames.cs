@@ -1077,7 +1077,7 @@ namespace Sims3.Gameplay.ActorSystems
             StarvingHorse = 9777324925269452822ul,
             VeryHungryHorse = 5949439640312345313ul,
             HungryHorse = 2496790281872642757ul,
-            ABPNeedRestorationUrgent = 11821737797313359539ul,
+            ABPNeedRestorationUrgent = ABPRestorationRequired,
             HappyHairWet = 11548673558359520827ul,
             IndifferentFursWet = 8440891133442434367ul,
             Dwarf = 15797796952673646007ul,

@@ -1615,17 +1615,6 @@ namespace Sims3.Gameplay.EventSystem
 		/// kNumEvents, which is the highest id any event in this list can have.
 		/// </summary>
 		kAteFlavorfullBugInDystopia,
-		kBioDrained,
-		kBioBoosted,
-		kSocialInteractionComplete,
-		kExitWorldSubState,
-		kEnterWorldSubState,
-		kSkatingOnIce,
-		kSkateRolling,
-		kWasInvitedToParty,
-		kWasNotInvitedToParty,
-		kMenuLoginOK,
-		kMenuLoginCancel,
 		/// <summary>
 		/// kNumEvents is not an event. It equals the number of members declared before it, because
 		/// the values run from zero without gaps. That makes it usable as the length of an array
@@ -1633,6 +1622,18 @@ namespace Sims3.Gameplay.EventSystem
 		/// member is added after it, the count no longer covers that member, so additions go above
 		/// this line.
 		/// </summary>
-		kNumEvents
+		kNumEvents,
+		// Other names the gameplay uses for events above.
+		kBioDrained = kAlienDrain,
+		kBioBoosted = kAlienBoost,
+		kSocialInteractionComplete = kSocialInteraction,
+		kExitWorldSubState = kExitInWorldSubState,
+		kEnterWorldSubState = kEnterInWorldSubState,
+		kSkatingOnIce = kSkateIce,
+		kSkateRolling = kSkateRoller,
+		kWasInvitedToParty = kPartyBeInvitedTo,
+		kWasNotInvitedToParty = kPartyBeNotInvitedTo,
+		kMenuLoginOK = kLoginDialogOKClicked,
+		kMenuLoginCancel = kLoginDialogCancelClicked
 	}
 }
