@@ -85,6 +85,11 @@ namespace Host
             }
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("PlumbBob"), typeof(PlumbBob).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("FailureObject"), typeof(FailureObject).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("CarServiceSedan"), typeof(Sims3.Gameplay.Objects.Vehicles.CarServiceSedan).FullName);
+            foreach (string urnstone in new string[] { "UrnstoneHumanPoor", "UrnstoneHuman", "UrnstoneHumanWealthy" })
+            {
+                Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(urnstone), typeof(Sims3.Gameplay.Objects.UrnstoneHuman).FullName);
+            }
         }
 
         // The src folder of this checkout, found upwards from the program.

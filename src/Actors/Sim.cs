@@ -147,6 +147,7 @@ namespace Sims3.Gameplay.Actors
             {
                 AddComponent<InventoryComponent>();
             }
+            AddComponent<OverlayComponent>();
             mStanding = (IsADogSpecies || IsCat) ? new PetStandingPosture(this) : new StandingPosture(this);
             mPosture = mStanding;
             mAutonomy.Motives.CreateMotives(this, mAutonomy.InteractionScorer);

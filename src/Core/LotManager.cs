@@ -670,7 +670,8 @@ namespace Sims3.Gameplay.Core
             Lot lot = GetLotAtPoint(obj.Position);
             if (lot != null)
             {
-                obj.InternalOnSetLotCurrent(lot);
+                IGameObject scriptObject = obj;
+                lot.AddObjectToLot(ref scriptObject, id);
             }
         }
 

@@ -25,16 +25,26 @@ namespace Sims3.Gameplay.Services
             {
             }
 
+            private List<Sim> mSoulsFound = new List<Sim>();
+
+            private AlarmHandle mAlarmHandle = AlarmHandle.kInvalidHandle;
+
             public override void Init(GrimReaperSituation parent)
+            {
+                FindSouls();
+                ReapNext();
+            }
+
+            private void FindSouls()
             {
                 foreach (Sim sim in Lot.GetSims())
                 {
-                    if (sim != Parent.Worker && sim.SimDescription.IsDead)
+                    if (sim != Parent.Worker && sim.SimDescription.IsDead && !mSoulsFound.Contains(sim))
                     {
+                        mSoulsFound.Add(sim);
                         mSoulsToReap.Add(sim);
                     }
                 }
-                ReapNext();
             }
 
             private void ReapNext()
@@ -53,12 +63,31 @@ namespace Sims3.Gameplay.Services
                         return;
                     }
                 }
+                // A sim who dies while the reaper is here finds him assigned and makes no request, so he
+                // waits DelayBeforeLeaving hours and takes any soul found then before he leaves.
+                mAlarmHandle = AlarmManager.AddAlarm(GrimReaper.DelayBeforeLeaving, TimeUnit.Hours, TimeToLeave, "Grim Reaper waiting to leave", AlarmType.DeleteOnReset, Parent.Worker);
+            }
+
+            private void TimeToLeave()
+            {
+                FindSouls();
+                if (mSoulsToReap.Count > 0)
+                {
+                    ReapNext();
+                    return;
+                }
                 Parent.SetState(new LeaveLot<GrimReaperSituation>(Parent));
             }
 
             private void OnReaped(Sim reaper, float x)
             {
                 ReapNext();
+            }
+
+            protected override void CleanUp()
+            {
+                AlarmManager.RemoveAlarm(mAlarmHandle);
+                base.CleanUp();
             }
         }
 
@@ -189,6 +218,17 @@ namespace Sims3.Gameplay.Services
             else if (!caretakerAtHome && childAtHome && Babysitter.Instance != null && household.LotHome != null)
             {
                 Babysitter.Instance.MakeServiceRequest(household.LotHome, true, ObjectGuid.InvalidObjectGuid, true);
+            }
+        }
+
+        protected override void CleanUp()
+        {
+            Lot lot = Lot;
+            base.CleanUp();
+            // A sim who died while the reaper was leaving found him assigned and made no request.
+            if (lot != null && lot.DoesSimExist(sim => sim.SimDescription.IsDead && !sim.HasBeenDestroyed))
+            {
+                GrimReaper.Instance.MakeServiceRequest(lot, true, ObjectGuid.InvalidObjectGuid);
             }
         }
 

@@ -1298,7 +1298,10 @@ namespace Sims3.SimIFace
 
         public static bool FindPlaceOnRoadOffScreen(IScriptProxy proxy, Vector3 near, FindPlaceOnRoadOption options, float distance, out Vector3[] positions, out Quaternion[] rotations)
         {
-            return FindPlacesOnRoad(proxy, null, near + new Vector3(distance, 0f, 0f), options, 1u, 0f, out positions, out rotations);
+            // The road runs along x; the spot is distance away along it, or the road's farther end within the world.
+            float x = IsPointInWorld(near + new Vector3(distance, 0f, 0f)) ? near.x + distance : IsPointInWorld(near - new Vector3(distance, 0f, 0f)) ? near.x - distance
+                : (near.x - TerrainExtents.TopLeft.x > TerrainExtents.BottomRight.x - near.x ? TerrainExtents.TopLeft.x : TerrainExtents.BottomRight.x);
+            return FindPlacesOnRoad(proxy, null, new Vector3(x, near.y, near.z), options, 1u, 0f, out positions, out rotations);
         }
 
         public static bool FindPlacesOnShoreline(IScriptProxy proxy, Vector3 near, uint count, bool sort, out Vector3[] positions, out Quaternion[] rotations)
