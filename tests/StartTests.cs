@@ -11,7 +11,7 @@ using Xunit;
 namespace Start.Tests
 {
     // Starts the game as the README's start command does (host/): Gameflow, the engine's start-up events,
-    // a world with one lot, a household of two adults and a child; then checks live mode, the sims, their motives and the clock.
+    // a world with one lot, a household of two adults and a child; then checks live mode, the sims, their motives and the clock, and that a death completes.
     public class StartTests
     {
         [Fact]
@@ -49,6 +49,25 @@ namespace Start.Tests
             }
             Assert.Contains("== Monday 08:00", output.ToString());
             Assert.Contains("== Monday 10:00", output.ToString());
+            Assert.Equal("", errors.ToString());
+
+            // A death runs through the grim reaper: the sim is reaped, leaves the household and the world.
+            Sim dying = new List<Sim>(household.AllActors)[0];
+            SimDescription dead = dying.SimDescription;
+            Console.SetError(errors);
+            try
+            {
+                Assert.True(dying.Kill(SimDescription.DeathType.Starve));
+                Host.Start.RunHours(6f);
+            }
+            finally
+            {
+                Console.SetError(console);
+            }
+            Assert.True(dead.IsDead);
+            Assert.True(dying.HasBeenDestroyed);
+            Assert.Equal(2, household.AllSimDescriptions.Count);
+            Assert.Contains("event kSimDied (" + dead.FirstName + ")", output.ToString());
             Assert.Equal("", errors.ToString());
             // The other tests run with no sim selected.
             PlumbBob.ForceSelectActor(null);
