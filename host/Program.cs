@@ -53,9 +53,9 @@ namespace Host
             Step("live mode", delegate { return GameStates.IsLiveState; });
             Say("state: live mode, world " + GameUtils.GetCurrentWorld());
             MakeFamily();
-            foreach (EventTypeId id in Enum.GetValues(typeof(EventTypeId)))
+            for (int id = 0; id < (int)EventTypeId.kNumEvents; id++)
             {
-                EventTracker.AddListener(id, OnEvent);
+                EventTracker.AddListener((EventTypeId)id, OnEvent);
             }
         }
 
