@@ -14,7 +14,7 @@ using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.Core
 {
-	public partial class Lot : GameObject, IMetaObject, ICanHaveInvalidObjectId, ISupportMapTags, IGameObject, IScriptObject, IScriptLogic, IHasScriptProxy, IObjectUI, Sims3.SimIFace.CustomContent.IExportableContent
+	public partial class Lot : GameObject, IMetaObject, ICanHaveInvalidObjectId, ISupportMapTags, IGameObject, IScriptObject, IScriptLogic, IHasScriptProxy, IObjectUI, Sims3.SimIFace.CustomContent.IExportableContent, ILotScript
 	{
 		public bool IsLevelSkipped(int level)
 		{
@@ -739,6 +739,12 @@ namespace Sims3.Gameplay.Core
 				}
 				scriptObject.InternalOnSetLotCurrent(this);
 			}
+		}
+
+		void ILotScript.AddObjectToLot(ObjectGuid objectId)
+		{
+			IGameObject scriptObject = null;
+			AddObjectToLot(ref scriptObject, objectId);
 		}
 
 		public void RemoveObjectFromLot(ObjectGuid objectId, bool destructed)

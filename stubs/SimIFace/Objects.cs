@@ -43,7 +43,9 @@ namespace Sims3.SimIFace
             State state = Get(id);
             if (state != null)
             {
+                Vector3 previous = state.Position;
                 state.Position = position;
+                World.OnObjectMoved(id, previous, position);
             }
         }
 

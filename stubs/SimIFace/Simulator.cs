@@ -311,6 +311,7 @@ namespace Sims3.SimIFace
             if (ScriptProxy.Find(id) != null)
             {
                 World.RaiseObjectPendingDestruction(id);
+                World.OnObjectDestroyed(id);
             }
             Entry entry;
             if (sEntriesById.TryGetValue(id.Value, out entry))

@@ -205,6 +205,7 @@ namespace Sims3.SimIFace
 
         public const float kLevelHeight = 3f;
         public const short kExteriorRoomId = 0;
+        public const ulong kWorldLotId = ulong.MaxValue;
         public const short kInvalidRoomId = -1;
         public const uint FacingMaskUseCurrentOrientationOnly = 0x1u;
         public const uint FacingMaskForSquares = 0xFu;
@@ -328,6 +329,57 @@ namespace Sims3.SimIFace
             {
                 OnObjectPendingDestructionEventHandler(null, new OnObjectPendingDestructionEventArgs(id));
             }
+        }
+
+        // An object whose move takes it off one lot and onto another leaves the first and comes onto the second;
+        // off every lot is the world lot, whose id is kWorldLotId.
+        public static void OnObjectMoved(ObjectGuid id, Vector3 from, Vector3 to)
+        {
+            ulong before = LotIdAt(from);
+            ulong after = LotIdAt(to);
+            if (before != after)
+            {
+                ILotScript left = LotScript(before);
+                ILotScript entered = LotScript(after);
+                if (left != null)
+                {
+                    left.RemoveObjectFromLot(id, false);
+                }
+                if (entered != null)
+                {
+                    entered.AddObjectToLot(id);
+                }
+            }
+        }
+
+        // A destroyed object leaves the lot it stands on.
+        public static void OnObjectDestroyed(ObjectGuid id)
+        {
+            ILotScript lot = LotScript(LotIdAt(Objects.GetPosition(id)));
+            if (lot != null)
+            {
+                lot.RemoveObjectFromLot(id, true);
+            }
+        }
+
+        private static ulong LotIdAt(Vector3 position)
+        {
+            LotData lot = LotAt(position);
+            return lot != null ? lot.Id : kWorldLotId;
+        }
+
+        private static ILotScript LotScript(ulong lotId)
+        {
+            foreach (ITask task in ScriptProxy.AllTasks)
+            {
+                ScriptProxy proxy = task as ScriptProxy;
+                ILotScript lot = proxy != null && proxy.Initialized ? proxy.Target as ILotScript : null;
+                if (lot != null && lot.LotId == lotId)
+                {
+                    return lot;
+                }
+            }
+            return null;
         }
 
         public static void RaiseHandToolEdit(ObjectGuid id, eEditTypeHandTool editType)
