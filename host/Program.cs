@@ -71,6 +71,7 @@ namespace Host
 
         // The data the engine's package holds for the gameplay ships in src/ as XML files, each a resource named by its
         // file name; the initializer lists (src/Utilities/Initializers.xml) also go under the names Initializers reads.
+        // The engine then sets the classes' tuning from the resources named by the classes' full names.
         public static void LoadData()
         {
             string src = FindSource();
@@ -83,6 +84,7 @@ namespace Host
             {
                 Simulator.AddXmlResource(name, lists);
             }
+            ClassTuning.Apply(typeof(Sims3.Gameplay.Gameflow).Assembly);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("PlumbBob"), typeof(PlumbBob).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("FailureObject"), typeof(FailureObject).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("CarServiceSedan"), typeof(Sims3.Gameplay.Objects.Vehicles.CarServiceSedan).FullName);

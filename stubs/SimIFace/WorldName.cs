@@ -3,7 +3,7 @@ namespace Sims3.SimIFace
 {
     public enum WorldName
     {
-        Undefined = 0,
+        Undefined = -1,
         France = 1,
         China = 2,
         Egypt = 3,
