@@ -130,6 +130,22 @@ namespace Sims3.Gameplay.Abstracts
             return "_exitEnd" + door;
         }
 
+        /// <summary>
+        /// Gives this rabbit hole a career location for each career it hosts whose table is
+        /// loaded, keyed by the career's guid as the job interactions look it up.
+        /// </summary>
+        protected void AddCareerLocations(params OccupationNames[] careers)
+        {
+            foreach (OccupationNames guid in careers)
+            {
+                Career career = CareerManager.GetStaticCareer(guid);
+                if (career != null && !CareerLocations.ContainsKey((ulong)guid))
+                {
+                    CareerLocations.Add((ulong)guid, new CareerLocation(this, career));
+                }
+            }
+        }
+
         #region Ambient sounds
         public void AddAmbientSound(string soundName)
         {

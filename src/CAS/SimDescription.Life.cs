@@ -299,17 +299,18 @@ namespace Sims3.Gameplay.CAS
             return mCareerManager.AcquireOccupation(parameters);
         }
 
+        /// <summary>
+        /// Enrols a child or teen at the closest school that teaches its age; false when there is
+        /// none.
+        /// </summary>
         public bool AssignSchool()
         {
-            if (Child)
+            if (!Child && !Teen)
             {
-                return AcquireOccupation(new AcquireOccupationParameters(OccupationNames.SchoolElementary, false, false));
+                return false;
             }
-            if (Teen)
-            {
-                return AcquireOccupation(new AcquireOccupationParameters(OccupationNames.SchoolHigh, false, false));
-            }
-            return false;
+            CareerLocation location = Career.FindClosestCareerLocation(CreatedSim, Child ? OccupationNames.SchoolElementary : OccupationNames.SchoolHigh);
+            return location != null && AcquireOccupation(new AcquireOccupationParameters(location, false, false));
         }
 
         public void AssignSchool(CareerLocation location, bool forceAutomaticChange)

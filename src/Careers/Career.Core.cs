@@ -321,6 +321,7 @@ namespace Sims3.Gameplay.Careers
         private const uint kKeyPayExtra = 0x1C4A0E04;
         protected int mTotalMoneyEarned;
         protected bool mSkippedDayOfWork;
+        protected DateAndTime mWhenStartedWorking;
         protected AlarmHandle mHungerSolverHandle = AlarmHandle.kInvalidHandle;
         protected AlarmHandle mSkippingWorkAlarm = AlarmHandle.kInvalidHandle;
         protected List<float> mHistoryOfTimeToReachWork = new List<float>();
@@ -1099,6 +1100,7 @@ namespace Sims3.Gameplay.Careers
         public virtual void StartWorking()
         {
             mIsAtWork = true;
+            mWhenStartedWorking = SimClock.CurrentTime();
             mSkippedDayOfWork = false;
             if (CareerEventManager == null)
             {
@@ -1109,12 +1111,32 @@ namespace Sims3.Gameplay.Careers
 
         public virtual void WhileWorking()
         {
-            // Called once per work loop pass, every Sim.kWaitForExitReasonDefaultTime minutes.
-            AddPerformance(PerformanceBonusPerHour * Sim.kWaitForExitReasonDefaultTime / 60f);
+            // Called once per work loop pass, every Sim.kWaitForExitReasonDefaultTime minutes: each
+            // metric of the level adds its score (-2 to 2) per hour, beside the tones' bonus.
+            float perHour = PerformanceBonusPerHour;
+            if (mCurLevel != null)
+            {
+                foreach (PerfMetric metric in mCurLevel.Metrics)
+                {
+                    perHour += metric.CalcMetric(this);
+                }
+            }
+            AddPerformance(perHour * Sim.kWaitForExitReasonDefaultTime / 60f);
         }
 
         public override void FinishWorking()
         {
+            // The hours worked are paid at the level's pay, up to the length of the work day.
+            if (mIsAtWork)
+            {
+                float hours = Math.Min(SimClock.ElapsedTime(TimeUnit.Hours, mWhenStartedWorking), DayLength);
+                int pay = (int)(PayPerHourOrStipend * hours);
+                if (pay > 0)
+                {
+                    mTotalMoneyEarned += pay;
+                    PayOwnerSim(pay, GotPaidEvent.PayType.kCareerNormalPay);
+                }
+            }
             mIsAtWork = false;
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
+using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interfaces;
@@ -863,6 +864,11 @@ namespace Sims3.Gameplay.Core
 				foreach (Sim sim in mHousehold.Sims)
 				{
 					EventTracker.SendEvent(EventTypeId.kMovedIntoLot, sim);
+				}
+				// The children and teens of a household that moves in are enrolled at school.
+				if (!bOnLoad)
+				{
+					CareerManager.FixUpCareersAndCareerLocations();
 				}
 			}
 			Mailbox mailbox = FindMailbox();

@@ -1,5 +1,5 @@
 // Stand-in for the engine's Slots: which object is parented to which slot of which other object, the slot names an object
-// offers (as the host registers them) and where a slot lies (at its owner's position: the stand-in has no model geometry).
+// offers (as the host registers them, for an object or for every object of a model) and where a slot lies (at its owner's position: the stand-in has no model geometry).
 using System;
 using System.Collections.Generic;
 
@@ -17,6 +17,8 @@ namespace Sims3.SimIFace
         private static readonly Dictionary<ulong, Attachment> sParents = new Dictionary<ulong, Attachment>();
         private static readonly Dictionary<ulong, Slot[]> sContainmentSlots = new Dictionary<ulong, Slot[]>();
         private static readonly Dictionary<ulong, Slot[]> sRoutingSlots = new Dictionary<ulong, Slot[]>();
+        private static readonly Dictionary<ResourceKey, Slot[]> sModelContainmentSlots = new Dictionary<ResourceKey, Slot[]>();
+        private static readonly Dictionary<ResourceKey, Slot[]> sModelRoutingSlots = new Dictionary<ResourceKey, Slot[]>();
         private static readonly HashSet<string> sDisabledSlots = new HashSet<string>();
 
         public static Slot Hash(string name)
@@ -30,16 +32,32 @@ namespace Sims3.SimIFace
             sRoutingSlots[owner.Value] = routingSlots ?? new Slot[0];
         }
 
+        // The slots of a model: every object created from that resource offers them.
+        public static void SetSlotNames(ResourceKey model, Slot[] containmentSlots, Slot[] routingSlots)
+        {
+            sModelContainmentSlots[model] = containmentSlots ?? new Slot[0];
+            sModelRoutingSlots[model] = routingSlots ?? new Slot[0];
+        }
+
         public static Slot[] GetContainmentSlotNames(ObjectGuid owner)
         {
-            Slot[] slots;
-            return sContainmentSlots.TryGetValue(owner.Value, out slots) ? (Slot[])slots.Clone() : new Slot[0];
+            return Find(sContainmentSlots, sModelContainmentSlots, owner);
         }
 
         public static Slot[] GetRoutingSlotNames(ObjectGuid owner)
         {
+            return Find(sRoutingSlots, sModelRoutingSlots, owner);
+        }
+
+        private static Slot[] Find(Dictionary<ulong, Slot[]> byObject, Dictionary<ResourceKey, Slot[]> byModel, ObjectGuid owner)
+        {
             Slot[] slots;
-            return sRoutingSlots.TryGetValue(owner.Value, out slots) ? (Slot[])slots.Clone() : new Slot[0];
+            ScriptProxy proxy = ScriptProxy.FindPreInit(owner);
+            if (byObject.TryGetValue(owner.Value, out slots) || (proxy != null && byModel.TryGetValue(proxy.GetResourceKey(), out slots)))
+            {
+                return (Slot[])slots.Clone();
+            }
+            return new Slot[0];
         }
 
         public static void SetSlotEnabled(ObjectGuid owner, uint slot, bool enabled)
