@@ -1,11 +1,13 @@
-// The start: does the engine's part (constructs Gameflow, raises the startup events, loads a world with one
-// residential lot, ticks the simulator) and prints what the gameplay computes. Usage: dotnet run --project host [hours]
+// The start: does the engine's part (constructs Gameflow, raises the startup events, loads a world with its lots,
+// ticks the simulator), takes the player's part from a file of actions, and prints what the gameplay computes.
+// Usage: dotnet run --project host -- [hours] [player actions file]
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
 using Sims3.Gameplay;
+using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
@@ -17,6 +19,7 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;
 using Sims3.UI.GameEntry;
+using Sims3.UI.Hud;
 
 namespace Host
 {
@@ -26,7 +29,13 @@ namespace Host
         public const long kMaxTicksPerStep = 20000;
         public static Lot HomeLot;
         public static Household Family;
+        public static Household Neighbours;
+        public static Lot NeighbourLot;
+        public static Lot ForSaleLot;
+        public static Lot TownLot;
         private static bool sNotInWorld;
+        private static bool sBooted;
+        private static int sNotices;
         private static TextWriter sOut = TextWriter.Null;
         private static readonly Dictionary<string, int> sEvents = new Dictionary<string, int>();
 
@@ -35,6 +44,11 @@ namespace Host
         public static void Boot(TextWriter output)
         {
             sOut = output ?? TextWriter.Null;
+            if (sBooted)
+            {
+                return;
+            }
+            sBooted = true;
             ResolveGameplayAssemblies();
             LoadData();
             World.OnEnterNotInWorldEventHandler += delegate { sNotInWorld = true; };
@@ -113,13 +127,22 @@ namespace Host
             WorldLot worldLot = new WorldLot();
             Simulator.AddObject(worldLot);
             LotManager.AddObjectResourceCallback(worldLot);
-            ulong lotId = World.AddLot(0uL, new Vector3(10f, 0f, 10f), 30f, 20f, LotType.Residential, "Home");
-            World.AddRoom(lotId, 1, 0, new Rect(2f, 2f, 18f, 14f), false);
-            HomeLot = new Lot(lotId);
-            Simulator.AddObject(HomeLot);
-            LotManager.AddObjectResourceCallback(HomeLot);
-            HomeLot.PostWorldLoad();
+            HomeLot = AddLot(new Vector3(10f, 0f, 10f), LotType.Residential, "Home");
+            NeighbourLot = AddLot(new Vector3(50f, 0f, 10f), LotType.Residential, "Neighbours");
+            ForSaleLot = AddLot(new Vector3(90f, 0f, 10f), LotType.Residential, "For sale");
+            TownLot = AddLot(new Vector3(10f, 0f, 50f), LotType.Community, "Town square");
             ShowHud();
+        }
+
+        private static Lot AddLot(Vector3 corner, LotType type, string name)
+        {
+            ulong lotId = World.AddLot(0uL, corner, 30f, 20f, type, name);
+            World.AddRoom(lotId, 1, 0, new Rect(2f, 2f, 18f, 14f), false);
+            Lot lot = new Lot(lotId);
+            Simulator.AddObject(lot);
+            LotManager.AddObjectResourceCallback(lot);
+            lot.PostWorldLoad();
+            return lot;
         }
 
         // The engine's HUD: the windows live mode shows and hides, and the map tags model the HUD creates.
@@ -134,44 +157,289 @@ namespace Host
             Responder.Instance.CreateMapTagsModel();
         }
 
-        // Two adults and a child made by the project's sim creation, moved in, made active, instantiated.
+        // Two adults and a child made by the project's sim creation, moved in, made active, instantiated; the neighbours
+        // the same way; the town's workplaces on the community lot.
         private static void MakeFamily()
         {
-            SimUtils.HouseholdCreationSpec spec = new SimUtils.HouseholdCreationSpec();
-            spec.Sims.Add(NewSpec(CASAgeGenderFlags.Adult, CASAgeGenderFlags.Male, "Adam"));
-            spec.Sims.Add(NewSpec(CASAgeGenderFlags.Adult, CASAgeGenderFlags.Female, "Beth"));
-            spec.Sims.Add(NewSpec(CASAgeGenderFlags.Child, CASAgeGenderFlags.Female, "Cleo"));
-            spec.HomeLotId = HomeLot.LotId;
-            Family = spec.Instantiate(GameUtils.GetCurrentWorld());
-            Family.SetFamilyFunds(Household.kInitialFamilyFunds);
-            Family.PrepareToBecomeActiveHousehold();
-            HomeLot.MoveIn(Family);
-            List<Sim> sims = new List<Sim>();
-            foreach (SimDescription desc in Family.AllSimDescriptions)
+            Family = MakeHousehold(HomeLot, true, "Hale", "Adam", "Beth", "Cleo");
+            Neighbours = MakeHousehold(NeighbourLot, false, "Moss", "Dan", "Eve", "Finn");
+            PlumbBob.ForceSelectActor(Family.AllActors[0]);
+            float x = TownLot.Position.x + 4f;
+            foreach (Type type in typeof(Sims3.Gameplay.Gameflow).Assembly.GetTypes())
             {
-                Sim sim = desc.Instantiate(HomeLot);
-                if (sim != null)
+                if (typeof(Sims3.Gameplay.Abstracts.RabbitHole).IsAssignableFrom(type) && !type.IsAbstract)
                 {
-                    sims.Add(sim);
+                    Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(type.Name), type.FullName);
+                    GlobalFunctions.CreateObject(GlobalFunctions.CreateProductKey(type.Name), new Vector3(x, 0f, TownLot.Position.z + 10f), 0, Vector3.UnitZ);
+                    x += 2f;
                 }
             }
-            if (sims.Count > 0)
+            Simulator.RunTicks(2);
+        }
+
+        private static Household MakeHousehold(Lot lot, bool active, string family, string man, string woman, string child)
+        {
+            SimUtils.HouseholdCreationSpec spec = new SimUtils.HouseholdCreationSpec();
+            spec.Sims.Add(NewSpec(CASAgeGenderFlags.Adult, CASAgeGenderFlags.Male, man, family));
+            spec.Sims.Add(NewSpec(CASAgeGenderFlags.Adult, CASAgeGenderFlags.Female, woman, family));
+            spec.Sims.Add(NewSpec(CASAgeGenderFlags.Child, CASAgeGenderFlags.Female, child, family));
+            spec.HomeLotId = lot.LotId;
+            Household household = spec.Instantiate(GameUtils.GetCurrentWorld());
+            household.SetFamilyFunds(Household.kInitialFamilyFunds);
+            if (active)
             {
-                PlumbBob.ForceSelectActor(sims[0]);
+                household.PrepareToBecomeActiveHousehold();
+            }
+            lot.MoveIn(household);
+            int inWorld = 0;
+            foreach (SimDescription desc in household.AllSimDescriptions)
+            {
+                if (desc.Instantiate(lot) != null)
+                {
+                    inWorld++;
+                }
             }
             Simulator.RunTicks(2);
-            Say("household " + Family.Name + ": " + Family.AllSimDescriptions.Count + " sims, " + sims.Count + " in the world, active: " + (Household.ActiveHousehold == Family));
+            Say("household " + household.Name + ": " + household.AllSimDescriptions.Count + " sims, " + inWorld + " in the world on " + lot.Name + ", active: " + (Household.ActiveHousehold == household));
+            return household;
         }
 
         // The names are the player's part in the game (typed in CAS); the rest is rolled by the creation code.
-        private static SimUtils.SimCreationSpec NewSpec(CASAgeGenderFlags age, CASAgeGenderFlags gender, string name)
+        private static SimUtils.SimCreationSpec NewSpec(CASAgeGenderFlags age, CASAgeGenderFlags gender, string name, string family)
         {
             SimUtils.SimCreationSpec s = new SimUtils.SimCreationSpec();
             s.GivenName = name;
-            s.FamilyName = "Hale";
+            s.FamilyName = family;
             s.Age = age;
             s.Gender = gender;
             return s;
+        }
+
+        // The player's part, one action a line (README, "Start"); each line prints what it did.
+        public static void Play(IEnumerable<string> lines)
+        {
+            foreach (string raw in lines)
+            {
+                string line = raw.Trim();
+                if (line.Length == 0 || line.StartsWith("#"))
+                {
+                    continue;
+                }
+                Say("> " + line);
+                string[] words = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                string rest = line.Substring(words[0].Length).Trim();
+                try
+                {
+                    Act(words, rest);
+                }
+                catch (Exception e)
+                {
+                    Say("  failed: " + e);
+                }
+                SayNotices();
+            }
+        }
+
+        private static void Act(string[] words, string rest)
+        {
+            switch (words[0].ToLowerInvariant())
+            {
+                case "run":
+                    RunHours(float.Parse(words[1], CultureInfo.InvariantCulture));
+                    break;
+                case "buy":
+                    Buy(words[1], words.Length > 3 ? new Vector3(Number(words[2]), 0f, Number(words[3])) : HomeLot.Position);
+                    break;
+                case "pick":
+                    Pick(FindSim(words[1]), words[2], words.Length > 3 ? words[3] : null);
+                    break;
+                case "answer":
+                    ModalDialog.Answers.Enqueue(rest);
+                    Say("  the next dialog is answered: " + rest);
+                    break;
+                case "type":
+                    Say("  returned " + CommandSystem.ExecuteCommand(rest));
+                    break;
+                case "speed":
+                    Responder.Instance.HudModel.CurrentGameSpeed = (Sims3.SimIFace.Gameflow.GameSpeed)Enum.Parse(typeof(Sims3.SimIFace.Gameflow.GameSpeed), words[1], true);
+                    Simulator.RunTicks(2);
+                    Say("  speed: " + Responder.Instance.HudModel.CurrentGameSpeed);
+                    break;
+                case "mode":
+                    Mode(words[1].ToLowerInvariant());
+                    break;
+                case "save":
+                    Options.SaveName = rest;
+                    Say("  saved: " + Options.SaveGame(true, true, false));
+                    break;
+                case "load":
+                    Say("  loading: " + Responder.Instance.MainMenuModel.LoadAndTransitionToSaveGame(rest, new SaveGameMetadata()));
+                    Step("live mode", delegate { return GameStates.IsLiveState; });
+                    Say("  state: live mode, household " + (Household.ActiveHousehold != null ? Household.ActiveHousehold.Name : "none"));
+                    break;
+                default:
+                    Say("  unknown action");
+                    break;
+            }
+        }
+
+        private static Sims3.Gameplay.UI.OptionsModel Options
+        {
+            get { return (Sims3.Gameplay.UI.OptionsModel)Responder.Instance.OptionsModel; }
+        }
+
+        private static float Number(string text)
+        {
+            return float.Parse(text, CultureInfo.InvariantCulture);
+        }
+
+        // Buy mode: the catalogue's object of that class placed at the spot; the engine makes it from its resource.
+        private static void Buy(string className, Vector3 position)
+        {
+            Type type = FindClass(className);
+            if (type == null)
+            {
+                Say("  no such class");
+                return;
+            }
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(type.Name), type.FullName);
+            GameObject obj = GlobalFunctions.CreateObject(GlobalFunctions.CreateProductKey(type.Name), position, 0, Vector3.UnitZ) as GameObject;
+            Simulator.RunTicks(2);
+            Say(obj == null ? "  not placed" : "  placed " + obj.GetType().Name + " on " + (obj.LotCurrent != null ? obj.LotCurrent.Name : "no lot") + ", funds " + Family.FamilyFunds);
+        }
+
+        private static Type FindClass(string name)
+        {
+            foreach (Type type in typeof(Sims3.Gameplay.Gameflow).Assembly.GetTypes())
+            {
+                if ((type.FullName == name || type.Name == name) && typeof(GameObject).IsAssignableFrom(type) && !type.IsAbstract)
+                {
+                    return type;
+                }
+            }
+            return null;
+        }
+
+        private static Sim FindSim(string firstName)
+        {
+            foreach (Sim sim in Sims3.Gameplay.Queries.GetObjects<Sim>())
+            {
+                if (sim.SimDescription != null && string.Equals(sim.SimDescription.FirstName, firstName, StringComparison.OrdinalIgnoreCase))
+                {
+                    return sim;
+                }
+            }
+            throw new ArgumentException("no sim named " + firstName);
+        }
+
+        // The target: a sim by first name, the lot, or the nearest object of that class; else the sim itself.
+        private static GameObject FindTarget(Sim actor, string target)
+        {
+            if (target == null)
+            {
+                return actor;
+            }
+            if (target.Equals("lot", StringComparison.OrdinalIgnoreCase))
+            {
+                return actor.LotCurrent ?? HomeLot;
+            }
+            GameObject nearest = null;
+            foreach (GameObject obj in Sims3.Gameplay.Queries.GetObjects<GameObject>())
+            {
+                Sim sim = obj as Sim;
+                bool match = sim != null && sim.SimDescription != null ? string.Equals(sim.SimDescription.FirstName, target, StringComparison.OrdinalIgnoreCase)
+                    : obj.GetType().Name == target || obj.GetType().FullName == target;
+                if (match && (nearest == null || (obj.Position - actor.Position).LengthSqr() < (nearest.Position - actor.Position).LengthSqr()))
+                {
+                    nearest = obj;
+                }
+            }
+            return nearest;
+        }
+
+        // The pie menu: the player selects the sim, clicks the target, and picks the item whose name has ITEM.
+        private static void Pick(Sim actor, string item, string targetName)
+        {
+            GameObject target = FindTarget(actor, targetName);
+            if (target == null)
+            {
+                Say("  no target " + targetName);
+                return;
+            }
+            PlumbBob.ForceSelectActor(actor);
+            Sims3.UI.Hud.PieMenu.Hide();
+            GameObjectHit hit = new GameObjectHit(target is Lot ? GameObjectHitType.Terrain : GameObjectHitType.Object);
+            hit.mId = target.ObjectId.Value;
+            hit.mPoint = target.Position;
+            target.OnPick(new UIMouseEventArgs(), hit);
+            MenuTree tree = Sims3.UI.Hud.PieMenu.ShownTree;
+            if (tree != null)
+            {
+                foreach (MenuItem menuItem in tree)
+                {
+                    InteractionObjectPair iop = menuItem.mTag as InteractionObjectPair;
+                    if (iop != null && Names(iop, menuItem.mName, item))
+                    {
+                        if (menuItem.mStyle == MenuItem.Style.Greyed)
+                        {
+                            Say("  refused: " + menuItem.mName + " (" + menuItem.mToolTip + ")");
+                            return;
+                        }
+                        Sims3.UI.Hud.PieMenu.Select(menuItem);
+                        Sims3.UI.Hud.PieMenu.Hide();
+                        Simulator.RunTicks(2);
+                        Say("  queued: " + menuItem.mName + " on " + targetName + "; queue: " + actor.InteractionQueue.Count);
+                        return;
+                    }
+                }
+            }
+            // Not offered: the test of the interaction with that name, if the target has one, tells why.
+            foreach (InteractionObjectPair iop in target.GetAllInteractionsForActor(actor))
+            {
+                if (Names(iop, null, item))
+                {
+                    InteractionInstanceParameters parameters = new InteractionInstanceParameters(iop, actor, new InteractionPriority(InteractionPriorityLevel.UserDirected),
+                        AutonomySearchType.kAutonomySearchTypeForStrategy, InteractionFlags.UserDirected, hit, null, false);
+                    GreyedOutTooltipCallback reason = null;
+                    InteractionTestResult result = iop.InteractionDefinition.Test(ref parameters, ref reason);
+                    Say("  refused: " + iop.InteractionDefinition.GetType().FullName + " (" + result + (reason != null ? ": " + reason() : "") + ")");
+                    return;
+                }
+            }
+            Say("  not in the menu");
+        }
+
+        private static bool Names(InteractionObjectPair iop, string menuName, string item)
+        {
+            return (menuName != null && menuName.IndexOf(item, StringComparison.OrdinalIgnoreCase) >= 0)
+                || iop.InteractionDefinition.GetType().FullName.IndexOf(item, StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        // The HUD's mode buttons and the options menu.
+        private static void Mode(string mode)
+        {
+            switch (mode)
+            {
+                case "live": GameStates.TransitionToLiveMode(); break;
+                case "buy": GameStates.TransitionToBuyMode(); break;
+                case "build": GameStates.TransitionToBuildMode(); break;
+                case "cas": GameStates.TransitionToCASMode(); break;
+                case "edittown": Options.EditTown(); break;
+                case "mainmenu": Options.QuitToMainMenu(); break;
+                default: Say("  unknown mode"); return;
+            }
+            Simulator.RunTicks(200);
+            Say("  state: " + (GameStates.IsLiveState ? "live" : GameStates.IsBuyState ? "buy" : GameStates.IsBuildState ? "build" : GameStates.IsCasState ? "cas"
+                : GameStates.IsEditTownState ? "edit town" : GameStates.IsInWorld() ? "in world" : "main menu"));
+        }
+
+        // What the game showed the player: notifications and dialogs since the last line.
+        private static void SayNotices()
+        {
+            for (; sNotices < StyledNotification.Shown.Count; sNotices++)
+            {
+                Say("  notice: " + StyledNotification.Shown[sNotices].Content.mText);
+            }
         }
 
         private static ListenerAction OnEvent(Event e)
@@ -252,14 +520,27 @@ namespace Host
     {
         public static int Main(string[] args)
         {
-            float hours = 24f;
-            if (args.Length > 0 && !float.TryParse(args[0], NumberStyles.Float, CultureInfo.InvariantCulture, out hours))
+            float hours = 0f;
+            bool hoursGiven = args.Length > 0 && float.TryParse(args[0], NumberStyles.Float, CultureInfo.InvariantCulture, out hours);
+            string actions = args.Length > (hoursGiven ? 1 : 0) ? args[hoursGiven ? 1 : 0] : null;
+            if (actions != null && !File.Exists(actions))
             {
-                Console.Error.WriteLine("usage: dotnet run --project host [game hours, default 24]");
+                Console.Error.WriteLine("usage: dotnet run --project host -- [game hours] [player actions file]");
                 return 2;
             }
+            if (!hoursGiven)
+            {
+                hours = actions != null ? 0f : 24f;
+            }
             Start.Boot(Console.Out);
-            Start.RunHours(hours);
+            if (actions != null)
+            {
+                Start.Play(File.ReadAllLines(actions));
+            }
+            if (hours > 0f)
+            {
+                Start.RunHours(hours);
+            }
             return 0;
         }
     }

@@ -51,8 +51,10 @@ namespace Start.Tests
             Assert.Contains("== Monday 10:00", output.ToString());
             Assert.Equal("", errors.ToString());
 
-            // A death runs through the grim reaper: the sim is reaped, leaves the household and the world.
-            Sim dying = new List<Sim>(household.AllActors)[0];
+            // A death runs through the grim reaper: the neighbour is reaped, leaves the household and the world.
+            Assert.Equal(3, Host.Start.Neighbours.AllActors.Count);
+            household = Host.Start.Neighbours;
+            Sim dying = household.AllActors[0];
             SimDescription dead = dying.SimDescription;
             Console.SetError(errors);
             try

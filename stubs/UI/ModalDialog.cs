@@ -24,6 +24,9 @@ namespace Sims3.UI
 
         private static readonly List<ModalDialog> sShown = new List<ModalDialog>();
 
+        // The player's answers to the dialogs to come, in order (the host's "answer" lines).
+        public static readonly Queue<string> Answers = new Queue<string>();
+
         protected Window mModalDialogWindow;
         private readonly string mLayoutName;
         private readonly PauseMode mPauseMode;

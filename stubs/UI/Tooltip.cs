@@ -13,6 +13,7 @@ namespace Sims3.UI
             mLayoutName = layoutName;
             mTooltipWindow = new Window();
             mTooltipWindow.ID = (uint)exportId;
+            UIManager.GetUITopWindow().AddChild(mTooltipWindow);
         }
 
         public string LayoutName
@@ -27,6 +28,10 @@ namespace Sims3.UI
 
         public virtual void Dispose()
         {
+            if (mTooltipWindow != null && mTooltipWindow.Parent != null)
+            {
+                mTooltipWindow.Parent.RemoveChild(mTooltipWindow);
+            }
             mTooltipWindow = null;
         }
     }
