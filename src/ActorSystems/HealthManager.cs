@@ -221,7 +221,7 @@ namespace Sims3.Gameplay.ActorSystems
 			return true;
 		}
 
-		private void CreateAllergyType()
+		public void CreateAllergyType()
 		{
 			// Only an Undefined type is rolled, so a saved or imported type is never replaced.
 			if ((byte)this.AllergyType != 0)
@@ -400,7 +400,11 @@ namespace Sims3.Gameplay.ActorSystems
                 sDirtyObjectTypes = [];
                 for (int i = 0; i < kSickObjects.Length; i++)
                 {
-                    sDirtyObjectTypes.Add(InteriorDesigner.GetTypeForTask(kSickObjects[i]));
+                    Type type = InteriorDesigner.GetTypeForTask(kSickObjects[i]);
+                    if (type != null)
+                    {
+                        sDirtyObjectTypes.Add(type);
+                    }
                 }
             }
         }

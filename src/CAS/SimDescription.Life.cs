@@ -52,7 +52,8 @@ namespace Sims3.Gameplay.CAS
             {
                 if (mHealthManager == null && IsHuman)
                 {
-                    mHealthManager = new HealthManager(this, true);
+                    mHealthManager = new HealthManager(this, false);
+                    mHealthManager.CreateAllergyType();
                 }
                 return mHealthManager;
             }

@@ -806,7 +806,7 @@ namespace Sims3.Gameplay.UI
 			string str = string.Format("TrySpawnWeatherStone", new object[0]);
 			// Same late binding as the stereo lookup. When the type or method is missing, nothing
 			// happens and nothing is reported.
-			SpawnWeatherStone @delegate = Delegate.CreateDelegate(typeof(SpawnWeatherStone), type, str, false, false) as SpawnWeatherStone;
+			SpawnWeatherStone @delegate = type == null ? null : Delegate.CreateDelegate(typeof(SpawnWeatherStone), type, str, false, false) as SpawnWeatherStone;
 
 			if (@delegate != null)
 			{

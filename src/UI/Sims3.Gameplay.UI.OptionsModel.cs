@@ -292,13 +292,13 @@ namespace Sims3.Gameplay.UI
                         }
 
                         // We get this, sometimes.
-                        if (newFileName.ToLower().EndsWith(".world"))
+                        if (newFileName != null && newFileName.ToLower().EndsWith(".world"))
                             newFileName = newFileName.Substring(0, newFileName.Length - 6);
                     }
                     else
                     {
                         // When saving a state in-world under the WB skin, we get this.
-                        if (newFileName.ToLower().EndsWith(".sims3"))
+                        if (newFileName != null && newFileName.ToLower().EndsWith(".sims3"))
                             newFileName = newFileName.Substring(0, newFileName.Length - 6);
                     }
 
@@ -313,6 +313,8 @@ namespace Sims3.Gameplay.UI
                     do
                     {
                         newFileName = StringInputDialog.Show(title, prompt, newFileName, -1, ThumbnailKey.kInvalidThumbnailKey, new Vector2(-1f, -1f), StringInputDialog.Validation.SimDescription, false, ModalDialog.PauseMode.PauseSimulator, isForceShowSaveDialogEnabled, false);
+                        if (newFileName == null)
+                            break;
 
                         // Removes a typed ".sims3" so the existence check and the deletion use the
                         // bare name. The extension is added back below.
