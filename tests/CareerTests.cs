@@ -9,6 +9,8 @@ using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
+using Sims3.Gameplay.Objects.Miscellaneous;
+using Sims3.Gameplay.Skills;
 using Sims3.SimIFace;
 using Xunit;
 
@@ -27,40 +29,101 @@ namespace Start.Tests
             return (T)GlobalFunctions.CreateObject(typeof(T).Name, position);
         }
 
+        // The pie menu of a target for a sim: the item whose name has the given text.
+        private static InteractionObjectPair Item(GameObject target, Sim actor, string name)
+        {
+            foreach (InteractionObjectPair pair in target.GetAllInteractionsForActor(actor))
+            {
+                if ((pair.InteractionDefinition.GetType().FullName + pair.InteractionDefinition.GetInteractionName(actor, target, pair)).Contains(name))
+                {
+                    return pair;
+                }
+            }
+            return null;
+        }
+
+        // A sim of the town by first name; else, as the earlier tests may have seen the child taken away, a child.
+        private static Sim Find(string firstName)
+        {
+            Sim child = null;
+            foreach (Sim sim in Sims3.Gameplay.Queries.GetObjects<Sim>())
+            {
+                if (sim.SimDescription.Child && child == null)
+                {
+                    child = sim;
+                }
+                if (sim.SimDescription.FirstName == firstName)
+                {
+                    return sim;
+                }
+            }
+            return child;
+        }
+
+        // The lot has no food: the sims of the town are fed (the game's cheat that fills every motive) as days pass.
+        private static void RunFed(float hours)
+        {
+            for (float done = 0f; done < hours; done += 12f)
+            {
+                foreach (Sim sim in Sims3.Gameplay.Queries.GetObjects<Sim>())
+                {
+                    sim.Motives.MaxEverything();
+                }
+                Host.Start.RunHours(Math.Min(12f, hours - done));
+            }
+        }
+
+        private static void Queue(Sim actor, GameObject target, InteractionObjectPair pair)
+        {
+            actor.InteractionQueue.Add(pair.InteractionDefinition.CreateInstance(target, actor, new InteractionPriority(InteractionPriorityLevel.UserDirected), false, true));
+        }
+
+        [Fact]
+        public void CleoGoesToSchoolAndComesHomeWithHomeworkSheCanDo()
+        {
+            Host.Start.Boot(new StringWriter());
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("Homework"), typeof(Homework).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("HomeworkSoloJig"), typeof(SocialJigOnePerson).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("ProgressMeter"), typeof(ProgressMeter).FullName);
+            Sims3.Gameplay.Objects.RabbitHoles.School school = Place<Sims3.Gameplay.Objects.RabbitHoles.School>(new Vector3(44f, 0f, 40f));
+            Sim cleo = Find("Cleo");
+            if (cleo.CareerManager.School == null)
+            {
+                Queue(cleo, school, Item(school, cleo, "JoinCareerSchoolElementary"));
+                Host.Start.RunHours(3f);
+            }
+            School grade = cleo.CareerManager.School;
+            Assert.NotNull(grade);
+            Assert.IsType<Sims3.Gameplay.Objects.RabbitHoles.School>(grade.CareerLoc.Owner);
+
+            RunFed(34f);
+            Homework homework = grade.OwnersHomework;
+            Assert.NotNull(homework);
+            Assert.True(cleo.Inventory.Contains(homework));
+            Queue(cleo, homework, Item(homework, cleo, "DoHomework"));
+            Host.Start.RunHours(1f);
+            // She starts on it: doing homework trains the homework skill.
+            Assert.NotNull(cleo.SkillManager.GetElement(SkillNames.Homework));
+        }
+
         [Fact]
         public void AdamJoinsACareerAtARabbitHoleAndWorksADayForPay()
         {
-            StringWriter output = new StringWriter();
-            Host.Start.Boot(output);
+            Host.Start.Boot(new StringWriter());
             Sims3.Gameplay.Objects.RabbitHoles.BusinessAndJournalism office = Place<Sims3.Gameplay.Objects.RabbitHoles.BusinessAndJournalism>(new Vector3(40f, 0f, 40f));
             Assert.True(office.CareerLocations.ContainsKey((ulong)OccupationNames.Business));
 
-            Sim adam = null;
-            foreach (Sim sim in Host.Start.Family.AllActors)
-            {
-                if (sim.SimDescription.Adult && adam == null)
-                {
-                    adam = sim;
-                }
-            }
-            InteractionObjectPair join = null;
-            foreach (InteractionObjectPair pair in office.GetAllInteractionsForActor(adam))
-            {
-                if (pair.InteractionDefinition.GetType().DeclaringType == typeof(GetJobInRabbitHole) && pair.InteractionDefinition.GetInteractionName(adam, office, pair).Contains("Business"))
-                {
-                    join = pair;
-                }
-            }
-            Assert.NotNull(join);
-            adam.InteractionQueue.Add(join.InteractionDefinition.CreateInstance(office, adam, new InteractionPriority(InteractionPriorityLevel.UserDirected), false, true));
+            Sim adam = Find("Adam");
+            Queue(adam, office, Item(office, adam, "JoinCareerBusiness"));
             Host.Start.RunHours(3f);
             Career career = adam.OccupationAsCareer;
             Assert.NotNull(career);
             Assert.Same(office, career.CareerLoc.Owner);
 
             int funds = Host.Start.Family.FamilyFunds;
-            Host.Start.RunHours(40f);
-            Assert.True(Host.Start.Family.FamilyFunds > funds, output.ToString());
+            RunFed(40f);
+            Assert.True(Host.Start.Family.FamilyFunds > funds);
+            Assert.True(career.TotalCareerMoneyEarned() > 0);
             Assert.NotEqual(0f, career.Performance);
         }
     }

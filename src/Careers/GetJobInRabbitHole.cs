@@ -56,7 +56,7 @@ namespace Sims3.Gameplay.Careers
                         CareerLocation careerLocation = enumerator.Current;
                         if (actor.Occupation == null || (actor.Occupation.CareerLoc != careerLocation && actor.Occupation.Guid != careerLocation.Career.Guid))
                         {
-                            results.Add(new InteractionObjectPair(new Definition(GetJobInRabbitHole.LocalizeString(actor.IsFemale, "JoinCareer" + ((OccupationNames)((uint)careerLocation.Career.Guid)).ToString(), new object[]
+                            results.Add(new InteractionObjectPair(new Definition(GetJobInRabbitHole.LocalizeString(actor.IsFemale, "JoinCareer" + careerLocation.Career.Guid.ToString(), new object[]
 					{
 						careerLocation.Career.Name
 					}), careerLocation), target));

@@ -29,7 +29,7 @@ using Sims3.UI.Controller;
 using Sims3.UI.ObjectPicker;
 namespace Sims3.Gameplay.Objects.Miscellaneous
 {
-	public partial class Homework : GameObject, ICarryable, GameObject.IDoNotDuplicateOnClone, INonPurgeableFromNPCInventory, Sim.GiveGift.IGiveGiftCustomTest, IDontUseAutonomouslyOutsideInRainObject
+	public partial class Homework : GameObject, ICarryable, IBaseCarryable, GameObject.IDoNotDuplicateOnClone, INonPurgeableFromNPCInventory, Sim.GiveGift.IGiveGiftCustomTest, IDontUseAutonomouslyOutsideInRainObject
 	{
 		#region Localization
 		private static string LocalizeString(string name, params object[] parameters)
