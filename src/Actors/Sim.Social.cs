@@ -62,6 +62,18 @@ namespace Sims3.Gameplay.Actors
             get { return kVisionConeAngle; }
         }
 
+        // Another sim's pie menu on this one lists the socials this sim offers it.
+        public override List<InteractionObjectPair> GetAllInteractionsForActor(IActor actor)
+        {
+            List<InteractionObjectPair> list = base.GetAllInteractionsForActor(actor);
+            Sim sim = actor as Sim;
+            if (sim != null && sim != this && mSocialComponent != null)
+            {
+                list.AddRange(mSocialComponent.GetAllInteractionsForSim(sim, false));
+            }
+            return list;
+        }
+
         public Conversation Conversation
         {
             get { return mSocialComponent != null ? mSocialComponent.Conversation : null; }

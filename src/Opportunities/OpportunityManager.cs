@@ -370,7 +370,7 @@ namespace Sims3.Gameplay.Opportunities
 			}
 		}
 		/// <summary>
-		/// Lists the installed products whose tuning should be parsed. BaseGame, the two
+		/// Lists the installed products whose tuning should be parsed, each once. The two
 		/// combined-mask values and SP products are left out.
 		/// </summary>
 		public static List<ProductVersion> GetValidProductsToParseSocialAndOpportunityTuning()
@@ -381,12 +381,10 @@ namespace Sims3.Gameplay.Opportunities
 				ProductVersion productVersion2 = productVersion;
 				switch (productVersion2)
 				{
-				case ProductVersion.BaseGame:
-                    continue;
 				case (ProductVersion)2097151u:
                     continue;
 				}
-                if (productVersion2 != (ProductVersion)uint.MaxValue && !GameUtils.IsSP(productVersion) && GameUtils.IsInstalled(productVersion))
+                if (productVersion2 != (ProductVersion)uint.MaxValue && !GameUtils.IsSP(productVersion) && GameUtils.IsInstalled(productVersion) && !list.Contains(productVersion))
                 {
                     list.Add(productVersion);
                 }
