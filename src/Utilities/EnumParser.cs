@@ -23,11 +23,11 @@ namespace Sims3.Gameplay.Utilities
             var values = Enum.GetValues(enumType);
 
             // Keys are lowercased up front so TryParse can lowercase its input and still match;
-            // two names differing only by case make Add throw here.
+            // of two names differing only by case (WorldName's UnKnown and Unknown) the first is kept.
             if (ignoreCase)
             {
                 for (int i = 0; i < names.Length; i++)
-                    mLookup.Add(names[i].ToLowerInvariant(), values.GetValue(i));
+                    mLookup.TryAdd(names[i].ToLowerInvariant(), values.GetValue(i));
             }
             else
             {

@@ -1,6 +1,7 @@
 // Stand-in for the engine's StateMachineClient: one actor's handle on an animation state machine. It keeps the actors,
 // parameters and current states it was given, and since the stand-in plays no animation, requesting a state plays it
-// out at once: the state-entered handlers for that state fire, then the script events registered for it.
+// out at once: the state-entered handlers for that state fire, then the script events registered for it (on the next
+// tick for an asynchronous request).
 using System;
 using System.Collections.Generic;
 using Sims3.SimIFace.SACS;
@@ -333,8 +334,35 @@ namespace Sims3.SimIFace
             mRequestLog.Add(actor + ":" + state);
             mStates[actor] = state;
             FireStateEntered(state);
-            FireScriptEvents();
+            if (synchronous)
+            {
+                FireScriptEvents();
+            }
+            else
+            {
+                Simulator.AddObject(new LaterEvents(this));
+            }
             return true;
+        }
+
+        // An asynchronous request returns at once; the animation, and so its script events, play out on a later tick.
+        private sealed class LaterEvents : Task
+        {
+            private readonly StateMachineClient mClient;
+
+            public LaterEvents(StateMachineClient client)
+            {
+                mClient = client;
+            }
+
+            public override void Simulate()
+            {
+                Simulator.DestroyObject(ObjectId);
+                if (!mClient.mDisposed)
+                {
+                    mClient.FireScriptEvents();
+                }
+            }
         }
 
         private void FireStateEntered(string state)

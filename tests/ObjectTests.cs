@@ -1,0 +1,78 @@
+using System.IO;
+using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.ActorSystems;
+using Sims3.Gameplay.Controllers;
+using Sims3.Gameplay.Objects;
+using Sims3.Gameplay.Objects.Electronics;
+using Sims3.Gameplay.Objects.Seating;
+using Sims3.Gameplay.Situations;
+using Sims3.Gameplay.Utilities;
+using Sims3.SimIFace;
+using Xunit;
+
+namespace Start.Tests
+{
+    // The objects a player buys and the phone every sim carries, each used from the start as a player would.
+    public class ObjectTests
+    {
+        private static Sim Find(string name)
+        {
+            foreach (Sim sim in Sims3.Gameplay.Queries.GetObjects<Sim>())
+            {
+                if (sim.SimDescription.FirstName == name)
+                {
+                    return sim;
+                }
+            }
+            return null;
+        }
+
+        // A bought couch: one sim sits on it, another naps on it and falls asleep.
+        [Fact]
+        public void SimsSitAndNapOnABoughtCouch()
+        {
+            StringWriter output = new StringWriter();
+            Host.Start.Boot(output);
+            Host.Start.Play(new string[] { "buy Couch", "pick Adam Sit Couch", "run 0.2" });
+            Sim adam = Find("Adam");
+            Assert.IsType<SittingPosture>(adam.Posture);
+            Couch couch = ((SittingPosture)adam.Posture).Container as Couch;
+            Assert.NotNull(couch);
+            Assert.Same(adam, couch.SeatingGroup[adam].ContainedSim);
+
+            Host.Start.Play(new string[] { "pick Beth Nap Couch", "run 1" });
+            Assert.Contains("queued: Nap on Couch", output.ToString());
+            Assert.Contains("kSimFellAsleep", output.ToString());
+        }
+
+        // A bought bookshelf comes stocked with the books of the book table, and a sim reads one of them to the end.
+        [Fact]
+        public void SimReadsABookFromABoughtBookshelf()
+        {
+            StringWriter output = new StringWriter();
+            Host.Start.Boot(output);
+            Host.Start.Play(new string[] { "buy BookshelfBasic" });
+            BookshelfBasic shelf = Sims3.Gameplay.Queries.GetObjects<BookshelfBasic>()[0];
+            Assert.Equal(3, shelf.Inventory.FindAll<BookGeneral>(false).Count);
+            Host.Start.Play(new string[] { "pick Beth ReadSomething BookshelfBasic", "run 2" });
+            Assert.Contains("event kFinishedBook (Beth)", output.ToString());
+        }
+
+        // Each sim carries the phone the game gives it; from it the player opens the services window and throws a party,
+        // whose host is told to prepare.
+        [Fact]
+        public void PhoneOpensTheServicesWindowAndThrowsAParty()
+        {
+            StringWriter output = new StringWriter();
+            Host.Start.Boot(output);
+            Sim adam = Find("Adam");
+            Assert.NotNull(adam.Inventory.Find<IPhoneCell>());
+            Host.Start.Play(new string[] { "pick Adam CallServices PhoneCell" });
+            Assert.Equal(adam.ObjectId, Sims3.UI.ServicesController.LastSim);
+
+            Host.Start.Play(new string[] { "pick Adam CallThrowParty PhoneCell", "run 3" });
+            Assert.NotNull(adam.GetSituationOfType<HouseParty>());
+            Assert.Contains("HouseParty:GoPrepare", output.ToString());
+        }
+    }
+}
