@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using System.IO;
+using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.ActorSystems;
+using Sims3.Gameplay.Autonomy;
+using Xunit;
+
+namespace Start.Tests
+{
+    // Traits and moodlets of the household the start makes (Host.Start).
+    public class SimLifeTests
+    {
+        [Fact]
+        public void TheHouseholdsSimsHaveTheirTraitsFromCreation()
+        {
+            Host.Start.Boot(new StringWriter());
+            foreach (Sim sim in Host.Start.Family.AllActors)
+            {
+                Assert.Equal(sim.TraitManager.NumTraitsForAge(), sim.TraitManager.CountVisibleTraits());
+            }
+        }
+
+        [Fact]
+        public void HungerBringsTheHungryMoodletThatLowersTheMoodAndGoesWhenFed()
+        {
+            Host.Start.Boot(new StringWriter());
+            Sim sim = new List<Sim>(Host.Start.Family.AllActors)[0];
+            sim.Motives.SetValue(CommodityKind.Hunger, -10f);
+            Host.Start.RunHours(1f);
+            int hungryMood = sim.MoodManager.MoodValue;
+            Assert.True(sim.BuffManager.HasElement(BuffNames.Hungry));
+
+            sim.Motives.SetValue(CommodityKind.Hunger, 100f);
+            Host.Start.RunHours(1f);
+            Assert.False(sim.BuffManager.HasElement(BuffNames.Hungry));
+            Assert.True(sim.MoodManager.MoodValue > hungryMood);
+        }
+    }
+}
