@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.CAS;
+using Sims3.Gameplay.Core;
 using Sims3.SimIFace.CAS;
 using Xunit;
 
@@ -17,6 +18,10 @@ namespace Sims3.Gameplay.Tests
         [Fact]
         public void AddingMovesTheSimAndAnEmptiedHouseholdIsDestroyedUnlessActive()
         {
+            // In a started game, the player's household and selected sim come back at the end.
+            Household active = Household.ActiveHousehold;
+            Sims3.Gameplay.Actors.Sim selected = PlumbBob.SelectedActor;
+            PlumbBob.ForceSelectActor(null);
             Household from = Household.Create(), to = Household.Create();
             SimDescription sim = Member(CASAgeGenderFlags.Human);
             from.Add(sim);
@@ -36,6 +41,11 @@ namespace Sims3.Gameplay.Tests
             Assert.Same(to, Household.ActiveHousehold);
             to.Destroy();
             Assert.Null(Household.ActiveHousehold);
+            if (active != null)
+            {
+                active.PrepareToBecomeActiveHousehold();
+            }
+            PlumbBob.ForceSelectActor(selected);
         }
 
         [Fact]

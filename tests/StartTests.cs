@@ -6,6 +6,8 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
+using Sims3.Gameplay.Utilities;
+using Sims3.SimIFace;
 using Xunit;
 
 namespace Start.Tests
@@ -20,11 +22,13 @@ namespace Start.Tests
             StringWriter output = new StringWriter();
             StringWriter errors = new StringWriter();
             Dictionary<Sim, float> hunger = new Dictionary<Sim, float>();
+            long start = 0;
             TextWriter console = Console.Error;
             Console.SetError(errors);
             try
             {
                 Host.Start.Boot(output);
+                start = SimClock.CurrentTicks;
                 foreach (Sim sim in Host.Start.Family.AllActors)
                 {
                     hunger[sim] = sim.Motives.GetMotiveValue(CommodityKind.Hunger);
@@ -47,8 +51,7 @@ namespace Start.Tests
                 Assert.True(sim.InWorld);
                 Assert.True(sim.Motives.GetMotiveValue(CommodityKind.Hunger) < hunger[sim]);
             }
-            Assert.Contains("== Monday 08:00", output.ToString());
-            Assert.Contains("== Monday 10:00", output.ToString());
+            Assert.True(SimClock.CurrentTicks - start >= SimClock.ConvertToTicks(2f, TimeUnit.Hours));
             Assert.Equal("", errors.ToString());
 
             // A death runs through the grim reaper: the neighbour is reaped, leaves the household and the world.
