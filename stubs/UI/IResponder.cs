@@ -19,6 +19,7 @@ namespace Sims3.UI
         IPassportModel PassportModel { get; }
         IOnlineGiftingWizardModel OnlineGiftingWizardModel { get; }
         IConnectedDialogModel ConnectedDialogModel { get; }
+        IServicesModel ServicesModel { get; }
         bool InLiveMode { get; }
         IMapTagsModel CreateMapTagsModel();
 

@@ -1,4 +1,8 @@
-// Stand-in for the engine UI's services menu of the phone; with no player at the screen it opens and closes with nothing requested.
+// Stand-in for the engine UI's services menu of the phone: it lists the services the model offers and, as the player
+// clicks one, turns its request on or off through the model. The player's clicks are the answers queued for the
+// dialogs (the host's "answer" lines): an answer that names an offered service (the end of its caption) clicks it.
+using System;
+using System.Collections.Generic;
 using Sims3.SimIFace;
 
 namespace Sims3.UI
@@ -10,7 +14,30 @@ namespace Sims3.UI
         public static bool Show(ObjectGuid simGuid)
         {
             LastSim = simGuid;
-            return ModalDialog.EnableModalDialogs;
+            if (!ModalDialog.EnableModalDialogs)
+            {
+                return false;
+            }
+            IServicesModel model = Responder.Instance.ServicesModel;
+            while (ModalDialog.Answers.Count > 0)
+            {
+                ServiceInfo clicked = null;
+                foreach (ServiceInfo info in model.GetServices())
+                {
+                    if (info.mName != null && info.mName.EndsWith(ModalDialog.Answers.Peek(), StringComparison.OrdinalIgnoreCase))
+                    {
+                        clicked = info;
+                    }
+                }
+                if (clicked == null)
+                {
+                    break;
+                }
+                ModalDialog.Answers.Dequeue();
+                clicked.mActive = !clicked.mActive;
+                model.MakeServiceRequest(clicked);
+            }
+            return true;
         }
     }
 }
