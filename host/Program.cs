@@ -70,14 +70,27 @@ namespace Host
         }
 
         // The data the engine's package holds for the gameplay ships in src/ as XML files, each a resource named by its
-        // file name; the initializer lists (src/Utilities/Initializers.xml) also go under the names Initializers reads.
-        // The engine then sets the classes' tuning from the resources named by the classes' full names.
+        // file name; a file named NAME.InteractionTuning.xml or NAME.DreamTree.xml is a resource of the type the gameplay
+        // searches for (AutonomyTuning, DreamsAndPromisesManager). The initializer lists (src/Utilities/Initializers.xml)
+        // also go under the names Initializers reads. The engine then sets the classes' tuning from the resources named
+        // by the classes' full names. Object resources are named by the classes they create; the few that are not are
+        // registered here.
         public static void LoadData()
         {
             string src = FindSource();
+            Dictionary<string, uint> types = new Dictionary<string, uint> { { ".InteractionTuning", 0x03B33DDFu }, { ".DreamTree", 0x0604ABDAu } };
             foreach (string path in Directory.GetFiles(src, "*.xml", SearchOption.AllDirectories))
             {
-                Simulator.AddXmlResource(Path.GetFileNameWithoutExtension(path), File.ReadAllText(path));
+                string name = Path.GetFileNameWithoutExtension(path);
+                uint type;
+                if (types.TryGetValue(Path.GetExtension(name), out type))
+                {
+                    Simulator.AddResource(new ResourceKey(ResourceUtils.HashString64(Path.GetFileNameWithoutExtension(name)), type, 0u), File.ReadAllText(path));
+                }
+                else
+                {
+                    Simulator.AddXmlResource(name, File.ReadAllText(path));
+                }
             }
             string lists = File.ReadAllText(Path.Combine(src, "Utilities", "Initializers.xml"));
             foreach (string name in new string[] { "GameplayInitializers", "PreWorldInitializers", "PostWorldInitializers" })
@@ -85,10 +98,7 @@ namespace Host
                 Simulator.AddXmlResource(name, lists);
             }
             ClassTuning.Apply(typeof(Sims3.Gameplay.Gameflow).Assembly);
-            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("PlumbBob"), typeof(PlumbBob).FullName);
-            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("FailureObject"), typeof(FailureObject).FullName);
-            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("CarServiceSedan"), typeof(Sims3.Gameplay.Objects.Vehicles.CarServiceSedan).FullName);
-            foreach (string urnstone in new string[] { "UrnstoneHumanPoor", "UrnstoneHuman", "UrnstoneHumanWealthy" })
+            foreach (string urnstone in new string[] { "UrnstoneHumanPoor", "UrnstoneHumanWealthy" })
             {
                 Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(urnstone), typeof(Sims3.Gameplay.Objects.UrnstoneHuman).FullName);
             }
@@ -122,16 +132,34 @@ namespace Host
             ShowHud();
         }
 
-        // The engine's HUD: the windows live mode shows and hides, and the map tags model the HUD creates.
+        // The engine's HUD: the windows live mode shows and hides (with the groups InWorldState.UpdateUI shows and hides,
+        // 57857281..57857297), and the map tags model the HUD creates; once the game is in the world and changes to its
+        // first sub-state, the HUD is loaded and the in-world state loads its UI.
         private static void ShowHud()
         {
-            foreach (uint id in new uint[] { 0x0372D50Du, 0x0372D510u })
+            List<uint> ids = new List<uint> { 0x0372D50Du, 0x0372D510u };
+            for (uint id = 57857281u; id <= 57857297u; id++)
+            {
+                ids.Add(id);
+            }
+            foreach (uint id in ids)
             {
                 Window window = new Window();
                 window.ID = id;
                 UIManager.GetUITopWindow().AddChild(window);
             }
             Responder.Instance.CreateMapTagsModel();
+            GameStateChangingDelegate loadUI = null;
+            loadUI = delegate(Responder.GameSubState previous, Responder.GameSubState next)
+            {
+                InWorldState inWorld = StateMachineManager.FindMachineById((int)GameState.Startup).CurState as InWorldState;
+                if (inWorld != null)
+                {
+                    Responder.Instance.GameStateChanging -= loadUI;
+                    inWorld.LoadUI();
+                }
+            };
+            Responder.Instance.GameStateChanging += loadUI;
         }
 
         // Two adults and a child made by the project's sim creation, moved in, made active, instantiated.

@@ -747,6 +747,15 @@ namespace Sims3.Gameplay.Core
 			AddObjectToLot(ref scriptObject, objectId);
 		}
 
+		void ILotScript.SetRoomAndLevel(ObjectGuid objectId, int roomId, int level, int previousRoomId, ILotScript previousLot)
+		{
+			IGameObject scriptObject = objectId.ObjectFromId<IGameObject>();
+			if (scriptObject != null)
+			{
+				scriptObject.InternalOnSetRoomAndLevel(roomId, level, previousRoomId, previousLot as Lot);
+			}
+		}
+
 		public void RemoveObjectFromLot(ObjectGuid objectId, bool destructed)
 		{
 			IGameObject proxyObject = objectId.ObjectFromId<IGameObject>();

@@ -109,7 +109,7 @@ namespace Sims3.Gameplay.Objects
             mPlacedEggs.Clear();
 
             Season season = SeasonsManager.CurrentSeason;
-            if (season != Season.SpringFestival)
+            if (season != Season.Spring)
                 return;
             // Skip spawning near the season's end so eggs don't appear for a hunt that is about to
             // close.

@@ -80,7 +80,7 @@ namespace Sims3.Gameplay.Rewards
                     festivalTicketRewardInfo.TicketCost = festivalRewardData.GetInt("TicketCost");
 
                     List<Enums.Season> seasons = new List<Enums.Season>();
-                    Enums.Season season = Enums.Season.None;
+                    Enums.Season season = 0;
                     // Seasons are OR'ed into one flags value. If the column does not parse, the
                     // value stays None.
                     if (ParserFunctions.TryParseCommaSeparatedList<Enums.Season>(festivalRewardData["Season"], out seasons, Enums.Season.Spring))

@@ -108,7 +108,7 @@ namespace Sims3.Gameplay.Situations
             NpcHouseParty.StartNpcHouseParty( startTime );
             break;
 
-          case Season.None:
+          case 0:
             break;
         }
       }

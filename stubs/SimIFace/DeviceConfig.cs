@@ -34,13 +34,30 @@ namespace Sims3.SimIFace
 
         private static readonly Dictionary<string, uint> sOptions = new Dictionary<string, uint>(StringComparer.OrdinalIgnoreCase);
         private static readonly Dictionary<string, uint> sSavedOptions = new Dictionary<string, uint>(StringComparer.OrdinalIgnoreCase);
-        private static readonly Dictionary<string, uint> sDefaults = new Dictionary<string, uint>(StringComparer.OrdinalIgnoreCase);
+        // The options of a fresh install, as the gameplay that reads them takes them when never set: aging on
+        // (AgingManager.kAgingEnabledByDefault) with each human life stage its tuned length in aging years at the default
+        // 2 sim days per aging year (AgingInterval 0); story progression, occults, pets, horses and celebrities on; the
+        // intro tutorial not completed and tutorialettes on (IntroTutorial, Tutorialettes); the lunar cycle of
+        // LunarCycleManager's default; every memory kept (MemoriesMode.All, stored one higher); weather on
+        // (OptionsModel.IsWeatherEnabledInConfig); every season on, 7 days long (SeasonsManager.ProgressManager).
+        private static readonly Dictionary<string, uint> sDefaults = new Dictionary<string, uint>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "EnableAging", 1u }, { "AgingStageLengthBaby", 6u }, { "AgingStageLengthToddler", 14u }, { "AgingStageLengthChild", 28u },
+            { "AgingStageLengthTeen", 28u }, { "AgingStageLengthYoungAdult", 28u }, { "AgingStageLengthAdult", 70u }, { "AgingStageLengthElder", 40u },
+            { "EnableStoryProgression", 1u }, { "EnableVampires", 1u }, { "EnableWerewolves", 1u }, { "EnableFairies", 1u }, { "EnableWitches", 1u },
+            { "EnablePets", 1u }, { "EnableHorses", 1u }, { "EnableCelebrities", 1u }, { "EnableIntroTutorial", 1u }, { "EnableTutorial", 1u },
+            { "LunarCycleLength", 2u }, { "EnableMemories", 3u }, { "FogEnabled", 1u }, { "RainEnabled", 1u }, { "SnowEnabled", 1u }, { "HailEnabled", 1u },
+            { "SummerEnabled", 1u }, { "FallEnabled", 1u }, { "WinterEnabled", 1u }, { "SpringEnabled", 1u },
+            { "SummerLength", 7u }, { "FallLength", 7u }, { "WinterLength", 7u }, { "SpringLength", 7u }
+        };
         private static readonly Dictionary<string, int> sProperties = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         private static Resolution sResolution = new Resolution { mWidth = 1280u, mHeight = 720u };
 
+        // No name names no option.
         public static bool GetOption(string name, out uint value)
         {
-            if (sOptions.TryGetValue(name, out value))
+            value = 0u;
+            if (name != null && sOptions.TryGetValue(name, out value))
             {
                 return true;
             }
@@ -49,11 +66,16 @@ namespace Sims3.SimIFace
 
         public static bool GetOptionDefault(string name, out uint value)
         {
-            return sDefaults.TryGetValue(name, out value);
+            value = 0u;
+            return name != null && sDefaults.TryGetValue(name, out value);
         }
 
         public static bool SetOption(string name, uint value)
         {
+            if (name == null)
+            {
+                return false;
+            }
             sOptions[name] = value;
             return true;
         }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's GameUtils: which world is loaded and of what kind, which packs are installed, the game clock's pause and speed, and the save-file and scene hooks of the host. Loading a world and leaving it finish on the simulator's next turn, raising World's load events as the engine does.
+// Stand-in for the engine's GameUtils: which world is loaded and of what kind, which products are installed (those whose gameplay this build holds), the game clock's pause and speed, and the save-file and scene hooks of the host. Loading a world and leaving it finish on the simulator's next turn, raising World's load events as the engine does.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,7 +31,14 @@ namespace Sims3.SimIFace
 
         private static WorldName sCurrentWorld = WorldName.Undefined;
         private static string sLoadFileName;
-        private static uint sProductFlags = (uint)ProductVersion.BaseGame;
+        // The products whose gameplay this build holds: the base game and every expansion and stuff pack but EP8, whose
+        // seasons start with the world and need their tuning sheet ("Seasons"), which the build does not hold yet.
+        private const uint kHeldProducts = (uint)ProductVersion.BaseGame | (uint)ProductVersion.EP1 | (uint)ProductVersion.EP2 | (uint)ProductVersion.EP3
+            | (uint)ProductVersion.EP4 | (uint)ProductVersion.EP5 | (uint)ProductVersion.EP6 | (uint)ProductVersion.EP7
+            | (uint)ProductVersion.EP9 | (uint)ProductVersion.EP10 | (uint)ProductVersion.EP11 | (uint)ProductVersion.SP1 | (uint)ProductVersion.SP2
+            | (uint)ProductVersion.SP3 | (uint)ProductVersion.SP4 | (uint)ProductVersion.SP5 | (uint)ProductVersion.SP6 | (uint)ProductVersion.SP7
+            | (uint)ProductVersion.SP8 | (uint)ProductVersion.SP9;
+        private static uint sProductFlags = kHeldProducts;
         private static bool sPaused;
         private static int sSpeedLevel = 1;
         private static float sTimeScale = 1f;
@@ -78,11 +85,7 @@ namespace Sims3.SimIFace
 
         public static bool AreAllEPsAndSPsInstalled()
         {
-            uint all = (uint)ProductVersion.EP1 | (uint)ProductVersion.EP2 | (uint)ProductVersion.EP3 | (uint)ProductVersion.EP4 | (uint)ProductVersion.EP5
-                | (uint)ProductVersion.EP6 | (uint)ProductVersion.EP7 | (uint)ProductVersion.EP8 | (uint)ProductVersion.EP9 | (uint)ProductVersion.EP10
-                | (uint)ProductVersion.EP11 | (uint)ProductVersion.SP1 | (uint)ProductVersion.SP2 | (uint)ProductVersion.SP3 | (uint)ProductVersion.SP4
-                | (uint)ProductVersion.SP5 | (uint)ProductVersion.SP6 | (uint)ProductVersion.SP7 | (uint)ProductVersion.SP8 | (uint)ProductVersion.SP9;
-            return (sProductFlags & all) == all;
+            return (sProductFlags & (kHeldProducts | (uint)ProductVersion.EP8)) == (kHeldProducts | (uint)ProductVersion.EP8);
         }
 
         public static uint GetProductFlags()
@@ -90,10 +93,9 @@ namespace Sims3.SimIFace
             return sProductFlags;
         }
 
-        // The stand-in has the base game only; no pack is installed.
         public static void InitProductFlags()
         {
-            sProductFlags = (uint)ProductVersion.BaseGame;
+            sProductFlags = kHeldProducts;
         }
 
         public static WorldName GetCurrentWorld()

@@ -1,4 +1,5 @@
-// Stand-in for the engine's hold on a lot's script object: the engine finds a lot by its id and tells it when an object comes onto it or leaves it.
+// Stand-in for the engine's hold on a lot's script object: the engine finds a lot by its id and tells it its type, when an
+// object comes onto it or leaves it, and which of its rooms and levels an object stands in.
 namespace Sims3.SimIFace
 {
     public interface ILotScript
@@ -8,5 +9,9 @@ namespace Sims3.SimIFace
         void AddObjectToLot(ObjectGuid objectId);
 
         void RemoveObjectFromLot(ObjectGuid objectId, bool destructed);
+
+        void OnLotTypeChanged(LotType lotType);
+
+        void SetRoomAndLevel(ObjectGuid objectId, int roomId, int level, int previousRoomId, ILotScript previousLot);
     }
 }

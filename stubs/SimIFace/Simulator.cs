@@ -1,6 +1,8 @@
 // Stand-in for the engine's Simulator: runs the script tasks one at a time, in the order they were added, each on its
 // own coroutine (a thread that only runs while the simulator hands it the turn); creates script objects from resource
-// keys; keeps the tick count; holds the resources (XML tuning) and export files the host hands it.
+// keys (by hand-registered names, else by the script class the key names); keeps the game time in ticks, which runs
+// at the game's time scale and stands while the game is paused; holds the resources (XML tuning) and export files the
+// host hands it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -82,6 +84,8 @@ namespace Sims3.SimIFace
         private static readonly Dictionary<ResourceKey, string> sObjectResources = new Dictionary<ResourceKey, string>();
         private static readonly Dictionary<string, string> sLogicReplacements = new Dictionary<string, string>();
         private static readonly Dictionary<string, Type> sTypeCache = new Dictionary<string, Type>();
+        private static Dictionary<ulong, string> sScriptClassesByName;
+        private static int sScriptClassAssemblies;
         private static readonly Dictionary<ResourceKey, string> sResources = new Dictionary<ResourceKey, string>();
         private static readonly Dictionary<uint, StringBuilder> sOpenFiles = new Dictionary<uint, StringBuilder>();
         private static readonly Dictionary<string, StringBuilder> sExportFiles = new Dictionary<string, StringBuilder>();
@@ -90,6 +94,7 @@ namespace Sims3.SimIFace
         private static ObjectInitParameters sPendingInit;
         private static uint sNextFileHandle = 1u;
         private static long sTicks;
+        private static double sGameTime;
         private static Entry sRunning;
         private static int sStackSize = 16 * 1024 * 1024;
 
@@ -161,6 +166,7 @@ namespace Sims3.SimIFace
             }
             ScriptProxy proxy = ScriptProxy.Attach(logic, key, id, postLoad);
             Schedule(proxy, proxy.ObjectId, proxy.ExecuteType);
+            World.TellLotType(logic as ILotScript);
             return proxy.ObjectId;
         }
 
@@ -183,7 +189,7 @@ namespace Sims3.SimIFace
             {
                 className = (data["ScriptClass"] ?? data["scriptClass"]) as string;
             }
-            if (className == null && !sObjectResources.TryGetValue(key, out className))
+            if (className == null && !sObjectResources.TryGetValue(key, out className) && !ScriptClassesByName().TryGetValue(key.InstanceId, out className))
             {
                 sCreateObjectError = CreateObjectError.ObjectNotFound;
                 return ObjectGuid.InvalidObjectGuid;
@@ -217,6 +223,38 @@ namespace Sims3.SimIFace
             {
                 sPendingInit = previous;
             }
+        }
+
+        // An object resource nobody registered by hand is named by the script class it creates: its instance is the hash
+        // of the class's short name (a top-level class of the loaded assemblies).
+        private static Dictionary<ulong, string> ScriptClassesByName()
+        {
+            Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
+            if (sScriptClassesByName == null || sScriptClassAssemblies != assemblies.Length)
+            {
+                sScriptClassesByName = new Dictionary<ulong, string>();
+                sScriptClassAssemblies = assemblies.Length;
+                foreach (Assembly assembly in assemblies)
+                {
+                    Type[] types;
+                    try
+                    {
+                        types = assembly.GetTypes();
+                    }
+                    catch (ReflectionTypeLoadException e)
+                    {
+                        types = Array.FindAll(e.Types, delegate(Type t) { return t != null; });
+                    }
+                    foreach (Type type in types)
+                    {
+                        if (!type.IsNested && !type.IsAbstract && !type.IsGenericTypeDefinition && typeof(IScriptLogic).IsAssignableFrom(type))
+                        {
+                            sScriptClassesByName[ResourceUtils.HashString64(type.Name)] = type.FullName;
+                        }
+                    }
+                }
+            }
+            return sScriptClassesByName;
         }
 
         public static ObjectInitParameters GetObjectInitParameters(ObjectGuid id)
@@ -359,7 +397,7 @@ namespace Sims3.SimIFace
             {
                 return;
             }
-            entry.WakeTick = ticks == uint.MaxValue ? long.MaxValue : sTicks + Math.Max(1u, ticks);
+            entry.WakeTick = ticks == uint.MaxValue ? long.MaxValue : sTicks + ticks;
             YieldToScheduler(entry);
         }
 
@@ -404,7 +442,9 @@ namespace Sims3.SimIFace
             }
         }
 
-        // One simulator tick: every task whose time has come gets the turn once, in the order the tasks were added.
+        // One simulator tick (a frame): every task whose time has come gets the turn once, in the order the tasks were
+        // added; a task that yields gets it again next frame. The game time (the tick count) then moves on by the game's
+        // time scale, and stands while the game is paused.
         public static void Tick()
         {
             if (tCurrent != null)
@@ -443,7 +483,8 @@ namespace Sims3.SimIFace
                 }
             }
             sEntries.RemoveAll(delegate(Entry e) { return e.Finished; });
-            sTicks++;
+            sGameTime += GameUtils.IsPaused() ? 0.0 : GameUtils.GetGameTimeScale();
+            sTicks = (long)sGameTime;
         }
 
         public static void RunTicks(long count)
@@ -472,7 +513,7 @@ namespace Sims3.SimIFace
                 tCurrent = null;
                 sRunning = null;
             }
-            entry.WakeTick = sTicks + 1;
+            entry.WakeTick = sTicks;
         }
 
         private static void RunThreaded(Entry entry)
@@ -505,7 +546,7 @@ namespace Sims3.SimIFace
                     {
                         break;
                     }
-                    entry.WakeTick = sTicks + 1;
+                    entry.WakeTick = sTicks;
                     YieldToScheduler(entry);
                 }
             }

@@ -231,6 +231,7 @@ namespace Sims3.SimIFace
         public static FamilyFundsQueryAvailableEventHandler FamilyFundsQueryAvailableCallback;
 
         private static readonly Dictionary<ulong, LotData> sLots = new Dictionary<ulong, LotData>();
+        private static readonly Dictionary<ulong, KeyValuePair<ulong, LotLocation>> sPlaces = new Dictionary<ulong, KeyValuePair<ulong, LotLocation>>();
         private static readonly Dictionary<string, object> sObjectState = new Dictionary<string, object>();
         private static readonly HashSet<string> sTiles = new HashSet<string>();
         private static readonly Dictionary<string, float> sTerrainHeights = new Dictionary<string, float>();
@@ -331,24 +332,43 @@ namespace Sims3.SimIFace
             }
         }
 
-        // An object whose move takes it off one lot and onto another leaves the first and comes onto the second;
-        // off every lot is the world lot, whose id is kWorldLotId.
+        // An object whose move takes it off one lot and onto another leaves the first and comes onto the second (off
+        // every lot is the world lot, whose id is kWorldLotId); a move to another lot, room or level than it was last told
+        // tells it its room and level (a new object was told none: the world lot, room -1).
         public static void OnObjectMoved(ObjectGuid id, Vector3 from, Vector3 to)
         {
-            ulong before = LotIdAt(from);
-            ulong after = LotIdAt(to);
-            if (before != after)
+            KeyValuePair<ulong, LotLocation> told;
+            if (!sPlaces.TryGetValue(id.Value, out told))
             {
-                ILotScript left = LotScript(before);
-                ILotScript entered = LotScript(after);
-                if (left != null)
-                {
-                    left.RemoveObjectFromLot(id, false);
-                }
-                if (entered != null)
+                told = new KeyValuePair<ulong, LotLocation>(kWorldLotId, new LotLocation(0, 0, 0, kInvalidRoomId));
+            }
+            ulong beforeLot = told.Key;
+            LotLocation before = told.Value;
+            LotLocation after = LotLocation.Invalid;
+            ulong afterLot = GetLotLocation(to, ref after);
+            if (afterLot == 0uL)
+            {
+                afterLot = kWorldLotId;
+                after = new LotLocation(0, 0, 0, kExteriorRoomId);
+            }
+            if (beforeLot == afterLot && before.mRoom == after.mRoom && before.mLevel == after.mLevel)
+            {
+                return;
+            }
+            sPlaces[id.Value] = new KeyValuePair<ulong, LotLocation>(afterLot, after);
+            ILotScript entered = LotScript(afterLot);
+            ILotScript left = beforeLot != afterLot ? LotScript(beforeLot) : entered;
+            if (beforeLot != afterLot && left != null)
+            {
+                left.RemoveObjectFromLot(id, false);
+            }
+            if (entered != null)
+            {
+                if (beforeLot != afterLot)
                 {
                     entered.AddObjectToLot(id);
                 }
+                entered.SetRoomAndLevel(id, after.mRoom, after.mLevel, before.mRoom, left);
             }
         }
 
@@ -356,9 +376,19 @@ namespace Sims3.SimIFace
         public static void OnObjectDestroyed(ObjectGuid id)
         {
             ILotScript lot = LotScript(LotIdAt(Objects.GetPosition(id)));
+            sPlaces.Remove(id.Value);
             if (lot != null)
             {
                 lot.RemoveObjectFromLot(id, true);
+            }
+        }
+
+        // The engine tells a lot's script its type when the script comes up and whenever the type is set.
+        public static void TellLotType(ILotScript lot)
+        {
+            if (lot != null)
+            {
+                lot.OnLotTypeChanged(GetLotType(lot.LotId));
             }
         }
 
@@ -762,6 +792,7 @@ namespace Sims3.SimIFace
             if (lot != null)
             {
                 lot.Type = type;
+                TellLotType(LotScript(lotId));
             }
         }
 

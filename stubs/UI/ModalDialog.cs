@@ -1,5 +1,6 @@
 // Stand-in for the engine UI's modal dialog: a window made from a layout that blocks the game until it ends.
-// With no player at the screen, a dialog that starts ends at once with its cancel answer.
+// A dialog that starts ends at once: with the player's next answer (Answers, queued by the host) if there is one,
+// else with its cancel answer.
 using System;
 using System.Collections.Generic;
 
@@ -23,6 +24,9 @@ namespace Sims3.UI
         }
 
         private static readonly List<ModalDialog> sShown = new List<ModalDialog>();
+
+        // The player's answers to the next dialogs, in order: yes/ok/accept, no/cancel, a row's number or name, text typed.
+        public static readonly Queue<string> Answers = new Queue<string>();
 
         protected Window mModalDialogWindow;
         private readonly string mLayoutName;
@@ -101,8 +105,37 @@ namespace Sims3.UI
             UIManager.PushModal(mModalDialogWindow);
             if (!mEnded)
             {
-                EndDialog(CancelID);
+                EndDialog(Answers.Count > 0 ? Answer(Answers.Dequeue()) : CancelID);
             }
+        }
+
+        // The button the player's answer presses: the affirmative one for yes, ok or accept, else cancel.
+        protected virtual uint Answer(string answer)
+        {
+            return IsYes(answer) ? OkayID : CancelID;
+        }
+
+        protected static bool IsYes(string answer)
+        {
+            return Array.Exists(new string[] { "yes", "ok", "accept" }, delegate(string s) { return string.Equals(s, answer, StringComparison.OrdinalIgnoreCase); });
+        }
+
+        // The row the answer names, by its 1-based number or its name; -1 when it names none.
+        protected static int Row(string answer, int count, Func<int, string> name)
+        {
+            int number;
+            if (int.TryParse(answer, out number))
+            {
+                return number >= 1 && number <= count ? number - 1 : -1;
+            }
+            for (int i = 0; i < count; i++)
+            {
+                if (string.Equals(name(i), answer, StringComparison.OrdinalIgnoreCase))
+                {
+                    return i;
+                }
+            }
+            return -1;
         }
 
         public void StopModal()

@@ -40,6 +40,17 @@ namespace Sims3.UI
             return true;
         }
 
+        protected override uint Answer(string answer)
+        {
+            int row = Row(answer, Choices.Count, delegate(int i) { return Choices[i].Name; });
+            if (row < 0)
+            {
+                return base.Answer(answer);
+            }
+            Choice = Choices[row];
+            return OkayID;
+        }
+
         public static object Show(List<ObjectListPickerInfo> choices)
         {
             return Show(null, null, choices);

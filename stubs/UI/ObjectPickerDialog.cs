@@ -34,6 +34,23 @@ namespace Sims3.UI
             return true;
         }
 
+        // A row of any tab by its number or its first column's text.
+        protected override uint Answer(string answer)
+        {
+            List<RowInfo> rows = new List<RowInfo>();
+            foreach (TabInfo tab in Tabs ?? new List<TabInfo>())
+            {
+                rows.AddRange(tab.RowInfo);
+            }
+            int row = Row(answer, rows.Count, delegate(int i) { return rows[i].ColumnInfo != null && rows[i].ColumnInfo.Count > 0 ? rows[i].ColumnInfo[0].Text : null; });
+            if (row < 0)
+            {
+                return base.Answer(answer);
+            }
+            Selection = new List<RowInfo> { rows[row] };
+            return OkayID;
+        }
+
         public static List<RowInfo> Show(string title, string okText, string cancelText, List<TabInfo> tabs, List<HeaderInfo> headers, int numSelectableRows)
         {
             return Show(true, PauseMode.PauseSimulator, title, okText, cancelText, tabs, headers, numSelectableRows, new Vector2(-1f, -1f), false, null, false);

@@ -53,6 +53,18 @@ namespace Sims3.UI
             return true;
         }
 
+        // A sim by its row number or first name.
+        protected override uint Answer(string answer)
+        {
+            int row = Row(answer, Sims.Count, delegate(int i) { return Sims[i].FirstName; });
+            if (row < 0)
+            {
+                return base.Answer(answer);
+            }
+            Selection = new List<object> { Sims[row].SimDescription };
+            return OkayID;
+        }
+
         public static List<object> Show(bool modal, PauseMode pauseMode, List<SimPickerInfo> sims, string title, string confirmText, string cancelText, int numSelections)
         {
             return Show(modal, pauseMode, sims, title, confirmText, cancelText, numSelections, false);

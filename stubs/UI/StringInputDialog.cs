@@ -55,6 +55,20 @@ namespace Sims3.UI
             return true;
         }
 
+        // The answer is the text typed; ok keeps the default text, cancel cancels.
+        protected override uint Answer(string answer)
+        {
+            if (string.Equals(answer, "cancel", System.StringComparison.OrdinalIgnoreCase))
+            {
+                return CancelID;
+            }
+            if (!IsYes(answer))
+            {
+                Text = answer;
+            }
+            return OkayID;
+        }
+
         public static string Show(string title, string prompt, string defaultText)
         {
             return Show(title, prompt, defaultText, -1, Validation.None);

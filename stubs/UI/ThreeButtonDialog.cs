@@ -28,6 +28,13 @@ namespace Sims3.UI
             return true;
         }
 
+        // A button by its number or text; yes presses the first.
+        protected override uint Answer(string answer)
+        {
+            int button = Row(answer, 3, delegate(int i) { return ButtonTexts[i]; });
+            return button >= 0 ? (uint)(button + 1) : base.Answer(answer);
+        }
+
         public static ButtonPressed Show(string prompt, string first, string second, string third)
         {
             ThreeButtonDialog dialog = new ThreeButtonDialog(prompt, first, second, third);

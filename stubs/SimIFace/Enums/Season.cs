@@ -1,4 +1,4 @@
-// Stand-in for the engine's Season: the seasons of the year, as flags.
+// Stand-in for the engine's Season: the four seasons of the year, as flags (the gameplay keeps one slot per value).
 using System;
 
 namespace Sims3.SimIFace.Enums
@@ -6,11 +6,9 @@ namespace Sims3.SimIFace.Enums
     [Flags]
     public enum Season
     {
-        None = 0x0,
         Summer = 0x1,
         Spring = 0x2,
         Winter = 0x4,
-        Fall = 0x8,
-        SpringFestival = 0x10
+        Fall = 0x8
     }
 }

@@ -32,6 +32,17 @@ namespace Sims3.UI.Hud
             return true;
         }
 
+        protected override uint Answer(string answer)
+        {
+            int row = Row(answer, Wishes.Count, delegate(int i) { return Wishes[i].GetWishName(); });
+            if (row < 0)
+            {
+                return base.Answer(answer);
+            }
+            Selection = Wishes[row];
+            return OkayID;
+        }
+
         public static IGenieWish Show(List<IGenieWish> wishes)
         {
             if (!EnableModalDialogs)

@@ -4,6 +4,7 @@ namespace Sims3.UI.Hud
     public interface IOccupationEntry
     {
         ulong CareerGuid { get; }
+        string CareerName { get; }
         bool IsActive { get; }
         ulong ActiveCareerLotID { get; }
     }
