@@ -25,7 +25,8 @@ namespace Sims3.UI
 
         private static readonly List<ModalDialog> sShown = new List<ModalDialog>();
 
-        // The player's answers to the next dialogs, in order: yes/ok/accept, no/cancel, a row's number or name, text typed.
+        // The player's answers to the next dialogs, in order (the host's "answer" lines): yes/ok/accept, no/cancel, a
+        // row's number or name, text typed.
         public static readonly Queue<string> Answers = new Queue<string>();
 
         protected Window mModalDialogWindow;
