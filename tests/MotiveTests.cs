@@ -35,7 +35,7 @@ namespace Sims3.Gameplay.Tests
             {
                 LoadMotives("<Motives>" + Entry("kind=\"Hunger\" intensity=\"2\"")
                     + Entry("kind=\"Hunger\" universal=\"False\" codeVersions=\"EP1,BaseGame\"")
-                    + Entry("kind=\"Energy\" codeVersions=\"EP1\"") + "</Motives>");
+                    + Entry("kind=\"Energy\" codeVersions=\"EP12\"") + "</Motives>");
                 List<MotiveTuning> hunger = new List<MotiveTuning>(MotiveTuning.GetAllTunings(CommodityKind.Hunger));
                 Assert.Equal(2, hunger.Count);
                 Assert.Same(hunger[0], MotiveTuning.GetTuning(CommodityKind.Hunger));

@@ -1,0 +1,50 @@
+using System.IO;
+using Sims3.Gameplay;
+using Sims3.Gameplay.Core;
+using Sims3.Gameplay.Objects;
+using Sims3.Gameplay.Utilities;
+using Sims3.SimIFace;
+using Xunit;
+
+namespace Start.Tests
+{
+    // The engine's part that the player's actions rest on, through the start (host/): the HUD's speed buttons drive
+    // the clock, and the world the engine loads tells lots their type and objects their lot and room.
+    public class StandInTests
+    {
+        [Fact]
+        public void PauseStopsTheClockAndFastRunsItFaster()
+        {
+            Host.Start.Boot(new StringWriter());
+            Host.Start.Play(new string[] { "speed pause" });
+            long paused = SimClock.CurrentTicks;
+            Simulator.RunTicks(50);
+            Assert.Equal(paused, SimClock.CurrentTicks);
+
+            Host.Start.Play(new string[] { "speed normal" });
+            long normal = SimClock.CurrentTicks;
+            Simulator.RunTicks(50);
+            long normalSpan = SimClock.CurrentTicks - normal;
+            Host.Start.Play(new string[] { "speed fast" });
+            long fast = SimClock.CurrentTicks;
+            Simulator.RunTicks(50);
+            Host.Start.Play(new string[] { "speed normal" });
+            Assert.True(normalSpan > 0);
+            Assert.True(SimClock.CurrentTicks - fast > normalSpan);
+        }
+
+        [Fact]
+        public void TheHomeLotKnowsItsTypeAndObjectsNamedByClassJoinItsRooms()
+        {
+            Host.Start.Boot(new StringWriter());
+            Assert.True(Host.Start.HomeLot.IsResidentialLot);
+            Assert.IsType<JunkMail>(GlobalFunctions.CreateObjectOutOfWorld("JunkMail"));
+
+            AshPile ash = GlobalFunctions.CreateObject("AshPile", Host.Start.HomeLot.GetCenterPosition(), 0, Vector3.UnitZ) as AshPile;
+            Assert.NotNull(ash);
+            Assert.Same(Host.Start.HomeLot, ash.LotCurrent);
+            Assert.Equal(1, ash.RoomId);
+            ash.Destroy();
+        }
+    }
+}
