@@ -273,7 +273,8 @@ namespace Host
                     Say("  saved: " + Options.SaveGame(true, true, false));
                     break;
                 case "load":
-                    Say("  loading: " + Responder.Instance.MainMenuModel.LoadAndTransitionToSaveGame(rest, new SaveGameMetadata()));
+                    string saveFile = rest.EndsWith(".sims3", StringComparison.OrdinalIgnoreCase) ? rest : rest + ".sims3";
+                    Say("  loading: " + Responder.Instance.MainMenuModel.LoadAndTransitionToSaveGame(saveFile, new SaveGameMetadata()));
                     Step("live mode", delegate { return GameStates.IsLiveState; });
                     Say("  state: live mode, household " + (Household.ActiveHousehold != null ? Household.ActiveHousehold.Name : "none"));
                     break;
@@ -431,6 +432,11 @@ namespace Host
             Simulator.RunTicks(200);
             Say("  state: " + (GameStates.IsLiveState ? "live" : GameStates.IsBuyState ? "buy" : GameStates.IsBuildState ? "build" : GameStates.IsCasState ? "cas"
                 : GameStates.IsEditTownState ? "edit town" : GameStates.IsInWorld() ? "in world" : "main menu"));
+            foreach (KeyValuePair<string, int> lesson in TutorialetteNotification.Shown)
+            {
+                Say("  lesson shown: " + lesson.Key);
+            }
+            TutorialetteNotification.Shown.Clear();
         }
 
         // What the game showed the player: notifications and dialogs since the last line.

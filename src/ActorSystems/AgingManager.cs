@@ -1107,6 +1107,7 @@ namespace Sims3.Gameplay.ActorSystems
             AgingStates = new List<AgingState>();
             SimDaysPerAgingYear = kDefaultSimDaysPerAgingYear;
             Enabled = kAgingEnabledByDefault;
+            CommandSystem.RegisterCommand("aging", "Aging: true/false, build, older, push, rate, trigger, batch, elder", new CommandHandler(CommandSystemCommandHandler), true);
         }
 
         #region ALARMS

@@ -38,6 +38,7 @@ namespace Sims3.Gameplay.CAS
         [Tunable, TunableComment("Funds a household is raised to when it has less")]
         public static int kMinimumFamilyFunds = 0;
 
+        [PersistableStatic]
         public static List<Household> sHouseholdList = new List<Household>();
         public static Dictionary<ulong, SimDescription> sOldIdToNewSimDescriptionMap;
         public static Dictionary<ulong, DivingLotMapTag.DiveLotMapTagData> sHighlightedDiveLots;
@@ -45,13 +46,21 @@ namespace Sims3.Gameplay.CAS
         public static bool IsTravelImport;
 
         private const ulong kHouseholdIdBase = 0x4800000000000000UL;
+        [PersistableStatic]
         private static ulong sNextHouseholdId = kHouseholdIdBase + 1;
+        [PersistableStatic]
         private static Household sActiveHousehold;
+        [PersistableStatic]
         private static Household sNpcHousehold;
+        [PersistableStatic]
         private static Household sPetHousehold;
+        [PersistableStatic]
         private static Household sMermaidHousehold;
+        [PersistableStatic]
         private static Household sAlienHousehold;
+        [PersistableStatic]
         private static Household sTouristHousehold;
+        [PersistableStatic]
         private static Household sServobotHousehold;
         private static Household sPreviousTravelerHousehold;
         private static RoommateManager sRoommateManager;

@@ -212,6 +212,10 @@ namespace Sims3.SimIFace
             Simulator.AddObject(new OneShotFunction(delegate
             {
                 World.RaiseEvent("WorldLoadStarted");
+                if (LoadSaveManager.HasSave(fileName))
+                {
+                    sCurrentWorld = LoadSaveManager.LoadSavedWorld(fileName);
+                }
                 World.RaiseEvent(saveGame ? "FinishedLoadingSaveGame" : "FinishedLoadingWorldFile");
                 World.RaiseEvent("WorldLoadFinished");
             }));
@@ -221,12 +225,24 @@ namespace Sims3.SimIFace
         {
             sInWorld = false;
             sCurrentWorld = WorldName.Undefined;
-            Simulator.AddObject(new OneShotFunction(delegate { World.RaiseEvent("EnterNotInWorld"); }));
+            Simulator.AddObject(new OneShotFunction(delegate
+            {
+                Simulator.DropWorld();
+                World.LeaveWorld();
+                LoadSaveManager.LeaveWorld();
+                World.RaiseEvent("EnterNotInWorld");
+            }));
         }
 
         public static void TransitionToQuit()
         {
             sQuitRequested = true;
+        }
+
+        // Whether a world is loaded: what is made meanwhile belongs to it.
+        internal static bool WorldLoaded
+        {
+            get { return sInWorld; }
         }
 
         public static bool QuitRequested

@@ -1,7 +1,12 @@
 // Stand-in for the engine's LoadSaveManager: the object groups script data is saved with (the global group and one per lot), the save/load events the gameplay hooks, and the saves, challenge and passport data it was asked to store (kept in memory by name).
+// A save keeps the world it was made in: its lots, its script objects with their ids and transforms, the groups' attached
+// data (IPersistable data written out and read back into a new instance) and the [PersistableStatic] fields; loading it
+// hands the objects back to the gameplay through the groups, as the engine does.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
 
 namespace Sims3.SimIFace
 {
@@ -103,7 +108,21 @@ namespace Sims3.SimIFace
 
         private static readonly ObjectGroup sGlobalGroup = new ObjectGroup(ulong.MaxValue);
         private static readonly Dictionary<ulong, ObjectGroup> sGroups = new Dictionary<ulong, ObjectGroup>();
-        private static readonly Dictionary<string, DateTime> sSaves = new Dictionary<string, DateTime>();
+        private sealed class SavedWorld
+        {
+            public DateTime Time;
+            public WorldName World;
+            public string WorldFile;
+            public object Lots;
+            public readonly Dictionary<ulong, KeyValuePair<IScriptLogic, ResourceKey>> Objects = new Dictionary<ulong, KeyValuePair<IScriptLogic, ResourceKey>>();
+            public Dictionary<ulong, object> Transforms;
+            public readonly Dictionary<ulong, Hashtable> Groups = new Dictionary<ulong, Hashtable>();
+            public readonly Dictionary<FieldInfo, object> Statics = new Dictionary<FieldInfo, object>();
+            public readonly Dictionary<IScriptLogic, Dictionary<FieldInfo, object>> Fields = new Dictionary<IScriptLogic, Dictionary<FieldInfo, object>>();
+        }
+
+        private static readonly Dictionary<string, SavedWorld> sSaves = new Dictionary<string, SavedWorld>(StringComparer.OrdinalIgnoreCase);
+        private static readonly Dictionary<ulong, ResourceKey> sLoadingKeys = new Dictionary<ulong, ResourceKey>();
         private static readonly Dictionary<string, string> sChallengeData = new Dictionary<string, string>();
         private static readonly Dictionary<string, string> sPassportData = new Dictionary<string, string>();
         private static string sCurrentSave;
@@ -135,7 +154,7 @@ namespace Sims3.SimIFace
             LoadSaveFileInfo info = new LoadSaveFileInfo(sCurrentSave);
             if (sCurrentSave != null)
             {
-                info.SaveTime = sSaves[sCurrentSave];
+                info.SaveTime = sSaves[sCurrentSave].Time;
             }
             return info;
         }
@@ -154,8 +173,28 @@ namespace Sims3.SimIFace
             }
             RaiseSaving();
             sCurrentSave = info.ID;
-            sSaves[info.ID] = DateTime.Now;
-            info.SaveTime = sSaves[info.ID];
+            SavedWorld save = new SavedWorld();
+            save.Time = DateTime.Now;
+            save.World = GameUtils.GetCurrentWorld();
+            save.WorldFile = World.WorldFileName;
+            save.Lots = World.SaveLots();
+            foreach (ScriptProxy proxy in ScriptProxy.WorldObjects)
+            {
+                save.Objects[proxy.ObjectId.Value] = new KeyValuePair<IScriptLogic, ResourceKey>(proxy.Target, proxy.GetResourceKey());
+                save.Fields[proxy.Target] = SaveFields(proxy.Target);
+            }
+            save.Transforms = Objects.Save(save.Objects.Keys);
+            save.Groups[sGlobalGroup.Id] = SaveGroup(sGlobalGroup);
+            foreach (ObjectGroup group in sGroups.Values)
+            {
+                save.Groups[group.Id] = SaveGroup(group);
+            }
+            foreach (FieldInfo field in PersistableStatics())
+            {
+                save.Statics[field] = Copy(field.GetValue(null));
+            }
+            sSaves[info.ID] = save;
+            info.SaveTime = save.Time;
             if (withTravelData)
             {
                 sTravelSaves++;
@@ -183,6 +222,181 @@ namespace Sims3.SimIFace
         public static void ResetSaveLocation()
         {
             sCurrentSave = null;
+        }
+
+        // IPersistable data is written out as it stands; other attached data is kept as it is.
+        private static Hashtable SaveGroup(ObjectGroup group)
+        {
+            Hashtable saved = new Hashtable();
+            foreach (DictionaryEntry entry in group.AttachedObjects)
+            {
+                IPersistable persistable = entry.Key as IPersistable;
+                if (persistable != null)
+                {
+                    MemoryStream stream = new MemoryStream();
+                    using (FastStreamWriter writer = new FastStreamWriter(stream))
+                    {
+                        persistable.Write(writer, null);
+                    }
+                    saved[new KeyValuePair<Type, byte[]>(entry.Key.GetType(), stream.ToArray())] = entry.Value;
+                }
+                else
+                {
+                    saved[entry.Key] = entry.Value;
+                }
+            }
+            return saved;
+        }
+
+        private static void LoadGroup(ObjectGroup group, Hashtable saved)
+        {
+            foreach (DictionaryEntry entry in saved)
+            {
+                object obj = entry.Key;
+                if (obj is KeyValuePair<Type, byte[]>)
+                {
+                    KeyValuePair<Type, byte[]> data = (KeyValuePair<Type, byte[]>)obj;
+                    obj = Activator.CreateInstance(data.Key, true);
+                    using (FastStreamReader reader = new FastStreamReader(new MemoryStream(data.Value)))
+                    {
+                        ((IPersistable)obj).Read(reader, null);
+                    }
+                }
+                group.AttachedObjects[obj] = entry.Value;
+            }
+        }
+
+        // A script object's own fields as they were when it was saved (those not persisted come back empty); what they refer to is kept as it is.
+        private static Dictionary<FieldInfo, object> SaveFields(object obj)
+        {
+            Dictionary<FieldInfo, object> fields = new Dictionary<FieldInfo, object>();
+            for (Type type = obj.GetType(); type != null; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.IsInitOnly)
+                    {
+                        continue;
+                    }
+                    PersistableAttribute persist = (PersistableAttribute)Attribute.GetCustomAttribute(field, typeof(PersistableAttribute));
+                    if (persist != null && !persist.Persistable)
+                    {
+                        fields[field] = field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null;
+                    }
+                    else
+                    {
+                        fields[field] = field.GetValue(obj);
+                    }
+                }
+            }
+            return fields;
+        }
+
+        private static IEnumerable<FieldInfo> PersistableStatics()
+        {
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (assembly.IsDynamic || assembly.GetName().Name.StartsWith("System", StringComparison.Ordinal))
+                {
+                    continue;
+                }
+                Type[] types;
+                try
+                {
+                    types = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    types = e.Types;
+                }
+                foreach (Type type in types)
+                {
+                    if (type == null || type.ContainsGenericParameters)
+                    {
+                        continue;
+                    }
+                    foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        PersistableStaticAttribute persist = (PersistableStaticAttribute)Attribute.GetCustomAttribute(field, typeof(PersistableStaticAttribute));
+                        if (!field.IsLiteral && !field.IsInitOnly && persist != null && persist.Persistable)
+                        {
+                            yield return field;
+                        }
+                    }
+                }
+            }
+        }
+
+        // A saved collection is the collection as it was, not the live one the game goes on changing.
+        private static object Copy(object value)
+        {
+            if (value is ICollection && !(value is Array))
+            {
+                try
+                {
+                    return Activator.CreateInstance(value.GetType(), value);
+                }
+                catch (MissingMethodException)
+                {
+                }
+            }
+            return value;
+        }
+
+        internal static bool HasSave(string id)
+        {
+            return id != null && sSaves.ContainsKey(id);
+        }
+
+        // Loading a save: its world's lots, objects and statics come back, and the groups hand the objects to the gameplay.
+        internal static WorldName LoadSavedWorld(string id)
+        {
+            SavedWorld save = sSaves[id];
+            sCurrentSave = id;
+            World.WorldFileName = save.WorldFile;
+            World.LoadLots(save.Lots);
+            Objects.Load(save.Transforms);
+            foreach (KeyValuePair<FieldInfo, object> entry in save.Statics)
+            {
+                entry.Key.SetValue(null, Copy(entry.Value));
+            }
+            foreach (KeyValuePair<ulong, Hashtable> entry in save.Groups)
+            {
+                LoadGroup((ObjectGroup)GetObjectGroup(new ObjectGuid(entry.Key)), entry.Value);
+            }
+            foreach (KeyValuePair<IScriptLogic, Dictionary<FieldInfo, object>> entry in save.Fields)
+            {
+                foreach (KeyValuePair<FieldInfo, object> field in entry.Value)
+                {
+                    field.Key.SetValue(entry.Key, field.Value);
+                }
+            }
+            foreach (KeyValuePair<ulong, KeyValuePair<IScriptLogic, ResourceKey>> entry in save.Objects)
+            {
+                sLoadingKeys[entry.Key] = entry.Value.Value;
+                sGlobalGroup.AttachedObjects[entry.Value.Key] = entry.Key;
+            }
+            LoadObjectGroups();
+            foreach (ulong objectId in save.Objects.Keys)
+            {
+                sGlobalGroup.AttachedObjects.Remove(save.Objects[objectId].Key);
+            }
+            sLoadingKeys.Clear();
+            return save.World;
+        }
+
+        // The resource an object was made from, while its save is loading.
+        internal static ResourceKey LoadingKey(ObjectGuid id)
+        {
+            ResourceKey key;
+            return sLoadingKeys.TryGetValue(id.Value, out key) ? key : ResourceKey.kInvalidResourceKey;
+        }
+
+        // Leaving a world drops what the groups held for it.
+        internal static void LeaveWorld()
+        {
+            sGlobalGroup.AttachedObjects.Clear();
+            sGroups.Clear();
         }
 
         // Loading hands every group to the listeners, between the pre- and post-load events.

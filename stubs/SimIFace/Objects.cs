@@ -13,6 +13,11 @@ namespace Sims3.SimIFace
             public bool DropShadow = true;
             public bool VisibleForLOS = true;
             public bool InValidSpatialConfiguration = true;
+
+            public State Copy()
+            {
+                return (State)MemberwiseClone();
+            }
         }
 
         private static readonly Dictionary<ulong, State> sStates = new Dictionary<ulong, State>();
@@ -25,6 +30,28 @@ namespace Sims3.SimIFace
         public static void Remove(ObjectGuid id)
         {
             sStates.Remove(id.Value);
+        }
+
+        internal static Dictionary<ulong, object> Save(IEnumerable<ulong> ids)
+        {
+            Dictionary<ulong, object> saved = new Dictionary<ulong, object>();
+            foreach (ulong id in ids)
+            {
+                State state;
+                if (sStates.TryGetValue(id, out state))
+                {
+                    saved[id] = state.Copy();
+                }
+            }
+            return saved;
+        }
+
+        internal static void Load(Dictionary<ulong, object> saved)
+        {
+            foreach (KeyValuePair<ulong, object> entry in saved)
+            {
+                sStates[entry.Key] = ((State)entry.Value).Copy();
+            }
         }
 
         public static Vector3 GetPosition(ObjectGuid id)

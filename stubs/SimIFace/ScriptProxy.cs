@@ -7,6 +7,7 @@ namespace Sims3.SimIFace
     public sealed class ScriptProxy : IScriptProxy, ITask
     {
         private static readonly Dictionary<ulong, ITask> sTable = new Dictionary<ulong, ITask>();
+        private static readonly HashSet<ulong> sWorldIds = new HashSet<ulong>();
         private static ulong sNextId = 1uL;
 
         private ObjectGuid mObjectId;
@@ -104,7 +105,46 @@ namespace Sims3.SimIFace
             }
             sTable[id.Value] = task;
             task.ObjectId = id;
+            if (GameUtils.WorldLoaded)
+            {
+                sWorldIds.Add(id.Value);
+            }
             return id;
+        }
+
+        // The script objects of the loaded world, as a save keeps them.
+        public static List<ScriptProxy> WorldObjects
+        {
+            get
+            {
+                List<ScriptProxy> list = new List<ScriptProxy>();
+                foreach (ulong id in sWorldIds)
+                {
+                    ScriptProxy proxy = Find(new ObjectGuid(id));
+                    if (proxy != null && proxy.mTarget != null)
+                    {
+                        list.Add(proxy);
+                    }
+                }
+                return list;
+            }
+        }
+
+        // Leaving a world: its objects and tasks are dropped from the table as they are, for a save may still hold them.
+        internal static List<ulong> DropWorld()
+        {
+            List<ulong> ids = new List<ulong>(sWorldIds);
+            foreach (ulong id in ids)
+            {
+                ITask task;
+                if (sTable.TryGetValue(id, out task))
+                {
+                    sTable.Remove(id);
+                    Objects.Remove(new ObjectGuid(id));
+                }
+            }
+            sWorldIds.Clear();
+            return ids;
         }
 
         public static ITask FindTask(ObjectGuid id)
@@ -133,6 +173,7 @@ namespace Sims3.SimIFace
                 return false;
             }
             sTable.Remove(id.Value);
+            sWorldIds.Remove(id.Value);
             Objects.Remove(id);
             ScriptProxy proxy = task as ScriptProxy;
             if (proxy != null && proxy.mTarget != null)

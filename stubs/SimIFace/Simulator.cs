@@ -141,7 +141,7 @@ namespace Sims3.SimIFace
             IScriptLogic logic = root as IScriptLogic;
             if (logic != null)
             {
-                return Attach(logic, ResourceKey.kInvalidResourceKey, id, true);
+                return Attach(logic, LoadSaveManager.LoadingKey(id), id, true);
             }
             ITask task = root as ITask;
             if (task != null)
@@ -321,6 +321,21 @@ namespace Sims3.SimIFace
             }
             sInitParameters.Remove(id.Value);
             return ScriptProxy.Remove(id);
+        }
+
+        // Leaving a world ends the tasks of its objects, which the table no longer holds.
+        internal static void DropWorld()
+        {
+            foreach (ulong id in ScriptProxy.DropWorld())
+            {
+                Entry entry;
+                if (sEntriesById.TryGetValue(id, out entry))
+                {
+                    entry.Killed = true;
+                    sEntriesById.Remove(id);
+                }
+                sInitParameters.Remove(id);
+            }
         }
 
         private static void Schedule(ITask task, ObjectGuid id, ScriptExecuteType type)

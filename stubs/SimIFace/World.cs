@@ -271,6 +271,26 @@ namespace Sims3.SimIFace
             return lot.Id;
         }
 
+        // A save keeps the world's lots; leaving the world drops them, loading the save brings them back.
+        internal static object SaveLots()
+        {
+            return new Dictionary<ulong, LotData>(sLots);
+        }
+
+        internal static void LoadLots(object saved)
+        {
+            sLots.Clear();
+            foreach (KeyValuePair<ulong, LotData> entry in (Dictionary<ulong, LotData>)saved)
+            {
+                sLots[entry.Key] = entry.Value;
+            }
+        }
+
+        internal static void LeaveWorld()
+        {
+            sLots.Clear();
+        }
+
         public static ulong[] GetLotIds()
         {
             return new List<ulong>(sLots.Keys).ToArray();

@@ -15,6 +15,7 @@ namespace Sims3.UI
         IOptionsModel OptionsModel { get; }
         ICameraModel CameraModel { get; }
         IEditTownModel EditTownModel { get; }
+        IBinModel BinModel { get; }
         IMainMenuModel MainMenuModel { get; }
         IPassportModel PassportModel { get; }
         IOnlineGiftingWizardModel OnlineGiftingWizardModel { get; }

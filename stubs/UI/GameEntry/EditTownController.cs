@@ -15,9 +15,13 @@ namespace Sims3.UI.GameEntry
 
         public uint LastTrigger { get; private set; }
 
+        // The bin panel the screen shows, from the gameplay's bin model.
+        public IBinModel Bin { get; private set; }
+
         public static void Load()
         {
             sInstance = new EditTownController();
+            sInstance.Bin = Responder.Instance.BinModel;
         }
 
         public static void Unload()

@@ -1,0 +1,34 @@
+using System.IO;
+using Sims3.Gameplay;
+using Sims3.Gameplay.ActorSystems;
+using Sims3.Gameplay.CAS;
+using Sims3.Gameplay.Tutorial;
+using Xunit;
+
+namespace Start.Tests
+{
+    // The game states as a player meets them from the start (host/): the online features started signed out, the map's
+    // tags, a tutorialette lesson shown on entering live mode, a command typed at the console, and a save by name.
+    public class GameStateTests
+    {
+        [Fact]
+        public void OnlineFeaturesMapTagsLessonsCommandsAndSave()
+        {
+            StringWriter output = new StringWriter();
+            Host.Start.Boot(output);
+            Host.Start.Play(new string[] { "type aging rate 3", "save Hales" });
+
+            string text = output.ToString().Replace("\r", "");
+            Assert.Contains("> type aging rate 3\n  returned 0\n", text);
+            Assert.Equal(3f, AgingManager.Singleton.SimDaysPerAgingYear);
+            Assert.Contains("  saved: True\n", text);
+            Assert.NotNull(Sims3.Gameplay.Passport.Passport.Instance);
+            Assert.NotNull(Sims3.Gameplay.OnlineGiftingSystem.OnlineGiftingManager.Instance);
+            Assert.NotNull(Sims3.Gameplay.Telemetry.TelemetryStats.Session);
+            Assert.True(Tutorialette.HasLessonBeenTriggered(Lessons.AgingStageLengths));
+            Assert.NotEmpty(Sims3.Gameplay.MapTags.MapTagsModel.Singleton.GetCurrentMapTags());
+            Assert.True(GameStates.IsLiveState);
+            Assert.Same(Host.Start.Family, Household.ActiveHousehold);
+        }
+    }
+}
