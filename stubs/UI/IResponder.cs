@@ -16,6 +16,7 @@ namespace Sims3.UI
         ICameraModel CameraModel { get; }
         IEditTownModel EditTownModel { get; }
         ICareerSelectionModel CareerSelectionModel { get; }
+        IBinModel BinModel { get; }
         IMainMenuModel MainMenuModel { get; }
         IPassportModel PassportModel { get; }
         IOnlineGiftingWizardModel OnlineGiftingWizardModel { get; }
