@@ -15,10 +15,13 @@ namespace Sims3.UI
         IOptionsModel OptionsModel { get; }
         ICameraModel CameraModel { get; }
         IEditTownModel EditTownModel { get; }
+        ICareerSelectionModel CareerSelectionModel { get; }
+        IBinModel BinModel { get; }
         IMainMenuModel MainMenuModel { get; }
         IPassportModel PassportModel { get; }
         IOnlineGiftingWizardModel OnlineGiftingWizardModel { get; }
         IConnectedDialogModel ConnectedDialogModel { get; }
+        IServicesModel ServicesModel { get; }
         bool InLiveMode { get; }
         IMapTagsModel CreateMapTagsModel();
 
