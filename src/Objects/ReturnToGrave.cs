@@ -423,7 +423,7 @@ namespace Sims3.Gameplay.Objects
                         }
                     }
 
-                    EventTracker.SendEvent(new DreamsAndPromises.DnPSubjectDestroyedEvent(null, Actor.SimDescription, false));
+                    EventTracker.SendEvent(new Sims3.Gameplay.DreamsAndPromises.DnPSubjectDestroyedEvent(null, Actor.SimDescription, false));
 
                     ScubaDiving posture = Actor.Posture as ScubaDiving;
                     if (PlayDeathAnimation)
@@ -475,7 +475,7 @@ namespace Sims3.Gameplay.Objects
                     SocialJig.SetOpacity(0f, 0f);
                     SocialJig.AddToWorld();
                     Actor.DoRoute(SocialJig.RouteToJigB(Actor));
-                    EventTracker.SendEvent(new DreamsAndPromises.DnPSubjectDestroyedEvent(null, this.Actor.SimDescription, false));
+                    EventTracker.SendEvent(new Sims3.Gameplay.DreamsAndPromises.DnPSubjectDestroyedEvent(null, this.Actor.SimDescription, false));
                     this.Actor.AddInteraction(GrimReaperSituation.ReapPetSoul.PetSingleton);
                     this.Actor.LoopIdle();
                 }

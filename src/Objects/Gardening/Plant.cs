@@ -2104,9 +2104,9 @@ namespace Sims3.Gameplay.Objects.Gardening {
                 return canGarden;
             }
 
-            protected override void AddExcludedDreams(ICollection<DreamsAndPromises.DreamNames> excludedDreams) {
+            protected override void AddExcludedDreams(ICollection<Sims3.Gameplay.DreamsAndPromises.DreamNames> excludedDreams) {
                 base.AddExcludedDreams(excludedDreams);
-                excludedDreams.Add(DreamsAndPromises.DreamNames.garden);
+                excludedDreams.Add(Sims3.Gameplay.DreamsAndPromises.DreamNames.garden);
             }
         }
 
