@@ -104,6 +104,14 @@ namespace Start.Tests
             Host.Start.RunHours(1f);
             // She starts on it: doing homework trains the homework skill.
             Assert.NotNull(cleo.SkillManager.GetElement(SkillNames.Homework));
+            Rest(cleo);
+        }
+
+        // The other tests find the sim at home with nothing to do.
+        private static void Rest(Sim sim)
+        {
+            sim.InteractionQueue.CancelAllInteractions();
+            RunFed(2f);
         }
 
         [Fact]
@@ -125,6 +133,8 @@ namespace Start.Tests
             Assert.True(Host.Start.Family.FamilyFunds > funds);
             Assert.True(career.TotalCareerMoneyEarned() > 0);
             Assert.NotEqual(0f, career.Performance);
+            career.LeaveJob(false, Career.LeaveJobReason.kQuit);
+            Rest(adam);
         }
     }
 }
