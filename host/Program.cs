@@ -116,6 +116,9 @@ namespace Host
             {
                 Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(urnstone), typeof(Sims3.Gameplay.Objects.UrnstoneHuman).FullName);
             }
+            // Catalogue entries whose resource names are not their classes' names.
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("FoodPizza"), typeof(Sims3.Gameplay.Objects.FoodObjects.PizzaBox).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("elevatorDecoInterior", ProductVersion.EP3), typeof(Sims3.Gameplay.Objects.Elevator.ElevatorInterior).FullName);
         }
 
         // The src folder of this checkout, found upwards from the program.
@@ -172,6 +175,7 @@ namespace Host
                 UIManager.GetUITopWindow().AddChild(window);
             }
             Responder.Instance.CreateMapTagsModel();
+            Responder.Instance.CreateDreamsAndPromisesModel();
             GameStateChangingDelegate loadUI = null;
             loadUI = delegate(Responder.GameSubState previous, Responder.GameSubState next)
             {
@@ -197,7 +201,6 @@ namespace Host
             {
                 if (typeof(Sims3.Gameplay.Abstracts.RabbitHole).IsAssignableFrom(type) && !type.IsAbstract)
                 {
-                    Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(type.Name), type.FullName);
                     GlobalFunctions.CreateObject(GlobalFunctions.CreateProductKey(type.Name), new Vector3(x, 0f, TownLot.Position.z + 10f), 0, Vector3.UnitZ);
                     x += 2f;
                 }
@@ -331,7 +334,6 @@ namespace Host
                 Say("  no such class");
                 return;
             }
-            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(type.Name), type.FullName);
             GameObject obj = GlobalFunctions.CreateObject(GlobalFunctions.CreateProductKey(type.Name), position, 0, Vector3.UnitZ) as GameObject;
             Simulator.RunTicks(2);
             Say(obj == null ? "  not placed" : "  placed " + obj.GetType().Name + " on " + (obj.LotCurrent != null ? obj.LotCurrent.Name : "no lot") + ", funds " + Family.FamilyFunds);

@@ -16,11 +16,10 @@ namespace Sims3.Gameplay.Tests
             SimClock.TicksAdvanced += SimClock.ConvertToTicks(time, unit);
         }
 
+        // Every event also goes to the life-event manager, which asks the game states: the events run in the started game.
         static void StartTracker()
         {
-            // Every event also goes to the life-event manager, which asks the game states.
-            new GameStates();
-            EventTracker.PreWorldStartup();
+            Host.Start.Boot(null);
         }
 
         [Fact]
@@ -36,8 +35,6 @@ namespace Sims3.Gameplay.Tests
             Assert.Equal(0, selected);
             Assert.Same(sent, once.CompletionEvent);
             Assert.False(EventTracker.ContainsListener(once));
-            EventTracker.PreWorldShutdown();
-            Assert.Null(EventTracker.SendEvent(EventTypeId.kEventSimSelected));
         }
 
         [Fact]

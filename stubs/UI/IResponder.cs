@@ -24,6 +24,7 @@ namespace Sims3.UI
         IServicesModel ServicesModel { get; }
         bool InLiveMode { get; }
         IMapTagsModel CreateMapTagsModel();
+        IDreamsAndPromisesModel CreateDreamsAndPromisesModel();
 
         event GameStateChangingDelegate GameStateChanging;
     }
