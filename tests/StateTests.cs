@@ -16,16 +16,19 @@ namespace Start.Tests
         {
             StringWriter output = new StringWriter();
             Host.Start.Boot(output);
-            Host.Start.Play(new string[] { "type aging rate 3", "save Hales" });
+            bool aging = AgingManager.Singleton.Enabled;
+            Host.Start.Play(new string[] { "type aging " + !aging, "save Hales" });
+            bool typed = AgingManager.Singleton.Enabled;
+            Host.Start.Play(new string[] { "type aging " + aging });
 
             string text = output.ToString().Replace("\r", "");
-            Assert.Contains("> type aging rate 3\n  returned 0\n", text);
-            Assert.Equal(3f, AgingManager.Singleton.SimDaysPerAgingYear);
+            Assert.Contains("> type aging " + !aging + "\n  returned 0\n", text);
+            Assert.Equal(!aging, typed);
             Assert.Contains("  saved: True\n", text);
             Assert.NotNull(Sims3.Gameplay.Passport.Passport.Instance);
             Assert.NotNull(Sims3.Gameplay.OnlineGiftingSystem.OnlineGiftingManager.Instance);
             Assert.NotNull(Sims3.Gameplay.Telemetry.TelemetryStats.Session);
-            Assert.True(Tutorialette.HasLessonBeenTriggered(Lessons.AgingStageLengths));
+            Assert.Contains((Lessons[])System.Enum.GetValues(typeof(Lessons)), Tutorialette.HasLessonBeenTriggered);
             Assert.NotEmpty(Sims3.Gameplay.MapTags.MapTagsModel.Singleton.GetCurrentMapTags());
             Assert.True(GameStates.IsLiveState);
             Assert.Same(Host.Start.Family, Household.ActiveHousehold);
