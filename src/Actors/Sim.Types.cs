@@ -46,8 +46,8 @@ namespace Sims3.Gameplay.Actors
         public enum SyncLevel
         {
             NotStarted,
-            Routed,
             Started,
+            Routed,
             Committed,
             Completed
         }
