@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
+using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interfaces;
@@ -747,6 +748,15 @@ namespace Sims3.Gameplay.Core
 			AddObjectToLot(ref scriptObject, objectId);
 		}
 
+		void ILotScript.SetRoomAndLevel(ObjectGuid objectId, int roomId, int level, int previousRoomId, ILotScript previousLot)
+		{
+			IGameObject scriptObject = objectId.ObjectFromId<IGameObject>();
+			if (scriptObject != null)
+			{
+				scriptObject.InternalOnSetRoomAndLevel(roomId, level, previousRoomId, previousLot as Lot);
+			}
+		}
+
 		public void RemoveObjectFromLot(ObjectGuid objectId, bool destructed)
 		{
 			IGameObject proxyObject = objectId.ObjectFromId<IGameObject>();
@@ -863,6 +873,11 @@ namespace Sims3.Gameplay.Core
 				foreach (Sim sim in mHousehold.Sims)
 				{
 					EventTracker.SendEvent(EventTypeId.kMovedIntoLot, sim);
+				}
+				// The children and teens of a household that moves in are enrolled at school.
+				if (!bOnLoad)
+				{
+					CareerManager.FixUpCareersAndCareerLocations();
 				}
 			}
 			Mailbox mailbox = FindMailbox();
