@@ -2,6 +2,7 @@ using System.IO;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Controllers;
+using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.Electronics;
 using Sims3.Gameplay.Objects.Seating;
@@ -65,13 +66,18 @@ namespace Start.Tests
         {
             StringWriter output = new StringWriter();
             Host.Start.Boot(output);
-            Sim adam = Find("Adam");
-            Assert.NotNull(adam.Inventory.Find<IPhoneCell>());
-            Host.Start.Play(new string[] { "pick Adam CallServices PhoneCell" });
-            Assert.Equal(adam.ObjectId, Sims3.UI.ServicesController.LastSim);
+            Sim beth = Find("Beth");
+            PhoneCell phone = beth.Inventory.Find<IPhoneCell>() as PhoneCell;
+            Assert.NotNull(phone);
+            // The player stops what she is doing, clicks the phone in her inventory and picks each call.
+            beth.InteractionQueue.CancelAllInteractions();
+            beth.InteractionQueue.Add(PhoneCell.CallServices.Singleton.CreateInstance(phone, beth, new InteractionPriority(InteractionPriorityLevel.UserDirected), false, true));
+            Host.Start.Play(new string[] { "run 1" });
+            Assert.Equal(beth.ObjectId, Sims3.UI.ServicesController.LastSim);
 
-            Host.Start.Play(new string[] { "pick Adam CallThrowParty PhoneCell", "run 3" });
-            Assert.NotNull(adam.GetSituationOfType<HouseParty>());
+            beth.InteractionQueue.Add(PhoneCell.CallThrowParty.Singleton.CreateInstance(phone, beth, new InteractionPriority(InteractionPriorityLevel.UserDirected), false, true));
+            Host.Start.Play(new string[] { "run 3" });
+            Assert.NotNull(beth.GetSituationOfType<HouseParty>());
             Assert.Contains("HouseParty:GoPrepare", output.ToString());
         }
     }
