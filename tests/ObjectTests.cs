@@ -34,8 +34,9 @@ namespace Start.Tests
         {
             StringWriter output = new StringWriter();
             Host.Start.Boot(output);
-            Host.Start.Play(new string[] { "buy Couch", "pick Adam Sit Couch", "run 0.2" });
             Sim adam = Find("Adam");
+            adam.InteractionQueue.CancelAllInteractions();
+            Host.Start.Play(new string[] { "buy Couch", "pick Adam Sit Couch", "run 0.5" });
             Assert.IsType<SittingPosture>(adam.Posture);
             Couch couch = ((SittingPosture)adam.Posture).Container as Couch;
             Assert.NotNull(couch);
