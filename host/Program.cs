@@ -118,6 +118,7 @@ namespace Host
             }
             // Catalogue entries whose resource names are not their classes' names.
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("FoodPizza"), typeof(Sims3.Gameplay.Objects.FoodObjects.PizzaBox).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("HomeworkSoloJig"), typeof(SocialJigOnePerson).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("elevatorDecoInterior", ProductVersion.EP3), typeof(Sims3.Gameplay.Objects.Elevator.ElevatorInterior).FullName);
         }
 
@@ -193,19 +194,22 @@ namespace Host
         // the same way; the town's workplaces on the community lot.
         private static void MakeFamily()
         {
-            Family = MakeHousehold(HomeLot, true, "Hale", "Adam", "Beth", "Cleo");
-            Neighbours = MakeHousehold(NeighbourLot, false, "Moss", "Dan", "Eve", "Finn");
-            PlumbBob.ForceSelectActor(Family.AllActors[0]);
             float x = TownLot.Position.x + 4f;
             foreach (Type type in typeof(Sims3.Gameplay.Gameflow).Assembly.GetTypes())
             {
                 if (typeof(Sims3.Gameplay.Abstracts.RabbitHole).IsAssignableFrom(type) && !type.IsAbstract)
                 {
-                    GlobalFunctions.CreateObject(GlobalFunctions.CreateProductKey(type.Name), new Vector3(x, 0f, TownLot.Position.z + 10f), 0, Vector3.UnitZ);
+                    // The workplace's model has one door: the slots a sim enters and leaves by.
+                    ResourceKey model = GlobalFunctions.CreateProductKey(type.Name);
+                    Slots.SetSlotNames(model, null, new Slot[] { Slots.Hash(Sims3.Gameplay.Abstracts.RabbitHole.NameEnterStartSlot(0)), Slots.Hash(Sims3.Gameplay.Abstracts.RabbitHole.NameExitStartSlot(0)) });
+                    GlobalFunctions.CreateObject(model, new Vector3(x, 0f, TownLot.Position.z + 10f), 0, Vector3.UnitZ);
                     x += 2f;
                 }
             }
             Simulator.RunTicks(2);
+            Family = MakeHousehold(HomeLot, true, "Hale", "Adam", "Beth", "Cleo");
+            Neighbours = MakeHousehold(NeighbourLot, false, "Moss", "Dan", "Eve", "Finn");
+            PlumbBob.ForceSelectActor(Family.AllActors[0]);
         }
 
         private static Household MakeHousehold(Lot lot, bool active, string family, string man, string woman, string child)
@@ -374,6 +378,14 @@ namespace Host
             {
                 return actor.LotCurrent ?? HomeLot;
             }
+            // What the sim carries comes first, as the player clicks it in the sim's inventory.
+            foreach (GameObject item in actor.Inventory.FindAll<GameObject>(false))
+            {
+                if (item.GetType().Name == target || item.GetType().FullName == target)
+                {
+                    return item;
+                }
+            }
             GameObject nearest = null;
             foreach (GameObject obj in Sims3.Gameplay.Queries.GetObjects<GameObject>())
             {
@@ -402,7 +414,14 @@ namespace Host
             GameObjectHit hit = new GameObjectHit(target is Lot ? GameObjectHitType.Terrain : GameObjectHitType.Object);
             hit.mId = target.ObjectId.Value;
             hit.mPoint = target.Position;
-            target.OnPick(new UIMouseEventArgs(), hit);
+            if (target.ItemComp != null && target.ItemComp.InventoryParent != null)
+            {
+                target.OnPickFromInventory(new UIMouseEventArgs(), false);
+            }
+            else
+            {
+                target.OnPick(new UIMouseEventArgs(), hit);
+            }
             MenuTree tree = Sims3.UI.Hud.PieMenu.ShownTree;
             if (tree != null)
             {

@@ -22,7 +22,10 @@ namespace Start.Tests
             // The engine's catalogue resources of the phone and of the delivered pizza.
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("PhoneCell"), typeof(PhoneCell).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("FoodPizza"), typeof(PizzaBox).FullName);
-            Sim adam = Host.Start.Family.AllActors[0];
+            // Beth, whom no other test sends to work; answers left by another test don't count.
+            Sim adam = Host.Start.Family.AllActors[1];
+            adam.InteractionQueue.CancelAllInteractions();
+            ModalDialog.Answers.Clear();
             PhoneCell phone = adam.Inventory.Find<PhoneCell>();
             if (phone == null)
             {
