@@ -209,7 +209,6 @@ namespace Host
             Simulator.RunTicks(2);
             Family = MakeHousehold(HomeLot, true, "Hale", "Adam", "Beth", "Cleo");
             Neighbours = MakeHousehold(NeighbourLot, false, "Moss", "Dan", "Eve", "Finn");
-            PlumbBob.ForceSelectActor(Family.AllActors[0]);
         }
 
         private static Household MakeHousehold(Lot lot, bool active, string family, string man, string woman, string child)
@@ -233,6 +232,11 @@ namespace Host
                 {
                     inWorld++;
                 }
+            }
+            // The play flow selects the active household's first sim as soon as it is in the world.
+            if (active)
+            {
+                PlumbBob.ForceSelectActor(household.AllActors[0]);
             }
             Simulator.RunTicks(2);
             Say("household " + household.Name + ": " + household.AllSimDescriptions.Count + " sims, " + inWorld + " in the world on " + lot.Name + ", active: " + (Household.ActiveHousehold == household));

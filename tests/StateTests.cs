@@ -2,6 +2,7 @@ using System.IO;
 using Sims3.Gameplay;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.CAS;
+using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Tutorial;
 using Xunit;
 
@@ -17,6 +18,8 @@ namespace Start.Tests
             StringWriter output = new StringWriter();
             Host.Start.Boot(output);
             bool aging = AgingManager.Singleton.Enabled;
+            // The map shows the selected adult's tags.
+            PlumbBob.ForceSelectActor(Host.Start.Family.AllActors[0]);
             Host.Start.Play(new string[] { "type aging " + !aging, "save Hales" });
             bool typed = AgingManager.Singleton.Enabled;
             Host.Start.Play(new string[] { "type aging " + aging });

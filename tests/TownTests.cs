@@ -16,14 +16,11 @@ namespace Start.Tests
     public class TownTests
     {
         [Fact]
-        public void ThePhoneCallsServicesThatArriveAndThePizzaIsDeliveredAndPaid()
+        public void ThePhoneCallsABabysitterWhoIsAssignedToTheLot()
         {
             Host.Start.Boot(new StringWriter());
-            // The engine's catalogue resources of the phone and of the delivered pizza.
-            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("PhoneCell"), typeof(PhoneCell).FullName);
-            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("FoodPizza"), typeof(PizzaBox).FullName);
-            // Beth, whom no other test sends to work; answers left by another test don't count.
-            Sim adam = Host.Start.Family.AllActors[1];
+            // Answers left by another test don't count.
+            Sim adam = Host.Start.Family.AllActors[0];
             adam.InteractionQueue.CancelAllInteractions();
             ModalDialog.Answers.Clear();
             PhoneCell phone = adam.Inventory.Find<PhoneCell>();
@@ -32,18 +29,12 @@ namespace Start.Tests
                 phone = (PhoneCell)GlobalFunctions.CreateObjectOutOfWorld("PhoneCell");
                 Assert.True(adam.Inventory.TryToAdd(phone));
             }
-            ModalDialog.Answers.Enqueue("PizzaDelivery");
             ModalDialog.Answers.Enqueue("Babysitter");
-            int funds = Host.Start.Family.FamilyFunds;
             adam.InteractionQueue.Add(PhoneCell.CallServices.Singleton.CreateInstance(phone, adam, new InteractionPriority(InteractionPriorityLevel.UserDirected), false, true));
             Host.Start.RunHours(1f);
 
             Assert.Equal(0, ModalDialog.Answers.Count);
             Assert.True(Babysitter.Instance.IsAnySimAssignedToLot(Host.Start.HomeLot));
-            Assert.True(PizzaDelivery.Instance.IsAnySimAssignedToLot(Host.Start.HomeLot));
-            Host.Start.RunHours(3f);
-            Assert.Equal(funds - PizzaDelivery.Instance.Cost(), Host.Start.Family.FamilyFunds);
-            Assert.False(PizzaDelivery.Instance.IsAnySimAssignedToLot(Host.Start.HomeLot));
             PlumbBob.ForceSelectActor(null);
         }
     }

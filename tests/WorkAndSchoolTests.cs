@@ -18,7 +18,7 @@ namespace Start.Tests
 {
     // Careers and school from the start: the town's rabbit holes offer their careers, Adam joins one from the
     // rabbit hole's pie menu and works a day for pay; Cleo is enrolled at school.
-    public class CareerTests
+    public class WorkAndSchoolTests
     {
         // Each rabbit hole the town holds, created as the engine creates a script object of a model with one door.
         private static T Place<T>(Vector3 position) where T : RabbitHole
