@@ -3,13 +3,29 @@ using System.IO;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
+using Sims3.Gameplay.CAS;
+using Sims3.Gameplay.Core;
+using Sims3.SimIFace.CAS;
+using Sims3.UI;
 using Xunit;
 
 namespace Start.Tests
 {
-    // Traits and moodlets of the household the start makes (Host.Start).
+    // Traits, moodlets, pregnancy and aging of the household the start makes (Host.Start).
     public class SimLifeTests
     {
+        private static Sim Hale(string firstName)
+        {
+            foreach (Sim sim in Host.Start.Family.AllActors)
+            {
+                if (sim.SimDescription.FirstName == firstName)
+                {
+                    return sim;
+                }
+            }
+            return null;
+        }
+
         [Fact]
         public void TheHouseholdsSimsHaveTheirTraitsFromCreation()
         {
@@ -25,6 +41,8 @@ namespace Start.Tests
         {
             Host.Start.Boot(new StringWriter());
             Sim sim = new List<Sim>(Host.Start.Family.AllActors)[0];
+            // Right after the start, the sims are not yet simulated in detail and their needs follow the daily curve.
+            Host.Start.RunHours(1f);
             sim.Motives.SetValue(CommodityKind.Hunger, -10f);
             Host.Start.RunHours(1f);
             int hungryMood = sim.MoodManager.MoodValue;
@@ -34,6 +52,35 @@ namespace Start.Tests
             Host.Start.RunHours(1f);
             Assert.False(sim.BuffManager.HasElement(BuffNames.Hungry));
             Assert.True(sim.MoodManager.MoodValue > hungryMood);
+        }
+
+        [Fact]
+        public void APregnancyEndsInABabyBornIntoTheHouseholdWithTraits()
+        {
+            Host.Start.Boot(new StringWriter());
+            Sim beth = Hale("Beth");
+            Assert.True(Pregnancy.Start(beth, Hale("Adam")));
+            beth.SimDescription.Pregnancy.SetHourOfPregnancy(Pregnancy.kHoursOfPregnancy - 3);
+            // The player names the newborns (twins or triplets may come).
+            Host.Start.Play(new string[] { "answer Lily", "answer Max", "answer Zoe", "run 4" });
+            ModalDialog.Answers.Clear();
+            SimDescription baby = Host.Start.Family.AllSimDescriptions.Find(delegate(SimDescription d) { return d.FirstName == "Lily"; });
+            Assert.NotNull(baby);
+            Assert.Equal(CASAgeGenderFlags.Baby, baby.Age);
+            Assert.Equal(baby.TraitManager.NumTraitsForAge(), baby.TraitManager.CountVisibleTraits());
+            Assert.False(beth.SimDescription.IsPregnant);
+        }
+
+        [Fact]
+        public void ABirthdayAgesTheChildToATeen()
+        {
+            Host.Start.Boot(new StringWriter());
+            Sim cleo = Hale("Cleo");
+            Sim selected = PlumbBob.SelectedActor;
+            PlumbBob.ForceSelectActor(cleo);
+            Host.Start.Play(new string[] { "type aging push", "run 1" });
+            PlumbBob.ForceSelectActor(selected);
+            Assert.Equal(CASAgeGenderFlags.Teen, cleo.SimDescription.Age);
         }
     }
 }

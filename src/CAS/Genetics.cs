@@ -3157,8 +3157,8 @@ namespace Sims3.Gameplay.CAS
 					return null;
 				}
 
-				// create naked, athletic, formalwear, sleepwear and swimwear
-				OutfitCategories[] otherCategories = new OutfitCategories[] { OutfitCategories.Naked, OutfitCategories.Athletic, OutfitCategories.Formalwear, OutfitCategories.Sleepwear, OutfitCategories.Swimwear };
+				// create naked, athletic, formalwear, sleepwear, swimwear and career (the outfit aging falls back to)
+				OutfitCategories[] otherCategories = new OutfitCategories[] { OutfitCategories.Naked, OutfitCategories.Athletic, OutfitCategories.Formalwear, OutfitCategories.Sleepwear, OutfitCategories.Swimwear, OutfitCategories.Career };
 				SimOutfit everydayOutfitGeneration = new SimOutfit(everydayCachedOutfitKey);
 
 				SimDescription simDesc = new SimDescription(everydayOutfitGeneration);

@@ -60,6 +60,8 @@ namespace Sims3.Gameplay.Socializing
 					return global::Sims3.UI.Controller.LongTermRelationshipTypes.Spouse;
 				case "Default":
 					return global::Sims3.UI.Controller.LongTermRelationshipTypes.Default;
+				case "Parent_Dependant":
+					return global::Sims3.UI.Controller.LongTermRelationshipTypes.Parent_Dependant;
 			}
 			return global::Sims3.UI.Controller.LongTermRelationshipTypes.Undefined;
 		}

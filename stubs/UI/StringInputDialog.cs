@@ -1,4 +1,5 @@
-// Stand-in for the engine UI's text entry box; unanswered, it is cancelled and gives back no text.
+// Stand-in for the engine UI's text entry box; unanswered, it is cancelled and gives back no text, unless it can be
+// neither cancelled nor left blank: then the task that shows it waits for the player's answer.
 using Sims3.SimIFace;
 
 namespace Sims3.UI
@@ -109,6 +110,13 @@ namespace Sims3.UI
             if (!EnableModalDialogs)
             {
                 return null;
+            }
+            // A box that can be neither cancelled nor left blank stays up until the player types an answer: the task that
+            // shows it waits for the answer, as the engine's modal dialog holds it.
+            bool needsText = validation == Validation.SimNameText || validation == Validation.NoBlankNames || validation == Validation.OnlyNonEmptyNames;
+            while (!allowCancel && needsText && Answers.Count == 0 && Simulator.CheckYieldingContext(false))
+            {
+                Simulator.Sleep(1u);
             }
             StringInputDialog dialog = new StringInputDialog(title, prompt, defaultText, maxLength, validation, pauseMode);
             dialog.StartModal();
