@@ -61,8 +61,15 @@ namespace Start.Tests
             Sim beth = Hale("Beth");
             Assert.True(Pregnancy.Start(beth, Hale("Adam")));
             beth.SimDescription.Pregnancy.SetHourOfPregnancy(Pregnancy.kHoursOfPregnancy - 3);
-            // The player names the newborns (twins or triplets may come).
-            Host.Start.Play(new string[] { "answer Lily", "answer Max", "answer Zoe", "run 4" });
+            // The birth waits for the player to name each newborn (twins or triplets may come).
+            Host.Start.Play(new string[] { "run 4" });
+            foreach (string name in new string[] { "Lily", "Max", "Zoe" })
+            {
+                if (beth.SimDescription.IsPregnant)
+                {
+                    Host.Start.Play(new string[] { "answer " + name, "run 1" });
+                }
+            }
             ModalDialog.Answers.Clear();
             SimDescription baby = Host.Start.Family.AllSimDescriptions.Find(delegate(SimDescription d) { return d.FirstName == "Lily"; });
             Assert.NotNull(baby);
