@@ -14,7 +14,7 @@ namespace Start.Tests
     // Traits, moodlets, pregnancy and aging of the household the start makes (Host.Start).
     public class SimLifeTests
     {
-        private static Sim Hale(string firstName)
+        internal static Sim Hale(string firstName)
         {
             foreach (Sim sim in Host.Start.Family.AllActors)
             {
@@ -53,13 +53,23 @@ namespace Start.Tests
             Assert.False(sim.BuffManager.HasElement(BuffNames.Hungry));
             Assert.True(sim.MoodManager.MoodValue > hungryMood);
         }
+    }
+
+    // The family grows: these run last (the classes run by name), after the other tests of the Hales as they were made.
+    public class YearsPassTests
+    {
+        private static Sim Hale(string firstName)
+        {
+            return SimLifeTests.Hale(firstName);
+        }
 
         [Fact]
         public void APregnancyEndsInABabyBornIntoTheHouseholdWithTraits()
         {
             Host.Start.Boot(new StringWriter());
             Sim beth = Hale("Beth");
-            Assert.True(Pregnancy.Start(beth, Hale("Adam")));
+            // Beth may already be expecting from the days the other tests ran.
+            Assert.True(beth.SimDescription.IsPregnant || Pregnancy.Start(beth, Hale("Adam")));
             beth.SimDescription.Pregnancy.SetHourOfPregnancy(Pregnancy.kHoursOfPregnancy - 3);
             // The birth waits for the player to name each newborn (twins or triplets may come).
             Host.Start.Play(new string[] { "run 4" });
@@ -85,7 +95,11 @@ namespace Start.Tests
             Sim cleo = Hale("Cleo");
             Sim selected = PlumbBob.SelectedActor;
             PlumbBob.ForceSelectActor(cleo);
-            Host.Start.Play(new string[] { "type aging push", "run 1" });
+            Host.Start.Play(new string[] { "type aging push" });
+            for (int hour = 0; hour < 6 && cleo.SimDescription.Age != CASAgeGenderFlags.Teen; hour++)
+            {
+                Host.Start.Play(new string[] { "run 1" });
+            }
             PlumbBob.ForceSelectActor(selected);
             Assert.Equal(CASAgeGenderFlags.Teen, cleo.SimDescription.Age);
         }

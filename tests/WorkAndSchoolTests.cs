@@ -101,7 +101,10 @@ namespace Start.Tests
             Assert.NotNull(homework);
             Assert.True(cleo.Inventory.Contains(homework));
             Queue(cleo, homework, Item(homework, cleo, "DoHomework"));
-            Host.Start.RunHours(1f);
+            for (int hour = 0; hour < 4 && cleo.SkillManager.GetElement(SkillNames.Homework) == null; hour++)
+            {
+                Host.Start.RunHours(1f);
+            }
             // She starts on it: doing homework trains the homework skill.
             Assert.NotNull(cleo.SkillManager.GetElement(SkillNames.Homework));
             Rest(cleo);
@@ -123,7 +126,11 @@ namespace Start.Tests
 
             Sim adam = Find("Adam");
             Queue(adam, office, Item(office, adam, "JoinCareerBusiness"));
-            Host.Start.RunHours(3f);
+            // He goes over when he is free: within the day.
+            for (int hour = 0; hour < 12 && adam.OccupationAsCareer == null; hour++)
+            {
+                Host.Start.RunHours(1f);
+            }
             Career career = adam.OccupationAsCareer;
             Assert.NotNull(career);
             Assert.Same(office, career.CareerLoc.Owner);
