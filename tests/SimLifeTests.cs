@@ -68,8 +68,9 @@ namespace Start.Tests
         {
             Host.Start.Boot(new StringWriter());
             Sim beth = Hale("Beth");
+            SimDescription adam = Host.Start.Family.AllSimDescriptions.Find(delegate(SimDescription d) { return d.FirstName == "Adam"; });
             // Beth may already be expecting from the days the other tests ran.
-            Assert.True(beth.SimDescription.IsPregnant || Pregnancy.Start(beth, Hale("Adam")));
+            Assert.True(beth.SimDescription.IsPregnant || Pregnancy.Start(beth, adam));
             beth.SimDescription.Pregnancy.SetHourOfPregnancy(Pregnancy.kHoursOfPregnancy - 3);
             // The birth waits for the player to name each newborn (twins or triplets may come).
             Host.Start.Play(new string[] { "run 4" });
