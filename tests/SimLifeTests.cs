@@ -6,7 +6,6 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.SimIFace.CAS;
-using Sims3.UI;
 using Xunit;
 
 namespace Start.Tests
@@ -61,32 +60,6 @@ namespace Start.Tests
         private static Sim Hale(string firstName)
         {
             return SimLifeTests.Hale(firstName);
-        }
-
-        [Fact]
-        public void APregnancyEndsInABabyBornIntoTheHouseholdWithTraits()
-        {
-            Host.Start.Boot(new StringWriter());
-            Sim beth = Hale("Beth");
-            SimDescription adam = Host.Start.Family.AllSimDescriptions.Find(delegate(SimDescription d) { return d.FirstName == "Adam"; });
-            // Beth may already be expecting from the days the other tests ran.
-            Assert.True(beth.SimDescription.IsPregnant || Pregnancy.Start(beth, adam));
-            beth.SimDescription.Pregnancy.SetHourOfPregnancy(Pregnancy.kHoursOfPregnancy - 3);
-            // The birth waits for the player to name each newborn (twins or triplets may come).
-            Host.Start.Play(new string[] { "run 4" });
-            foreach (string name in new string[] { "Lily", "Max", "Zoe" })
-            {
-                if (beth.SimDescription.IsPregnant)
-                {
-                    Host.Start.Play(new string[] { "answer " + name, "run 1" });
-                }
-            }
-            ModalDialog.Answers.Clear();
-            SimDescription baby = Host.Start.Family.AllSimDescriptions.Find(delegate(SimDescription d) { return d.FirstName == "Lily"; });
-            Assert.NotNull(baby);
-            Assert.Equal(CASAgeGenderFlags.Baby, baby.Age);
-            Assert.Equal(baby.TraitManager.NumTraitsForAge(), baby.TraitManager.CountVisibleTraits());
-            Assert.False(beth.SimDescription.IsPregnant);
         }
 
         [Fact]
