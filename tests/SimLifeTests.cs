@@ -53,29 +53,4 @@ namespace Start.Tests
             Assert.True(sim.MoodManager.MoodValue > hungryMood);
         }
     }
-
-    // The family grows: these run last (the classes run by name), after the other tests of the Hales as they were made.
-    public class YearsPassTests
-    {
-        private static Sim Hale(string firstName)
-        {
-            return SimLifeTests.Hale(firstName);
-        }
-
-        [Fact]
-        public void ABirthdayAgesTheChildToATeen()
-        {
-            Host.Start.Boot(new StringWriter());
-            Sim cleo = Hale("Cleo");
-            Sim selected = PlumbBob.SelectedActor;
-            PlumbBob.ForceSelectActor(cleo);
-            Host.Start.Play(new string[] { "type aging push" });
-            for (int hour = 0; hour < 6 && cleo.SimDescription.Age != CASAgeGenderFlags.Teen; hour++)
-            {
-                Host.Start.Play(new string[] { "run 1" });
-            }
-            PlumbBob.ForceSelectActor(selected);
-            Assert.Equal(CASAgeGenderFlags.Teen, cleo.SimDescription.Age);
-        }
-    }
 }

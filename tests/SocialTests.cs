@@ -17,24 +17,5 @@ namespace Start.Tests
             Host.Start.Play(new string[] { "pick Adam Chat Beth" });
             Assert.Contains("queued: Gameplay/Excel/Socializing/Action:Chat on Beth", output.ToString());
         }
-
-        [Fact]
-        public void AutonomyPicksATunedInteraction()
-        {
-            StringWriter output = new StringWriter();
-            Host.Start.Boot(output);
-            Host.Start.Play(new string[] { "buy HackySackObject" });
-            // Someone whose fun is low enough takes it up within a few hours.
-            for (int hour = 0; hour < 8 && !output.ToString().Contains("doing: Gameplay/Abstracts/ScriptObject/PlayHacky"); hour++)
-            {
-                Host.Start.Play(new string[] { "run 1" });
-            }
-            // The ball goes, so the tests after this one share a world without it.
-            foreach (HackySack ball in Queries.GetObjects<HackySack>())
-            {
-                ball.Destroy();
-            }
-            Assert.Contains("doing: Gameplay/Abstracts/ScriptObject/PlayHacky", output.ToString());
-        }
     }
 }

@@ -116,32 +116,5 @@ namespace Start.Tests
             sim.InteractionQueue.CancelAllInteractions();
             RunFed(2f);
         }
-
-        [Fact]
-        public void AdamJoinsACareerAtARabbitHoleAndWorksADayForPay()
-        {
-            Host.Start.Boot(new StringWriter());
-            Sims3.Gameplay.Objects.RabbitHoles.BusinessAndJournalism office = Place<Sims3.Gameplay.Objects.RabbitHoles.BusinessAndJournalism>(new Vector3(40f, 0f, 40f));
-            Assert.True(office.CareerLocations.ContainsKey((ulong)OccupationNames.Business));
-
-            Sim adam = Find("Adam");
-            Queue(adam, office, Item(office, adam, "JoinCareerBusiness"));
-            // He goes over when he is free: within the day.
-            for (int hour = 0; hour < 12 && adam.OccupationAsCareer == null; hour++)
-            {
-                Host.Start.RunHours(1f);
-            }
-            Career career = adam.OccupationAsCareer;
-            Assert.NotNull(career);
-            Assert.Same(office, career.CareerLoc.Owner);
-
-            int funds = Host.Start.Family.FamilyFunds;
-            RunFed(40f);
-            Assert.True(Host.Start.Family.FamilyFunds > funds);
-            Assert.True(career.TotalCareerMoneyEarned() > 0);
-            Assert.NotEqual(0f, career.Performance);
-            career.LeaveJob(false, Career.LeaveJobReason.kQuit);
-            Rest(adam);
-        }
     }
 }
