@@ -1,6 +1,7 @@
 // The start: does the engine's part (constructs Gameflow, raises the startup events, loads a world with its lots,
 // ticks the simulator), takes the player's part from a file of actions, and prints what the gameplay computes.
 // Usage: dotnet run --project host -- [hours] [player actions file]
+// Actions: seed N, run H, buy CLASS [x z], pick SIM ITEM [TARGET], answer TEXT, type LINE, speed NAME, mode NAME, save NAME, load NAME.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -283,6 +284,9 @@ namespace Host
         {
             switch (words[0].ToLowerInvariant())
             {
+                case "seed":
+                    RandomGen.Seed(int.Parse(words[1], CultureInfo.InvariantCulture));
+                    break;
                 case "run":
                     RunHours(float.Parse(words[1], CultureInfo.InvariantCulture));
                     break;
@@ -591,11 +595,14 @@ namespace Host
             {
                 hours = actions != null ? 0f : 24f;
             }
-            Start.Boot(Console.Out);
-            if (actions != null)
+            string[] lines = actions != null ? File.ReadAllLines(actions) : new string[0];
+            // A first line "seed N" fixes the game's random numbers from the start, so a run can be repeated.
+            if (lines.Length > 0 && lines[0].StartsWith("seed "))
             {
-                Start.Play(File.ReadAllLines(actions));
+                RandomGen.Seed(int.Parse(lines[0].Substring(5).Trim(), CultureInfo.InvariantCulture));
             }
+            Start.Boot(Console.Out);
+            Start.Play(lines);
             if (hours > 0f)
             {
                 Start.RunHours(hours);

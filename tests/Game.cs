@@ -1,0 +1,40 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Threading.Tasks;
+
+namespace Start.Tests
+{
+    // A job's game: the start (Host.dll, Host.Start) plays a player's actions file from "seed 1" in a process of its own,
+    // so each job begins from the same town and the same random numbers; returns what it printed, errors included.
+    public static class Game
+    {
+        public static string Play(float hours, params string[] actions)
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllLines(file, new string[] { "seed 1" });
+            File.AppendAllLines(file, actions);
+            ProcessStartInfo info = new ProcessStartInfo("dotnet");
+            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
+            info.ArgumentList.Add(hours.ToString(CultureInfo.InvariantCulture));
+            info.ArgumentList.Add(file);
+            info.RedirectStandardOutput = true;
+            info.RedirectStandardError = true;
+            try
+            {
+                using (Process process = Process.Start(info))
+                {
+                    Task<string> errors = process.StandardError.ReadToEndAsync();
+                    string output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                    return output + errors.Result;
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
