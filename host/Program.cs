@@ -443,6 +443,11 @@ namespace Host
                             Say("  refused: " + menuItem.mName + " (" + menuItem.mToolTip + ")");
                             return;
                         }
+                        // The pie menu's own picker (a book, a sim...) takes the player's next answer: a row's number or name.
+                        if (menuItem.mListObjs != null && menuItem.mNumSelectableRows != 0 && ModalDialog.Answers.Count > 0)
+                        {
+                            menuItem.mPickedObjects = PickRow(menuItem.mListObjs, ModalDialog.Answers.Dequeue());
+                        }
                         Sims3.UI.Hud.PieMenu.Select(menuItem);
                         Sims3.UI.Hud.PieMenu.Hide();
                         Simulator.RunTicks(2);
@@ -465,6 +470,28 @@ namespace Host
                 }
             }
             Say("  not in the menu");
+        }
+
+        private static List<Sims3.UI.ObjectPicker.RowInfo> PickRow(List<Sims3.UI.ObjectPicker.TabInfo> tabs, string answer)
+        {
+            List<Sims3.UI.ObjectPicker.RowInfo> rows = new List<Sims3.UI.ObjectPicker.RowInfo>();
+            foreach (Sims3.UI.ObjectPicker.TabInfo tab in tabs)
+            {
+                rows.AddRange(tab.RowInfo);
+            }
+            int number;
+            List<Sims3.UI.ObjectPicker.RowInfo> picked = new List<Sims3.UI.ObjectPicker.RowInfo>();
+            for (int i = 0; i < rows.Count; i++)
+            {
+                string name = rows[i].ColumnInfo != null && rows[i].ColumnInfo.Count > 0 ? rows[i].ColumnInfo[0].Text : null;
+                if (int.TryParse(answer, out number) ? number == i + 1 : name != null && name.EndsWith(answer, StringComparison.OrdinalIgnoreCase))
+                {
+                    picked.Add(rows[i]);
+                    break;
+                }
+            }
+            Say("  picked: " + (picked.Count > 0 ? picked[0].ColumnInfo[0].Text : "nothing"));
+            return picked;
         }
 
         private static bool Names(InteractionObjectPair iop, string menuName, string item)

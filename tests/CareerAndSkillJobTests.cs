@@ -1,0 +1,41 @@
+using Xunit;
+
+namespace Start.Tests
+{
+    // Skills, careers and school from the start, each job in a fresh game of its own (Game.Play, from seed 1).
+    public class CareerAndSkillJobTests
+    {
+        // A new home bookshelf stocks the skill books of the book table; Adam reads the Logic book picked in the pie menu's
+        // picker and levels up until the book's top level ends the read.
+        [Fact]
+        public void ASkillBookFromTheBookshelfTeachesItsSkillUpToItsTopLevel()
+        {
+            string output = Game.Play(0f, "buy BookshelfBasic", "answer Logic1", "pick Adam Bookshelf_Read BookshelfBasic", "run 1.5");
+            Assert.Contains("picked: Gameplay/Excel/Books/BookSkill:Logic1", output);
+            Assert.Contains("event kSkillLearnedSkill (Adam)", output);
+            Assert.Contains("event kSkillLevelUp (Adam) x3", output);
+            Assert.Contains("event kReadBook (Adam)", output);
+        }
+
+        // Cleo, enrolled at creation, is taken to school by the school day's alarm (the day of enrolment is no school day),
+        // comes home with homework in her inventory and does it.
+        [Fact]
+        public void CleoGoesToSchoolOnASchoolDayAndDoesTheHomeworkSheBringsHome()
+        {
+            string output = Game.Play(0f, "run 30.5", "pick Cleo DoHomework Homework", "run 1");
+            Assert.Contains("doing: Gameplay/Careers/WorkInRabbitHole:SchoolAttend", output);
+            Assert.Contains("event kFinishedSchool (Cleo)", output);
+            Assert.Contains("queued: Gameplay/Objects/Miscellaneous/Homework/DoHomework", output);
+            Assert.Contains("event kDidHomework (Cleo)", output);
+        }
+
+        // Adam takes a job at the business office from its pie menu.
+        [Fact]
+        public void AdamJoinsACareerAtItsRabbitHole()
+        {
+            string output = Game.Play(0f, "pick Adam JoinCareerBusiness BusinessAndJournalism", "run 1.5");
+            Assert.Contains("event kEnteredRabbithole (Adam)", output);
+            Assert.Contains("event kEventCareerHired (Adam)", output);
+        }
+    }
+}
