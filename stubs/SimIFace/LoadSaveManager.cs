@@ -266,7 +266,22 @@ namespace Sims3.SimIFace
             }
         }
 
-        // A script object's own fields as they were when it was saved (those not persisted come back empty); what they refer to is kept as it is.
+        // A field not persisted comes back as the object's constructor leaves it, as when the engine makes the object anew.
+        private static readonly object sNotPersisted = new object();
+
+        private static object Construct(Type type)
+        {
+            try
+            {
+                return Activator.CreateInstance(type, true);
+            }
+            catch (MissingMethodException)
+            {
+                return null;
+            }
+        }
+
+        // A script object's own fields as they were when it was saved (those not persisted come back as constructed); what they refer to is kept as it is.
         private static Dictionary<FieldInfo, object> SaveFields(object obj)
         {
             Dictionary<FieldInfo, object> fields = new Dictionary<FieldInfo, object>();
@@ -281,7 +296,7 @@ namespace Sims3.SimIFace
                     PersistableAttribute persist = (PersistableAttribute)Attribute.GetCustomAttribute(field, typeof(PersistableAttribute));
                     if (persist != null && !persist.Persistable)
                     {
-                        fields[field] = field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null;
+                        fields[field] = sNotPersisted;
                     }
                     else
                     {
@@ -366,9 +381,18 @@ namespace Sims3.SimIFace
             }
             foreach (KeyValuePair<IScriptLogic, Dictionary<FieldInfo, object>> entry in save.Fields)
             {
+                object fresh = null;
                 foreach (KeyValuePair<FieldInfo, object> field in entry.Value)
                 {
-                    field.Key.SetValue(entry.Key, field.Value);
+                    if (field.Value == sNotPersisted)
+                    {
+                        fresh = fresh ?? Construct(entry.Key.GetType());
+                        field.Key.SetValue(entry.Key, fresh != null ? field.Key.GetValue(fresh) : null);
+                    }
+                    else
+                    {
+                        field.Key.SetValue(entry.Key, field.Value);
+                    }
                 }
             }
             foreach (KeyValuePair<ulong, KeyValuePair<IScriptLogic, ResourceKey>> entry in save.Objects)
