@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Start.Tests
@@ -36,6 +37,29 @@ namespace Start.Tests
             string output = Game.Play(0f, "pick Adam JoinCareerBusiness BusinessAndJournalism", "run 1.5");
             Assert.Contains("event kEnteredRabbithole (Adam)", output);
             Assert.Contains("event kEventCareerHired (Adam)", output);
+        }
+
+        // Adam eats the pemmican the player bought (a morsel, carried as the carry system's base carryable): his hunger
+        // goes to its top.
+        [Fact]
+        public void AHungrySimEatsTheFoodThePlayerBuys()
+        {
+            string output = Game.Play(0f, "run 3", "buy Pemmican", "pick Adam EatMorsel Pemmican", "run 1");
+            Assert.Matches(new Regex(@"== Monday 12:00.*\n  Adam Hale +hunger +(9\d|100)\.\d"), output);
+            Assert.DoesNotContain("Script error", output);
+        }
+
+        // Adam, fed, goes to work on his first work day and is paid at the end of the shift (the day's wage); the autonomy of the sims
+        // who leave their workplace and school that day goes on (GoHome reads the venue table).
+        [Fact]
+        public void AdamFedGoesToWorkAndIsPaid()
+        {
+            string output = Game.Play(0f, "pick Adam JoinCareerBusiness BusinessAndJournalism", "run 12", "buy Pemmican",
+                "pick Adam EatMorsel Pemmican", "run 22");
+            Assert.Contains("event kEventCareerHired (Adam)", output);
+            Assert.Contains("doing: Gameplay/Careers/WorkInRabbitHole:WorkEndShiftStage", output);
+            Assert.Contains("event kGotPaid (Adam)", output);
+            Assert.DoesNotContain("Script error", output);
         }
     }
 }

@@ -1,6 +1,6 @@
 namespace Sims3.Gameplay.ActorSystems
 {
-    public interface ICarryable : IHasRouteRadius
+    public interface ICarryable : IBaseCarryable, IHasRouteRadius
     {
     }
 }
