@@ -1,18 +1,16 @@
 using System.IO;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Interactions;
-using Sims3.Gameplay.RealEstate;
 using Sims3.Gameplay.Seasons;
 using Sims3.SimIFace;
 using Sims3.SimIFace.BuildBuy;
+using Sims3.SimIFace.Enums;
 using Xunit;
 
 namespace Start.Tests
 {
-    // The world's systems from the start: bills by mail, real estate, seasons and holidays.
+    // The world's systems from the start: bills by mail, seasons, weather and holidays.
     public class WorldTests
     {
         // Runs the clock in steps until done, the Hales fed and rested between steps (the lot has no fridge or bed).
@@ -59,33 +57,25 @@ namespace Start.Tests
         }
 
         [Fact]
-        public void AdamBuysTheLotForSaleInvestsInAWorkplaceAndItEarnsWeekly()
+        public void OverDaysTheWeatherChangesAHolidayComesAndTheSeasonTurns()
         {
             StringWriter output = new StringWriter();
             Host.Start.Boot(output);
-            Sim adam = Host.Start.Family.AllActors[0];
-            RealEstateManager estate = Host.Start.Family.RealEstateManager;
-            // The lot's pie menu, clicked on the lot for sale.
-            foreach (InteractionObjectPair pair in Host.Start.ForSaleLot.GetAllInteractionsForActor(adam))
+            Assert.True(SeasonsManager.Enabled);
+            Season season = SeasonsManager.CurrentSeason;
+            System.Collections.Generic.List<Weather> weathers = new System.Collections.Generic.List<Weather>();
+            bool holiday = false;
+            Assert.True(RunUntil(400f, delegate
             {
-                if (pair.InteractionDefinition.GetType().FullName == "Sims3.Gameplay.Core.PurchaseVenue+Definition" && estate.FindProperty(Host.Start.ForSaleLot) == null)
+                HolidayManager holidays = HolidayManager.Instance;
+                holiday |= holidays.IsSpringHoliday || holidays.IsSummerHoliday || holidays.IsFallHoliday || holidays.IsWinterHoliday;
+                if (!weathers.Contains(SeasonsManager.CurrentWeather))
                 {
-                    adam.InteractionQueue.Add(pair.InteractionDefinition.CreateInstance(Host.Start.ForSaleLot, adam, new InteractionPriority(InteractionPriorityLevel.UserDirected), false, true));
+                    weathers.Add(SeasonsManager.CurrentWeather);
                 }
-            }
-            Host.Start.Play(new string[] { "pick Adam InvestInRabbithole CityHall" });
-            Assert.True(RunUntil(6f, delegate { return estate.FindProperty(Host.Start.ForSaleLot) != null && estate.AllProperties.Count > 1; }), output.ToString());
-
-            PropertyData workplace = null;
-            foreach (Sims3.UI.IPropertyData data in estate.AllProperties)
-            {
-                if (data.PropertyType == Sims3.UI.RealEstatePropertyType.RabbitHole)
-                {
-                    workplace = (PropertyData)data;
-                }
-            }
-            int earned = workplace.CurrentCollectibleFunds;
-            Assert.True(RunUntil(175f, delegate { return workplace.CurrentCollectibleFunds > earned; }), output.ToString());
+                return holiday && SeasonsManager.CurrentSeason != season;
+            }), output.ToString());
+            Assert.True(weathers.Count > 1, string.Join(",", weathers));
         }
     }
 }

@@ -1,15 +1,17 @@
-// Stand-in for the engine's PrecipitationIntensity: how hard it rains or snows.
+// Stand-in for the engine's PrecipitationIntensity: how hard it rains or snows. The gameplay indexes its three-entry
+// tuning arrays (light, moderate, heavy) by it and takes 2 as the peak (High, Heavy: WeatherManager GetIntensity,
+// GetCloudinessIntensity), so the light, moderate and heavy names share 0, 1 and 2.
 namespace Sims3.SimIFace.Enums
 {
     public enum PrecipitationIntensity
     {
         None = 0,
-        Heavy = 1,
-        Medium = 2,
-        Large = 3,
-        Small = 4,
-        High = 5,
-        INVALID = 6,
-        Moderate = 7
+        Small = 0,
+        Medium = 1,
+        Moderate = 1,
+        Large = 2,
+        Heavy = 2,
+        High = 2,
+        INVALID = 3
     }
 }
