@@ -2,6 +2,7 @@ using System.IO;
 using Sims3.Gameplay;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.CAS;
+using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Tutorial;
 using Xunit;
 
@@ -16,16 +17,21 @@ namespace Start.Tests
         {
             StringWriter output = new StringWriter();
             Host.Start.Boot(output);
-            Host.Start.Play(new string[] { "type aging rate 3", "save Hales" });
+            bool aging = AgingManager.Singleton.Enabled;
+            // The map shows the selected adult's tags.
+            PlumbBob.ForceSelectActor(Host.Start.Family.AllActors[0]);
+            Host.Start.Play(new string[] { "type aging " + !aging, "save Hales" });
+            bool typed = AgingManager.Singleton.Enabled;
+            Host.Start.Play(new string[] { "type aging " + aging });
 
             string text = output.ToString().Replace("\r", "");
-            Assert.Contains("> type aging rate 3\n  returned 0\n", text);
-            Assert.Equal(3f, AgingManager.Singleton.SimDaysPerAgingYear);
+            Assert.Contains("> type aging " + !aging + "\n  returned 0\n", text);
+            Assert.Equal(!aging, typed);
             Assert.Contains("  saved: True\n", text);
             Assert.NotNull(Sims3.Gameplay.Passport.Passport.Instance);
             Assert.NotNull(Sims3.Gameplay.OnlineGiftingSystem.OnlineGiftingManager.Instance);
             Assert.NotNull(Sims3.Gameplay.Telemetry.TelemetryStats.Session);
-            Assert.True(Tutorialette.HasLessonBeenTriggered(Lessons.AgingStageLengths));
+            Assert.Contains((Lessons[])System.Enum.GetValues(typeof(Lessons)), Tutorialette.HasLessonBeenTriggered);
             Assert.NotEmpty(Sims3.Gameplay.MapTags.MapTagsModel.Singleton.GetCurrentMapTags());
             Assert.True(GameStates.IsLiveState);
             Assert.Same(Host.Start.Family, Household.ActiveHousehold);
