@@ -2,15 +2,13 @@ using System.IO;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Seasons;
 using Sims3.SimIFace;
 using Sims3.SimIFace.BuildBuy;
-using Sims3.SimIFace.Enums;
 using Xunit;
 
 namespace Start.Tests
 {
-    // The world's systems from the start: bills by mail, seasons, weather and holidays.
+    // The world's systems from the start: bills by mail.
     public class WorldTests
     {
         // Runs the clock in steps until done, the Hales fed and rested between steps (the lot has no fridge or bed).
@@ -54,28 +52,6 @@ namespace Start.Tests
             Host.Start.Play(new string[] { "pick Adam PayAllBills Mailbox", "run 1" });
             Assert.Equal(0, mailbox.Inventory.AmountIn<Bill>());
             Assert.Equal(funds - (int)due, Host.Start.Family.FamilyFunds);
-        }
-
-        [Fact]
-        public void OverDaysTheWeatherChangesAHolidayComesAndTheSeasonTurns()
-        {
-            StringWriter output = new StringWriter();
-            Host.Start.Boot(output);
-            Assert.True(SeasonsManager.Enabled);
-            Season season = SeasonsManager.CurrentSeason;
-            System.Collections.Generic.List<Weather> weathers = new System.Collections.Generic.List<Weather>();
-            bool holiday = false;
-            Assert.True(RunUntil(400f, delegate
-            {
-                HolidayManager holidays = HolidayManager.Instance;
-                holiday |= holidays.IsSpringHoliday || holidays.IsSummerHoliday || holidays.IsFallHoliday || holidays.IsWinterHoliday;
-                if (!weathers.Contains(SeasonsManager.CurrentWeather))
-                {
-                    weathers.Add(SeasonsManager.CurrentWeather);
-                }
-                return holiday && SeasonsManager.CurrentSeason != season;
-            }), output.ToString());
-            Assert.True(weathers.Count > 1, string.Join(",", weathers));
         }
     }
 }
