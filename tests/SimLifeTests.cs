@@ -6,7 +6,6 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.SimIFace.CAS;
-using Sims3.UI;
 using Xunit;
 
 namespace Start.Tests
@@ -14,7 +13,7 @@ namespace Start.Tests
     // Traits, moodlets, pregnancy and aging of the household the start makes (Host.Start).
     public class SimLifeTests
     {
-        private static Sim Hale(string firstName)
+        internal static Sim Hale(string firstName)
         {
             foreach (Sim sim in Host.Start.Family.AllActors)
             {
@@ -52,42 +51,6 @@ namespace Start.Tests
             Host.Start.RunHours(1f);
             Assert.False(sim.BuffManager.HasElement(BuffNames.Hungry));
             Assert.True(sim.MoodManager.MoodValue > hungryMood);
-        }
-
-        [Fact]
-        public void APregnancyEndsInABabyBornIntoTheHouseholdWithTraits()
-        {
-            Host.Start.Boot(new StringWriter());
-            Sim beth = Hale("Beth");
-            Assert.True(Pregnancy.Start(beth, Hale("Adam")));
-            beth.SimDescription.Pregnancy.SetHourOfPregnancy(Pregnancy.kHoursOfPregnancy - 3);
-            // The birth waits for the player to name each newborn (twins or triplets may come).
-            Host.Start.Play(new string[] { "run 4" });
-            foreach (string name in new string[] { "Lily", "Max", "Zoe" })
-            {
-                if (beth.SimDescription.IsPregnant)
-                {
-                    Host.Start.Play(new string[] { "answer " + name, "run 1" });
-                }
-            }
-            ModalDialog.Answers.Clear();
-            SimDescription baby = Host.Start.Family.AllSimDescriptions.Find(delegate(SimDescription d) { return d.FirstName == "Lily"; });
-            Assert.NotNull(baby);
-            Assert.Equal(CASAgeGenderFlags.Baby, baby.Age);
-            Assert.Equal(baby.TraitManager.NumTraitsForAge(), baby.TraitManager.CountVisibleTraits());
-            Assert.False(beth.SimDescription.IsPregnant);
-        }
-
-        [Fact]
-        public void ABirthdayAgesTheChildToATeen()
-        {
-            Host.Start.Boot(new StringWriter());
-            Sim cleo = Hale("Cleo");
-            Sim selected = PlumbBob.SelectedActor;
-            PlumbBob.ForceSelectActor(cleo);
-            Host.Start.Play(new string[] { "type aging push", "run 1" });
-            PlumbBob.ForceSelectActor(selected);
-            Assert.Equal(CASAgeGenderFlags.Teen, cleo.SimDescription.Age);
         }
     }
 }
