@@ -1,7 +1,7 @@
 // The start: does the engine's part (constructs Gameflow, raises the startup events, loads a world with its lots,
 // ticks the simulator), takes the player's part from a file of actions, and prints what the gameplay computes.
 // Usage: dotnet run --project host -- [hours] [player actions file]
-// Actions: seed N, run H, buy CLASS [x z], pick SIM ITEM [TARGET], answer TEXT, type LINE, speed NAME, mode NAME, save NAME, load NAME.
+// Actions: seed N, run H, buy CLASS [x z] [price], pick SIM ITEM [TARGET], answer TEXT, type LINE, speed NAME, seasons DAYS, mode NAME, save NAME, load NAME.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -39,6 +39,7 @@ namespace Host
         private static int sNotices;
         private static TextWriter sOut = TextWriter.Null;
         private static readonly Dictionary<string, int> sEvents = new Dictionary<string, int>();
+        private static string sSky;
 
         // Engine start-up: construct Gameflow, run it as the top script task, raise post-init and app start-up,
         // then, as the player picks the world in the main menu, load the world and wait for live mode.
@@ -210,6 +211,9 @@ namespace Host
             Simulator.RunTicks(2);
             Family = MakeHousehold(HomeLot, true, "Hale", "Adam", "Beth", "Cleo");
             Neighbours = MakeHousehold(NeighbourLot, false, "Moss", "Dan", "Eve", "Finn");
+            // A world file's households exist before the post-world start-ups run; these come after them, so the real
+            // estate start-up runs again to fix up their property in their home world.
+            Sims3.Gameplay.RealEstate.RealEstateManager.PostWorldInit();
         }
 
         private static Household MakeHousehold(Lot lot, bool active, string family, string man, string woman, string child)
@@ -291,7 +295,7 @@ namespace Host
                     RunHours(float.Parse(words[1], CultureInfo.InvariantCulture));
                     break;
                 case "buy":
-                    Buy(words[1], words.Length > 3 ? new Vector3(Number(words[2]), 0f, Number(words[3])) : HomeLot.Position);
+                    Buy(words[1], words.Length > 3 ? new Vector3(Number(words[2]), 0f, Number(words[3])) : HomeLot.Position, words.Length % 2 == 1 ? (int)Number(words[words.Length - 1]) : 0);
                     break;
                 case "pick":
                     Pick(FindSim(words[1]), words[2], words.Length > 3 ? words[3] : null);
@@ -307,6 +311,14 @@ namespace Host
                     Responder.Instance.HudModel.CurrentGameSpeed = (Sims3.SimIFace.Gameflow.GameSpeed)Enum.Parse(typeof(Sims3.SimIFace.Gameflow.GameSpeed), words[1], true);
                     Simulator.RunTicks(2);
                     Say("  speed: " + Responder.Instance.HudModel.CurrentGameSpeed);
+                    break;
+                case "seasons":
+                    // The options menu's season lengths, in days, for every season.
+                    foreach (Sims3.SimIFace.Enums.Season season in new Sims3.SimIFace.Enums.Season[] { Sims3.SimIFace.Enums.Season.Summer, Sims3.SimIFace.Enums.Season.Fall, Sims3.SimIFace.Enums.Season.Winter, Sims3.SimIFace.Enums.Season.Spring })
+                    {
+                        Options.SetSeasonLength(season, uint.Parse(words[1], CultureInfo.InvariantCulture));
+                    }
+                    Say("  seasons: " + Sims3.Gameplay.Seasons.SeasonsManager.CurrentSeason + ", " + Sims3.Gameplay.Seasons.SeasonsManager.ExpectedDaysUntilEndOfSeason.ToString("0.0", CultureInfo.InvariantCulture) + " days left");
                     break;
                 case "mode":
                     Mode(words[1].ToLowerInvariant());
@@ -338,13 +350,22 @@ namespace Host
         }
 
         // Buy mode: the catalogue's object of that class placed at the spot; the engine makes it from its resource.
-        private static void Buy(string className, Vector3 position)
+        // With a price, the catalogue lists the class at that price and buy mode takes it from the household's funds.
+        private static void Buy(string className, Vector3 position, int price)
         {
             Type type = FindClass(className);
             if (type == null)
             {
                 Say("  no such class");
                 return;
+            }
+            if (price > 0)
+            {
+                Sims3.SimIFace.BuildBuy.BuildBuyProduct product = new Sims3.SimIFace.BuildBuy.BuildBuyProduct();
+                product.ProductResourceKey = GlobalFunctions.CreateProductKey(type.Name);
+                product.Price = price;
+                Sims3.SimIFace.BuildBuy.BuildBuyProduct.Register(product);
+                Family.ModifyFamilyFunds(-price);
             }
             GameObject obj = GlobalFunctions.CreateObject(GlobalFunctions.CreateProductKey(type.Name), position, 0, Vector3.UnitZ) as GameObject;
             Simulator.RunTicks(2);
@@ -375,7 +396,7 @@ namespace Host
             throw new ArgumentException("no sim named " + firstName);
         }
 
-        // The target: a sim by first name, the lot, or the nearest object of that class; else the sim itself.
+        // The target: a sim by first name, the lot, a lot by name, or the nearest object of that class; else the sim itself.
         private static GameObject FindTarget(Sim actor, string target)
         {
             if (target == null)
@@ -385,6 +406,14 @@ namespace Host
             if (target.Equals("lot", StringComparison.OrdinalIgnoreCase))
             {
                 return actor.LotCurrent ?? HomeLot;
+            }
+            // A lot by its name, spaces left out (ForSale, TownSquare), as the player clicks it in the world or on the map.
+            foreach (Lot lot in LotManager.AllLots)
+            {
+                if (string.Equals(World.GetLotName(lot.LotId).Replace(" ", ""), target, StringComparison.OrdinalIgnoreCase))
+                {
+                    return lot;
+                }
             }
             // What the sim carries comes first, as the player clicks it in the sim's inventory.
             foreach (GameObject item in actor.Inventory.FindAll<GameObject>(false))
@@ -564,6 +593,16 @@ namespace Host
                         m != null ? m.GetMotiveValue(CommodityKind.Bladder) : 0f, m != null ? m.GetMotiveValue(CommodityKind.Hygiene) : 0f,
                         m != null ? m.GetMotiveValue(CommodityKind.Social) : 0f, m != null ? m.GetMotiveValue(CommodityKind.Fun) : 0f,
                         current != null ? current.GetInteractionName() : "nothing"));
+                }
+            }
+            // The HUD's season and weather, when they change.
+            if (Sims3.Gameplay.Seasons.SeasonsManager.Enabled)
+            {
+                string sky = "  season " + Sims3.Gameplay.Seasons.SeasonsManager.CurrentSeason + ", weather " + Sims3.Gameplay.Seasons.SeasonsManager.CurrentWeather;
+                if (sky != sSky)
+                {
+                    Say(sky + ", " + Sims3.Gameplay.Seasons.SeasonsManager.Temperature.ToString("0", CultureInfo.InvariantCulture) + " F");
+                    sSky = sky;
                 }
             }
             foreach (KeyValuePair<string, int> entry in sEvents)

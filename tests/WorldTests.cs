@@ -8,9 +8,39 @@ using Xunit;
 
 namespace Start.Tests
 {
-    // The world's systems from the start: bills by mail.
+    // The world's systems from the start: bills by mail, seasons with their weather and holidays, real estate.
     public class WorldTests
     {
+        [Fact]
+        public void OverDaysTheWeatherChangesAHolidayComesAndTheSeasonTurns()
+        {
+            // The options menu makes each season a day long; the first one still ends a day after the change at the
+            // earliest, on the morning of the third day.
+            string output = Game.Play(0f, "speed Triple", "seasons 1", "run 49");
+            Assert.Contains("seasons: Summer", output);
+            Assert.Contains("event kSummerHolidayStarted", output);
+            Assert.Contains("season Fall, weather", output);
+            Assert.Contains("event kSeasonTransition", output);
+            System.Collections.Generic.HashSet<string> weathers = new System.Collections.Generic.HashSet<string>();
+            foreach (System.Text.RegularExpressions.Match match in System.Text.RegularExpressions.Regex.Matches(output, @"season \w+, weather (\w+)"))
+            {
+                weathers.Add(match.Groups[1].Value);
+            }
+            Assert.True(weathers.Count > 1, output);
+        }
+
+        [Fact]
+        public void AdamBuysTheLotForSaleAndEarnsWeeklyFromHisShareInTheGrocery()
+        {
+            // The weekly payout comes on Monday at nine, so the share is bought on the first morning.
+            string output = Game.Play(0f, "run 0.1", "pick Adam Invest Grocery", "pick Adam PurchaseVenue ForSale", "run 2",
+                "pick Adam CollectMoney Grocery", "run 0.1");
+            Assert.Contains("event kBoughtProperty (Adam) x2", output);
+            Assert.Contains("funds: 15000", output);
+            Assert.Contains("notice: Gameplay/Abstracts/RabbitHole/InvestInRabbithole:PartnerTNS", output);
+            Assert.Contains("funds: 15500", output);
+        }
+
         // Runs the clock in steps until done, the Hales fed and rested between steps (the lot has no fridge or bed).
         private static bool RunUntil(float hours, System.Func<bool> done)
         {

@@ -31,11 +31,10 @@ namespace Sims3.SimIFace
 
         private static WorldName sCurrentWorld = WorldName.Undefined;
         private static string sLoadFileName;
-        // The products whose gameplay this build holds: the base game and every expansion and stuff pack but EP8, whose
-        // seasons (with their sheet "Seasons") stay off until the tests of outdoor play meet its weather.
+        // The products whose gameplay this build holds: the base game and every expansion and stuff pack.
         private const uint kHeldProducts = (uint)ProductVersion.BaseGame | (uint)ProductVersion.EP1 | (uint)ProductVersion.EP2 | (uint)ProductVersion.EP3
             | (uint)ProductVersion.EP4 | (uint)ProductVersion.EP5 | (uint)ProductVersion.EP6 | (uint)ProductVersion.EP7
-            | (uint)ProductVersion.EP9 | (uint)ProductVersion.EP10 | (uint)ProductVersion.EP11 | (uint)ProductVersion.SP1 | (uint)ProductVersion.SP2
+            | (uint)ProductVersion.EP8 | (uint)ProductVersion.EP9 | (uint)ProductVersion.EP10 | (uint)ProductVersion.EP11 | (uint)ProductVersion.SP1 | (uint)ProductVersion.SP2
             | (uint)ProductVersion.SP3 | (uint)ProductVersion.SP4 | (uint)ProductVersion.SP5 | (uint)ProductVersion.SP6 | (uint)ProductVersion.SP7
             | (uint)ProductVersion.SP8 | (uint)ProductVersion.SP9;
         private static uint sProductFlags = kHeldProducts;
