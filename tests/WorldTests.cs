@@ -2,8 +2,6 @@ using System.IO;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
-using Sims3.SimIFace;
-using Sims3.SimIFace.BuildBuy;
 using Xunit;
 
 namespace Start.Tests
@@ -60,15 +58,8 @@ namespace Start.Tests
         {
             StringWriter output = new StringWriter();
             Host.Start.Boot(output);
-            // The catalogue's mailbox, with its price: the bill is a share of what the household's objects are worth.
-            BuildBuyProduct product = new BuildBuyProduct();
-            product.ProductResourceKey = GlobalFunctions.CreateProductKey("Mailbox");
-            product.Price = 1000;
-            BuildBuyProduct.Register(product);
-            if (Mailbox.GetMailboxOnLot(Host.Start.HomeLot) == null)
-            {
-                Host.Start.Play(new string[] { "buy Mailbox" });
-            }
+            // The mailbox at its catalogue price: the bill is a share of what the household's objects are worth.
+            Host.Start.Play(new string[] { "buy Mailbox 1000" });
             Mailbox mailbox = Mailbox.GetMailboxOnLot(Host.Start.HomeLot);
             Assert.True(RunUntil(96f, delegate { return mailbox.Inventory.AmountIn<Bill>() > 0; }), output.ToString());
 
