@@ -359,7 +359,7 @@ namespace Sims3.Gameplay.CAS
             }
             foreach (Lot lot in LotManager.AllLots)
             {
-                if (lot.IsCommunityLot)
+                if (lot.HasVirtualResidentialSlots)
                 {
                     mVirtualLotHome = lot;
                     break;

@@ -116,7 +116,7 @@ namespace Sims3.Gameplay.CAS
             }
             foreach (Lot lot in LotManager.AllLots)
             {
-                if (lot.IsCommunityLot)
+                if (lot.HasVirtualResidentialSlots)
                 {
                     mVirtualLotHome = lot;
                     return;
