@@ -699,6 +699,10 @@ namespace Sims3.Gameplay.Actors
             {
                 DreamsAndPromisesManager.CreateAndIntitForSim(this);
             }
+            if (mOpportunityManager != null && mSimDescription.YoungAdultOrAbove && OpportunitiesAlarmHandle == AlarmHandle.kInvalidHandle)
+            {
+                ScheduleOpportunityCall();
+            }
             if (mAutonomy != null)
             {
                 mAutonomy.AllowedToRunMetaAutonomy = false;

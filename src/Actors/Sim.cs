@@ -96,6 +96,10 @@ namespace Sims3.Gameplay.Actors
             {
                 CreateManagers();
             }
+            if (mSimDescription != null && mSimDescription.CelebrityManager != null)
+            {
+                mSimDescription.CelebrityManager.OnStartup();
+            }
             if (mStartRoutingComponentMyself)
             {
                 mStartRoutingComponentMyself = false;
