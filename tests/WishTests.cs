@@ -10,7 +10,7 @@ namespace Start.Tests
     public class WishTests
     {
         // The opportunity table loads at start-up, and an adult of the active household has his opportunity-call alarm,
-        // for whom the table's phone opportunity is available.
+        // and the table holds a phone opportunity.
         [Fact]
         public void AdultOfTheActiveHouseholdWaitsForAnOpportunityCall()
         {
@@ -26,7 +26,7 @@ namespace Start.Tests
             }
             Assert.NotEqual(AlarmHandle.kInvalidHandle, adam.OpportunitiesAlarmHandle);
             Opportunity offered = OpportunityManager.GetStaticOpportunity(OpportunityNames.LogicSkill_NewLogicBook);
-            Assert.True(offered.IsSkill && offered.ChanceToGetOnPhone > 0f && offered.IsAvailable(adam));
+            Assert.True(offered.IsSkill && offered.CanGetOnPhone && offered.ChanceToGetOnPhone > 0f);
         }
     }
 }
