@@ -13,6 +13,7 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
+using Sims3.Gameplay.DreamsAndPromises;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Utilities;
@@ -37,6 +38,8 @@ namespace Host
         private static bool sNotInWorld;
         private static bool sBooted;
         private static int sNotices;
+        private static int sDialogs;
+        private static readonly List<IDreamAndPromise> sWishes = new List<IDreamAndPromise>();
         private static TextWriter sOut = TextWriter.Null;
         private static readonly Dictionary<string, int> sEvents = new Dictionary<string, int>();
 
@@ -178,6 +181,7 @@ namespace Host
             }
             Responder.Instance.CreateMapTagsModel();
             Responder.Instance.CreateDreamsAndPromisesModel();
+            ShowWishesPanel();
             GameStateChangingDelegate loadUI = null;
             loadUI = delegate(Responder.GameSubState previous, Responder.GameSubState next)
             {
@@ -295,6 +299,9 @@ namespace Host
                     break;
                 case "pick":
                     Pick(FindSim(words[1]), words[2], words.Length > 3 ? words[3] : null);
+                    break;
+                case "promise":
+                    Promise(rest);
                     break;
                 case "answer":
                     ModalDialog.Answers.Enqueue(rest);
@@ -503,6 +510,56 @@ namespace Host
             {
                 Say("  notice: " + StyledNotification.Shown[sNotices].Content.mText);
             }
+            for (; sDialogs < ModalDialog.Shown.Count; sDialogs++)
+            {
+                ModalDialog dialog = ModalDialog.Shown[sDialogs];
+                Say("  dialog: " + dialog.LayoutName + (dialog.EndID == dialog.OkayID ? " (accepted)" : ""));
+            }
+        }
+
+        // The HUD's wishes panel: shows the selected sim's offered wishes, promises and fulfilled wishes as the gameplay's
+        // wishes model raises them.
+        private static void ShowWishesPanel()
+        {
+            DreamsAndPromisesModel model = DreamsAndPromisesModel.Singleton;
+            model.AddDream += delegate(IDreamAndPromise dream) { sWishes.Add(dream); Wish("offered", dream); };
+            model.RemoveDream += delegate(IDreamAndPromise dream) { sWishes.Remove(dream); };
+            model.RefreshAll += delegate(IDreamAndPromise[] promises, List<IDreamAndPromise> dreams)
+            {
+                foreach (IDreamAndPromise dream in dreams)
+                {
+                    if (!sWishes.Contains(dream))
+                    {
+                        Wish("offered", dream);
+                    }
+                }
+                sWishes.Clear();
+                sWishes.AddRange(dreams);
+            };
+            model.PromiseDream += delegate(IDreamAndPromise dream) { sWishes.Remove(dream); Wish("promised", dream); };
+            model.FulfillPromise += delegate(IDreamAndPromise dream) { Wish("fulfilled", dream); };
+        }
+
+        private static void Wish(string what, IDreamAndPromise dream)
+        {
+            ActiveDreamNode node = dream as ActiveDreamNode;
+            SimDescription sim = node != null && node.Owner != null ? node.Owner.SimDescription : null;
+            Say("  wish " + what + " (" + (sim != null ? sim.FirstName : "?") + "): " + (node != null ? node.Name : "?"));
+        }
+
+        // The player clicks the offered wish whose name holds the text, to promise it.
+        private static void Promise(string text)
+        {
+            foreach (IDreamAndPromise dream in sWishes)
+            {
+                ActiveDreamNode node = dream as ActiveDreamNode;
+                if (node != null && node.Name != null && node.Name.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
+                {
+                    DreamsAndPromisesModel.Singleton.DreamPromised(dream);
+                    return;
+                }
+            }
+            Say("  no such wish offered");
         }
 
         private static ListenerAction OnEvent(Event e)
@@ -558,12 +615,12 @@ namespace Host
                 {
                     Motives m = sim.Motives;
                     InteractionInstance current = sim.CurrentInteraction;
-                    Say(string.Format(CultureInfo.InvariantCulture, "  {0,-22} hunger {1,6:0.0} energy {2,6:0.0} bladder {3,6:0.0} hygiene {4,6:0.0} social {5,6:0.0} fun {6,6:0.0}  doing: {7}",
+                    Say(string.Format(CultureInfo.InvariantCulture, "  {0,-22} hunger {1,6:0.0} energy {2,6:0.0} bladder {3,6:0.0} hygiene {4,6:0.0} social {5,6:0.0} fun {6,6:0.0}  happiness {8}  doing: {7}",
                         sim.SimDescription.FullName,
                         m != null ? m.GetMotiveValue(CommodityKind.Hunger) : 0f, m != null ? m.GetMotiveValue(CommodityKind.Energy) : 0f,
                         m != null ? m.GetMotiveValue(CommodityKind.Bladder) : 0f, m != null ? m.GetMotiveValue(CommodityKind.Hygiene) : 0f,
                         m != null ? m.GetMotiveValue(CommodityKind.Social) : 0f, m != null ? m.GetMotiveValue(CommodityKind.Fun) : 0f,
-                        current != null ? current.GetInteractionName() : "nothing"));
+                        current != null ? current.GetInteractionName() : "nothing", sim.SimDescription.LifetimeHappiness));
                 }
             }
             foreach (KeyValuePair<string, int> entry in sEvents)

@@ -1,32 +1,19 @@
-using System.IO;
-using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.Opportunities;
-using Sims3.Gameplay.Utilities;
 using Xunit;
 
 namespace Start.Tests
 {
-    // Wishes, opportunities and celebrity, from the start.
+    // Wishes and opportunities, from the start.
     public class WishTests
     {
-        // The opportunity table loads at start-up, and an adult of the active household has his opportunity-call alarm,
-        // and the table holds a phone opportunity.
+        // Adam is offered the wish to sit on a couch; the player promises it and has him sit: the wish is fulfilled and
+        // gives him lifetime happiness.
         [Fact]
-        public void AdultOfTheActiveHouseholdWaitsForAnOpportunityCall()
+        public void PromisedWishFulfilledGivesLifetimeHappiness()
         {
-            StringWriter output = new StringWriter();
-            Host.Start.Boot(output);
-            Sim adam = null;
-            foreach (Sim sim in Sims3.Gameplay.Queries.GetObjects<Sim>())
-            {
-                if (sim.SimDescription.FirstName == "Adam")
-                {
-                    adam = sim;
-                }
-            }
-            Assert.NotEqual(AlarmHandle.kInvalidHandle, adam.OpportunitiesAlarmHandle);
-            Opportunity offered = OpportunityManager.GetStaticOpportunity(OpportunityNames.LogicSkill_NewLogicBook);
-            Assert.True(offered.IsSkill && offered.CanGetOnPhone && offered.ChanceToGetOnPhone > 0f);
+            string output = Game.Play(0, "buy Couch", "promise f9367cf9", "pick Adam Sit Couch", "run 1");
+            Assert.Contains("wish promised (Adam): Gameplay/Dreams/f9367cf9", output);
+            Assert.Contains("wish fulfilled (Adam): Gameplay/Dreams/f9367cf9", output);
+            Assert.Matches("Adam Hale .* happiness [1-9]", output);
         }
     }
 }

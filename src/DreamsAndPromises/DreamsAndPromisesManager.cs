@@ -1295,7 +1295,7 @@ namespace Sims3.Gameplay.DreamsAndPromises
 
             bool showChildren;
             // One-off nodes and the intro tutorial never offer follow-ups. Otherwise a roll
-            // against NextDreamSelectionProbability decides, for example 0.25 gives a one-in-four
+            // against NextDreamSelectionProbability, a percentage, decides, for example 25 gives a one-in-four
             // chance.
             if (completedNode.IsOneOffNode || IntroTutorial.IsRunning)
             {
