@@ -471,7 +471,15 @@ namespace Host
                     return;
                 }
             }
-            Say("  not in the menu");
+            List<string> offered = new List<string>();
+            if (tree != null)
+            {
+                foreach (MenuItem menuItem in tree)
+                {
+                    offered.Add(menuItem.mName);
+                }
+            }
+            Say("  not in the menu; it offers: " + string.Join(", ", offered));
         }
 
         private static bool Names(InteractionObjectPair iop, string menuName, string item)
