@@ -15,5 +15,15 @@ namespace Start.Tests
             Assert.Contains("wish fulfilled (Adam): Gameplay/Dreams/f9367cf9", output);
             Assert.Matches("Adam Hale .* happiness [1-9]", output);
         }
+
+        // Beth's first opportunity call comes before dawn on the next day; she answers, the offer is shown and the player
+        // accepts it: she now has the opportunity.
+        [Fact]
+        public void OpportunityOfferedByACallIsAccepted()
+        {
+            string output = Game.Play(0, "answer yes", "run 21.1");
+            Assert.Contains("event kOpportunityTracked (Beth)", output);
+            Assert.Contains("dialog: OpportunityDialog (accepted)", output);
+        }
     }
 }

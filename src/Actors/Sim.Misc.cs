@@ -95,14 +95,14 @@ namespace Sims3.Gameplay.Actors
             sCachedNumSimsAtHomeOrGoingHome = count;
         }
 
-        // Opportunity calls come by phone at a random time of day, one or more days ahead.
+        // Opportunity calls come by phone at a random time of day, today or tomorrow, as the careers' and celebrities' do.
         public void ScheduleOpportunityCall()
         {
             if (OpportunitiesAlarmHandle != AlarmHandle.kInvalidHandle)
             {
                 RemoveAlarm(OpportunitiesAlarmHandle);
             }
-            float minutes = OpportunityManager.GetMinutesFromNowToPlaceOpportunityCall(1);
+            float minutes = OpportunityManager.GetMinutesFromNowToPlaceOpportunityCall(RandomUtil.GetInt(0, 1));
             OpportunitiesAlarmHandle = AddAlarm(minutes, TimeUnit.Minutes, PlaceOpportunityCall, "Opportunity call", AlarmType.AlwaysPersisted);
         }
 

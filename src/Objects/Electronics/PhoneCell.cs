@@ -220,7 +220,8 @@ namespace Sims3.Gameplay.Objects.Electronics
 		public InteractionDefinition GetCallPrank(SimDescription simToPrank) { return null; }
 
 		/// <summary>
-		/// The owner picks up the ringing call, answers it and, for a chat, talks before hanging up.
+		/// The owner picks up the ringing call, answers it, gives the caller's query its response and, for a chat, talks
+		/// before hanging up.
 		/// </summary>
 		public sealed class AnswerPhone : Interaction<Sim, PhoneCell>
 		{
@@ -249,7 +250,12 @@ namespace Sims3.Gameplay.Objects.Electronics
 				}
 				Target.SetHandsetInUse(true);
 				call.Answer();
-				if (call.GetAnswerType() == PhoneCall.AnswerType.Chat)
+				PhoneCall.AnswerType answer = call.GetAnswerType();
+				if (answer == PhoneCall.AnswerType.BeQueried && call.GetQueryResponse(Actor) == PhoneCall.QueryResponse.Chat)
+				{
+					answer = PhoneCall.AnswerType.Chat;
+				}
+				if (answer == PhoneCall.AnswerType.Chat)
 				{
 					call.OnChat(this);
 				}
