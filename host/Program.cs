@@ -1,7 +1,7 @@
 // The start: does the engine's part (constructs Gameflow, raises the startup events, loads a world with its lots,
 // ticks the simulator), takes the player's part from a file of actions, and prints what the gameplay computes.
 // Usage: dotnet run --project host -- [hours] [player actions file]
-// Actions: seed N, run H, buy CLASS [x z], pick SIM ITEM [TARGET], answer TEXT, type LINE, speed NAME, mode NAME, save NAME, load NAME.
+// Actions: seed N, run H, buy CLASS [x z] [price], pick SIM ITEM [TARGET], answer TEXT, type LINE, speed NAME, seasons DAYS, mode NAME, save NAME, load NAME.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -42,6 +42,7 @@ namespace Host
         private static readonly List<IDreamAndPromise> sWishes = new List<IDreamAndPromise>();
         private static TextWriter sOut = TextWriter.Null;
         private static readonly Dictionary<string, int> sEvents = new Dictionary<string, int>();
+        private static string sSky;
 
         // Engine start-up: construct Gameflow, run it as the top script task, raise post-init and app start-up,
         // then, as the player picks the world in the main menu, load the world and wait for live mode.
@@ -214,6 +215,9 @@ namespace Host
             Simulator.RunTicks(2);
             Family = MakeHousehold(HomeLot, true, "Hale", "Adam", "Beth", "Cleo");
             Neighbours = MakeHousehold(NeighbourLot, false, "Moss", "Dan", "Eve", "Finn");
+            // A world file's households exist before the post-world start-ups run; these come after them, so the real
+            // estate start-up runs again to fix up their property in their home world.
+            Sims3.Gameplay.RealEstate.RealEstateManager.PostWorldInit();
         }
 
         private static Household MakeHousehold(Lot lot, bool active, string family, string man, string woman, string child)
@@ -295,7 +299,7 @@ namespace Host
                     RunHours(float.Parse(words[1], CultureInfo.InvariantCulture));
                     break;
                 case "buy":
-                    Buy(words[1], words.Length > 3 ? new Vector3(Number(words[2]), 0f, Number(words[3])) : HomeLot.Position);
+                    Buy(words[1], words.Length > 3 ? new Vector3(Number(words[2]), 0f, Number(words[3])) : HomeLot.Position, words.Length % 2 == 1 ? (int)Number(words[words.Length - 1]) : 0);
                     break;
                 case "pick":
                     Pick(FindSim(words[1]), words[2], words.Length > 3 ? words[3] : null);
@@ -314,6 +318,14 @@ namespace Host
                     Responder.Instance.HudModel.CurrentGameSpeed = (Sims3.SimIFace.Gameflow.GameSpeed)Enum.Parse(typeof(Sims3.SimIFace.Gameflow.GameSpeed), words[1], true);
                     Simulator.RunTicks(2);
                     Say("  speed: " + Responder.Instance.HudModel.CurrentGameSpeed);
+                    break;
+                case "seasons":
+                    // The options menu's season lengths, in days, for every season.
+                    foreach (Sims3.SimIFace.Enums.Season season in new Sims3.SimIFace.Enums.Season[] { Sims3.SimIFace.Enums.Season.Summer, Sims3.SimIFace.Enums.Season.Fall, Sims3.SimIFace.Enums.Season.Winter, Sims3.SimIFace.Enums.Season.Spring })
+                    {
+                        Options.SetSeasonLength(season, uint.Parse(words[1], CultureInfo.InvariantCulture));
+                    }
+                    Say("  seasons: " + Sims3.Gameplay.Seasons.SeasonsManager.CurrentSeason + ", " + Sims3.Gameplay.Seasons.SeasonsManager.ExpectedDaysUntilEndOfSeason.ToString("0.0", CultureInfo.InvariantCulture) + " days left");
                     break;
                 case "mode":
                     Mode(words[1].ToLowerInvariant());
@@ -345,13 +357,22 @@ namespace Host
         }
 
         // Buy mode: the catalogue's object of that class placed at the spot; the engine makes it from its resource.
-        private static void Buy(string className, Vector3 position)
+        // With a price, the catalogue lists the class at that price and buy mode takes it from the household's funds.
+        private static void Buy(string className, Vector3 position, int price)
         {
             Type type = FindClass(className);
             if (type == null)
             {
                 Say("  no such class");
                 return;
+            }
+            if (price > 0)
+            {
+                Sims3.SimIFace.BuildBuy.BuildBuyProduct product = new Sims3.SimIFace.BuildBuy.BuildBuyProduct();
+                product.ProductResourceKey = GlobalFunctions.CreateProductKey(type.Name);
+                product.Price = price;
+                Sims3.SimIFace.BuildBuy.BuildBuyProduct.Register(product);
+                Family.ModifyFamilyFunds(-price);
             }
             GameObject obj = GlobalFunctions.CreateObject(GlobalFunctions.CreateProductKey(type.Name), position, 0, Vector3.UnitZ) as GameObject;
             Simulator.RunTicks(2);
@@ -382,7 +403,7 @@ namespace Host
             throw new ArgumentException("no sim named " + firstName);
         }
 
-        // The target: a sim by first name, the lot, or the nearest object of that class; else the sim itself.
+        // The target: a sim by first name, the lot, a lot by name, or the nearest object of that class; else the sim itself.
         private static GameObject FindTarget(Sim actor, string target)
         {
             if (target == null)
@@ -392,6 +413,14 @@ namespace Host
             if (target.Equals("lot", StringComparison.OrdinalIgnoreCase))
             {
                 return actor.LotCurrent ?? HomeLot;
+            }
+            // A lot by its name, spaces left out (ForSale, TownSquare), as the player clicks it in the world or on the map.
+            foreach (Lot lot in LotManager.AllLots)
+            {
+                if (string.Equals(World.GetLotName(lot.LotId).Replace(" ", ""), target, StringComparison.OrdinalIgnoreCase))
+                {
+                    return lot;
+                }
             }
             // What the sim carries comes first, as the player clicks it in the sim's inventory.
             foreach (GameObject item in actor.Inventory.FindAll<GameObject>(false))
@@ -450,6 +479,11 @@ namespace Host
                             Say("  refused: " + menuItem.mName + " (" + menuItem.mToolTip + ")");
                             return;
                         }
+                        // The pie menu's own picker (a book, a sim...) takes the player's next answer: a row's number or name.
+                        if (menuItem.mListObjs != null && menuItem.mNumSelectableRows != 0 && ModalDialog.Answers.Count > 0)
+                        {
+                            menuItem.mPickedObjects = PickRow(menuItem.mListObjs, ModalDialog.Answers.Dequeue());
+                        }
                         Sims3.UI.Hud.PieMenu.Select(menuItem);
                         Sims3.UI.Hud.PieMenu.Hide();
                         Simulator.RunTicks(2);
@@ -480,6 +514,28 @@ namespace Host
                 }
             }
             Say("  not in the menu; it offers: " + string.Join(", ", offered));
+        }
+
+        private static List<Sims3.UI.ObjectPicker.RowInfo> PickRow(List<Sims3.UI.ObjectPicker.TabInfo> tabs, string answer)
+        {
+            List<Sims3.UI.ObjectPicker.RowInfo> rows = new List<Sims3.UI.ObjectPicker.RowInfo>();
+            foreach (Sims3.UI.ObjectPicker.TabInfo tab in tabs)
+            {
+                rows.AddRange(tab.RowInfo);
+            }
+            int number;
+            List<Sims3.UI.ObjectPicker.RowInfo> picked = new List<Sims3.UI.ObjectPicker.RowInfo>();
+            for (int i = 0; i < rows.Count; i++)
+            {
+                string name = rows[i].ColumnInfo != null && rows[i].ColumnInfo.Count > 0 ? rows[i].ColumnInfo[0].Text : null;
+                if (int.TryParse(answer, out number) ? number == i + 1 : name != null && name.EndsWith(answer, StringComparison.OrdinalIgnoreCase))
+                {
+                    picked.Add(rows[i]);
+                    break;
+                }
+            }
+            Say("  picked: " + (picked.Count > 0 ? picked[0].ColumnInfo[0].Text : "nothing"));
+            return picked;
         }
 
         private static bool Names(InteractionObjectPair iop, string menuName, string item)
@@ -629,6 +685,16 @@ namespace Host
                         m != null ? m.GetMotiveValue(CommodityKind.Bladder) : 0f, m != null ? m.GetMotiveValue(CommodityKind.Hygiene) : 0f,
                         m != null ? m.GetMotiveValue(CommodityKind.Social) : 0f, m != null ? m.GetMotiveValue(CommodityKind.Fun) : 0f,
                         current != null ? current.GetInteractionName() : "nothing", sim.SimDescription.LifetimeHappiness));
+                }
+            }
+            // The HUD's season and weather, when they change.
+            if (Sims3.Gameplay.Seasons.SeasonsManager.Enabled)
+            {
+                string sky = "  season " + Sims3.Gameplay.Seasons.SeasonsManager.CurrentSeason + ", weather " + Sims3.Gameplay.Seasons.SeasonsManager.CurrentWeather;
+                if (sky != sSky)
+                {
+                    Say(sky + ", " + Sims3.Gameplay.Seasons.SeasonsManager.Temperature.ToString("0", CultureInfo.InvariantCulture) + " F");
+                    sSky = sky;
                 }
             }
             foreach (KeyValuePair<string, int> entry in sEvents)
