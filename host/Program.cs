@@ -1,7 +1,7 @@
 // The start: does the engine's part (constructs Gameflow, raises the startup events, loads a world with its lots,
 // ticks the simulator), takes the player's part from a file of actions, and prints what the gameplay computes.
 // Usage: dotnet run --project host -- [hours] [player actions file]
-// Actions: seed N, run H, buy CLASS [x z], pick SIM ITEM [TARGET], answer TEXT, type LINE, speed NAME, mode NAME, save NAME, load NAME.
+// Actions: seed N, run H, buy CLASS [x z] [price], pick SIM ITEM [TARGET], answer TEXT, type LINE, speed NAME, seasons DAYS, mode NAME, save NAME, load NAME.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,6 +13,7 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
+using Sims3.Gameplay.DreamsAndPromises;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Utilities;
@@ -37,8 +38,11 @@ namespace Host
         private static bool sNotInWorld;
         private static bool sBooted;
         private static int sNotices;
+        private static int sDialogs;
+        private static readonly List<IDreamAndPromise> sWishes = new List<IDreamAndPromise>();
         private static TextWriter sOut = TextWriter.Null;
         private static readonly Dictionary<string, int> sEvents = new Dictionary<string, int>();
+        private static string sSky;
 
         // Engine start-up: construct Gameflow, run it as the top script task, raise post-init and app start-up,
         // then, as the player picks the world in the main menu, load the world and wait for live mode.
@@ -119,6 +123,7 @@ namespace Host
             }
             // Catalogue entries whose resource names are not their classes' names.
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("FoodPizza"), typeof(Sims3.Gameplay.Objects.FoodObjects.PizzaBox).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("CarServiceMaid"), typeof(Sims3.Gameplay.Objects.Vehicles.CarServiceMaidVan).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("HomeworkSoloJig"), typeof(SocialJigOnePerson).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("elevatorDecoInterior", ProductVersion.EP3), typeof(Sims3.Gameplay.Objects.Elevator.ElevatorInterior).FullName);
         }
@@ -178,6 +183,7 @@ namespace Host
             }
             Responder.Instance.CreateMapTagsModel();
             Responder.Instance.CreateDreamsAndPromisesModel();
+            ShowWishesPanel();
             GameStateChangingDelegate loadUI = null;
             loadUI = delegate(Responder.GameSubState previous, Responder.GameSubState next)
             {
@@ -210,6 +216,9 @@ namespace Host
             Simulator.RunTicks(2);
             Family = MakeHousehold(HomeLot, true, "Hale", "Adam", "Beth", "Cleo");
             Neighbours = MakeHousehold(NeighbourLot, false, "Moss", "Dan", "Eve", "Finn");
+            // A world file's households exist before the post-world start-ups run; these come after them, so the real
+            // estate start-up runs again to fix up their property in their home world.
+            Sims3.Gameplay.RealEstate.RealEstateManager.PostWorldInit();
         }
 
         private static Household MakeHousehold(Lot lot, bool active, string family, string man, string woman, string child)
@@ -291,10 +300,13 @@ namespace Host
                     RunHours(float.Parse(words[1], CultureInfo.InvariantCulture));
                     break;
                 case "buy":
-                    Buy(words[1], words.Length > 3 ? new Vector3(Number(words[2]), 0f, Number(words[3])) : HomeLot.Position);
+                    Buy(words[1], words.Length > 3 ? new Vector3(Number(words[2]), 0f, Number(words[3])) : HomeLot.Position, words.Length % 2 == 1 ? (int)Number(words[words.Length - 1]) : 0);
                     break;
                 case "pick":
                     Pick(FindSim(words[1]), words[2], words.Length > 3 ? words[3] : null);
+                    break;
+                case "promise":
+                    Promise(rest);
                     break;
                 case "answer":
                     ModalDialog.Answers.Enqueue(rest);
@@ -307,6 +319,14 @@ namespace Host
                     Responder.Instance.HudModel.CurrentGameSpeed = (Sims3.SimIFace.Gameflow.GameSpeed)Enum.Parse(typeof(Sims3.SimIFace.Gameflow.GameSpeed), words[1], true);
                     Simulator.RunTicks(2);
                     Say("  speed: " + Responder.Instance.HudModel.CurrentGameSpeed);
+                    break;
+                case "seasons":
+                    // The options menu's season lengths, in days, for every season.
+                    foreach (Sims3.SimIFace.Enums.Season season in new Sims3.SimIFace.Enums.Season[] { Sims3.SimIFace.Enums.Season.Summer, Sims3.SimIFace.Enums.Season.Fall, Sims3.SimIFace.Enums.Season.Winter, Sims3.SimIFace.Enums.Season.Spring })
+                    {
+                        Options.SetSeasonLength(season, uint.Parse(words[1], CultureInfo.InvariantCulture));
+                    }
+                    Say("  seasons: " + Sims3.Gameplay.Seasons.SeasonsManager.CurrentSeason + ", " + Sims3.Gameplay.Seasons.SeasonsManager.ExpectedDaysUntilEndOfSeason.ToString("0.0", CultureInfo.InvariantCulture) + " days left");
                     break;
                 case "mode":
                     Mode(words[1].ToLowerInvariant());
@@ -338,13 +358,22 @@ namespace Host
         }
 
         // Buy mode: the catalogue's object of that class placed at the spot; the engine makes it from its resource.
-        private static void Buy(string className, Vector3 position)
+        // With a price, the catalogue lists the class at that price and buy mode takes it from the household's funds.
+        private static void Buy(string className, Vector3 position, int price)
         {
             Type type = FindClass(className);
             if (type == null)
             {
                 Say("  no such class");
                 return;
+            }
+            if (price > 0)
+            {
+                Sims3.SimIFace.BuildBuy.BuildBuyProduct product = new Sims3.SimIFace.BuildBuy.BuildBuyProduct();
+                product.ProductResourceKey = GlobalFunctions.CreateProductKey(type.Name);
+                product.Price = price;
+                Sims3.SimIFace.BuildBuy.BuildBuyProduct.Register(product);
+                Family.ModifyFamilyFunds(-price);
             }
             GameObject obj = GlobalFunctions.CreateObject(GlobalFunctions.CreateProductKey(type.Name), position, 0, Vector3.UnitZ) as GameObject;
             Simulator.RunTicks(2);
@@ -375,7 +404,7 @@ namespace Host
             throw new ArgumentException("no sim named " + firstName);
         }
 
-        // The target: a sim by first name, the lot, or the nearest object of that class; else the sim itself.
+        // The target: a sim by first name, the lot, a lot by name, or the nearest object of that class; else the sim itself.
         private static GameObject FindTarget(Sim actor, string target)
         {
             if (target == null)
@@ -385,6 +414,14 @@ namespace Host
             if (target.Equals("lot", StringComparison.OrdinalIgnoreCase))
             {
                 return actor.LotCurrent ?? HomeLot;
+            }
+            // A lot by its name, spaces left out (ForSale, TownSquare), as the player clicks it in the world or on the map.
+            foreach (Lot lot in LotManager.AllLots)
+            {
+                if (string.Equals(World.GetLotName(lot.LotId).Replace(" ", ""), target, StringComparison.OrdinalIgnoreCase))
+                {
+                    return lot;
+                }
             }
             // What the sim carries comes first, as the player clicks it in the sim's inventory.
             foreach (GameObject item in actor.Inventory.FindAll<GameObject>(false))
@@ -469,7 +506,15 @@ namespace Host
                     return;
                 }
             }
-            Say("  not in the menu");
+            List<string> offered = new List<string>();
+            if (tree != null)
+            {
+                foreach (MenuItem menuItem in tree)
+                {
+                    offered.Add(menuItem.mName);
+                }
+            }
+            Say("  not in the menu; it offers: " + string.Join(", ", offered));
         }
 
         private static List<Sims3.UI.ObjectPicker.RowInfo> PickRow(List<Sims3.UI.ObjectPicker.TabInfo> tabs, string answer)
@@ -530,6 +575,56 @@ namespace Host
             {
                 Say("  notice: " + StyledNotification.Shown[sNotices].Content.mText);
             }
+            for (; sDialogs < ModalDialog.Shown.Count; sDialogs++)
+            {
+                ModalDialog dialog = ModalDialog.Shown[sDialogs];
+                Say("  dialog: " + dialog.LayoutName + (dialog.EndID == dialog.OkayID ? " (accepted)" : ""));
+            }
+        }
+
+        // The HUD's wishes panel: shows the selected sim's offered wishes, promises and fulfilled wishes as the gameplay's
+        // wishes model raises them.
+        private static void ShowWishesPanel()
+        {
+            DreamsAndPromisesModel model = DreamsAndPromisesModel.Singleton;
+            model.AddDream += delegate(IDreamAndPromise dream) { sWishes.Add(dream); Wish("offered", dream); };
+            model.RemoveDream += delegate(IDreamAndPromise dream) { sWishes.Remove(dream); };
+            model.RefreshAll += delegate(IDreamAndPromise[] promises, List<IDreamAndPromise> dreams)
+            {
+                foreach (IDreamAndPromise dream in dreams)
+                {
+                    if (!sWishes.Contains(dream))
+                    {
+                        Wish("offered", dream);
+                    }
+                }
+                sWishes.Clear();
+                sWishes.AddRange(dreams);
+            };
+            model.PromiseDream += delegate(IDreamAndPromise dream) { sWishes.Remove(dream); Wish("promised", dream); };
+            model.FulfillPromise += delegate(IDreamAndPromise dream) { Wish("fulfilled", dream); };
+        }
+
+        private static void Wish(string what, IDreamAndPromise dream)
+        {
+            ActiveDreamNode node = dream as ActiveDreamNode;
+            SimDescription sim = node != null && node.Owner != null ? node.Owner.SimDescription : null;
+            Say("  wish " + what + " (" + (sim != null ? sim.FirstName : "?") + "): " + (node != null ? node.Name : "?"));
+        }
+
+        // The player clicks the offered wish whose name holds the text, to promise it.
+        private static void Promise(string text)
+        {
+            foreach (IDreamAndPromise dream in sWishes)
+            {
+                ActiveDreamNode node = dream as ActiveDreamNode;
+                if (node != null && node.Name != null && node.Name.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
+                {
+                    DreamsAndPromisesModel.Singleton.DreamPromised(dream);
+                    return;
+                }
+            }
+            Say("  no such wish offered");
         }
 
         private static ListenerAction OnEvent(Event e)
@@ -585,12 +680,22 @@ namespace Host
                 {
                     Motives m = sim.Motives;
                     InteractionInstance current = sim.CurrentInteraction;
-                    Say(string.Format(CultureInfo.InvariantCulture, "  {0,-22} hunger {1,6:0.0} energy {2,6:0.0} bladder {3,6:0.0} hygiene {4,6:0.0} social {5,6:0.0} fun {6,6:0.0}  doing: {7}",
+                    Say(string.Format(CultureInfo.InvariantCulture, "  {0,-22} hunger {1,6:0.0} energy {2,6:0.0} bladder {3,6:0.0} hygiene {4,6:0.0} social {5,6:0.0} fun {6,6:0.0}  happiness {8}  doing: {7}",
                         sim.SimDescription.FullName,
                         m != null ? m.GetMotiveValue(CommodityKind.Hunger) : 0f, m != null ? m.GetMotiveValue(CommodityKind.Energy) : 0f,
                         m != null ? m.GetMotiveValue(CommodityKind.Bladder) : 0f, m != null ? m.GetMotiveValue(CommodityKind.Hygiene) : 0f,
                         m != null ? m.GetMotiveValue(CommodityKind.Social) : 0f, m != null ? m.GetMotiveValue(CommodityKind.Fun) : 0f,
-                        current != null ? current.GetInteractionName() : "nothing"));
+                        current != null ? current.GetInteractionName() : "nothing", sim.SimDescription.LifetimeHappiness));
+                }
+            }
+            // The HUD's season and weather, when they change.
+            if (Sims3.Gameplay.Seasons.SeasonsManager.Enabled)
+            {
+                string sky = "  season " + Sims3.Gameplay.Seasons.SeasonsManager.CurrentSeason + ", weather " + Sims3.Gameplay.Seasons.SeasonsManager.CurrentWeather;
+                if (sky != sSky)
+                {
+                    Say(sky + ", " + Sims3.Gameplay.Seasons.SeasonsManager.Temperature.ToString("0", CultureInfo.InvariantCulture) + " F");
+                    sSky = sky;
                 }
             }
             foreach (KeyValuePair<string, int> entry in sEvents)

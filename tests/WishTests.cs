@@ -1,0 +1,29 @@
+using Xunit;
+
+namespace Start.Tests
+{
+    // Wishes and opportunities, from the start.
+    public class WishTests
+    {
+        // Adam is offered the wish to sit on a couch; the player promises it and has him sit: the wish is fulfilled and
+        // gives him lifetime happiness.
+        [Fact]
+        public void PromisedWishFulfilledGivesLifetimeHappiness()
+        {
+            string output = Game.Play(0, "buy Couch", "promise f9367cf9", "pick Adam Sit Couch", "run 1");
+            Assert.Contains("wish promised (Adam): Gameplay/Dreams/f9367cf9", output);
+            Assert.Contains("wish fulfilled (Adam): Gameplay/Dreams/f9367cf9", output);
+            Assert.Matches("Adam Hale .* happiness [1-9]", output);
+        }
+
+        // Beth's first opportunity call comes before dawn on the next day; she answers, the offer is shown and the player
+        // accepts it: she now has the opportunity.
+        [Fact]
+        public void OpportunityOfferedByACallIsAccepted()
+        {
+            string output = Game.Play(0, "answer yes", "run 21.1");
+            Assert.Contains("event kOpportunityTracked (Beth)", output);
+            Assert.Contains("dialog: OpportunityDialog (accepted)", output);
+        }
+    }
+}
