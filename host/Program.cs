@@ -68,6 +68,12 @@ namespace Host
             Step("live mode", delegate { return GameStates.IsLiveState; });
             Say("state: live mode, world " + GameUtils.GetCurrentWorld());
             MakeFamily();
+            Listen();
+        }
+
+        // The report hears every event the gameplay sends; a loaded game starts its event tracker anew.
+        private static void Listen()
+        {
             for (int id = 0; id < (int)EventTypeId.kNumEvents; id++)
             {
                 EventTracker.AddListener((EventTypeId)id, OnEvent);
@@ -319,7 +325,9 @@ namespace Host
                     string saveFile = rest.EndsWith(".sims3", StringComparison.OrdinalIgnoreCase) ? rest : rest + ".sims3";
                     Say("  loading: " + Responder.Instance.MainMenuModel.LoadAndTransitionToSaveGame(saveFile, new SaveGameMetadata()));
                     Step("live mode", delegate { return GameStates.IsLiveState; });
-                    Say("  state: live mode, household " + (Household.ActiveHousehold != null ? Household.ActiveHousehold.Name : "none"));
+                    Family = Household.ActiveHousehold;
+                    Listen();
+                    Say("  state: live mode, household " + (Family != null ? Family.Name + ", funds " + Family.FamilyFunds + ", on " + Family.LotHome.Name : "none"));
                     break;
                 default:
                     Say("  unknown action");

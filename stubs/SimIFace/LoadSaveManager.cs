@@ -273,7 +273,10 @@ namespace Sims3.SimIFace
         {
             try
             {
-                return Activator.CreateInstance(type, true);
+                // Only its fields are read: it never lives, so its finalizer must not run (PlumbBob's clears the live marker).
+                object fresh = Activator.CreateInstance(type, true);
+                GC.SuppressFinalize(fresh);
+                return fresh;
             }
             catch (MissingMethodException)
             {
