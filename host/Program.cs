@@ -1,7 +1,7 @@
 // The start: does the engine's part (constructs Gameflow, raises the startup events, loads a world with its lots,
 // ticks the simulator), takes the player's part from a file of actions, and prints what the gameplay computes.
 // Usage: dotnet run --project host -- [hours] [player actions file]
-// Actions: seed N, run H, buy CLASS [x z], pick SIM ITEM [TARGET], answer TEXT, type LINE, speed NAME, mode NAME, save NAME, load NAME.
+// Actions: seed N, run H, buy CLASS [x z], pick SIM ITEM [TARGET], answer TEXT, type LINE, speed NAME, mode NAME, map, save NAME, load NAME.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -69,6 +69,7 @@ namespace Host
             Say("state: live mode, world " + GameUtils.GetCurrentWorld());
             MakeFamily();
             Listen();
+            SayLessons();
         }
 
         // The report hears every event the gameplay sends; a loaded game starts its event tracker anew.
@@ -167,7 +168,7 @@ namespace Host
         }
 
         // The engine's HUD: the windows live mode shows and hides (with the groups InWorldState.UpdateUI shows and hides,
-        // 57857281..57857297), and the map tags model the HUD creates; once the game is in the world and changes to its
+        // 57857281..57857297), the map tags model the HUD creates and the bin model its bin panel reads; once the game is in the world and changes to its
         // first sub-state, the HUD is loaded and the in-world state loads its UI.
         private static void ShowHud()
         {
@@ -184,6 +185,8 @@ namespace Host
             }
             Responder.Instance.CreateMapTagsModel();
             Responder.Instance.CreateDreamsAndPromisesModel();
+            // The HUD's household bin panel reads the bin model (which registers its console command).
+            IBinModel bin = Responder.Instance.BinModel;
             GameStateChangingDelegate loadUI = null;
             loadUI = delegate(Responder.GameSubState previous, Responder.GameSubState next)
             {
@@ -316,6 +319,15 @@ namespace Host
                     break;
                 case "mode":
                     Mode(words[1].ToLowerInvariant());
+                    break;
+                case "map":
+                    // The map view shows the tags the gameplay's map tags model gives it.
+                    foreach (IMapTag tag in Sims3.Gameplay.MapTags.MapTagsModel.Singleton.GetCurrentMapTags())
+                    {
+                        Lot lot = LotManager.GetLot(tag.LotId);
+                        GameObject obj = GameObject.GetObject(tag.ObjectGuid);
+                        Say("  tag " + tag.TagType + (lot != null ? " on " + lot.Name : "") + (obj != null ? " for " + (obj is Sim ? ((Sim)obj).SimDescription.FullName : obj.GetType().Name) : ""));
+                    }
                     break;
                 case "save":
                     Options.SaveName = rest;
@@ -497,20 +509,25 @@ namespace Host
             Simulator.RunTicks(200);
             Say("  state: " + (GameStates.IsLiveState ? "live" : GameStates.IsBuyState ? "buy" : GameStates.IsBuildState ? "build" : GameStates.IsCasState ? "cas"
                 : GameStates.IsEditTownState ? "edit town" : GameStates.IsInWorld() ? "in world" : "main menu"));
-            foreach (KeyValuePair<string, int> lesson in TutorialetteNotification.Shown)
-            {
-                Say("  lesson shown: " + lesson.Key);
-            }
-            TutorialetteNotification.Shown.Clear();
         }
 
-        // What the game showed the player: notifications and dialogs since the last line.
+        // What the game showed the player: notifications, dialogs and tutorial lessons since the last line.
         private static void SayNotices()
         {
             for (; sNotices < StyledNotification.Shown.Count; sNotices++)
             {
                 Say("  notice: " + StyledNotification.Shown[sNotices].Content.mText);
             }
+            SayLessons();
+        }
+
+        private static void SayLessons()
+        {
+            foreach (KeyValuePair<string, int> lesson in TutorialetteNotification.Shown)
+            {
+                Say("  lesson shown: " + lesson.Key);
+            }
+            TutorialetteNotification.Shown.Clear();
         }
 
         private static ListenerAction OnEvent(Event e)

@@ -1,4 +1,4 @@
-// Stand-in for the engine's CommandSystem: the cheat console's table of commands and their handlers. A command line is split into its name and arguments (numbers become numbers) and handed to the handler registered under that name.
+// Stand-in for the engine's CommandSystem: the cheat console's table of commands and their handlers. A command line is split into its name and arguments (numbers become numbers, true/false and on/off flags) and handed to the handler registered under that name.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -55,9 +55,10 @@ namespace Sims3.SimIFace
                 {
                     parameters[i - 1] = number;
                 }
-                else if (bool.TryParse(words[i], out flag))
+                else if (bool.TryParse(words[i], out flag) || words[i].Equals("on", StringComparison.OrdinalIgnoreCase) || words[i].Equals("off", StringComparison.OrdinalIgnoreCase))
                 {
-                    parameters[i - 1] = flag;
+                    // The console reads on/off as true/false too.
+                    parameters[i - 1] = flag || words[i].Equals("on", StringComparison.OrdinalIgnoreCase);
                 }
                 else
                 {

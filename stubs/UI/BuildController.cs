@@ -33,16 +33,19 @@ namespace Sims3.UI
         public static int LastFundsBefore { get; private set; }
         public static int LastFundsAfter { get; private set; }
 
+        // Loading the panel enters the mode on the model for the lot; unloading leaves it.
         public static void Load(ulong lotId)
         {
             LotId = lotId;
             IsLoaded = true;
+            Responder.Instance.BuildModel.EnterBuildMode(lotId);
         }
 
         public static void Unload()
         {
             IsLoaded = false;
             IsShowing = false;
+            Responder.Instance.BuildModel.ExitBuildMode();
         }
 
         public static void Show()

@@ -4,5 +4,7 @@ namespace Sims3.UI
     public interface IBuildModel
     {
         bool FromGameEntry { get; }
+        void EnterBuildMode(ulong lotId);
+        void ExitBuildMode();
     }
 }

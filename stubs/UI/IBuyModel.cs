@@ -5,5 +5,7 @@ namespace Sims3.UI
     {
         bool IsInShopMode();
         void SimPointsChanged();
+        void EnterBuyMode(ulong lotId);
+        void ExitBuyMode();
     }
 }

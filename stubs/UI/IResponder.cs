@@ -17,6 +17,8 @@ namespace Sims3.UI
         IEditTownModel EditTownModel { get; }
         ICareerSelectionModel CareerSelectionModel { get; }
         IBinModel BinModel { get; }
+        IBuyModel BuyModel { get; }
+        IBuildModel BuildModel { get; }
         IMainMenuModel MainMenuModel { get; }
         IPassportModel PassportModel { get; }
         IOnlineGiftingWizardModel OnlineGiftingWizardModel { get; }
