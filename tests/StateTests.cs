@@ -20,12 +20,12 @@ namespace Start.Tests
             bool aging = AgingManager.Singleton.Enabled;
             // The map shows the selected adult's tags.
             PlumbBob.ForceSelectActor(Host.Start.Family.AllActors[0]);
-            Host.Start.Play(new string[] { "type aging " + !aging, "save Hales" });
+            Host.Start.Play(new string[] { "type aging " + (aging ? "off" : "on"), "save Hales" });
             bool typed = AgingManager.Singleton.Enabled;
             Host.Start.Play(new string[] { "type aging " + aging });
 
             string text = output.ToString().Replace("\r", "");
-            Assert.Contains("> type aging " + !aging + "\n  returned 0\n", text);
+            Assert.Contains("> type aging " + (aging ? "off" : "on") + "\n  returned 0\n", text);
             Assert.Equal(!aging, typed);
             Assert.Contains("  saved: True\n", text);
             Assert.NotNull(Sims3.Gameplay.Passport.Passport.Instance);
@@ -35,6 +35,55 @@ namespace Start.Tests
             Assert.NotEmpty(Sims3.Gameplay.MapTags.MapTagsModel.Singleton.GetCurrentMapTags());
             Assert.True(GameStates.IsLiveState);
             Assert.Same(Host.Start.Family, Household.ActiveHousehold);
+        }
+    }
+
+    // The game states' jobs, each played from the start in a game of its own.
+    public class GameStateJobTests
+    {
+        [Fact]
+        public void LiveToBuyBuildCasAndEditTownAndBack()
+        {
+            string output = Game.Play(0, "mode buy", "mode build", "mode live", "mode cas", "mode live", "answer 2", "mode edittown", "answer 2", "mode live").Replace("\r", "");
+            Assert.Contains("> mode buy\n  state: buy\n> mode build\n  state: build\n> mode live\n  state: live\n> mode cas\n  state: cas\n> mode live\n  state: live\n", output);
+            Assert.Contains("> mode edittown\n  state: edit town\n", output);
+            Assert.EndsWith("> mode live\n  state: live\n", output);
+        }
+
+        [Fact]
+        public void SavedGameLoadsWithItsFundsAndGoesOnLiving()
+        {
+            string output = Game.Play(0, "buy Couch", "buy PhotoBooth 20 55", "pick Adam Photo PhotoBooth", "run 1", "save Hales", "answer 2", "mode mainmenu",
+                "load Hales", "pick Beth Sit Couch", "run 1").Replace("\r", "");
+            Assert.Contains("funds: 19990\n", output);
+            Assert.Contains("> mode mainmenu\n  state: main menu\n", output);
+            string loaded = output.Substring(output.IndexOf("> load Hales"));
+            Assert.Contains("state: live mode, household Hale, funds 19990, on Home\n", loaded);
+            Assert.Contains("event kInteractionSuccess (Beth)", loaded);
+            Assert.Contains("event kSimHeartbeat (Cleo)", loaded);
+        }
+
+        [Fact]
+        public void ConsoleCommandsAct()
+        {
+            string output = Game.Play(0, "type freeRealEstate on").Replace("\r", "");
+            Assert.Contains("> type freeRealEstate on\n  returned 1\n", output);
+        }
+
+        [Fact]
+        public void EnteringBuyModeShowsItsLesson()
+        {
+            // The lessons wait out the cooldown after the one shown on entering live mode.
+            string output = Game.Play(0, "run 1", "mode buy").Replace("\r", "");
+            Assert.Contains("> mode buy\n  state: buy\n  lesson shown: Gameplay/Excel/Tutorial/Tutorialettes:BuyModeTns\n", output);
+        }
+
+        [Fact]
+        public void MapShowsTheHomeLotAndTheSims()
+        {
+            string output = Game.Play(0, "map").Replace("\r", "");
+            Assert.Contains("  tag SelectedSim for Adam Hale\n  tag Home on Home", output);
+            Assert.Contains("  tag Sim for Beth Hale\n", output);
         }
     }
 }

@@ -33,7 +33,7 @@ namespace Sims3.UI
         public static int LastFundsBefore { get; private set; }
         public static int LastFundsAfter { get; private set; }
 
-        // Loading the panel enters the mode on the model for the lot; unloading leaves it.
+        // Loading the panel enters the mode on the model for the lot.
         public static void Load(ulong lotId)
         {
             LotId = lotId;
@@ -45,7 +45,6 @@ namespace Sims3.UI
         {
             IsLoaded = false;
             IsShowing = false;
-            Responder.Instance.BuildModel.ExitBuildMode();
         }
 
         public static void Show()

@@ -5,6 +5,5 @@ namespace Sims3.UI
     {
         bool FromGameEntry { get; }
         void EnterBuildMode(ulong lotId);
-        void ExitBuildMode();
     }
 }

@@ -6,6 +6,5 @@ namespace Sims3.UI
         bool IsInShopMode();
         void SimPointsChanged();
         void EnterBuyMode(ulong lotId);
-        void ExitBuyMode();
     }
 }
