@@ -53,11 +53,14 @@ namespace Start.Tests
         [Fact]
         public void SavedGameLoadsWithItsFundsAndGoesOnLiving()
         {
-            string output = Game.Play(0, "buy Couch", "buy PhotoBooth 20 55", "pick Adam Photo PhotoBooth", "run 1", "save Hales", "answer 2", "mode mainmenu",
+            string output = Game.Play(0, "buy Couch", "buy PhotoBooth 20 55", "pick Adam Photo PhotoBooth", "run 1", "save Hales", "run 1", "answer 2", "mode mainmenu",
                 "load Hales", "pick Beth Sit Couch", "run 1").Replace("\r", "");
             Assert.Contains("funds: 19990\n", output);
             Assert.Contains("> mode mainmenu\n  state: main menu\n", output);
             string loaded = output.Substring(output.IndexOf("> load Hales"));
+            // The sims come back as they were saved, not as they were left.
+            int saved = output.LastIndexOf("Adam Hale", output.IndexOf("> save Hales"));
+            Assert.Equal(output.Substring(saved, 40), loaded.Substring(loaded.IndexOf("Adam Hale"), 40));
             Assert.Contains("state: live mode, household Hale, funds 19990, on Home\n", loaded);
             Assert.Contains("event kInteractionSuccess (Beth)", loaded);
             Assert.Contains("event kSimHeartbeat (Cleo)", loaded);

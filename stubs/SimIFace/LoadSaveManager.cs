@@ -1,6 +1,7 @@
 // Stand-in for the engine's LoadSaveManager: the object groups script data is saved with (the global group and one per lot), the save/load events the gameplay hooks, and the saves, challenge and passport data it was asked to store (kept in memory by name).
 // A save keeps the world it was made in: its lots, its script objects with their ids and transforms, the groups' attached
-// data (IPersistable data written out and read back into a new instance) and the [PersistableStatic] fields; loading it
+// data (IPersistable data written out and read back into a new instance), the [PersistableStatic] fields and what all
+// these refer to, as it stood (persisted fields, arrays' elements); loading it
 // hands the objects back to the gameplay through the groups, as the engine does.
 using System;
 using System.Collections;
@@ -119,6 +120,7 @@ namespace Sims3.SimIFace
             public readonly Dictionary<ulong, Hashtable> Groups = new Dictionary<ulong, Hashtable>();
             public readonly Dictionary<FieldInfo, object> Statics = new Dictionary<FieldInfo, object>();
             public readonly Dictionary<IScriptLogic, Dictionary<FieldInfo, object>> Fields = new Dictionary<IScriptLogic, Dictionary<FieldInfo, object>>();
+            public readonly Dictionary<object, object> Nested = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
         }
 
         private static readonly Dictionary<string, SavedWorld> sSaves = new Dictionary<string, SavedWorld>(StringComparer.OrdinalIgnoreCase);
@@ -193,6 +195,7 @@ namespace Sims3.SimIFace
             {
                 save.Statics[field] = Copy(field.GetValue(null));
             }
+            SaveNested(save);
             sSaves[info.ID] = save;
             info.SaveTime = save.Time;
             if (withTravelData)
@@ -310,6 +313,80 @@ namespace Sims3.SimIFace
             return fields;
         }
 
+        // What the script objects and persisted statics refer to is saved as it stands too (its persisted fields, an array's
+        // elements), all the way down, so loading brings back the game as it was saved and not as it was left.
+        private static void SaveNested(SavedWorld save)
+        {
+            Queue<object> queue = new Queue<object>();
+            HashSet<object> seen = new HashSet<object>(ReferenceEqualityComparer.Instance);
+            foreach (Dictionary<FieldInfo, object> fields in save.Fields.Values)
+            {
+                foreach (object value in fields.Values)
+                {
+                    queue.Enqueue(value);
+                }
+            }
+            foreach (object value in save.Statics.Values)
+            {
+                queue.Enqueue(value);
+            }
+            while (queue.Count > 0)
+            {
+                object obj = queue.Dequeue();
+                if (obj == null || obj == sNotPersisted || !Nests(obj.GetType()) || (!obj.GetType().IsValueType && !seen.Add(obj)))
+                {
+                    continue;
+                }
+                Array array = obj as Array;
+                if (array != null)
+                {
+                    Array copy = (Array)array.Clone();
+                    save.Nested[obj] = copy;
+                    if (!array.GetType().GetElementType().IsPrimitive)
+                    {
+                        foreach (object item in copy)
+                        {
+                            queue.Enqueue(item);
+                        }
+                    }
+                    continue;
+                }
+                Dictionary<FieldInfo, object> fields = new Dictionary<FieldInfo, object>();
+                if (!obj.GetType().IsValueType && !(obj is IScriptLogic))
+                {
+                    save.Nested[obj] = fields;
+                }
+                for (Type type = obj.GetType(); type != null; type = type.BaseType)
+                {
+                    foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        PersistableAttribute persist = (PersistableAttribute)Attribute.GetCustomAttribute(field, typeof(PersistableAttribute));
+                        if (persist == null || persist.Persistable)
+                        {
+                            object value = field.GetValue(obj);
+                            fields[field] = value;
+                            queue.Enqueue(value);
+                        }
+                    }
+                }
+            }
+        }
+
+        // The gameplay's and the engine's own data and the collections they keep it in; not strings, delegates, types or the runtime's other objects.
+        private static bool Nests(Type type)
+        {
+            if (type.IsArray)
+            {
+                return Nests(type.GetElementType()) || type.GetElementType() == typeof(object);
+            }
+            if (type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Delegate).IsAssignableFrom(type) || typeof(MemberInfo).IsAssignableFrom(type))
+            {
+                return false;
+            }
+            string ns = type.Namespace ?? string.Empty;
+            return ns.StartsWith("Sims3", StringComparison.Ordinal) || ns.StartsWith("System.Collections", StringComparison.Ordinal);
+        }
+
         private static IEnumerable<FieldInfo> PersistableStatics()
         {
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
@@ -396,6 +473,19 @@ namespace Sims3.SimIFace
                     {
                         field.Key.SetValue(entry.Key, field.Value);
                     }
+                }
+            }
+            foreach (KeyValuePair<object, object> entry in save.Nested)
+            {
+                Array array = entry.Key as Array;
+                if (array != null)
+                {
+                    Array.Copy((Array)entry.Value, array, array.Length);
+                    continue;
+                }
+                foreach (KeyValuePair<FieldInfo, object> field in (Dictionary<FieldInfo, object>)entry.Value)
+                {
+                    field.Key.SetValue(entry.Key, field.Value);
                 }
             }
             foreach (KeyValuePair<ulong, KeyValuePair<IScriptLogic, ResourceKey>> entry in save.Objects)
