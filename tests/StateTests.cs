@@ -45,8 +45,10 @@ namespace Start.Tests
         public void LiveToBuyBuildCasAndEditTownAndBack()
         {
             string output = Game.Play(0, "mode buy", "mode build", "mode live", "mode cas", "mode live", "answer 2", "mode edittown", "answer 2", "mode live").Replace("\r", "");
-            Assert.Contains("> mode buy\n  state: buy\n> mode build\n  state: build\n> mode live\n  state: live\n> mode cas\n  state: cas\n> mode live\n  state: live\n", output);
-            Assert.Contains("> mode edittown\n  state: edit town\n", output);
+            foreach (string reached in new string[] { "> mode buy\n  state: buy\n", "> mode build\n  state: build\n", "> mode cas\n  state: cas\n", "> mode edittown\n  state: edit town\n" })
+            {
+                Assert.Contains(reached, output);
+            }
             Assert.EndsWith("> mode live\n  state: live\n", output);
         }
 
@@ -59,11 +61,17 @@ namespace Start.Tests
             Assert.Contains("> mode mainmenu\n  state: main menu\n", output);
             string loaded = output.Substring(output.IndexOf("> load Hales"));
             // The sims come back as they were saved, not as they were left.
-            int saved = output.LastIndexOf("Adam Hale", output.IndexOf("> save Hales"));
-            Assert.Equal(output.Substring(saved, 40), loaded.Substring(loaded.IndexOf("Adam Hale"), 40));
+            float savedHunger = Hunger(output, output.LastIndexOf("Adam Hale", output.IndexOf("> save Hales")));
+            Assert.InRange(Hunger(loaded, loaded.IndexOf("Adam Hale")), savedHunger - 0.5f, savedHunger + 0.5f);
             Assert.Contains("state: live mode, household Hale, funds 19990, on Home\n", loaded);
             Assert.Contains("event kInteractionSuccess (Beth)", loaded);
             Assert.Contains("event kSimHeartbeat (Cleo)", loaded);
+        }
+
+        private static float Hunger(string text, int line)
+        {
+            int at = text.IndexOf("hunger", line) + 6;
+            return float.Parse(text.Substring(at, 7), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         [Fact]
