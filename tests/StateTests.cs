@@ -20,12 +20,12 @@ namespace Start.Tests
             bool aging = AgingManager.Singleton.Enabled;
             // The map shows the selected adult's tags.
             PlumbBob.ForceSelectActor(Host.Start.Family.AllActors[0]);
-            Host.Start.Play(new string[] { "type aging " + !aging, "save Hales" });
+            Host.Start.Play(new string[] { "type aging " + (aging ? "off" : "on"), "save Hales" });
             bool typed = AgingManager.Singleton.Enabled;
             Host.Start.Play(new string[] { "type aging " + aging });
 
             string text = output.ToString().Replace("\r", "");
-            Assert.Contains("> type aging " + !aging + "\n  returned 0\n", text);
+            Assert.Contains("> type aging " + (aging ? "off" : "on") + "\n  returned 0\n", text);
             Assert.Equal(!aging, typed);
             Assert.Contains("  saved: True\n", text);
             Assert.NotNull(Sims3.Gameplay.Passport.Passport.Instance);
@@ -35,6 +35,66 @@ namespace Start.Tests
             Assert.NotEmpty(Sims3.Gameplay.MapTags.MapTagsModel.Singleton.GetCurrentMapTags());
             Assert.True(GameStates.IsLiveState);
             Assert.Same(Host.Start.Family, Household.ActiveHousehold);
+        }
+    }
+
+    // The game states' jobs, each played from the start in a game of its own.
+    public class GameStateJobTests
+    {
+        [Fact]
+        public void LiveToBuyBuildCasAndEditTownAndBack()
+        {
+            string output = Game.Play(0, "mode buy", "mode build", "mode live", "mode cas", "mode live", "answer 2", "mode edittown", "answer 2", "mode live").Replace("\r", "");
+            foreach (string reached in new string[] { "> mode buy\n  state: buy\n", "> mode build\n  state: build\n", "> mode cas\n  state: cas\n", "> mode edittown\n  state: edit town\n" })
+            {
+                Assert.Contains(reached, output);
+            }
+            Assert.EndsWith("> mode live\n  state: live\n", output);
+        }
+
+        [Fact]
+        public void SavedGameLoadsWithItsFundsAndGoesOnLiving()
+        {
+            string output = Game.Play(0, "buy Couch", "buy PhotoBooth 20 55", "pick Adam Photo PhotoBooth", "run 1", "save Hales", "run 1", "answer 2", "mode mainmenu",
+                "load Hales", "pick Beth Sit Couch", "run 1").Replace("\r", "");
+            Assert.Contains("funds: 19990\n", output);
+            Assert.Contains("> mode mainmenu\n  state: main menu\n", output);
+            string loaded = output.Substring(output.IndexOf("> load Hales"));
+            // The sims come back as they were saved, not as they were left.
+            float savedHunger = Hunger(output, output.LastIndexOf("Adam Hale", output.IndexOf("> save Hales")));
+            Assert.InRange(Hunger(loaded, loaded.IndexOf("Adam Hale")), savedHunger - 0.5f, savedHunger + 0.5f);
+            Assert.Contains("state: live mode, household Hale, funds 19990, on Home\n", loaded);
+            Assert.Contains("event kInteractionSuccess (Beth)", loaded);
+            Assert.Contains("event kSimHeartbeat (Cleo)", loaded);
+        }
+
+        private static float Hunger(string text, int line)
+        {
+            int at = text.IndexOf("hunger", line) + 6;
+            return float.Parse(text.Substring(at, 7), System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        [Fact]
+        public void ConsoleCommandsAct()
+        {
+            string output = Game.Play(0, "type freeRealEstate on").Replace("\r", "");
+            Assert.Contains("> type freeRealEstate on\n  returned 1\n", output);
+        }
+
+        [Fact]
+        public void EnteringBuyModeShowsItsLesson()
+        {
+            // The lessons wait out the cooldown after the one shown on entering live mode.
+            string output = Game.Play(0, "run 1", "mode buy").Replace("\r", "");
+            Assert.Contains("> mode buy\n  state: buy\n  lesson shown: Gameplay/Excel/Tutorial/Tutorialettes:BuyModeTns\n", output);
+        }
+
+        [Fact]
+        public void MapShowsTheHomeLotAndTheSims()
+        {
+            string output = Game.Play(0, "map").Replace("\r", "");
+            Assert.Contains("  tag SelectedSim for Adam Hale\n  tag Home on Home", output);
+            Assert.Contains("  tag Sim for Beth Hale\n", output);
         }
     }
 }

@@ -4,5 +4,6 @@ namespace Sims3.UI
     public interface IBuildModel
     {
         bool FromGameEntry { get; }
+        void EnterBuildMode(ulong lotId);
     }
 }

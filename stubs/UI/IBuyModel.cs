@@ -5,5 +5,6 @@ namespace Sims3.UI
     {
         bool IsInShopMode();
         void SimPointsChanged();
+        void EnterBuyMode(ulong lotId);
     }
 }
