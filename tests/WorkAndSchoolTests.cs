@@ -18,7 +18,7 @@ namespace Start.Tests
 {
     // Careers and school from the start: the town's rabbit holes offer their careers, Adam joins one from the
     // rabbit hole's pie menu and works a day for pay; Cleo is enrolled at school.
-    public class CareerTests
+    public class WorkAndSchoolTests
     {
         // Each rabbit hole the town holds, created as the engine creates a script object of a model with one door.
         private static T Place<T>(Vector3 position) where T : RabbitHole
@@ -104,6 +104,14 @@ namespace Start.Tests
             Host.Start.RunHours(1f);
             // She starts on it: doing homework trains the homework skill.
             Assert.NotNull(cleo.SkillManager.GetElement(SkillNames.Homework));
+            Rest(cleo);
+        }
+
+        // The other tests find the sim at home with nothing to do.
+        private static void Rest(Sim sim)
+        {
+            sim.InteractionQueue.CancelAllInteractions();
+            RunFed(2f);
         }
 
         [Fact]
@@ -125,6 +133,8 @@ namespace Start.Tests
             Assert.True(Host.Start.Family.FamilyFunds > funds);
             Assert.True(career.TotalCareerMoneyEarned() > 0);
             Assert.NotEqual(0f, career.Performance);
+            career.LeaveJob(false, Career.LeaveJobReason.kQuit);
+            Rest(adam);
         }
     }
 }
