@@ -565,6 +565,17 @@ namespace Host
                         m != null ? m.GetMotiveValue(CommodityKind.Social) : 0f, m != null ? m.GetMotiveValue(CommodityKind.Fun) : 0f,
                         current != null ? current.GetInteractionName() : "nothing"));
                 }
+                // The relationship panel: how much each of the household likes the others it knows.
+                foreach (Sim sim in Family.AllActors)
+                {
+                    string liking = "";
+                    foreach (Sim other in Family.AllActors)
+                    {
+                        Sims3.Gameplay.Socializing.Relationship relationship = other != sim ? Sims3.Gameplay.Socializing.Relationship.Get(sim, other, false) : null;
+                        liking += relationship != null ? string.Format(CultureInfo.InvariantCulture, " {0} {1:0.0}", other.SimDescription.FirstName, relationship.LTR.Liking) : "";
+                    }
+                    Say("  " + sim.SimDescription.FirstName + " likes:" + liking);
+                }
             }
             foreach (KeyValuePair<string, int> entry in sEvents)
             {
