@@ -110,7 +110,8 @@ namespace Sims3.Gameplay.Actors
             {
                 return false;
             }
-            if (Motives != null && Motives.GetValue(CommodityKind.Social) >= 90f && mSocialComponent.NumSocialsInConversationBeforeConsideringLeaving <= 0)
+            // The conversation counts down the socials its members make before they consider leaving.
+            if (Conversation.NumSocialsLeftInConversationBeforeSimsConsiderAutonomouslyLeaving <= 0)
             {
                 balloonKey = "balloon_leave";
                 return true;

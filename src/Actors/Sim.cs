@@ -66,6 +66,8 @@ namespace Sims3.Gameplay.Actors
         private ObjectGuid mSimUpdateId = ObjectGuid.InvalidObjectGuid;
 
         private Posture mPosture;
+        // The map autonomy scores for what the sim's current posture offers (SimCommodityInteractionMap).
+        private CommodityInteractionMap mPostureMap;
         private StandingPosture mStanding;
         private ExitReason mExitReasons;
         private float mRabbitHoleEnvironmentScore;
@@ -150,6 +152,8 @@ namespace Sims3.Gameplay.Actors
             AddComponent<OverlayComponent>();
             mStanding = (IsADogSpecies || IsCat) ? new PetStandingPosture(this) : new StandingPosture(this);
             mPosture = mStanding;
+            mPostureMap = new CommodityInteractionMap(this, "Posture");
+            mPostureMap.AddPosture(mPosture);
             mAutonomy.Motives.CreateMotives(this, mAutonomy.InteractionScorer);
             if (IsHuman && mSimDescription.ChildOrAbove)
             {
@@ -166,6 +170,11 @@ namespace Sims3.Gameplay.Actors
                 mSimUpdateId = ObjectGuid.InvalidObjectGuid;
             }
             mSimUpdate = null;
+            if (mPostureMap != null)
+            {
+                mPostureMap.RemovePosture(Posture);
+                mPostureMap.Dispose();
+            }
             if (mInteractionQueue != null)
             {
                 mInteractionQueue.CancelAllInteractions();
@@ -192,7 +201,7 @@ namespace Sims3.Gameplay.Actors
             ClearSynchronizationData();
             UnregisterGroupTalk();
             SetIsSleeping(false);
-            mPosture = mStanding;
+            Posture = mStanding;
             if (mOwnsRoutingComponent && mSimRoutingComponent != null)
             {
                 mSimRoutingComponent.OnReset();
@@ -884,9 +893,21 @@ namespace Sims3.Gameplay.Actors
                 {
                     return;
                 }
-                if (newPosture != null && newPosture != mStanding)
+                // A posture the sim goes back to keeps its place in the stack: only a new one stacks on the current one.
+                bool stacked = false;
+                int depth = 0;
+                for (Posture p = mPosture; p != null && !stacked && depth < 16; p = p.PreviousPosture, depth++)
+                {
+                    stacked = p == newPosture;
+                }
+                if (newPosture != null && newPosture != mStanding && !stacked)
                 {
                     newPosture.PreviousPosture = mPosture;
+                }
+                if (mPostureMap != null)
+                {
+                    mPostureMap.RemovePosture(Posture);
+                    mPostureMap.AddPosture(newPosture);
                 }
                 mPosture = newPosture;
                 if (PostureChanged != null)
