@@ -120,6 +120,7 @@ namespace Host
             // Catalogue entries whose resource names are not their classes' names.
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("FoodPizza"), typeof(Sims3.Gameplay.Objects.FoodObjects.PizzaBox).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("HomeworkSoloJig"), typeof(SocialJigOnePerson).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("WorkOutJig"), typeof(SocialJigTwoPerson).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("elevatorDecoInterior", ProductVersion.EP3), typeof(Sims3.Gameplay.Objects.Elevator.ElevatorInterior).FullName);
         }
 
@@ -565,16 +566,26 @@ namespace Host
                         m != null ? m.GetMotiveValue(CommodityKind.Social) : 0f, m != null ? m.GetMotiveValue(CommodityKind.Fun) : 0f,
                         current != null ? current.GetInteractionName() : "nothing"));
                 }
-                // The relationship panel: how much each of the household likes the others it knows.
+                // The sim's panels: how much it likes the others of the household it knows, its traits and its moodlets.
                 foreach (Sim sim in Family.AllActors)
                 {
-                    string liking = "";
+                    string panel = "";
                     foreach (Sim other in Family.AllActors)
                     {
                         Sims3.Gameplay.Socializing.Relationship relationship = other != sim ? Sims3.Gameplay.Socializing.Relationship.Get(sim, other, false) : null;
-                        liking += relationship != null ? string.Format(CultureInfo.InvariantCulture, " {0} {1:0.0}", other.SimDescription.FirstName, relationship.LTR.Liking) : "";
+                        panel += relationship != null ? string.Format(CultureInfo.InvariantCulture, " {0} {1:0.0}", other.SimDescription.FirstName, relationship.LTR.Liking) : "";
                     }
-                    Say("  " + sim.SimDescription.FirstName + " likes:" + liking);
+                    panel += "; traits:";
+                    foreach (Sims3.Gameplay.ActorSystems.Trait trait in sim.TraitManager.List)
+                    {
+                        panel += " " + trait.Guid;
+                    }
+                    panel += "; moodlets:";
+                    foreach (Sims3.Gameplay.ActorSystems.BuffInstance buff in sim.BuffManager.List)
+                    {
+                        panel += " " + buff.Guid;
+                    }
+                    Say("  " + sim.SimDescription.FirstName + " likes:" + panel);
                 }
             }
             foreach (KeyValuePair<string, int> entry in sEvents)

@@ -1,0 +1,52 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Start.Tests
+{
+    // The sims' jobs as a player plays them, each in a fresh game (Game.Play): a chat, autonomy, trying for a baby, a
+    // birthday, traits and moodlets; the hourly report's panel lines show each sim's liking, traits and moodlets.
+    public class SimJobTests
+    {
+        [Fact]
+        public void PickedChatRunsAndChangesLiking()
+        {
+            string output = Game.Play(0, "pick Adam Chat Beth", "run 1");
+            Assert.Contains("queued: Gameplay/Excel/Socializing/Action:Chat on Beth", output);
+            MatchCollection liking = Regex.Matches(output, "  Adam likes: Beth (-?[0-9.]+)");
+            Assert.True(liking.Count >= 2 && liking[0].Groups[1].Value != liking[liking.Count - 1].Groups[1].Value, output);
+        }
+
+        [Fact]
+        public void SimsLeftAloneReadAndNap()
+        {
+            string output = Game.Play(0, "buy Couch", "buy BookshelfBasic", "run 5");
+            Assert.Contains("doing: Gameplay/Objects/ReadBook:Read", output);
+            Assert.Contains("Nap:InteractionName", output);
+        }
+
+        [Fact]
+        public void TryingForABabyOnABedMakesAPregnancy()
+        {
+            string output = Game.Play(0, "buy Bed", "pick Adam FirstKiss Beth", "run 0.1", "pick Adam TryForBaby Beth", "run 2");
+            Assert.Contains("event kWooHooed (Adam)", output);
+            Assert.Contains("event kGotPregnant (Beth)", output);
+        }
+
+        [Fact]
+        public void ABirthdayAgesTheChildToATeen()
+        {
+            // Picking Cleo selects her, the sim the aging command ages up.
+            string output = Game.Play(0, "pick Cleo Chat Beth", "type aging push", "run 1");
+            Assert.Contains("event kSimAgeTransition (Cleo)", output);
+        }
+
+        [Fact]
+        public void SimsHaveTraitsAndGetMoodletsFromWhatHappens()
+        {
+            string output = Game.Play(0, "run 7.5", "buy CandyBar", "pick Adam Eat CandyBar", "run 1");
+            Assert.Matches("Adam likes:[^\n]*; traits: \\w+", output);
+            Assert.Matches("Adam likes:[^\n]*moodlets:[^\n]* Hungry", output);
+            Assert.Matches("Adam likes:[^\n]*moodlets:[^\n]* SugarRush", output);
+        }
+    }
+}
