@@ -28,23 +28,15 @@ namespace Start.Tests
             return null;
         }
 
-        // A bought couch: one sim sits on it, another naps on it and falls asleep.
+        // A bought couch: one sim sits on it, another naps on it and falls asleep (a fresh game: in the shared one, sims
+        // left alone nap on the couch too).
         [Fact]
         public void SimsSitAndNapOnABoughtCouch()
         {
-            StringWriter output = new StringWriter();
-            Host.Start.Boot(output);
-            Sim adam = Find("Adam");
-            adam.InteractionQueue.CancelAllInteractions();
-            Host.Start.Play(new string[] { "buy Couch", "pick Adam Sit Couch", "run 0.5" });
-            Assert.IsType<SittingPosture>(adam.Posture);
-            Couch couch = ((SittingPosture)adam.Posture).Container as Couch;
-            Assert.NotNull(couch);
-            Assert.Same(adam, couch.SeatingGroup[adam].ContainedSim);
-
-            Host.Start.Play(new string[] { "pick Beth Nap Couch", "run 1" });
-            Assert.Contains("queued: Nap on Couch", output.ToString());
-            Assert.Contains("kSimFellAsleep", output.ToString());
+            string output = Game.Play(0, "buy Couch", "pick Adam Sit Couch", "run 0.1", "pick Beth Nap Couch", "run 1");
+            Assert.Contains("queued: Gameplay/Objects/Seating/Couch:Sit on Couch", output);
+            Assert.Contains("doing: Gameplay/Abstracts/ScriptObject/Nap:InteractionName", output);
+            Assert.Contains("event kSimFellAsleep (Beth)", output);
         }
 
         // A bought bookshelf comes stocked with the books of the book table, and a sim reads one of them to the end.

@@ -216,11 +216,10 @@ namespace Sims3.Gameplay.Actors
                 get { return mDefaultIdleAnim; }
             }
 
-            // Standing offers others the social that opens a talk (Chat, tuned for Social on a Sim); once they talk,
-            // the conversation's own scoring picks the next socials.
+            // Standing offers no interactions of its own; the sim's object and social
+            // interactions cover it.
             protected override void PopulateInteractions()
             {
-                AddInteraction(new SocialInteractionA.Definition("Chat", new string[0], null, false), mActor);
             }
 
             public override IGameObject Container

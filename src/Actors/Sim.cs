@@ -66,8 +66,6 @@ namespace Sims3.Gameplay.Actors
         private ObjectGuid mSimUpdateId = ObjectGuid.InvalidObjectGuid;
 
         private Posture mPosture;
-        // The map autonomy scores for what the sim's current posture offers (SimCommodityInteractionMap).
-        private CommodityInteractionMap mPostureMap;
         private StandingPosture mStanding;
         private ExitReason mExitReasons;
         private float mRabbitHoleEnvironmentScore;
@@ -152,8 +150,6 @@ namespace Sims3.Gameplay.Actors
             AddComponent<OverlayComponent>();
             mStanding = (IsADogSpecies || IsCat) ? new PetStandingPosture(this) : new StandingPosture(this);
             mPosture = mStanding;
-            mPostureMap = new CommodityInteractionMap(this, "Posture");
-            mPostureMap.AddPosture(mPosture);
             mAutonomy.Motives.CreateMotives(this, mAutonomy.InteractionScorer);
             if (IsHuman && mSimDescription.ChildOrAbove)
             {
@@ -170,11 +166,6 @@ namespace Sims3.Gameplay.Actors
                 mSimUpdateId = ObjectGuid.InvalidObjectGuid;
             }
             mSimUpdate = null;
-            if (mPostureMap != null)
-            {
-                mPostureMap.RemovePosture(Posture);
-                mPostureMap.Dispose();
-            }
             if (mInteractionQueue != null)
             {
                 mInteractionQueue.CancelAllInteractions();
@@ -201,7 +192,7 @@ namespace Sims3.Gameplay.Actors
             ClearSynchronizationData();
             UnregisterGroupTalk();
             SetIsSleeping(false);
-            Posture = mStanding;
+            mPosture = mStanding;
             if (mOwnsRoutingComponent && mSimRoutingComponent != null)
             {
                 mSimRoutingComponent.OnReset();
@@ -903,11 +894,6 @@ namespace Sims3.Gameplay.Actors
                 if (newPosture != null && newPosture != mStanding && !stacked)
                 {
                     newPosture.PreviousPosture = mPosture;
-                }
-                if (mPostureMap != null)
-                {
-                    mPostureMap.RemovePosture(Posture);
-                    mPostureMap.AddPosture(newPosture);
                 }
                 mPosture = newPosture;
                 if (PostureChanged != null)
