@@ -132,6 +132,7 @@ namespace Host
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("FoodPizza"), typeof(Sims3.Gameplay.Objects.FoodObjects.PizzaBox).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("CarServiceMaid"), typeof(Sims3.Gameplay.Objects.Vehicles.CarServiceMaidVan).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("HomeworkSoloJig"), typeof(SocialJigOnePerson).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("WorkOutJig"), typeof(SocialJigTwoPerson).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("elevatorDecoInterior", ProductVersion.EP3), typeof(Sims3.Gameplay.Objects.Elevator.ElevatorInterior).FullName);
         }
 
@@ -721,6 +722,27 @@ namespace Host
                 {
                     Say(sky + ", " + Sims3.Gameplay.Seasons.SeasonsManager.Temperature.ToString("0", CultureInfo.InvariantCulture) + " F");
                     sSky = sky;
+                }
+                // The sim's panels: how much it likes the others of the household it knows, its traits and its moodlets.
+                foreach (Sim sim in Family.AllActors)
+                {
+                    string panel = "";
+                    foreach (Sim other in Family.AllActors)
+                    {
+                        Sims3.Gameplay.Socializing.Relationship relationship = other != sim ? Sims3.Gameplay.Socializing.Relationship.Get(sim, other, false) : null;
+                        panel += relationship != null ? string.Format(CultureInfo.InvariantCulture, " {0} {1:0.0}", other.SimDescription.FirstName, relationship.LTR.Liking) : "";
+                    }
+                    panel += "; traits:";
+                    foreach (Sims3.Gameplay.ActorSystems.Trait trait in sim.TraitManager.List)
+                    {
+                        panel += " " + trait.Guid;
+                    }
+                    panel += "; moodlets:";
+                    foreach (Sims3.Gameplay.ActorSystems.BuffInstance buff in sim.BuffManager.List)
+                    {
+                        panel += " " + buff.Guid;
+                    }
+                    Say("  " + sim.SimDescription.FirstName + " likes:" + panel);
                 }
             }
             foreach (KeyValuePair<string, int> entry in sEvents)
