@@ -45,11 +45,11 @@ namespace Start.Tests
         public void LiveToBuyBuildCasAndEditTownAndBack()
         {
             string output = Game.Play(0, "mode buy", "mode build", "mode live", "mode cas", "mode live", "answer 2", "mode edittown", "answer 2", "mode live").Replace("\r", "");
-            foreach (string reached in new string[] { "> mode buy\n  state: buy\n", "> mode build\n  state: build\n", "> mode cas\n  state: cas\n", "> mode edittown\n  state: edit town\n" })
-            {
-                Assert.Contains(reached, output);
-            }
-            Assert.EndsWith("> mode live\n  state: live\n", output);
+            // Each mode line reports the state reached; what the game shows meanwhile (wishes, notices) may come between.
+            Assert.Matches("> mode buy\n(  [^\n]*\n)*?  state: buy\n> mode build\n(  [^\n]*\n)*?  state: build\n", output);
+            Assert.Matches("> mode cas\n(  [^\n]*\n)*?  state: cas\n", output);
+            Assert.Matches("> mode edittown\n(  [^\n]*\n)*?  state: edit town\n", output);
+            Assert.Matches("> mode live\n(  [^\n]*\n)*?  state: live\n(  [^\n]*\n)*$", output);
         }
 
         [Fact]
