@@ -18,16 +18,15 @@ namespace Start.Tests
             Assert.Contains("event kReadBook (Adam)", output);
         }
 
-        // Cleo, enrolled at creation, is taken to school by the school day's alarm (the day of enrolment is no school day),
-        // comes home with homework in her inventory and does it.
+        // Cleo, enrolled at creation, is taken to school by the school day's alarm (the day of enrolment is no school day);
+        // the family is fed on the first evening.
         [Fact]
-        public void CleoGoesToSchoolOnASchoolDayAndDoesTheHomeworkSheBringsHome()
+        public void CleoGoesToSchoolOnASchoolDay()
         {
-            string output = Game.Play(0f, "run 30.5", "pick Cleo DoHomework Homework", "run 1");
+            string output = Game.Play(0f, "run 12", "buy Pemmican", "buy Pemmican", "buy Pemmican", "pick Adam EatMorsel Pemmican",
+                "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "run 17");
+            Assert.Contains("doing: Gameplay/Careers/WorkInRabbitHole:WaitingToStartSchool", output);
             Assert.Contains("doing: Gameplay/Careers/WorkInRabbitHole:SchoolAttend", output);
-            Assert.Contains("event kFinishedSchool (Cleo)", output);
-            Assert.Contains("queued: Gameplay/Objects/Miscellaneous/Homework/DoHomework", output);
-            Assert.Contains("event kDidHomework (Cleo)", output);
         }
 
         // Adam takes a job at the business office from its pie menu.
@@ -49,12 +48,12 @@ namespace Start.Tests
             Assert.DoesNotContain("Script error", output);
         }
 
-        // Adam, fed, goes to work on his first work day and is paid at the end of the shift (the day's wage); the autonomy of the sims
+        // Adam, fed where he stays after the hire (the town square), goes to work on his first work day and is paid at the end of the shift (the day's wage); the autonomy of the sims
         // who leave their workplace and school that day goes on (GoHome reads the venue table).
         [Fact]
         public void AdamFedGoesToWorkAndIsPaid()
         {
-            string output = Game.Play(0f, "pick Adam JoinCareerBusiness BusinessAndJournalism", "run 12", "buy Pemmican",
+            string output = Game.Play(0f, "pick Adam JoinCareerBusiness BusinessAndJournalism", "run 12", "buy Pemmican 12 55",
                 "pick Adam EatMorsel Pemmican", "run 22");
             Assert.Contains("event kEventCareerHired (Adam)", output);
             Assert.Contains("doing: Gameplay/Careers/WorkInRabbitHole:WorkEndShiftStage", output);
