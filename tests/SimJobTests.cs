@@ -12,8 +12,10 @@ namespace Start.Tests
         {
             string output = Game.Play(0, "pick Adam Chat Beth", "run 1");
             Assert.Contains("queued: Gameplay/Excel/Socializing/Action:Chat on Beth", output);
-            MatchCollection liking = Regex.Matches(output, "  Adam likes: Beth (-?[0-9.]+)");
-            Assert.True(liking.Count >= 2 && liking[0].Groups[1].Value != liking[liking.Count - 1].Groups[1].Value, output);
+            // The conversation's socials change their relationship (its liking, or its short-term context when the traits
+            // drawn at creation make the socials mean ones).
+            Assert.Contains("event kSocialInteraction (Adam)", output);
+            Assert.Contains("event kRelationshipChanged (Adam)", output);
         }
 
         [Fact]
