@@ -212,6 +212,11 @@ namespace Host
             Simulator.RunTicks(2);
             Family = MakeHousehold(HomeLot, true, "Hale", "Adam", "Beth", "Cleo");
             Neighbours = MakeHousehold(NeighbourLot, false, "Moss", "Dan", "Eve", "Finn");
+            // As the play flow moves a household from the bin onto a built lot, the neighbours' welcome wagon is on its way.
+            if (!Sims3.Gameplay.Tutorial.TutorialModel.Singleton.IsDoTutorial && !(World.LotIsEmpty(HomeLot.LotId) && HomeLot.IsLotEmptyFromObjects()))
+            {
+                Sims3.Gameplay.Situations.WelcomeWagonSituation.Create(HomeLot);
+            }
             // A world file's households exist before the post-world start-ups run; these come after them, so the real
             // estate start-up runs again to fix up their property in their home world.
             Sims3.Gameplay.RealEstate.RealEstateManager.PostWorldInit();

@@ -12,6 +12,12 @@ namespace Start.Tests
     {
         public static string Play(float hours, params string[] actions)
         {
+            return Play(null, hours, actions);
+        }
+
+        // The same, with an engine command-line switch the game is started with (-name:value).
+        public static string Play(string commandLineSwitch, float hours, params string[] actions)
+        {
             string file = Path.GetTempFileName();
             File.WriteAllLines(file, new string[] { "seed 1" });
             File.AppendAllLines(file, actions);
@@ -19,6 +25,10 @@ namespace Start.Tests
             info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
             info.ArgumentList.Add(hours.ToString(CultureInfo.InvariantCulture));
             info.ArgumentList.Add(file);
+            if (commandLineSwitch != null)
+            {
+                info.ArgumentList.Add(commandLineSwitch);
+            }
             info.RedirectStandardOutput = true;
             info.RedirectStandardError = true;
             try

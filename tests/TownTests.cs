@@ -25,5 +25,25 @@ namespace Start.Tests
             Assert.Contains("notice: Gameplay/Services/ServiceDone:NPC", output);
             Assert.DoesNotContain("no target PizzaBox", output);
         }
+
+        // A household that moves into a built house from the bin, with the intro tutorial off, gets the neighbours'
+        // welcome wagon three hours later: Dan and Eve walk over from their lot and ring.
+        [Fact]
+        public void TheNeighboursWelcomeWagonComes()
+        {
+            string output = Game.Play("-tutorialIntro:off", 0, "run 5");
+            Assert.Contains("notice: Gameplay/Core/Lot:WelcomeWagonTNS", output);
+            Assert.DoesNotContain("Script error", output);
+        }
+
+        // With story progression on (a fresh install's option), its nightly run at 1:00 changes the other households:
+        // the town's adults want work, so the Mosses find jobs.
+        [Fact]
+        public void StoryProgressionChangesTheOtherHouseholdsOvernight()
+        {
+            string output = Game.Play(0, "run 18");
+            Assert.Contains("event kCareerNewJob (Dan)", output);
+            Assert.DoesNotContain("event kCareerNewJob (Adam)", output);
+        }
     }
 }

@@ -61,8 +61,8 @@ namespace Sims3.Gameplay.Routing
             }
         }
 
-        // Starts the engine following the route. A planned route with nothing left to walk counts
-        // as already arrived. False when there is no route or it cannot be followed.
+        // Starts the engine following the route; a planned route with nothing left to walk starts
+        // too and arrives. False when there is no route or it cannot be followed.
         public virtual bool RouteStart(RouteStartFlags routeStartFlags)
         {
             if (mRouteContext == null)
@@ -80,17 +80,6 @@ namespace Sims3.Gameplay.Routing
                 route.UpdateRouteAnimationSpec(routingObject.ObjectId, mRouteContext.RouteAnimSpec);
             }
             mRouteContext.State = RouteContext.eState.Running;
-            if (route.GetNumSegments() == 0u)
-            {
-                if (!route.PlanResult.Succeeded())
-                {
-                    return false;
-                }
-                OnRouteEvent(route, new RouteEvent(RouteEvent.tEventType.kEventTypeAtDestination, routingObject != null ? routingObject.Position : Vector3.Zero,
-                                                   routingObject != null ? routingObject.Position : Vector3.Zero, Vector3.Zero, 0f, 0f,
-                                                   routingObject != null ? routingObject.ObjectId : ObjectGuid.InvalidObjectGuid, 0u, 0u));
-                return true;
-            }
             return route.StartFollowing(OnRouteEvent, GetSpeedPerTick());
         }
 

@@ -696,6 +696,10 @@ namespace Sims3.SimIFace
             foreach (RouteDestination destination in mDestinations)
             {
                 Vector3 point = destination.GetGoalPoint(start);
+                if (mValidLotId != 0uL)
+                {
+                    point = World.ClampToLot(mValidLotId, point);
+                }
                 float distance = (point - start).LengthSqr();
                 if (point != Vector3.Invalid && distance < bestDistance)
                 {
@@ -1465,8 +1469,8 @@ namespace Sims3.SimIFace
             mCallbacks.Clear();
         }
 
-        // Fires the registered callbacks whose condition matches what just happened on the route; TriggerOnce callbacks
-        // are dropped once fired.
+        // Fires the registered callbacks whose condition matches what just happened on the route; a distance condition is
+        // checked on every event, so one already met fires as the route starts. TriggerOnce callbacks are dropped once fired.
         private void Notify(string happened, uint segment, RouteEvent routeEvent)
         {
             foreach (Callback callback in new List<Callback>(mCallbacks))
@@ -1492,7 +1496,7 @@ namespace Sims3.SimIFace
                             match = (happened == "RouteStart" || happened == "EnteringSegment") && segment == LastSegment;
                             break;
                         case "LessThan":
-                            match = happened == "Moved" && routeEvent.DistanceRemaining < condition.Value && !callback.Fired;
+                            match = routeEvent.DistanceRemaining < condition.Value && !callback.Fired;
                             break;
                         default:
                             match = condition.Kind == happened;
@@ -1558,10 +1562,11 @@ namespace Sims3.SimIFace
         private float mDistanceTravelled;
 
         // The engine's part of following a route: each simulator tick the follower moves along the planned paths by its
-        // speed; segment ends and arrival raise route events to the given handler and to the registered callbacks.
+        // speed; segment ends and arrival raise route events to the given handler and to the registered callbacks. A planned
+        // route with nothing to walk still starts, and arrives on the next tick.
         public bool StartFollowing(RouteEventCallback callback, float speedPerTick)
         {
-            if (Follower == null || GetNumSegments() == 0u)
+            if (Follower == null || (GetNumSegments() == 0u && !PlanResult.Succeeded()))
             {
                 return false;
             }

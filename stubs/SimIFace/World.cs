@@ -309,6 +309,8 @@ namespace Sims3.SimIFace
                 room.Area = area;
                 room.IsPool = isPool;
                 lot.Rooms.Add(room);
+                // A lot with a room built on it is no longer empty.
+                SetLotProperty(lotId, "Empty", false);
             }
         }
 
@@ -454,6 +456,18 @@ namespace Sims3.SimIFace
         {
             LotData lot;
             return sLots.TryGetValue(lotId, out lot) ? lot : null;
+        }
+
+        // The point moved onto the lot, half a metre inside its edge, for a route whose destinations must lie on it.
+        internal static Vector3 ClampToLot(ulong lotId, Vector3 p)
+        {
+            LotData lot = Lot(lotId);
+            if (lot == null || p == Vector3.Invalid || lot.Contains(p))
+            {
+                return p;
+            }
+            return new Vector3(Math.Max(lot.Corner.x + 0.5f, Math.Min(p.x, lot.Corner.x + lot.Width - 0.5f)), p.y,
+                               Math.Max(lot.Corner.z + 0.5f, Math.Min(p.z, lot.Corner.z + lot.Depth - 0.5f)));
         }
 
         private static LotData LotAt(Vector3 position)
