@@ -1,7 +1,7 @@
 // The start: does the engine's part (constructs Gameflow, raises the startup events, loads a world with its lots,
 // ticks the simulator), takes the player's part from a file of actions, and prints what the gameplay computes.
 // Usage: dotnet run --project host -- [hours] [player actions file]
-// Actions: seed N, run H, buy CLASS [x z] [price], pick SIM ITEM [TARGET], answer TEXT, type LINE, speed NAME, seasons DAYS, mode NAME, save NAME, load NAME.
+// Actions: seed N, run H, buy CLASS [x z] [price], pick SIM ITEM [TARGET], answer TEXT, type LINE, speed NAME, seasons DAYS, mode NAME, map, save NAME, load NAME.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,6 +13,7 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
+using Sims3.Gameplay.DreamsAndPromises;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Utilities;
@@ -37,6 +38,8 @@ namespace Host
         private static bool sNotInWorld;
         private static bool sBooted;
         private static int sNotices;
+        private static int sDialogs;
+        private static readonly List<IDreamAndPromise> sWishes = new List<IDreamAndPromise>();
         private static TextWriter sOut = TextWriter.Null;
         private static readonly Dictionary<string, int> sEvents = new Dictionary<string, int>();
         private static string sSky;
@@ -69,6 +72,13 @@ namespace Host
             Step("live mode", delegate { return GameStates.IsLiveState; });
             Say("state: live mode, world " + GameUtils.GetCurrentWorld());
             MakeFamily();
+            Listen();
+            SayLessons();
+        }
+
+        // The report hears every event the gameplay sends; a loaded game starts its event tracker anew.
+        private static void Listen()
+        {
             for (int id = 0; id < (int)EventTypeId.kNumEvents; id++)
             {
                 EventTracker.AddListener((EventTypeId)id, OnEvent);
@@ -122,6 +132,7 @@ namespace Host
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("FoodPizza"), typeof(Sims3.Gameplay.Objects.FoodObjects.PizzaBox).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("CarServiceMaid"), typeof(Sims3.Gameplay.Objects.Vehicles.CarServiceMaidVan).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("HomeworkSoloJig"), typeof(SocialJigOnePerson).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("WorkOutJig"), typeof(SocialJigTwoPerson).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("elevatorDecoInterior", ProductVersion.EP3), typeof(Sims3.Gameplay.Objects.Elevator.ElevatorInterior).FullName);
         }
 
@@ -163,7 +174,7 @@ namespace Host
         }
 
         // The engine's HUD: the windows live mode shows and hides (with the groups InWorldState.UpdateUI shows and hides,
-        // 57857281..57857297), and the map tags model the HUD creates; once the game is in the world and changes to its
+        // 57857281..57857297), the map tags model the HUD creates and the bin model its bin panel reads; once the game is in the world and changes to its
         // first sub-state, the HUD is loaded and the in-world state loads its UI.
         private static void ShowHud()
         {
@@ -180,6 +191,9 @@ namespace Host
             }
             Responder.Instance.CreateMapTagsModel();
             Responder.Instance.CreateDreamsAndPromisesModel();
+            ShowWishesPanel();
+            // The HUD's household bin panel reads the bin model (which registers its console command).
+            IBinModel bin = Responder.Instance.BinModel;
             GameStateChangingDelegate loadUI = null;
             loadUI = delegate(Responder.GameSubState previous, Responder.GameSubState next)
             {
@@ -306,6 +320,9 @@ namespace Host
                 case "pick":
                     Pick(FindSim(words[1]), words[2], words.Length > 3 ? words[3] : null);
                     break;
+                case "promise":
+                    Promise(rest);
+                    break;
                 case "answer":
                     ModalDialog.Answers.Enqueue(rest);
                     Say("  the next dialog is answered: " + rest);
@@ -329,6 +346,15 @@ namespace Host
                 case "mode":
                     Mode(words[1].ToLowerInvariant());
                     break;
+                case "map":
+                    // The map view shows the tags the gameplay's map tags model gives it.
+                    foreach (IMapTag tag in Sims3.Gameplay.MapTags.MapTagsModel.Singleton.GetCurrentMapTags())
+                    {
+                        Lot lot = LotManager.GetLot(tag.LotId);
+                        GameObject obj = GameObject.GetObject(tag.ObjectGuid);
+                        Say("  tag " + tag.TagType + (lot != null ? " on " + lot.Name : "") + (obj != null ? " for " + (obj is Sim ? ((Sim)obj).SimDescription.FullName : obj.GetType().Name) : ""));
+                    }
+                    break;
                 case "save":
                     Options.SaveName = rest;
                     Say("  saved: " + Options.SaveGame(true, true, false));
@@ -337,7 +363,9 @@ namespace Host
                     string saveFile = rest.EndsWith(".sims3", StringComparison.OrdinalIgnoreCase) ? rest : rest + ".sims3";
                     Say("  loading: " + Responder.Instance.MainMenuModel.LoadAndTransitionToSaveGame(saveFile, new SaveGameMetadata()));
                     Step("live mode", delegate { return GameStates.IsLiveState; });
-                    Say("  state: live mode, household " + (Household.ActiveHousehold != null ? Household.ActiveHousehold.Name : "none"));
+                    Family = Household.ActiveHousehold;
+                    Listen();
+                    Say("  state: live mode, household " + (Family != null ? Family.Name + ", funds " + Family.FamilyFunds + ", on " + Family.LotHome.Name : "none"));
                     break;
                 default:
                     Say("  unknown action");
@@ -504,7 +532,15 @@ namespace Host
                     return;
                 }
             }
-            Say("  not in the menu");
+            List<string> offered = new List<string>();
+            if (tree != null)
+            {
+                foreach (MenuItem menuItem in tree)
+                {
+                    offered.Add(menuItem.mName);
+                }
+            }
+            Say("  not in the menu; it offers: " + string.Join(", ", offered));
         }
 
         private static List<Sims3.UI.ObjectPicker.RowInfo> PickRow(List<Sims3.UI.ObjectPicker.TabInfo> tabs, string answer)
@@ -551,20 +587,75 @@ namespace Host
             Simulator.RunTicks(200);
             Say("  state: " + (GameStates.IsLiveState ? "live" : GameStates.IsBuyState ? "buy" : GameStates.IsBuildState ? "build" : GameStates.IsCasState ? "cas"
                 : GameStates.IsEditTownState ? "edit town" : GameStates.IsInWorld() ? "in world" : "main menu"));
-            foreach (KeyValuePair<string, int> lesson in TutorialetteNotification.Shown)
-            {
-                Say("  lesson shown: " + lesson.Key);
-            }
-            TutorialetteNotification.Shown.Clear();
         }
 
-        // What the game showed the player: notifications and dialogs since the last line.
+        // What the game showed the player: notifications, dialogs and tutorial lessons since the last line.
         private static void SayNotices()
         {
             for (; sNotices < StyledNotification.Shown.Count; sNotices++)
             {
                 Say("  notice: " + StyledNotification.Shown[sNotices].Content.mText);
             }
+            for (; sDialogs < ModalDialog.Shown.Count; sDialogs++)
+            {
+                ModalDialog dialog = ModalDialog.Shown[sDialogs];
+                Say("  dialog: " + dialog.LayoutName + (dialog.EndID == dialog.OkayID ? " (accepted)" : ""));
+            }
+            SayLessons();
+        }
+
+        // The HUD's wishes panel: shows the selected sim's offered wishes, promises and fulfilled wishes as the gameplay's
+        // wishes model raises them.
+        private static void ShowWishesPanel()
+        {
+            DreamsAndPromisesModel model = DreamsAndPromisesModel.Singleton;
+            model.AddDream += delegate(IDreamAndPromise dream) { sWishes.Add(dream); Wish("offered", dream); };
+            model.RemoveDream += delegate(IDreamAndPromise dream) { sWishes.Remove(dream); };
+            model.RefreshAll += delegate(IDreamAndPromise[] promises, List<IDreamAndPromise> dreams)
+            {
+                foreach (IDreamAndPromise dream in dreams)
+                {
+                    if (!sWishes.Contains(dream))
+                    {
+                        Wish("offered", dream);
+                    }
+                }
+                sWishes.Clear();
+                sWishes.AddRange(dreams);
+            };
+            model.PromiseDream += delegate(IDreamAndPromise dream) { sWishes.Remove(dream); Wish("promised", dream); };
+            model.FulfillPromise += delegate(IDreamAndPromise dream) { Wish("fulfilled", dream); };
+        }
+
+        private static void Wish(string what, IDreamAndPromise dream)
+        {
+            ActiveDreamNode node = dream as ActiveDreamNode;
+            SimDescription sim = node != null && node.Owner != null ? node.Owner.SimDescription : null;
+            Say("  wish " + what + " (" + (sim != null ? sim.FirstName : "?") + "): " + (node != null ? node.Name : "?"));
+        }
+
+        // The player clicks the offered wish whose name holds the text, to promise it.
+        private static void Promise(string text)
+        {
+            foreach (IDreamAndPromise dream in sWishes)
+            {
+                ActiveDreamNode node = dream as ActiveDreamNode;
+                if (node != null && node.Name != null && node.Name.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
+                {
+                    DreamsAndPromisesModel.Singleton.DreamPromised(dream);
+                    return;
+                }
+            }
+            Say("  no such wish offered");
+        }
+
+        private static void SayLessons()
+        {
+            foreach (KeyValuePair<string, int> lesson in TutorialetteNotification.Shown)
+            {
+                Say("  lesson shown: " + lesson.Key);
+            }
+            TutorialetteNotification.Shown.Clear();
         }
 
         private static ListenerAction OnEvent(Event e)
@@ -620,12 +711,12 @@ namespace Host
                 {
                     Motives m = sim.Motives;
                     InteractionInstance current = sim.CurrentInteraction;
-                    Say(string.Format(CultureInfo.InvariantCulture, "  {0,-22} hunger {1,6:0.0} energy {2,6:0.0} bladder {3,6:0.0} hygiene {4,6:0.0} social {5,6:0.0} fun {6,6:0.0}  doing: {7}",
+                    Say(string.Format(CultureInfo.InvariantCulture, "  {0,-22} hunger {1,6:0.0} energy {2,6:0.0} bladder {3,6:0.0} hygiene {4,6:0.0} social {5,6:0.0} fun {6,6:0.0}  happiness {8}  doing: {7}",
                         sim.SimDescription.FullName,
                         m != null ? m.GetMotiveValue(CommodityKind.Hunger) : 0f, m != null ? m.GetMotiveValue(CommodityKind.Energy) : 0f,
                         m != null ? m.GetMotiveValue(CommodityKind.Bladder) : 0f, m != null ? m.GetMotiveValue(CommodityKind.Hygiene) : 0f,
                         m != null ? m.GetMotiveValue(CommodityKind.Social) : 0f, m != null ? m.GetMotiveValue(CommodityKind.Fun) : 0f,
-                        current != null ? current.GetInteractionName() : "nothing"));
+                        current != null ? current.GetInteractionName() : "nothing", sim.SimDescription.LifetimeHappiness));
                 }
             }
             // The HUD's season and weather, when they change.
@@ -636,6 +727,27 @@ namespace Host
                 {
                     Say(sky + ", " + Sims3.Gameplay.Seasons.SeasonsManager.Temperature.ToString("0", CultureInfo.InvariantCulture) + " F");
                     sSky = sky;
+                }
+                // The sim's panels: how much it likes the others of the household it knows, its traits and its moodlets.
+                foreach (Sim sim in Family.AllActors)
+                {
+                    string panel = "";
+                    foreach (Sim other in Family.AllActors)
+                    {
+                        Sims3.Gameplay.Socializing.Relationship relationship = other != sim ? Sims3.Gameplay.Socializing.Relationship.Get(sim, other, false) : null;
+                        panel += relationship != null ? string.Format(CultureInfo.InvariantCulture, " {0} {1:0.0}", other.SimDescription.FirstName, relationship.LTR.Liking) : "";
+                    }
+                    panel += "; traits:";
+                    foreach (Sims3.Gameplay.ActorSystems.Trait trait in sim.TraitManager.List)
+                    {
+                        panel += " " + trait.Guid;
+                    }
+                    panel += "; moodlets:";
+                    foreach (Sims3.Gameplay.ActorSystems.BuffInstance buff in sim.BuffManager.List)
+                    {
+                        panel += " " + buff.Guid;
+                    }
+                    Say("  " + sim.SimDescription.FirstName + " likes:" + panel);
                 }
             }
             foreach (KeyValuePair<string, int> entry in sEvents)

@@ -96,6 +96,10 @@ namespace Sims3.Gameplay.Actors
             {
                 CreateManagers();
             }
+            if (mSimDescription != null && mSimDescription.CelebrityManager != null)
+            {
+                mSimDescription.CelebrityManager.OnStartup();
+            }
             if (mStartRoutingComponentMyself)
             {
                 mStartRoutingComponentMyself = false;
@@ -884,7 +888,14 @@ namespace Sims3.Gameplay.Actors
                 {
                     return;
                 }
-                if (newPosture != null && newPosture != mStanding)
+                // A posture the sim goes back to keeps its place in the stack: only a new one stacks on the current one.
+                bool stacked = false;
+                int depth = 0;
+                for (Posture p = mPosture; p != null && !stacked && depth < 16; p = p.PreviousPosture, depth++)
+                {
+                    stacked = p == newPosture;
+                }
+                if (newPosture != null && newPosture != mStanding && !stacked)
                 {
                     newPosture.PreviousPosture = mPosture;
                 }
