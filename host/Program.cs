@@ -227,7 +227,7 @@ namespace Host
             Family = MakeHousehold(HomeLot, true, "Hale", "Adam", "Beth", "Cleo");
             Neighbours = MakeHousehold(NeighbourLot, false, "Moss", "Dan", "Eve", "Finn");
             // As the play flow moves a household from the bin onto a built lot, the neighbours' welcome wagon is on its way.
-            if (!Sims3.Gameplay.Tutorial.TutorialModel.Singleton.IsDoTutorial && !(World.LotIsEmpty(HomeLot.LotId) && HomeLot.IsLotEmptyFromObjects()))
+            if (Sims3.Gameplay.Tutorial.IntroTutorial.Completed && !(World.LotIsEmpty(HomeLot.LotId) && HomeLot.IsLotEmptyFromObjects()))
             {
                 Sims3.Gameplay.Situations.WelcomeWagonSituation.Create(HomeLot);
             }
