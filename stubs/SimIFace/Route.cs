@@ -696,6 +696,10 @@ namespace Sims3.SimIFace
             foreach (RouteDestination destination in mDestinations)
             {
                 Vector3 point = destination.GetGoalPoint(start);
+                if (mValidLotId != 0uL)
+                {
+                    point = World.ClampToLot(mValidLotId, point);
+                }
                 float distance = (point - start).LengthSqr();
                 if (point != Vector3.Invalid && distance < bestDistance)
                 {
