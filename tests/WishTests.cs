@@ -5,15 +5,16 @@ namespace Start.Tests
     // Wishes and opportunities, from the start.
     public class WishTests
     {
-        // Adam is offered the wish to sit on a couch; the player promises it and has him sit: the wish is fulfilled and
-        // gives him lifetime happiness.
+        // Adam is offered the wish to sit on a couch; the player promises it and has him sit: the wish is fulfilled,
+        // gives him lifetime happiness and pays its reward (Rewards.xml: $100).
         [Fact]
-        public void PromisedWishFulfilledGivesLifetimeHappiness()
+        public void PromisedWishFulfilledGivesLifetimeHappinessAndItsReward()
         {
             string output = Game.Play(0, "buy Couch", "promise f9367cf9", "pick Adam Sit Couch", "run 1");
             Assert.Contains("wish promised (Adam): Gameplay/Dreams/f9367cf9", output);
             Assert.Contains("wish fulfilled (Adam): Gameplay/Dreams/f9367cf9", output);
             Assert.Matches("Adam Hale .* happiness [1-9]", output);
+            Assert.Contains("Monday 09:00  funds: 20100", output);
         }
 
         // Beth's first opportunity call comes before dawn on the next day; she answers, the offer is shown and the player

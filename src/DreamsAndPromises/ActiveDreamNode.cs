@@ -1019,6 +1019,7 @@ namespace Sims3.Gameplay.DreamsAndPromises
                     }
                 }
 
+                EventTracker.SendEvent(new DreamEvent(EventTypeId.kDreamConditionsSatisfied, this, true));
                 EventTracker.SendEvent(new DreamEvent(EventTypeId.kPromisedDreamCompleted, this, true));
             }
         }
