@@ -320,6 +320,9 @@ namespace Host
                 case "pick":
                     Pick(FindSim(words[1]), words[2], words.Length > 3 ? words[3] : null);
                     break;
+                case "tone":
+                    SetTone(FindSim(words[1]), words[2]);
+                    break;
                 case "promise":
                     Promise(rest);
                     break;
@@ -416,6 +419,26 @@ namespace Host
                 }
             }
             return null;
+        }
+
+        // The HUD's tone menu of the sim's current interaction: the tone whose class name contains NAME.
+        private static void SetTone(Sim sim, string name)
+        {
+            InteractionInstance current = sim.CurrentInteraction;
+            List<Sims3.UI.Hud.InteractionToneDisplay> tones = current != null ? current.AvailableTonesForDisplay() : null;
+            foreach (Sims3.UI.Hud.InteractionToneDisplay tone in tones ?? new List<Sims3.UI.Hud.InteractionToneDisplay>())
+            {
+                if (tone.Tone.GetType().Name.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0)
+                {
+                    if (tone.Valid)
+                    {
+                        current.CurrentITone = tone.Tone;
+                    }
+                    Say(tone.Valid ? "  tone: " + tone.Tone.GetType().Name : "  tone refused: " + (tone.Reason != null ? tone.Reason(current) : ""));
+                    return;
+                }
+            }
+            Say("  no tone " + name);
         }
 
         private static Sim FindSim(string firstName)
@@ -748,6 +771,11 @@ namespace Host
                         panel += " " + buff.Guid;
                     }
                     Say("  " + sim.SimDescription.FirstName + " likes:" + panel);
+                    Sims3.Gameplay.Careers.Career career = sim.OccupationAsCareer;
+                    if (career != null && career.CurLevel != null)
+                    {
+                        Say(string.Format(CultureInfo.InvariantCulture, "  {0} works: {1} level {2}, performance {3:0.0}, mood {4}", sim.SimDescription.FirstName, career.Name, career.CurLevel.Level, career.Performance, sim.MoodManager.MoodValue));
+                    }
                 }
             }
             foreach (KeyValuePair<string, int> entry in sEvents)
