@@ -29,6 +29,22 @@ namespace Start.Tests
             Assert.Contains("doing: Gameplay/Careers/WorkInRabbitHole:SchoolAttend", output);
         }
 
+        // Cleo comes home from her first school day with homework in her inventory and does it from its pie menu. Her social
+        // need falls through the night (no sleep) and, once it is near its bottom, calls the social worker four hours later; Beth
+        // chats with her through Monday so that it comes after the homework; the family is fed on the first evening.
+        [Fact]
+        public void CleoComesHomeWithHomeworkAndDoesIt()
+        {
+            string output = Game.Play(0f, "pick Beth Chat Cleo", "run 3", "pick Beth Chat Cleo", "run 3", "pick Beth Chat Cleo", "run 3",
+                "pick Beth Chat Cleo", "run 3", "buy Pemmican", "pick Cleo EatMorsel Pemmican", "run 0.5", "buy Pemmican",
+                "pick Beth EatMorsel Pemmican", "run 0.5", "buy Pemmican", "pick Adam EatMorsel Pemmican", "run 17.5",
+                "pick Cleo Homework Homework", "run 1");
+            Assert.Contains("event kFinishedSchool (Cleo)", output);
+            Assert.Contains("queued: Gameplay/Objects/Miscellaneous/Homework/DoHomework:InteractionName on Homework", output);
+            Assert.Contains("event kDidHomework (Cleo)", output);
+            Assert.DoesNotContain("SocialWorkerChildAbuseSituation:SimsTaken", output);
+        }
+
         // Adam takes a job at the business office from its pie menu.
         [Fact]
         public void AdamJoinsACareerAtItsRabbitHole()
