@@ -17,14 +17,17 @@ namespace Start.Tests
             Assert.Contains("Monday 09:00  funds: 20100", output);
         }
 
-        // Beth's first opportunity call comes before dawn on the next day; she answers, the offer is shown and the player
-        // accepts it: she now has the opportunity.
+        // Beth's first opportunity call comes at noon; she answers, the offer is shown and the player accepts it (read a new
+        // book within a day); she then reads one from a bought bookshelf: the opportunity is completed and pays $500.
         [Fact]
-        public void OpportunityOfferedByACallIsAccepted()
+        public void OpportunityOfferedByACallIsAcceptedAndCompleted()
         {
-            string output = Game.Play(0, "answer yes", "run 21.1");
+            string output = Game.Play(0, "answer yes", "run 6", "buy BookshelfBasic", "pick Beth ReadSomething BookshelfBasic", "run 3");
             Assert.Contains("event kOpportunityTracked (Beth)", output);
             Assert.Contains("dialog: OpportunityDialog (accepted)", output);
+            Assert.Contains("event kOpportunityCompleted (Beth)", output);
+            Assert.Contains("notice: Gameplay/Excel/Opportunities/Names:LogicSkill_NewLogicBook_Completion", output);
+            Assert.Contains("funds: 20500", output);
         }
     }
 }
