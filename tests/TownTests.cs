@@ -36,6 +36,18 @@ namespace Start.Tests
             Assert.DoesNotContain("Script error", output);
         }
 
+        // Adam meets Dan of the welcome wagon and throws a house party from the phone: the neighbour is invited, the
+        // party begins with him, and he leaves in a good mood before the party is over.
+        [Fact]
+        public void APartyThrownForTheNeighboursBringsAGuestWhoMinglesAndLeaves()
+        {
+            string output = Game.Play("-tutorialIntro:off", 0, "run 4", "pick Adam GreetFriendly Dan", "run 1", "pick Adam CallThrowParty PhoneCell", "run 7");
+            Assert.Contains("event kInvitedSimToParty (Adam)", output);
+            Assert.Contains("event kPartyBegan (Adam)", output);
+            Assert.Contains("notice: Gameplay/Notifications/Party:GuestGood", output);
+            Assert.Contains("event kPartyOver (Adam)", output);
+        }
+
         // With story progression on (a fresh install's option), its nightly run at 1:00 changes the other households:
         // the town's adults want work, so the Mosses find jobs.
         [Fact]
