@@ -48,6 +48,17 @@ namespace Start.Tests
             Assert.Contains("event kPartyOver (Adam)", output);
         }
 
+        // The pet pools fill in the first hours: a stray dog comes to the town, and Adam adopts a pet from the phone,
+        // picks the first one offered and names it Rex; the social worker brings it and it joins the Hales.
+        [Fact]
+        public void StraysAppearAndAPetAdoptedFromThePhoneJoinsTheHousehold()
+        {
+            string output = Game.Play(0, "run 2", "answer 1", "answer Rex", "pick Adam CallAdoptPet PhoneCell", "run 2");
+            Assert.Contains("event kSimInstantiated (Gameplay/Excel/EP05_World/Sims:Silver)", output);
+            Assert.Contains("event kPetBeAdopted (Rex)", output);
+            Assert.Contains("Rex Hale", output);
+        }
+
         // With story progression on (a fresh install's option), its nightly run at 1:00 changes the other households:
         // the town's adults want work, so the Mosses find jobs.
         [Fact]

@@ -200,7 +200,7 @@ namespace Sims3.Gameplay.CAS
             {
                 mSkillManager = new SkillManager(this);
             }
-            if (mCareerManager == null && IsHuman)
+            if (mCareerManager == null)
             {
                 mCareerManager = new CareerManager(this);
             }

@@ -8,6 +8,7 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.ObjectComponents;
+using Sims3.Gameplay.PetSystems;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
@@ -39,6 +40,7 @@ namespace Sims3.Gameplay.Objects.Electronics
 			AddComponent<ItemComponent>(new object[] { ItemComponent.SimInventoryItem });
 			AddInventoryInteraction(CallServices.Singleton);
 			AddInventoryInteraction(CallThrowParty.Singleton);
+			AddInventoryInteraction(CallAdoptPet.Singleton);
 			PhoneService.RegisterPhone(this);
 		}
 
@@ -165,6 +167,7 @@ namespace Sims3.Gameplay.Objects.Electronics
 			List<InteractionObjectPair> pairs = new List<InteractionObjectPair>();
 			pairs.Add(new InteractionObjectPair(CallServices.Singleton, this));
 			pairs.Add(new InteractionObjectPair(CallThrowParty.Singleton, this));
+			pairs.Add(new InteractionObjectPair(CallAdoptPet.Singleton, this));
 			return pairs;
 		}
 
@@ -288,6 +291,33 @@ namespace Sims3.Gameplay.Objects.Electronics
 			protected override bool Run()
 			{
 				return ServicesModel.Show(Actor.LotHome, Actor.ObjectId);
+			}
+		}
+
+		/// <summary>
+		/// Adopts a pet from the adoption pools (PetAdoption.AdoptPet): the caller picks and names it, and the social
+		/// worker brings it to the caller's home lot.
+		/// </summary>
+		public sealed class CallAdoptPet : ImmediateInteraction<Sim, PhoneCell>
+		{
+			public static readonly InteractionDefinition Singleton = new Definition();
+
+			private sealed class Definition : ImmediateInteractionDefinition<Sim, PhoneCell, CallAdoptPet>
+			{
+				protected override string GetInteractionName(Sim actor, PhoneCell target, InteractionObjectPair iop)
+				{
+					return Localization.LocalizeString(sLocalizationKey + ":CallAdoptPet");
+				}
+
+				protected override bool Test(Sim a, PhoneCell target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+				{
+					return !isAutonomous && a.LotHome != null && PetAdoption.HasEnoughPetsToAdopt() && !PetAdoption.IsPetOnTheWay(a);
+				}
+			}
+
+			protected override bool Run()
+			{
+				return PetAdoption.AdoptPet(Actor, Target);
 			}
 		}
 

@@ -18,6 +18,23 @@ namespace Sims3.UI.CAS
             CancelID = 2;
         }
 
+        // The player's answer picks a pet by its row number or first name, over the species in order.
+        protected override uint Answer(string answer)
+        {
+            List<IMiniSimDescription> rows = new List<IMiniSimDescription>();
+            foreach (List<IMiniSimDescription> pets in Pets.Values)
+            {
+                rows.AddRange(pets);
+            }
+            int row = Row(answer, rows.Count, delegate(int i) { return rows[i].FirstName; });
+            if (row < 0)
+            {
+                return base.Answer(answer);
+            }
+            Selection = rows[row];
+            return OkayID;
+        }
+
         protected override bool OnEnd(uint endID)
         {
             mResult = endID == OkayID ? Selection : null;
