@@ -36,12 +36,12 @@ namespace Start.Tests
             Assert.DoesNotContain("Script error", output);
         }
 
-        // Adam meets Dan of the welcome wagon and throws a house party from the phone: the neighbour is invited, the
-        // party begins with him, and he leaves in a good mood before the party is over.
+        // Adam meets Eve of the welcome wagon and throws a house party from the phone: the neighbour is invited, the
+        // party begins with her, and she leaves in a good mood before the party is over.
         [Fact]
         public void APartyThrownForTheNeighboursBringsAGuestWhoMinglesAndLeaves()
         {
-            string output = Game.Play("-tutorialIntro:off", 0, "run 4", "pick Adam GreetFriendly Dan", "run 1", "pick Adam CallThrowParty PhoneCell", "run 7");
+            string output = Game.Play("-tutorialIntro:off", 0, "run 4", "pick Adam GreetFriendly Eve", "run 1", "pick Adam CallThrowParty PhoneCell", "run 7");
             Assert.Contains("event kInvitedSimToParty (Adam)", output);
             Assert.Contains("event kPartyBegan (Adam)", output);
             Assert.Contains("notice: Gameplay/Notifications/Party:GuestGood", output);
