@@ -133,6 +133,7 @@ namespace Host
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("CarServiceMaid"), typeof(Sims3.Gameplay.Objects.Vehicles.CarServiceMaidVan).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("HomeworkSoloJig"), typeof(SocialJigOnePerson).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("WorkOutJig"), typeof(SocialJigTwoPerson).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("SocialJigBabyToddler"), typeof(SocialJigTwoPerson).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("elevatorDecoInterior", ProductVersion.EP3), typeof(Sims3.Gameplay.Objects.Elevator.ElevatorInterior).FullName);
         }
 

@@ -35,6 +35,16 @@ namespace Start.Tests
         }
 
         [Fact]
+        public void APregnancyEndsInABabyBornIntoTheHouseholdWithTraits()
+        {
+            // The pregnancy's 72 hours, then the birth at home; the player names the baby.
+            string output = Game.Play(0, "buy Bed", "pick Adam TryForBaby Beth", "run 72", "answer Dora", "run 2");
+            Assert.Contains("event kHadBaby (Beth)", output);
+            Assert.Matches("Dora Hale +hunger", output);
+            Assert.Matches("Dora likes:[^\n]*; traits: \\w+", output);
+        }
+
+        [Fact]
         public void ABirthdayAgesTheChildToATeen()
         {
             // Picking Cleo selects her, the sim the aging command ages up.
