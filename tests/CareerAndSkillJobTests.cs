@@ -29,6 +29,22 @@ namespace Start.Tests
             Assert.Contains("doing: Gameplay/Careers/WorkInRabbitHole:SchoolAttend", output);
         }
 
+        // Cleo comes home from her first school day with homework in her inventory and does it from its pie menu. Her social
+        // need falls through the night (no sleep) and, once it is near its bottom, calls the social worker four hours later; Beth
+        // chats with her through Monday so that it comes after the homework; the family is fed on the first evening.
+        [Fact]
+        public void CleoComesHomeWithHomeworkAndDoesIt()
+        {
+            string output = Game.Play(0f, "pick Beth Chat Cleo", "run 3", "pick Beth Chat Cleo", "run 3", "pick Beth Chat Cleo", "run 3",
+                "pick Beth Chat Cleo", "run 3", "buy Pemmican", "pick Cleo EatMorsel Pemmican", "run 0.5", "buy Pemmican",
+                "pick Beth EatMorsel Pemmican", "run 0.5", "buy Pemmican", "pick Adam EatMorsel Pemmican", "run 17.5",
+                "pick Cleo Homework Homework", "run 1");
+            Assert.Contains("event kFinishedSchool (Cleo)", output);
+            Assert.Contains("queued: Gameplay/Objects/Miscellaneous/Homework/DoHomework:InteractionName on Homework", output);
+            Assert.Contains("event kDidHomework (Cleo)", output);
+            Assert.DoesNotContain("SocialWorkerChildAbuseSituation:SimsTaken", output);
+        }
+
         // Adam takes a job at the business office from its pie menu.
         [Fact]
         public void AdamJoinsACareerAtItsRabbitHole()
@@ -49,14 +65,18 @@ namespace Start.Tests
         }
 
         // Adam, fed where he stays after the hire (the town square), goes to work on his first work day and is paid at the end of the shift (the day's wage); the autonomy of the sims
-        // who leave their workplace and school that day goes on (GoHome reads the venue table).
+        // who leave their workplace and school that day goes on (GoHome reads the venue table). At work the player picks the
+        // work-hard tone: his performance rises while he keeps it, though his mood (hungry, sleepy) scores below neutral and
+        // alone would lower it.
         [Fact]
         public void AdamFedGoesToWorkAndIsPaid()
         {
             string output = Game.Play(0f, "pick Adam JoinCareerBusiness BusinessAndJournalism", "run 12", "buy Pemmican 12 55",
-                "pick Adam EatMorsel Pemmican", "run 22");
+                "pick Adam EatMorsel Pemmican", "run 13.5", "tone Adam WorkHard", "run 8.5");
             Assert.Contains("event kEventCareerHired (Adam)", output);
             Assert.Contains("doing: Gameplay/Careers/WorkInRabbitHole:WorkEndShiftStage", output);
+            Assert.Contains("tone: WorkHardTone", output);
+            Assert.Matches(@"Adam works: Business level 1, performance [1-9]\.\d", output);
             Assert.Contains("event kGotPaid (Adam)", output);
             Assert.DoesNotContain("Script error", output);
         }
