@@ -1,4 +1,5 @@
-// Stand-in for the engine's WorldName: the names of the worlds the game can load.
+// Stand-in for the engine's WorldName: the names of the worlds the game can load. The vacation worlds go by two names
+// each (the trip planner's China, Egypt, France; the world switch's ShangriLa, Angkor, BelladonnaCove).
 namespace Sims3.SimIFace
 {
     public enum WorldName
@@ -12,7 +13,7 @@ namespace Sims3.SimIFace
         UndefinedWorld = 6,
         UniversityWorld_Tournament = 7,
         NoWorld = 8,
-        BelladonnaCove = 9,
+        BelladonnaCove = France,
         SunsetValley = 10,
         WD_Current = 11,
         Downtown = 12,
@@ -20,11 +21,11 @@ namespace Sims3.SimIFace
         UseHomeWorld = 14,
         ChinaNienGao_Site = 15,
         FranceLouvre_Site = 16,
-        ShangriLa = 17,
+        ShangriLa = China,
         RabbitHole = 18,
         MountKomorebi = 19,
         UniversityCity = 20,
-        Angkor = 21,
+        Angkor = Egypt,
         EgyptPyramid_Site = 22,
         HmRwvill = 23,
         GlassbottomA = 24,

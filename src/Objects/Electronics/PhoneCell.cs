@@ -11,6 +11,7 @@ using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
+using Sims3.Gameplay.Visa;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
@@ -22,7 +23,7 @@ namespace Sims3.Gameplay.Objects.Electronics
 	/// <summary>
 	/// The cell phone every sim from child up carries (Sim.GrantCellPhone). It registers with the PhoneService, rings for
 	/// the calls meant for its owner or the owner's household and has them answered, and offers the calls that open
-	/// what only a phone opens: the services window and a house party.
+	/// what only a phone opens: the services window, a house party and a trip abroad.
 	/// </summary>
 	public class PhoneCell : GameObject, IPhoneCell
 	{
@@ -39,6 +40,7 @@ namespace Sims3.Gameplay.Objects.Electronics
 			AddComponent<ItemComponent>(new object[] { ItemComponent.SimInventoryItem });
 			AddInventoryInteraction(CallServices.Singleton);
 			AddInventoryInteraction(CallThrowParty.Singleton);
+			AddInventoryInteraction(CallPlanVacation.Singleton);
 			PhoneService.RegisterPhone(this);
 		}
 
@@ -165,6 +167,7 @@ namespace Sims3.Gameplay.Objects.Electronics
 			List<InteractionObjectPair> pairs = new List<InteractionObjectPair>();
 			pairs.Add(new InteractionObjectPair(CallServices.Singleton, this));
 			pairs.Add(new InteractionObjectPair(CallThrowParty.Singleton, this));
+			pairs.Add(new InteractionObjectPair(CallPlanVacation.Singleton, this));
 			return pairs;
 		}
 
@@ -325,6 +328,39 @@ namespace Sims3.Gameplay.Objects.Electronics
 				}
 				DateAndTime startTime = SimClock.Add(SimClock.CurrentTime(), TimeUnit.Hours, HouseParty.HousePartyParams.PreparationTime + HouseParty.HousePartyParams.HoursBeforePartyToInvite);
 				new HouseParty(Actor.LotHome, Actor, guests, OutfitCategories.Formalwear, startTime);
+				return true;
+			}
+		}
+
+		/// <summary>
+		/// Plans a trip abroad in the trip planner; once it is planned the household sets out in the car right after the
+		/// call.
+		/// </summary>
+		public sealed class CallPlanVacation : Interaction<Sim, PhoneCell>
+		{
+			public static readonly InteractionDefinition Singleton = new Definition();
+
+			private sealed class Definition : InteractionDefinition<Sim, PhoneCell, CallPlanVacation>
+			{
+				protected override string GetInteractionName(Sim actor, PhoneCell target, InteractionObjectPair iop)
+				{
+					return Localization.LocalizeString(sLocalizationKey + ":CallPlanVacation");
+				}
+
+				protected override bool Test(Sim a, PhoneCell target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+				{
+					return !isAutonomous && TravelUtil.CanSimTriggerTravelToVacationWorld(a, ref greyedOutTooltipCallback);
+				}
+			}
+
+			protected override bool Run()
+			{
+				TripPlannerDialog.Result trip;
+				if (!TravelUtil.ShowTravelToVacationWorldDialog(Actor, out trip))
+				{
+					return false;
+				}
+				TravelUtil.TriggerTravelToVacationWorld(Actor, trip);
 				return true;
 			}
 		}

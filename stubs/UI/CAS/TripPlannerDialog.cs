@@ -1,4 +1,6 @@
-// Stand-in for the engine UI's vacation trip planner; unanswered, no trip is planned.
+// Stand-in for the engine UI's vacation trip planner: the player's answer names the destination (its row or name) and,
+// after it, the trip's days (else the shortest offered); the planning sim goes alone, at the destination's cost for the
+// days and the sim's own cost. Unanswered, no trip is planned.
 using System.Collections.Generic;
 
 namespace Sims3.UI.CAS
@@ -13,6 +15,7 @@ namespace Sims3.UI.CAS
             string ConfirmImage { get; }
             string ConfirmDescription { get; }
             int Index { get; }
+            int BaseCost(int simDays);
         }
 
         public interface ISimTravelInfo
@@ -49,6 +52,23 @@ namespace Sims3.UI.CAS
         }
 
         public Result Choice { get; set; }
+
+        protected override uint Answer(string answer)
+        {
+            string[] words = answer.Split(' ');
+            int row = Row(words[0], Destinations.Count, delegate(int i) { return Destinations[i].Name; });
+            int days = Durations.Count > 0 ? Durations[0] : 0;
+            if (row < 0 || InitialSim == null || (words.Length > 1 && (!int.TryParse(words[1], out days) || !Durations.Contains(days))))
+            {
+                return CancelID;
+            }
+            Choice = new Result();
+            Choice.Destination = Destinations[row];
+            Choice.Duration = days;
+            Choice.Sims.Add(InitialSim.SimDescription);
+            Choice.Cost = Destinations[row].BaseCost(days) + InitialSim.Cost;
+            return OkayID;
+        }
 
         protected override bool OnEnd(uint endID)
         {
