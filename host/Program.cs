@@ -43,6 +43,7 @@ namespace Host
         private static TextWriter sOut = TextWriter.Null;
         private static readonly Dictionary<string, int> sEvents = new Dictionary<string, int>();
         private static string sSky;
+        private static WorldName sWorld = WorldName.SunsetValley;
 
         // Engine start-up: construct Gameflow, run it as the top script task, raise post-init and app start-up,
         // then, as the player picks the world in the main menu, load the world and wait for live mode.
@@ -149,7 +150,8 @@ namespace Host
             throw new DirectoryNotFoundException("src/ not found above " + AppContext.BaseDirectory);
         }
 
-        // What the engine loads from the world file: the world lot and one residential lot, as script objects.
+        // What the engine loads from the world file: the world lot and one residential lot, as script objects; a vacation world
+        // also holds the base camp lot that travellers stay on.
         private static void LoadWorldFileContents()
         {
             WorldLot worldLot = new WorldLot();
@@ -159,12 +161,17 @@ namespace Host
             NeighbourLot = AddLot(new Vector3(50f, 0f, 10f), LotType.Residential, "Neighbours");
             ForSaleLot = AddLot(new Vector3(90f, 0f, 10f), LotType.Residential, "For sale");
             TownLot = AddLot(new Vector3(10f, 0f, 50f), LotType.Community, "Town square");
+            if (GameUtils.GetCurrentWorldType() == WorldType.Vacation)
+            {
+                AddLot(new Vector3(50f, 0f, 50f), LotType.Commercial, "Base camp", CommercialLotSubType.kEP12_BaseCampTemplate);
+            }
             ShowHud();
         }
 
-        private static Lot AddLot(Vector3 corner, LotType type, string name)
+        private static Lot AddLot(Vector3 corner, LotType type, string name, CommercialLotSubType subType = CommercialLotSubType.kCommInvalid)
         {
             ulong lotId = World.AddLot(0uL, corner, 30f, 20f, type, name);
+            World.SetCommercialLotSubType(lotId, subType);
             World.AddRoom(lotId, 1, 0, new Rect(2f, 2f, 18f, 14f), false);
             Lot lot = new Lot(lotId);
             Simulator.AddObject(lot);
@@ -704,6 +711,20 @@ namespace Host
 
         public static void Report()
         {
+            // A trip changes the world: the household the player plays there is the active one, and the game's event
+            // tracker starts anew.
+            if (GameStates.IsLiveState && Household.ActiveHousehold != null && sWorld != GameUtils.GetCurrentWorld())
+            {
+                sWorld = GameUtils.GetCurrentWorld();
+                Family = Household.ActiveHousehold;
+                Listen();
+                List<string> names = new List<string>();
+                foreach (Sim sim in Family.AllActors)
+                {
+                    names.Add(sim.SimDescription.FirstName + (sim.LotHome == null ? " homeless" : sim.LotHome.IsBaseCampLotType ? " at the base camp" : " home on " + sim.LotHome.Name));
+                }
+                Say("  world " + sWorld + ": household " + Family.Name + ": " + string.Join(", ", names));
+            }
             Say("== " + SimClock.CurrentDayOfWeek + " " + SimClock.Hours24.ToString("00") + ":" + SimClock.Minutes60.ToString("00") + "  funds: " + (Family != null ? Family.FamilyFunds.ToString(CultureInfo.InvariantCulture) : "-"));
             if (Family != null)
             {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Start.Tests
 {
-    // The world's systems from the start: bills by mail, seasons with their weather and holidays, real estate.
+    // The world's systems from the start: bills by mail, seasons with their weather and holidays, real estate, a trip abroad.
     public class WorldTests
     {
         [Fact]
@@ -36,6 +36,17 @@ namespace Start.Tests
             Assert.Matches("event kBoughtProperty \\(Adam\\)[^\\n]*\\n(.*\\n)*.*event kBoughtProperty \\(Adam\\)", output);
             Assert.Contains("funds: 15000", output);
             Assert.Contains("notice: Gameplay/Abstracts/RabbitHole/InvestInRabbithole:PartnerTNS", output);
+        }
+
+        [Fact]
+        public void AdamPlansATripAbroadOnHisPhoneAndArrivesAtTheBaseCamp()
+        {
+            // The planner's first destination for three days, Adam alone: 200 a day and 70 for an adult. The time portal's
+            // warning is accepted; he drives off, the world changes and the arrival puts him up at the base camp.
+            string output = Game.Play(0f, "answer 1 3", "answer yes", "pick Adam PlanVacation PhoneCell", "run 2");
+            Assert.Contains("funds: 19330", output);
+            Assert.Contains("event kVacationTelemetryInfo", output);
+            Assert.Contains("world China: household Hale: Adam at the base camp", output);
         }
 
         // Runs the clock in steps until done, the Hales fed and rested between steps (the lot has no fridge or bed).

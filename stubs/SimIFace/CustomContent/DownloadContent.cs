@@ -75,10 +75,22 @@ namespace Sims3.SimIFace.CustomContent
             return true;
         }
 
+        // The import fills the contents handed in with what was stored under the id.
         public static bool ImportHouseholdContents(object contents, ulong contentId)
         {
             object stored;
-            return sHouseholdContents.TryGetValue(contentId, out stored) && (contents == null || ReferenceEquals(stored, contents) || stored.GetType() == contents.GetType());
+            if (!sHouseholdContents.TryGetValue(contentId, out stored) || (contents != null && stored.GetType() != contents.GetType()))
+            {
+                return false;
+            }
+            if (contents != null)
+            {
+                foreach (System.Reflection.FieldInfo field in stored.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                {
+                    field.SetValue(contents, field.GetValue(stored));
+                }
+            }
+            return true;
         }
 
         public static object GetHouseholdContents(ulong contentId)
