@@ -2465,12 +2465,15 @@ namespace Sims3.Gameplay
             WorldName toWorldName = useTravelData ? sTravelData.mDestWorld : sEditOtherWorldData.mDestWorld;
             switch (toWorldName)
             {
+                case WorldName.China:
                 case WorldName.ShangriLa:
                     GetLoadFileName(kChinaWorldName, kChinaSaveName, useTravelData);
                     break;
+                case WorldName.Egypt:
                 case WorldName.Angkor:
                     GetLoadFileName(kEgyptWorldName, kEgyptSaveName, useTravelData);
                     break;
+                case WorldName.France:
                 case WorldName.BelladonnaCove:
                     GetLoadFileName(kFranceWorldName, kFranceSaveName, useTravelData);
                     break;

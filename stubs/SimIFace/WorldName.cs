@@ -1,5 +1,4 @@
-// Stand-in for the engine's WorldName: the names of the worlds the game can load. The vacation worlds go by two names
-// each (the trip planner's China, Egypt, France; the world switch's ShangriLa, Angkor, BelladonnaCove).
+// Stand-in for the engine's WorldName: the names of the worlds the game can load.
 namespace Sims3.SimIFace
 {
     public enum WorldName
@@ -13,7 +12,7 @@ namespace Sims3.SimIFace
         UndefinedWorld = 6,
         UniversityWorld_Tournament = 7,
         NoWorld = 8,
-        BelladonnaCove = France,
+        BelladonnaCove = 9,
         SunsetValley = 10,
         WD_Current = 11,
         Downtown = 12,
@@ -21,11 +20,11 @@ namespace Sims3.SimIFace
         UseHomeWorld = 14,
         ChinaNienGao_Site = 15,
         FranceLouvre_Site = 16,
-        ShangriLa = China,
+        ShangriLa = 17,
         RabbitHole = 18,
         MountKomorebi = 19,
         UniversityCity = 20,
-        Angkor = Egypt,
+        Angkor = 21,
         EgyptPyramid_Site = 22,
         HmRwvill = 23,
         GlassbottomA = 24,
