@@ -136,6 +136,10 @@ namespace Host
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("HomeworkSoloJig"), typeof(SocialJigOnePerson).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("WorkOutJig"), typeof(SocialJigTwoPerson).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("SocialJigBabyToddler"), typeof(SocialJigTwoPerson).FullName);
+            foreach (string petJig in new string[] { "SocialJigTwoPerson_Foal", "SocialJigTwoPerson_Horse2Horse", "SocialJigTwoPerson_Dog2Dog", "SocialJigTwoPerson_PuppyKitten", "SocialJigTwoPerson_SmallPet2SmallPet" })
+            {
+                Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(petJig, ProductVersion.EP5), typeof(SocialJigTwoPerson).FullName);
+            }
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("elevatorDecoInterior", ProductVersion.EP3), typeof(Sims3.Gameplay.Objects.Elevator.ElevatorInterior).FullName);
         }
 
