@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Controllers;
@@ -37,6 +38,17 @@ namespace Start.Tests
             Assert.Contains("queued: Gameplay/Objects/Seating/Couch:Sit on Couch", output);
             Assert.Contains("doing: Gameplay/Abstracts/ScriptObject/Nap:InteractionName", output);
             Assert.Contains("event kSimFellAsleep (Beth)", output);
+        }
+
+        // A bought bed: the sim sent to bed falls asleep there and its energy rises hour by hour.
+        [Fact]
+        public void SimSleepsInABoughtBed()
+        {
+            string output = Game.Play(0, "buy Bed", "pick Adam Sleep Bed", "run 2");
+            Assert.Contains("doing: Gameplay/Objects/Beds/BedSleep", output);
+            Assert.Contains("event kSimFellAsleep (Adam)", output);
+            MatchCollection energy = Regex.Matches(output, "Adam Hale +hunger +\\S+ energy +(\\S+)");
+            Assert.True(float.Parse(energy[1].Groups[1].Value) > float.Parse(energy[0].Groups[1].Value) + 20f);
         }
 
         // A bought bookshelf comes stocked with the books of the book table, and a sim reads one of them to the end.

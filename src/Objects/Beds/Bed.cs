@@ -25,6 +25,11 @@ namespace Sims3.Gameplay.Objects.Beds
 
 		private List<Sim> mOwners = new List<Sim>();
 
+		public override void OnStartup()
+		{
+			AddInteraction(BedSleep.Singleton);
+		}
+
 		public int NumberOfSpots()
 		{
 			return 2;
@@ -65,7 +70,7 @@ namespace Sims3.Gameplay.Objects.Beds
 
 		public InteractionDefinition GetSleepSingleton()
 		{
-			return null;
+			return BedSleep.Singleton;
 		}
 
 		public void RelinquishOwnership(Sim oldOwner, Household oldHousehold)
