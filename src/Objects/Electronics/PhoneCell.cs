@@ -8,9 +8,11 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.ObjectComponents;
+using Sims3.Gameplay.PetSystems;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.UI;
 using Sims3.Gameplay.Utilities;
+using Sims3.Gameplay.Visa;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.Enums;
@@ -22,7 +24,7 @@ namespace Sims3.Gameplay.Objects.Electronics
 	/// <summary>
 	/// The cell phone every sim from child up carries (Sim.GrantCellPhone). It registers with the PhoneService, rings for
 	/// the calls meant for its owner or the owner's household and has them answered, and offers the calls that open
-	/// what only a phone opens: the services window and a house party.
+	/// what only a phone opens: the services window, a house party and a trip abroad.
 	/// </summary>
 	public class PhoneCell : GameObject, IPhoneCell
 	{
@@ -39,6 +41,8 @@ namespace Sims3.Gameplay.Objects.Electronics
 			AddComponent<ItemComponent>(new object[] { ItemComponent.SimInventoryItem });
 			AddInventoryInteraction(CallServices.Singleton);
 			AddInventoryInteraction(CallThrowParty.Singleton);
+			AddInventoryInteraction(CallAdoptPet.Singleton);
+			AddInventoryInteraction(CallPlanVacation.Singleton);
 			PhoneService.RegisterPhone(this);
 		}
 
@@ -165,6 +169,8 @@ namespace Sims3.Gameplay.Objects.Electronics
 			List<InteractionObjectPair> pairs = new List<InteractionObjectPair>();
 			pairs.Add(new InteractionObjectPair(CallServices.Singleton, this));
 			pairs.Add(new InteractionObjectPair(CallThrowParty.Singleton, this));
+			pairs.Add(new InteractionObjectPair(CallAdoptPet.Singleton, this));
+			pairs.Add(new InteractionObjectPair(CallPlanVacation.Singleton, this));
 			return pairs;
 		}
 
@@ -292,6 +298,33 @@ namespace Sims3.Gameplay.Objects.Electronics
 		}
 
 		/// <summary>
+		/// Adopts a pet from the adoption pools (PetAdoption.AdoptPet): the caller picks and names it, and the social
+		/// worker brings it to the caller's home lot.
+		/// </summary>
+		public sealed class CallAdoptPet : ImmediateInteraction<Sim, PhoneCell>
+		{
+			public static readonly InteractionDefinition Singleton = new Definition();
+
+			private sealed class Definition : ImmediateInteractionDefinition<Sim, PhoneCell, CallAdoptPet>
+			{
+				protected override string GetInteractionName(Sim actor, PhoneCell target, InteractionObjectPair iop)
+				{
+					return Localization.LocalizeString(sLocalizationKey + ":CallAdoptPet");
+				}
+
+				protected override bool Test(Sim a, PhoneCell target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+				{
+					return !isAutonomous && a.LotHome != null && PetAdoption.HasEnoughPetsToAdopt() && !PetAdoption.IsPetOnTheWay(a);
+				}
+			}
+
+			protected override bool Run()
+			{
+				return PetAdoption.AdoptPet(Actor, Target);
+			}
+		}
+
+		/// <summary>
 		/// Throws a house party at the caller's home lot, the caller hosting, for the sims the caller knows, starting
 		/// once the host has prepared and the guests have been asked over.
 		/// </summary>
@@ -325,6 +358,39 @@ namespace Sims3.Gameplay.Objects.Electronics
 				}
 				DateAndTime startTime = SimClock.Add(SimClock.CurrentTime(), TimeUnit.Hours, HouseParty.HousePartyParams.PreparationTime + HouseParty.HousePartyParams.HoursBeforePartyToInvite);
 				new HouseParty(Actor.LotHome, Actor, guests, OutfitCategories.Formalwear, startTime);
+				return true;
+			}
+		}
+
+		/// <summary>
+		/// Plans a trip abroad in the trip planner; once it is planned the household sets out in the car right after the
+		/// call.
+		/// </summary>
+		public sealed class CallPlanVacation : Interaction<Sim, PhoneCell>
+		{
+			public static readonly InteractionDefinition Singleton = new Definition();
+
+			private sealed class Definition : InteractionDefinition<Sim, PhoneCell, CallPlanVacation>
+			{
+				protected override string GetInteractionName(Sim actor, PhoneCell target, InteractionObjectPair iop)
+				{
+					return Localization.LocalizeString(sLocalizationKey + ":CallPlanVacation");
+				}
+
+				protected override bool Test(Sim a, PhoneCell target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+				{
+					return !isAutonomous && TravelUtil.CanSimTriggerTravelToVacationWorld(a, ref greyedOutTooltipCallback);
+				}
+			}
+
+			protected override bool Run()
+			{
+				TripPlannerDialog.Result trip;
+				if (!TravelUtil.ShowTravelToVacationWorldDialog(Actor, out trip))
+				{
+					return false;
+				}
+				TravelUtil.TriggerTravelToVacationWorld(Actor, trip);
 				return true;
 			}
 		}
