@@ -49,7 +49,8 @@ namespace Start.Tests
         }
 
         // The pet pools fill in the first hours: a stray dog comes to the town, and Adam adopts a pet from the phone,
-        // picks the first one offered and names it Rex; the social worker brings it and it joins the Hales.
+        // picks the first one offered and names it Rex; the social worker brings it and it joins the Hales. The pets idle
+        // with no script error (a pet sitting on the ground picks its idle from the idle tables).
         [Fact]
         public void StraysAppearAndAPetAdoptedFromThePhoneJoinsTheHousehold()
         {
@@ -57,6 +58,7 @@ namespace Start.Tests
             Assert.Contains("event kSimInstantiated (Gameplay/Excel/EP05_World/Sims:Silver)", output);
             Assert.Contains("event kPetBeAdopted (Rex)", output);
             Assert.Contains("Rex Hale", output);
+            Assert.DoesNotContain("Script error", output);
         }
 
         // With story progression on (a fresh install's option), its nightly run at 1:00 changes the other households:
