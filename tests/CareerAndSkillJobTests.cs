@@ -67,17 +67,19 @@ namespace Start.Tests
         // Adam, fed where he stays after the hire (the town square), goes to work on his first work day and is paid at the end of the shift (the day's wage); the autonomy of the sims
         // who leave their workplace and school that day goes on (GoHome reads the venue table). At work the player picks the
         // work-hard tone: his performance rises while he keeps it, though his mood (hungry, sleepy) scores below neutral and
-        // alone would lower it.
+        // alone would lower it. Fed again, he goes to work on the next work day too (the work-day alarm sends him ahead of the
+        // start, and a sim that comes after it is turned away) and is paid again.
         [Fact]
         public void AdamFedGoesToWorkAndIsPaid()
         {
             string output = Game.Play(0f, "pick Adam JoinCareerBusiness BusinessAndJournalism", "run 12", "buy Pemmican 12 55",
-                "pick Adam EatMorsel Pemmican", "run 13.5", "tone Adam WorkHard", "run 8.5");
+                "pick Adam EatMorsel Pemmican", "run 13.5", "tone Adam WorkHard", "run 8.5", "buy Pemmican 12 55",
+                "pick Adam EatMorsel Pemmican", "run 24");
             Assert.Contains("event kEventCareerHired (Adam)", output);
             Assert.Contains("doing: Gameplay/Careers/WorkInRabbitHole:WorkEndShiftStage", output);
             Assert.Contains("tone: WorkHardTone", output);
             Assert.Matches(@"Adam works: Business level 1, performance [1-9]\.\d", output);
-            Assert.Contains("event kGotPaid (Adam)", output);
+            Assert.Equal(2, Regex.Matches(output, @"event kGotPaid \(Adam\)").Count);
             Assert.DoesNotContain("Script error", output);
         }
     }

@@ -571,7 +571,9 @@ namespace Sims3.Gameplay.Careers
                 {
                     total += hours;
                 }
-                return total / mHistoryOfTimeToReachWork.Count;
+                // Never less than the base lead: a sim pushed only the average time ahead arrives after the start about
+                // every other day, and the work interaction turns away a sim that comes after the start.
+                return Math.Max(base.AverageTimeToReachWork, total / mHistoryOfTimeToReachWork.Count);
             }
         }
 
