@@ -1,7 +1,7 @@
 // The start: does the engine's part (constructs Gameflow, raises the startup events, loads a world with its lots,
 // ticks the simulator), takes the player's part from a file of actions, and prints what the gameplay computes.
 // Usage: dotnet run --project host -- [hours] [player actions file]
-// Actions: seed N, run H, buy CLASS [x z] [price], pick SIM ITEM [TARGET], answer TEXT, type LINE, speed NAME, seasons DAYS, mode NAME, map, save NAME, load NAME.
+// Actions: seed N, run H, buy CLASS [x z] [price], pick SIM ITEM [TARGET], traits SIM NAME..., answer TEXT, type LINE, speed NAME, seasons DAYS, mode NAME, map, save NAME, load NAME.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -336,6 +336,9 @@ namespace Host
                 case "tone":
                     SetTone(FindSim(words[1]), words[2]);
                     break;
+                case "traits":
+                    SetTraits(FindSim(words[1]), words);
+                    break;
                 case "promise":
                     Promise(rest);
                     break;
@@ -452,6 +455,28 @@ namespace Host
                 }
             }
             Say("  no tone " + name);
+        }
+
+        // The player's trait choice in Create-a-Sim: the sim's visible traits become the ones named, as
+        // CASLogic.ExecuteSetTraits sets them.
+        private static void SetTraits(Sim sim, string[] words)
+        {
+            List<Sims3.Gameplay.ActorSystems.TraitNames> traits = new List<Sims3.Gameplay.ActorSystems.TraitNames>();
+            for (int i = 2; i < words.Length; i++)
+            {
+                traits.Add((Sims3.Gameplay.ActorSystems.TraitNames)Enum.Parse(typeof(Sims3.Gameplay.ActorSystems.TraitNames), words[i], true));
+            }
+            foreach (Sims3.Gameplay.ActorSystems.Trait trait in new List<Sims3.Gameplay.ActorSystems.Trait>(sim.TraitManager.List))
+            {
+                if (trait.IsVisible && !traits.Contains(trait.Guid))
+                {
+                    sim.TraitManager.RemoveElement(trait.Guid);
+                }
+            }
+            foreach (Sims3.Gameplay.ActorSystems.TraitNames trait in traits)
+            {
+                Say(sim.TraitManager.HasElement(trait) || sim.TraitManager.AddElement(trait) ? "  trait: " + trait : "  trait refused: " + trait);
+            }
         }
 
         private static Sim FindSim(string firstName)
