@@ -376,6 +376,12 @@ namespace Host
                     Say("  saved: " + Options.SaveGame(true, true, false));
                     break;
                 case "load":
+                    // The engine's UI loads a save from the main menu: from the world, the player quits to it without saving first.
+                    if (GameStates.IsInWorld())
+                    {
+                        GameStates.TransitionToLeaveInWorld();
+                        Step("main menu", delegate { return !GameStates.IsInWorld() && !GameStates.IsWorldShuttingDown; });
+                    }
                     string saveFile = rest.EndsWith(".sims3", StringComparison.OrdinalIgnoreCase) ? rest : rest + ".sims3";
                     Say("  loading: " + Responder.Instance.MainMenuModel.LoadAndTransitionToSaveGame(saveFile, new SaveGameMetadata()));
                     Step("live mode", delegate { return GameStates.IsLiveState; });

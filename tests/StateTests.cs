@@ -66,6 +66,11 @@ namespace Start.Tests
             Assert.Contains("state: live mode, household Hale, funds 19990, on Home\n", loaded);
             Assert.Contains("event kInteractionSuccess (Beth)", loaded);
             Assert.Contains("event kSimHeartbeat (Cleo)", loaded);
+            // Loaded straight from live mode, the game leaves the world first and the sims live on.
+            output = Game.Play(0, "buy Couch", "save Hales", "run 1", "load Hales", "pick Beth Sit Couch", "run 1");
+            loaded = output.Substring(output.IndexOf("> load Hales"));
+            Assert.Contains("event kInteractionSuccess (Beth)", loaded);
+            Assert.Contains("event kSimHeartbeat (Cleo)", loaded);
         }
 
         private static float Hunger(string text, int line)
