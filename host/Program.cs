@@ -238,8 +238,6 @@ namespace Host
                     x += 2f;
                 }
             }
-            // The fire station comes with its alarm.
-            GlobalFunctions.CreateObject(GlobalFunctions.CreateProductKey("FireStationAlarm"), FireStationLot.Position + new Vector3(4f, 0f, 4f), 0, Vector3.UnitZ);
             Simulator.RunTicks(2);
             Family = MakeHousehold(HomeLot, true, "Hale", "Adam", "Beth", "Cleo");
             Neighbours = MakeHousehold(NeighbourLot, false, "Moss", "Dan", "Eve", "Finn");
