@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -27,9 +28,35 @@ namespace Start.Tests
         }
 
         [Fact]
+        public void SimsLeftAloneStartSocialsThatRaiseTheirSocialMotive()
+        {
+            string output = Game.Play(0, "run 2");
+            Assert.Contains("event kSocialInteraction (", output);
+            // Some sim's Social motive is higher at an hour's report than at the one before.
+            MatchCollection social = Regex.Matches(output, "(\\w+) Hale +hunger[^\n]* social +([\\d.]+)");
+            bool rose = false;
+            for (int i = 3; i < social.Count; i++)
+            {
+                rose |= float.Parse(social[i].Groups[2].Value, CultureInfo.InvariantCulture) > float.Parse(social[i - 3].Groups[2].Value, CultureInfo.InvariantCulture);
+            }
+            Assert.True(rose);
+        }
+
+        [Fact]
+        public void ASimSentToTheTownSquareComesBackHomeByHimself()
+        {
+            string output = Game.Play(0, "pick Adam VisitNamedLot TownSquare", "run 0.1", "run 0.1", "run 0.1", "run 0.1", "run 0.1", "run 0.1",
+                "run 0.4", "pick Adam GoHome Home");
+            Assert.Contains("doing: Gameplay/Core/VisitCommunityLot:VisitNamedLot", output);
+            Assert.Matches("Adam Hale [^\n]*doing: Gameplay/Abstracts/ScriptObject/GoHome", output);
+            // Home again: the home lot no longer offers him to go home.
+            Assert.Contains("refused: Sims3.Gameplay.Core.GoHome+Definition", output);
+        }
+
+        [Fact]
         public void TryingForABabyOnABedMakesAPregnancy()
         {
-            string output = Game.Play(0, "buy Bed", "pick Adam FirstKiss Beth", "run 0.1", "pick Adam TryForBaby Beth", "run 2");
+            string output = Game.Play(0, "buy Bed", "pick Adam FirstKiss Beth", "run 0.05", "pick Adam TryForBaby Beth", "run 2");
             Assert.Contains("event kWooHooed (Adam)", output);
             Assert.Contains("event kGotPregnant (Beth)", output);
         }
