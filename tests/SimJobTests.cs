@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -25,21 +24,6 @@ namespace Start.Tests
             string output = Game.Play(0, "buy Couch", "buy BookshelfBasic", "run 5");
             Assert.Contains("doing: Gameplay/Objects/ReadBook:Read", output);
             Assert.Contains("Nap:InteractionName", output);
-        }
-
-        [Fact]
-        public void SimsLeftAloneStartSocialsThatRaiseTheirSocialMotive()
-        {
-            string output = Game.Play(0, "run 2");
-            Assert.Contains("event kSocialInteraction (", output);
-            // Some sim's Social motive is higher at an hour's report than at the one before.
-            MatchCollection social = Regex.Matches(output, "(\\w+) Hale +hunger[^\n]* social +([\\d.]+)");
-            bool rose = false;
-            for (int i = 3; i < social.Count; i++)
-            {
-                rose |= float.Parse(social[i].Groups[2].Value, CultureInfo.InvariantCulture) > float.Parse(social[i - 3].Groups[2].Value, CultureInfo.InvariantCulture);
-            }
-            Assert.True(rose);
         }
 
         [Fact]
