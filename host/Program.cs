@@ -140,6 +140,12 @@ namespace Host
             {
                 Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(petJig, ProductVersion.EP5), typeof(SocialJigTwoPerson).FullName);
             }
+            // The jigs a sim or an animal turns in place on while routing (Terrain.GetTurnInPlaceJigForAnimal).
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("GuitarJig"), typeof(SocialJigOnePerson).FullName);
+            foreach (string turnJig in new string[] { "horseTurnInPlaceJig", "foalTurnInPlaceJig", "dogTurnInPlaceJig" })
+            {
+                Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(turnJig, ProductVersion.EP5), typeof(SocialJigOnePerson).FullName);
+            }
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("elevatorDecoInterior", ProductVersion.EP3), typeof(Sims3.Gameplay.Objects.Elevator.ElevatorInterior).FullName);
         }
 

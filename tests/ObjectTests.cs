@@ -60,7 +60,7 @@ namespace Start.Tests
             Host.Start.Play(new string[] { "buy BookshelfBasic" });
             BookshelfBasic shelf = Sims3.Gameplay.Queries.GetObjects<BookshelfBasic>()[0];
             Assert.Equal(3, shelf.Inventory.FindAll<BookGeneral>(false).Count);
-            Host.Start.Play(new string[] { "pick Beth ReadSomething BookshelfBasic", "run 2" });
+            Host.Start.Play(new string[] { "pick Beth ReadSomething BookshelfBasic", "run 3" });
             Assert.Contains("event kFinishedBook (Beth)", output.ToString());
         }
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
@@ -32,6 +33,20 @@ namespace Start.Tests
             foreach (Sim sim in Host.Start.Family.AllActors)
             {
                 Assert.Equal(sim.TraitManager.NumTraitsForAge(), sim.TraitManager.CountVisibleTraits());
+            }
+        }
+
+        // Left alone with a couch and a bookshelf on the lot, the sims start socials with each other by themselves; each
+        // social's animation plays for its length, so a sim takes part in a few dozen an hour at most (two events a social).
+        [Fact]
+        public void SimsLeftAloneStartSocialsAtTheirAnimationsPace()
+        {
+            string output = Game.Play(0, "buy Couch", "buy BookshelfBasic", "run 3");
+            MatchCollection socials = Regex.Matches(output, @"event kSocialInteraction \((Adam|Beth|Cleo)\) x(\d+)");
+            Assert.NotEmpty(socials);
+            foreach (Match social in socials)
+            {
+                Assert.InRange(int.Parse(social.Groups[2].Value), 1, 100);
             }
         }
 

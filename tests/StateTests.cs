@@ -89,8 +89,16 @@ namespace Start.Tests
         [Fact]
         public void EnteringBuyModeShowsItsLesson()
         {
-            // The lessons wait out the cooldown after the one shown on entering live mode.
-            string output = Game.Play(0, "run 1", "mode buy").Replace("\r", "");
+            // A lesson waits out the 15 minutes' cooldown after any other (the sims' socials show theirs every 30 minutes),
+            // so the player enters buy mode every 12 minutes for an hour.
+            string[] actions = new string[15];
+            for (int i = 0; i < 15; i += 3)
+            {
+                actions[i] = "run 0.2";
+                actions[i + 1] = "mode buy";
+                actions[i + 2] = "mode live";
+            }
+            string output = Game.Play(0, actions).Replace("\r", "");
             Assert.Contains("> mode buy\n  state: buy\n  lesson shown: Gameplay/Excel/Tutorial/Tutorialettes:BuyModeTns\n", output);
         }
 

@@ -33,7 +33,8 @@ namespace Start.Tests
             // Adam walks to the grocery and buys a share, and buys the lot for sale (free, its cost is 0). The share's weekly
             // payout comes on Monday at nine, a week after a share bought on the first morning, so a short game doesn't show it.
             string output = Game.Play(0f, "run 0.1", "pick Adam Invest Grocery", "pick Adam PurchaseVenue ForSale", "run 2");
-            Assert.Matches("event kBoughtProperty \\(Adam\\)[^\\n]*\\n(.*\\n)*.*event kBoughtProperty \\(Adam\\)", output);
+            // Two purchases: in one hour's report (x2) or in two.
+            Assert.Matches("event kBoughtProperty \\(Adam\\)( x2|[^\\n]*\\n(.*\\n)*.*event kBoughtProperty \\(Adam\\))", output);
             Assert.Contains("funds: 15000", output);
             Assert.Contains("notice: Gameplay/Abstracts/RabbitHole/InvestInRabbithole:PartnerTNS", output);
         }

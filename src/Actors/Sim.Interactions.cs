@@ -2534,7 +2534,7 @@ namespace Sims3.Gameplay.Actors
             {
                 protected override bool Test(Sim a, Sim target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
-                    return a != target && a.CanBeSocializedWith && target.CanBeSocializedWith;
+                    return a.CanBeSocializedWith && InteractionDefinitionUtilities.IsPass(SocialInteractionA.Definition.CanSocializeWith(null, a, target, isAutonomous, ref greyedOutTooltipCallback));
                 }
             }
 

@@ -114,6 +114,8 @@ namespace Sims3.Gameplay.Actors
             {
                 VisibleActors.Add(this);
             }
+            // Other sims' autonomy finds this sim on its lot's map to start a conversation with it.
+            AddInteraction(SocializeWith.Singleton, true);
         }
 
         private void SetSimDescription(SimDescription description)

@@ -1,7 +1,8 @@
 // Stand-in for the engine's StateMachineClient: one actor's handle on an animation state machine. It keeps the actors,
-// parameters and current states it was given, and since the stand-in plays no animation, requesting a state plays it
-// out at once: the state-entered handlers for that state fire, then the script events registered for it (on the next
-// tick for an asynchronous request).
+// parameters and current states it was given. It plays no animation, but a requested state takes as long as the engine
+// plays a clip (kClipTicks) before its state-entered handlers, then the script events registered for it, fire: a
+// synchronous request sleeps the calling task that long and then returns, an asynchronous one returns at once and its
+// events fire on a later tick.
 using System;
 using System.Collections.Generic;
 using Sims3.SimIFace.SACS;
@@ -37,6 +38,8 @@ namespace Sims3.SimIFace
 
         public const uint kScriptEventSubType = 0u;
         public const uint kStateEnteredSubType = 1u;
+        // A clip of the engine's lasts a couple of seconds (StopWatch.kTicksPerSecond ticks a second).
+        public const uint kClipTicks = 2u * (uint)StopWatch.kTicksPerSecond;
 
         private static readonly Dictionary<string, StateMachineClient> sClients = new Dictionary<string, StateMachineClient>();
 
@@ -333,34 +336,49 @@ namespace Sims3.SimIFace
             }
             mRequestLog.Add(actor + ":" + state);
             mStates[actor] = state;
-            FireStateEntered(state);
-            if (synchronous)
+            if (synchronous && Simulator.CheckYieldingContext(false))
             {
-                FireScriptEvents();
+                Simulator.Sleep(kClipTicks);
+                if (mDisposed || AbortRequested)
+                {
+                    return false;
+                }
             }
-            else
+            else if (!synchronous)
             {
-                Simulator.AddObject(new LaterEvents(this));
+                Simulator.AddObject(new LaterEvents(this, state));
+                return true;
             }
+            PlayOut(state);
             return true;
         }
 
-        // An asynchronous request returns at once; the animation, and so its script events, play out on a later tick.
+        private void PlayOut(string state)
+        {
+            FireStateEntered(state);
+            FireScriptEvents();
+        }
+
+        // An asynchronous request returns at once; the clip, and so its state-entered and script events, play out
+        // kClipTicks later.
         private sealed class LaterEvents : Task
         {
             private readonly StateMachineClient mClient;
+            private readonly string mState;
 
-            public LaterEvents(StateMachineClient client)
+            public LaterEvents(StateMachineClient client, string state)
             {
                 mClient = client;
+                mState = state;
             }
 
             public override void Simulate()
             {
+                Simulator.Sleep(kClipTicks);
                 Simulator.DestroyObject(ObjectId);
                 if (!mClient.mDisposed)
                 {
-                    mClient.FireScriptEvents();
+                    mClient.PlayOut(mState);
                 }
             }
         }
