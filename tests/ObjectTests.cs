@@ -29,12 +29,12 @@ namespace Start.Tests
             return null;
         }
 
-        // A bought couch: one sim sits on it, another naps on it and falls asleep (a fresh game: in the shared one, sims
-        // left alone nap on the couch too).
+        // A bought couch: one sim sits on it, another, a couch potato (a light sleeper would wake at the others' socials),
+        // naps on it and falls asleep (a fresh game: in the shared one, sims left alone nap on the couch too).
         [Fact]
         public void SimsSitAndNapOnABoughtCouch()
         {
-            string output = Game.Play(0, "buy Couch", "pick Adam Sit Couch", "run 0.1", "pick Beth Nap Couch", "run 1");
+            string output = Game.Play(0, "traits Beth CouchPotato", "buy Couch", "pick Adam Sit Couch", "run 0.1", "pick Beth Nap Couch", "run 1");
             Assert.Contains("queued: Gameplay/Objects/Seating/Couch:Sit on Couch", output);
             Assert.Contains("doing: Gameplay/Abstracts/ScriptObject/Nap:InteractionName", output);
             Assert.Contains("event kSimFellAsleep (Beth)", output);
