@@ -35,6 +35,7 @@ namespace Host
         public static Lot NeighbourLot;
         public static Lot ForSaleLot;
         public static Lot TownLot;
+        public static Lot FireStationLot;
         private static bool sNotInWorld;
         private static bool sBooted;
         private static int sNotices;
@@ -167,6 +168,7 @@ namespace Host
             NeighbourLot = AddLot(new Vector3(50f, 0f, 10f), LotType.Residential, "Neighbours");
             ForSaleLot = AddLot(new Vector3(90f, 0f, 10f), LotType.Residential, "For sale");
             TownLot = AddLot(new Vector3(10f, 0f, 50f), LotType.Community, "Town square");
+            FireStationLot = AddLot(new Vector3(90f, 0f, 50f), LotType.Community, "Fire station", CommercialLotSubType.kFireStation);
             if (GameUtils.GetCurrentWorldType() == WorldType.Vacation)
             {
                 AddLot(new Vector3(50f, 0f, 50f), LotType.Commercial, "Base camp", CommercialLotSubType.kEP12_BaseCampTemplate);

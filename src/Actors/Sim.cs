@@ -1121,7 +1121,7 @@ namespace Sims3.Gameplay.Actors
 
         public bool IsActiveFirefighter
         {
-            get { return Occupation is Firefighter && Occupation.IsAtWork; }
+            get { return Occupation is ActiveFireFighter && Occupation.IsAtWork; }
         }
 
         public void ShowTNSIfSelectable(string message, StyledNotification.NotificationStyle style)

@@ -1,0 +1,22 @@
+using Xunit;
+
+namespace Start.Tests
+{
+    // Active careers from the start, each job in a fresh game of its own (Game.Play, from seed 1).
+    public class ActiveCareerTests
+    {
+        // The fire station's alarm is placed; Adam joins the firefighters from the fire station's lot menu (the offer is accepted); the work day's emergency, a
+        // rescue at the town hall, calls him there: he goes in, comes out with the job done, paid and promoted.
+        [Fact]
+        public void AdamJoinsTheFirefightersAndAnswersARescue()
+        {
+            string output = Game.Play(0f, "buy FireStationAlarm 94 54", "pick Adam JoinFirefighterActiveCareer FireStation", "answer yes", "run 8");
+            Assert.Contains("event kCareerNewJob (Adam)", output);
+            Assert.Contains("event kEnteredRabbithole (Adam)", output);
+            Assert.Contains("event kOccupationJobCompleted (Adam)", output);
+            Assert.Contains("event kExitedRabbithole (Adam)", output);
+            Assert.Contains("event kGotPaid (Adam)", output);
+            Assert.Contains("CareerLevels:Firefighter2_Description", output);
+        }
+    }
+}
