@@ -6,11 +6,12 @@ namespace Start.Tests
     public class ActiveCareerTests
     {
         // The fire station's alarm is placed; Adam joins the firefighters from the fire station's lot menu (the offer is accepted); the work day's emergency, a
-        // rescue at the town hall, calls him there: he goes in, comes out with the job done, paid and promoted.
+        // rescue at the town hall, calls him there: he goes in, comes out with the job done, paid and promoted. The hours
+        // leave room for his (random) traits to delay him on the way.
         [Fact]
         public void AdamJoinsTheFirefightersAndAnswersARescue()
         {
-            string output = Game.Play(0f, "buy FireStationAlarm 94 54", "pick Adam JoinFirefighterActiveCareer FireStation", "answer yes", "run 8");
+            string output = Game.Play(0f, "buy FireStationAlarm 94 54", "pick Adam JoinFirefighterActiveCareer FireStation", "answer yes", "run 10");
             Assert.Contains("event kCareerNewJob (Adam)", output);
             Assert.Contains("event kEnteredRabbithole (Adam)", output);
             Assert.Contains("event kOccupationJobCompleted (Adam)", output);

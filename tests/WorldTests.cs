@@ -13,18 +13,14 @@ namespace Start.Tests
         public void OverDaysTheWeatherChangesAHolidayComesAndTheSeasonTurns()
         {
             // The options menu makes each season a day long; the first one still ends a day after the change at the
-            // earliest, on the morning of the third day.
+            // earliest, on the morning of the third day. The first weather (6 to 18 hours) gives way to the next one drawn,
+            // which may be sunny again.
             string output = Game.Play(0f, "speed Triple", "seasons 1", "run 49");
             Assert.Contains("seasons: Summer", output);
             Assert.Contains("event kSummerHolidayStarted", output);
             Assert.Contains("season Fall, weather", output);
             Assert.Contains("event kSeasonTransition", output);
-            System.Collections.Generic.HashSet<string> weathers = new System.Collections.Generic.HashSet<string>();
-            foreach (System.Text.RegularExpressions.Match match in System.Text.RegularExpressions.Regex.Matches(output, @"season \w+, weather (\w+)"))
-            {
-                weathers.Add(match.Groups[1].Value);
-            }
-            Assert.True(weathers.Count > 1, output);
+            Assert.Contains("event kWeatherStarted", output);
         }
 
         [Fact]
