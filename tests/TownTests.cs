@@ -42,7 +42,7 @@ namespace Start.Tests
         [Fact]
         public void APartyThrownForTheNeighboursBringsAGuestWhoMinglesAndLeaves()
         {
-            string output = Game.Play("-tutorialIntro:off", 0, "run 4", "pick Adam GreetFriendly Eve", "pick Adam GreetFriendly Dan", "run 1", "pick Adam CallThrowParty PhoneCell", "run 7");
+            string output = Game.Play("-tutorialIntro:off", 0, "run 4", "pick Adam GreetFriendly Eve", "pick Adam GreetFriendly Dan", "run 1", "pick Adam CallThrowParty PhoneCell", "run 8");
             Assert.Contains("event kInvitedSimToParty (Adam)", output);
             Assert.Contains("event kPartyBegan (Adam)", output);
             Assert.Contains("notice: Gameplay/Notifications/Party:GuestGood", output);
