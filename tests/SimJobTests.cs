@@ -27,17 +27,6 @@ namespace Start.Tests
         }
 
         [Fact]
-        public void ASimSentToTheTownSquareComesBackHomeByHimself()
-        {
-            string output = Game.Play(0, "pick Adam VisitNamedLot TownSquare", "run 0.1", "run 0.1", "run 0.1", "run 0.1", "run 0.1", "run 0.1",
-                "run 0.4", "pick Adam GoHome Home");
-            Assert.Contains("doing: Gameplay/Core/VisitCommunityLot:VisitNamedLot", output);
-            Assert.Matches("Adam Hale [^\n]*doing: Gameplay/Abstracts/ScriptObject/GoHome", output);
-            // Home again: the home lot no longer offers him to go home.
-            Assert.Contains("refused: Sims3.Gameplay.Core.GoHome+Definition", output);
-        }
-
-        [Fact]
         public void TryingForABabyOnABedMakesAPregnancy()
         {
             string output = Game.Play(0, "buy Bed", "pick Adam FirstKiss Beth", "run 0.05", "pick Adam TryForBaby Beth", "run 2");

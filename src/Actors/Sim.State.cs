@@ -703,6 +703,10 @@ namespace Sims3.Gameplay.Actors
             {
                 ScheduleOpportunityCall();
             }
+            if (mAutonomy != null)
+            {
+                mAutonomy.AllowedToRunMetaAutonomy = false;
+            }
         }
 
         public void OnBecameUnselectable()
@@ -712,6 +716,10 @@ namespace Sims3.Gameplay.Actors
                 mMapTagManager.Reset();
             }
             mMapTagManager = null;
+            if (mAutonomy != null)
+            {
+                mAutonomy.AllowedToRunMetaAutonomy = true;
+            }
         }
 
         public void OnAutonomyLODChanged(bool highLOD)
