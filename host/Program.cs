@@ -141,6 +141,20 @@ namespace Host
                 Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(petJig, ProductVersion.EP5), typeof(SocialJigTwoPerson).FullName);
             }
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("elevatorDecoInterior", ProductVersion.EP3), typeof(Sims3.Gameplay.Objects.Elevator.ElevatorInterior).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("backpackCollege", ProductVersion.EP9), typeof(Sims3.Gameplay.Objects.PlainBackpack).FullName);
+            // The enrollment dialog's layout: its two tables, buttons, degree list, course load slider, credit bars and texts.
+            Dictionary<uint, Type> enrollment = new Dictionary<uint, Type> { { 0x5EF6BD0u, typeof(TableContainer) }, { 0x5EF6BD3u, typeof(TableContainer) }, { 0x5EF6BD1u, typeof(Button) }, { 0x5EF6BD2u, typeof(Button) }, { 0x5EF6BD4u, typeof(Button) }, { 0x5EF6BD5u, typeof(Button) }, { 0xE7BD7A0u, typeof(Button) }, { 0xE7BD7A1u, typeof(Button) }, { 0xE55EB40u, typeof(ComboBox) }, { 0xE5C5F00u, typeof(Slider) }, { 0xE5F0040u, typeof(Sims3.UI.View.FillBarController) }, { 0xEB213B0u, typeof(Sims3.UI.View.FillBarController) }, { 0x5EF6BD9u, typeof(Window) }, { 0xEBDB8D0u, typeof(Window) }, { 0xE55BCB0u, typeof(Text) }, { 0xEBCC010u, typeof(Text) }, { 0xE61AF40u, typeof(Text) }, { 0xE7BDC60u, typeof(Text) }, { 0xEBCC7B0u, typeof(Text) }, { 0xEC20670u, typeof(Text) } };
+            UIManager.RegisterLayoutWindow(ResourceKey.CreateUILayoutKey("Enrollment"), 1u, delegate(uint handle)
+            {
+                Window window = new Window();
+                foreach (KeyValuePair<uint, Type> control in enrollment)
+                {
+                    WindowBase child = (WindowBase)Activator.CreateInstance(control.Value);
+                    child.ID = control.Key;
+                    window.AddChild(child);
+                }
+                return window;
+            });
         }
 
         // The src folder of this checkout, found upwards from the program.
@@ -170,6 +184,21 @@ namespace Host
             if (GameUtils.GetCurrentWorldType() == WorldType.Vacation)
             {
                 AddLot(new Vector3(50f, 0f, 50f), LotType.Commercial, "Base camp", CommercialLotSubType.kEP12_BaseCampTemplate);
+            }
+            // The university world: a dorm the students move into, and the university's buildings (IUniversityRabbitHole, left out
+            // of the home town's) on the town square.
+            if (GameUtils.GetCurrentWorldType() == WorldType.University)
+            {
+                AddLot(new Vector3(50f, 0f, 50f), LotType.Residential, "Dorm", CommercialLotSubType.kDormitory);
+                foreach (Type type in typeof(Sims3.Gameplay.Gameflow).Assembly.GetTypes())
+                {
+                    if (typeof(Sims3.Gameplay.Interfaces.IUniversityRabbitHole).IsAssignableFrom(type) && !type.IsAbstract)
+                    {
+                        ResourceKey model = GlobalFunctions.CreateProductKey(type.Name);
+                        Slots.SetSlotNames(model, null, new Slot[] { Slots.Hash(Sims3.Gameplay.Abstracts.RabbitHole.NameEnterStartSlot(0)), Slots.Hash(Sims3.Gameplay.Abstracts.RabbitHole.NameExitStartSlot(0)) });
+                        GlobalFunctions.CreateObject(model, new Vector3(TownLot.Position.x + 4f, 0f, TownLot.Position.z + 10f), 0, Vector3.UnitZ);
+                    }
+                }
             }
             ShowHud();
         }
@@ -227,7 +256,7 @@ namespace Host
             float x = TownLot.Position.x + 4f;
             foreach (Type type in typeof(Sims3.Gameplay.Gameflow).Assembly.GetTypes())
             {
-                if (typeof(Sims3.Gameplay.Abstracts.RabbitHole).IsAssignableFrom(type) && !type.IsAbstract)
+                if (typeof(Sims3.Gameplay.Abstracts.RabbitHole).IsAssignableFrom(type) && !type.IsAbstract && !typeof(Sims3.Gameplay.Interfaces.IUniversityRabbitHole).IsAssignableFrom(type))
                 {
                     // The workplace's model has one door: the slots a sim enters and leaves by.
                     ResourceKey model = GlobalFunctions.CreateProductKey(type.Name);

@@ -2477,6 +2477,7 @@ namespace Sims3.Gameplay
                 case WorldName.BelladonnaCove:
                     GetLoadFileName(kFranceWorldName, kFranceSaveName, useTravelData);
                     break;
+                case WorldName.University:
                 case WorldName.UniversityCity:
                     GetLoadFileName(kUniversityWorldName, kUniversitySaveName, useTravelData);
                     break;

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Start.Tests
 {
-    // The world's systems from the start: bills by mail, seasons with their weather and holidays, real estate, a trip abroad.
+    // The world's systems from the start: bills by mail, seasons with their weather and holidays, real estate, a trip abroad, university.
     public class WorldTests
     {
         [Fact]
@@ -47,6 +47,18 @@ namespace Start.Tests
             Assert.Contains("funds: 19330", output);
             Assert.Contains("event kVacationTelemetryInfo", output);
             Assert.Contains("world China: household Hale: Adam at the base camp", output);
+        }
+
+        [Fact]
+        public void AdamEnrollsAtUniversityOnHisPhoneAndMovesIntoTheDorm()
+        {
+            // The test-score notice, the enrollment dialog (Science for Adam, one course a day for a term at 100 a credit) and
+            // its confirmation; he drives off, the world changes, and the university puts him up at the dorm.
+            string output = Game.Play(0f, "answer ok", "answer Science", "answer yes", "pick Adam EnrollInUniversity PhoneCell", "run 2");
+            Assert.Contains("dialog: Enrollment (accepted)", output);
+            Assert.Contains("event kEnrolledInUniversity (Adam)", output);
+            Assert.Contains("funds: 19900", output);
+            Assert.Contains("world University: household Hale: Adam home on Dorm", output);
         }
 
         // Runs the clock in steps until done, the Hales fed and rested between steps (the lot has no fridge or bed).

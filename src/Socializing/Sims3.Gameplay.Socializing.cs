@@ -62,6 +62,8 @@ namespace Sims3.Gameplay.Socializing
 					return global::Sims3.UI.Controller.LongTermRelationshipTypes.Default;
 				case "Parent_Dependant":
 					return global::Sims3.UI.Controller.LongTermRelationshipTypes.Parent_Dependant;
+				case "Neighbor":
+					return global::Sims3.UI.Controller.LongTermRelationshipTypes.Neighbor;
 			}
 			return global::Sims3.UI.Controller.LongTermRelationshipTypes.Undefined;
 		}

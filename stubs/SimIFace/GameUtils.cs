@@ -196,7 +196,10 @@ namespace Sims3.SimIFace
             }
         }
 
-        // Loading the world file names its world: "SunsetValley.world" loads WorldName.SunsetValley.
+        // Loading the world file names its world: "SunsetValley.world" loads WorldName.SunsetValley; the world files whose
+        // names are not their worlds' are listed.
+        private static readonly Dictionary<string, WorldName> sWorldFiles = new Dictionary<string, WorldName> { { "Sims University", WorldName.University } };
+
         public static void TransitionToLoadWorld(string fileName)
         {
             sLoadFileName = fileName;
@@ -204,7 +207,7 @@ namespace Sims3.SimIFace
             WorldName world;
             string name = Path.GetFileNameWithoutExtension(fileName ?? string.Empty);
             int cut = name.IndexOf('_');
-            if (Enum.TryParse(name, true, out world) || (cut > 0 && Enum.TryParse(name.Substring(0, cut), true, out world)))
+            if (Enum.TryParse(name, true, out world) || (cut > 0 && Enum.TryParse(name.Substring(0, cut), true, out world)) || sWorldFiles.TryGetValue(cut > 0 ? name.Substring(0, cut) : name, out world))
             {
                 sCurrentWorld = world;
             }

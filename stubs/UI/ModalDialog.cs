@@ -1,8 +1,10 @@
 // Stand-in for the engine UI's modal dialog: a window made from a layout that blocks the game until it ends.
 // A dialog that starts ends at once: with the player's next answer (Answers, queued by the host) if there is one,
-// else with its cancel answer.
+// else with its cancel answer. A dialog whose layout the host registered gets the layout's window and controls: the answer
+// picks entries of its lists and presses its default button, and the dialog stays up until its own handlers end it.
 using System;
 using System.Collections.Generic;
+using Sims3.SimIFace;
 
 namespace Sims3.UI
 {
@@ -47,7 +49,7 @@ namespace Sims3.UI
             mLayoutName = layoutName;
             mPauseMode = pauseMode;
             mCategory = category;
-            mModalDialogWindow = new Window();
+            mModalDialogWindow = UIManager.LoadLayout(ResourceKey.CreateUILayoutKey(layoutName)).GetWindowByExportID(exportId) as Window ?? new Window();
             mModalDialogWindow.ID = (uint)exportId;
             mModalDialogWindow.Visible = false;
             UIManager.GetUITopWindow().AddChild(mModalDialogWindow);
@@ -104,9 +106,57 @@ namespace Sims3.UI
             mIsModal = true;
             mModalDialogWindow.Visible = true;
             UIManager.PushModal(mModalDialogWindow);
-            if (!mEnded)
+            if (mEnded)
             {
-                EndDialog(Answers.Count > 0 ? Answer(Answers.Dequeue()) : CancelID);
+                return;
+            }
+            string answer = Answers.Count > 0 ? Answers.Dequeue() : null;
+            if (answer == null || !Press(answer))
+            {
+                EndDialog(answer != null ? Answer(answer) : CancelID);
+                return;
+            }
+            // The engine's modal loop: the other script tasks run while the dialog is up.
+            while (mIsModal && Simulator.CheckYieldingContext(false))
+            {
+                Simulator.Sleep(0);
+            }
+            if (mIsModal)
+            {
+                EndDialog(CancelID);
+            }
+        }
+
+        // Each word of the answer picks the entry of the window's lists whose text ends with it; then the default button is
+        // pressed. False when the answer is no, or the window has no such button or it takes no press.
+        private bool Press(string answer)
+        {
+            Button button = mModalDialogWindow == null ? null : mModalDialogWindow.GetChildByID(SelectedID, true) as Button;
+            if (button == null || Array.Exists(new string[] { "no", "cancel" }, delegate(string s) { return string.Equals(s, answer, StringComparison.OrdinalIgnoreCase); }))
+            {
+                return false;
+            }
+            foreach (string word in answer.Split(' '))
+            {
+                Pick(mModalDialogWindow, word);
+            }
+            return button.Press();
+        }
+
+        private static void Pick(WindowBase window, string word)
+        {
+            for (uint i = 0; i < window.ChildCount; i++)
+            {
+                WindowBase child = window.GetChildByIndex(i);
+                ComboBox list = child as ComboBox;
+                for (int entry = 0; list != null && entry < list.ValueList.Count; entry++)
+                {
+                    if (list.ValueList[entry].EndsWith(word, StringComparison.OrdinalIgnoreCase))
+                    {
+                        list.CurrentSelection = (uint)entry;
+                    }
+                }
+                Pick(child, word);
             }
         }
 

@@ -72,7 +72,6 @@ namespace Sims3.UI
         public delegate void ItemDoubleClickedHandler(TableContainer sender, TableRow row);
 
         private readonly List<TableRow> mRows = new List<TableRow>();
-        private readonly List<TableRow> mPending = new List<TableRow>();
         private int mSelectedItem = -1;
         private int mTopRow;
 
@@ -104,13 +103,12 @@ namespace Sims3.UI
 
         public void AddRow(TableRow row)
         {
-            mPending.Add(row);
+            mRows.Add(row);
         }
 
+        // Draws the rows added; they count from AddRow on.
         public void Flush()
         {
-            mRows.AddRange(mPending);
-            mPending.Clear();
         }
 
         public TableRow GetRow(int index)
@@ -138,7 +136,6 @@ namespace Sims3.UI
         public void Clear()
         {
             mRows.Clear();
-            mPending.Clear();
             mSelectedItem = -1;
         }
 

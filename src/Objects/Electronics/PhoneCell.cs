@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
+using Sims3.Gameplay.Academics;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
@@ -24,7 +25,7 @@ namespace Sims3.Gameplay.Objects.Electronics
 	/// <summary>
 	/// The cell phone every sim from child up carries (Sim.GrantCellPhone). It registers with the PhoneService, rings for
 	/// the calls meant for its owner or the owner's household and has them answered, and offers the calls that open
-	/// what only a phone opens: the services window, a house party and a trip abroad.
+	/// what only a phone opens: the services window, a house party, a trip abroad and university.
 	/// </summary>
 	public class PhoneCell : GameObject, IPhoneCell
 	{
@@ -43,6 +44,7 @@ namespace Sims3.Gameplay.Objects.Electronics
 			AddInventoryInteraction(CallThrowParty.Singleton);
 			AddInventoryInteraction(CallAdoptPet.Singleton);
 			AddInventoryInteraction(CallPlanVacation.Singleton);
+			AddInventoryInteraction(CallEnrollInUniversity.Singleton);
 			PhoneService.RegisterPhone(this);
 		}
 
@@ -171,6 +173,7 @@ namespace Sims3.Gameplay.Objects.Electronics
 			pairs.Add(new InteractionObjectPair(CallThrowParty.Singleton, this));
 			pairs.Add(new InteractionObjectPair(CallAdoptPet.Singleton, this));
 			pairs.Add(new InteractionObjectPair(CallPlanVacation.Singleton, this));
+			pairs.Add(new InteractionObjectPair(CallEnrollInUniversity.Singleton, this));
 			return pairs;
 		}
 
@@ -391,6 +394,40 @@ namespace Sims3.Gameplay.Objects.Electronics
 					return false;
 				}
 				TravelUtil.TriggerTravelToVacationWorld(Actor, trip);
+				return true;
+			}
+		}
+
+		/// <summary>
+		/// Enrolls in university in the enrollment dialog (AcademicCareer.EnrollInAcademicCareer); the students chosen set out
+		/// for the university world right after the call, the tuition paid as they leave.
+		/// </summary>
+		public sealed class CallEnrollInUniversity : Interaction<Sim, PhoneCell>
+		{
+			public static readonly InteractionDefinition Singleton = new Definition();
+
+			private sealed class Definition : InteractionDefinition<Sim, PhoneCell, CallEnrollInUniversity>
+			{
+				protected override string GetInteractionName(Sim actor, PhoneCell target, InteractionObjectPair iop)
+				{
+					return Localization.LocalizeString(sLocalizationKey + ":CallEnrollInUniversity");
+				}
+
+				protected override bool Test(Sim a, PhoneCell target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+				{
+					return !isAutonomous && TravelUtil.CanSimTriggerTravelToUniversityWorld(a, ref greyedOutTooltipCallback);
+				}
+			}
+
+			protected override bool Run()
+			{
+				List<SimDescription> students;
+				int tuitionCost;
+				if (!AcademicCareer.EnrollInAcademicCareer(Actor, out students, out tuitionCost))
+				{
+					return false;
+				}
+				TravelUtil.TriggerTravelToUniversityWorld(students, tuitionCost);
 				return true;
 			}
 		}

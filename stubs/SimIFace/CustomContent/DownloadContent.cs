@@ -85,12 +85,54 @@ namespace Sims3.SimIFace.CustomContent
             }
             if (contents != null)
             {
+                HashSet<object> carried = new HashSet<object>();
                 foreach (System.Reflection.FieldInfo field in stored.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
                 {
                     field.SetValue(contents, field.GetValue(stored));
+                    carried.Add(field.GetValue(stored));
+                }
+                foreach (object held in carried)
+                {
+                    DropLeftWorld(held, 4, new HashSet<object>(), carried);
                 }
             }
             return true;
+        }
+
+        // What a stored household held of the world it left (its home lot, its sims' objects) was dropped with that world: it
+        // does not come along, so the import makes its sims anew; the household itself comes. Walks the household's own data a
+        // few references deep.
+        private static void DropLeftWorld(object held, int depth, HashSet<object> seen, HashSet<object> carried)
+        {
+            if (held == null || depth < 0 || held is string || held.GetType().IsPrimitive || !seen.Add(held))
+            {
+                return;
+            }
+            System.Collections.IEnumerable items = held as System.Collections.IEnumerable;
+            if (items != null && held.GetType().Namespace.StartsWith("System"))
+            {
+                foreach (object item in items)
+                {
+                    DropLeftWorld(item, depth - 1, seen, carried);
+                }
+                return;
+            }
+            for (System.Type type = held.GetType(); type != null; type = type.BaseType)
+            {
+                foreach (System.Reflection.FieldInfo field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                {
+                    object value = field.GetValue(held);
+                    IHasScriptProxy worldObject = value as IHasScriptProxy;
+                    if (worldObject != null && !carried.Contains(value) && worldObject.Proxy != null && ScriptProxy.FindTask(worldObject.Proxy.ObjectId) != worldObject.Proxy)
+                    {
+                        field.SetValue(held, null);
+                    }
+                    else if (!field.FieldType.IsValueType)
+                    {
+                        DropLeftWorld(value, depth - 1, seen, carried);
+                    }
+                }
+            }
         }
 
         public static object GetHouseholdContents(ulong contentId)
