@@ -1,7 +1,7 @@
 // The start: does the engine's part (constructs Gameflow, raises the startup events, loads a world with its lots,
 // ticks the simulator), takes the player's part from a file of actions, and prints what the gameplay computes.
 // Usage: dotnet run --project host -- [hours] [player actions file]
-// Actions: seed N, run H, buy CLASS [x z] [price], pick SIM ITEM [TARGET], answer TEXT, type LINE, speed NAME, seasons DAYS, mode NAME, map, save NAME, load NAME.
+// Actions: seed N, run H, buy CLASS [x z] [price], pick SIM ITEM [TARGET], traits SIM NAME..., answer TEXT, type LINE, speed NAME, seasons DAYS, mode NAME, map, save NAME, load NAME.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -35,6 +35,7 @@ namespace Host
         public static Lot NeighbourLot;
         public static Lot ForSaleLot;
         public static Lot TownLot;
+        public static Lot FireStationLot;
         private static bool sNotInWorld;
         private static bool sBooted;
         private static int sNotices;
@@ -140,6 +141,12 @@ namespace Host
             {
                 Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(petJig, ProductVersion.EP5), typeof(SocialJigTwoPerson).FullName);
             }
+            // The jigs a sim or an animal turns in place on while routing (Terrain.GetTurnInPlaceJigForAnimal).
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("GuitarJig"), typeof(SocialJigOnePerson).FullName);
+            foreach (string turnJig in new string[] { "horseTurnInPlaceJig", "foalTurnInPlaceJig", "dogTurnInPlaceJig" })
+            {
+                Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(turnJig, ProductVersion.EP5), typeof(SocialJigOnePerson).FullName);
+            }
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("elevatorDecoInterior", ProductVersion.EP3), typeof(Sims3.Gameplay.Objects.Elevator.ElevatorInterior).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("backpackCollege", ProductVersion.EP9), typeof(Sims3.Gameplay.Objects.PlainBackpack).FullName);
             // The enrollment dialog's layout: its two tables, buttons, degree list, course load slider, credit bars and texts.
@@ -181,6 +188,7 @@ namespace Host
             NeighbourLot = AddLot(new Vector3(50f, 0f, 10f), LotType.Residential, "Neighbours");
             ForSaleLot = AddLot(new Vector3(90f, 0f, 10f), LotType.Residential, "For sale");
             TownLot = AddLot(new Vector3(10f, 0f, 50f), LotType.Community, "Town square");
+            FireStationLot = AddLot(new Vector3(90f, 0f, 50f), LotType.Community, "Fire station", CommercialLotSubType.kFireStation);
             if (GameUtils.GetCurrentWorldType() == WorldType.Vacation)
             {
                 AddLot(new Vector3(50f, 0f, 50f), LotType.Commercial, "Base camp", CommercialLotSubType.kEP12_BaseCampTemplate);
@@ -365,6 +373,9 @@ namespace Host
                 case "tone":
                     SetTone(FindSim(words[1]), words[2]);
                     break;
+                case "traits":
+                    SetTraits(FindSim(words[1]), words);
+                    break;
                 case "promise":
                     Promise(rest);
                     break;
@@ -405,6 +416,12 @@ namespace Host
                     Say("  saved: " + Options.SaveGame(true, true, false));
                     break;
                 case "load":
+                    // The engine's UI loads a save from the main menu: from the world, the player quits to it without saving first.
+                    if (GameStates.IsInWorld())
+                    {
+                        GameStates.TransitionToLeaveInWorld();
+                        Step("main menu", delegate { return !GameStates.IsInWorld() && !GameStates.IsWorldShuttingDown; });
+                    }
                     string saveFile = rest.EndsWith(".sims3", StringComparison.OrdinalIgnoreCase) ? rest : rest + ".sims3";
                     Say("  loading: " + Responder.Instance.MainMenuModel.LoadAndTransitionToSaveGame(saveFile, new SaveGameMetadata()));
                     Step("live mode", delegate { return GameStates.IsLiveState; });
@@ -481,6 +498,28 @@ namespace Host
                 }
             }
             Say("  no tone " + name);
+        }
+
+        // The player's trait choice in Create-a-Sim: the sim's visible traits become the ones named, as
+        // CASLogic.ExecuteSetTraits sets them.
+        private static void SetTraits(Sim sim, string[] words)
+        {
+            List<Sims3.Gameplay.ActorSystems.TraitNames> traits = new List<Sims3.Gameplay.ActorSystems.TraitNames>();
+            for (int i = 2; i < words.Length; i++)
+            {
+                traits.Add((Sims3.Gameplay.ActorSystems.TraitNames)Enum.Parse(typeof(Sims3.Gameplay.ActorSystems.TraitNames), words[i], true));
+            }
+            foreach (Sims3.Gameplay.ActorSystems.Trait trait in new List<Sims3.Gameplay.ActorSystems.Trait>(sim.TraitManager.List))
+            {
+                if (trait.IsVisible && !traits.Contains(trait.Guid))
+                {
+                    sim.TraitManager.RemoveElement(trait.Guid);
+                }
+            }
+            foreach (Sims3.Gameplay.ActorSystems.TraitNames trait in traits)
+            {
+                Say(sim.TraitManager.HasElement(trait) || sim.TraitManager.AddElement(trait) ? "  trait: " + trait : "  trait refused: " + trait);
+            }
         }
 
         private static Sim FindSim(string firstName)

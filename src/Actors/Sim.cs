@@ -114,6 +114,8 @@ namespace Sims3.Gameplay.Actors
             {
                 VisibleActors.Add(this);
             }
+            // Other sims' autonomy finds this sim on its lot's map to start a conversation with it.
+            AddInteraction(SocializeWith.Singleton, true);
         }
 
         private void SetSimDescription(SimDescription description)
@@ -1121,7 +1123,7 @@ namespace Sims3.Gameplay.Actors
 
         public bool IsActiveFirefighter
         {
-            get { return Occupation is Firefighter && Occupation.IsAtWork; }
+            get { return Occupation is ActiveFireFighter && Occupation.IsAtWork; }
         }
 
         public void ShowTNSIfSelectable(string message, StyledNotification.NotificationStyle style)
