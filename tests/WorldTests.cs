@@ -50,15 +50,18 @@ namespace Start.Tests
         }
 
         [Fact]
-        public void AdamEnrollsAtUniversityOnHisPhoneAndMovesIntoTheDorm()
+        public void AdamEnrollsAtUniversityOnHisPhoneMovesIntoTheDormAndAttendsAClass()
         {
             // The test-score notice, the enrollment dialog (Science for Adam, one course a day for a term at 100 a credit) and
-            // its confirmation; he drives off, the world changes, and the university puts him up at the dorm.
-            string output = Game.Play(0f, "answer ok", "answer Science", "answer yes", "pick Adam EnrollInUniversity PhoneCell", "run 2");
+            // its confirmation; he drives off, the world changes, and the university puts him up at the dorm. Fed there before
+            // dawn, he goes to Tuesday's course (the term's courses start the day after enrolment, the last at 18:00).
+            string output = Game.Play(0f, "answer ok", "answer Science", "answer yes", "pick Adam EnrollInUniversity PhoneCell", "run 20",
+                "buy Pemmican 55 55", "pick Adam EatMorsel Pemmican", "run 18");
             Assert.Contains("dialog: Enrollment (accepted)", output);
             Assert.Contains("event kEnrolledInUniversity (Adam)", output);
             Assert.Contains("funds: 19900", output);
             Assert.Contains("world University: household Hale: Adam home on Dorm", output);
+            Assert.Contains("event kAttendedUniversityClass (Adam)", output);
         }
 
         // Runs the clock in steps until done, the Hales fed and rested between steps (the lot has no fridge or bed).
