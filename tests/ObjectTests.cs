@@ -29,12 +29,12 @@ namespace Start.Tests
             return null;
         }
 
-        // A bought couch: one sim sits on it, another naps on it and falls asleep (a fresh game: in the shared one, sims
-        // left alone nap on the couch too).
+        // A bought couch: one sim naps on it and falls asleep, another sits beside her (a fresh game: in the shared one, sims
+        // left alone nap on the couch too; the napper goes first, since a tired sitter may take the couch for a nap himself).
         [Fact]
         public void SimsSitAndNapOnABoughtCouch()
         {
-            string output = Game.Play(0, "buy Couch", "pick Adam Sit Couch", "run 0.1", "pick Beth Nap Couch", "run 1");
+            string output = Game.Play(0, "buy Couch", "pick Beth Nap Couch", "run 0.1", "pick Adam Sit Couch", "run 1");
             Assert.Contains("queued: Gameplay/Objects/Seating/Couch:Sit on Couch", output);
             Assert.Contains("doing: Gameplay/Abstracts/ScriptObject/Nap:InteractionName", output);
             Assert.Contains("event kSimFellAsleep (Beth)", output);
