@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Start.Tests
 {
-    // The world's systems from the start: bills by mail, seasons with their weather and holidays, real estate, a trip abroad.
+    // The world's systems from the start: bills by mail, seasons with their weather and holidays, real estate, a trip abroad, university.
     public class WorldTests
     {
         [Fact]
@@ -44,6 +44,21 @@ namespace Start.Tests
             Assert.Contains("funds: 19330", output);
             Assert.Contains("event kVacationTelemetryInfo", output);
             Assert.Contains("world China: household Hale: Adam at the base camp", output);
+        }
+
+        [Fact]
+        public void AdamEnrollsAtUniversityOnHisPhoneMovesIntoTheDormAndAttendsAClass()
+        {
+            // The test-score notice, the enrollment dialog (Science for Adam, one course a day for a term at 100 a credit) and
+            // its confirmation; he drives off, the world changes, and the university puts him up at the dorm. Fed there before
+            // dawn, he goes to Tuesday's course (the term's courses start the day after enrolment, the last at 18:00).
+            string output = Game.Play(0f, "answer ok", "answer Science", "answer yes", "pick Adam EnrollInUniversity PhoneCell", "run 20",
+                "buy Pemmican 55 55", "pick Adam EatMorsel Pemmican", "run 18");
+            Assert.Contains("dialog: Enrollment (accepted)", output);
+            Assert.Contains("event kEnrolledInUniversity (Adam)", output);
+            Assert.Contains("funds: 19900", output);
+            Assert.Contains("world University: household Hale: Adam home on Dorm", output);
+            Assert.Contains("event kAttendedUniversityClass (Adam)", output);
         }
 
         // Runs the clock in steps until done, the Hales fed and rested between steps (the lot has no fridge or bed).
