@@ -18,6 +18,16 @@ namespace Start.Tests
             Assert.Contains("event kReadBook (Adam)", output);
         }
 
+        // Adam skates laps of a small ice rink bought for the home lot and gains Skating skill level by level as he goes.
+        [Fact]
+        public void SkatingOnTheRinkTeachesSkating()
+        {
+            string output = Game.Play(0f, "buy SkatingRinkIceSmall", "pick Adam Skate SkatingRinkIceSmall", "run 1");
+            Assert.Contains("event kSkatingOnIce (Adam)", output);
+            Assert.Contains("event kSkillLevelUp (Adam)", output);
+            Assert.Contains("SkillList:SkatingLevel2", output);
+        }
+
         // Cleo, enrolled at creation, is taken to school by the school day's alarm (the day of enrolment is no school day);
         // the family is fed on the first evening.
         [Fact]

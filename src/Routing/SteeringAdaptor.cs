@@ -142,6 +142,9 @@ namespace Sims3.Gameplay.Routing
                 case RouteEvent.tEventType.kEventTypeRoad:
                     HandleEventStartFollowingRoad(context, re);
                     break;
+                case RouteEvent.tEventType.TravellingEvent:
+                    context.RoutingObject.RoutingComponent.RoutingDelegate(re);
+                    break;
             }
             ApplyKillRequest();
         }

@@ -537,9 +537,10 @@ namespace Sims3.SimIFace
             mOptions = on ? mOptions | option : mOptions & ~option;
         }
 
+        // The options the stand-in keeps no bit of their own for share the Unnamed bit; they never read as set.
         public bool GetOption(RouteOption option)
         {
-            return (mOptions & option) == option && option != RouteOption.None;
+            return (mOptions & option) == option && option != RouteOption.None && option != RouteOption.Unnamed;
         }
 
         public void SetOption2(RouteOption2 option, bool on)
@@ -1312,7 +1313,8 @@ namespace Sims3.SimIFace
             path.Points = points.Length > 1 ? points : new Vector3[] { points[0], points[0] };
             path.Start = path.Points[0];
             path.End = path.Points[path.Points.Length - 1];
-            path.Data.PathType = type;
+            // A skate (slide) or run path is followed on foot like a walk sub-path, in the sim's walk style.
+            path.Data.PathType = type == PathType.Slide || type == PathType.Run ? PathType.Walk : type;
             mPaths.Insert(Math.Max(0, Math.Min(index, mPaths.Count)), path);
         }
 
@@ -1560,6 +1562,7 @@ namespace Sims3.SimIFace
         private RouteEventCallback mFollowCallback;
         private float mSpeedPerTick;
         private float mDistanceTravelled;
+        private int mTicksSinceTravellingEvent;
 
         // The engine's part of following a route: each simulator tick the follower moves along the planned paths by its
         // speed; segment ends and arrival raise route events to the given handler and to the registered callbacks. A planned
@@ -1613,6 +1616,13 @@ namespace Sims3.SimIFace
         {
             float step = mSpeedPerTick;
             ObjectGuid follower = Follower != null ? Follower.ObjectId : ObjectGuid.InvalidObjectGuid;
+            // Every travelling-event interval (seconds, as the follower set it) of following, the follower hears where it is.
+            object interval = GetSetting("TravellingEventInterval", follower);
+            if (interval != null && ++mTicksSinceTravellingEvent >= (float)interval * StopWatch.kTicksPerSecond)
+            {
+                mTicksSinceTravellingEvent = 0;
+                Raise(RouteEvent.tEventType.TravellingEvent, "Travelling", Objects.GetPosition(follower), mCurrentSegment);
+            }
             while (step > 0f && IsFollowing)
             {
                 Vector3[] segment = Segment(mCurrentSegment);
