@@ -72,12 +72,12 @@ namespace Start.Tests
         }
 
         // Adam eats the pemmican the player bought (a morsel, carried as the carry system's base carryable): his hunger
-        // goes to its top.
+        // goes to its top (within the hour, or the next when he ends a conversation first).
         [Fact]
         public void AHungrySimEatsTheFoodThePlayerBuys()
         {
-            string output = Game.Play(0f, "run 3", "buy Pemmican", "pick Adam EatMorsel Pemmican", "run 1");
-            Assert.Matches(new Regex(@"== Monday 12:00.*\n  Adam Hale +hunger +(9\d|100)\.\d"), output);
+            string output = Game.Play(0f, "run 3", "buy Pemmican", "pick Adam EatMorsel Pemmican", "run 2");
+            Assert.Matches(new Regex(@"== Monday 1[23]:00.*\n  Adam Hale +hunger +(9\d|100)\.\d"), output);
             Assert.DoesNotContain("Script error", output);
         }
 

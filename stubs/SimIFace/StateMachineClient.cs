@@ -366,17 +366,27 @@ namespace Sims3.SimIFace
             private readonly StateMachineClient mClient;
             private readonly string mState;
 
+            private readonly List<IHasScriptProxy> mActors = new List<IHasScriptProxy>();
+
             public LaterEvents(StateMachineClient client, string state)
             {
                 mClient = client;
                 mState = state;
+                foreach (IHasScriptProxy actor in client.mActors.Values)
+                {
+                    if (actor != null && actor.Proxy != null)
+                    {
+                        mActors.Add(actor);
+                    }
+                }
             }
 
             public override void Simulate()
             {
                 Simulator.Sleep(kClipTicks);
                 Simulator.DestroyObject(ObjectId);
-                if (!mClient.mDisposed)
+                // A clip stops with an actor that was destroyed while it played.
+                if (!mClient.mDisposed && mActors.TrueForAll(delegate(IHasScriptProxy actor) { return actor.Proxy != null; }))
                 {
                     mClient.PlayOut(mState);
                 }
