@@ -628,6 +628,12 @@ namespace Sims3.Gameplay.Careers
             clone.mCurLevel = Level1;
             clone.mPerformance = 0f;
             clone.CareerEventManager = null;
+            // Each sim's career has tones of its own: a tone keeps its career and its motive deltas.
+            clone.Tones = new List<CareerTone>();
+            foreach (CareerTone tone in Tones)
+            {
+                clone.Tones.Add((CareerTone)Activator.CreateInstance(tone.GetType(), true));
+            }
             return clone;
         }
 
