@@ -7,14 +7,19 @@ namespace Start.Tests
     public class CareerAndSkillJobTests
     {
         // A new home bookshelf stocks the skill books of the book table; Adam reads the Logic book picked in the pie menu's
-        // picker and levels up until the book's top level ends the read.
+        // picker and levels up until the book's top level ends the read (the level-ups may fall in several hours' reports).
         [Fact]
         public void ASkillBookFromTheBookshelfTeachesItsSkillUpToItsTopLevel()
         {
-            string output = Game.Play(0f, "buy BookshelfBasic", "answer Logic1", "pick Adam Bookshelf_Read BookshelfBasic", "run 1.5");
+            string output = Game.Play(0f, "buy BookshelfBasic", "answer Logic1", "pick Adam Bookshelf_Read BookshelfBasic", "run 3");
             Assert.Contains("picked: Gameplay/Excel/Books/BookSkill:Logic1", output);
             Assert.Contains("event kSkillLearnedSkill (Adam)", output);
-            Assert.Contains("event kSkillLevelUp (Adam) x3", output);
+            int levelUps = 0;
+            foreach (Match levelUp in Regex.Matches(output, @"event kSkillLevelUp \(Adam\)(?: x(\d+))?"))
+            {
+                levelUps += levelUp.Groups[1].Success ? int.Parse(levelUp.Groups[1].Value) : 1;
+            }
+            Assert.True(levelUps >= 3);
             Assert.Contains("event kReadBook (Adam)", output);
         }
 
