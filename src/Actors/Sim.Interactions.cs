@@ -2532,6 +2532,8 @@ namespace Sims3.Gameplay.Actors
 
             public class InteractionTuningDefinition : InteractionDefinition<Sim, Sim, SocializeWith>
             {
+                // The base social test (so ScubaSocializeWith names it): a sim asleep, eating or busy with what the player
+                // picked is not walked up to, as a conversation's members are turned to face it ahead of what they do.
                 protected override bool Test(Sim a, Sim target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
                     return a.CanBeSocializedWith && InteractionDefinitionUtilities.IsPass(SocialInteractionA.Definition.CanSocializeWith(null, a, target, isAutonomous, ref greyedOutTooltipCallback));
