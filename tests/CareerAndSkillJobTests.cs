@@ -48,13 +48,15 @@ namespace Start.Tests
 
         // Cleo comes home from her first school day with homework in her inventory and does it from its pie menu. Her social
         // need falls through the night (no sleep) and, once it is near its bottom, calls the social worker four hours later; Beth
-        // chats with her through Monday so that it comes after the homework; the family is fed on the first evening.
+        // chats with her through Monday so that it comes after the homework. The family is fed on the first evening: the player
+        // picks each to eat, and with food to spare on the lot, one whose pemmican another ate first (any sim may eat food left
+        // there) eats another.
         [Fact]
         public void CleoComesHomeWithHomeworkAndDoesIt()
         {
             string output = Game.Play(0f, "pick Beth Chat Cleo", "run 3", "pick Beth Chat Cleo", "run 3", "pick Beth Chat Cleo", "run 3",
-                "pick Beth Chat Cleo", "run 3", "buy Pemmican", "pick Cleo EatMorsel Pemmican", "run 0.5", "buy Pemmican",
-                "pick Beth EatMorsel Pemmican", "run 0.5", "buy Pemmican", "pick Adam EatMorsel Pemmican", "run 17.5",
+                "pick Beth Chat Cleo", "run 3", "buy Pemmican", "buy Pemmican", "buy Pemmican", "buy Pemmican", "buy Pemmican",
+                "pick Cleo EatMorsel Pemmican", "pick Beth EatMorsel Pemmican", "pick Adam EatMorsel Pemmican", "run 18.5",
                 "pick Cleo Homework Homework", "run 1");
             Assert.Contains("event kFinishedSchool (Cleo)", output);
             Assert.Contains("queued: Gameplay/Objects/Miscellaneous/Homework/DoHomework:InteractionName on Homework", output);
@@ -71,13 +73,15 @@ namespace Start.Tests
             Assert.Contains("event kEventCareerHired (Adam)", output);
         }
 
-        // Adam eats the pemmican the player bought (a morsel, carried as the carry system's base carryable): his hunger
-        // goes to its top (within the hour, or the next when he ends a conversation first).
+        // The player buys pemmican (a morsel, carried as the carry system's base carryable) and picks Adam to eat it: its
+        // eater's hunger goes to its top. A hungry Beth or Cleo may eat it first while Adam still ends a conversation (the
+        // social's other side plays its loops out), as any sim may eat food left on the lot.
         [Fact]
         public void AHungrySimEatsTheFoodThePlayerBuys()
         {
             string output = Game.Play(0f, "run 3", "buy Pemmican", "pick Adam EatMorsel Pemmican", "run 2");
-            Assert.Matches(new Regex(@"== Monday 1[23]:00.*\n  Adam Hale +hunger +(9\d|100)\.\d"), output);
+            Assert.Contains("queued: Gameplay/Abstracts/ScriptObject/EatMorsel:InteractionName on Pemmican", output);
+            Assert.Matches(new Regex(@"== Monday 1[23]:00.*\n(  .*\n){0,2}  \w+ Hale +hunger +(9\d|100)\.\d"), output);
             Assert.DoesNotContain("Script error", output);
         }
 
