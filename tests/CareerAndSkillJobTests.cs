@@ -7,8 +7,7 @@ namespace Start.Tests
     public class CareerAndSkillJobTests
     {
         // A new home bookshelf stocks the skill books of the book table; Adam reads the Logic book picked in the pie menu's
-        // picker and levels up until the book's top level ends the read (the
-        // level-ups may fall in several hours' reports).
+        // picker and levels up until the book's top level ends the read (the level-ups may fall in several hours' reports).
         [Fact]
         public void ASkillBookFromTheBookshelfTeachesItsSkillUpToItsTopLevel()
         {
@@ -74,8 +73,8 @@ namespace Start.Tests
         }
 
         // The player buys pemmican (a morsel, carried as the carry system's base carryable) and picks Adam to eat it: its
-        // eater's hunger goes to its top. A hungry Beth or Cleo may eat it first while Adam still ends a conversation (the
-        // social's other side plays its loops out), as any sim may eat food left on the lot.
+        // eater's hunger goes to its top. A hungry Beth or Cleo may reach it first while Adam ends a conversation or walks
+        // there, as any sim may eat food left on the lot.
         [Fact]
         public void AHungrySimEatsTheFoodThePlayerBuys()
         {
