@@ -365,7 +365,11 @@ namespace Host
                     RunHours(float.Parse(words[1], CultureInfo.InvariantCulture));
                     break;
                 case "buy":
-                    Buy(words[1], words.Length > 3 ? new Vector3(Number(words[2]), 0f, Number(words[3])) : HomeLot.Position, words.Length % 2 == 1 ? (int)Number(words[words.Length - 1]) : 0);
+                    // buy CLASS SIM: placed at that sim's feet.
+                    float ignored;
+                    bool atSim = words.Length == 3 && !float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out ignored);
+                    Buy(words[1], atSim ? FindSim(words[2]).Position : words.Length > 3 ? new Vector3(Number(words[2]), 0f, Number(words[3])) : HomeLot.Position,
+                        !atSim && words.Length % 2 == 1 ? (int)Number(words[words.Length - 1]) : 0);
                     break;
                 case "pick":
                     Pick(FindSim(words[1]), words[2], words.Length > 3 ? words[3] : null);
