@@ -7,8 +7,7 @@ namespace Start.Tests
     public class CareerAndSkillJobTests
     {
         // A new home bookshelf stocks the skill books of the book table; Adam reads the Logic book picked in the pie menu's
-        // picker and levels up until the book's top level ends the read (the
-        // level-ups may fall in several hours' reports).
+        // picker and levels up until the book's top level ends the read (the level-ups may fall in several hours' reports).
         [Fact]
         public void ASkillBookFromTheBookshelfTeachesItsSkillUpToItsTopLevel()
         {
