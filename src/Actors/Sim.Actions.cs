@@ -718,7 +718,8 @@ namespace Sims3.Gameplay.Actors
         // Dying runs as the KillSim interaction, which turns the sim into a ghost or an urn.
         public bool Kill(SimDescription.DeathType deathType, GameObject objectKiller, bool playDeathAnim)
         {
-            if (!CanBeKilled())
+            // A death already queued behind the current interaction is not queued again.
+            if (!CanBeKilled() || mInteractionQueue.HasInteractionOfType(Urnstone.KillSim.Singleton))
             {
                 return false;
             }
