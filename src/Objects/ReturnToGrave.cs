@@ -254,8 +254,8 @@ namespace Sims3.Gameplay.Objects
            AshPile mAshPile;
            public Core.SocialJig SocialJig = null;
            /// <summary>
-           /// Only cleared at the end of Run, so any early exit or interruption brings the Sim back
-           /// to life.
+           /// Cleared at the end of Run, or by the reaper as he takes the soul, so any other early exit
+           /// or interruption brings the Sim back to life.
            /// </summary>
            public bool CancelDeath = true;
            public bool PlayDeathAnimation = true;

@@ -105,11 +105,12 @@ namespace Sims3.Gameplay.Services
                 Household household = soul.Household;
                 Vector3 position = Target.Position;
                 Target.AddExitReason(ExitReason.HigherPriorityNext);
-                // The dying sim's KillSim counts the death as final once it has ended on that exit reason; destroyed
-                // before, its cleanup would bring the soul back to life (no death style) while its grave is made.
-                while (Target.InteractionQueue.HasInteractionOfType(Urnstone.KillSim.Singleton))
+                // The soul is taken, so the death is final: the dying sim's KillSim, ended by the destroy below, must not
+                // bring it back to life (no death style) while its grave is made.
+                Urnstone.KillSim killSim = Target.CurrentInteraction as Urnstone.KillSim;
+                if (killSim != null)
                 {
-                    Simulator.Sleep(1);
+                    killSim.CancelDeath = false;
                 }
                 Target.RemoveInteractionByType(InteractionDefinition);
                 Urnstone grave = Urnstone.CreateGrave(soul, true, false);
