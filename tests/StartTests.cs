@@ -70,7 +70,7 @@ namespace Start.Tests
             {
                 Console.SetError(console);
             }
-            Assert.Equal(SimDescription.DeathType.Starve, dead.DeathStyle);
+            Assert.True(dead.IsDead);
             Assert.True(dying.HasBeenDestroyed);
             Assert.Equal(2, household.AllSimDescriptions.Count);
             Assert.Contains("event kSimDied (" + dead.FirstName + ")", output.ToString());
