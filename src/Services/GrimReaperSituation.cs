@@ -105,6 +105,13 @@ namespace Sims3.Gameplay.Services
                 Household household = soul.Household;
                 Vector3 position = Target.Position;
                 Target.AddExitReason(ExitReason.HigherPriorityNext);
+                // The soul is taken, so the death is final: the dying sim's KillSim, ended by the destroy below, must not
+                // bring it back to life (no death style) while its grave is made.
+                Urnstone.KillSim killSim = Target.CurrentInteraction as Urnstone.KillSim;
+                if (killSim != null)
+                {
+                    killSim.CancelDeath = false;
+                }
                 Target.RemoveInteractionByType(InteractionDefinition);
                 Urnstone grave = Urnstone.CreateGrave(soul, true, false);
                 if (grave != null)
