@@ -1,7 +1,7 @@
 // The start: does the engine's part (constructs Gameflow, raises the startup events, loads a world with its lots,
 // ticks the simulator), takes the player's part from a file of actions, and prints what the gameplay computes.
 // Usage: dotnet run --project host -- [hours] [player actions file]
-// Actions: seed N, run H, buy CLASS [x z] [price], pick SIM ITEM [TARGET], traits SIM NAME..., answer TEXT, type LINE, speed NAME, seasons DAYS, mode NAME, map, save NAME, load NAME.
+// Actions: seed N, run H, buy CLASS [x z] [price], pick SIM ITEM [TARGET], cancel SIM [ITEM], traits SIM NAME..., answer TEXT, type LINE, speed NAME, seasons DAYS, mode NAME, map, save NAME, load NAME.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -374,6 +374,9 @@ namespace Host
                 case "pick":
                     Pick(FindSim(words[1]), words[2], words.Length > 3 ? words[3] : null);
                     break;
+                case "cancel":
+                    Cancel(FindSim(words[1]), words.Length > 2 ? words[2] : null);
+                    break;
                 case "tone":
                     SetTone(FindSim(words[1]), words[2]);
                     break;
@@ -450,13 +453,20 @@ namespace Host
         }
 
         // Buy mode: the catalogue's object of that class placed at the spot; the engine makes it from its resource.
-        // With a price, the catalogue lists the class at that price and buy mode takes it from the household's funds.
+        // With a price, the catalogue lists the class at that price and buy mode takes it from the household's funds, if it
+        // has that much.
         private static void Buy(string className, Vector3 position, int price)
         {
             Type type = FindClass(className);
             if (type == null)
             {
                 Say("  no such class");
+                return;
+            }
+            // Buy mode refuses what the household can't afford.
+            if (price > Family.FamilyFunds)
+            {
+                Say("  refused: costs " + price + ", funds " + Family.FamilyFunds);
                 return;
             }
             if (price > 0)
@@ -511,7 +521,16 @@ namespace Host
             List<Sims3.Gameplay.ActorSystems.TraitNames> traits = new List<Sims3.Gameplay.ActorSystems.TraitNames>();
             for (int i = 2; i < words.Length; i++)
             {
-                traits.Add((Sims3.Gameplay.ActorSystems.TraitNames)Enum.Parse(typeof(Sims3.Gameplay.ActorSystems.TraitNames), words[i], true));
+                // A name that is no trait is refused; the others are still given.
+                Sims3.Gameplay.ActorSystems.TraitNames trait;
+                if (Enum.TryParse(words[i], true, out trait) && Enum.IsDefined(typeof(Sims3.Gameplay.ActorSystems.TraitNames), trait))
+                {
+                    traits.Add(trait);
+                }
+                else
+                {
+                    Say("  trait refused: " + words[i]);
+                }
             }
             foreach (Sims3.Gameplay.ActorSystems.Trait trait in new List<Sims3.Gameplay.ActorSystems.Trait>(sim.TraitManager.List))
             {
@@ -538,7 +557,8 @@ namespace Host
             throw new ArgumentException("no sim named " + firstName);
         }
 
-        // The target: a sim by first name, the lot, a lot by name, or the nearest object of that class; else the sim itself.
+        // The target: a sim by first name, the lot, a lot by name, what the sim carries, or the nearest object of that class in
+        // the world; else the sim itself.
         private static GameObject FindTarget(Sim actor, string target)
         {
             if (target == null)
@@ -571,7 +591,8 @@ namespace Host
                 Sim sim = obj as Sim;
                 bool match = sim != null && sim.SimDescription != null ? string.Equals(sim.SimDescription.FirstName, target, StringComparison.OrdinalIgnoreCase)
                     : obj.GetType().Name == target || obj.GetType().FullName == target;
-                if (match && (nearest == null || (obj.Position - actor.Position).LengthSqr() < (nearest.Position - actor.Position).LengthSqr()))
+                // The player clicks only what is in the world (not what another sim still carries out of it, nor a container's contents).
+                if (match && obj.InWorld && (nearest == null || (obj.Position - actor.Position).LengthSqr() < (nearest.Position - actor.Position).LengthSqr()))
                 {
                     nearest = obj;
                 }
@@ -588,7 +609,12 @@ namespace Host
                 Say("  no target " + targetName);
                 return;
             }
-            PlumbBob.ForceSelectActor(actor);
+            // Only a sim of the active household can be selected.
+            if (!PlumbBob.SelectActor(actor))
+            {
+                Say("  not selectable: " + actor.SimDescription.FirstName + " is not of the active household");
+                return;
+            }
             Sims3.UI.Hud.PieMenu.Hide();
             GameObjectHit hit = new GameObjectHit(target is Lot ? GameObjectHitType.Terrain : GameObjectHitType.Object);
             hit.mId = target.ObjectId.Value;
@@ -651,6 +677,40 @@ namespace Host
             Say("  not in the menu; it offers: " + string.Join(", ", offered));
         }
 
+        // The HUD's interaction queue: the player selects SIM and clicks the icon of its interaction whose name or interaction
+        // definition contains ITEM (the running one when none is given); the queue cancels it as the HUD asks it to.
+        private static void Cancel(Sim sim, string item)
+        {
+            if (!PlumbBob.SelectActor(sim))
+            {
+                Say("  not selectable: " + sim.SimDescription.FirstName + " is not of the active household");
+                return;
+            }
+            foreach (InteractionInstance instance in sim.InteractionQueue.InteractionList)
+            {
+                string name = instance.GetInteractionName();
+                if (item == null || Names(instance.InteractionObjectPair, name, item))
+                {
+                    if (!sim.InteractionQueue.IsInteractionCancellableByPlayer(instance.Id))
+                    {
+                        Say("  not cancellable: " + name);
+                        return;
+                    }
+                    bool running = instance == sim.CurrentInteraction;
+                    sim.InteractionQueue.CancelInteraction(instance.Id);
+                    // A running interaction stops at its next check of the sim's exit reasons.
+                    for (int tick = 0; tick < 2000 && (instance == sim.CurrentInteraction || sim.InteractionQueue.HasInteraction(instance)); tick++)
+                    {
+                        Simulator.Tick();
+                    }
+                    InteractionInstance current = sim.CurrentInteraction;
+                    Say("  cancelled" + (running ? " (running): " : ": ") + name + "; queue: " + sim.InteractionQueue.Count + ", doing: " + (current != null ? current.GetInteractionName() : "nothing"));
+                    return;
+                }
+            }
+            Say("  not in the queue");
+        }
+
         private static List<Sims3.UI.ObjectPicker.RowInfo> PickRow(List<Sims3.UI.ObjectPicker.TabInfo> tabs, string answer)
         {
             List<Sims3.UI.ObjectPicker.RowInfo> rows = new List<Sims3.UI.ObjectPicker.RowInfo>();
@@ -707,7 +767,7 @@ namespace Host
             for (; sDialogs < ModalDialog.Shown.Count; sDialogs++)
             {
                 ModalDialog dialog = ModalDialog.Shown[sDialogs];
-                Say("  dialog: " + dialog.LayoutName + (dialog.EndID == dialog.OkayID ? " (accepted)" : ""));
+                Say("  dialog: " + dialog.LayoutName + (dialog.PlayerAccepted ? " (accepted)" : " (cancelled)"));
             }
             SayLessons();
         }

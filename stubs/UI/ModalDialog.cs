@@ -86,6 +86,10 @@ namespace Sims3.UI
         public uint CancelID { get; set; }
         public uint SelectedID { get; set; }
 
+        // What the player chose, as the engine's UI knows the button clicked: true when the answer was yes/ok/accept, pressed
+        // the default button or picked a row; false when it was no or cancel, or the player clicked nothing.
+        public bool PlayerAccepted { get; private set; }
+
         public uint EndID
         {
             get { return mEndID; }
@@ -113,9 +117,12 @@ namespace Sims3.UI
             string answer = Answers.Count > 0 ? Answers.Dequeue() : null;
             if (answer == null || !Press(answer))
             {
-                EndDialog(answer != null ? Answer(answer) : CancelID);
+                uint endID = answer != null ? Answer(answer) : CancelID;
+                PlayerAccepted = answer != null && (IsYes(answer) || (endID == OkayID && OkayID != CancelID));
+                EndDialog(endID);
                 return;
             }
+            PlayerAccepted = true;
             // The engine's modal loop: the other script tasks run while the dialog is up.
             while (mIsModal && Simulator.CheckYieldingContext(false))
             {

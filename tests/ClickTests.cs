@@ -1,0 +1,52 @@
+using Xunit;
+
+namespace Start.Tests
+{
+    // The player's clicks as the start takes them: the HUD's queue, selection, targets, Create-a-Sim's traits, buy mode and
+    // dialogs, each in a fresh game of its own.
+    public class ClickTests
+    {
+        // Adam is sent to read and then to sit; the sit is cancelled in the queue, then the reading while it runs; a neighbour
+        // can't be selected.
+        [Fact]
+        public void AQueuedAndARunningInteractionAreCancelledAndANeighbourIsNotSelected()
+        {
+            string output = Game.Play(0, "buy BookshelfBasic 15 10", "buy Couch 14 16", "pick Adam ReadSomething BookshelfBasic", "pick Adam Sit Couch",
+                "cancel Adam Sit", "run 0.25", "cancel Adam", "pick Eve zzz Beth");
+            Assert.Contains("cancelled: Gameplay/Objects/Seating/Couch:Sit; queue: 1", output);
+            Assert.Contains("cancelled (running): Gameplay/Objects/ReadBook:Read; queue: 0", output);
+            Assert.Contains("not selectable: Eve is not of the active household", output);
+        }
+
+        // A wrong trait name is refused beside a good one; buy mode refuses what the funds don't cover; an object in Adam's
+        // inventory is not there for Beth to click.
+        [Fact]
+        public void AWrongTraitAnUnaffordableBuyAndAnObjectOutOfTheWorldAreRefused()
+        {
+            string output = Game.Play(0, "traits Adam CouchPotato Flierty", "buy Couch 20 16 30000", "buy AlchemyPotion 12 12",
+                "pick Adam PutInInventory AlchemyPotion", "run 0.5", "pick Beth Drink AlchemyPotion");
+            Assert.Contains("trait refused: Flierty", output);
+            Assert.Contains("trait: CouchPotato", output);
+            Assert.Contains("refused: costs 30000, funds 20000", output);
+            Assert.Contains("no target AlchemyPotion", output);
+        }
+
+        // The enrollment dialog cancelled (both its buttons end it the same way) is printed as the player chose.
+        [Fact]
+        public void ACancelledEnrollmentIsPrintedCancelled()
+        {
+            string output = Game.Play(0, "answer ok", "answer cancel", "pick Beth EnrollInUniversity PhoneCell", "run 0.5");
+            Assert.Contains("dialog: Enrollment (cancelled)", output);
+            Assert.DoesNotContain("kEnrolledInUniversity", output);
+        }
+
+        // The services window cancelled once closes; the pizza ordered in the next one comes and is paid.
+        [Fact]
+        public void ACancelledServicesWindowLeavesTheNextOrder()
+        {
+            string output = Game.Play(0, "answer cancel", "pick Adam CallServices PhoneCell", "answer PizzaDelivery", "pick Adam CallServices PhoneCell", "run 3");
+            Assert.Contains("event kOrderedService (Adam)", output);
+            Assert.Contains("notice: Gameplay/Services/ServiceDone:NPC", output);
+        }
+    }
+}
