@@ -426,8 +426,17 @@ namespace Host
                         GameStates.TransitionToLeaveInWorld();
                         Step("main menu", delegate { return !GameStates.IsInWorld() && !GameStates.IsWorldShuttingDown; });
                     }
-                    string saveFile = rest.EndsWith(".sims3", StringComparison.OrdinalIgnoreCase) ? rest : rest + ".sims3";
-                    Say("  loading: " + Responder.Instance.MainMenuModel.LoadAndTransitionToSaveGame(saveFile, new SaveGameMetadata()));
+                    // The main menu's list of saves fills in the picked save's details from its metadata and hands them on with it.
+                    SaveGameMetadata saveGame = new SaveGameMetadata();
+                    saveGame.mSaveFile = rest.EndsWith(".sims3", StringComparison.OrdinalIgnoreCase) ? rest : rest + ".sims3";
+                    Responder.Instance.MainMenuModel.GetSaveFileDetails(ref saveGame);
+                    bool loading = Responder.Instance.MainMenuModel.LoadAndTransitionToSaveGame(saveGame.mSaveFile, saveGame);
+                    Say("  loading: " + loading);
+                    if (!loading)
+                    {
+                        Say("  no save named " + rest + ": still at the main menu");
+                        break;
+                    }
                     Step("live mode", delegate { return GameStates.IsLiveState; });
                     Family = Household.ActiveHousehold;
                     Listen();

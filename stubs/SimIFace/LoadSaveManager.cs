@@ -372,12 +372,13 @@ namespace Sims3.SimIFace
             }
         }
 
-        // The gameplay's and the engine's own data and the collections they keep it in; not strings, delegates, types or the runtime's other objects.
+        // The gameplay's and the engine's own data, the collections they keep it in and every array (a dictionary's buckets are numbers); not strings,
+        // delegates, types or the runtime's other objects.
         private static bool Nests(Type type)
         {
             if (type.IsArray)
             {
-                return Nests(type.GetElementType()) || type.GetElementType() == typeof(object);
+                return true;
             }
             if (type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Delegate).IsAssignableFrom(type) || typeof(MemberInfo).IsAssignableFrom(type))
             {
@@ -475,6 +476,10 @@ namespace Sims3.SimIFace
                     }
                 }
             }
+            foreach (object obj in save.Nested.Keys)
+            {
+                MakeAnew(obj);
+            }
             foreach (KeyValuePair<object, object> entry in save.Nested)
             {
                 Array array = entry.Key as Array;
@@ -500,6 +505,27 @@ namespace Sims3.SimIFace
             }
             sLoadingKeys.Clear();
             return save.World;
+        }
+
+        // The engine's load makes an object of a class marked persistable anew through the constructor the class keeps for it
+        // (no parameters, not public), which sets up what the class keeps beside its saved fields; the saved fields are set after.
+        private static void MakeAnew(object obj)
+        {
+            Type type = obj.GetType();
+            PersistableAttribute persist = (PersistableAttribute)Attribute.GetCustomAttribute(type, typeof(PersistableAttribute));
+            ConstructorInfo constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            if (persist == null || !persist.Persistable || constructor == null)
+            {
+                return;
+            }
+            for (Type declaring = type; declaring != null; declaring = declaring.BaseType)
+            {
+                foreach (FieldInfo field in declaring.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    field.SetValue(obj, null);
+                }
+            }
+            constructor.Invoke(obj, null);
         }
 
         // The resource an object was made from, while its save is loading.
