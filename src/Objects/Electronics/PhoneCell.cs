@@ -354,7 +354,7 @@ namespace Sims3.Gameplay.Objects.Electronics
 				foreach (Sims3.Gameplay.Socializing.Relationship relationship in Sims3.Gameplay.Socializing.Relationship.Get(Actor))
 				{
 					SimDescription other = relationship.GetOtherSimDescription(Actor.SimDescription);
-					if (other != null && other.Household != Actor.Household && other.TeenOrAbove)
+					if (other != null && other.Household != Actor.Household && other.IsHuman && other.TeenOrAbove)
 					{
 						guests.Add(other);
 					}
