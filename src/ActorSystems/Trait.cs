@@ -317,7 +317,7 @@ namespace Sims3.Gameplay.ActorSystems
 		}
 
 		/// <summary>
-		/// A trait flagged None is only for characters with no occult type. All bits set allows any
+		/// A trait flagged None is only for characters with no occult type. All (every type) allows any
 		/// type. Any other flag needs at least one shared bit. A character without an occult
 		/// manager passes every check.
 		/// </summary>
@@ -329,7 +329,7 @@ namespace Sims3.Gameplay.ActorSystems
 				{
 					return false;
 				}
-				if (OccultAvailabiltiyFlag != ~OccultTypes.None && ((uint)OccultAvailabiltiyFlag & (uint)simDes.OccultManager.CurrentOccultTypes) == 0)
+				if (OccultAvailabiltiyFlag != OccultTypes.All && ((uint)OccultAvailabiltiyFlag & (uint)simDes.OccultManager.CurrentOccultTypes) == 0)
 				{
 					return false;
 				}
