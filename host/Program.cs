@@ -312,6 +312,8 @@ namespace Host
             if (active)
             {
                 PlumbBob.ForceSelectActor(household.AllActors[0]);
+                // The camera shows the active household's home: the engine makes it the active lot.
+                LotManager.SetActiveLot(lot, false);
             }
             Simulator.RunTicks(2);
             Say("household " + household.Name + ": " + household.AllSimDescriptions.Count + " sims, " + inWorld + " in the world on " + lot.Name + ", active: " + (Household.ActiveHousehold == household));

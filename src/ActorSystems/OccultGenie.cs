@@ -378,6 +378,8 @@ namespace Sims3.Gameplay.ActorSystems
             // points recover after a 30 sim-minute timeout. This runs on every instantiation, so
             // the point system is rebuilt for the new Sim.
             this.mGenieMagicPoints = new OccultMagicPointSystem(kMaxMagicPoints, kPowerShortageMagicPoints, kUsedMagicPointsTimeout, BuffNames.GeniePowerShortage, BuffNames.GeniePowerFailure, owningSim);
+            // The summoner asks the genie for a wish on the genie itself.
+            owningSim.AddInteraction(MakeWish.Singleton, true);
         }
 
         public override void UpdateSimOccultInfo(ref SimInfo.SimOccultInfo info)
