@@ -1,5 +1,5 @@
 // Stand-in for the engine's SimOutfit: an outfit resource (the parts a sim wears with their presets, blends, skin tone,
-// body shape and colours), read by key from the outfits a SimBuilder cached.
+// body shape and colours), read by key from the outfits a SimBuilder cached or, for a product's outfit, from its package.
 using System;
 using System.Collections.Generic;
 
@@ -56,7 +56,13 @@ namespace Sims3.SimIFace.CAS
         public SimOutfit(ResourceKey key, bool asReference)
         {
             mKey = key;
-            sOutfits.TryGetValue(key, out mData);
+            if (!sOutfits.TryGetValue(key, out mData) && key.TypeId == ResourceKey.kOutfitType && key.GroupId != 0u)
+            {
+                // An outfit of a product's package (its group is the product's): read from the package, which here
+                // holds its key and no parts.
+                mData = new Data();
+                Store(key, mData);
+            }
         }
 
         internal static void Store(ResourceKey key, Data data)
