@@ -149,6 +149,22 @@ namespace Host
             }
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("elevatorDecoInterior", ProductVersion.EP3), typeof(Sims3.Gameplay.Objects.Elevator.ElevatorInterior).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("backpackCollege", ProductVersion.EP9), typeof(Sims3.Gameplay.Objects.PlainBackpack).FullName);
+            // The piles and jigs the code creates by resource names that are not their classes' names: the trash a sim carries off
+            // a cleaned pile or that a knocked over can spills, the garden's soil, fire tiles, the leaf pile and rake, the
+            // raccoon's, homework help's and two-sim hacky sack's jigs.
+            foreach (string trash in new string[] { "TrashPileOutdoor", "TrashPileIndoor", "TrashBag", "recyclingPile" })
+            {
+                Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(trash), typeof(Sims3.Gameplay.Objects.Miscellaneous.TrashPile).FullName);
+            }
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("GardenSoil"), typeof(Sims3.Gameplay.Objects.Gardening.Soil).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("FireTile"), typeof(Sims3.Gameplay.Objects.Fire).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("EmergencyFireTile", ProductVersion.EP3), typeof(Sims3.Gameplay.Objects.Fire).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("scrapPile", ProductVersion.EP2), typeof(Sims3.Gameplay.Objects.HobbiesSkills.Inventing.Scrap).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("pileLeaves", ProductVersion.EP8), typeof(Sims3.Gameplay.Objects.Environment.LeafPile).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("rakeJig", ProductVersion.EP8), typeof(Jig).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("racoon_trashcan_jig", ProductVersion.EP5), typeof(Jig).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("HelpWithHomeworkJig"), typeof(SocialJigTwoPerson).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("kickyBag_dual_jig", ProductVersion.EP9), typeof(SocialJigTwoPerson).FullName);
             // The enrollment dialog's layout: its two tables, buttons, degree list, course load slider, credit bars and texts.
             Dictionary<uint, Type> enrollment = new Dictionary<uint, Type> { { 0x5EF6BD0u, typeof(TableContainer) }, { 0x5EF6BD3u, typeof(TableContainer) }, { 0x5EF6BD1u, typeof(Button) }, { 0x5EF6BD2u, typeof(Button) }, { 0x5EF6BD4u, typeof(Button) }, { 0x5EF6BD5u, typeof(Button) }, { 0xE7BD7A0u, typeof(Button) }, { 0xE7BD7A1u, typeof(Button) }, { 0xE55EB40u, typeof(ComboBox) }, { 0xE5C5F00u, typeof(Slider) }, { 0xE5F0040u, typeof(Sims3.UI.View.FillBarController) }, { 0xEB213B0u, typeof(Sims3.UI.View.FillBarController) }, { 0x5EF6BD9u, typeof(Window) }, { 0xEBDB8D0u, typeof(Window) }, { 0xE55BCB0u, typeof(Text) }, { 0xEBCC010u, typeof(Text) }, { 0xE61AF40u, typeof(Text) }, { 0xE7BDC60u, typeof(Text) }, { 0xEBCC7B0u, typeof(Text) }, { 0xEC20670u, typeof(Text) } };
             UIManager.RegisterLayoutWindow(ResourceKey.CreateUILayoutKey("Enrollment"), 1u, delegate(uint handle)
@@ -410,9 +426,14 @@ namespace Host
                     Mode(words[1].ToLowerInvariant());
                     break;
                 case "map":
-                    // The map view shows the tags the gameplay's map tags model gives it.
+                    // The map view shows the tags the gameplay's map tags model gives it that are active (an opportunity tag with no
+                    // opportunity, a work tag with no workplace, a building that the work tag already marks are not drawn).
                     foreach (IMapTag tag in Sims3.Gameplay.MapTags.MapTagsModel.Singleton.GetCurrentMapTags())
                     {
+                        if (tag is Sims3.Gameplay.MapTags.MapTag && !((Sims3.Gameplay.MapTags.MapTag)tag).IsActive)
+                        {
+                            continue;
+                        }
                         Lot lot = LotManager.GetLot(tag.LotId);
                         GameObject obj = GameObject.GetObject(tag.ObjectGuid);
                         Say("  tag " + tag.TagType + (lot != null ? " on " + lot.Name : "") + (obj != null ? " for " + (obj is Sim ? ((Sim)obj).SimDescription.FullName : obj.GetType().Name) : ""));
@@ -934,6 +955,17 @@ namespace Host
                     if (career != null && career.CurLevel != null)
                     {
                         Say(string.Format(CultureInfo.InvariantCulture, "  {0} works: {1} level {2}, performance {3:0.0}, mood {4}", sim.SimDescription.FirstName, career.Name, career.CurLevel.Level, career.Performance, sim.MoodManager.MoodValue));
+                    }
+                    // The skill journal: each skill the sim has, with its level of the skill's most.
+                    List<string> skills = new List<string>();
+                    foreach (Sims3.UI.Hud.ISkillJournalEntry entry in sim.SkillManager.SkillJournalEntries)
+                    {
+                        Sims3.Gameplay.Skills.Skill skill = entry as Sims3.Gameplay.Skills.Skill;
+                        skills.Add((skill != null ? skill.Guid.ToString() : entry.SkillGuid.ToString(CultureInfo.InvariantCulture)) + " " + entry.SkillLevel + "/" + entry.MaxSkillLevel);
+                    }
+                    if (skills.Count > 0)
+                    {
+                        Say("  " + sim.SimDescription.FirstName + " skills: " + string.Join(", ", skills));
                     }
                 }
             }

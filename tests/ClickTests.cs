@@ -48,5 +48,32 @@ namespace Start.Tests
             Assert.Contains("event kOrderedService (Adam)", output);
             Assert.Contains("notice: Gameplay/Services/ServiceDone:NPC", output);
         }
+
+        // A leaf pile cleaned up, a trash can knocked over and its spilt trash thrown away, hacky sack played by two sims: the
+        // trash piles and the two-sim jig the code creates by resource names resolve to the classes it expects.
+        [Fact]
+        public void TheTrashPilesAndTheHackySackJigTheCodeCreatesByNameResolve()
+        {
+            string output = Game.Play(0, "buy LeafPile 18 14", "pick Adam CleanUp LeafPile", "buy TrashcanOutside 12 12", "pick Beth KnockOver TrashcanOutside",
+                "run 1", "pick Beth DisposeTrash TrashPile", "buy HackySackObject 14 14", "answer 1", "pick Adam PlayWith HackySackObject", "run 1");
+            Assert.Contains("event kCleanedObject (Adam)", output);
+            Assert.Contains("event kCleanedObject (Beth)", output);
+            Assert.Matches("Beth Hale .* doing: Gameplay/Objects/HobbiesSkills/HackySack:PlayWith", output);
+            Assert.DoesNotContain("Script error", output);
+        }
+
+        // Beth joins the police and Adam skates: Beth's map shows her workplace under its work tag (not twice), the
+        // household's sims and no inactive tag; the report gives Adam's skating skill as the skill journal shows it.
+        [Fact]
+        public void TheMapShowsOnlyActiveTagsAndTheReportShowsSkills()
+        {
+            string output = Game.Play(0, "buy SkatingRinkIceSmall", "pick Adam Skate SkatingRinkIceSmall", "pick Beth JoinCareerLawEnforcement PoliceStation", "run 1", "map");
+            Assert.Matches("Adam skills: Skating [1-9]\\d*/10", output);
+            Assert.Contains("tag Workplace for PoliceStation", output);
+            Assert.DoesNotContain("tag Location for PoliceStation", output);
+            Assert.Contains("tag Sim for Adam Hale", output);
+            Assert.Contains("tag Sim for Cleo Hale", output);
+            Assert.DoesNotContain("tag Opportunity", output);
+        }
     }
 }
