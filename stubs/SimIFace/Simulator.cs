@@ -138,6 +138,11 @@ namespace Sims3.SimIFace
 
         public static ObjectGuid AddObjectWithId(IScriptLogic logic, ObjectGuid id)
         {
+            // An object the simulator holds already (a loaded one) keeps its one proxy and task.
+            if (logic != null && logic.Proxy != null && ScriptProxy.Find(logic.Proxy.ObjectId) == logic.Proxy)
+            {
+                return logic.Proxy.ObjectId;
+            }
             return Attach(logic, ResourceKey.kInvalidResourceKey, id, false);
         }
 
