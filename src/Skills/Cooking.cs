@@ -404,10 +404,10 @@ namespace Sims3.Gameplay.Skills
 			{
 				Cooking.RecipeLevelFoodPoints[num] = xmlDbRow.GetInt("Level_" + num.ToString() + "_Points");
 			}
-			// Starts at 1, so the quality with value 0 gets no threshold. The cast assumes Quality
-			// values are consecutive from 0, because the loop index is used as the enum value.
-			int[] array = (int[])Enum.GetValues(typeof(Quality));
-			for (int i = 1; i < array.Length; i++)
+			// Starts at 1, so the quality with value 0 gets no threshold, and ends at Perfect: the
+			// loop index is used as the enum value, and Any and the alias Terrible are no qualities
+			// of their own.
+			for (int i = 1; i <= (int)Quality.Perfect; i++)
 			{
 				int num2 = xmlDbRow.GetInt("PointsToGet_" + ((Quality)i).ToString());
 				// Keeps the largest threshold read so far. The field is static and never reset, so

@@ -1,0 +1,116 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Start.Tests
+{
+    // The data src/ ships for the jobs that read it, each played in a fresh game (Game.Play): moodlets that end and move the
+    // mood (Buffs.xml), the tuning of reading and napping, a pet's energy (Motives.xml), skills, books and opportunities.
+    public class DataTests
+    {
+        // A motive of SIM in each hourly report, in order.
+        static List<float> Motive(string output, string sim, string motive)
+        {
+            List<float> values = new List<float>();
+            foreach (Match match in Regex.Matches(output, sim + " Hale +[^\n]*" + motive + " +(-?[0-9.]+)"))
+            {
+                values.Add(float.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture));
+            }
+            return values;
+        }
+
+        [Fact]
+        public void SugarRushEndsAndFunFallsAgain()
+        {
+            string output = Game.Play(0, "buy CandyBar", "pick Adam Eat CandyBar", "run 6");
+            string[] reports = output.Split("Adam Hale ");
+            float funInRush = -1f;
+            float lastFun = -1f;
+            bool rushSeen = false;
+            bool rushEnded = false;
+            for (int i = 1; i < reports.Length; i++)
+            {
+                float fun = float.Parse(Regex.Match(reports[i], "fun +(-?[0-9.]+)").Groups[1].Value, CultureInfo.InvariantCulture);
+                bool rush = Regex.IsMatch(reports[i], "Adam likes:[^\n]*moodlets:[^\n]* SugarRush");
+                if (rush)
+                {
+                    rushSeen = true;
+                    funInRush = fun;
+                }
+                else if (rushSeen)
+                {
+                    rushEnded = true;
+                }
+                lastFun = fun;
+            }
+            Assert.True(rushSeen);
+            Assert.True(rushEnded);
+            Assert.True(lastFun < funInRush);
+        }
+
+        [Fact]
+        public void AGoodAndABadMoodletMoveTheMood()
+        {
+            // Adam's career shows his mood in the hourly report; a candy bar's sugar rush lifts it, and later, stir-crazy at
+            // home, it falls. The other sims' socials may add moodlets of their own (each moves the mood by at most 10), so a
+            // report counts when the moodlet's share is seen past them.
+            string output = Game.Play(0, "traits Adam Workaholic Artistic GreenThumb", "pick Adam JoinCareerLawEnforcement PoliceStation",
+                "pick Beth JoinCareerMedical Hospital", "run 1", "buy CandyBar", "pick Adam Eat CandyBar", "run 6");
+            bool up = false;
+            bool down = false;
+            foreach (Match match in Regex.Matches(output, "Adam likes:[^\n]*moodlets:([^\n]*)\n  Adam works: [^\n]*mood (-?[0-9]+)\n"))
+            {
+                List<string> moodlets = new List<string>(match.Groups[1].Value.Split(' ', System.StringSplitOptions.RemoveEmptyEntries));
+                int mood = int.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture);
+                int others = moodlets.Count - 1;
+                up |= moodlets.Contains("SugarRush") && mood > -10 * others;
+                down |= moodlets.Contains("StirCrazy") && mood < 10 * others;
+            }
+            Assert.True(up);
+            Assert.True(down);
+        }
+
+        [Fact]
+        public void AChildReadsAndNapsAndReadingRaisesFun()
+        {
+            string output = Game.Play(0, "buy BookshelfBasic 15 10", "buy Couch 14 16", "pick Cleo ReadSomething BookshelfBasic",
+                "pick Cleo Nap Couch", "pick Adam ReadSomething BookshelfBasic", "run 2");
+            Assert.Matches("Cleo Hale [^\n]*doing: Gameplay/Objects/ReadBook:Read", output);
+            Assert.Matches("Cleo Hale [^\n]*doing: Gameplay/Abstracts/ScriptObject/Nap:InteractionName", output);
+            List<float> cleo = Motive(output, "Cleo", "fun");
+            Assert.True(cleo[1] > cleo[0]);
+            Assert.Matches("Adam Hale [^\n]*doing: Gameplay/Objects/ReadBook:Read", output);
+            List<float> adam = Motive(output, "Adam", "fun");
+            Assert.True(adam[1] > adam[0]);
+        }
+
+        [Fact]
+        public void AnAdoptedPetsEnergyFalls()
+        {
+            string output = Game.Play(0, "run 3", "answer 1", "answer Pepper", "pick Cleo CallAdoptPet PhoneCell", "run 3");
+            List<float> energy = Motive(output, "Pepper", "energy");
+            Assert.True(energy.Count >= 2);
+            Assert.True(energy[energy.Count - 1] < energy[0]);
+        }
+
+        [Fact]
+        public void ACookingBookReadGivesCooking()
+        {
+            // A new bookshelf stocks the Cooking skill book; the Cooking skill loads as its class (its sheet read), so
+            // reading the book teaches it.
+            string output = Game.Play(0, "buy BookshelfBasic 20 24", "answer Cooking1", "pick Cleo Bookshelf_Read BookshelfBasic", "run 2");
+            Assert.Contains("picked: Gameplay/Excel/Books/BookSkill:Cooking1", output);
+            Assert.Contains("notice: Gameplay/Excel/Skills/SkillList:CookingDescription", output);
+        }
+
+        [Fact]
+        public void SkatingLevelsComeAtTheRowsPace()
+        {
+            // Two hours on the rink bring a few levels, not all ten.
+            string output = Game.Play(0, "buy SkatingRinkRollerSmall 24 22", "pick Cleo Skate SkatingRinkRollerSmall", "run 2");
+            Assert.Contains("SkillList:SkatingLevel3", output);
+            Assert.DoesNotContain("SkillList:SkatingLevel6", output);
+        }
+    }
+}
