@@ -193,6 +193,12 @@ namespace Host
             {
                 AddLot(new Vector3(50f, 0f, 50f), LotType.Commercial, "Base camp", CommercialLotSubType.kEP12_BaseCampTemplate);
             }
+            // The future world: its own base camp, holding the time portal its travellers arrive by and leave from.
+            if (GameUtils.GetCurrentWorldType() == WorldType.Future)
+            {
+                Lot baseCamp = AddLot(new Vector3(50f, 0f, 50f), LotType.Commercial, "Base camp", CommercialLotSubType.kEP12_BaseCampEvent);
+                GlobalFunctions.CreateObject("TimePortal", new Vector3(baseCamp.Position.x + 4f, 0f, baseCamp.Position.z + 4f), 0, Vector3.UnitZ);
+            }
             // The university world: a dorm the students move into, and the university's buildings (IUniversityRabbitHole, left out
             // of the home town's) on the town square.
             if (GameUtils.GetCurrentWorldType() == WorldType.University)

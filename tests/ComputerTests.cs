@@ -51,5 +51,15 @@ namespace Start.Tests
             Assert.Contains("event kEventCareerHired (Beth)", output);
             Assert.Matches(@"Beth works: \w+ level 1", output);
         }
+
+        // A bought time portal shows on the map; Adam goes through it (the warning accepted) and the household arrives
+        // in the future world, at its base camp.
+        [Fact]
+        public void TheTimePortalTakesTheHouseholdToTheFuture()
+        {
+            string output = Game.Play(0f, "buy TimePortal 14 14", "map", "answer yes", "pick Adam TravelToFuture TimePortal", "run 1");
+            Assert.Contains("tag TimePortal for TimePortal", output);
+            Assert.Contains("world FutureWorld: household Hale: Adam at the base camp", output);
+        }
     }
 }

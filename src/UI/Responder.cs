@@ -822,7 +822,7 @@ namespace Sims3.Gameplay.UI
 			string str = string.Format("TrySpawnTimePortal", new object[0]);
 			// If the method can't be bound, this silently does nothing, the same as the weather
 			// stone call.
-			SpawnTimePortal @delegate = Delegate.CreateDelegate(typeof(SpawnTimePortal), type, str, false, false) as SpawnTimePortal;
+			SpawnTimePortal @delegate = type == null ? null : Delegate.CreateDelegate(typeof(SpawnTimePortal), type, str, false, false) as SpawnTimePortal;
 
 			if (@delegate != null)
 			{

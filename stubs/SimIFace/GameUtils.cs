@@ -198,7 +198,7 @@ namespace Sims3.SimIFace
 
         // Loading the world file names its world: "SunsetValley.world" loads WorldName.SunsetValley; the world files whose
         // names are not their worlds' are listed.
-        private static readonly Dictionary<string, WorldName> sWorldFiles = new Dictionary<string, WorldName> { { "Sims University", WorldName.University } };
+        private static readonly Dictionary<string, WorldName> sWorldFiles = new Dictionary<string, WorldName> { { "Sims University", WorldName.University }, { "Oasis Landing", WorldName.FutureWorld } };
 
         public static void TransitionToLoadWorld(string fileName)
         {
