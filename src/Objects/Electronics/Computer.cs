@@ -16,6 +16,7 @@ using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
+using Sims3.UI.Hud;
 
 namespace Sims3.Gameplay.Objects.Electronics
 {
@@ -388,6 +389,16 @@ namespace Sims3.Gameplay.Objects.Electronics
 
 			protected override bool Use()
 			{
+				if ((InteractionDefinition as Definition).Active)
+				{
+					List<IOccupationEntry> activeCareers = ActiveJobListings(Actor);
+					if (activeCareers.Count == 0)
+					{
+						return false;
+					}
+					CareerSelectionModel.Singleton.ShowActiveCareerSelection(Actor, Target.ObjectId, activeCareers);
+					return true;
+				}
 				Dictionary<OccupationNames, CareerLocation> careers = JobListings(Actor);
 				if (careers.Count == 0)
 				{
@@ -397,11 +408,29 @@ namespace Sims3.Gameplay.Objects.Electronics
 				return true;
 			}
 
-			private sealed class Definition : InteractionDefinition<Sim, Computer, FindJob>
+			// The listings of careers at the workplaces, and those of the active careers.
+			public sealed class Definition : InteractionDefinition<Sim, Computer, FindJob>
 			{
+				public bool Active;
+
+				public Definition()
+				{
+				}
+
+				public Definition(bool active)
+				{
+					Active = active;
+				}
+
+				protected override void AddInteractions(InteractionObjectPair iop, Sim actor, Computer target, List<InteractionObjectPair> results)
+				{
+					results.Add(new InteractionObjectPair(new Definition(false), target));
+					results.Add(new InteractionObjectPair(new Definition(true), target));
+				}
+
 				protected override string GetInteractionName(Sim actor, Computer target, InteractionObjectPair iop)
 				{
-					return LocalizeString("FindJob");
+					return LocalizeString(Active ? "FindActiveJob" : "FindJob");
 				}
 
 				protected override bool Test(Sim a, Computer target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
@@ -426,6 +455,25 @@ namespace Sims3.Gameplay.Objects.Electronics
 				if (location != null)
 				{
 					careers.Add(career.Guid, location);
+				}
+			}
+			return careers;
+		}
+
+		// The active careers offered in the listings: those the code lets a sim join from the computer or the newspaper,
+		// open in this town, that the sim can take.
+		public static List<IOccupationEntry> ActiveJobListings(Sim actor)
+		{
+			List<IOccupationEntry> careers = new List<IOccupationEntry>();
+			foreach (Occupation occupation in CareerManager.OccupationList)
+			{
+				ActiveCareer.ActiveCareer career = occupation as ActiveCareer.ActiveCareer;
+				ActiveCareer.ActiveCareerStaticData data = career != null ? ActiveCareer.ActiveCareer.GetActiveCareerStaticData(career.Guid) : null;
+				GreyedOutTooltipCallback callback = null;
+				if (data != null && data.CanJoinCareerFromComputerOrNewspaper && career.IsActiveCareerAvailable()
+					&& ActiveCareer.ActiveCareer.CanAddActiveCareer(actor.SimDescription, career.Guid) && career.CanAcceptCareer(actor.ObjectId, ref callback))
+				{
+					careers.Add(career);
 				}
 			}
 			return careers;
