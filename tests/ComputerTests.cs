@@ -52,6 +52,17 @@ namespace Start.Tests
             Assert.Matches(@"Beth works: \w+ level 1", output);
         }
 
+        // With the fire station's alarm in place, the computer's active career listings offer the firefighter, and Beth
+        // joins from the career selection.
+        [Fact]
+        public void AnActiveCareerFromTheComputersListingsIsJoined()
+        {
+            string output = Game.Play(0f, "buy Computer", "buy FireStationAlarm 100 60", "answer 1", "pick Beth FindActiveJob Computer", "run 0.5", "run 0.1");
+            Assert.Contains("dialog: CareerSelection (accepted)", output);
+            Assert.Contains("event kEventCareerHired (Beth)", output);
+            Assert.Contains("notice: Gameplay/Excel/ActiveCareers/ActiveCareers:Firefighter_Description", output);
+        }
+
         // A bought time portal shows on the map; Adam goes through it (the warning accepted) and the household arrives
         // in the future world, at its base camp.
         [Fact]
