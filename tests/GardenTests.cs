@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Start.Tests
+{
+    // Objects in play that feed, grow or entertain: the delivered pizza, the garden, fishing, the pool, performance
+    // props and pumpkins, each from the start in a fresh game of its own.
+    public class GardenTests
+    {
+        // The hunger a sim has at each hourly report, in order.
+        private static List<float> Hunger(string output, string sim)
+        {
+            List<float> values = new List<float>();
+            foreach (Match match in Regex.Matches(output, sim + @" Hale +hunger +([0-9.]+)"))
+            {
+                values.Add(float.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture));
+            }
+            return values;
+        }
+
+        // The courier leaves the delivered pizza on the lot; Cleo eats a slice from the box and her hunger rises.
+        [Fact]
+        public void TheFamilyEatsTheDeliveredPizza()
+        {
+            string output = Game.Play(0, "answer PizzaDelivery", "pick Adam CallServices PhoneCell", "run 3", "pick Cleo Eat PizzaBox", "run 1");
+            Assert.Contains("Eat on PizzaBox", output);
+            List<float> hunger = Hunger(output, "Cleo");
+            Assert.True(hunger[hunger.Count - 1] > hunger[hunger.Count - 2], output);
+        }
+    }
+}
