@@ -29,5 +29,15 @@ namespace Start.Tests
             List<float> hunger = Hunger(output, "Cleo");
             Assert.True(hunger[hunger.Count - 1] > hunger[hunger.Count - 2], output);
         }
+
+        // A performance prop bought in buy mode has no owner yet: its pie menu is built and Cleo puts it in her
+        // inventory (the first sim who takes it out owns it).
+        [Fact]
+        public void ABoughtBalancingBallGoesIntoTheInventory()
+        {
+            string output = Game.Play(0, "buy BalancingBall 20 20", "pick Cleo PutInInventory BalancingBall", "run 0.5");
+            Assert.Contains("queued: PutInInventory on BalancingBall", output);
+            Assert.DoesNotContain("Script error", output);
+        }
     }
 }

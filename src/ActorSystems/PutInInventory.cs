@@ -190,7 +190,7 @@ namespace Sims3.Gameplay.ActorSystems
 				IGenericPerformanceObject performanceObject = Target as IGenericPerformanceObject;
 				// Performance objects can be moved only by their owning Sim. DJ turntables are
 				// handled separately by the turntable's own check.
-				if ((performanceObject != null) && (Actor.SimDescription != performanceObject.SimOwner) && !(performanceObject is IDjTurntable))
+				if ((performanceObject != null) && (performanceObject.SimOwner != null) && (Actor.SimDescription != performanceObject.SimOwner) && !(performanceObject is IDjTurntable))
 				{
 					greyedOutTooltipCallback = InteractionInstance.CreateTooltipCallback(Localization.LocalizeString("Gameplay/ActorSystems/PutInInventory:OnlySimCanMove", new object[] { performanceObject.SimOwner.CreatedSim }));
 					return false;
