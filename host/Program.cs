@@ -25,7 +25,7 @@ using Sims3.UI.Hud;
 
 namespace Host
 {
-    public static class Start
+    public static partial class Start
     {
         public const string kWorldFile = "SunsetValley.world";
         public const long kMaxTicksPerStep = 20000;
@@ -186,6 +186,9 @@ namespace Host
             LotManager.AddObjectResourceCallback(worldLot);
             HomeLot = AddLot(new Vector3(10f, 0f, 10f), LotType.Residential, "Home");
             NeighbourLot = AddLot(new Vector3(50f, 0f, 10f), LotType.Residential, "Neighbours");
+            // The world file prices the neighbours' house (what edit town charges a household moving in).
+            World.SetLotWorth(NeighbourLot.LotId, 10000, 10000);
+            NeighbourLot.UpdateCachedCost();
             ForSaleLot = AddLot(new Vector3(90f, 0f, 10f), LotType.Residential, "For sale");
             TownLot = AddLot(new Vector3(10f, 0f, 50f), LotType.Community, "Town square");
             FireStationLot = AddLot(new Vector3(90f, 0f, 50f), LotType.Community, "Fire station", CommercialLotSubType.kFireStation);
@@ -406,6 +409,11 @@ namespace Host
                 case "mode":
                     Mode(words[1].ToLowerInvariant());
                     break;
+                case "sell": Sell(words[1]); break;
+                case "finder": Finder(FindSim(words[1]), words); break;
+                case "evict": Evict(words[1]); break;
+                case "place": Place(words[1], words[2]); break;
+                case "reward": Reward(FindSim(words[1]), words[2]); break;
                 case "map":
                     // The map view shows the tags the gameplay's map tags model gives it.
                     foreach (IMapTag tag in Sims3.Gameplay.MapTags.MapTagsModel.Singleton.GetCurrentMapTags())

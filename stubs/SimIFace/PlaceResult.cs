@@ -12,7 +12,7 @@ namespace Sims3.SimIFace
         HouseholdMerged = 6,
         SourceMissing = 7,
         WasUnableToLoadLot = 8,
-        Success = 9,
+        Success = IsSuccesfull,
         LotAlreadyOccupied = 10,
         NoLot = 11
     }

@@ -22,10 +22,15 @@ namespace Sims3.UI.GameEntry
         {
             sInstance = new EditTownController();
             sInstance.Bin = Responder.Instance.BinModel;
+            Responder.Instance.EditTownModel.Initialize();
         }
 
         public static void Unload()
         {
+            if (sInstance != null)
+            {
+                Responder.Instance.EditTownModel.Shutdown();
+            }
             sInstance = null;
         }
 
