@@ -52,6 +52,15 @@ namespace Start.Tests
             Assert.Matches(@"Beth works: \w+ level 1", output);
         }
 
+        // The newspaper's job listings, as the computer's: Beth joins the first career offered.
+        [Fact]
+        public void AJobFromTheNewspapersListingsIsJoined()
+        {
+            string output = Game.Play(0f, "buy Newspaper 12 12", "answer 1", "pick Beth FindJob Newspaper", "run 0.5", "run 0.1");
+            Assert.Contains("dialog: CareerSelection (accepted)", output);
+            Assert.Contains("event kEventCareerHired (Beth)", output);
+        }
+
         // With the fire station's alarm in place, the computer's active career listings offer the firefighter, and Beth
         // joins from the career selection.
         [Fact]
