@@ -39,5 +39,16 @@ namespace Start.Tests
             Assert.Contains("queued: PutInInventory on BalancingBall", output);
             Assert.DoesNotContain("Script error", output);
         }
+
+        // Beth carves a pumpkin: the carved pumpkin is made on its newspaper, carved, and placed; the newspaper and the
+        // whole pumpkin are gone.
+        [Fact]
+        public void APumpkinIsCarvedAndPlaced()
+        {
+            string output = Game.Play(0, "buy Pumpkin 20 14", "pick Beth CarveSilly Pumpkin", "run 1", "pick Beth zzz CarvedPumpkin", "pick Beth zzz CarvePumpkinJig", "pick Beth zzz Pumpkin");
+            Assert.DoesNotContain("no target CarvedPumpkin", output);
+            Assert.Contains("no target CarvePumpkinJig", output);
+            Assert.Contains("no target Pumpkin", output);
+        }
     }
 }
