@@ -148,6 +148,8 @@ namespace Host
                 Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(turnJig, ProductVersion.EP5), typeof(SocialJigOnePerson).FullName);
             }
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("elevatorDecoInterior", ProductVersion.EP3), typeof(Sims3.Gameplay.Objects.Elevator.ElevatorInterior).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("pumpkinCarvingNewspaper", ProductVersion.EP8), typeof(Sims3.Gameplay.Objects.FoodObjects.CarvePumpkinJig).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("pumpkinCarving", ProductVersion.EP8), typeof(Sims3.Gameplay.Objects.FoodObjects.CarvedPumpkin).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("backpackCollege", ProductVersion.EP9), typeof(Sims3.Gameplay.Objects.PlainBackpack).FullName);
             // The piles and jigs the code creates by resource names that are not their classes' names: the trash a sim carries off
             // a cleaned pile or that a knocked over can spills, the garden's soil, fire tiles, the leaf pile and rake, the
