@@ -163,14 +163,53 @@ namespace Sims3.SimIFace.CustomContent
             sLotContents.Remove(contentId);
         }
 
+        // An inventory is stored as its export (the items' data and, for each item, its object resource and script class), since
+        // its objects go with the world they were in; the import makes each item anew and hands the inventory its data back.
         public static bool ImportInventory(ulong inventoryId, object inventory)
         {
-            return sInventories.ContainsKey(inventoryId) && inventory != null;
+            object stored;
+            IExportableContent target = inventory as IExportableContent;
+            StoredInventory export;
+            if (target == null || !sInventories.TryGetValue(inventoryId, out stored) || (export = stored as StoredInventory) == null)
+            {
+                return false;
+            }
+            ObjectIdTable made = new ObjectIdTable();
+            for (int i = 0; i < export.Classes.Count; i++)
+            {
+                System.Collections.Hashtable data = new System.Collections.Hashtable();
+                data["ScriptClass"] = export.Classes[i];
+                made.IdList.Add(export.Classes[i] != null ? Simulator.CreateObject(export.Keys[i], data) : ObjectGuid.InvalidObjectGuid);
+            }
+            bool imported = target.ImportContent(new ResKeyTable(), made, new PropertyStreamReader(export.Data));
+            made.InvokePostImportCallbacks();
+            return imported;
         }
 
         public static void StoreInventory(ulong inventoryId, object inventory)
         {
-            sInventories[inventoryId] = inventory;
+            IExportableContent source = inventory as IExportableContent;
+            StoredInventory export = new StoredInventory();
+            PropertyStreamWriter writer = new PropertyStreamWriter();
+            ObjectIdTable ids = new ObjectIdTable();
+            if (source != null && source.ExportContent(new ResKeyTable(), ids, writer))
+            {
+                foreach (ObjectGuid id in ids.IdList)
+                {
+                    ScriptProxy item = ScriptProxy.FindTask(id) as ScriptProxy;
+                    export.Keys.Add(item != null ? item.GetResourceKey() : default(ResourceKey));
+                    export.Classes.Add(item != null && item.Target != null ? item.Target.GetType().FullName : null);
+                }
+            }
+            export.Data = writer.mNode;
+            sInventories[inventoryId] = export;
+        }
+
+        private sealed class StoredInventory
+        {
+            public PropertyNode Data;
+            public readonly List<ResourceKey> Keys = new List<ResourceKey>();
+            public readonly List<string> Classes = new List<string>();
         }
 
         public static void DeleteInventory(ulong inventoryId)
