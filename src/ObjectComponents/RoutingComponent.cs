@@ -537,16 +537,9 @@ namespace Sims3.Gameplay.ObjectComponents
                             sim.PushHoverboardPostureIfNecessary();
                         }
                         RouteAction.ActionResult actionResult = this.mRouteActions[0].PerformAction();
-                        // A forced replan rebuilt the route in place, so popping the current
-                        // sub-path would drop a freshly planned one; the result is downgraded to
-                        // just following the current path.
-                        if (this.mRouteActions[0].ForciblyReplanned && actionResult == RouteAction.ActionResult.ContinueAndPopPath)
-                        {
-                            actionResult = RouteAction.ActionResult.ContinueAndFollowPath;
-                        }
-                        // PerformAction can clear the queue itself (reset, kill, nested route); an
-                        // empty queue here means the action abandoned the route, so it counts as
-                        // an internal plan failure.
+                        // PerformAction can clear the queue itself (reset, kill, nested route; a sim
+                        // whose social partner resets it from its own task); an empty queue here
+                        // means the action abandoned the route, so it counts as an internal plan failure.
                         if (this.mRouteActions.Count == 0)
                         {
                             failureExplanation |= RouteAction.FailureExplanation.InternalPlanFailure;
@@ -555,6 +548,13 @@ namespace Sims3.Gameplay.ObjectComponents
                         }
                         else
                         {
+                            // A forced replan rebuilt the route in place, so popping the current
+                            // sub-path would drop a freshly planned one; the result is downgraded to
+                            // just following the current path.
+                            if (this.mRouteActions[0].ForciblyReplanned && actionResult == RouteAction.ActionResult.ContinueAndPopPath)
+                            {
+                                actionResult = RouteAction.ActionResult.ContinueAndFollowPath;
+                            }
                             // Recorded before the result is judged so the failure log and the next
                             // GetRouteActionForSubPath call can see which action ran last.
                             this.mPreviousRouteAction = this.mRouteActions[0];

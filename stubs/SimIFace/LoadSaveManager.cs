@@ -476,9 +476,10 @@ namespace Sims3.SimIFace
                     }
                 }
             }
+            HashSet<Type> made = new HashSet<Type>();
             foreach (object obj in save.Nested.Keys)
             {
-                MakeAnew(obj);
+                MakeAnew(obj, made);
             }
             foreach (KeyValuePair<object, object> entry in save.Nested)
             {
@@ -507,25 +508,17 @@ namespace Sims3.SimIFace
             return save.World;
         }
 
-        // The engine's load makes an object of a class marked persistable anew through the constructor the class keeps for it
-        // (no parameters, not public), which sets up what the class keeps beside its saved fields; the saved fields are set after.
-        private static void MakeAnew(object obj)
+        // The engine's load makes each saved object of a class marked persistable anew through the constructor the class keeps
+        // for it (no parameters, not public), which sets up what the class keeps beside its objects' saved fields (its statics);
+        // here the loaded objects are the saved ones, so the constructor runs once a class on an object that never lives.
+        private static void MakeAnew(object obj, HashSet<Type> made)
         {
             Type type = obj.GetType();
             PersistableAttribute persist = (PersistableAttribute)Attribute.GetCustomAttribute(type, typeof(PersistableAttribute));
-            ConstructorInfo constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-            if (persist == null || !persist.Persistable || constructor == null)
+            if (persist != null && persist.Persistable && type.GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null && made.Add(type))
             {
-                return;
+                Construct(type);
             }
-            for (Type declaring = type; declaring != null; declaring = declaring.BaseType)
-            {
-                foreach (FieldInfo field in declaring.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    field.SetValue(obj, null);
-                }
-            }
-            constructor.Invoke(obj, null);
         }
 
         // The resource an object was made from, while its save is loading.

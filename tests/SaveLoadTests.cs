@@ -1,0 +1,36 @@
+using Xunit;
+
+namespace Start.Tests
+{
+    // Saving and loading from the start (host/): the game comes back whole after a load and plays on, saves again
+    // under a typed name, loads again, and a name never saved is refused at the main menu.
+    public class SaveLoadTests
+    {
+        [Fact]
+        public void LoadedGamePlaysOnSavesAndLoadsAgain()
+        {
+            string output = Game.Play(0, "buy PhotoBooth 26 16", "buy KissingBooth 30 24 450", "buy Mannequin 26 20 210", "pick Adam zzz Mannequin",
+                "pick Cleo Silly PhotoBooth", "run 1", "save Hales", "answer 2", "mode mainmenu", "load Hales", "pick Adam zzz Mannequin",
+                "pick Cleo Silly PhotoBooth", "run 1", "pick Adam Regular PhotoBooth", "run 1", "answer Later", "save", "answer 2", "mode mainmenu",
+                "load Later", "load Nowhere").Replace("\r", "");
+            // The sims' dictionaries, the health manager's dirty objects and the seasons come back with the game: no script error.
+            Assert.DoesNotContain("Script error", output);
+            Assert.DoesNotContain("failed:", output);
+            string loaded = output.Substring(output.IndexOf("> load Hales"));
+            Assert.Contains("event kTakenPhotoInPhotoBooth (Cleo)", loaded);
+            Assert.Contains("event kTakenPhotoInPhotoBooth (Adam)", loaded);
+            // The pie menu is the one of the fresh game.
+            Assert.Equal(Menu(output), Menu(loaded));
+            // With no name typed, the prompt takes the typed answer; that save loads.
+            Assert.Contains("> save\n  saved: True\n", loaded);
+            Assert.Matches("> load Later\n  loading: True\n(  [^\n]*\n)*?  state: live mode, household Hale", loaded);
+            Assert.Matches("> load Nowhere\n(  [^\n]*\n)*?  loading: False\n  no save named Nowhere: still at the main menu\n", loaded);
+        }
+
+        private static string Menu(string text)
+        {
+            int offers = text.IndexOf("  not in the menu; it offers:", text.IndexOf("> pick Adam zzz Mannequin"));
+            return text.Substring(offers, text.IndexOf('\n', offers) - offers);
+        }
+    }
+}
