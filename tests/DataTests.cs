@@ -112,5 +112,14 @@ namespace Start.Tests
             Assert.Contains("SkillList:SkatingLevel3", output);
             Assert.DoesNotContain("SkillList:SkatingLevel6", output);
         }
+
+        [Fact]
+        public void AnEmployedSimGetsACareerOpportunityCall()
+        {
+            // Beth, in the medical career, is called with an opportunity of her career in the morning and accepts it.
+            string output = Game.Play(0, "pick Beth JoinCareerMedical Hospital", "answer yes", "run 3");
+            Assert.Contains("event kOpportunityTracked (Beth)", output);
+            Assert.Contains("dialog: OpportunityDialog (accepted)", output);
+        }
     }
 }
