@@ -121,5 +121,12 @@ namespace Start.Tests
             Assert.Contains("event kOpportunityTracked (Beth)", output);
             Assert.Contains("dialog: OpportunityDialog (accepted)", output);
         }
+
+        [Fact]
+        public void APetOnlyInteractionIsRefusedToAPerson()
+        {
+            string output = Game.Play(0, "buy TrashPile 13 13", "pick Adam PetDig TrashPile");
+            Assert.Contains("refused: Sims3.Gameplay.Objects.Miscellaneous.TrashPile+PetDigThrough+PetDigDefinition (Tuning_Age)", output);
+        }
     }
 }
