@@ -50,5 +50,17 @@ namespace Start.Tests
             Assert.Contains("no target CarvePumpkinJig", output);
             Assert.Contains("no target Pumpkin", output);
         }
+
+        // Beth plants a bought Omni Plant seed outdoors (the plant table loads at start-up; the seed has its plant and
+        // the garden soil is made for it), then waters the plant it grew, which then needs no water.
+        [Fact]
+        public void ABoughtSeedIsPlantedAndWatered()
+        {
+            string output = Game.Play(0, "buy OmniPlantSeed 36 26", "pick Beth PlantObjectHere OmniPlantSeed", "run 1", "pick Beth WaterPlant OmniPlant", "run 1", "pick Beth zzz OmniPlant");
+            Assert.Contains("event kEventSeedPlanted (Beth)", output);
+            Assert.Contains("queued: WaterPlant on OmniPlant", output);
+            Assert.Contains("event kWateredPlant (Beth)", output);
+            Assert.DoesNotContain("WaterPlant", output.Substring(output.LastIndexOf("it offers:")));
+        }
     }
 }
