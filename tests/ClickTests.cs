@@ -49,13 +49,15 @@ namespace Start.Tests
             Assert.Contains("notice: Gameplay/Services/ServiceDone:NPC", output);
         }
 
-        // A leaf pile cleaned up, a trash can knocked over and its spilt trash thrown away, hacky sack played by two sims: the
-        // trash piles and the two-sim jig the code creates by resource names resolve to the classes it expects.
+        // A leaf pile cleaned up, a trash can knocked over by the household's adopted dog (knocking a can over spills trash only
+        // for a pet) and its spilt trash thrown away, hacky sack played by two sims: the trash piles and the two-sim jig the code
+        // creates by resource names resolve to the classes it expects.
         [Fact]
         public void TheTrashPilesAndTheHackySackJigTheCodeCreatesByNameResolve()
         {
-            string output = Game.Play(0, "buy LeafPile 18 14", "pick Adam CleanUp LeafPile", "buy TrashcanOutside 12 12", "pick Beth KnockOver TrashcanOutside",
-                "run 1", "pick Beth DisposeTrash TrashPile", "buy HackySackObject 14 14", "answer 1", "pick Adam PlayWith HackySackObject", "run 1");
+            string output = Game.Play(0, "run 2", "answer 1", "answer Rex", "pick Adam CallAdoptPet PhoneCell", "run 2",
+                "buy LeafPile 18 14", "pick Adam CleanUp LeafPile", "buy TrashcanOutside 12 12", "pick Rex KnockOverPet TrashcanOutside", "run 1",
+                "pick Beth DisposeTrash TrashPile", "buy HackySackObject 14 14", "answer 1", "pick Adam PlayWith HackySackObject", "run 1");
             Assert.Contains("event kCleanedObject (Adam)", output);
             Assert.Contains("event kCleanedObject (Beth)", output);
             Assert.Matches("Beth Hale .* doing: Gameplay/Objects/HobbiesSkills/HackySack:PlayWith", output);
