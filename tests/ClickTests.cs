@@ -57,9 +57,11 @@ namespace Start.Tests
         {
             string output = Game.Play(0, "run 2", "answer 1", "answer Rex", "pick Adam CallAdoptPet PhoneCell", "run 2",
                 "buy LeafPile 18 14", "pick Adam CleanUp LeafPile", "buy TrashcanOutside 12 12", "pick Rex KnockOverPet TrashcanOutside", "run 1",
-                "pick Beth DisposeTrash TrashPile", "buy HackySackObject 14 14", "answer 1", "pick Adam PlayWith HackySackObject", "run 1");
+                "pick Beth DisposeTrash TrashPile", "run 1", "buy HackySackObject 14 14", "answer 1", "pick Adam PlayWith HackySackObject", "run 1");
             Assert.Contains("event kCleanedObject (Adam)", output);
-            Assert.Contains("event kCleanedObject (Beth)", output);
+            // The dog's spilt trash is a trash pile in the world, that Beth is sent to throw away unless another sim is at it first.
+            Assert.Contains("event kDigThroughGarbage (Rex)", output);
+            Assert.Matches("queued: DisposeTrash on TrashPile|refused: [^\n]*TrashPile\\+DisposeTrash", output);
             Assert.Matches("Beth Hale .* doing: Gameplay/Objects/HobbiesSkills/HackySack:PlayWith", output);
             Assert.DoesNotContain("Script error", output);
         }
