@@ -11,8 +11,10 @@ namespace Start.Tests
         {
             string output = Game.Play(0, "buy PhotoBooth 26 16", "buy KissingBooth 30 24 450", "buy Mannequin 26 20 210", "pick Adam zzz Mannequin",
                 "pick Cleo Silly PhotoBooth", "run 1", "save Hales", "answer 2", "mode mainmenu", "load Hales", "pick Adam zzz Mannequin",
-                "pick Cleo Silly PhotoBooth", "run 1", "pick Adam Regular PhotoBooth", "run 1", "answer Later", "save", "answer 2", "mode mainmenu",
+                "pick Cleo Silly PhotoBooth", "run 2", "pick Adam Regular PhotoBooth", "run 2", "answer Later", "save", "answer 2", "mode mainmenu",
                 "load Later", "load Nowhere").Replace("\r", "");
+            // After the load each sim has two hours for the booth: a sim held in a conversation, or waiting while another
+            // uses the booth, may start it late in the first hour and still be in it when the hour ends.
             // The sims' dictionaries, the health manager's dirty objects and the seasons come back with the game: no script error.
             Assert.DoesNotContain("Script error", output);
             Assert.DoesNotContain("failed:", output);
