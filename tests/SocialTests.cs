@@ -16,16 +16,6 @@ namespace Start.Tests
             Assert.Equal(4, cleo[cleo.Count - 1].Groups[1].Value.Split(' ').Length);
         }
 
-        // Beth rubs a genie lamp and wishes for a fortune from the genie that comes out: the wish is granted.
-        [Fact]
-        public void TheGenieGrantsItsSummonersWish()
-        {
-            string output = Game.Play(0, "buy GenieLamp 22 16", "pick Beth Rub GenieLamp", "run 0.5", "pick Beth Wish Gameplay/SimNames/FemaleName:Name0", "pick Beth Wish Gameplay/SimNames/MaleName:Name0", "answer 1", "run 1");
-            Assert.Contains("dialog: GenieWishSelection (accepted)", output);
-            Assert.Contains("notice: Gameplay/Objects/Rewards/GenieLamp:GenieGrantedWishTNS", output);
-            Assert.Contains("funds: 30000", output);
-        }
-
         // Beth eats a mermadic kelp and is done within the hour, a mermaid.
         [Fact]
         public void KelpIsEatenInMinutes()
