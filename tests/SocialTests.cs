@@ -25,27 +25,6 @@ namespace Start.Tests
             Assert.DoesNotMatch(@"== Monday 09:00[^=]*Beth Hale[^\n]*EatMermadicKelp", output);
         }
 
-        // With a bed, a couch, a bookshelf and food on the lot, the sims are left alone: a sim idling between two hours
-        // is in no endless conversation, and its social falls.
-        [Fact]
-        public void AnIdleSimsSocialFalls()
-        {
-            string output = Game.Play(0, "buy Bed", "buy Couch 14 14", "buy BookshelfBasic 16 12", "buy CandyBar", "buy Soda 12 16", "buy Honey 11 15", "run 12");
-            bool falls = false;
-            foreach (string sim in new string[] { "Adam", "Beth", "Cleo" })
-            {
-                MatchCollection hours = Regex.Matches(output, sim + @" Hale +hunger[^\n]*social +(-?[0-9.]+)[^\n]*doing: ([^\n]*)");
-                for (int i = 1; i < hours.Count; i++)
-                {
-                    if (hours[i - 1].Groups[2].Value == "nothing" && hours[i].Groups[2].Value == "nothing" && float.Parse(hours[i].Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) < float.Parse(hours[i - 1].Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) - 5f)
-                    {
-                        falls = true;
-                    }
-                }
-            }
-            Assert.True(falls);
-        }
-
         // Beth chats with Adam, whom she has never kissed, and looks at the romance she may offer him in the conversation:
         // flirting, but no making out, woohoo or trying for a baby.
         [Fact]

@@ -751,19 +751,6 @@ namespace Sims3.Gameplay.Autonomy
 				return false;
 			}
 			InteractionInstance bestInteraction = AssignProbabilitiesAndChooseInteraction();
-			// Nothing worth doing in the conversation uses up a social of its count; once the sims consider leaving and
-			// still find nothing, the sim leaves it.
-			if (bestInteraction == null && mActor.Conversation != null)
-			{
-				if (considerExitingConversation)
-				{
-					mActor.SocialComponent.LeaveConversation();
-				}
-				else
-				{
-					mActor.Conversation.NumSocialsLeftInConversationBeforeSimsConsiderAutonomouslyLeaving--;
-				}
-			}
 			bool result = false;
 			if (addToQueue)
 			{
