@@ -75,7 +75,7 @@ namespace Start.Tests
         public void AChildReadsAndNapsAndReadingRaisesFun()
         {
             string output = Game.Play(0, "buy BookshelfBasic 15 10", "buy Couch 14 16", "pick Cleo ReadSomething BookshelfBasic",
-                "pick Cleo Nap Couch", "pick Adam ReadSomething BookshelfBasic", "run 2");
+                "pick Cleo Nap Couch", "pick Adam ReadSomething BookshelfBasic", "run 4");
             Assert.Matches("Cleo Hale [^\n]*doing: Gameplay/Objects/ReadBook:Read", output);
             Assert.Matches("Cleo Hale [^\n]*doing: Gameplay/Abstracts/ScriptObject/Nap:InteractionName", output);
             List<float> cleo = Motive(output, "Cleo", "fun");

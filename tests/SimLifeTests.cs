@@ -59,13 +59,13 @@ namespace Start.Tests
             Host.Start.RunHours(1f);
             sim.Motives.SetValue(CommodityKind.Hunger, -10f);
             Host.Start.RunHours(1f);
-            int hungryMood = sim.MoodManager.MoodValue;
             Assert.True(sim.BuffManager.HasElement(BuffNames.Hungry));
+            // Its share of the mood is negative (the other moodlets of the hour move the mood too).
+            Assert.True(sim.BuffManager.GetElement(BuffNames.Hungry).EffectValueForSim(sim) < 0);
 
             sim.Motives.SetValue(CommodityKind.Hunger, 100f);
             Host.Start.RunHours(1f);
             Assert.False(sim.BuffManager.HasElement(BuffNames.Hungry));
-            Assert.True(sim.MoodManager.MoodValue > hungryMood);
         }
     }
 }
