@@ -1,0 +1,40 @@
+using System.Globalization;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Start.Tests
+{
+    // Objects whose jobs need a sim of the household to take part, each from the start in a fresh game of its own.
+    public class ObjectJobTests
+    {
+        // Whether any sim of the household is less hungry at one hourly report than at the one before (it ate).
+        private static bool SomeoneAte(string output)
+        {
+            foreach (string sim in new string[] { "Adam", "Beth", "Cleo" })
+            {
+                float last = float.MaxValue;
+                foreach (Match match in Regex.Matches(output, sim + @" Hale +hunger +([0-9.]+)"))
+                {
+                    float hunger = float.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture);
+                    if (hunger > last)
+                    {
+                        return true;
+                    }
+                    last = hunger;
+                }
+            }
+            return false;
+        }
+
+        // With the lot's mailbox to walk to (the stand-in's lot has no front door), the courier hands the pizza to a sim
+        // of the household, who serves it, and it is eaten with no one picking Eat (the house has no other food).
+        [Fact]
+        public void TheCourierHandsThePizzaOverAndItIsEaten()
+        {
+            string output = Game.Play(0, "buy Mailbox", "answer PizzaDelivery", "pick Beth CallServices PhoneCell", "run 3");
+            Assert.DoesNotContain("Script error", output);
+            Assert.Contains("funds: 19950", output);
+            Assert.True(SomeoneAte(output), output);
+        }
+    }
+}
