@@ -70,10 +70,23 @@ namespace Host
             Say("state: main menu reached");
             WorldFileMetadata meta = new WorldFileMetadata();
             meta.mWorldFile = kWorldFile;
-            GameStates.TransitionToGameStateToInWorld(kWorldFile, meta, InWorldState.SubState.LiveMode, true);
+            // A new game enters the world through the play flow, where the player makes the household and plays it, which takes
+            // it to live mode; with the engine's -NoGameEntry switch it goes straight to live mode, the household made there.
+            bool playFlow = Sims3.Gameplay.PlayFlowModel.Singleton.GameEntryLive;
+            GameStates.TransitionToGameStateToInWorld(kWorldFile, meta, playFlow ? InWorldState.SubState.PlayFlow : InWorldState.SubState.LiveMode, true);
+            if (playFlow)
+            {
+                Step("play flow", delegate { return GameStates.IsPlayFlowState && Sims3.Gameplay.PlayFlowModel.Singleton.IsInitialized; });
+                Say("state: play flow, world " + GameUtils.GetCurrentWorld());
+                MakeFamily();
+                Responder.Instance.PlayFlowModel.PlayExisting(HomeLot.LotId);
+            }
             Step("live mode", delegate { return GameStates.IsLiveState; });
             Say("state: live mode, world " + GameUtils.GetCurrentWorld());
-            MakeFamily();
+            if (!playFlow)
+            {
+                MakeFamily();
+            }
             Listen();
             SayLessons();
         }
@@ -444,6 +457,7 @@ namespace Host
                 case "evict": Evict(words[1]); break;
                 case "place": Place(words[1], words[2]); break;
                 case "reward": Reward(FindSim(words[1]), words[2]); break;
+                case "tutorial": Tutorial(words[1], words.Length > 2 ? words[2] : null); break;
                 case "map":
                     // The map view shows the tags the gameplay's map tags model gives it that are active (an opportunity tag with no
                     // opportunity, a work tag with no workplace, a building that the work tag already marks are not drawn).
@@ -873,6 +887,11 @@ namespace Host
                 Say("  lesson shown: " + lesson.Key);
             }
             TutorialetteNotification.Shown.Clear();
+            foreach (string step in Sims3.UI.CAS.TutorialBubbleDialog.Shown)
+            {
+                Say("  tutorial step: " + step);
+            }
+            Sims3.UI.CAS.TutorialBubbleDialog.Shown.Clear();
         }
 
         private static ListenerAction OnEvent(Event e)

@@ -138,7 +138,7 @@ namespace Sims3.Gameplay
         }
 
         /// <summary>
-        /// Leaves the entry screen. When it goes straight into world play (no next substate), it
+        /// Leaves the entry screen. When it goes into live mode, it
         /// unpauses a paused game unless a "speed" switch was given, refreshes virtual residential
         /// slots, and for a household with a home it hands the camera to a delayed zoom task;
         /// otherwise it drops map-view active-lot mode at once.
@@ -151,7 +151,7 @@ namespace Sims3.Gameplay
             GameEntryMaptagManager.Destroy();
             Sims3.SimIFace.CameraController.SetGameEntryMode(false);
 
-            if (GameStates.NextInWorldStateId == InWorldState.SubState.None)
+            if (GameStates.NextInWorldStateId == InWorldState.SubState.LiveMode)
             {
                 string speedSetting = Sims3.SimIFace.CommandLine.FindSwitch("speed");
                 // A "speed" command-line switch means the speed is set elsewhere, so it is left

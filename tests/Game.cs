@@ -10,9 +10,11 @@ namespace Start.Tests
     // so each job begins from the same town and the same random numbers; returns what it printed, errors included.
     public static class Game
     {
+        // With no switch of its own, a job's game skips the game entry screens (the engine's -NoGameEntry switch): it goes
+        // straight to live mode, where the household is made.
         public static string Play(float hours, params string[] actions)
         {
-            return Play(null, hours, actions);
+            return Play("-NoGameEntry", hours, actions);
         }
 
         // The same, with an engine command-line switch the game is started with (-name:value).

@@ -20,6 +20,7 @@ namespace Sims3.UI
         IBuyModel BuyModel { get; }
         IBuildModel BuildModel { get; }
         IMainMenuModel MainMenuModel { get; }
+        IPlayFlowModel PlayFlowModel { get; }
         IPassportModel PassportModel { get; }
         IOnlineGiftingWizardModel OnlineGiftingWizardModel { get; }
         IConnectedDialogModel ConnectedDialogModel { get; }

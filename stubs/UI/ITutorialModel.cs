@@ -9,6 +9,8 @@ namespace Sims3.UI
     {
         bool IsDoTutorial { get; }
         bool IsTutorialRunning();
+        void ClearTutorial(int tutorial);
+        void QuitTutorial();
 
         event EventHandler LessonYes;
         event EventHandler LessonClosed;

@@ -1,4 +1,5 @@
-// Stand-in for the engine UI's tutorial bubble: a lesson text pointing at a HUD control, with Next and Exit buttons.
+// Stand-in for the engine UI's tutorial bubble: a lesson text pointing at a HUD control, with Next and Exit buttons; it keeps
+// the texts it was asked to show.
 namespace Sims3.UI.CAS
 {
     public static class TutorialBubbleDialog
@@ -12,6 +13,8 @@ namespace Sims3.UI.CAS
 
         private static ButtonPressedEventHandler sButtonPressed;
 
+        public static readonly System.Collections.Generic.List<string> Shown = new System.Collections.Generic.List<string>();
+
         public static bool IsShowing { get; private set; }
         public static string TextKey { get; private set; }
         public static uint ControlId { get; private set; }
@@ -23,6 +26,7 @@ namespace Sims3.UI.CAS
         public static void Show(string textKey, uint controlId, bool nextVisible, Image image, bool showTail, float arrowDelaySeconds)
         {
             TextKey = textKey;
+            Shown.Add(textKey);
             ControlId = controlId;
             NextVisible = nextVisible;
             IsShowing = true;

@@ -3,5 +3,8 @@ namespace Sims3.UI.GameEntry
 {
     public interface IPlayFlowModel
     {
+        void Initialize();
+        void Shutdown();
+        void PlayExisting(ulong lotId);
     }
 }

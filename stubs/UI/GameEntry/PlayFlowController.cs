@@ -1,4 +1,5 @@
-// Stand-in for the engine UI's new-game play flow panel: loaded during the play flow; it can hide and be told of a finished move.
+// Stand-in for the engine UI's new-game play flow panel: loaded during the play flow, it starts the gameplay's play flow model
+// and shuts it down when unloaded; it can hide and be told of a finished move.
 namespace Sims3.UI.GameEntry
 {
     public class PlayFlowController
@@ -17,10 +18,15 @@ namespace Sims3.UI.GameEntry
         public static void Load()
         {
             sSingleton = new PlayFlowController();
+            Responder.Instance.PlayFlowModel.Initialize();
         }
 
         public static void Unload()
         {
+            if (sSingleton != null)
+            {
+                Responder.Instance.PlayFlowModel.Shutdown();
+            }
             sSingleton = null;
         }
 
