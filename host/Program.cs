@@ -47,8 +47,9 @@ namespace Host
         private static WorldName sWorld = WorldName.SunsetValley;
 
         // Engine start-up: construct Gameflow, run it as the top script task, raise post-init and app start-up,
-        // then, as the player picks the world in the main menu, load the world and wait for live mode.
-        public static void Boot(TextWriter output)
+        // then, as the player picks the world in the main menu, load the world and wait for live mode. The program enters
+        // through the game entry's play flow (unless -NoGameEntry); a test booting in its own process goes straight to live mode.
+        public static void Boot(TextWriter output, bool gameEntry = false)
         {
             sOut = output ?? TextWriter.Null;
             if (sBooted)
@@ -72,7 +73,7 @@ namespace Host
             meta.mWorldFile = kWorldFile;
             // A new game enters the world through the play flow, where the player makes the household and plays it, which takes
             // it to live mode; with the engine's -NoGameEntry switch it goes straight to live mode, the household made there.
-            bool playFlow = Sims3.Gameplay.PlayFlowModel.Singleton.GameEntryLive;
+            bool playFlow = gameEntry && Sims3.Gameplay.PlayFlowModel.Singleton.GameEntryLive;
             GameStates.TransitionToGameStateToInWorld(kWorldFile, meta, playFlow ? InWorldState.SubState.PlayFlow : InWorldState.SubState.LiveMode, true);
             if (playFlow)
             {
@@ -1051,7 +1052,7 @@ namespace Host
             {
                 RandomGen.Seed(int.Parse(lines[0].Substring(5).Trim(), CultureInfo.InvariantCulture));
             }
-            Start.Boot(Console.Out);
+            Start.Boot(Console.Out, true);
             Start.Play(lines);
             if (hours > 0f)
             {
