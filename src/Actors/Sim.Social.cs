@@ -110,13 +110,22 @@ namespace Sims3.Gameplay.Actors
             {
                 return false;
             }
-            // The conversation counts down the socials its members make before they consider leaving.
-            if (Conversation.NumSocialsLeftInConversationBeforeSimsConsiderAutonomouslyLeaving <= 0)
+            // The conversation counts down the socials its members make before they consider leaving; one in which no
+            // one has spoken for a while (the turn held by a sim who says nothing) is considered too.
+            if (Conversation.NumSocialsLeftInConversationBeforeSimsConsiderAutonomouslyLeaving <= 0 || IsConversationSilent)
             {
                 balloonKey = "balloon_leave";
                 return true;
             }
             return false;
+        }
+
+        // Sim minutes without a social after which a conversation is silent: as long as a sim waits to join one.
+        public static float kMinutesBeforeConversationIsSilent = 30f;
+
+        public bool IsConversationSilent
+        {
+            get { return Conversation != null && SimClock.ElapsedTime(TimeUnit.Minutes) - Conversation.WhenTalkedLast > kMinutesBeforeConversationIsSilent; }
         }
 
         public void OnSocializedWith()

@@ -751,6 +751,11 @@ namespace Sims3.Gameplay.Autonomy
 				return false;
 			}
 			InteractionInstance bestInteraction = AssignProbabilitiesAndChooseInteraction();
+			// A sim finding nothing to do in a conversation in which no one has spoken for a while leaves it.
+			if (bestInteraction == null && mActor.IsConversationSilent)
+			{
+				mActor.SocialComponent.LeaveConversation();
+			}
 			bool result = false;
 			if (addToQueue)
 			{

@@ -502,6 +502,7 @@ namespace Sims3.Gameplay.Socializing
 			// range, assuming GetInt includes its upper bound.
 			int i = RandomUtil.GetInt(sims.Count - 1);
 			this.mWhoseTurn = sims[i];
+			this.mWhenTalkedLast = SimClock.ElapsedTime(TimeUnit.Minutes);
 
 			if (newConversation)
 			{
