@@ -25,7 +25,7 @@ using Sims3.UI.Hud;
 
 namespace Host
 {
-    public static class Start
+    public static partial class Start
     {
         public const string kWorldFile = "SunsetValley.world";
         public const long kMaxTicksPerStep = 20000;
@@ -419,6 +419,7 @@ namespace Host
                     Options.SaveName = rest;
                     Say("  saved: " + Options.SaveGame(true, true, false));
                     break;
+                case "gohome": GoHome(words); break;
                 case "load":
                     // The engine's UI loads a save from the main menu: from the world, the player quits to it without saving first.
                     if (GameStates.IsInWorld())

@@ -3328,10 +3328,43 @@ namespace Sims3.Gameplay
 
                 sIsChangingWorlds = false;
                 sTravelData.mState = TravelData.TravelState.OnVacation;
+                sTravelData.mCurrentDayOfTrip = 1;
+                if (sTravelData.mTripLength > 0)
+                {
+                    AlarmManager.Global.AddAlarmDay(0f, DaysOfTheWeek.All, OnTripDayOver, "Trip day", AlarmType.AlwaysPersisted, null);
+                }
             }
             catch (Exception)
             {
             }
+        }
+
+        /// <summary>
+        /// At each midnight abroad the trip counts a day; once its days are spent the household goes
+        /// home, the students at the term's end with their grades.
+        /// </summary>
+        private static void OnTripDayOver()
+        {
+            if (!IsOnVacation || Household.ActiveHousehold == null || ++sTravelData.mCurrentDayOfTrip <= sTravelData.mTripLength)
+            {
+                return;
+            }
+            if (GameUtils.IsUniversityWorld())
+            {
+                List<Sim> students = new List<Sim>();
+                foreach (Sim sim in Household.ActiveHousehold.AllActors)
+                {
+                    if (sim.OccupationAsAcademicCareer != null && !Household.RoommateManager.IsNPCRoommate(sim))
+                    {
+                        sim.OccupationAsAcademicCareer.OnTermCompleted();
+                        students.Add(sim);
+                    }
+                }
+                TravelUtil.TriggerTravelHomeFromUniversity(students, null);
+                return;
+            }
+            Sim actor = PlumbBob.SelectedActor ?? Household.ActiveHousehold.AllActors[0];
+            TravelUtil.TriggerTravelToHomeWorld(actor, true, null);
         }
 
         #endregion

@@ -130,6 +130,8 @@ namespace Sims3.SimIFace
         private static string sCurrentSave;
         private static int sWorldSaves;
         private static int sTravelSaves;
+        private static bool sSavingTravel;
+        private static HashSet<object> sTripData = new HashSet<object>(ReferenceEqualityComparer.Instance);
 
         public static IScriptObjectGroup GetGlobalObjectGroup()
         {
@@ -205,11 +207,24 @@ namespace Sims3.SimIFace
             return eLoadSaveErrorCode.Success;
         }
 
+        // A trip saves the world it leaves into the save's folder under the world file's name and the world's number
+        // ("Slot.sims3:SunsetValley_0x1"; a world started from its world file has no save yet: "NotSet.sims3"), where the
+        // way back loads it from.
         public static int SaveTravel()
         {
-            RaiseSaving();
-            sTravelSaves++;
-            return (int)eLoadSaveErrorCode.Success;
+            string folder = GameUtils.LoadFileName ?? string.Empty;
+            folder = folder.IndexOf(':') >= 0 ? folder.Substring(0, folder.IndexOf(':')) : folder;
+            if (folder.Length == 0 || folder.EndsWith(".world", StringComparison.OrdinalIgnoreCase))
+            {
+                folder = "NotSet.sims3";
+            }
+            string save = sCurrentSave;
+            string name = folder + ":" + World.WorldFileName.Replace(".world", "_0x" + GameUtils.GetCurrentWorld().ToString("x"));
+            sSavingTravel = true;
+            eLoadSaveErrorCode result = SaveGame(new LoadSaveFileInfo(name), true);
+            sSavingTravel = false;
+            sCurrentSave = save;
+            return (int)result;
         }
 
         public static void SaveWorld()
@@ -326,16 +341,32 @@ namespace Sims3.SimIFace
                     queue.Enqueue(value);
                 }
             }
+            Walk(save, queue, seen, null);
+            // What only the statics hold: a trip's save names it as the trip's own data, which the way back does not roll back.
             foreach (object value in save.Statics.Values)
             {
                 queue.Enqueue(value);
             }
+            HashSet<object> tripData = new HashSet<object>(ReferenceEqualityComparer.Instance);
+            Walk(save, queue, seen, tripData);
+            if (sSavingTravel)
+            {
+                sTripData = tripData;
+            }
+        }
+
+        private static void Walk(SavedWorld save, Queue<object> queue, HashSet<object> seen, HashSet<object> reached)
+        {
             while (queue.Count > 0)
             {
                 object obj = queue.Dequeue();
                 if (obj == null || obj == sNotPersisted || !Nests(obj.GetType()) || (!obj.GetType().IsValueType && !seen.Add(obj)))
                 {
                     continue;
+                }
+                if (reached != null && !obj.GetType().IsValueType)
+                {
+                    reached.Add(obj);
                 }
                 Array array = obj as Array;
                 if (array != null)
@@ -477,6 +508,10 @@ namespace Sims3.SimIFace
             }
             foreach (KeyValuePair<object, object> entry in save.Nested)
             {
+                if (sTripData.Contains(entry.Key))
+                {
+                    continue;
+                }
                 Array array = entry.Key as Array;
                 if (array != null)
                 {
