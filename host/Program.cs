@@ -1,7 +1,7 @@
 // The start: does the engine's part (constructs Gameflow, raises the startup events, loads a world with its lots,
 // ticks the simulator), takes the player's part from a file of actions, and prints what the gameplay computes.
 // Usage: dotnet run --project host -- [hours] [player actions file]
-// Actions: seed N, run H, buy CLASS [x z] [price], pick SIM ITEM [TARGET], traits SIM NAME..., answer TEXT, type LINE, speed NAME, seasons DAYS, mode NAME, map, save NAME, load NAME.
+// Actions: seed N, run H, buy CLASS [x z] [price], pick SIM ITEM [TARGET], cancel SIM [ITEM], traits SIM NAME..., answer TEXT, type LINE, speed NAME, seasons DAYS, mode NAME, map, save NAME, load NAME.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -148,7 +148,26 @@ namespace Host
                 Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(turnJig, ProductVersion.EP5), typeof(SocialJigOnePerson).FullName);
             }
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("elevatorDecoInterior", ProductVersion.EP3), typeof(Sims3.Gameplay.Objects.Elevator.ElevatorInterior).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("pumpkinCarvingNewspaper", ProductVersion.EP8), typeof(Sims3.Gameplay.Objects.FoodObjects.CarvePumpkinJig).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("pumpkinCarving", ProductVersion.EP8), typeof(Sims3.Gameplay.Objects.FoodObjects.CarvedPumpkin).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("backpackCollege", ProductVersion.EP9), typeof(Sims3.Gameplay.Objects.PlainBackpack).FullName);
+            // The piles and jigs the code creates by resource names that are not their classes' names: the trash a sim carries off
+            // a cleaned pile or that a knocked over can spills, the garden's soil, fire tiles, the leaf pile and rake, the
+            // raccoon's, homework help's and two-sim hacky sack's jigs.
+            foreach (string trash in new string[] { "TrashPileOutdoor", "TrashPileIndoor", "TrashBag", "recyclingPile" })
+            {
+                Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(trash), typeof(Sims3.Gameplay.Objects.Miscellaneous.TrashPile).FullName);
+            }
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("GardenSoil"), typeof(Sims3.Gameplay.Objects.Gardening.Soil).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("FireTile"), typeof(Sims3.Gameplay.Objects.Fire).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("EmergencyFireTile", ProductVersion.EP3), typeof(Sims3.Gameplay.Objects.Fire).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("scrapPile", ProductVersion.EP2), typeof(Sims3.Gameplay.Objects.HobbiesSkills.Inventing.Scrap).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("pileLeaves", ProductVersion.EP8), typeof(Sims3.Gameplay.Objects.Environment.LeafPile).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("rakeJig", ProductVersion.EP8), typeof(Jig).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("racoon_trashcan_jig", ProductVersion.EP5), typeof(Jig).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("HelpWithHomeworkJig"), typeof(SocialJigTwoPerson).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("SleepingJig"), typeof(Sims3.Gameplay.ActorSystems.BuffExhausted.PassOut.Jig).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("kickyBag_dual_jig", ProductVersion.EP9), typeof(SocialJigTwoPerson).FullName);
             // The enrollment dialog's layout: its two tables, buttons, degree list, course load slider, credit bars and texts.
             Dictionary<uint, Type> enrollment = new Dictionary<uint, Type> { { 0x5EF6BD0u, typeof(TableContainer) }, { 0x5EF6BD3u, typeof(TableContainer) }, { 0x5EF6BD1u, typeof(Button) }, { 0x5EF6BD2u, typeof(Button) }, { 0x5EF6BD4u, typeof(Button) }, { 0x5EF6BD5u, typeof(Button) }, { 0xE7BD7A0u, typeof(Button) }, { 0xE7BD7A1u, typeof(Button) }, { 0xE55EB40u, typeof(ComboBox) }, { 0xE5C5F00u, typeof(Slider) }, { 0xE5F0040u, typeof(Sims3.UI.View.FillBarController) }, { 0xEB213B0u, typeof(Sims3.UI.View.FillBarController) }, { 0x5EF6BD9u, typeof(Window) }, { 0xEBDB8D0u, typeof(Window) }, { 0xE55BCB0u, typeof(Text) }, { 0xEBCC010u, typeof(Text) }, { 0xE61AF40u, typeof(Text) }, { 0xE7BDC60u, typeof(Text) }, { 0xEBCC7B0u, typeof(Text) }, { 0xEC20670u, typeof(Text) } };
             UIManager.RegisterLayoutWindow(ResourceKey.CreateUILayoutKey("Enrollment"), 1u, delegate(uint handle)
@@ -186,12 +205,21 @@ namespace Host
             LotManager.AddObjectResourceCallback(worldLot);
             HomeLot = AddLot(new Vector3(10f, 0f, 10f), LotType.Residential, "Home");
             NeighbourLot = AddLot(new Vector3(50f, 0f, 10f), LotType.Residential, "Neighbours");
+            // The world file prices the neighbours' house (what edit town charges a household moving in).
+            World.SetLotWorth(NeighbourLot.LotId, 10000, 10000);
+            NeighbourLot.UpdateCachedCost();
             ForSaleLot = AddLot(new Vector3(90f, 0f, 10f), LotType.Residential, "For sale");
             TownLot = AddLot(new Vector3(10f, 0f, 50f), LotType.Community, "Town square");
             FireStationLot = AddLot(new Vector3(90f, 0f, 50f), LotType.Community, "Fire station", CommercialLotSubType.kFireStation);
             if (GameUtils.GetCurrentWorldType() == WorldType.Vacation)
             {
                 AddLot(new Vector3(50f, 0f, 50f), LotType.Commercial, "Base camp", CommercialLotSubType.kEP12_BaseCampTemplate);
+            }
+            // The future world: its own base camp, holding the time portal its travellers arrive by and leave from.
+            if (GameUtils.GetCurrentWorldType() == WorldType.Future)
+            {
+                Lot baseCamp = AddLot(new Vector3(50f, 0f, 50f), LotType.Commercial, "Base camp", CommercialLotSubType.kEP12_BaseCampEvent);
+                GlobalFunctions.CreateObject("TimePortal", new Vector3(baseCamp.Position.x + 4f, 0f, baseCamp.Position.z + 4f), 0, Vector3.UnitZ);
             }
             // The university world: a dorm the students move into, and the university's buildings (IUniversityRabbitHole, left out
             // of the home town's) on the town square.
@@ -312,6 +340,8 @@ namespace Host
             if (active)
             {
                 PlumbBob.ForceSelectActor(household.AllActors[0]);
+                // The camera shows the active household's home: the engine makes it the active lot.
+                LotManager.SetActiveLot(lot, false);
             }
             Simulator.RunTicks(2);
             Say("household " + household.Name + ": " + household.AllSimDescriptions.Count + " sims, " + inWorld + " in the world on " + lot.Name + ", active: " + (Household.ActiveHousehold == household));
@@ -374,6 +404,9 @@ namespace Host
                 case "pick":
                     Pick(FindSim(words[1]), words[2], words.Length > 3 ? words[3] : null);
                     break;
+                case "cancel":
+                    Cancel(FindSim(words[1]), words.Length > 2 ? words[2] : null);
+                    break;
                 case "tone":
                     SetTone(FindSim(words[1]), words[2]);
                     break;
@@ -406,10 +439,20 @@ namespace Host
                 case "mode":
                     Mode(words[1].ToLowerInvariant());
                     break;
+                case "sell": Sell(words[1]); break;
+                case "finder": Finder(FindSim(words[1]), words); break;
+                case "evict": Evict(words[1]); break;
+                case "place": Place(words[1], words[2]); break;
+                case "reward": Reward(FindSim(words[1]), words[2]); break;
                 case "map":
-                    // The map view shows the tags the gameplay's map tags model gives it.
+                    // The map view shows the tags the gameplay's map tags model gives it that are active (an opportunity tag with no
+                    // opportunity, a work tag with no workplace, a building that the work tag already marks are not drawn).
                     foreach (IMapTag tag in Sims3.Gameplay.MapTags.MapTagsModel.Singleton.GetCurrentMapTags())
                     {
+                        if (tag is Sims3.Gameplay.MapTags.MapTag && !((Sims3.Gameplay.MapTags.MapTag)tag).IsActive)
+                        {
+                            continue;
+                        }
                         Lot lot = LotManager.GetLot(tag.LotId);
                         GameObject obj = GameObject.GetObject(tag.ObjectGuid);
                         Say("  tag " + tag.TagType + (lot != null ? " on " + lot.Name : "") + (obj != null ? " for " + (obj is Sim ? ((Sim)obj).SimDescription.FullName : obj.GetType().Name) : ""));
@@ -427,8 +470,17 @@ namespace Host
                         GameStates.TransitionToLeaveInWorld();
                         Step("main menu", delegate { return !GameStates.IsInWorld() && !GameStates.IsWorldShuttingDown; });
                     }
-                    string saveFile = rest.EndsWith(".sims3", StringComparison.OrdinalIgnoreCase) ? rest : rest + ".sims3";
-                    Say("  loading: " + Responder.Instance.MainMenuModel.LoadAndTransitionToSaveGame(saveFile, new SaveGameMetadata()));
+                    // The main menu's list of saves fills in the picked save's details from its metadata and hands them on with it.
+                    SaveGameMetadata saveGame = new SaveGameMetadata();
+                    saveGame.mSaveFile = rest.EndsWith(".sims3", StringComparison.OrdinalIgnoreCase) ? rest : rest + ".sims3";
+                    Responder.Instance.MainMenuModel.GetSaveFileDetails(ref saveGame);
+                    bool loading = Responder.Instance.MainMenuModel.LoadAndTransitionToSaveGame(saveGame.mSaveFile, saveGame);
+                    Say("  loading: " + loading);
+                    if (!loading)
+                    {
+                        Say("  no save named " + rest + ": still at the main menu");
+                        break;
+                    }
                     Step("live mode", delegate { return GameStates.IsLiveState; });
                     Family = Household.ActiveHousehold;
                     Listen();
@@ -451,13 +503,20 @@ namespace Host
         }
 
         // Buy mode: the catalogue's object of that class placed at the spot; the engine makes it from its resource.
-        // With a price, the catalogue lists the class at that price and buy mode takes it from the household's funds.
+        // With a price, the catalogue lists the class at that price and buy mode takes it from the household's funds, if it
+        // has that much.
         private static void Buy(string className, Vector3 position, int price)
         {
             Type type = FindClass(className);
             if (type == null)
             {
                 Say("  no such class");
+                return;
+            }
+            // Buy mode refuses what the household can't afford.
+            if (price > Family.FamilyFunds)
+            {
+                Say("  refused: costs " + price + ", funds " + Family.FamilyFunds);
                 return;
             }
             if (price > 0)
@@ -512,7 +571,16 @@ namespace Host
             List<Sims3.Gameplay.ActorSystems.TraitNames> traits = new List<Sims3.Gameplay.ActorSystems.TraitNames>();
             for (int i = 2; i < words.Length; i++)
             {
-                traits.Add((Sims3.Gameplay.ActorSystems.TraitNames)Enum.Parse(typeof(Sims3.Gameplay.ActorSystems.TraitNames), words[i], true));
+                // A name that is no trait is refused; the others are still given.
+                Sims3.Gameplay.ActorSystems.TraitNames trait;
+                if (Enum.TryParse(words[i], true, out trait) && Enum.IsDefined(typeof(Sims3.Gameplay.ActorSystems.TraitNames), trait))
+                {
+                    traits.Add(trait);
+                }
+                else
+                {
+                    Say("  trait refused: " + words[i]);
+                }
             }
             foreach (Sims3.Gameplay.ActorSystems.Trait trait in new List<Sims3.Gameplay.ActorSystems.Trait>(sim.TraitManager.List))
             {
@@ -539,7 +607,8 @@ namespace Host
             throw new ArgumentException("no sim named " + firstName);
         }
 
-        // The target: a sim by first name, the lot, a lot by name, or the nearest object of that class; else the sim itself.
+        // The target: a sim by first name, the lot, a lot by name, what the sim carries, or the nearest object of that class in
+        // the world; else the sim itself.
         private static GameObject FindTarget(Sim actor, string target)
         {
             if (target == null)
@@ -572,7 +641,8 @@ namespace Host
                 Sim sim = obj as Sim;
                 bool match = sim != null && sim.SimDescription != null ? string.Equals(sim.SimDescription.FirstName, target, StringComparison.OrdinalIgnoreCase)
                     : obj.GetType().Name == target || obj.GetType().FullName == target;
-                if (match && (nearest == null || (obj.Position - actor.Position).LengthSqr() < (nearest.Position - actor.Position).LengthSqr()))
+                // The player clicks only what is in the world (not what another sim still carries out of it, nor a container's contents).
+                if (match && obj.InWorld && (nearest == null || (obj.Position - actor.Position).LengthSqr() < (nearest.Position - actor.Position).LengthSqr()))
                 {
                     nearest = obj;
                 }
@@ -589,7 +659,12 @@ namespace Host
                 Say("  no target " + targetName);
                 return;
             }
-            PlumbBob.ForceSelectActor(actor);
+            // Only a sim of the active household can be selected.
+            if (!PlumbBob.SelectActor(actor))
+            {
+                Say("  not selectable: " + actor.SimDescription.FirstName + " is not of the active household");
+                return;
+            }
             Sims3.UI.Hud.PieMenu.Hide();
             GameObjectHit hit = new GameObjectHit(target is Lot ? GameObjectHitType.Terrain : GameObjectHitType.Object);
             hit.mId = target.ObjectId.Value;
@@ -652,6 +727,40 @@ namespace Host
             Say("  not in the menu; it offers: " + string.Join(", ", offered));
         }
 
+        // The HUD's interaction queue: the player selects SIM and clicks the icon of its interaction whose name or interaction
+        // definition contains ITEM (the running one when none is given); the queue cancels it as the HUD asks it to.
+        private static void Cancel(Sim sim, string item)
+        {
+            if (!PlumbBob.SelectActor(sim))
+            {
+                Say("  not selectable: " + sim.SimDescription.FirstName + " is not of the active household");
+                return;
+            }
+            foreach (InteractionInstance instance in sim.InteractionQueue.InteractionList)
+            {
+                string name = instance.GetInteractionName();
+                if (item == null || Names(instance.InteractionObjectPair, name, item))
+                {
+                    if (!sim.InteractionQueue.IsInteractionCancellableByPlayer(instance.Id))
+                    {
+                        Say("  not cancellable: " + name);
+                        return;
+                    }
+                    bool running = instance == sim.CurrentInteraction;
+                    sim.InteractionQueue.CancelInteraction(instance.Id);
+                    // A running interaction stops at its next check of the sim's exit reasons.
+                    for (int tick = 0; tick < 2000 && (instance == sim.CurrentInteraction || sim.InteractionQueue.HasInteraction(instance)); tick++)
+                    {
+                        Simulator.Tick();
+                    }
+                    InteractionInstance current = sim.CurrentInteraction;
+                    Say("  cancelled" + (running ? " (running): " : ": ") + name + "; queue: " + sim.InteractionQueue.Count + ", doing: " + (current != null ? current.GetInteractionName() : "nothing"));
+                    return;
+                }
+            }
+            Say("  not in the queue");
+        }
+
         private static List<Sims3.UI.ObjectPicker.RowInfo> PickRow(List<Sims3.UI.ObjectPicker.TabInfo> tabs, string answer)
         {
             List<Sims3.UI.ObjectPicker.RowInfo> rows = new List<Sims3.UI.ObjectPicker.RowInfo>();
@@ -708,7 +817,7 @@ namespace Host
             for (; sDialogs < ModalDialog.Shown.Count; sDialogs++)
             {
                 ModalDialog dialog = ModalDialog.Shown[sDialogs];
-                Say("  dialog: " + dialog.LayoutName + (dialog.EndID == dialog.OkayID ? " (accepted)" : ""));
+                Say("  dialog: " + dialog.LayoutName + (dialog.PlayerAccepted ? " (accepted)" : " (cancelled)"));
             }
             SayLessons();
         }
@@ -875,6 +984,17 @@ namespace Host
                     if (career != null && career.CurLevel != null)
                     {
                         Say(string.Format(CultureInfo.InvariantCulture, "  {0} works: {1} level {2}, performance {3:0.0}, mood {4}", sim.SimDescription.FirstName, career.Name, career.CurLevel.Level, career.Performance, sim.MoodManager.MoodValue));
+                    }
+                    // The skill journal: each skill the sim has, with its level of the skill's most.
+                    List<string> skills = new List<string>();
+                    foreach (Sims3.UI.Hud.ISkillJournalEntry entry in sim.SkillManager.SkillJournalEntries)
+                    {
+                        Sims3.Gameplay.Skills.Skill skill = entry as Sims3.Gameplay.Skills.Skill;
+                        skills.Add((skill != null ? skill.Guid.ToString() : entry.SkillGuid.ToString(CultureInfo.InvariantCulture)) + " " + entry.SkillLevel + "/" + entry.MaxSkillLevel);
+                    }
+                    if (skills.Count > 0)
+                    {
+                        Say("  " + sim.SimDescription.FirstName + " skills: " + string.Join(", ", skills));
                     }
                 }
             }

@@ -403,12 +403,13 @@ namespace Sims3.SimIFace
             }
         }
 
-        // The gameplay's and the engine's own data and the collections they keep it in; not strings, delegates, types or the runtime's other objects.
+        // The gameplay's and the engine's own data, the collections they keep it in and every array (a dictionary's buckets are numbers); not strings,
+        // delegates, types or the runtime's other objects.
         private static bool Nests(Type type)
         {
             if (type.IsArray)
             {
-                return Nests(type.GetElementType()) || type.GetElementType() == typeof(object);
+                return true;
             }
             if (type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Delegate).IsAssignableFrom(type) || typeof(MemberInfo).IsAssignableFrom(type))
             {
@@ -506,6 +507,11 @@ namespace Sims3.SimIFace
                     }
                 }
             }
+            HashSet<Type> made = new HashSet<Type>();
+            foreach (object obj in save.Nested.Keys)
+            {
+                MakeAnew(obj, made);
+            }
             foreach (KeyValuePair<object, object> entry in save.Nested)
             {
                 if (sTripData.Contains(entry.Key))
@@ -535,6 +541,19 @@ namespace Sims3.SimIFace
             }
             sLoadingKeys.Clear();
             return save.World;
+        }
+
+        // The engine's load makes each saved object of a class marked persistable anew through the constructor the class keeps
+        // for it (no parameters, not public), which sets up what the class keeps beside its objects' saved fields (its statics);
+        // here the loaded objects are the saved ones, so the constructor runs once a class on an object that never lives.
+        private static void MakeAnew(object obj, HashSet<Type> made)
+        {
+            Type type = obj.GetType();
+            PersistableAttribute persist = (PersistableAttribute)Attribute.GetCustomAttribute(type, typeof(PersistableAttribute));
+            if (persist != null && persist.Persistable && type.GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null && made.Add(type))
+            {
+                Construct(type);
+            }
         }
 
         // The resource an object was made from, while its save is loading.

@@ -1,0 +1,46 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Start.Tests
+{
+    // Socials, and the jobs of the socials issue (ages, occults), from the start.
+    public class SocialTests
+    {
+        // Cleo, a child with three traits, is pushed to her teen birthday and gains a fourth trait.
+        [Fact]
+        public void ATeenGainsATraitAtHerBirthday()
+        {
+            string output = Game.Play(0, "pick Cleo Chat Adam", "type aging push", "run 2");
+            Assert.Contains("dialog: AgeUpDialog", output);
+            MatchCollection cleo = Regex.Matches(output, @"Cleo likes: [^;]*; traits: ([^;]*);");
+            Assert.Equal(4, cleo[cleo.Count - 1].Groups[1].Value.Split(' ').Length);
+        }
+
+        // Beth eats a mermadic kelp and is done within the hour, a mermaid.
+        [Fact]
+        public void KelpIsEatenInMinutes()
+        {
+            string output = Game.Play(0, "buy MermadicKelp 18 12", "pick Beth Eat MermadicKelp", "run 1");
+            Assert.Contains("event kBecameOccult (Beth)", output);
+            Assert.DoesNotMatch(@"== Monday 09:00[^=]*Beth Hale[^\n]*EatMermadicKelp", output);
+        }
+
+        // Beth chats with Adam, whom she has never kissed, and looks at the romance she may offer him in the conversation:
+        // flirting, but no making out, woohoo or trying for a baby.
+        [Fact]
+        public void RomanceFollowsTheRelationship()
+        {
+            string output = Game.Play(0, "pick Beth Chat Adam", "run 0.1", "pick Beth MakeOut Adam", "run 0.1", "pick Beth WooHoo Adam");
+            MatchCollection menus = Regex.Matches(output, @"> pick Beth (?:MakeOut|WooHoo) Adam\n(?:  wish[^\n]*\n)*([^\n]*)");
+            Assert.Equal(2, menus.Count);
+            foreach (Match menu in menus)
+            {
+                Assert.Contains("not in the menu", menu.Groups[1].Value);
+                Assert.Contains("Action:Flirt", menu.Groups[1].Value);
+                Assert.DoesNotContain("Action:MakeOut", menu.Groups[1].Value);
+                Assert.DoesNotContain("Action:WooHoo", menu.Groups[1].Value);
+                Assert.DoesNotContain("Action:TryForBaby", menu.Groups[1].Value);
+            }
+        }
+    }
+}
