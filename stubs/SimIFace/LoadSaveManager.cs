@@ -130,6 +130,7 @@ namespace Sims3.SimIFace
         private static string sCurrentSave;
         private static int sWorldSaves;
         private static int sTravelSaves;
+        private static string sLoadedSave;
         private static bool sSavingTravel;
         private static HashSet<object> sTripData = new HashSet<object>(ReferenceEqualityComparer.Instance);
 
@@ -475,11 +476,18 @@ namespace Sims3.SimIFace
             return id != null && sSaves.ContainsKey(id);
         }
 
+        // Whether the save the world in play was loaded from holds the object.
+        internal static bool HeldByLoadedSave(object obj)
+        {
+            return sLoadedSave != null && string.Equals(sLoadedSave, GameUtils.LoadFileName, StringComparison.OrdinalIgnoreCase) && (sSaves[sLoadedSave].Nested.ContainsKey(obj) || (obj is IScriptLogic && sSaves[sLoadedSave].Fields.ContainsKey((IScriptLogic)obj)));
+        }
+
         // Loading a save: its world's lots, objects and statics come back, and the groups hand the objects to the gameplay.
         internal static WorldName LoadSavedWorld(string id)
         {
             SavedWorld save = sSaves[id];
             sCurrentSave = id;
+            sLoadedSave = id;
             World.WorldFileName = save.WorldFile;
             World.LoadLots(save.Lots);
             Objects.Load(save.Transforms);

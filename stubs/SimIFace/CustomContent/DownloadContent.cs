@@ -94,9 +94,45 @@ namespace Sims3.SimIFace.CustomContent
                 foreach (object held in carried)
                 {
                     DropLeftWorld(held, 4, new HashSet<object>(), carried);
+                    MakeLiveHouseholdAnew(contents, held);
                 }
             }
             return true;
+        }
+
+        // A household that the world it comes to already holds (on the way home, the home world's save, loaded again) is that
+        // world's: the import makes the stored household and its sims anew from their exported data, as the engine's does,
+        // and leaves the world's own to the gameplay.
+        private static void MakeLiveHouseholdAnew(object contents, object held)
+        {
+            IExportableContent household = held as IExportableContent;
+            System.Reflection.PropertyInfo members = household != null ? held.GetType().GetProperty("AllSimDescriptions") : null;
+            if (members == null || !LoadSaveManager.HeldByLoadedSave(held))
+            {
+                return;
+            }
+            List<object> sims = new List<object>((IEnumerable<object>)members.GetValue(held));
+            object fresh = MakeAnew(household);
+            foreach (object sim in sims)
+            {
+                fresh.GetType().GetMethod("AddSilent").Invoke(fresh, new object[] { MakeAnew((IExportableContent)sim) });
+            }
+            foreach (System.Reflection.FieldInfo field in contents.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+            {
+                if (field.GetValue(contents) == held)
+                {
+                    field.SetValue(contents, fresh);
+                }
+            }
+        }
+
+        private static object MakeAnew(IExportableContent stored)
+        {
+            PropertyStreamWriter writer = new PropertyStreamWriter();
+            stored.ExportContent(new ResKeyTable(), new ObjectIdTable(), writer);
+            IExportableContent fresh = (IExportableContent)System.Activator.CreateInstance(stored.GetType(), true);
+            fresh.ImportContent(new ResKeyTable(), new ObjectIdTable(), new PropertyStreamReader(writer.mNode));
+            return fresh;
         }
 
         // What a stored household held of the world it left (its home lot, its sims' objects) was dropped with that world: it
