@@ -1,0 +1,28 @@
+using Xunit;
+
+namespace Start.Tests
+{
+    // The way home from a trip: the household is home again, with what it carried.
+    public class TripHomeTests
+    {
+        [Fact]
+        public void AOneDayTripEndsAtMidnightWithAdamHomeAndHisPhone()
+        {
+            // A day in China: at midnight the trip's day is spent, the household travels home and Adam calls on his phone there.
+            string output = Game.Play(0f, "answer 1 1", "answer yes", "pick Adam PlanVacation PhoneCell", "run 16", "pick Adam CallServices PhoneCell");
+            Assert.Contains("world China: household Hale: Adam at the base camp", output);
+            Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
+            Assert.Contains("event kReturnedFromVacation (Adam)", output);
+            Assert.Contains("queued: Gameplay/Objects/Electronics/Phone:CallServices on PhoneCell", output);
+        }
+
+        [Fact]
+        public void AdamCutsAThreeDayTripShortFromTheHud()
+        {
+            string output = Game.Play(0f, "answer 1 3", "answer yes", "pick Adam PlanVacation PhoneCell", "run 3", "gohome", "run 1", "pick Adam CallServices PhoneCell");
+            Assert.Contains("going home: the household on day 1", output);
+            Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
+            Assert.Contains("queued: Gameplay/Objects/Electronics/Phone:CallServices on PhoneCell", output);
+        }
+    }
+}
