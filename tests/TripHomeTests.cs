@@ -24,5 +24,15 @@ namespace Start.Tests
             Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
             Assert.Contains("queued: Gameplay/Objects/Electronics/Phone:CallServices on PhoneCell", output);
         }
+
+        [Fact]
+        public void TheHouseholdComesBackFromTheFutureThroughThePortal()
+        {
+            string output = Game.Play(0f, "buy TimePortal 14 14", "answer yes", "pick Adam TravelToFuture TimePortal", "run 1", "pick Adam TravelHome TimePortal", "run 2");
+            Assert.Contains("world FutureWorld: household Hale: Adam at the base camp", output);
+            Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
+            Assert.Contains("event kReturnedFromVacation (Adam)", output);
+            Assert.DoesNotContain("Script error", output);
+        }
     }
 }
