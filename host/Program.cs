@@ -477,6 +477,7 @@ namespace Host
                     Options.SaveName = rest;
                     Say("  saved: " + Options.SaveGame(true, true, false));
                     break;
+                case "gohome": GoHome(words); break;
                 case "load":
                     // The engine's UI loads a save from the main menu: from the world, the player quits to it without saving first.
                     if (GameStates.IsInWorld())
