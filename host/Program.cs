@@ -312,6 +312,8 @@ namespace Host
             // A world file's households exist before the post-world start-ups run; these come after them, so the real
             // estate start-up runs again to fix up their property in their home world.
             Sims3.Gameplay.RealEstate.RealEstateManager.PostWorldInit();
+            // The sims Create-a-Sim starts from, as the engine's package holds them.
+            AddPresetSims();
         }
 
         private static Household MakeHousehold(Lot lot, bool active, string family, string man, string woman, string child)
@@ -444,6 +446,10 @@ namespace Host
                 case "evict": Evict(words[1]); break;
                 case "place": Place(words[1], words[2]); break;
                 case "reward": Reward(FindSim(words[1]), words[2]); break;
+                case "casadd": CasAdd(words[1], words[2]); break;
+                case "casname": CasName(words[1], words[2]); break;
+                case "castraits": CasTraits(words); break;
+                case "casdone": CasDone(); break;
                 case "map":
                     // The map view shows the tags the gameplay's map tags model gives it that are active (an opportunity tag with no
                     // opportunity, a work tag with no workplace, a building that the work tag already marks are not drawn).

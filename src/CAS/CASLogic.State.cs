@@ -92,7 +92,8 @@ namespace Sims3.Gameplay.CAS
         internal static List<PersonaInfo> sPersonasList;
         internal static Dictionary<CASAgeGenderFlags, List<CASController.BreedOutfit>> sBreedOutfitDict;
         internal static List<string> sCreatePetBreedOutfitNames = new List<string>();
-        internal static ulong sDefaultPreserveComponents = ulong.MaxValue;
+        // The clothes an age or species change keeps (a component is a body type's bit); all bits mark a mannequin's reset uniform.
+        internal static ulong sDefaultPreserveComponents = (1UL << (int)BodyTypes.FullBody) | (1UL << (int)BodyTypes.UpperBody) | (1UL << (int)BodyTypes.LowerBody) | (1UL << (int)BodyTypes.Shoes);
         internal static ulong sWerewolfPreserveComponents = ulong.MaxValue;
 
         internal SimBuilder mBuilder;
@@ -391,9 +392,10 @@ namespace Sims3.Gameplay.CAS
         #endregion
 
         #region Outfits and parts
+        // The outfit as the builder has it now, which the operations keep to set it again on undo and redo.
         public SimOutfit GetCurrentOutfit()
         {
-            return mCurrentSimData != null ? mCurrentSimData.GetOutfit(mCurrentOutfitCategory, mCurrentOutfitIndex) : null;
+            return mBuilder != null ? new SimOutfit(mBuilder.CacheOutfit("CASLogic.CurrentOutfit")) : null;
         }
 
         public ArrayList GetOutfits(OutfitCategories category)
@@ -950,7 +952,13 @@ namespace Sims3.Gameplay.CAS
         public SimDescription LoadSimDescription(ResourceKey key, ref ResourceKeyContentCategory category)
         {
             SimDescription simDesc = new SimDescription();
-            return DownloadContent.ImportSimDescription(key, simDesc, ref category) ? simDesc : null;
+            if (!DownloadContent.ImportSimDescription(key, simDesc, ref category))
+            {
+                return null;
+            }
+            // A sim comes in with the id it was exported with; the one loaded here gets its own, as the passport's import does.
+            simDesc.SimDescriptionId = simDesc.MakeUniqueId();
+            return simDesc;
         }
 
         public void LoadSim(ResourceKey key)
@@ -1025,6 +1033,14 @@ namespace Sims3.Gameplay.CAS
             }
             mCurrentSimData.AddOutfit(outfit, mCurrentOutfitCategory, Math.Min(mCurrentOutfitIndex, mCurrentSimData.GetOutfitCount(mCurrentOutfitCategory)));
             mLastBuiltSimOutfit = outfit;
+            // The sim is of the age, gender and species it is built as.
+            SimDescription simDesc = mCurrentSimData as SimDescription;
+            if (simDesc != null)
+            {
+                simDesc.Age = mBuilder.Age;
+                simDesc.Gender = mBuilder.Gender;
+                simDesc.Species = mBuilder.Species;
+            }
         }
 
         private void CloneOutfits(SimDescriptionCore source, SimDescriptionCore target)

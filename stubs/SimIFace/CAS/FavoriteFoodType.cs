@@ -1,7 +1,7 @@
-// Stand-in for the engine's CAS FavoriteFoodType: the foods a sim can favour.
+// Stand-in for the engine's CAS FavoriteFoodType: the foods a sim can favour (stored as an unsigned value).
 namespace Sims3.SimIFace.CAS
 {
-    public enum FavoriteFoodType
+    public enum FavoriteFoodType : uint
     {
         None = 0,
         Blood = 1,

@@ -64,6 +64,7 @@ namespace Sims3.SimIFace.CAS
         private bool mDirty;
         private bool mRigDirty;
         private CASAgeGenderFlags mBuiltAgeGenderSpecies;
+        private static ulong sCaches;
         private readonly Dictionary<string, Vector3[]> mBoneDeltas = new Dictionary<string, Vector3[]>();
         private readonly Dictionary<string, string> mSavedPresets = new Dictionary<string, string>();
 
@@ -389,7 +390,8 @@ namespace Sims3.SimIFace.CAS
             return data;
         }
 
-        // Stores the current look as an outfit resource under a key made from the name.
+        // Stores the current look as an outfit resource under a key made from the name: a saved outfit's is the name's, a
+        // cached one's the name's with a running count, so each cache is an outfit of its own.
         public ResourceKey CacheOutfit(string name)
         {
             return CacheOutfit(name, ulong.MaxValue, false);
@@ -397,7 +399,7 @@ namespace Sims3.SimIFace.CAS
 
         public ResourceKey CacheOutfit(string name, ulong components, bool preserve)
         {
-            ResourceKey key = ResourceKey.CreateOutfitKey(name, 0u);
+            ResourceKey key = ResourceKey.CreateOutfitKey(preserve ? name : name + "#" + sCaches++, 0u);
             SimOutfit.Store(key, Snapshot(components));
             return key;
         }

@@ -1,5 +1,7 @@
 // Stand-in for the engine's DownloadContent: stored household, lot and inventory contents (kept in memory by content id,
-// as the gameplay hands them over), exports to the export bin (see ExportBin), travel and imported sims, challenge
+// as the gameplay hands them over), exports to the export bin (see ExportBin), travel, imported and preset sims (a sim is
+// kept as its export and each import makes it anew; the presets, the sims Create-a-Sim starts from, are the ones the
+// engine's package holds: the host hands them over at start-up), challenge
 // downloads and package switches. Online exchanges (challenge downloads, passport invites) need a service the stand-in
 // has not: they find nothing and fail.
 using System.Collections.Generic;
@@ -26,7 +28,7 @@ namespace Sims3.SimIFace.CustomContent
         private static readonly Dictionary<ulong, object> sHouseholdContents = new Dictionary<ulong, object>();
         private static readonly Dictionary<ulong, object> sLotContents = new Dictionary<ulong, object>();
         private static readonly Dictionary<ulong, object> sInventories = new Dictionary<ulong, object>();
-        private static readonly Dictionary<ResourceKey, object> sSims = new Dictionary<ResourceKey, object>();
+        private static readonly Dictionary<ResourceKey, StoredInventory> sSims = new Dictionary<ResourceKey, StoredInventory>();
         private static readonly Dictionary<ulong, bool> sPackages = new Dictionary<ulong, bool>();
         private static readonly HashSet<ResourceKey> sCustomContent = new HashSet<ResourceKey>();
         private static readonly List<ResourceKey> sImportedSims = new List<ResourceKey>();
@@ -210,6 +212,7 @@ namespace Sims3.SimIFace.CustomContent
             public PropertyNode Data;
             public readonly List<ResourceKey> Keys = new List<ResourceKey>();
             public readonly List<string> Classes = new List<string>();
+            public readonly ResKeyTable Table = new ResKeyTable();
         }
 
         public static void DeleteInventory(ulong inventoryId)
@@ -280,19 +283,50 @@ namespace Sims3.SimIFace.CustomContent
             return ExportBin.AddPackage(type + "_" + name, content);
         }
 
-        // Sims handed over for travel or imported by key.
+        // Sims handed over for travel or imported by key, kept as their export.
         public static bool SaveTravelSim(object simDescription, ResourceKey outfit, ref ResourceKey travelKey)
         {
             travelKey = new ResourceKey(GenerateGUID(), ResourceUtils.HashString32("ResourceType:SimDescription"), 0u);
-            sSims[travelKey] = simDescription;
+            sSims[travelKey] = ExportSim(simDescription);
             sImportedSims.Add(travelKey);
             return true;
         }
 
+        // The package's preset sims.
+        public static ResourceKey AddPresetSim(object simDescription)
+        {
+            ResourceKey key = new ResourceKey(GenerateGUID(), ResourceUtils.HashString32("ResourceType:SimDescription"), 0u);
+            StoredInventory export = ExportSim(simDescription);
+            // Its outfits are the package's: a sim made from it that changes outfit does not release them.
+            foreach (ResourceKey outfit in export.Table)
+            {
+                Sims3.SimIFace.CAS.SimOutfit.AddRef(outfit);
+            }
+            sSims[key] = export;
+            sImportedSims.Add(key);
+            return key;
+        }
+
+        private static StoredInventory ExportSim(object simDescription)
+        {
+            StoredInventory export = new StoredInventory();
+            PropertyStreamWriter writer = new PropertyStreamWriter();
+            IExportableContent source = simDescription as IExportableContent;
+            if (source != null)
+            {
+                source.ExportContent(export.Table, new ObjectIdTable(), writer);
+            }
+            export.Data = writer.mNode;
+            return export;
+        }
+
+        // The import fills the description handed in from the sim's export.
         public static bool ImportSimDescription(ResourceKey key, object simDescription, ref ResourceKeyContentCategory category)
         {
             category = ResourceKeyContentCategory.kSimDescription;
-            return sSims.ContainsKey(key) && simDescription != null;
+            StoredInventory stored;
+            IExportableContent target = simDescription as IExportableContent;
+            return sSims.TryGetValue(key, out stored) && target != null && target.ImportContent(stored.Table, new ObjectIdTable(), new PropertyStreamReader(stored.Data));
         }
 
         public static ResKeyTable GetImportedSimResourceKeys(bool travelOnly)

@@ -1,4 +1,5 @@
-// Stand-in for the engine UI's create-a-sim controller: the CAS screen state, its undo/redo buttons and name-change callbacks.
+// Stand-in for the engine UI's create-a-sim controller: the CAS screen state, its undo/redo buttons and name-change callbacks;
+// loaded, it shows itself when the CAS logic says so and tells the logic its UI is up.
 using System.Collections.Generic;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
@@ -36,6 +37,7 @@ namespace Sims3.UI.CAS
         public bool UndoEnabled;
         public bool RedoEnabled;
         public bool UiBusy;
+        public bool Visible;
 
         public static CASController Singleton
         {
@@ -46,10 +48,28 @@ namespace Sims3.UI.CAS
         {
             sSingleton = new CASController();
             sSingleton.CurrentState.mTopState = CASTopState.Basics;
+            // The screen, once loaded, listens for the CAS logic's show/hide and tells it the UI is up.
+            ICASModel model = Responder.Instance.CASModel;
+            if (model != null)
+            {
+                model.ShowUI += sSingleton.OnShowUI;
+                model.SetUIInitialized(true);
+            }
+        }
+
+        private void OnShowUI(bool show)
+        {
+            Visible = show;
         }
 
         public void Shutdown()
         {
+            ICASModel model = Responder.Instance.CASModel;
+            if (model != null)
+            {
+                model.ShowUI -= OnShowUI;
+                model.SetUIInitialized(false);
+            }
             if (sSingleton == this)
             {
                 sSingleton = null;

@@ -9,5 +9,7 @@ namespace Sims3.UI.CAS
         bool Active { get; }
         OccultTypes CurrentOccultType { get; }
         IRecipe GetRecipe(FavoriteFoodType food);
+        event ShowUIDelegate ShowUI;
+        void SetUIInitialized(bool initialized);
     }
 }
