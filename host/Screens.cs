@@ -155,6 +155,17 @@ namespace Host
                     return;
                 }
             }
+            foreach (UIBinInfo info in model.GetExportBinInfoList())
+            {
+                if (string.Equals(info.HouseholdName, family, StringComparison.OrdinalIgnoreCase) && target != null)
+                {
+                    PlaceResult result = model.PlaceFromExportBin(info, target.LotId, PlaceAction.PayAndPlace | PlaceAction.MoveIn);
+                    Simulator.RunTicks(2);
+                    Household household = target.Household;
+                    Say("  placed: " + result + (household != null ? ", " + household.Name + " home on " + household.LotHome.Name + ", funds " + household.FamilyFunds : ""));
+                    return;
+                }
+            }
             Say(target == null ? "  no lot " + lotName : "  no household " + family + " in the bin");
         }
 

@@ -128,6 +128,7 @@ namespace Sims3.Gameplay.CAS
         internal bool mSleeplessActivate;
         internal bool mToQuit;
         internal bool mDoneMakingSims;
+        private bool mHouseholdSaved;
         internal bool mShuttingDown;
         internal bool mUIInitialized;
         internal bool mBlendComponentsUpdated;
@@ -1097,15 +1098,25 @@ namespace Sims3.Gameplay.CAS
             {
                 household.Name = mHouseholdNameToSave;
             }
+            else if (household.NumMembers > 0)
+            {
+                // A new household takes its first sim's family name.
+                household.Name = household.SimDescriptions[0].LastName;
+            }
+            // The household made goes to the household bin, to be placed from there.
+            BinModel.Singleton.AddToExportBin(household);
+            mHouseholdSaved = true;
         }
 
         public void DestroyHousehold()
         {
             Household household = CurrentHousehold;
-            if (household != null && !mDoneMakingSims)
+            // A household saved to the bin is kept (the bin holds it); any other is discarded.
+            if (household != null && !mHouseholdSaved)
             {
                 household.Destroy();
             }
+            mHouseholdSaved = false;
             mHouseholdScriptHandle = ObjectGuid.InvalidObjectGuid;
         }
 

@@ -17,5 +17,7 @@ namespace Sims3.UI.GameEntry
         List<UIBinInfo> GetInWorldHouseholdBinInfoList();
         void EvictHousehold(UIBinInfo info, EvictAction action);
         PlaceResult PlaceFromGameBin(UIBinInfo info, ulong lotId, PlaceAction action);
+        List<UIBinInfo> GetExportBinInfoList();
+        PlaceResult PlaceFromExportBin(UIBinInfo info, ulong lotId, PlaceAction action);
     }
 }
