@@ -25,6 +25,7 @@ namespace Sims3.SimIFace.CustomContent
             return name != null && sPackages.TryGetValue(name, out contents) ? contents : null;
         }
 
+        // The bin's packages, each as its info.
         public static string[] GetPackageNames()
         {
             List<string> names = new List<string>();
@@ -32,15 +33,46 @@ namespace Sims3.SimIFace.CustomContent
             {
                 if (!sHidden.Contains(name))
                 {
-                    names.Add(name);
+                    names.Add(GetPackageInfo(name));
                 }
             }
             return names.ToArray();
         }
 
+        // A package's info, as the bin lists it: its file, type and date; its lot (none kept here); its household (lot, worth,
+        // name, difficulty, bio and each sim's first and last name, age and robot flag), read from the contents' household.
         public static string GetPackageInfo(string name)
         {
-            return sPackages.ContainsKey(name) ? name : null;
+            object contents;
+            if (name == null || !sPackages.TryGetValue(name, out contents))
+            {
+                return null;
+            }
+            string household = "";
+            object held = Member(contents, "Household");
+            if (held != null)
+            {
+                List<string> fields = new List<string> { "ffffffffffffffff", System.Convert.ToInt64(Member(held, "FamilyFunds")).ToString("x"), (string)Member(held, "Name"), "0", "-1", "" };
+                int count = 0;
+                foreach (object sim in (System.Collections.IEnumerable)Member(held, "AllSimDescriptions"))
+                {
+                    fields.Add((string)Member(sim, "FirstName"));
+                    fields.Add((string)Member(sim, "LastName"));
+                    fields.Add(((uint)System.Convert.ToUInt32(Member(sim, "Age"))).ToString());
+                    fields.Add("0");
+                    count++;
+                }
+                fields[3] = count.ToString();
+                household = string.Join("\u001d", fields);
+            }
+            // An in-game household's type (5), whose names are shown as they are.
+            return name + "\u001d5\u001d0\u0019\u0019" + household;
+        }
+
+        private static object Member(object target, string name)
+        {
+            System.Reflection.PropertyInfo property = target.GetType().GetProperty(name);
+            return property != null ? property.GetValue(target, null) : null;
         }
 
         public static bool DeleteExportBinPackage(string name)
