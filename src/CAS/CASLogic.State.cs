@@ -92,7 +92,8 @@ namespace Sims3.Gameplay.CAS
         internal static List<PersonaInfo> sPersonasList;
         internal static Dictionary<CASAgeGenderFlags, List<CASController.BreedOutfit>> sBreedOutfitDict;
         internal static List<string> sCreatePetBreedOutfitNames = new List<string>();
-        internal static ulong sDefaultPreserveComponents = ulong.MaxValue;
+        // The clothes an age or species change keeps (a component is a body type's bit); all bits mark a mannequin's reset uniform.
+        internal static ulong sDefaultPreserveComponents = (1UL << (int)BodyTypes.FullBody) | (1UL << (int)BodyTypes.UpperBody) | (1UL << (int)BodyTypes.LowerBody) | (1UL << (int)BodyTypes.Shoes);
         internal static ulong sWerewolfPreserveComponents = ulong.MaxValue;
 
         internal SimBuilder mBuilder;
@@ -127,6 +128,7 @@ namespace Sims3.Gameplay.CAS
         internal bool mSleeplessActivate;
         internal bool mToQuit;
         internal bool mDoneMakingSims;
+        private bool mHouseholdSaved;
         internal bool mShuttingDown;
         internal bool mUIInitialized;
         internal bool mBlendComponentsUpdated;
@@ -391,9 +393,10 @@ namespace Sims3.Gameplay.CAS
         #endregion
 
         #region Outfits and parts
+        // The outfit as the builder has it now, which the operations keep to set it again on undo and redo.
         public SimOutfit GetCurrentOutfit()
         {
-            return mCurrentSimData != null ? mCurrentSimData.GetOutfit(mCurrentOutfitCategory, mCurrentOutfitIndex) : null;
+            return mBuilder != null ? new SimOutfit(mBuilder.CacheOutfit("CASLogic.CurrentOutfit")) : null;
         }
 
         public ArrayList GetOutfits(OutfitCategories category)
@@ -950,7 +953,13 @@ namespace Sims3.Gameplay.CAS
         public SimDescription LoadSimDescription(ResourceKey key, ref ResourceKeyContentCategory category)
         {
             SimDescription simDesc = new SimDescription();
-            return DownloadContent.ImportSimDescription(key, simDesc, ref category) ? simDesc : null;
+            if (!DownloadContent.ImportSimDescription(key, simDesc, ref category))
+            {
+                return null;
+            }
+            // A sim comes in with the id it was exported with; the one loaded here gets its own, as the passport's import does.
+            simDesc.SimDescriptionId = simDesc.MakeUniqueId();
+            return simDesc;
         }
 
         public void LoadSim(ResourceKey key)
@@ -1025,6 +1034,14 @@ namespace Sims3.Gameplay.CAS
             }
             mCurrentSimData.AddOutfit(outfit, mCurrentOutfitCategory, Math.Min(mCurrentOutfitIndex, mCurrentSimData.GetOutfitCount(mCurrentOutfitCategory)));
             mLastBuiltSimOutfit = outfit;
+            // The sim is of the age, gender and species it is built as.
+            SimDescription simDesc = mCurrentSimData as SimDescription;
+            if (simDesc != null)
+            {
+                simDesc.Age = mBuilder.Age;
+                simDesc.Gender = mBuilder.Gender;
+                simDesc.Species = mBuilder.Species;
+            }
         }
 
         private void CloneOutfits(SimDescriptionCore source, SimDescriptionCore target)
@@ -1081,15 +1098,25 @@ namespace Sims3.Gameplay.CAS
             {
                 household.Name = mHouseholdNameToSave;
             }
+            else if (household.NumMembers > 0)
+            {
+                // A new household takes its first sim's family name.
+                household.Name = household.SimDescriptions[0].LastName;
+            }
+            // The household made goes to the household bin, to be placed from there.
+            BinModel.Singleton.AddToExportBin(household);
+            mHouseholdSaved = true;
         }
 
         public void DestroyHousehold()
         {
             Household household = CurrentHousehold;
-            if (household != null && !mDoneMakingSims)
+            // A household saved to the bin is kept (the bin holds it); any other is discarded.
+            if (household != null && !mHouseholdSaved)
             {
                 household.Destroy();
             }
+            mHouseholdSaved = false;
             mHouseholdScriptHandle = ObjectGuid.InvalidObjectGuid;
         }
 
