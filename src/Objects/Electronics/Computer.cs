@@ -389,23 +389,7 @@ namespace Sims3.Gameplay.Objects.Electronics
 
 			protected override bool Use()
 			{
-				if ((InteractionDefinition as Definition).Active)
-				{
-					List<IOccupationEntry> activeCareers = ActiveJobListings(Actor);
-					if (activeCareers.Count == 0)
-					{
-						return false;
-					}
-					CareerSelectionModel.Singleton.ShowActiveCareerSelection(Actor, Target.ObjectId, activeCareers);
-					return true;
-				}
-				Dictionary<OccupationNames, CareerLocation> careers = JobListings(Actor);
-				if (careers.Count == 0)
-				{
-					return false;
-				}
-				CareerSelectionModel.Singleton.ShowCareerSelection(Actor, Target.ObjectId, careers);
-				return true;
+				return ShowJobListings(Actor, Target.ObjectId, (InteractionDefinition as Definition).Active);
 			}
 
 			// The listings of careers at the workplaces, and those of the active careers.
@@ -438,6 +422,29 @@ namespace Sims3.Gameplay.Objects.Electronics
 					return !isAutonomous && a.SimDescription.TeenOrAbove && target.CanUse(a);
 				}
 			}
+		}
+
+		// The listings shown in the career selection (the computer's and the newspaper's): the careers at the workplaces,
+		// or the active careers; false when none is offered.
+		public static bool ShowJobListings(Sim actor, ObjectGuid listingsObject, bool active)
+		{
+			if (active)
+			{
+				List<IOccupationEntry> activeCareers = ActiveJobListings(actor);
+				if (activeCareers.Count == 0)
+				{
+					return false;
+				}
+				CareerSelectionModel.Singleton.ShowActiveCareerSelection(actor, listingsObject, activeCareers);
+				return true;
+			}
+			Dictionary<OccupationNames, CareerLocation> careers = JobListings(actor);
+			if (careers.Count == 0)
+			{
+				return false;
+			}
+			CareerSelectionModel.Singleton.ShowCareerSelection(actor, listingsObject, careers);
+			return true;
 		}
 
 		// The careers offered in the listings: those the sim can accept, each at its closest workplace.

@@ -130,23 +130,7 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
 				{
 					return false;
 				}
-				if ((InteractionDefinition as Definition).Active)
-				{
-					List<IOccupationEntry> activeCareers = Computer.ActiveJobListings(Actor);
-					if (activeCareers.Count == 0)
-					{
-						return false;
-					}
-					CareerSelectionModel.Singleton.ShowActiveCareerSelection(Actor, Target.ObjectId, activeCareers);
-					return true;
-				}
-				Dictionary<OccupationNames, CareerLocation> careers = Computer.JobListings(Actor);
-				if (careers.Count == 0)
-				{
-					return false;
-				}
-				CareerSelectionModel.Singleton.ShowCareerSelection(Actor, Target.ObjectId, careers);
-				return true;
+				return Computer.ShowJobListings(Actor, Target.ObjectId, (InteractionDefinition as Definition).Active);
 			}
 
 			public sealed class Definition : InteractionDefinition<Sim, Newspaper, FindJob>
