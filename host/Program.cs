@@ -211,6 +211,7 @@ namespace Host
             ForSaleLot = AddLot(new Vector3(90f, 0f, 10f), LotType.Residential, "For sale");
             TownLot = AddLot(new Vector3(10f, 0f, 50f), LotType.Community, "Town square");
             FireStationLot = AddLot(new Vector3(90f, 0f, 50f), LotType.Community, "Fire station", CommercialLotSubType.kFireStation);
+            AddLot(new Vector3(10f, 0f, 90f), LotType.Community, "Salon", CommercialLotSubType.kEP2_Salon);
             if (GameUtils.GetCurrentWorldType() == WorldType.Vacation)
             {
                 AddLot(new Vector3(50f, 0f, 50f), LotType.Commercial, "Base camp", CommercialLotSubType.kEP12_BaseCampTemplate);
