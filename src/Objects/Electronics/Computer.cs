@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
+using Sims3.Gameplay.Academics;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
@@ -8,6 +9,7 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Core;
+using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.ObjectComponents;
@@ -68,6 +70,7 @@ namespace Sims3.Gameplay.Objects.Electronics
 			base.OnStartup();
 			AddComponent<RepairableComponent>(RepairableComponent.RepairableType.Electrical, kRepairableTuning);
 			AddInteraction(WriteNovel.Singleton);
+			AddInteraction(Study.Singleton);
 			AddInteraction(TradeStocks.Singleton);
 			AddInteraction(ResearchStocks.Singleton);
 			AddInteraction(FindJob.Singleton);
@@ -84,10 +87,10 @@ namespace Sims3.Gameplay.Objects.Electronics
 			mVideoType = null;
 		}
 
-		// Studying on the computer is writing a paper on it.
+		// A university student studies on the computer (StudyWith, with a laptop in the inventory).
 		public InteractionInstance CreateStudyInteractionInstance(Sim actor, InteractionPriority priority, bool isAutonomus, bool cancellableByPlayer)
 		{
-			return WriteNovel.Singleton.CreateInstance(this, actor, priority, isAutonomus, cancellableByPlayer);
+			return Study.Singleton.CreateInstance(this, actor, priority, isAutonomus, cancellableByPlayer);
 		}
 
 		// Common test of every use: a computer that works, not taken by another sim.
@@ -186,6 +189,70 @@ namespace Sims3.Gameplay.Objects.Electronics
 				protected override bool Test(Sim a, Computer target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
 				{
 					return a.SimDescription.ChildOrAbove && target.CanUse(a);
+				}
+			}
+		}
+
+		/// <summary>
+		/// A university student studies for the courses, as from a text book: for an hour, the tone (normal or hard, light
+		/// when fatigued) multiplying the academic performance the study gives; the study is recorded as the student's.
+		/// </summary>
+		public class Study : ComputerInteraction
+		{
+			public static readonly InteractionDefinition Singleton = new Definition();
+
+			[Tunable, TunableComment("Range: sim minutes.  Description: How long a sim studies on the computer.")]
+			public static float kTimeToSpendStudying = 60f;
+
+			private AcademicStudyTone mDefaultTone;
+			private bool mStudied;
+
+			protected override string Video
+			{
+				get { return "Study"; }
+			}
+
+			public override void ConfigureInteraction()
+			{
+				mDefaultTone = new AcademicStudyTone("StudyLight", 0.8f);
+				List<Tone> tones = new List<Tone> { new AcademicStudyTone("StudyNormal", 1f, true), new AcademicStudyTone("StudyHard", 1.2f, true) };
+				SetAvailableTones(tones);
+				CurrentTone = Actor.BuffManager.HasElement(BuffNames.StudyFatigue) ? null : tones[0];
+			}
+
+			protected override bool Use()
+			{
+				DoLoop(ExitReason.Default, new InsideLoopFunction(StudyLoop), null);
+				AcademicCareer career = Actor.OccupationAsAcademicCareer;
+				if (mStudied && career != null && career.DegreeInformation != null)
+				{
+					EventTracker.SendEvent(new AcademicEvent(EventTypeId.kStudied, Actor, career.DegreeInformation.AcademicDegreeName));
+				}
+				return mStudied;
+			}
+
+			// Each loop the current tone sets how much academic performance the study gives; the hour done, the study ends.
+			private void StudyLoop(StateMachineClient smc, LoopData loopData)
+			{
+				AcademicStudyTone tone = CurrentTone as AcademicStudyTone ?? mDefaultTone;
+				SetMotiveMultiplier(CommodityKind.AcademicPerformance, tone.GetToneMotiveMultiplier());
+				if (loopData.mLifeTime > kTimeToSpendStudying)
+				{
+					mStudied = true;
+					Actor.AddExitReason(ExitReason.Finished);
+				}
+			}
+
+			private sealed class Definition : InteractionDefinition<Sim, Computer, Study>
+			{
+				protected override string GetInteractionName(Sim actor, Computer target, InteractionObjectPair iop)
+				{
+					return LocalizeString("Study");
+				}
+
+				protected override bool Test(Sim a, Computer target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+				{
+					return a.OccupationAsAcademicCareer != null && target.CanUse(a);
 				}
 			}
 		}
