@@ -15,14 +15,14 @@ namespace Start.Tests
             Assert.Contains("the household owns no Bookstore", output);
         }
 
-        // The sim finder on Adam's phone looks for an adult woman born under Leo; none of the town's strangers is one, so
+        // The sim finder on Adam's phone looks for an adult woman born under Virgo; none of the town's strangers is one, so
         // the app makes her and sends her to visit (she comes in by the mailbox).
         [Fact]
         public void TheSimFinderFindsASimByWhatItIsGiven()
         {
-            string output = Game.Play(0f, "buy Mailbox 11 11", "finder Adam Female Adult Leo");
+            string output = Game.Play(0f, "buy Mailbox 11 11", "finder Adam Female Adult Virgo");
             Assert.Contains("dialog: SimFinderApp", output);
-            Assert.Matches("found .* \\(a new townie\\): Adult Female Leo", output);
+            Assert.Matches("found .* \\(a new townie\\): Adult Female Virgo", output);
             Assert.Contains("notice: UI/Caption/SimFinderApp:SimFound", output);
         }
 
