@@ -204,6 +204,7 @@ namespace Host
             Simulator.AddObject(worldLot);
             LotManager.AddObjectResourceCallback(worldLot);
             HomeLot = AddLot(new Vector3(10f, 0f, 10f), LotType.Residential, "Home");
+            AddPond(HomeLot, 25f, 0f);
             NeighbourLot = AddLot(new Vector3(50f, 0f, 10f), LotType.Residential, "Neighbours");
             // The world file prices the neighbours' house (what edit town charges a household moving in).
             World.SetLotWorth(NeighbourLot.LotId, 10000, 10000);
@@ -404,6 +405,7 @@ namespace Host
                 case "pick":
                     Pick(FindSim(words[1]), words[2], words.Length > 3 ? words[3] : null);
                     break;
+                case "ground": Pick(FindSim(words[1]), words[2], words[3], true); break;
                 case "cancel":
                     Cancel(FindSim(words[1]), words.Length > 2 ? words[2] : null);
                     break;
@@ -650,7 +652,7 @@ namespace Host
         }
 
         // The pie menu: the player selects the sim, clicks the target, and picks the item whose name has ITEM.
-        private static void Pick(Sim actor, string item, string targetName)
+        private static void Pick(Sim actor, string item, string targetName, bool onGround = false)
         {
             GameObject target = FindTarget(actor, targetName);
             if (target == null)
@@ -665,9 +667,11 @@ namespace Host
                 return;
             }
             Sims3.UI.Hud.PieMenu.Hide();
-            GameObjectHit hit = new GameObjectHit(target is Lot ? GameObjectHitType.Terrain : GameObjectHitType.Object);
+            GameObjectHit hit = new GameObjectHit(target is Lot || onGround ? GameObjectHitType.Terrain : GameObjectHitType.Object);
             hit.mId = target.ObjectId.Value;
             hit.mPoint = target.Position;
+            // A click on the ground where the object stands goes to the terrain, with the object's id (PickObjectTask).
+            target = onGround ? Terrain.Singleton : target;
             if (target.ItemComp != null && target.ItemComp.InventoryParent != null)
             {
                 target.OnPickFromInventory(new UIMouseEventArgs(), false);

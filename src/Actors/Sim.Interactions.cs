@@ -591,14 +591,14 @@ namespace Sims3.Gameplay.Actors
             }
         }
 
-        public sealed class HorseDig : Interaction<Sim, Sim>
+        public sealed class HorseDig : Interaction<Sim, Terrain>
         {
             public static readonly InteractionDefinition Singleton = new Definition();
 
             [DoesntRequireTuning]
-            private sealed class Definition : InteractionDefinition<Sim, Sim, HorseDig>
+            private sealed class Definition : InteractionDefinition<Sim, Terrain, HorseDig>
             {
-                protected override bool Test(Sim a, Sim target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+                protected override bool Test(Sim a, Terrain target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
                     return a.IsHorse && a.IsOutside;
                 }
@@ -610,14 +610,14 @@ namespace Sims3.Gameplay.Actors
             }
         }
 
-        public sealed class DogDig : Interaction<Sim, Sim>
+        public sealed class DogDig : Interaction<Sim, Terrain>
         {
             public static readonly InteractionDefinition Singleton = new Definition();
 
             [DoesntRequireTuning]
-            private sealed class Definition : InteractionDefinition<Sim, Sim, DogDig>
+            private sealed class Definition : InteractionDefinition<Sim, Terrain, DogDig>
             {
-                protected override bool Test(Sim a, Sim target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+                protected override bool Test(Sim a, Terrain target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
                     return a.IsADogSpecies && a.IsOutside;
                 }
@@ -629,14 +629,14 @@ namespace Sims3.Gameplay.Actors
             }
         }
 
-        public sealed class HorseGraze : Interaction<Sim, Sim>
+        public sealed class HorseGraze : Interaction<Sim, Terrain>
         {
             public static readonly InteractionDefinition Singleton = new Definition();
 
             [DoesntRequireTuning]
-            private sealed class Definition : InteractionDefinition<Sim, Sim, HorseGraze>
+            private sealed class Definition : InteractionDefinition<Sim, Terrain, HorseGraze>
             {
-                protected override bool Test(Sim a, Sim target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+                protected override bool Test(Sim a, Terrain target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
                     return a.IsHorse && a.IsOutside;
                 }
@@ -653,14 +653,14 @@ namespace Sims3.Gameplay.Actors
             }
         }
 
-        public sealed class HorseScratchBack : Interaction<Sim, Sim>
+        public sealed class HorseScratchBack : Interaction<Sim, Terrain>
         {
             public static readonly InteractionDefinition Singleton = new Definition();
 
             [DoesntRequireTuning]
-            private sealed class Definition : InteractionDefinition<Sim, Sim, HorseScratchBack>
+            private sealed class Definition : InteractionDefinition<Sim, Terrain, HorseScratchBack>
             {
-                protected override bool Test(Sim a, Sim target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+                protected override bool Test(Sim a, Terrain target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
                     return a.IsHorse;
                 }

@@ -35,6 +35,14 @@ namespace Sims3.Gameplay.Interactions
             Destination = position;
         }
 
+        // The re-test before the interaction runs sees the ground that was clicked, as at the pie menu.
+        public override InteractionInstanceParameters GetInteractionParameters()
+        {
+            InteractionInstanceParameters parameters = base.GetInteractionParameters();
+            parameters.SetHit(ref Hit);
+            return parameters;
+        }
+
         public override Lot GetTargetLot()
         {
             return LotManager.GetLotAtPoint(mDestination);

@@ -1421,11 +1421,26 @@ namespace Sims3.SimIFace
             return FindPlacesOnRoad(proxy, null, new Vector3(x, near.y, near.z), options, 1u, 0f, out positions, out rotations);
         }
 
+        // The shore near a point: dry tiles within 5 metres that border water (terrain below the sea level), nearest first,
+        // each facing the point.
         public static bool FindPlacesOnShoreline(IScriptProxy proxy, Vector3 near, uint count, bool sort, out Vector3[] positions, out Quaternion[] rotations)
         {
-            positions = new Vector3[0];
-            rotations = new Quaternion[0];
-            return false;
+            List<Vector3> found = new List<Vector3>();
+            for (float dx = -5f; dx <= 5f; dx++)
+            {
+                for (float dz = -5f; dz <= 5f; dz++)
+                {
+                    float x = (float)Math.Floor(near.x + dx) + 0.5f, z = (float)Math.Floor(near.z + dz) + 0.5f;
+                    if (IsSimRoutable(x, z) && (GetTerrainHeight(x + 1f, z) < SeaLevel || GetTerrainHeight(x - 1f, z) < SeaLevel || GetTerrainHeight(x, z + 1f) < SeaLevel || GetTerrainHeight(x, z - 1f) < SeaLevel))
+                    {
+                        found.Add(new Vector3(x, GetTerrainHeight(x, z), z));
+                    }
+                }
+            }
+            found.Sort((a, b) => (a - near).LengthSqr().CompareTo((b - near).LengthSqr()));
+            positions = found.GetRange(0, (int)Math.Min(count, (uint)found.Count)).ToArray();
+            rotations = Array.ConvertAll(positions, p => Quaternion.MakeFromForwardVector(new Vector3(near.x - p.x, 0f, near.z - p.z)));
+            return positions.Length > 0;
         }
 
         public static bool FindPlacesToDisembarkOnShoreline(IScriptProxy proxy, Vector3 near, uint count, out Vector3[] positions, out Quaternion[] rotations)

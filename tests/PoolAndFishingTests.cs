@@ -1,0 +1,20 @@
+using Xunit;
+
+namespace Start.Tests
+{
+    // The pool and fishing, from the start in a fresh game of their own.
+    public class PoolAndFishingTests
+    {
+        // Adam clicks the ground where a bought fishing spot stands in the pond: Fish is queued from the terrain's pie menu,
+        // he walks to the shore, fishes the spot and catches a minnow within two hours.
+        [Fact]
+        public void AdamFishesASpotInThePondAndCatchesAFish()
+        {
+            string output = Game.Play(0, "buy FishingSpawner1 37 12", "ground Adam Fish FishingSpawner1", "run 2");
+            Assert.Contains("queued: Gameplay/Objects/Fishing:Fish on FishingSpawner1; queue: 1", output);
+            Assert.Contains("event kWentFishing (Adam)", output);
+            Assert.Contains("event kCaughtFish (Adam)", output);
+            Assert.DoesNotContain("Script error", output);
+        }
+    }
+}
