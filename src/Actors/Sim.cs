@@ -116,6 +116,12 @@ namespace Sims3.Gameplay.Actors
             }
             // Other sims' autonomy finds this sim on its lot's map to start a conversation with it.
             AddInteraction(SocializeWith.Singleton, true);
+            // A cat or dog's autonomy finds its sleep on the floor on itself: the lay-down lets a pet target itself only
+            // autonomously, and lies down where it stands.
+            if (mSimDescription != null && (mSimDescription.IsCat || mSimDescription.IsADogSpecies))
+            {
+                AddInteraction(PetSurfacePosture.LayDownHere.SleepSingleton, true);
+            }
         }
 
         private void SetSimDescription(SimDescription description)
@@ -919,6 +925,8 @@ namespace Sims3.Gameplay.Actors
             Posture current = Posture;
             if (current != null && current != mStanding)
             {
+                // The posture popped is left: it undoes what it started (a car seat gives autonomy back).
+                current.OnExitPosture();
                 Posture = current.PreviousPosture;
             }
         }
