@@ -86,12 +86,15 @@ namespace Start.Tests
         }
 
         [Fact]
-        public void AnAdoptedPetsEnergyFalls()
+        public void AnAdoptedPetLiesDownAndSleeps()
         {
-            string output = Game.Play(0, "run 3", "answer 1", "answer Pepper", "pick Cleo CallAdoptPet PhoneCell", "run 3");
-            List<float> energy = Motive(output, "Pepper", "energy");
-            Assert.True(energy.Count >= 2);
-            Assert.True(energy[energy.Count - 1] < energy[0]);
+            // Pepper, adopted by phone, gets out of the social worker's car with her autonomy back; her energy falls, and
+            // once tired (a cat's energy at 60) she lies down on the floor where she stands and sleeps there. She comes at
+            // noon with 50 to 100 energy and loses 6 to 11 an hour, so nine hours see her tired even from full.
+            string output = Game.Play(0, "run 3", "answer 1", "answer Pepper", "pick Cleo CallAdoptPet PhoneCell", "run 9");
+            Assert.Contains("doing: Gameplay/Actors/Sim:SleepOnSurface", output);
+            Assert.Contains("event kLieDown (Pepper)", output);
+            Assert.Contains("event kSleepOn (Pepper)", output);
         }
 
         [Fact]
