@@ -14,6 +14,7 @@ namespace Start.Tests
             Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
             Assert.Contains("event kReturnedFromVacation (Adam)", output);
             Assert.Contains("queued: Gameplay/Objects/Electronics/Phone:CallServices on PhoneCell", output);
+            Assert.DoesNotContain("Script error", output);
         }
 
         [Fact]
@@ -23,6 +24,7 @@ namespace Start.Tests
             Assert.Contains("going home: the household on day 1", output);
             Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
             Assert.Contains("queued: Gameplay/Objects/Electronics/Phone:CallServices on PhoneCell", output);
+            Assert.DoesNotContain("Script error", output);
         }
 
         [Fact]

@@ -95,7 +95,10 @@ namespace Sims3.SimIFace.CustomContent
                 }
                 foreach (object held in carried)
                 {
-                    DropLeftWorld(held, 4, new HashSet<object>(), carried);
+                    if (!LoadSaveManager.HeldByLoadedSave(held))
+                    {
+                        DropLeftWorld(held, 4, new HashSet<object>(), carried);
+                    }
                     MakeLiveHouseholdAnew(contents, held);
                 }
             }
@@ -139,7 +142,7 @@ namespace Sims3.SimIFace.CustomContent
 
         // What a stored household held of the world it left (its home lot, its sims' objects) was dropped with that world: it
         // does not come along, so the import makes its sims anew; the household itself comes. Walks the household's own data a
-        // few references deep.
+        // few references deep; a household the world it comes to already holds keeps what it holds there (its sims' lots).
         private static void DropLeftWorld(object held, int depth, HashSet<object> seen, HashSet<object> carried)
         {
             if (held == null || depth < 0 || held is string || held.GetType().IsPrimitive || !seen.Add(held))
