@@ -224,6 +224,7 @@ namespace Host
             LotManager.AddObjectResourceCallback(worldLot);
             HomeLot = AddLot(new Vector3(10f, 0f, 10f), LotType.Residential, "Home");
             AddPond(HomeLot, 25f, 0f);
+            AddPlantModels();
             NeighbourLot = AddLot(new Vector3(50f, 0f, 10f), LotType.Residential, "Neighbours");
             // The world file prices the neighbours' house (what edit town charges a household moving in).
             World.SetLotWorth(NeighbourLot.LotId, 10000, 10000);

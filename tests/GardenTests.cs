@@ -62,5 +62,16 @@ namespace Start.Tests
             Assert.Contains("event kWateredPlant (Beth)", output);
             Assert.DoesNotContain("WaterPlant", output.Substring(output.LastIndexOf("it offers:")));
         }
+
+        // Buy mode's pre-planted soil grows a Money Tree at once (Mature or Harvest, as seed 1 draws: the second is at
+        // Harvest); its money bags grow in the tree model's harvest slots, Beth harvests them and they are in her inventory.
+        [Fact]
+        public void BethHarvestsAMoneyTreeIntoHerInventory()
+        {
+            string output = Game.Play(0, "buy SoilAutoPlantMoneyTree 14 28", "buy SoilAutoPlantMoneyTree Beth", "pick Beth HarvestPlant+Harvest MoneyTree", "run 1", "pick Beth zzz HarvestMoneyBag");
+            Assert.Contains("queued: Harvest on MoneyTree", output);
+            Assert.Contains("event kHarvestedHarvestable (Beth)", output);
+            Assert.Contains("HarvestMoneyBag/CashIn:CashIn", output);
+        }
     }
 }
