@@ -159,10 +159,15 @@ namespace Host
             {
                 if (string.Equals(info.HouseholdName, family, StringComparison.OrdinalIgnoreCase) && target != null)
                 {
-                    PlaceResult result = model.PlaceFromExportBin(info, target.LotId, PlaceAction.PayAndPlace | PlaceAction.MoveIn);
+                    // As the bin's drag does: the lot is paid for (which loads the package), then the household moves in.
+                    PlaceResult result = !model.PayForLot(info, target.LotId) ? PlaceResult.RanOutOfMoney : model.PlaceFromExportBin(info, target.LotId, PlaceAction.MoveIn);
                     Simulator.RunTicks(2);
                     Household household = target.Household;
                     Say("  placed: " + result + (household != null ? ", " + household.Name + " home on " + household.LotHome.Name + ", funds " + household.FamilyFunds : ""));
+                    foreach (Sim sim in household != null ? household.AllActors : new List<Sim>())
+                    {
+                        Say("  " + sim.FullName + " (" + sim.SimDescription.Age + " " + sim.SimDescription.Gender + ": " + string.Join(" ", TraitNamesOf(sim.TraitManager)) + ") on " + (sim.LotCurrent != null ? sim.LotCurrent.Name : "no lot"));
+                    }
                     return;
                 }
             }

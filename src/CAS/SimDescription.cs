@@ -663,6 +663,7 @@ namespace Sims3.Gameplay.CAS
         private const uint kOpportunityHistoryKey = 0x0C1A0108u;
         private const uint kVisaKey = 0x0C1A0109u;
         private const uint kAgingStateKey = 0x0C1A010Au;
+        private const uint kTraitListKey = 0x0C1A010Bu;
 
         private static void ExportPart(IExportableContent part, uint key, ResKeyTable resKeyTable, ObjectIdTable objIdTable, IPropertyStreamWriter writer)
         {
@@ -715,6 +716,13 @@ namespace Sims3.Gameplay.CAS
             ExportPart(mInitialShape, kInitialShapeKey, resKeyTable, objIdTable, writer);
             ExportPart(mCurrentShape, kCurrentShapeKey, resKeyTable, objIdTable, writer);
             ExportPart(mTraitManager, kTraitsKey, resKeyTable, objIdTable, writer);
+            // The sim's traits go with it (the trait manager's own export holds only its flags).
+            List<ulong> traits = new List<ulong>();
+            foreach (Trait trait in mTraitManager.List)
+            {
+                traits.Add((ulong)trait.Guid);
+            }
+            writer.WriteUint64(kTraitListKey, traits.ToArray());
             ExportPart(mSkillManager, kSkillsKey, resKeyTable, objIdTable, writer);
             ExportPart(mOccultManager, kOccultKey, resKeyTable, objIdTable, writer);
             ExportPart(mCelebrityManager, kCelebrityKey, resKeyTable, objIdTable, writer);
@@ -771,6 +779,19 @@ namespace Sims3.Gameplay.CAS
             ImportShape(ref mCurrentShape, kCurrentShapeKey, resKeyTable, objIdTable, reader);
             mDisplayedShape = mCurrentShape;
             ImportPart(mTraitManager, kTraitsKey, resKeyTable, objIdTable, reader);
+            ulong[] traitGuids;
+            if (reader.ReadUint64(kTraitListKey, out traitGuids))
+            {
+                mTraitManager.RemoveAllElements();
+                foreach (ulong guid in traitGuids)
+                {
+                    Trait trait = TraitManager.GetTraitFromDictionary((TraitNames)guid);
+                    if (trait != null)
+                    {
+                        mTraitManager.AddElement(trait.Guid, trait.CasGroup == default(TraitGroup));
+                    }
+                }
+            }
             Fixup();
             ImportPart(mSkillManager, kSkillsKey, resKeyTable, objIdTable, reader);
             ImportPart(mOccultManager, kOccultKey, resKeyTable, objIdTable, reader);

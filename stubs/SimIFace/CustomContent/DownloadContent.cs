@@ -1,5 +1,5 @@
 // Stand-in for the engine's DownloadContent: stored household, lot and inventory contents (kept in memory by content id,
-// as the gameplay hands them over), exports to the export bin (see ExportBin), travel, imported and preset sims (a sim is
+// as the gameplay hands them over), exports to the export bin (see ExportBin; a household goes there as its export), travel, imported and preset sims (a sim is
 // kept as its export and each import makes it anew; the presets, the sims Create-a-Sim starts from, are the ones the
 // engine's package holds: the host hands them over at start-up), challenge
 // downloads and package switches. Online exchanges (challenge downloads, passport invites) need a service the stand-in
@@ -278,8 +278,48 @@ namespace Sims3.SimIFace.CustomContent
                 return null;
             }
             string package = "Lot_" + contentId;
-            ExportBin.AddPackage(package, contents);
+            ExportBin.AddPackage(package, CopyHousehold(contents));
             return package;
+        }
+
+        // A package written to the export bin holds the household and its sims as their export, not the live objects: what
+        // the game does to them after (CAS clears the outfits of the sim it edited at Done) does not reach the package, and
+        // each import from the bin makes them anew from it. The package's outfits are its own. Lot contents are kept as they are.
+        private static object CopyHousehold(object contents)
+        {
+            System.Reflection.PropertyInfo held = contents.GetType().GetProperty("Household");
+            IExportableContent household = held != null ? held.GetValue(contents) as IExportableContent : null;
+            System.Reflection.PropertyInfo members = household != null ? household.GetType().GetProperty("AllSimDescriptions") : null;
+            if (members == null)
+            {
+                return contents;
+            }
+            ResKeyTable outfits = new ResKeyTable();
+            object fresh = MakeAnew(household, outfits);
+            foreach (object sim in new List<object>((IEnumerable<object>)members.GetValue(household)))
+            {
+                fresh.GetType().GetMethod("AddSilent").Invoke(fresh, new object[] { MakeAnew((IExportableContent)sim, outfits) });
+            }
+            foreach (ResourceKey outfit in outfits)
+            {
+                Sims3.SimIFace.CAS.SimOutfit.AddRef(outfit);
+            }
+            object copy = System.Activator.CreateInstance(contents.GetType(), true);
+            foreach (System.Reflection.FieldInfo field in contents.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+            {
+                object value = field.GetValue(contents);
+                field.SetValue(copy, value == household ? fresh : value is System.Array ? ((System.Array)value).Clone() : value);
+            }
+            return copy;
+        }
+
+        private static object MakeAnew(IExportableContent stored, ResKeyTable table)
+        {
+            PropertyStreamWriter writer = new PropertyStreamWriter();
+            stored.ExportContent(table, new ObjectIdTable(), writer);
+            IExportableContent fresh = (IExportableContent)System.Activator.CreateInstance(stored.GetType(), true);
+            fresh.ImportContent(table, new ObjectIdTable(), new PropertyStreamReader(writer.mNode));
+            return fresh;
         }
 
         public static ulong ImportHouseholdContentsFromExportBin(string package)
@@ -290,7 +330,7 @@ namespace Sims3.SimIFace.CustomContent
                 return 0uL;
             }
             ulong contentId = GenerateGUID();
-            sHouseholdContents[contentId] = contents;
+            sHouseholdContents[contentId] = CopyHousehold(contents);
             return contentId;
         }
 

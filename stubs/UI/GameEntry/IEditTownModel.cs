@@ -19,5 +19,6 @@ namespace Sims3.UI.GameEntry
         PlaceResult PlaceFromGameBin(UIBinInfo info, ulong lotId, PlaceAction action);
         List<UIBinInfo> GetExportBinInfoList();
         PlaceResult PlaceFromExportBin(UIBinInfo info, ulong lotId, PlaceAction action);
+        bool PayForLot(UIBinInfo info, ulong lotId);
     }
 }
