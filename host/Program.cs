@@ -557,6 +557,10 @@ namespace Host
                 Family.ModifyFamilyFunds(-price);
             }
             GameObject obj = GlobalFunctions.CreateObject(GlobalFunctions.CreateProductKey(type.Name), position, 0, Vector3.UnitZ) as GameObject;
+            if (obj is Sims3.Gameplay.Pools.Pool)
+            {
+                DigPool(obj);
+            }
             Simulator.RunTicks(2);
             Say(obj == null ? "  not placed" : "  placed " + obj.GetType().Name + " on " + (obj.LotCurrent != null ? obj.LotCurrent.Name : "no lot") + ", funds " + Family.FamilyFunds);
         }

@@ -16,5 +16,17 @@ namespace Start.Tests
             Assert.Contains("event kCaughtFish (Adam)", output);
             Assert.DoesNotContain("Script error", output);
         }
+
+        // Cleo is sent to swim in a bought pool: she walks to its lane and goes in through the pool (its portal), the get-in's
+        // dive telling she is in the water.
+        [Fact]
+        public void CleoGetsIntoABoughtPoolAndSwims()
+        {
+            string output = Game.Play(0, "buy Pool 24 12", "pick Cleo Swim Pool", "run 0.1", "run 1");
+            Assert.Contains("queued: Gameplay/Pools:", output);
+            Assert.Contains("doing: Gameplay/Pools:", output);
+            Assert.Contains("event kFellInPool (Cleo)", output);
+            Assert.DoesNotContain("Script error", output);
+        }
     }
 }

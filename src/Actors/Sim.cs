@@ -907,6 +907,16 @@ namespace Sims3.Gameplay.Actors
                 {
                     newPosture.PreviousPosture = mPosture;
                 }
+                else
+                {
+                    // Going back to standing or to a posture below in the stack leaves those above it: each undoes what it
+                    // started (a pool's swimmer stops swimming as she climbs out).
+                    depth = 0;
+                    for (Posture p = mPosture; p != null && p != newPosture && p != mStanding && depth < 16; p = p.PreviousPosture, depth++)
+                    {
+                        p.OnExitPosture();
+                    }
+                }
                 mPosture = newPosture;
                 if (PostureChanged != null)
                 {
@@ -925,8 +935,7 @@ namespace Sims3.Gameplay.Actors
             Posture current = Posture;
             if (current != null && current != mStanding)
             {
-                // The posture popped is left: it undoes what it started (a car seat gives autonomy back).
-                current.OnExitPosture();
+                // The posture popped is left: it undoes what it started (a car seat gives autonomy back), as the posture is set.
                 Posture = current.PreviousPosture;
             }
         }

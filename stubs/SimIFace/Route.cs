@@ -719,12 +719,10 @@ namespace Sims3.SimIFace
             }
             else
             {
-                Path path = new Path();
-                path.Start = start;
-                path.End = bestPoint;
-                path.Points = new Vector3[] { start, bestPoint };
-                path.Data.PathType = PathType.Walk;
-                mPaths.Add(path);
+                if (!PlanThroughPool(start, bestPoint))
+                {
+                    AddPath(start, bestPoint, PathType.Walk);
+                }
                 result.mType = RoutePlanResultType.Succeeded;
                 result.mDestination = bestPoint;
                 result.mDistanceTotal = (bestPoint - start).Length();
@@ -740,6 +738,61 @@ namespace Sims3.SimIFace
                 PostPlanCallback(this, "Plan", result.mType.ToString());
             }
             return result;
+        }
+
+        private Path AddPath(Vector3 from, Vector3 to, PathType type)
+        {
+            Path path = new Path();
+            path.Start = from;
+            path.End = to;
+            path.Points = new Vector3[] { from, to };
+            path.Data.PathType = type;
+            mPaths.Add(path);
+            return path;
+        }
+
+        // A pool's water is entered and left through the pool itself, its routing slots the lanes of its portal: the route walks
+        // to the pool's slot nearest on this side, goes through the pool as a portal path there, and walks on from the pool's
+        // slot nearest that one on the other side.
+        private bool PlanThroughPool(Vector3 start, Vector3 end)
+        {
+            bool startInPool = World.IsInPool(start);
+            if (startInPool == World.IsInPool(end))
+            {
+                return false;
+            }
+            ObjectGuid pool = World.GetPoolObjectIdForPoolBelowPosition(startInPool ? start : end);
+            if (!pool.IsValid || mForbiddenPortals.Contains(pool))
+            {
+                return false;
+            }
+            Vector3 near = NearestSlotPosition(pool, start, startInPool);
+            Vector3 far = near != Vector3.Invalid ? NearestSlotPosition(pool, near, !startInPool) : Vector3.Invalid;
+            if (far == Vector3.Invalid)
+            {
+                return false;
+            }
+            AddPath(start, near, PathType.Walk);
+            Path portal = AddPath(near, near, PathType.Portal);
+            portal.Data.ObjectId = pool;
+            portal.Data.PortalStartPos = near;
+            AddPath(far, end, PathType.Walk);
+            return true;
+        }
+
+        private static Vector3 NearestSlotPosition(ObjectGuid owner, Vector3 from, bool inPool)
+        {
+            Vector3 best = Vector3.Invalid;
+            foreach (Slot slot in Slots.GetRoutingSlotNames(owner))
+            {
+                Vector3 position = Slots.GetPositionOfSlot(owner, slot);
+                if (Slots.IsSlotEnabled(owner, (uint)slot) && World.IsInPool(position) == inPool
+                    && (best == Vector3.Invalid || (position - from).LengthSqr() < (best - from).LengthSqr()))
+                {
+                    best = position;
+                }
+            }
+            return best;
         }
 
         public RoutePlanResult Replan()
@@ -1625,7 +1678,7 @@ namespace Sims3.SimIFace
             }
             while (step > 0f && IsFollowing)
             {
-                Vector3[] segment = Segment(mCurrentSegment);
+                Vector3[] segment = mCurrentSegment < FollowedSegments() ? Segment(mCurrentSegment) : null;
                 if (segment == null)
                 {
                     sFollowing.Remove(this);
@@ -1655,6 +1708,22 @@ namespace Sims3.SimIFace
                     Notify("EnteringSegment", mCurrentSegment, new RouteEvent(RouteEvent.tEventType.TravellingEvent, segment[1], GetPlanStartPoint(), Vector3.Zero, mDistanceTravelled, GetDistanceRemaining(), follower, mCurrentSegment, mCurrentSegment));
                 }
             }
+        }
+
+        // The engine follows the paths before a portal, the portal path and those after it each as a sub-path of their own, so
+        // the gameplay's own action for the next one takes over there.
+        private uint FollowedSegments()
+        {
+            uint count = 0u;
+            for (int p = 0; p < mPaths.Count; p++)
+            {
+                count += (uint)(mPaths[p].Points.Length - 1);
+                if (p + 1 < mPaths.Count && (mPaths[p].Data.PathType == PathType.Portal || mPaths[p + 1].Data.PathType == PathType.Portal))
+                {
+                    break;
+                }
+            }
+            return count;
         }
 
         public void Dispose()

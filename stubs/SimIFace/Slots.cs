@@ -1,5 +1,6 @@
 // Stand-in for the engine's Slots: which object is parented to which slot of which other object, the slot names an object
-// offers (as the host registers them, for an object or for every object of a model) and where a slot lies (at its owner's position: the stand-in has no model geometry).
+// offers (as the host registers them, for an object or for every object of a model) and where a slot lies (at its owner's position,
+// or where the host placed it from its owner, as a model's geometry or a built pool's lanes give it).
 using System;
 using System.Collections.Generic;
 
@@ -20,6 +21,7 @@ namespace Sims3.SimIFace
         private static readonly Dictionary<ResourceKey, Slot[]> sModelContainmentSlots = new Dictionary<ResourceKey, Slot[]>();
         private static readonly Dictionary<ResourceKey, Slot[]> sModelRoutingSlots = new Dictionary<ResourceKey, Slot[]>();
         private static readonly HashSet<string> sDisabledSlots = new HashSet<string>();
+        private static readonly Dictionary<string, Vector3> sSlotOffsets = new Dictionary<string, Vector3>();
 
         public static Slot Hash(string name)
         {
@@ -58,6 +60,12 @@ namespace Sims3.SimIFace
                 return (Slot[])slots.Clone();
             }
             return new Slot[0];
+        }
+
+        // Where an object's slot lies from the object: right, up and forward of it, in metres.
+        public static void SetSlotOffset(ObjectGuid owner, Slot slot, Vector3 offset)
+        {
+            sSlotOffsets[owner.Value + ":" + (uint)slot] = offset;
         }
 
         public static void SetSlotEnabled(ObjectGuid owner, uint slot, bool enabled)
@@ -186,7 +194,13 @@ namespace Sims3.SimIFace
 
         public static Vector3 GetPositionOfSlot(ObjectGuid owner, uint slot)
         {
-            return Objects.GetPosition(owner);
+            Vector3 offset;
+            if (!sSlotOffsets.TryGetValue(owner.Value + ":" + slot, out offset))
+            {
+                return Objects.GetPosition(owner);
+            }
+            Matrix44 transform = Objects.GetTransform(owner);
+            return Objects.GetPosition(owner) + transform.right.V3 * offset.x + transform.up.V3 * offset.y + transform.at.V3 * offset.z;
         }
 
         public static Vector3 GetPositionOfSlot(ObjectGuid owner, uint slot, uint ageGenderSpecies, bool isExitSlot)

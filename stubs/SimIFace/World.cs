@@ -201,6 +201,7 @@ namespace Sims3.SimIFace
             public int Level;
             public Rect Area;
             public bool IsPool;
+            public ObjectGuid Pool = ObjectGuid.InvalidObjectGuid;
         }
 
         public const float kLevelHeight = 3f;
@@ -311,6 +312,17 @@ namespace Sims3.SimIFace
                 lot.Rooms.Add(room);
                 // A lot with a room built on it is no longer empty.
                 SetLotProperty(lotId, "Empty", false);
+            }
+        }
+
+        // A pool the build tools dig: a pool room, its water that of the pool object.
+        public static void AddPoolRoom(ulong lotId, int roomId, int level, Rect area, ObjectGuid pool)
+        {
+            AddRoom(lotId, roomId, level, area, true);
+            LotData lot = Lot(lotId);
+            if (lot != null)
+            {
+                lot.Rooms[lot.Rooms.Count - 1].Pool = pool;
             }
         }
 
@@ -1273,8 +1285,22 @@ namespace Sims3.SimIFace
             return false;
         }
 
+        // The pool whose water lies under the point, at any level.
         public static ObjectGuid GetPoolObjectIdForPoolBelowPosition(Vector3 position)
         {
+            LotLocation location = LotLocation.Invalid;
+            LotData lot = Lot(GetLotLocation(position, ref location));
+            if (lot != null)
+            {
+                foreach (Room room in lot.Rooms)
+                {
+                    if (room.IsPool && location.mX >= room.Area.TopLeft.x && location.mX < room.Area.BottomRight.x
+                        && location.mZ >= room.Area.TopLeft.y && location.mZ < room.Area.BottomRight.y)
+                    {
+                        return room.Pool;
+                    }
+                }
+            }
             return ObjectGuid.InvalidObjectGuid;
         }
 
