@@ -325,6 +325,19 @@ namespace Host
             Simulator.RunTicks(2);
             Family = MakeHousehold(HomeLot, true, "Hale", "Adam", "Beth", "Cleo");
             Neighbours = MakeHousehold(NeighbourLot, false, "Moss", "Dan", "Eve", "Finn");
+            // The world file's character data gives each of its sims a gender preference, as the character import reads it
+            // ("GenderPreference": m, f or n): the neighbours' adults prefer the other gender, their child none.
+            foreach (SimDescription desc in Neighbours.AllSimDescriptions)
+            {
+                if (desc.YoungAdultOrAbove && desc.IsMale)
+                {
+                    desc.InternalIncreaseGenderPreferenceFemale();
+                }
+                else if (desc.YoungAdultOrAbove)
+                {
+                    desc.InternalIncreaseGenderPreferenceMale();
+                }
+            }
             // As the play flow moves a household from the bin onto a built lot, the neighbours' welcome wagon is on its way.
             if (Sims3.Gameplay.Tutorial.IntroTutorial.Completed && !(World.LotIsEmpty(HomeLot.LotId) && HomeLot.IsLotEmptyFromObjects()))
             {
