@@ -1015,6 +1015,11 @@ namespace Host
                     {
                         panel += " " + buff.Guid;
                     }
+                    // An occult sim's panel shows what it has become (a vampire, a mermaid...).
+                    if (sim.OccultManager != null && sim.OccultManager.CurrentOccultTypes != OccultTypes.None)
+                    {
+                        panel += "; occult: " + sim.OccultManager.CurrentOccultTypes;
+                    }
                     Say("  " + sim.SimDescription.FirstName + " likes:" + panel);
                     Sims3.Gameplay.Careers.Career career = sim.OccupationAsCareer;
                     if (career != null && career.CurLevel != null)
