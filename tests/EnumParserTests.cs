@@ -4,6 +4,7 @@ using Xunit;
 
 namespace Sims3.Gameplay.Tests
 {
+    [Collection("One game in this process")]
     public class EnumParserTests
     {
         [Flags]

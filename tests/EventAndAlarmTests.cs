@@ -4,11 +4,9 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Utilities;
 using Xunit;
 
-// These tests drive the game's static clock and event tracker, as StartTests does: they must not run alongside it.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Sims3.Gameplay.Tests
 {
+    [Collection("One game in this process")]
     public class EventAndAlarmTests
     {
         static void Advance(float time, TimeUnit unit)

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Start.Tests
 {
+    [Collection("One game in this process")]
     public class FaultTests
     {
         // A child pulls a weed from the pie menu: the interaction runs to its end and its cleanup, which reads the

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Sims3.Gameplay.Tests
 {
+    [Collection("One game in this process")]
     public class HouseholdTests
     {
         static SimDescription Member(CASAgeGenderFlags species)

@@ -15,6 +15,7 @@ using Xunit;
 namespace Start.Tests
 {
     // The objects a player buys and the phone every sim carries, each used from the start as a player would.
+    [Collection("One game in this process")]
     public class ObjectTests
     {
         private static Sim Find(string name)

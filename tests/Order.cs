@@ -5,7 +5,8 @@ using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
 
-// The tests share one started game, so they run one after another in a fixed order: classes, then tests, by name.
+// The tests that start the game in this process (collection "One game in this process") run one after another; a job's
+// game (Game.Play) has a process of its own, so their classes run side by side. Each runs in a fixed order: by class, then test name.
 [assembly: TestCollectionOrderer("Start.Tests.ByName", "Tests")]
 [assembly: TestCaseOrderer("Start.Tests.ByName", "Tests")]
 
@@ -20,7 +21,7 @@ namespace Start.Tests
 
         public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> cases) where TTestCase : ITestCase
         {
-            return cases.OrderBy(c => c.TestMethod.Method.Name, StringComparer.Ordinal);
+            return cases.OrderBy(c => c.TestMethod.TestClass.Class.Name, StringComparer.Ordinal).ThenBy(c => c.TestMethod.Method.Name, StringComparer.Ordinal);
         }
     }
 }

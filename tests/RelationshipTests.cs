@@ -9,6 +9,7 @@ using Xunit;
 namespace Sims3.Gameplay.Tests
 {
     // The long-term relationship states, driven by the LTR table of src/Socializing/Socializing.xml.
+    [Collection("One game in this process")]
     public class RelationshipTests
     {
         static RelationshipTests()

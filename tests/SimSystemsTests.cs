@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Sims3.Gameplay.Tests
 {
+    [Collection("One game in this process")]
     public class SimSystemsTests
     {
         [Fact]

@@ -7,6 +7,7 @@ using Xunit;
 namespace Start.Tests
 {
     // The world's systems from the start: bills by mail, seasons with their weather and holidays, real estate, a trip abroad, university.
+    [Collection("One game in this process")]
     public class WorldTests
     {
         [Fact]
