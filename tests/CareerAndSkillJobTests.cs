@@ -83,7 +83,11 @@ namespace Start.Tests
             Assert.Matches(new Regex(@"== Monday 1[23]:00.*\n(  .*\n){0,2}  \w+ Hale +hunger +(9\d|100)\.\d"), output);
             Assert.DoesNotContain("Script error", output);
         }
+    }
 
+    // The work days' jobs, in classes of their own so that they run beside the others.
+    public class CareerPayJobTests
+    {
         // Adam, fed where he stays after the hire (the town square), goes to work on his first work day and is paid at the end of the shift (the day's wage); the autonomy of the sims
         // who leave their workplace and school that day goes on (GoHome reads the venue table). At work the player picks the
         // work-hard tone: his performance rises while he keeps it, though his mood (hungry, sleepy) scores below neutral and
@@ -102,7 +106,10 @@ namespace Start.Tests
             Assert.Equal(2, Regex.Matches(output, @"event kGotPaid \(Adam\)").Count);
             Assert.DoesNotContain("Script error", output);
         }
+    }
 
+    public class CareerPromotionJobTests
+    {
         // Adam, a workaholic (the player's trait choice), works hard three days, fed where he stays (the town square) each
         // morning and evening: his performance reaches its top on Thursday and the end of that shift promotes him.
         [Fact]

@@ -33,7 +33,10 @@ namespace Start.Tests
             Assert.Contains("event kWooHooed (Adam)", output);
             Assert.Contains("event kGotPregnant (Beth)", output);
         }
+    }
 
+    public class PregnancyJobTests
+    {
         [Fact]
         public void APregnancyEndsInABabyBornIntoTheHouseholdWithTraits()
         {

@@ -7,7 +7,6 @@ using Xunit;
 namespace Start.Tests
 {
     // The world's systems from the start: bills by mail, seasons with their weather and holidays, real estate, a trip abroad, university.
-    [Collection("One game in this process")]
     public class WorldTests
     {
         [Fact]
@@ -63,7 +62,12 @@ namespace Start.Tests
             Assert.Contains("world University: household Hale: Adam home on Dorm", output);
             Assert.Contains("event kAttendedUniversityClass (Adam)", output);
         }
+    }
 
+    // The bills' test starts the game in this process.
+    [Collection("One game in this process")]
+    public class BillTests
+    {
         // Runs the clock in steps until done, the Hales fed and rested between steps (the lot has no fridge or bed).
         private static bool RunUntil(float hours, System.Func<bool> done)
         {
