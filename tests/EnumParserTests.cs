@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Sims3.Gameplay.Tests
 {
-    [Collection("One game in this process")]
+    [Collection("One game: Sims3.Gameplay.Tests.EnumParserTests")]
     public class EnumParserTests
     {
         [Flags]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Sims3.Gameplay.Tests
 {
-    [Collection("One game in this process")]
+    [Collection("One game: Sims3.Gameplay.Tests.EventAndAlarmTests")]
     public class EventAndAlarmTests
     {
         static void Advance(float time, TimeUnit unit)

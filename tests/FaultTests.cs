@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Start.Tests
 {
-    [Collection("One game in this process")]
+    [Collection("One game: Start.Tests.FaultTests")]
     public class FaultTests
     {
         // A child pulls a weed from the pie menu: the interaction runs to its end and its cleanup, which reads the

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Sims3.Gameplay.Tests
 {
-    [Collection("One game in this process")]
+    [Collection("One game: Sims3.Gameplay.Tests.HouseholdTests")]
     public class HouseholdTests
     {
         static SimDescription Member(CASAgeGenderFlags species)

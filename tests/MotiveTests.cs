@@ -8,7 +8,7 @@ namespace Sims3.Gameplay.Tests
 {
     // Motive tuning (src/Autonomy/MotiveTuning.cs) read from a small Motives XML, and motives made from it. Each test
     // loads src/Autonomy/Motives.xml again at its end, so the other tests see the real tuning.
-    [Collection("One game in this process")]
+    [Collection("One game: Sims3.Gameplay.Tests.MotiveTests")]
     public class MotiveTests
     {
         // One Motive element: the desire curve spans -50..50 rising to y 10, the auto-satisfy curve falls 1 an hour.

@@ -15,7 +15,7 @@ using Xunit;
 namespace Start.Tests
 {
     // The objects a player buys and the phone every sim carries, each used from the start as a player would.
-    [Collection("One game in this process")]
+    [Collection("One game: Start.Tests.ObjectTests")]
     public class ObjectTests
     {
         private static Sim Find(string name)

@@ -9,7 +9,7 @@ using Xunit;
 namespace Sims3.Gameplay.Tests
 {
     // The long-term relationship states, driven by the LTR table of src/Socializing/Socializing.xml.
-    [Collection("One game in this process")]
+    [Collection("One game: Sims3.Gameplay.Tests.RelationshipTests")]
     public class RelationshipTests
     {
         static RelationshipTests()

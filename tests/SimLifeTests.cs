@@ -12,7 +12,7 @@ using Xunit;
 namespace Start.Tests
 {
     // Traits, moodlets, pregnancy and aging of the household the start makes (Host.Start).
-    [Collection("One game in this process")]
+    [Collection("One game: Start.Tests.SimLifeTests")]
     public class SimLifeTests
     {
         internal static Sim Hale(string firstName)

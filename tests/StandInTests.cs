@@ -10,7 +10,7 @@ namespace Start.Tests
 {
     // The engine's part that the player's actions rest on, through the start (host/): the HUD's speed buttons drive
     // the clock, and the world the engine loads tells lots their type and objects their lot and room.
-    [Collection("One game in this process")]
+    [Collection("One game: Start.Tests.StandInTests")]
     public class StandInTests
     {
         [Fact]

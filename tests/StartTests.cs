@@ -14,7 +14,7 @@ namespace Start.Tests
 {
     // Starts the game as the README's start command does (host/): Gameflow, the engine's start-up events,
     // a world with one lot, a household of two adults and a child; then checks live mode, the sims, their motives and the clock, and that a death completes.
-    [Collection("One game in this process")]
+    [Collection("One game: Start.Tests.StartTests")]
     public class StartTests
     {
         [Fact]

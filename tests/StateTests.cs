@@ -10,7 +10,7 @@ namespace Start.Tests
 {
     // The game states as a player meets them from the start (host/): the online features started signed out, the map's
     // tags, a tutorialette lesson shown on entering live mode, a command typed at the console, and a save by name.
-    [Collection("One game in this process")]
+    [Collection("One game: Start.Tests.GameStateTests")]
     public class GameStateTests
     {
         [Fact]

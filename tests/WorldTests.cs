@@ -65,7 +65,7 @@ namespace Start.Tests
     }
 
     // The bills' test starts the game in this process.
-    [Collection("One game in this process")]
+    [Collection("One game: Start.Tests.WorldTests (bills)")]
     public class BillTests
     {
         // Runs the clock in steps until done, the Hales fed and rested between steps (the lot has no fridge or bed).
