@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using Xunit;
+
+namespace Start.Tests
+{
+    // Dating, from the start.
+    public class DateTests
+    {
+        // In the evening Beth visits the Mosses and flirts with Dan. "Lets Go On Date" is offered only while their
+        // conversation is romantic (GroupingSituation.CanGoOnDate), and each social of either sim sets its context anew,
+        // so the player asks again every few minutes until the date is in the menu; Dan accepts and the date begins.
+        [Fact]
+        public void BethAsksDanOnADateAndTheDateStarts()
+        {
+            List<string> actions = new List<string> { "run 10", "cancel Beth", "pick Beth Visit Neighbours", "run 1", "cancel Beth",
+                "pick Beth Flirt Dan", "pick Beth Flirt Dan", "pick Beth Flirt Dan" };
+            for (int i = 0; i < 8; i++)
+            {
+                actions.Add("run 0.05");
+                actions.Add("pick Beth Date Dan");
+            }
+            string output = Game.Play(0, actions.ToArray());
+            Assert.Contains("queued: Gameplay/Excel/Socializing/Action:LetsGoOnDate on Dan", output);
+            Assert.Contains("event kAskedOnDate (Beth)", output);
+            Assert.Contains("event kStartedDate (Beth)", output);
+            Assert.Contains("event kStartedDate (Dan)", output);
+        }
+    }
+}
