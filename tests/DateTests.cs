@@ -6,9 +6,10 @@ namespace Start.Tests
     // Dating, from the start.
     public class DateTests
     {
-        // In the evening Beth visits the Mosses and flirts with Dan. "Lets Go On Date" is offered only while their
-        // conversation is romantic (GroupingSituation.CanGoOnDate), and each social of either sim sets its context anew,
-        // so the player asks again every few minutes until the date is in the menu; Dan accepts and the date begins.
+        // In the evening Beth visits the Mosses and queues three flirts with Dan. "Lets Go On Date" is offered, and still
+        // passes the queue's test when its turn comes, only while their talk is romantic (GroupingSituation.CanGoOnDate):
+        // each social of either sim sets the context anew. The player asks as soon as a flirt has made it romantic, while
+        // the other flirts still fill Beth's queue; Dan accepts and the date begins.
         [Fact]
         public void BethAsksDanOnADateAndTheDateStarts()
         {
