@@ -708,13 +708,13 @@ namespace Sims3.Gameplay.Academics
                 foreach (ulong simId in sAcademicSims)
                 {
                     SimDescription otherStudentSim = SimDescription.Find(simId);
-                    if (otherStudentSim != null)
+                    // The list holds this student too, whose own Coworkers SetUpStudent made only
+                    // when another student of the degree was there: the others are those to leave.
+                    if (otherStudentSim != null && otherStudentSim != OwnerDescription)
                     {
                         AcademicCareer otherStudentCareer = otherStudentSim.Occupation as AcademicCareer;
                         if ((otherStudentCareer != null) && (otherStudentCareer.mDegree != null) && (otherStudentCareer.mDegree.DegreeGuid == this.mDegree.DegreeGuid))
                         {
-                            // Every student of the same degree is assumed to have a non-null
-                            // Coworkers list.
                             otherStudentCareer.Coworkers.Remove(this.OwnerDescription);
                         }
                     }
