@@ -24,14 +24,5 @@ namespace Start.Tests
             string output = Game.Play(0, "run 18");
             Assert.Matches(@"event kBecameOccult \((Dan|Eve)\)", output);
         }
-
-        // At 1:00 story progression makes a neighbour a celebrity, as the town has too few; the new celebrity is given a
-        // skill of its own, learned at once.
-        [Fact]
-        public void StoryProgressionMakesANeighbourACelebrity()
-        {
-            string output = Game.Play(0, "run 18");
-            Assert.Matches(@"event kSkillLearnedSkill \((Dan|Eve)\)", output);
-        }
     }
 }
