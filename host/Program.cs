@@ -506,6 +506,7 @@ namespace Host
                     Say("  saved: " + Options.SaveGame(true, true, false));
                     break;
                 case "gohome": GoHome(words); break;
+                case "visa": ShowVisas(words[1]); break;
                 case "load":
                     // The engine's UI loads a save from the main menu: from the world, the player quits to it without saving first.
                     if (GameStates.IsInWorld())

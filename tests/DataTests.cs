@@ -119,10 +119,37 @@ namespace Start.Tests
         [Fact]
         public void AnEmployedSimGetsACareerOpportunityCall()
         {
-            // Beth, in the medical career, is called with an opportunity of her career in the morning and accepts it.
-            string output = Game.Play(0, "pick Beth JoinCareerMedical Hospital", "answer yes", "run 3");
+            // Beth, in the medical career, is called with an opportunity of her career and accepts it. Each adult's call comes
+            // at a random hour of the day (4:00 to 22:00, the next day when less than half an hour off), so by the next
+            // morning at 8:30; Adam's skill opportunity call may come first, and is accepted too.
+            string output = Game.Play(0, "pick Beth JoinCareerMedical Hospital", "answer yes", "answer yes", "run 12", "buy Pemmican 14 56",
+                "buy Pemmican 18 57", "pick Beth EatMorsel Pemmican", "pick Adam EatMorsel Pemmican", "run 13");
             Assert.Contains("event kOpportunityTracked (Beth)", output);
             Assert.Contains("dialog: OpportunityDialog (accepted)", output);
+        }
+
+        [Fact]
+        public void AMusicianStudyingMusicTheoryAtWorkGainsGuitar()
+        {
+            // Adam, in the music career, works his first shift on Tuesday at 9:00; the tone Study Music Theory trains Guitar,
+            // which loads as its class with its song sheet.
+            string output = Game.Play(0, "pick Adam JoinCareerMusic Theatre", "run 12", "buy Pemmican 14 56", "buy Pemmican 18 57",
+                "pick Adam EatMorsel Pemmican", "run 13", "tone Adam StudyMusic", "run 2");
+            Assert.Contains("tone: StudyMusicTheoryTone", output);
+            Assert.Matches("Adam skills: [^\n]*Guitar [1-9]", output);
+        }
+
+        [Fact]
+        public void AnAdventureAbroadCompletedEarnsVisaPoints()
+        {
+            // Adam, on a day's trip to China, takes the first adventure from a job board at the base camp (an expansion's
+            // opportunity that names no world of its own) and completes it with a snack: the largest visa points reward.
+            string output = Game.Play(0, "answer 1 1", "answer yes", "pick Adam PlanVacation PhoneCell", "run 2",
+                "buy PostBoxJobBoard Adam", "answer yes", "pick Adam CheckTheBoard PostBoxJobBoard", "run 1",
+                "buy CandyBar Adam", "pick Adam Eat CandyBar", "run 2", "visa Adam");
+            Assert.Contains("dialog: OpportunityDialog (accepted)", output);
+            Assert.Contains("event kOpportunityCompleted (Adam)", output);
+            Assert.Contains("visa China: level 0, points 50", output);
         }
 
         [Fact]

@@ -9,7 +9,7 @@ namespace Sims3.SimIFace
         Egypt = 3,
         FutureWorld = 4,
         University = 5,
-        UndefinedWorld = 6,
+        UndefinedWorld = Undefined,
         UniversityWorld_Tournament = 7,
         NoWorld = 8,
         BelladonnaCove = 9,
