@@ -42,15 +42,19 @@ namespace Start.Tests
             Assert.Contains("event kSimFellAsleep (Beth)", output);
         }
 
-        // A bought bed: the sim sent to bed falls asleep there and its energy rises hour by hour.
+        // A bought bed: the sim sent to bed falls asleep there and its energy rises hour by hour. A sim starts the game with
+        // energy drawn between 50 and 100 and a rested sleeper wakes once his energy is full, so Adam is up four hours
+        // first (some 33 energy less) and the player stops what he is doing before sending him to bed.
         [Fact]
         public void SimSleepsInABoughtBed()
         {
-            string output = Game.Play(0, "buy Bed", "pick Adam Sleep Bed", "run 2");
+            string output = Game.Play(0, "run 4", "buy Bed", "cancel Adam", "pick Adam Sleep Bed", "run 2");
             Assert.Contains("doing: Gameplay/Objects/Beds/BedSleep", output);
             Assert.Contains("event kSimFellAsleep (Adam)", output);
-            MatchCollection energy = Regex.Matches(output, "Adam Hale +hunger +\\S+ energy +(\\S+)");
-            Assert.True(float.Parse(energy[1].Groups[1].Value) > float.Parse(energy[0].Groups[1].Value) + 20f);
+            int sentToBed = output.IndexOf("> pick Adam Sleep Bed");
+            MatchCollection before = Regex.Matches(output.Substring(0, sentToBed), "Adam Hale +hunger +\\S+ energy +(\\S+)");
+            MatchCollection after = Regex.Matches(output.Substring(sentToBed), "Adam Hale +hunger +\\S+ energy +(\\S+)");
+            Assert.True(float.Parse(after[after.Count - 1].Groups[1].Value) > float.Parse(before[before.Count - 1].Groups[1].Value) + 20f);
         }
 
         // A bought bookshelf comes stocked with the books of the book table, and a sim reads one of them to the end.
