@@ -17,12 +17,15 @@ namespace Start.Tests
             Assert.Contains("Monday 09:00  funds: 20100", output);
         }
 
-        // Beth's first opportunity call comes at noon; she answers, the offer is shown and the player accepts it (read a new
-        // book within a day); she then reads one from a bought bookshelf: the opportunity is completed and pays $500.
+        // Each adult's first opportunity call comes at a random hour of the day (4:00 to 22:00, the next day when less than
+        // half an hour off), so by the next morning, the Hales fed in the evening; Beth answers, the offer is shown and the
+        // player accepts it (read a new book within a day), as Adam's; she then reads one from a bought bookshelf: the
+        // opportunity is completed and pays $500.
         [Fact]
         public void OpportunityOfferedByACallIsAcceptedAndCompleted()
         {
-            string output = Game.Play(0, "answer yes", "run 6", "buy BookshelfBasic", "pick Beth ReadSomething BookshelfBasic", "run 3");
+            string output = Game.Play(0, "answer yes", "answer yes", "run 12", "buy Pemmican 14 56", "buy Pemmican 18 57", "pick Beth EatMorsel Pemmican",
+                "pick Adam EatMorsel Pemmican", "run 13", "buy BookshelfBasic", "pick Beth ReadSomething BookshelfBasic", "run 3");
             Assert.Contains("event kOpportunityTracked (Beth)", output);
             Assert.Contains("dialog: OpportunityDialog (accepted)", output);
             Assert.Contains("event kOpportunityCompleted (Beth)", output);
