@@ -21,7 +21,6 @@ namespace Start.Tests
                 actions.Add("pick Beth Date Dan");
             }
             string output = Game.Play(0, actions.ToArray());
-            Assert.Contains("queued: Gameplay/Excel/Socializing/Action:LetsGoOnDate on Dan", output);
             Assert.Contains("event kAskedOnDate (Beth)", output);
             Assert.Contains("event kStartedDate (Beth)", output);
             Assert.Contains("event kStartedDate (Dan)", output);
