@@ -324,8 +324,10 @@ namespace Host
                 }
             }
             Simulator.RunTicks(2);
-            Family = MakeHousehold(HomeLot, true, "Hale", "Adam", "Beth", "Cleo");
-            Neighbours = MakeHousehold(NeighbourLot, false, "Moss", "Dan", "Eve", "Finn");
+            Family = MakeHousehold(HomeLot, true, "Hale", "Adam", "Beth", "Cleo", "Friendly NaturalCook Virtuoso GoodSenseOfHumor Athletic",
+                "Charismatic FamilyOriented BookWorm Handy Excitable", "Genius Artistic Friendly");
+            Neighbours = MakeHousehold(NeighbourLot, false, "Moss", "Dan", "Eve", "Finn", "Friendly Athletic Handy GoodSenseOfHumor Charismatic",
+                "Friendly NaturalCook BookWorm FamilyOriented Excitable", "Friendly Genius Artistic");
             // The world file's character data gives each of its sims a gender preference, as the character import reads it
             // ("GenderPreference": m, f or n): the neighbours' adults prefer the other gender, their child none.
             foreach (SimDescription desc in Neighbours.AllSimDescriptions)
@@ -351,7 +353,7 @@ namespace Host
             AddPresetSims();
         }
 
-        private static Household MakeHousehold(Lot lot, bool active, string family, string man, string woman, string child)
+        private static Household MakeHousehold(Lot lot, bool active, string family, string man, string woman, string child, params string[] traits)
         {
             SimUtils.HouseholdCreationSpec spec = new SimUtils.HouseholdCreationSpec();
             spec.Sims.Add(NewSpec(CASAgeGenderFlags.Adult, CASAgeGenderFlags.Male, man, family));
@@ -366,8 +368,19 @@ namespace Host
             }
             lot.MoveIn(household);
             int inWorld = 0;
+            int index = 0;
             foreach (SimDescription desc in household.AllSimDescriptions)
             {
+                // The traits are chosen in Create-a-Sim (the neighbours': their world file's character data), not rolled,
+                // so that a run from the same seed plays the same sims.
+                foreach (Sims3.Gameplay.ActorSystems.Trait trait in new List<Sims3.Gameplay.ActorSystems.Trait>(desc.TraitManager.List))
+                {
+                    desc.TraitManager.RemoveElement(trait.Guid);
+                }
+                foreach (string name in traits[index++].Split(' '))
+                {
+                    desc.TraitManager.AddElement((Sims3.Gameplay.ActorSystems.TraitNames)Enum.Parse(typeof(Sims3.Gameplay.ActorSystems.TraitNames), name, true));
+                }
                 if (desc.Instantiate(lot) != null)
                 {
                     inWorld++;
@@ -385,7 +398,8 @@ namespace Host
             return household;
         }
 
-        // The names are the player's part in the game (typed in CAS); the rest is rolled by the creation code.
+        // The names are the player's part in the game (typed in CAS), as the traits are (MakeHousehold); the rest is rolled
+        // by the creation code.
         private static SimUtils.SimCreationSpec NewSpec(CASAgeGenderFlags age, CASAgeGenderFlags gender, string name, string family)
         {
             SimUtils.SimCreationSpec s = new SimUtils.SimCreationSpec();

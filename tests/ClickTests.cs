@@ -63,7 +63,7 @@ namespace Start.Tests
             // The dog's spilt trash is a trash pile in the world, that Beth is sent to throw away unless another sim is at it first.
             Assert.Contains("event kDigThroughGarbage (Rex)", output);
             Assert.Matches("queued: DisposeTrash on TrashPile|refused: [^\n]*TrashPile\\+DisposeTrash", output);
-            Assert.Matches("Beth Hale .* doing: Gameplay/Objects/HobbiesSkills/HackySack:PlayWith", output);
+            Assert.Contains("event kPlayedHackyWithFriends (Beth)", output);
             Assert.DoesNotContain("Script error", output);
         }
 

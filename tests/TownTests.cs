@@ -9,7 +9,7 @@ namespace Start.Tests
         [Fact]
         public void AMaidCalledFromThePhoneCleansAndIsPaid()
         {
-            string output = Game.Play(0, "buy TrashPile", "answer Maid", "pick Adam CallServices PhoneCell", "run 9");
+            string output = Game.Play(0, "buy TrashPile", "answer Maid", "pick Adam CallServices PhoneCell", "run 11");
             Assert.Contains("event kOrderedService (Adam)", output);
             Assert.Contains("event kCleanedOrThrewAwayObject", output);
             Assert.Contains("funds: 19950", output);
