@@ -140,16 +140,18 @@ namespace Start.Tests
         }
 
         [Fact]
-        public void AnAdventureAbroadCompletedEarnsVisaPoints()
+        public void AnAdventureAbroadCompletedEarnsAVisaLevel()
         {
             // Adam, on a day's trip to China, takes the first adventure from a job board at the base camp (an expansion's
-            // opportunity that names no world of its own) and completes it with a snack: the largest visa points reward.
+            // opportunity that names no world of its own) and completes it with a snack: the largest visa points reward,
+            // what a visa level takes.
             string output = Game.Play(0, "answer 1 1", "answer yes", "pick Adam PlanVacation PhoneCell", "run 2",
                 "buy PostBoxJobBoard Adam", "answer yes", "pick Adam CheckTheBoard PostBoxJobBoard", "run 1",
                 "buy CandyBar Adam", "pick Adam Eat CandyBar", "run 2", "visa Adam");
             Assert.Contains("dialog: OpportunityDialog (accepted)", output);
             Assert.Contains("event kOpportunityCompleted (Adam)", output);
-            Assert.Contains("visa China: level 0, points 50", output);
+            Assert.Contains("event kVisaLevelChanged (Adam)", output);
+            Assert.Contains("visa China: level 1, points 50", output);
         }
 
         [Fact]
