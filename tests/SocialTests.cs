@@ -42,5 +42,21 @@ namespace Start.Tests
                 Assert.DoesNotContain("Action:TryForBaby", menu.Groups[1].Value);
             }
         }
+
+        // The Hales are left alone overnight with a bed, a couch, a bookshelf and food: one who has nothing to do is out of
+        // the conversation (its members turning to face each other no longer take them out and back in, which restarted
+        // its count of socials, so it never ended) and his social need falls.
+        [Fact]
+        public void AnIdleSimsSocialFallsOvernight()
+        {
+            string output = Game.Play(0, "buy Bed", "buy Couch 14 14", "buy BookshelfBasic 16 12", "buy CandyBar", "buy Soda 12 16",
+                "buy Honey 11 15", "run 22");
+            float lowest = 100f;
+            foreach (Match social in Regex.Matches(output, @"Hale +hunger[^\n]* social +(-?[0-9.]+)"))
+            {
+                lowest = System.Math.Min(lowest, float.Parse(social.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture));
+            }
+            Assert.True(lowest < 50f, "lowest social " + lowest);
+        }
     }
 }

@@ -1761,7 +1761,7 @@ namespace Sims3.Gameplay.Actors
             public static readonly InteractionDefinition Singleton = new Definition(Vector3.Zero);
 
             [DoesntRequireTuning]
-            public sealed class Definition : InteractionDefinition<Sim, Sim, TurnToFacePoint>
+            public sealed class Definition : InteractionDefinition<Sim, Sim, TurnToFacePoint>, IOverrideStartInteractionBehavior
             {
                 public Vector3 mPoint;
 
@@ -1777,6 +1777,11 @@ namespace Sims3.Gameplay.Actors
                 protected override bool Test(Sim a, Sim target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
                     return true;
+                }
+
+                // The conversation's own group situation turns its members to face each other: turning keeps them in it.
+                public void StartInteraction(Sim actor, IGameObject target)
+                {
                 }
             }
 
@@ -2530,13 +2535,24 @@ namespace Sims3.Gameplay.Actors
         {
             public static readonly InteractionDefinition Singleton = new InteractionTuningDefinition();
 
-            public class InteractionTuningDefinition : InteractionDefinition<Sim, Sim, SocializeWith>
+            public class InteractionTuningDefinition : InteractionDefinition<Sim, Sim, SocializeWith>, IOverrideStartInteractionBehavior
             {
                 // The base social test (so ScubaSocializeWith names it): a sim asleep, eating or busy with what the player
                 // picked is not walked up to, as a conversation's members are turned to face it ahead of what they do.
                 protected override bool Test(Sim a, Sim target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
                     return a.CanBeSocializedWith && InteractionDefinitionUtilities.IsPass(SocialInteractionA.Definition.CanSocializeWith(null, a, target, isAutonomous, ref greyedOutTooltipCallback));
+                }
+
+                // As a social: the actor leaves only a conversation it does not share with the target, so walking up to a
+                // member of its own conversation does not leave and rejoin it (which would restart its count of socials).
+                public void StartInteraction(Sim actor, IGameObject target)
+                {
+                    Sim sim = target as Sim;
+                    if (actor.Conversation != null && (sim == null || actor.Conversation != sim.Conversation))
+                    {
+                        actor.SocialComponent.LeaveConversation();
+                    }
                 }
             }
 
