@@ -63,7 +63,8 @@ namespace Start.Tests
             // The dog's spilt trash is a trash pile in the world, that Beth is sent to throw away unless another sim is at it first.
             Assert.Contains("event kDigThroughGarbage (Rex)", output);
             Assert.Matches("queued: DisposeTrash on TrashPile|refused: [^\n]*TrashPile\\+DisposeTrash", output);
-            Assert.Contains("event kPlayedHackyWithFriends (Beth)", output);
+            // Beth plays with Adam: in his game (PlayWith) or in the two-sim jig's own interaction (PlayHacky).
+            Assert.Matches("Beth Hale [^\n]*doing: Gameplay/(Objects/HobbiesSkills/HackySack:PlayWith|Abstracts/ScriptObject/PlayHacky)", output);
             Assert.DoesNotContain("Script error", output);
         }
 
