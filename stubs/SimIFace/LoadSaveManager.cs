@@ -342,11 +342,22 @@ namespace Sims3.SimIFace
                     queue.Enqueue(value);
                 }
             }
-            Walk(save, queue, seen, null);
-            // What only the statics hold: a trip's save names it as the trip's own data, which the way back does not roll back.
-            foreach (object value in save.Statics.Values)
+            // The world's statics are rolled back too; what only the statics marked to go across worlds hold (PersistableStatic(true):
+            // the trip's data, the mini sims, the future's) a trip's save names as the trip's own data, which the way back does not roll back.
+            foreach (KeyValuePair<FieldInfo, object> entry in save.Statics)
             {
-                queue.Enqueue(value);
+                if (!AcrossWorlds(entry.Key))
+                {
+                    queue.Enqueue(entry.Value);
+                }
+            }
+            Walk(save, queue, seen, null);
+            foreach (KeyValuePair<FieldInfo, object> entry in save.Statics)
+            {
+                if (AcrossWorlds(entry.Key))
+                {
+                    queue.Enqueue(entry.Value);
+                }
             }
             HashSet<object> tripData = new HashSet<object>(ReferenceEqualityComparer.Instance);
             Walk(save, queue, seen, tripData);
@@ -354,6 +365,18 @@ namespace Sims3.SimIFace
             {
                 sTripData = tripData;
             }
+        }
+
+        private static bool AcrossWorlds(FieldInfo field)
+        {
+            foreach (CustomAttributeData data in field.GetCustomAttributesData())
+            {
+                if (data.AttributeType == typeof(PersistableStaticAttribute) && data.ConstructorArguments.Count > 0 && true.Equals(data.ConstructorArguments[0].Value))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         private static void Walk(SavedWorld save, Queue<object> queue, HashSet<object> seen, HashSet<object> reached)
