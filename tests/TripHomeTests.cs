@@ -13,6 +13,8 @@ namespace Start.Tests
             Assert.Contains("world China: household Hale: Adam at the base camp", output);
             Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
             Assert.Contains("event kReturnedFromVacation (Adam)", output);
+            // Home again, he likes his family as he did when he left (the home world's relationships are not the trip's).
+            Assert.Contains("Adam likes: Beth", output.Substring(output.IndexOf("world SunsetValley: household Hale")));
             Assert.Contains("queued: Gameplay/Objects/Electronics/Phone:CallServices on PhoneCell", output);
             Assert.DoesNotContain("Script error", output);
         }
