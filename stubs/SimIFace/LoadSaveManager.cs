@@ -367,6 +367,71 @@ namespace Sims3.SimIFace
             }
         }
 
+        // What an object wrote of itself: its stream and the fields it handed the persist writer, read back in that order.
+        private sealed class Persisted : IPersistWriter, IPersistReader
+        {
+            public byte[] Data;
+            public readonly List<object> Values = new List<object>();
+            private int mNext;
+
+            public static Persisted Write(IPersistable obj)
+            {
+                if (obj == null || obj is IEnumerable)
+                {
+                    return null;
+                }
+                Persisted persisted = new Persisted();
+                MemoryStream stream = new MemoryStream();
+                using (FastStreamWriter writer = new FastStreamWriter(stream))
+                {
+                    obj.Write(writer, persisted);
+                }
+                persisted.Data = stream.ToArray();
+                return persisted.Values.Count > 0 ? persisted : null;
+            }
+
+            // The object is made anew (its fields as its constructor leaves them) and reads itself back.
+            public void Read(object obj)
+            {
+                object fresh = Construct(obj.GetType());
+                for (Type type = obj.GetType(); fresh != null && type != null; type = type.BaseType)
+                {
+                    foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (!field.IsInitOnly)
+                        {
+                            field.SetValue(obj, field.GetValue(fresh));
+                        }
+                    }
+                }
+                mNext = 0;
+                using (FastStreamReader reader = new FastStreamReader(new MemoryStream(Data)))
+                {
+                    ((IPersistable)obj).Read(reader, this);
+                }
+            }
+
+            public void WriteReference(object value)
+            {
+                Values.Add(value);
+            }
+
+            public void WriteField(object value, Type type)
+            {
+                Values.Add(value);
+            }
+
+            public object ReadReference()
+            {
+                return Values[mNext++];
+            }
+
+            public object ReadField(Type type)
+            {
+                return Values[mNext++];
+            }
+        }
+
         private static bool AcrossWorlds(FieldInfo field)
         {
             foreach (CustomAttributeData data in field.GetCustomAttributesData())
@@ -403,6 +468,18 @@ namespace Sims3.SimIFace
                         {
                             queue.Enqueue(item);
                         }
+                    }
+                    continue;
+                }
+                // Data that writes itself out with the persist writer (its fields handed over by the object, an alarm manager's
+                // saved alarms) is saved as it writes itself and read back into the object made anew.
+                Persisted persisted = !obj.GetType().IsValueType && !(obj is IScriptLogic) ? Persisted.Write(obj as IPersistable) : null;
+                if (persisted != null)
+                {
+                    save.Nested[obj] = persisted;
+                    foreach (object value in persisted.Values)
+                    {
+                        queue.Enqueue(value);
                     }
                     continue;
                 }
@@ -555,9 +632,20 @@ namespace Sims3.SimIFace
                     Array.Copy((Array)entry.Value, array, array.Length);
                     continue;
                 }
+                if (entry.Value is Persisted)
+                {
+                    continue;
+                }
                 foreach (KeyValuePair<FieldInfo, object> field in (Dictionary<FieldInfo, object>)entry.Value)
                 {
                     field.Key.SetValue(entry.Key, field.Value);
+                }
+            }
+            foreach (KeyValuePair<object, object> entry in save.Nested)
+            {
+                if (entry.Value is Persisted && !sTripData.Contains(entry.Key))
+                {
+                    ((Persisted)entry.Value).Read(entry.Key);
                 }
             }
             foreach (KeyValuePair<ulong, KeyValuePair<IScriptLogic, ResourceKey>> entry in save.Objects)
