@@ -8,14 +8,14 @@ namespace Start.Tests
         [Fact]
         public void AOneDayTripEndsAtMidnightWithAdamHomeAndHisPhone()
         {
-            // A day in China: at midnight the trip's day is spent, the household travels home and Adam calls on his phone there.
-            string output = Game.Play(0f, "answer 1 1", "answer yes", "pick Adam PlanVacation PhoneCell", "run 16", "pick Adam CallServices PhoneCell");
+            // A day in China: at midnight the trip's day is spent, the household travels home and Adam orders a pizza on his phone there.
+            string output = Game.Play(0f, "answer 1 1", "answer yes", "pick Adam PlanVacation PhoneCell", "run 16", "answer PizzaDelivery", "pick Adam CallServices PhoneCell", "run 1");
             Assert.Contains("world China: household Hale: Adam at the base camp", output);
             Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
             Assert.Contains("event kReturnedFromVacation (Adam)", output);
             // Home again, he likes his family as he did when he left (the home world's relationships are not the trip's).
             Assert.Contains("Adam likes: Beth", output.Substring(output.IndexOf("world SunsetValley: household Hale")));
-            Assert.Contains("queued: Gameplay/Objects/Electronics/Phone:CallServices on PhoneCell", output);
+            Assert.Contains("event kOrderedService (Adam)", output);
             Assert.DoesNotContain("Script error", output);
         }
 
