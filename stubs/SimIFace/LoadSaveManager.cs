@@ -579,7 +579,7 @@ namespace Sims3.SimIFace
         // Whether the save the world in play was loaded from holds the object.
         internal static bool HeldByLoadedSave(object obj)
         {
-            return sLoadedSave != null && string.Equals(sLoadedSave, GameUtils.LoadFileName, StringComparison.OrdinalIgnoreCase) && (sSaves[sLoadedSave].Nested.ContainsKey(obj) || (obj is IScriptLogic && sSaves[sLoadedSave].Fields.ContainsKey((IScriptLogic)obj)));
+            return obj != null && sLoadedSave != null && string.Equals(sLoadedSave, GameUtils.LoadFileName, StringComparison.OrdinalIgnoreCase) && (sSaves[sLoadedSave].Nested.ContainsKey(obj) || (obj is IScriptLogic && sSaves[sLoadedSave].Fields.ContainsKey((IScriptLogic)obj)));
         }
 
         // Loading a save: its world's lots, objects and statics come back, and the groups hand the objects to the gameplay.
