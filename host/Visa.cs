@@ -1,4 +1,4 @@
-// The sim's visa panel: for each destination abroad, the visa level and the points earned towards the next one.
+// The sim's visa panel: for each destination abroad, the visa level, the points earned towards the next one and the days spent there.
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Visa;
 using Sims3.SimIFace;
@@ -18,7 +18,7 @@ namespace Host
             }
             foreach (WorldName world in new WorldName[] { WorldName.China, WorldName.Egypt, WorldName.France })
             {
-                Say("  visa " + world + ": level " + visas.GetVisaLevel(world) + ", points " + visas.GetVisaPoints(world));
+                Say("  visa " + world + ": level " + visas.GetVisaLevel(world) + ", points " + visas.GetVisaPoints(world) + ", days " + visas.GetDaysSpentInWorld(world));
             }
         }
     }

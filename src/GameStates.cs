@@ -3345,8 +3345,14 @@ namespace Sims3.Gameplay
         /// </summary>
         private static void OnTripDayOver()
         {
-            if (!IsOnVacation || Household.ActiveHousehold == null || ++sTravelData.mCurrentDayOfTrip <= sTravelData.mTripLength)
+            if (!IsOnVacation || Household.ActiveHousehold == null)
             {
+                return;
+            }
+            // The day the trip ends on is its last: the days spent abroad are its length.
+            if (sTravelData.mCurrentDayOfTrip < sTravelData.mTripLength)
+            {
+                sTravelData.mCurrentDayOfTrip++;
                 return;
             }
             if (GameUtils.IsUniversityWorld())

@@ -158,6 +158,10 @@ namespace Sims3.Gameplay.CAS
             {
                 mAgingState.MergeTravelInformation(imported);
             }
+            if (mVisaManager != null && imported.mVisaManager != null)
+            {
+                mVisaManager.MergeVisaData(imported.mVisaManager);
+            }
         }
 
         public void MergeTravelInformation(MiniSimDescription msd)

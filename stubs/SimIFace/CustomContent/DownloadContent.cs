@@ -1,4 +1,4 @@
-// Stand-in for the engine's DownloadContent: stored household, lot and inventory contents (kept in memory by content id,
+// Stand-in for the engine's DownloadContent: stored household, lot and inventory contents (kept in memory by content id, a household also as its export when stored,
 // as the gameplay hands them over), exports to the export bin (see ExportBin; a household goes there as its export), travel, imported and preset sims (a sim is
 // kept as its export and each import makes it anew; the presets, the sims Create-a-Sim starts from, are the ones the
 // engine's package holds: the host hands them over at start-up), challenge
@@ -26,6 +26,7 @@ namespace Sims3.SimIFace.CustomContent
     public static class DownloadContent
     {
         private static readonly Dictionary<ulong, object> sHouseholdContents = new Dictionary<ulong, object>();
+        private static readonly Dictionary<ulong, List<KeyValuePair<System.Type, PropertyNode>>> sHouseholdExports = new Dictionary<ulong, List<KeyValuePair<System.Type, PropertyNode>>>();
         private static readonly Dictionary<ulong, object> sLotContents = new Dictionary<ulong, object>();
         private static readonly Dictionary<ulong, object> sInventories = new Dictionary<ulong, object>();
         private static readonly Dictionary<ResourceKey, StoredInventory> sSims = new Dictionary<ResourceKey, StoredInventory>();
@@ -74,7 +75,42 @@ namespace Sims3.SimIFace.CustomContent
                 return false;
             }
             sHouseholdContents[contentId] = contents;
+            sHouseholdExports[contentId] = ExportHousehold(contents);
             return true;
+        }
+
+        // The household stored and its sims as they were when stored (their export), which an import into a world that holds
+        // the household (loaded again from its save, as it was before) makes them anew from.
+        private static List<KeyValuePair<System.Type, PropertyNode>> ExportHousehold(object contents)
+        {
+            System.Reflection.PropertyInfo held = contents.GetType().GetProperty("Household");
+            IExportableContent household = held != null ? held.GetValue(contents) as IExportableContent : null;
+            System.Reflection.PropertyInfo members = household != null ? household.GetType().GetProperty("AllSimDescriptions") : null;
+            if (members == null)
+            {
+                return null;
+            }
+            List<KeyValuePair<System.Type, PropertyNode>> export = new List<KeyValuePair<System.Type, PropertyNode>>();
+            export.Add(Export(household));
+            foreach (object sim in new List<object>((IEnumerable<object>)members.GetValue(household)))
+            {
+                export.Add(Export((IExportableContent)sim));
+            }
+            return export;
+        }
+
+        private static KeyValuePair<System.Type, PropertyNode> Export(IExportableContent stored)
+        {
+            PropertyStreamWriter writer = new PropertyStreamWriter();
+            stored.ExportContent(new ResKeyTable(), new ObjectIdTable(), writer);
+            return new KeyValuePair<System.Type, PropertyNode>(stored.GetType(), writer.mNode);
+        }
+
+        private static object Import(KeyValuePair<System.Type, PropertyNode> export)
+        {
+            IExportableContent fresh = (IExportableContent)System.Activator.CreateInstance(export.Key, true);
+            fresh.ImportContent(new ResKeyTable(), new ObjectIdTable(), new PropertyStreamReader(export.Value));
+            return fresh;
         }
 
         // The import fills the contents handed in with what was stored under the id.
@@ -99,28 +135,26 @@ namespace Sims3.SimIFace.CustomContent
                     {
                         DropLeftWorld(held, 4, new HashSet<object>(), carried);
                     }
-                    MakeLiveHouseholdAnew(contents, held);
+                    MakeLiveHouseholdAnew(contents, held, contentId);
                 }
             }
             return true;
         }
 
         // A household that the world it comes to already holds (on the way home, the home world's save, loaded again) is that
-        // world's: the import makes the stored household and its sims anew from their exported data, as the engine's does,
-        // and leaves the world's own to the gameplay.
-        private static void MakeLiveHouseholdAnew(object contents, object held)
+        // world's: the import makes the stored household and its sims anew from their data exported when it was stored (what
+        // they did abroad), as the engine's does, and leaves the world's own to the gameplay.
+        private static void MakeLiveHouseholdAnew(object contents, object held, ulong contentId)
         {
-            IExportableContent household = held as IExportableContent;
-            System.Reflection.PropertyInfo members = household != null ? held.GetType().GetProperty("AllSimDescriptions") : null;
-            if (members == null || !LoadSaveManager.HeldByLoadedSave(held))
+            List<KeyValuePair<System.Type, PropertyNode>> export;
+            if (!(held is IExportableContent) || !sHouseholdExports.TryGetValue(contentId, out export) || export == null || !LoadSaveManager.HeldByLoadedSave(held))
             {
                 return;
             }
-            List<object> sims = new List<object>((IEnumerable<object>)members.GetValue(held));
-            object fresh = MakeAnew(household);
-            foreach (object sim in sims)
+            object fresh = Import(export[0]);
+            for (int i = 1; i < export.Count; i++)
             {
-                fresh.GetType().GetMethod("AddSilent").Invoke(fresh, new object[] { MakeAnew((IExportableContent)sim) });
+                fresh.GetType().GetMethod("AddSilent").Invoke(fresh, new object[] { Import(export[i]) });
             }
             foreach (System.Reflection.FieldInfo field in contents.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
             {
@@ -129,15 +163,6 @@ namespace Sims3.SimIFace.CustomContent
                     field.SetValue(contents, fresh);
                 }
             }
-        }
-
-        private static object MakeAnew(IExportableContent stored)
-        {
-            PropertyStreamWriter writer = new PropertyStreamWriter();
-            stored.ExportContent(new ResKeyTable(), new ObjectIdTable(), writer);
-            IExportableContent fresh = (IExportableContent)System.Activator.CreateInstance(stored.GetType(), true);
-            fresh.ImportContent(new ResKeyTable(), new ObjectIdTable(), new PropertyStreamReader(writer.mNode));
-            return fresh;
         }
 
         // What a stored household held of the world it left (its home lot, its sims' objects) was dropped with that world: it
@@ -185,6 +210,7 @@ namespace Sims3.SimIFace.CustomContent
         public static void DeleteHouseholdContents(ulong contentId)
         {
             sHouseholdContents.Remove(contentId);
+            sHouseholdExports.Remove(contentId);
         }
 
         public static ulong StoreLotContents(object lot, ulong lotId)
