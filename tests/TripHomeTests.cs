@@ -22,10 +22,11 @@ namespace Start.Tests
         [Fact]
         public void AdamCutsAThreeDayTripShortFromTheHud()
         {
-            string output = Game.Play(0f, "answer 1 3", "answer yes", "pick Adam PlanVacation PhoneCell", "run 3", "gohome", "run 1", "pick Adam CallServices PhoneCell");
+            // Home again, his visa panel holds the one day he spent in China.
+            string output = Game.Play(0f, "answer 1 3", "answer yes", "pick Adam PlanVacation PhoneCell", "run 3", "gohome", "run 1", "visa Adam");
             Assert.Contains("going home: the household on day 1", output);
             Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
-            Assert.Contains("queued: Gameplay/Objects/Electronics/Phone:CallServices on PhoneCell", output);
+            Assert.Contains("visa China: level 0, points 0, days 1", output);
             Assert.DoesNotContain("Script error", output);
         }
 
