@@ -342,11 +342,22 @@ namespace Sims3.SimIFace
                     queue.Enqueue(value);
                 }
             }
-            Walk(save, queue, seen, null);
-            // What only the statics hold: a trip's save names it as the trip's own data, which the way back does not roll back.
-            foreach (object value in save.Statics.Values)
+            // The world's statics are rolled back too; what only the statics marked to go across worlds hold (PersistableStatic(true):
+            // the trip's data, the mini sims, the future's) a trip's save names as the trip's own data, which the way back does not roll back.
+            foreach (KeyValuePair<FieldInfo, object> entry in save.Statics)
             {
-                queue.Enqueue(value);
+                if (!AcrossWorlds(entry.Key))
+                {
+                    queue.Enqueue(entry.Value);
+                }
+            }
+            Walk(save, queue, seen, null);
+            foreach (KeyValuePair<FieldInfo, object> entry in save.Statics)
+            {
+                if (AcrossWorlds(entry.Key))
+                {
+                    queue.Enqueue(entry.Value);
+                }
             }
             HashSet<object> tripData = new HashSet<object>(ReferenceEqualityComparer.Instance);
             Walk(save, queue, seen, tripData);
@@ -354,6 +365,83 @@ namespace Sims3.SimIFace
             {
                 sTripData = tripData;
             }
+        }
+
+        // What an object wrote of itself: its stream and the fields it handed the persist writer, read back in that order.
+        private sealed class Persisted : IPersistWriter, IPersistReader
+        {
+            public byte[] Data;
+            public readonly List<object> Values = new List<object>();
+            private int mNext;
+
+            public static Persisted Write(IPersistable obj)
+            {
+                if (obj == null || obj is IEnumerable)
+                {
+                    return null;
+                }
+                Persisted persisted = new Persisted();
+                MemoryStream stream = new MemoryStream();
+                using (FastStreamWriter writer = new FastStreamWriter(stream))
+                {
+                    obj.Write(writer, persisted);
+                }
+                persisted.Data = stream.ToArray();
+                return persisted.Values.Count > 0 ? persisted : null;
+            }
+
+            // The object is made anew (its fields as its constructor leaves them) and reads itself back.
+            public void Read(object obj)
+            {
+                object fresh = Construct(obj.GetType());
+                for (Type type = obj.GetType(); fresh != null && type != null; type = type.BaseType)
+                {
+                    foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (!field.IsInitOnly)
+                        {
+                            field.SetValue(obj, field.GetValue(fresh));
+                        }
+                    }
+                }
+                mNext = 0;
+                using (FastStreamReader reader = new FastStreamReader(new MemoryStream(Data)))
+                {
+                    ((IPersistable)obj).Read(reader, this);
+                }
+            }
+
+            public void WriteReference(object value)
+            {
+                Values.Add(value);
+            }
+
+            public void WriteField(object value, Type type)
+            {
+                Values.Add(value);
+            }
+
+            public object ReadReference()
+            {
+                return Values[mNext++];
+            }
+
+            public object ReadField(Type type)
+            {
+                return Values[mNext++];
+            }
+        }
+
+        private static bool AcrossWorlds(FieldInfo field)
+        {
+            foreach (CustomAttributeData data in field.GetCustomAttributesData())
+            {
+                if (data.AttributeType == typeof(PersistableStaticAttribute) && data.ConstructorArguments.Count > 0 && true.Equals(data.ConstructorArguments[0].Value))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         private static void Walk(SavedWorld save, Queue<object> queue, HashSet<object> seen, HashSet<object> reached)
@@ -380,6 +468,18 @@ namespace Sims3.SimIFace
                         {
                             queue.Enqueue(item);
                         }
+                    }
+                    continue;
+                }
+                // Data that writes itself out with the persist writer (its fields handed over by the object, an alarm manager's
+                // saved alarms) is saved as it writes itself and read back into the object made anew.
+                Persisted persisted = !obj.GetType().IsValueType && !(obj is IScriptLogic) ? Persisted.Write(obj as IPersistable) : null;
+                if (persisted != null)
+                {
+                    save.Nested[obj] = persisted;
+                    foreach (object value in persisted.Values)
+                    {
+                        queue.Enqueue(value);
                     }
                     continue;
                 }
@@ -479,7 +579,7 @@ namespace Sims3.SimIFace
         // Whether the save the world in play was loaded from holds the object.
         internal static bool HeldByLoadedSave(object obj)
         {
-            return sLoadedSave != null && string.Equals(sLoadedSave, GameUtils.LoadFileName, StringComparison.OrdinalIgnoreCase) && (sSaves[sLoadedSave].Nested.ContainsKey(obj) || (obj is IScriptLogic && sSaves[sLoadedSave].Fields.ContainsKey((IScriptLogic)obj)));
+            return obj != null && sLoadedSave != null && string.Equals(sLoadedSave, GameUtils.LoadFileName, StringComparison.OrdinalIgnoreCase) && (sSaves[sLoadedSave].Nested.ContainsKey(obj) || (obj is IScriptLogic && sSaves[sLoadedSave].Fields.ContainsKey((IScriptLogic)obj)));
         }
 
         // Loading a save: its world's lots, objects and statics come back, and the groups hand the objects to the gameplay.
@@ -532,9 +632,20 @@ namespace Sims3.SimIFace
                     Array.Copy((Array)entry.Value, array, array.Length);
                     continue;
                 }
+                if (entry.Value is Persisted)
+                {
+                    continue;
+                }
                 foreach (KeyValuePair<FieldInfo, object> field in (Dictionary<FieldInfo, object>)entry.Value)
                 {
                     field.Key.SetValue(entry.Key, field.Value);
+                }
+            }
+            foreach (KeyValuePair<object, object> entry in save.Nested)
+            {
+                if (entry.Value is Persisted && !sTripData.Contains(entry.Key))
+                {
+                    ((Persisted)entry.Value).Read(entry.Key);
                 }
             }
             foreach (KeyValuePair<ulong, KeyValuePair<IScriptLogic, ResourceKey>> entry in save.Objects)
