@@ -19,5 +19,18 @@ namespace Start.Tests
             Assert.Contains("event kGotPaid (Adam)", output);
             Assert.Contains("CareerLevels:Firefighter2_Description", output);
         }
+
+        // Adam joins the ghost hunters from the computer's listings; the work day's job, an investigation at the town hall,
+        // shows at the town square, where the player sends him: he goes in, comes out with the job done, paid.
+        [Fact]
+        public void AdamJoinsTheGhostHuntersAndInvestigatesAHaunting()
+        {
+            string output = Game.Play(0f, "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:GhostHunter", "pick Adam FindActiveJob Computer",
+                "run 5", "pick Adam GoToOccupationJobLocation+Definition TownSquare", "run 3");
+            Assert.Contains("event kEventCareerHired (Adam)", output);
+            Assert.Contains("event kEnteredRabbithole (Adam)", output);
+            Assert.Contains("event kOccupationJobCompleted (Adam)", output);
+            Assert.Contains("event kGotPaid (Adam)", output);
+        }
     }
 }
