@@ -72,10 +72,33 @@ namespace Host
             Say("  cas: traits " + string.Join(" ", TraitNamesOf(cas.CurrentTraitManager)));
         }
 
-        // Done: the household is saved, CAS closes and the game goes back where CAS was entered from.
+        // The hair colour swatch: the hair of the sim being edited takes a new colour (in the stylist's CAS, the client's).
+        private static void CasHairColor()
+        {
+            CASLogic cas = CASLogic.Instance;
+            if (cas == null || !cas.Active)
+            {
+                Say("  not in CAS");
+                return;
+            }
+            cas.RequestSetHairColor(BodyTypes.Hair, 0, new Color(120, 60, 20), true);
+            Simulator.RunTicks(30);
+            Say("  cas: hair colour changed");
+        }
+
+        // Done: the household is saved, CAS closes and the game goes back where CAS was entered from; the stylist's CAS
+        // only closes, back to the makeover.
         private static void CasDone()
         {
             CASLogic cas = CASLogic.Instance;
+            if (cas != null && cas.CASMode == Sims3.UI.CAS.CASMode.StylistMode)
+            {
+                cas.Done();
+                cas.Quit();
+                Step("CAS left", delegate { return !GameStates.IsCasState; });
+                Say("  cas done: state " + (GameStates.IsLiveState ? "live" : "other"));
+                return;
+            }
             List<SimDescription> sims = new List<SimDescription>();
             for (int i = 0; i < cas.NumInHousehold; i++)
             {

@@ -501,6 +501,7 @@ namespace Host
                 case "casname": CasName(words[1], words[2]); break;
                 case "castraits": CasTraits(words); break;
                 case "casdone": CasDone(); break;
+                case "cashaircolor": CasHairColor(); break;
                 case "map":
                     // The map view shows the tags the gameplay's map tags model gives it that are active (an opportunity tag with no
                     // opportunity, a work tag with no workplace, a building that the work tag already marks are not drawn).
