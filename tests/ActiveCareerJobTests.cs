@@ -18,6 +18,24 @@ namespace Start.Tests
             Assert.Contains("CareerLevels:Stylist1_Description", output);
         }
 
+        // Adam joins the stylists at the salon and eats through the night; on Tuesday a stranger the sim finder found visits
+        // and Adam chats with her, so she may be his client: the player sends him to the salon's job and to the styling
+        // station, where he colours her hair in the stylist's CAS; the job is done, paid, and he is promoted.
+        [Fact]
+        public void AdamGivesHisClientAMakeoverAtTheStylingStation()
+        {
+            string client = "Gameplay/SimNames/FemaleName:Name0";
+            string output = Game.Play(0f, "buy Mailbox 11 11", "buy StylingStation 16 96", "answer yes", "pick Adam JoinStylistActiveCareer Salon",
+                "run 9", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 13", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican",
+                "finder Adam Female Adult Virgo", "run 1.5", "pick Adam Chat " + client, "run 2",
+                "pick Adam GoToOccupationJobLocation+Definition Salon", "run 0.3", "pick Adam GiveMakeover StylingStation", "run 1",
+                "cashaircolor", "casdone", "run 1");
+            Assert.Contains("cas: hair colour changed", output);
+            Assert.Contains("event kGaveMakeover (Adam)", output);
+            Assert.Contains("event kOccupationJobCompleted (Adam)", output);
+            Assert.Contains("event kEarnedMoneyFromMakeover (Adam)", output);
+        }
+
         // Adam, enrolled and moved into the dorm, walks to the town square and eats there (the dorm has no food), then
         // studies for an hour on a laptop: the study is his (kStudied), not the writing of a novel.
         [Fact]
