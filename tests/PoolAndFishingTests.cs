@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Start.Tests
@@ -26,6 +28,20 @@ namespace Start.Tests
             Assert.Contains("queued: Gameplay/Pools:", output);
             Assert.Contains("doing: Gameplay/Pools:", output);
             Assert.Contains("event kFellInPool (Cleo)", output);
+            Assert.DoesNotContain("Script error", output);
+        }
+
+        // With no bed, Cleo is exhausted by midnight (her energy below -80); sent to swim, she goes in exhausted and
+        // starts drowning, and is out of the water, the drowning over, before it can kill her.
+        [Fact]
+        public void CleoGoesIntoThePoolExhaustedAndStartsDrowning()
+        {
+            string output = Game.Play(0, "buy Pool 24 12", "run 16", "pick Cleo Swim Pool", "run 0.2", "run 0.1", "run 0.1");
+            Assert.Contains("event kFellInPool (Cleo)", output);
+            string[] moodlets = Regex.Matches(output, @"Cleo likes: .*moodlets: (.*)").Select(m => m.Groups[1].Value).ToArray();
+            Assert.Contains(moodlets, m => m.Contains("Exhausted Drowning"));
+            Assert.DoesNotContain("Drowning", moodlets[moodlets.Length - 1]);
+            Assert.DoesNotContain("kSimDied (Cleo)", output);
             Assert.DoesNotContain("Script error", output);
         }
     }
