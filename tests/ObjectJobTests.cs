@@ -36,5 +36,18 @@ namespace Start.Tests
             Assert.Contains("funds: 19950", output);
             Assert.True(SomeoneAte(output), output);
         }
+
+        // Adam joins the magicians from the computer's listings and performs a trick in a bought box of danger, which a
+        // magician of any level may use.
+        [Fact]
+        public void AMagicianPerformsATrickInTheBoxOfDanger()
+        {
+            string output = Game.Play(0, "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:MagicianCareer",
+                "pick Adam FindActiveJob Computer", "run 0.5", "buy BoxOfDanger 14 14", "pick Adam Trick BoxOfDanger", "run 1");
+            Assert.Contains("dialog: CareerSelection (accepted)", output);
+            Assert.Contains("queued: Gameplay/Objects/PerformanceObjects/BoxOfDanger:", output);
+            Assert.Contains("event kPerformedTrick (Adam)", output);
+            Assert.DoesNotContain("Script error", output);
+        }
     }
 }
