@@ -110,18 +110,19 @@ namespace Start.Tests
 
     public class CareerPromotionJobTests
     {
-        // Adam, a workaholic (the player's trait choice), works hard three days, fed where he stays (the town square) each
-        // morning and evening: his performance reaches its top on Thursday and the end of that shift promotes him.
+        // Adam, a workaholic (the player's trait choice), works hard three days, fed each morning and evening and sent to
+        // bed each night (a sim who never sleeps is exhausted, which lowers his mood and so his performance): his
+        // performance reaches its top on Thursday and the end of that shift promotes him.
         [Fact]
         public void AdamIsPromotedWhenHisPerformanceIsHighEnough()
         {
-            string output = Game.Play(0f, "traits Adam Workaholic", "pick Adam JoinCareerBusiness BusinessAndJournalism", "run 12",
-                "buy Pemmican 12 55", "pick Adam EatMorsel Pemmican", "run 11",
-                "buy Pemmican 12 55", "pick Adam EatMorsel Pemmican", "run 2.5", "tone Adam WorkHard", "run 8.5",
-                "buy Pemmican 12 55", "pick Adam EatMorsel Pemmican", "run 13",
-                "buy Pemmican 12 55", "pick Adam EatMorsel Pemmican", "run 2.5", "tone Adam WorkHard", "run 8.5",
-                "buy Pemmican 12 55", "pick Adam EatMorsel Pemmican", "run 13",
-                "buy Pemmican 12 55", "pick Adam EatMorsel Pemmican", "run 2.5", "tone Adam WorkHard", "run 8");
+            string output = Game.Play(0f, "traits Adam Workaholic", "buy Bed", "pick Adam JoinCareerBusiness BusinessAndJournalism", "run 12",
+                "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam Sleep Bed", "run 11",
+                "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 2.5", "tone Adam WorkHard", "run 8.5",
+                "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam Sleep Bed", "run 13",
+                "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 2.5", "tone Adam WorkHard", "run 8.5",
+                "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam Sleep Bed", "run 13",
+                "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 2.5", "tone Adam WorkHard", "run 8");
             Assert.Contains("event kEventCareerPromotion (Adam)", output);
             Assert.Contains("Adam works: Business level 2", output);
         }

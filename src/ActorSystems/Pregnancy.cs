@@ -532,13 +532,12 @@ namespace Sims3.Gameplay.ActorSystems
 					}
 				}
 
-				// The visual pregnancy is cleared before PregnancyComplete nulls out the data.
-				// Actor.SimDescription.Pregnancy is still read after this line, so it must not be
-				// null yet.
+				// The visual pregnancy is cleared, which also clears the description's pregnancy, so
+				// the pregnancy read above completes it.
 				Actor.SimDescription.SetPregnancy(0); // now baby is all delivered clear out the pregnancy.
 
 				List<Sim> followers = SimFollowers;
-				Actor.SimDescription.Pregnancy.PregnancyComplete(mNewborns, followers);
+				pregnancy.PregnancyComplete(mNewborns, followers);
 
 				Simulator.Sleep(0);
 
