@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -36,7 +37,13 @@ namespace Start.Tests
         [Fact]
         public void CleoGoesIntoThePoolExhaustedAndStartsDrowning()
         {
-            string output = Game.Play(0, "buy Pool 24 12", "run 16", "pick Cleo Swim Pool", "run 0.2", "run 0.1", "run 0.1");
+            // The panel is read every 1.2 minutes from 00:12: she is in the water, drowning, for a few minutes only.
+            List<string> actions = new List<string> { "buy Pool 24 12", "run 16", "pick Cleo Swim Pool", "run 0.2" };
+            for (int i = 0; i < 10; i++)
+            {
+                actions.Add("run 0.02");
+            }
+            string output = Game.Play(0, actions.ToArray());
             Assert.Contains("event kFellInPool (Cleo)", output);
             string[] moodlets = Regex.Matches(output, @"Cleo likes: .*moodlets: (.*)").Select(m => m.Groups[1].Value).ToArray();
             Assert.Contains(moodlets, m => m.Contains("Exhausted Drowning"));
