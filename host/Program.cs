@@ -59,7 +59,15 @@ namespace Host
             sBooted = true;
             ResolveGameplayAssemblies();
             LoadData();
-            World.OnEnterNotInWorldEventHandler += delegate { sNotInWorld = true; };
+            // Leaving a world, the engine takes back the lots it handed in, as it ends their objects.
+            World.OnEnterNotInWorldEventHandler += delegate
+            {
+                sNotInWorld = true;
+                foreach (Lot lot in new List<Lot>(LotManager.AllLots))
+                {
+                    LotManager.RemoveLot(lot);
+                }
+            };
             World.OnFinishedLoadingWorldFileEventHandler += delegate { LoadWorldFileContents(); };
             Sims3.Gameplay.Gameflow gameflow = new Sims3.Gameplay.Gameflow();
             Simulator.AddObject(gameflow);
@@ -247,7 +255,9 @@ namespace Host
             // of the home town's) on the town square.
             if (GameUtils.GetCurrentWorldType() == WorldType.University)
             {
-                AddLot(new Vector3(50f, 0f, 50f), LotType.Residential, "Dorm", CommercialLotSubType.kDormitory);
+                Lot dorm = AddLot(new Vector3(50f, 0f, 50f), LotType.Residential, "Dorm", CommercialLotSubType.kDormitory);
+                // The dorm's mailbox by its front, where the students gather to leave at the term's end.
+                GlobalFunctions.CreateObject("Mailbox", new Vector3(dorm.Position.x + 1f, 0f, dorm.Position.z + 1f), 0, Vector3.UnitZ);
                 foreach (Type type in typeof(Sims3.Gameplay.Gameflow).Assembly.GetTypes())
                 {
                     if (typeof(Sims3.Gameplay.Interfaces.IUniversityRabbitHole).IsAssignableFrom(type) && !type.IsAbstract)
