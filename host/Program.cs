@@ -531,6 +531,7 @@ namespace Host
                     break;
                 case "gohome": GoHome(words); break;
                 case "visa": ShowVisas(words[1]); break;
+                case "degrees": ShowDegrees(words[1]); break;
                 case "load":
                     // The engine's UI loads a save from the main menu: from the world, the player quits to it without saving first.
                     if (GameStates.IsInWorld())

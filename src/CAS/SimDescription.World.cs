@@ -158,6 +158,10 @@ namespace Sims3.Gameplay.CAS
             {
                 mAgingState.MergeTravelInformation(imported);
             }
+            if (CareerManager != null && CareerManager.DegreeManager != null && imported.CareerManager != null && imported.CareerManager.DegreeManager != null)
+            {
+                CareerManager.DegreeManager.MergeTravelData(imported.CareerManager.DegreeManager);
+            }
         }
 
         public void MergeTravelInformation(MiniSimDescription msd)

@@ -664,6 +664,7 @@ namespace Sims3.Gameplay.CAS
         private const uint kVisaKey = 0x0C1A0109u;
         private const uint kAgingStateKey = 0x0C1A010Au;
         private const uint kTraitListKey = 0x0C1A010Bu;
+        private const uint kDegreesKey = 0x0C1A010Cu;
 
         private static void ExportPart(IExportableContent part, uint key, ResKeyTable resKeyTable, ObjectIdTable objIdTable, IPropertyStreamWriter writer)
         {
@@ -729,6 +730,8 @@ namespace Sims3.Gameplay.CAS
             ExportPart(mOpportunityHistory, kOpportunityHistoryKey, resKeyTable, objIdTable, writer);
             ExportPart(mVisaManager, kVisaKey, resKeyTable, objIdTable, writer);
             ExportPart(mAgingState, kAgingStateKey, resKeyTable, objIdTable, writer);
+            // The sim's degrees go with it (a student comes home from the university with his grades).
+            ExportPart(mCareerManager != null ? mCareerManager.DegreeManager : null, kDegreesKey, resKeyTable, objIdTable, writer);
             return true;
         }
 
@@ -799,6 +802,7 @@ namespace Sims3.Gameplay.CAS
             ImportPart(mOpportunityHistory, kOpportunityHistoryKey, resKeyTable, objIdTable, reader);
             ImportPart(mVisaManager, kVisaKey, resKeyTable, objIdTable, reader);
             ImportPart(mAgingState, kAgingStateKey, resKeyTable, objIdTable, reader);
+            ImportPart(mCareerManager != null ? mCareerManager.DegreeManager : null, kDegreesKey, resKeyTable, objIdTable, reader);
             return true;
         }
 

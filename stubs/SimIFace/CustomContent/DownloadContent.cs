@@ -74,7 +74,29 @@ namespace Sims3.SimIFace.CustomContent
                 return false;
             }
             sHouseholdContents[contentId] = contents;
+            System.Reflection.PropertyInfo held = contents.GetType().GetProperty("Household");
+            IExportableContent household = held != null ? held.GetValue(contents) as IExportableContent : null;
+            System.Reflection.PropertyInfo members = household != null ? household.GetType().GetProperty("AllSimDescriptions") : null;
+            if (members != null)
+            {
+                WriteOut(household);
+                foreach (object sim in (IEnumerable<object>)members.GetValue(household))
+                {
+                    WriteOut((IExportableContent)sim);
+                }
+            }
             return true;
+        }
+
+        // The engine writes a stored household and its sims out as they are when stored: what a load does to the live ones
+        // after (on the way home, the home world's save rolls them back) does not reach the import made from their export.
+        private static readonly Dictionary<object, PropertyNode> sWrittenOut = new Dictionary<object, PropertyNode>(ReferenceEqualityComparer.Instance);
+
+        private static void WriteOut(IExportableContent stored)
+        {
+            PropertyStreamWriter writer = new PropertyStreamWriter();
+            stored.ExportContent(new ResKeyTable(), new ObjectIdTable(), writer);
+            sWrittenOut[stored] = writer.mNode;
         }
 
         // The import fills the contents handed in with what was stored under the id.
@@ -91,7 +113,10 @@ namespace Sims3.SimIFace.CustomContent
                 foreach (System.Reflection.FieldInfo field in stored.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
                 {
                     field.SetValue(contents, field.GetValue(stored));
-                    carried.Add(field.GetValue(stored));
+                    if (field.GetValue(stored) != null)
+                    {
+                        carried.Add(field.GetValue(stored));
+                    }
                 }
                 foreach (object held in carried)
                 {
@@ -133,10 +158,15 @@ namespace Sims3.SimIFace.CustomContent
 
         private static object MakeAnew(IExportableContent stored)
         {
-            PropertyStreamWriter writer = new PropertyStreamWriter();
-            stored.ExportContent(new ResKeyTable(), new ObjectIdTable(), writer);
+            PropertyNode written;
+            if (!sWrittenOut.TryGetValue(stored, out written))
+            {
+                PropertyStreamWriter writer = new PropertyStreamWriter();
+                stored.ExportContent(new ResKeyTable(), new ObjectIdTable(), writer);
+                written = writer.mNode;
+            }
             IExportableContent fresh = (IExportableContent)System.Activator.CreateInstance(stored.GetType(), true);
-            fresh.ImportContent(new ResKeyTable(), new ObjectIdTable(), new PropertyStreamReader(writer.mNode));
+            fresh.ImportContent(new ResKeyTable(), new ObjectIdTable(), new PropertyStreamReader(written));
             return fresh;
         }
 
