@@ -59,15 +59,7 @@ namespace Host
             sBooted = true;
             ResolveGameplayAssemblies();
             LoadData();
-            // Leaving a world, the engine takes back the lots it handed in, as it ends their objects.
-            World.OnEnterNotInWorldEventHandler += delegate
-            {
-                sNotInWorld = true;
-                foreach (Lot lot in new List<Lot>(LotManager.AllLots))
-                {
-                    LotManager.RemoveLot(lot);
-                }
-            };
+            World.OnEnterNotInWorldEventHandler += delegate { sNotInWorld = true; };
             World.OnFinishedLoadingWorldFileEventHandler += delegate { LoadWorldFileContents(); };
             Sims3.Gameplay.Gameflow gameflow = new Sims3.Gameplay.Gameflow();
             Simulator.AddObject(gameflow);
@@ -227,6 +219,14 @@ namespace Host
         // also holds the base camp lot that travellers stay on.
         private static void LoadWorldFileContents()
         {
+            // The lots of a world left ended with it: the engine takes them back before it hands in the new world's.
+            foreach (Lot lot in new List<Lot>(LotManager.AllLots))
+            {
+                if (lot.HasBeenDestroyed)
+                {
+                    LotManager.RemoveLot(lot);
+                }
+            }
             WorldLot worldLot = new WorldLot();
             Simulator.AddObject(worldLot);
             LotManager.AddObjectResourceCallback(worldLot);
