@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Actors;
@@ -61,6 +62,25 @@ namespace Start.Tests
             Assert.Contains("funds: 19900", output);
             Assert.Contains("world University: household Hale: Adam home on Dorm", output);
             Assert.Contains("event kAttendedUniversityClass (Adam)", output);
+        }
+
+        [Fact]
+        public void AdamsTermEndsAndHeComesHomeWithHisGrades()
+        {
+            // Enrolled as above and fed every ten hours (at the town square first, the dorm has no food), Adam goes through
+            // the week's term; at its end (the seventh midnight) his progress is committed, he walks to the moving van with
+            // his suitcase and the household is home again, where his degrees panel shows the term's credits and grade.
+            List<string> actions = new List<string> { "answer ok", "answer Science", "answer yes", "pick Adam EnrollInUniversity PhoneCell", "run 16",
+                "pick Adam VisitCommunityLot TownSquare", "run 1" };
+            for (int i = 0; i < 18; i++)
+            {
+                actions.AddRange(new string[] { "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 10" });
+            }
+            actions.Add("degrees Adam");
+            string output = Game.Play(0f, actions.ToArray());
+            Assert.Contains("event kCommittedDegreeProgress (Adam)", output);
+            Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
+            Assert.Matches("degree Science: [0-9]+ of [0-9]+ credits, grade [A-F]", output);
         }
     }
 
