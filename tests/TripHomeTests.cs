@@ -8,22 +8,25 @@ namespace Start.Tests
         [Fact]
         public void AOneDayTripEndsAtMidnightWithAdamHomeAndHisPhone()
         {
-            // A day in China: at midnight the trip's day is spent, the household travels home and Adam calls on his phone there.
-            string output = Game.Play(0f, "answer 1 1", "answer yes", "pick Adam PlanVacation PhoneCell", "run 16", "pick Adam CallServices PhoneCell");
+            // A day in China: at midnight the trip's day is spent, the household travels home and Adam orders a pizza on his phone there.
+            string output = Game.Play(0f, "answer 1 1", "answer yes", "pick Adam PlanVacation PhoneCell", "run 16", "answer PizzaDelivery", "pick Adam CallServices PhoneCell", "run 1");
             Assert.Contains("world China: household Hale: Adam at the base camp", output);
             Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
             Assert.Contains("event kReturnedFromVacation (Adam)", output);
-            Assert.Contains("queued: Gameplay/Objects/Electronics/Phone:CallServices on PhoneCell", output);
+            // Home again, he likes his family as he did when he left (the home world's relationships are not the trip's).
+            Assert.Contains("Adam likes: Beth", output.Substring(output.IndexOf("world SunsetValley: household Hale")));
+            Assert.Contains("event kOrderedService (Adam)", output);
             Assert.DoesNotContain("Script error", output);
         }
 
         [Fact]
         public void AdamCutsAThreeDayTripShortFromTheHud()
         {
-            string output = Game.Play(0f, "answer 1 3", "answer yes", "pick Adam PlanVacation PhoneCell", "run 3", "gohome", "run 1", "pick Adam CallServices PhoneCell");
+            // Home again, his visa panel holds the one day he spent in China.
+            string output = Game.Play(0f, "answer 1 3", "answer yes", "pick Adam PlanVacation PhoneCell", "run 3", "gohome", "run 1", "visa Adam");
             Assert.Contains("going home: the household on day 1", output);
             Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
-            Assert.Contains("queued: Gameplay/Objects/Electronics/Phone:CallServices on PhoneCell", output);
+            Assert.Contains("visa China: level 0, points 0, days 1", output);
             Assert.DoesNotContain("Script error", output);
         }
 

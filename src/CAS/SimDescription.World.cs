@@ -158,6 +158,10 @@ namespace Sims3.Gameplay.CAS
             {
                 mAgingState.MergeTravelInformation(imported);
             }
+            if (mVisaManager != null && imported.mVisaManager != null)
+            {
+                mVisaManager.MergeVisaData(imported.mVisaManager);
+            }
             if (CareerManager != null && CareerManager.DegreeManager != null && imported.CareerManager != null && imported.CareerManager.DegreeManager != null)
             {
                 CareerManager.DegreeManager.MergeTravelData(imported.CareerManager.DegreeManager);
