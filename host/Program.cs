@@ -219,6 +219,14 @@ namespace Host
         // also holds the base camp lot that travellers stay on.
         private static void LoadWorldFileContents()
         {
+            // The lots of a world left ended with it: the engine takes them back before it hands in the new world's.
+            foreach (Lot lot in new List<Lot>(LotManager.AllLots))
+            {
+                if (lot.HasBeenDestroyed)
+                {
+                    LotManager.RemoveLot(lot);
+                }
+            }
             WorldLot worldLot = new WorldLot();
             Simulator.AddObject(worldLot);
             LotManager.AddObjectResourceCallback(worldLot);
@@ -247,7 +255,9 @@ namespace Host
             // of the home town's) on the town square.
             if (GameUtils.GetCurrentWorldType() == WorldType.University)
             {
-                AddLot(new Vector3(50f, 0f, 50f), LotType.Residential, "Dorm", CommercialLotSubType.kDormitory);
+                Lot dorm = AddLot(new Vector3(50f, 0f, 50f), LotType.Residential, "Dorm", CommercialLotSubType.kDormitory);
+                // The dorm's mailbox by its front, where the students gather to leave at the term's end.
+                GlobalFunctions.CreateObject("Mailbox", new Vector3(dorm.Position.x + 1f, 0f, dorm.Position.z + 1f), 0, Vector3.UnitZ);
                 foreach (Type type in typeof(Sims3.Gameplay.Gameflow).Assembly.GetTypes())
                 {
                     if (typeof(Sims3.Gameplay.Interfaces.IUniversityRabbitHole).IsAssignableFrom(type) && !type.IsAbstract)
@@ -522,6 +532,7 @@ namespace Host
                     break;
                 case "gohome": GoHome(words); break;
                 case "visa": ShowVisas(words[1]); break;
+                case "degrees": ShowDegrees(words[1]); break;
                 case "load":
                     // The engine's UI loads a save from the main menu: from the world, the player quits to it without saving first.
                     if (GameStates.IsInWorld())

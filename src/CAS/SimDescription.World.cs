@@ -162,6 +162,10 @@ namespace Sims3.Gameplay.CAS
             {
                 mVisaManager.MergeVisaData(imported.mVisaManager);
             }
+            if (CareerManager != null && CareerManager.DegreeManager != null && imported.CareerManager != null && imported.CareerManager.DegreeManager != null)
+            {
+                CareerManager.DegreeManager.MergeTravelData(imported.CareerManager.DegreeManager);
+            }
         }
 
         public void MergeTravelInformation(MiniSimDescription msd)
