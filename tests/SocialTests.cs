@@ -43,6 +43,17 @@ namespace Start.Tests
             }
         }
 
+        // Adam adopts a pet from the phone and names it Rex; once Rex is a Hale, Cleo picks Talk To Pet on him (the pie menu on a
+        // pet lists the pet socials) and talks to him, Rex listening.
+        [Fact]
+        public void CleoTalksToTheHouseholdsPet()
+        {
+            string output = Game.Play(0, "run 2", "answer 1", "answer Rex", "pick Adam CallAdoptPet PhoneCell", "run 2",
+                "pick Cleo TalkToPet Rex", "run 0.1", "run 0.1");
+            Assert.Matches(@"> pick Cleo TalkToPet Rex\n(?:  wish[^\n]*\n)*  queued: \S*Action:TalkToPet on Rex", output);
+            Assert.Matches(@"Cleo Hale [^\n]*doing: \S*Action:TalkToPet\n  Rex Hale [^\n]*doing: \S*Action:TalkToPetPassive", output);
+        }
+
         // The Hales are left alone overnight with a bed, a couch, a bookshelf and food: one who has nothing to do is out of
         // the conversation (its members turning to face each other no longer take them out and back in, which restarted
         // its count of socials, so it never ended) and his social need falls.
