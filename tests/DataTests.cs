@@ -129,6 +129,17 @@ namespace Start.Tests
         }
 
         [Fact]
+        public void AChildAtSchoolIsOfferedTheSchoolsOpportunity()
+        {
+            // Cleo, at school from Tuesday's 8:00 (the family fed the evening before), is offered her school's opportunity
+            // halfway through the school day, at 11:00, and accepts it; Adam's and Beth's opportunity calls come first, in
+            // the evening and night, and are accepted too.
+            string output = Game.Play(0, "run 12", "buy Pemmican", "buy Pemmican", "buy Pemmican", "pick Adam EatMorsel Pemmican",
+                "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "answer yes", "answer yes", "answer yes", "run 15.1");
+            Assert.Contains("event kOpportunityTracked (Cleo)", output);
+        }
+
+        [Fact]
         public void AMusicianStudyingMusicTheoryAtWorkGainsGuitar()
         {
             // Adam, in the music career, works his first shift on Tuesday at 9:00; the tone Study Music Theory trains Guitar,

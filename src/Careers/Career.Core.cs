@@ -116,9 +116,10 @@ namespace Sims3.Gameplay.Careers
 
             public virtual float GetTimeUntilEvent(Career c)
             {
-                // Events happen in the middle of the shift.
+                // Events happen in the middle of the shift, also for a sim who came in early; only a shift
+                // begun before midnight wraps round the day.
                 float hoursIntoShift = SimClock.HoursPassedOfDay - c.CurLevel.StartTime;
-                if (hoursIntoShift < 0f)
+                if (hoursIntoShift < -kNumHoursEarlyCanShowUpForWork)
                 {
                     hoursIntoShift += 24f;
                 }
