@@ -6,6 +6,20 @@ namespace Start.Tests
     // (Game.Play, from seed 1).
     public class ActiveCareerJobTests
     {
+        // Adam joins the performance artists from the computer's listings, walks to the town square and, from his own menu,
+        // performs for tips there: he sets up on the square and does his tricks one after another (each earns him career
+        // experience, the way to the levels of the balancing ball and the ring of fire).
+        [Fact]
+        public void APerformanceArtistPerformsForTipsOnTheTownSquare()
+        {
+            string output = Game.Play(0f, "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:PerformanceArtistCareer",
+                "pick Adam FindActiveJob Computer", "run 0.5", "pick Adam VisitCommunityLot TownSquare", "run 1", "pick Adam PerformForTips Adam", "run 1.5");
+            Assert.Contains("queued: PerformerPerformForTips on Adam", output);
+            Assert.Contains("event kPerformForTipsAsPerformanceArtist (Adam)", output);
+            Assert.Contains("event kPerformedTrick (Adam)", output);
+            Assert.DoesNotContain("Script error", output);
+        }
+
         // A styling station is placed in the town's salon; Adam joins the stylists from the salon's lot menu (the offer is
         // accepted) and starts at the career's first level.
         [Fact]

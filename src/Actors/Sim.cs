@@ -122,6 +122,8 @@ namespace Sims3.Gameplay.Actors
             {
                 AddInteraction(PetSurfacePosture.LayDownHere.SleepSingleton, true);
             }
+            // A performer's menu on itself offers performing for tips (its definition lists it only for a performance career).
+            AddInteraction(PerformanceCareer.PerformerPerformForTips.Singleton as InteractionDefinition);
         }
 
         private void SetSimDescription(SimDescription description)

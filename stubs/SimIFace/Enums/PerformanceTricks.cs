@@ -13,7 +13,6 @@ namespace Sims3.SimIFace.Enums
         FreeBirds = 7,
         FireBall = 8,
         InstantCards = 9,
-        HumanStatue = 10,
         MimeBox = 11,
         MimeWind = 12,
         Human_Statue = 13,
@@ -34,7 +33,6 @@ namespace Sims3.SimIFace.Enums
         ContortedSim = 28,
         SongEnd = 29,
         Unknown = 30,
-        PullingRope = 31,
         BalancingBallTrick3 = 32,
         SongLoungeJazz = 33,
         SongRock = 34,
@@ -48,12 +46,8 @@ namespace Sims3.SimIFace.Enums
         SongThreeChordRock = 42,
         SongDisco = 43,
         HypnotizeGeneric = 44,
-        WalkingInWind = 45,
-        Contortion = 46,
         Fireball = 47,
         None = 48,
-        TwirlFire = 49,
-        TrappedInBox = 50,
         HypnotizeDuck = 51,
         General = 52,
         SongCountryPopBallad = 53,
@@ -86,6 +80,14 @@ namespace Sims3.SimIFace.Enums
         BoomBoxFunk = 80,
         ArtisticHandStand = 81,
         StrawberryBlonde = 82,
-        Singing = 83
+        Singing = 83,
+        // The names the trick interactions read (PerformanceCareer.GetInteractionFromTrickEnum, GetTrickName) for the
+        // performance artist's tricks its career lists under other names (GetPossibleTricksList, the tricks' own types).
+        HumanStatue = Human_Statue,
+        PullingRope = MimeRope,
+        TrappedInBox = MimeBox,
+        WalkingInWind = MimeWind,
+        Contortion = ContortedSim,
+        TwirlFire = TwirlFireBaton
     }
 }
