@@ -46,18 +46,22 @@ namespace Start.Tests
         // Adam (the player gives him the Inappropriate trait, which lets him propose whatever he thinks of Beth) flirts with
         // Beth and gives her a first kiss, which makes them romantic interests; then he asks her to go steady, and as his
         // partner she is offered his proposal of marriage, which she accepts: they are engaged (the notice, the event and
-        // both newly engaged).
+        // both newly engaged). Then he asks her to have a private wedding: the ceremony has them exchange rings and they
+        // are married (the event, both just married).
         [Fact]
-        public void AdamGoesSteadyWithBethAndProposes()
+        public void AdamGoesSteadyWithBethProposesAndMarriesHer()
         {
             string output = Game.Play(0, "traits Adam Inappropriate", "pick Adam Flirt Beth", "pick Adam Flirt Beth", "run 0.2",
                 "pick Adam FirstKiss Beth", "run 0.2", "pick Adam ProposeGoingSteady Beth", "run 0.2", "pick Adam ProposeMarriage Beth",
-                "run 0.3", "run 0.1");
+                "run 0.3", "pick Adam HavePrivateWedding Beth", "run 0.1", "run 0.1", "run 0.1");
             Assert.Matches(@"> pick Adam ProposeGoingSteady Beth\n(?:  wish[^\n]*\n)*  queued", output);
             Assert.Matches(@"> pick Adam ProposeMarriage Beth\n(?:  wish[^\n]*\n)*  queued", output);
             Assert.Contains("notice: Gameplay/Socializing/SocialCallback:Engaged", output);
             Assert.Contains("event kEngaged (Adam)", output);
-            Assert.Matches(@"Beth likes:[^\n]*moodlets:[^\n]*NewlyEngaged", output);
+            Assert.Matches(@"> pick Adam HavePrivateWedding Beth\n(?:  wish[^\n]*\n)*  queued", output);
+            Assert.Contains("event kExchangedRings (Adam)", output);
+            Assert.Contains("event kMarriage (Beth)", output);
+            Assert.Matches(@"Adam likes:[^\n]*moodlets:[^\n]*JustMarried", output);
         }
 
         // Adam adopts a pet from the phone and names it Rex; once Rex is a Hale, Cleo picks Talk To Pet on him (the pie menu on a
