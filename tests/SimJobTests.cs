@@ -26,10 +26,13 @@ namespace Start.Tests
             Assert.Contains("Nap:InteractionName", output);
         }
 
+        // After the first kiss Adam and Beth are romantic interests; the pie menu shows a few of the romantic socials, drawn
+        // anew each time it opens, so the player opens it again until Try For Baby is there.
         [Fact]
         public void TryingForABabyOnABedMakesAPregnancy()
         {
-            string output = Game.Play(0, "buy Bed", "pick Adam FirstKiss Beth", "run 0.05", "pick Adam TryForBaby Beth", "run 2");
+            string output = Game.Play(0, "buy Bed", "pick Adam FirstKiss Beth", "run 0.05", "pick Adam TryForBaby Beth", "run 0.05",
+                "pick Adam TryForBaby Beth", "run 0.05", "pick Adam TryForBaby Beth", "run 2");
             Assert.Contains("event kWooHooed (Adam)", output);
             Assert.Contains("event kGotPregnant (Beth)", output);
         }
