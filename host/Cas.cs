@@ -8,6 +8,7 @@ using Sims3.Gameplay.CAS;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
+using Sims3.UI;
 
 namespace Host
 {
@@ -54,21 +55,36 @@ namespace Host
             Say("  cas: named " + cas.FirstName + " " + cas.LastName);
         }
 
-        // The traits panel: the traits picked for the sim being edited.
+        // The traits panel: the traits picked for the sim being edited. A name the panel doesn't offer (no personality trait
+        // for the sim's age and species) is refused; a trait that conflicts with one already picked is refused as CAS
+        // refuses it (TraitManager.AddElement).
         private static void CasTraits(string[] words)
         {
+            CASLogic cas = CASLogic.Instance;
+            List<ITraitEntryInfo> offered = cas.GetDictionaryTraits();
+            CASAGSAvailabilityFlags ageSpecies = CASUtils.CASAGSAvailabilityFlagsFromCASAgeGenderFlags(cas.Age | cas.Species);
             List<ulong> traits = new List<ulong>();
             for (int i = 1; i < words.Length; i++)
             {
                 TraitNames guid;
-                if (Enum.TryParse(words[i], true, out guid))
+                Trait trait = Enum.TryParse(words[i], true, out guid) ? TraitManager.GetTraitFromDictionary(guid) : null;
+                if (trait == null || !offered.Exists(delegate (ITraitEntryInfo t) { return t.TraitGuid == (ulong)guid; }) || !trait.TraitValidForAgeSpecies(ageSpecies))
                 {
-                    traits.Add((ulong)guid);
+                    Say("  cas: no trait " + words[i]);
+                    continue;
                 }
+                traits.Add((ulong)guid);
             }
-            CASLogic cas = CASLogic.Instance;
             cas.RequestSetTraits(traits);
             Simulator.RunTicks(30);
+            foreach (ulong guid in traits)
+            {
+                Trait conflict;
+                if (!cas.CurrentTraitManager.HasElement((TraitNames)guid))
+                {
+                    Say("  cas: trait refused: " + (TraitNames)guid + (cas.CurrentTraitManager.IsConflictingTrait((TraitNames)guid, out conflict) ? " (conflicts with " + conflict.Guid + ")" : ""));
+                }
+            }
             Say("  cas: traits " + string.Join(" ", TraitNamesOf(cas.CurrentTraitManager)));
         }
 

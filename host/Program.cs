@@ -667,7 +667,10 @@ namespace Host
             }
             foreach (Sims3.Gameplay.ActorSystems.TraitNames trait in traits)
             {
-                Say(sim.TraitManager.HasElement(trait) || sim.TraitManager.AddElement(trait) ? "  trait: " + trait : "  trait refused: " + trait);
+                // A trait that conflicts with one the sim holds is refused, as Create-a-Sim refuses it.
+                Sims3.Gameplay.ActorSystems.Trait conflict;
+                Say(sim.TraitManager.HasElement(trait) || sim.TraitManager.AddElement(trait) ? "  trait: " + trait : "  trait refused: " + trait
+                    + (sim.TraitManager.IsConflictingTrait(trait, out conflict) ? " (conflicts with " + conflict.Guid + ")" : ""));
             }
         }
 
