@@ -26,6 +26,11 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 		}
 		public override void OnStartup()
 		{
+			// Kelp made without an ingredient's init parameters (placed from the catalogue) is the ingredient its key names.
+			if (Data == null && IngredientData.NameToDataMap.TryGetValue(kKey, out Data))
+			{
+				mIngredientKey = kKey;
+			}
 			base.OnStartup();
 			AddInteraction(PutInInventory.Singleton);
 			AddInteraction(Kelp.EatKelp.Singleton);
