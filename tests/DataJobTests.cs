@@ -1,0 +1,67 @@
+using Xunit;
+
+namespace Start.Tests
+{
+    // Jobs that rest on the data src/ ships for the gameplay (socials, ingredients, interaction tuning, story progression's
+    // demographics), each in a fresh game of its own (Game.Play, from seed 1).
+    public class DataJobTests
+    {
+        // Cleo, a child, has no Break Up in her menu on her father, nor Adam on Beth while they are only friends; once he has
+        // flirted with her, kissed her and they go steady, he can break up with her (the breakup's event).
+        [Fact]
+        public void BreakUpIsOfferedToAPartnerAlone()
+        {
+            string output = Game.Play(0, "pick Cleo BreakUp Adam", "pick Adam BreakUp Beth", "traits Adam Inappropriate",
+                "pick Adam Flirt Beth", "pick Adam Flirt Beth", "run 0.2", "pick Adam FirstKiss Beth", "run 0.2",
+                "pick Adam ProposeGoingSteady Beth", "run 0.4", "pick Adam BreakUp Beth", "run 0.4", "run 0.2");
+            Assert.Matches(@"> pick Cleo BreakUp Adam\n(?:  (?:wish|lesson)[^\n]*\n)*  not in the menu", output);
+            Assert.Matches(@"> pick Adam BreakUp Beth\n(?:  (?:wish|lesson)[^\n]*\n)*  not in the menu", output);
+            Assert.Matches(@"> pick Adam BreakUp Beth\n(?:  (?:wish|lesson)[^\n]*\n)*  queued: \S*Action:BreakUp on Beth[\s\S]*event kBreakUp \(Adam\)", output);
+        }
+
+        // Adam puts a mermadic kelp and a kelp in his inventory and eats both from there: he is a mermaid, and the kelp is
+        // eaten (gone from his inventory) with no script error.
+        [Fact]
+        public void KelpEatenFromTheInventory()
+        {
+            string output = Game.Play(0, "buy MermadicKelp 15 15", "buy Kelp 16 15", "pick Adam PutInInventory MermadicKelp",
+                "pick Adam PutInInventory Kelp", "run 0.5", "pick Adam Eat MermadicKelp", "pick Adam EatKelp Kelp", "run 1",
+                "pick Adam EatKelp Kelp");
+            Assert.Contains("queued: Gameplay/Objects/FoodObjects/Eat:Eat on Kelp", output);
+            Assert.Matches(@"Adam likes:[^\n]*occult: Mermaid", output);
+            Assert.Matches(@"> pick Adam EatKelp Kelp\n(?:  (?:wish|lesson)[^\n]*\n)*  no target Kelp", output);
+            Assert.DoesNotContain("Script error", output);
+        }
+
+        // A pizza box is put down on the home lot and the family is left alone: within the hour each of them eats from it.
+        [Fact]
+        public void AHungryFamilyEatsAPizzaBoxLeftDown()
+        {
+            string output = Game.Play(0, "buy PizzaBox 14 14", "run 1");
+            Assert.Matches(@"== Monday 09:00[^\n]*\n  Adam Hale [^\n]*doing: \S*Eat:Eat\n  Beth Hale [^\n]*doing: \S*Eat:Eat\n  Cleo Hale [^\n]*doing: \S*Eat:Eat", output);
+        }
+
+        // Cleo, a child, is refused the stylists' join at the salon and the firefighters' at the fire station (the joins'
+        // ages); Adam joins the firefighters.
+        [Fact]
+        public void AChildIsRefusedTheStylistAndFirefighterJoins()
+        {
+            string output = Game.Play(0, "buy StylingStation 18 98", "buy FireStationAlarm 94 54", "answer yes",
+                "pick Cleo JoinStylistActiveCareer Salon", "pick Cleo JoinFirefighterActiveCareer FireStation",
+                "pick Adam JoinFirefighterActiveCareer FireStation", "run 1");
+            Assert.Contains("refused: Sims3.Gameplay.Core.JoinStylistActiveCareer+Definition (Tuning_Age)", output);
+            Assert.Contains("refused: Sims3.Gameplay.Core.JoinFirefighterActiveCareer+Definition (Tuning_Age)", output);
+            Assert.Contains("event kEventCareerHired (Adam)", output);
+            Assert.DoesNotContain("event kEventCareerHired (Cleo)", output);
+        }
+
+        // The town is left alone for its first night: story progression (at 1:00) makes werewolves, and the neighbours
+        // turn under the moon.
+        [Fact]
+        public void StoryProgressionMakesAWerewolf()
+        {
+            string output = Game.Play(0, "run 19");
+            Assert.Matches(@"event kFullMoonTransformation \((?:Dan|Eve|Finn)\)", output);
+        }
+    }
+}
