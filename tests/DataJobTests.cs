@@ -56,12 +56,14 @@ namespace Start.Tests
         }
 
         // The town is left alone for its first night: story progression (at 1:00) makes werewolves, and the neighbours
-        // turn under the moon.
+        // turn under the moon, into their werewolf form (the transformation's data) with no script error.
         [Fact]
         public void StoryProgressionMakesAWerewolf()
         {
             string output = Game.Play(0, "run 19");
             Assert.Matches(@"event kFullMoonTransformation \((?:Dan|Eve|Finn)\)", output);
+            Assert.Matches(@"event kTransformation \((?:Dan|Eve|Finn)\)", output);
+            Assert.DoesNotContain("Script error", output);
         }
     }
 }
