@@ -9,7 +9,7 @@ using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.InteractionsShared
 {
-    public class ViewObjects : Interaction<Sim, IViewable>
+    public class ViewObjects : Interaction<Sim, GameObject>
     {
         public const string sLocalizationKey = "Gameplay/InteractionsShared/ViewObjects";
 
@@ -20,17 +20,20 @@ namespace Sims3.Gameplay.InteractionsShared
 
         public static readonly InteractionDefinition Singleton = new Definition();
 
-        private sealed class Definition : InteractionDefinition<Sim, IViewable, ViewObjects>
+        private sealed class Definition : InteractionDefinition<Sim, GameObject, ViewObjects>
         {
-            protected override string GetInteractionName(Sim a, IViewable target, InteractionObjectPair interaction)
+            // The object, or its sculpture or cat-hunting component, is what is viewed.
+            protected override string GetInteractionName(Sim a, GameObject target, InteractionObjectPair interaction)
             {
-                string name = target.GetViewInteractionName(a);
+                IViewableBase viewable = target.GetViewable();
+                string name = viewable != null ? viewable.GetViewInteractionName(a) : null;
                 return string.IsNullOrEmpty(name) ? DefaultInteractionName : name;
             }
 
-            protected override bool Test(Sim a, IViewable target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+            protected override bool Test(Sim a, GameObject target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
             {
-                return target.IsViewable(a);
+                IViewableBase viewable = target.GetViewable();
+                return viewable != null && viewable.IsViewable(a);
             }
         }
 
@@ -58,7 +61,7 @@ namespace Sims3.Gameplay.InteractionsShared
             return actor.DoRoute(route);
         }
 
-        public static bool RouteToObject(Sim actor, IViewable target)
+        public static bool RouteToObject(Sim actor, IViewableBase target)
         {
             IGameObject routeTarget = target.GetViewRouteTarget() ?? (IGameObject)target;
             return RouteToObject(actor, routeTarget, target.MinDistanceFromObjectToView, target.MaxDistanceFromObjectToView);
@@ -66,7 +69,8 @@ namespace Sims3.Gameplay.InteractionsShared
 
         protected override bool Run()
         {
-            if (!RouteToObject(Actor, Target))
+            IViewableBase viewable = Target.GetViewable();
+            if (!RouteToObject(Actor, viewable))
             {
                 return false;
             }
@@ -74,8 +78,8 @@ namespace Sims3.Gameplay.InteractionsShared
             BeginCommodityUpdates();
             Actor.LookAtManager.SetInteractionLookAt(Target as GameObject, LookAtPriorityForViewObjectInteraction, LookAtJointFilter.HeadBones | LookAtJointFilter.TorsoBones);
             string jazzState = "View";
-            Target.ArtisticObjectSpecificEffects(Actor, ref jazzState);
-            Target.OnView(Actor);
+            viewable.ArtisticObjectSpecificEffects(Actor, ref jazzState);
+            viewable.OnView(Actor);
             bool succeeded = DoLoop(ExitReason.Default);
             Actor.LookAtManager.ClearInteractionLookAt();
             EndCommodityUpdates(succeeded);

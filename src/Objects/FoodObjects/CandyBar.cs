@@ -111,7 +111,8 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 
 			protected override bool Run()
 			{
-				if (!Actor.RouteToObjectRadius(Target, 0.5f))
+				// Another sim already eating the bar has it: this one stops where it arrived.
+				if (!Actor.RouteToObjectRadiusAndCheckInUse(Target, 0.5f))
 				{
 					return false;
 				}

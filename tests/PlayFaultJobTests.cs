@@ -1,0 +1,18 @@
+using Xunit;
+
+namespace Start.Tests
+{
+    // Faults seen in play, each job run from the start in a fresh game of its own.
+    public class PlayFaultJobTests
+    {
+        // Beth fishes at the pond and then the player clicks what she caught: its pie menu is drawn (the view
+        // interaction a caught fish gets from its cat-hunting component is tested on the fish, not cast to a viewable).
+        [Fact]
+        public void TheCaughtFishIsClickedAndItsMenuShown()
+        {
+            string output = Game.Play(0, "buy FishingSpawner1 36 13", "ground Beth Fish FishingSpawner1", "run 2", "pick Beth zzz Fish");
+            Assert.DoesNotContain("InvalidCastException", output);
+            Assert.Contains("not in the menu; it offers: ", output);
+        }
+    }
+}
