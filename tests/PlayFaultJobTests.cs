@@ -14,5 +14,15 @@ namespace Start.Tests
             Assert.DoesNotContain("InvalidCastException", output);
             Assert.Contains("not in the menu; it offers: ", output);
         }
+
+        // Adam joins the police at the station and comes out of it onto the town; left without instructions for the
+        // game's wait, he walks home by himself: there the home lot no longer offers him to go home.
+        [Fact]
+        public void TheSimWhoJoinedThePoliceGoesHomeByHimself()
+        {
+            string output = Game.Play(0, "pick Adam JoinCareerLawEnforcement PoliceStation", "run 3", "pick Adam GoHome Home");
+            Assert.Contains("event kExitedRabbithole (Adam)", output);
+            Assert.Contains("refused: Sims3.Gameplay.Core.GoHome+Definition", output);
+        }
     }
 }

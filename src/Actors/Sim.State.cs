@@ -703,10 +703,6 @@ namespace Sims3.Gameplay.Actors
             {
                 ScheduleOpportunityCall();
             }
-            if (mAutonomy != null)
-            {
-                mAutonomy.AllowedToRunMetaAutonomy = false;
-            }
         }
 
         public void OnBecameUnselectable()
@@ -716,10 +712,6 @@ namespace Sims3.Gameplay.Actors
                 mMapTagManager.Reset();
             }
             mMapTagManager = null;
-            if (mAutonomy != null)
-            {
-                mAutonomy.AllowedToRunMetaAutonomy = true;
-            }
         }
 
         public void OnAutonomyLODChanged(bool highLOD)

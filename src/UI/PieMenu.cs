@@ -652,6 +652,7 @@ namespace Sims3.Gameplay.UI
                 else
                 {
                     Sim.ActiveActor.InteractionQueue.Add(interactionInstance);
+                    Sim.ActiveActor.TimeOfLastUserDirectedAction = SimClock.ElapsedTime(TimeUnit.Hours);
 
                     EventTracker.SendEvent(new StringEvent(EventTypeId.kUserDirectedInteraction, null, null, interactionInstance.GetType().ToString()));
                     EventTracker.SendEvent(new StringEvent(EventTypeId.kUserDirectedInteractionName, null, null, interactionInstance.GetInteractionName()));
