@@ -1,0 +1,28 @@
+using Xunit;
+
+namespace Start.Tests
+{
+    // Faults seen in play, each job run from the start in a fresh game of its own.
+    public class PlayFaultJobTests
+    {
+        // Beth fishes at the pond and then the player clicks what she caught: its pie menu is drawn (the view
+        // interaction a caught fish gets from its cat-hunting component is tested on the fish, not cast to a viewable).
+        [Fact]
+        public void TheCaughtFishIsClickedAndItsMenuShown()
+        {
+            string output = Game.Play(0, "buy FishingSpawner1 36 13", "ground Beth Fish FishingSpawner1", "run 2", "pick Beth zzz Fish");
+            Assert.DoesNotContain("InvalidCastException", output);
+            Assert.Contains("not in the menu; it offers: ", output);
+        }
+
+        // Adam joins the police at the station and comes out of it onto the town; left without instructions for the
+        // game's wait, he walks home by himself: there the home lot no longer offers him to go home.
+        [Fact]
+        public void TheSimWhoJoinedThePoliceGoesHomeByHimself()
+        {
+            string output = Game.Play(0, "pick Adam JoinCareerLawEnforcement PoliceStation", "run 3", "pick Adam GoHome Home");
+            Assert.Contains("event kExitedRabbithole (Adam)", output);
+            Assert.Contains("refused: Sims3.Gameplay.Core.GoHome+Definition", output);
+        }
+    }
+}
