@@ -182,8 +182,11 @@ namespace Host
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("HelpWithHomeworkJig"), typeof(SocialJigTwoPerson).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("SleepingJig"), typeof(Sims3.Gameplay.ActorSystems.BuffExhausted.PassOut.Jig).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("kickyBag_dual_jig", ProductVersion.EP9), typeof(SocialJigTwoPerson).FullName);
-            // The spot a performance artist performs for tips on (PerformanceCareer.PerformerPerformForTips).
-            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("KitPerformerForTipsJig", ProductVersion.EP6), typeof(SocialJigOnePerson).FullName);
+            // The spots a performance artist, a magician and a singer perform for tips on (PerformanceCareer.PerformerPerformForTips).
+            foreach (string tipsJig in new string[] { "KitPerformerForTipsJig", "LevitateMagicianSoloForTipsJig", "singer_playForTips_jig" })
+            {
+                Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(tipsJig, ProductVersion.EP6), typeof(SocialJigOnePerson).FullName);
+            }
             // The spot on the floor a cat or dog lies down and sleeps on (PetSurfacePosture.LayDownHere).
             foreach (string floorJig in new string[] { "dogGenericIdleJig", "smallPetGenericIdleJig" })
             {

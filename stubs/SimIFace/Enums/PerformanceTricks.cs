@@ -3,16 +3,18 @@ namespace Sims3.SimIFace.Enums
 {
     public enum PerformanceTricks
     {
-        Invalid = 0,
-        JuggleTorches = 1,
-        JuggleKnives = 2,
-        AppearingObjects = 3,
-        JuggleClubs = 4,
+        // The magician's solo tricks come first, numbered from zero in this order: they index its unlock levels
+        // (MagicianCareer.kSoloTrickUnlockLevels, GetPossibleTricksList).
+        AppearingObjects = 0,
+        FireBall = 1,
+        FreeBirds = 2,
+        InstantCards = 3,
+        WandIntoFlowers = 4,
         LevitateSelf = 5,
-        WandIntoFlowers = 6,
-        FreeBirds = 7,
-        FireBall = 8,
-        InstantCards = 9,
+        Invalid = 6,
+        JuggleTorches = 7,
+        JuggleKnives = 8,
+        JuggleClubs = 9,
         MimeBox = 11,
         MimeWind = 12,
         Human_Statue = 13,
@@ -42,11 +44,9 @@ namespace Sims3.SimIFace.Enums
         BalancingBallTrick1 = 38,
         SongHipHop = 39,
         HypnotizeKnock = 40,
-        InstantCard = 41,
         SongThreeChordRock = 42,
         SongDisco = 43,
         HypnotizeGeneric = 44,
-        Fireball = 47,
         None = 48,
         HypnotizeDuck = 51,
         General = 52,
@@ -82,12 +82,15 @@ namespace Sims3.SimIFace.Enums
         StrawberryBlonde = 82,
         Singing = 83,
         // The names the trick interactions read (PerformanceCareer.GetInteractionFromTrickEnum, GetTrickName) for the
-        // performance artist's tricks its career lists under other names (GetPossibleTricksList, the tricks' own types).
+        // performance artist's and the magician's tricks their careers list under other names (GetPossibleTricksList, the
+        // tricks' own types).
         HumanStatue = Human_Statue,
         PullingRope = MimeRope,
         TrappedInBox = MimeBox,
         WalkingInWind = MimeWind,
         Contortion = ContortedSim,
-        TwirlFire = TwirlFireBaton
+        TwirlFire = TwirlFireBaton,
+        Fireball = FireBall,
+        InstantCard = InstantCards
     }
 }
