@@ -1,0 +1,21 @@
+using Xunit;
+
+namespace Start.Tests
+{
+    public class TipsJobTests
+    {
+        // Adam joins the magicians from the computer's listings, walks to the town square and performs for tips there; the
+        // neighbours, at home with nothing to do, come to the square while he is there, watch him, and one tips him: the
+        // household's funds go up.
+        [Fact]
+        public void AMagicianPerformingForTipsOnTheTownSquareIsWatchedAndTipped()
+        {
+            string output = Game.Play(0f, "seed 27", "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:MagicianCareer",
+                "pick Adam FindActiveJob Computer", "run 0.5", "pick Adam VisitCommunityLot TownSquare", "run 1", "pick Adam PerformForTips Adam",
+                "run 3");
+            Assert.Contains("event kPerformForTipsAsMagician (Adam)", output);
+            Assert.Contains("event kGotTips (Adam)", output);
+            Assert.Contains("funds: 20019", output);
+        }
+    }
+}
