@@ -257,9 +257,7 @@ namespace Host
             // of the home town's) on the town square.
             if (GameUtils.GetCurrentWorldType() == WorldType.University)
             {
-                Lot dorm = AddLot(new Vector3(50f, 0f, 50f), LotType.Residential, "Dorm", CommercialLotSubType.kDormitory);
-                // The dorm's mailbox by its front, where the students gather to leave at the term's end.
-                GlobalFunctions.CreateObject("Mailbox", new Vector3(dorm.Position.x + 1f, 0f, dorm.Position.z + 1f), 0, Vector3.UnitZ);
+                AddLot(new Vector3(50f, 0f, 50f), LotType.Residential, "Dorm", CommercialLotSubType.kDormitory);
                 foreach (Type type in typeof(Sims3.Gameplay.Gameflow).Assembly.GetTypes())
                 {
                     if (typeof(Sims3.Gameplay.Interfaces.IUniversityRabbitHole).IsAssignableFrom(type) && !type.IsAbstract)
@@ -282,6 +280,11 @@ namespace Host
             Simulator.AddObject(lot);
             LotManager.AddObjectResourceCallback(lot);
             lot.PostWorldLoad();
+            // A residential lot holds its mailbox by its front (the dorm's is where the students gather to leave at the term's end).
+            if (type == LotType.Residential)
+            {
+                GlobalFunctions.CreateObject("Mailbox", new Vector3(corner.x + 1f, 0f, corner.z + 1f), 0, Vector3.UnitZ);
+            }
             return lot;
         }
 
