@@ -442,6 +442,10 @@ namespace Host
                 {
                     Act(words, rest);
                 }
+                catch (NoSuchSim e)
+                {
+                    Say("  " + e.Message);
+                }
                 catch (Exception e)
                 {
                     Say("  failed: " + e);
@@ -491,7 +495,13 @@ namespace Host
                     Say("  returned " + CommandSystem.ExecuteCommand(rest));
                     break;
                 case "speed":
-                    Responder.Instance.HudModel.CurrentGameSpeed = (Sims3.SimIFace.Gameflow.GameSpeed)Enum.Parse(typeof(Sims3.SimIFace.Gameflow.GameSpeed), words[1], true);
+                    Sims3.SimIFace.Gameflow.GameSpeed speed;
+                    if (!Enum.TryParse(words[1], true, out speed) || !Enum.IsDefined(typeof(Sims3.SimIFace.Gameflow.GameSpeed), speed))
+                    {
+                        Say("  no speed " + words[1]);
+                        break;
+                    }
+                    Responder.Instance.HudModel.CurrentGameSpeed = speed;
                     Simulator.RunTicks(2);
                     Say("  speed: " + Responder.Instance.HudModel.CurrentGameSpeed);
                     break;
@@ -683,7 +693,15 @@ namespace Host
                     return sim;
                 }
             }
-            throw new ArgumentException("no sim named " + firstName);
+            throw new NoSuchSim("no sim named " + firstName + " in the world");
+        }
+
+        // The player names a sim who is not in the world (dead, taken away, abroad): the action is refused.
+        private sealed class NoSuchSim : Exception
+        {
+            public NoSuchSim(string message) : base(message)
+            {
+            }
         }
 
         // The target: a sim by first name, the lot, a lot by name, what the sim carries, or the nearest object of that class in
@@ -775,6 +793,13 @@ namespace Host
                         if (menuItem.mListObjs != null && menuItem.mNumSelectableRows != 0 && ModalDialog.Answers.Count > 0)
                         {
                             menuItem.mPickedObjects = PickRow(menuItem.mListObjs, ModalDialog.Answers.Dequeue());
+                            // With no row picked, the pie menu queues nothing.
+                            if (menuItem.mPickedObjects.Count == 0)
+                            {
+                                Sims3.UI.Hud.PieMenu.Hide();
+                                Say("  not queued: nothing picked for " + menuItem.mName);
+                                return;
+                            }
                         }
                         Sims3.UI.Hud.PieMenu.Select(menuItem);
                         Sims3.UI.Hud.PieMenu.Hide();

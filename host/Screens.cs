@@ -159,8 +159,9 @@ namespace Host
             {
                 if (string.Equals(info.HouseholdName, family, StringComparison.OrdinalIgnoreCase) && target != null)
                 {
-                    // As the bin's drag does: the lot is paid for (which loads the package), then the household moves in.
-                    PlaceResult result = !model.PayForLot(info, target.LotId) ? PlaceResult.RanOutOfMoney : model.PlaceFromExportBin(info, target.LotId, PlaceAction.MoveIn);
+                    // As the bin's drag does: the lot is paid for (which loads the package), then the household moves in; onto a lot
+                    // a household lives on, nothing is bought: the model asks whether to merge the two.
+                    PlaceResult result = target.Household == null && !model.PayForLot(info, target.LotId) ? PlaceResult.RanOutOfMoney : model.PlaceFromExportBin(info, target.LotId, PlaceAction.MoveIn);
                     Simulator.RunTicks(2);
                     Household household = target.Household;
                     Say("  placed: " + result + (household != null ? ", " + household.Name + " home on " + household.LotHome.Name + ", funds " + household.FamilyFunds : ""));

@@ -705,7 +705,8 @@ namespace Sims3.Gameplay
 						// create actors for the imported sims
 						CreateActors(SimDescs, null, false);
 
-						// create inventories for the incoming sims
+						// create inventories for the incoming sims (the household's shared ones, as a household coming to a lot gets them)
+						fromHousehold.UpdateSharedInventories(lot, false);
 						CreateFamilyInventories(fromHousehold, exportBinItem.HouseholdContents);
 
 						// move inventories across

@@ -200,6 +200,11 @@ namespace Sims3.SimIFace
             }
             SaveNested(save);
             sSaves[info.ID] = save;
+            // The player's saves are the save files the engine lists (a trip's save of the world it leaves is no save of his).
+            if (!sSavingTravel)
+            {
+                WorldFileSearch.AddFile(WorldFileSearch.kSaveFiles, info.ID);
+            }
             info.SaveTime = save.Time;
             if (withTravelData)
             {

@@ -1,7 +1,8 @@
 // Stand-in for the engine UI's modal dialog: a window made from a layout that blocks the game until it ends.
 // A dialog that starts ends at once: with the player's next answer (Answers, queued by the host) if there is one,
 // else with its cancel answer. A dialog whose layout the host registered gets the layout's window and controls: the answer
-// picks entries of its lists and presses its default button, and the dialog stays up until its own handlers end it.
+// picks entries of its lists and presses its default button, and the dialog stays up until its own handlers end it or,
+// once the game has settled on the press with the dialog still up, the player's next answer does.
 using System;
 using System.Collections.Generic;
 using Sims3.SimIFace;
@@ -114,23 +115,31 @@ namespace Sims3.UI
             {
                 return;
             }
-            string answer = Answers.Count > 0 ? Answers.Dequeue() : null;
-            if (answer == null || !Press(answer))
+            // While the dialog is up, it takes the player's answers one by one (a press that leaves it open, such as a confirmation
+            // cancelled, waits for the next); with none left, the player clicks nothing: it is cancelled.
+            while (mIsModal)
             {
-                uint endID = answer != null ? Answer(answer) : CancelID;
-                PlayerAccepted = answer != null && (IsYes(answer) || (endID == OkayID && OkayID != CancelID));
-                EndDialog(endID);
-                return;
-            }
-            PlayerAccepted = true;
-            // The engine's modal loop: the other script tasks run while the dialog is up.
-            while (mIsModal && Simulator.CheckYieldingContext(false))
-            {
-                Simulator.Sleep(0);
-            }
-            if (mIsModal)
-            {
-                EndDialog(CancelID);
+                string answer = Answers.Count > 0 ? Answers.Dequeue() : null;
+                if (answer == null || !Press(answer))
+                {
+                    uint endID = answer != null ? Answer(answer) : CancelID;
+                    PlayerAccepted = answer != null && (IsYes(answer) || (endID == OkayID && OkayID != CancelID));
+                    EndDialog(endID);
+                    return;
+                }
+                PlayerAccepted = true;
+                // The engine's modal loop: the other script tasks run while the dialog is up, until it ends or the game has
+                // settled after the press (two ticks with no other dialog shown).
+                int shown = sShown.Count;
+                for (int quiet = 0; mIsModal && quiet < 2 && Simulator.CheckYieldingContext(false); shown = sShown.Count)
+                {
+                    Simulator.Sleep(0);
+                    quiet = sShown.Count == shown ? quiet + 1 : 0;
+                }
+                if (mIsModal && !Simulator.CheckYieldingContext(false))
+                {
+                    EndDialog(CancelID);
+                }
             }
         }
 
