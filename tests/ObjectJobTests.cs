@@ -31,7 +31,7 @@ namespace Start.Tests
         [Fact]
         public void TheCourierHandsThePizzaOverAndItIsEaten()
         {
-            string output = Game.Play(0, "buy Mailbox", "answer PizzaDelivery", "pick Beth CallServices PhoneCell", "run 3");
+            string output = Game.Play(0, "answer PizzaDelivery", "pick Beth CallServices PhoneCell", "run 3");
             Assert.DoesNotContain("Script error", output);
             Assert.Contains("funds: 19950", output);
             Assert.True(SomeoneAte(output), output);

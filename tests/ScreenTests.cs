@@ -37,11 +37,12 @@ namespace Start.Tests
             Assert.Equal(2, Regex.Matches(output, "placed: IsSuccesfull, Moss home on Neighbours, funds 10000").Count);
         }
 
-        // Adam can't afford a reward until a fulfilled wish gives him 500 points; he buys Steel Bladder with them.
+        // Adam can't afford a reward until a fulfilled wish (sitting on the couch bought at his feet) gives him 500 points; he buys
+        // Steel Bladder with them.
         [Fact]
         public void ALifetimeRewardIsBoughtWithTheSimsPoints()
         {
-            string output = Game.Play(0f, "reward Adam SteelBladder", "buy Couch", "promise f9367cf9", "pick Adam Sit Couch", "run 1",
+            string output = Game.Play(0f, "reward Adam SteelBladder", "buy Couch Adam", "promise f9367cf9", "pick Adam Sit Couch", "run 1",
                 "reward Adam SteelBladder", "reward Adam Loner");
             Assert.Contains("too few points: 0 of 500", output);
             Assert.Contains("reward SteelBladder bought for 500, points left 0; rewards: 1", output);
