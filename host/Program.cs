@@ -260,9 +260,7 @@ namespace Host
             // of the home town's) on the town square.
             if (GameUtils.GetCurrentWorldType() == WorldType.University)
             {
-                Lot dorm = AddLot(new Vector3(50f, 0f, 50f), LotType.Residential, "Dorm", CommercialLotSubType.kDormitory);
-                // The dorm's mailbox by its front, where the students gather to leave at the term's end.
-                GlobalFunctions.CreateObject("Mailbox", new Vector3(dorm.Position.x + 1f, 0f, dorm.Position.z + 1f), 0, Vector3.UnitZ);
+                AddLot(new Vector3(50f, 0f, 50f), LotType.Residential, "Dorm", CommercialLotSubType.kDormitory);
                 foreach (Type type in typeof(Sims3.Gameplay.Gameflow).Assembly.GetTypes())
                 {
                     if (typeof(Sims3.Gameplay.Interfaces.IUniversityRabbitHole).IsAssignableFrom(type) && !type.IsAbstract)
@@ -285,6 +283,11 @@ namespace Host
             Simulator.AddObject(lot);
             LotManager.AddObjectResourceCallback(lot);
             lot.PostWorldLoad();
+            // A residential lot holds its mailbox by its front (the dorm's is where the students gather to leave at the term's end).
+            if (type == LotType.Residential)
+            {
+                GlobalFunctions.CreateObject("Mailbox", new Vector3(corner.x + 1f, 0f, corner.z + 1f), 0, Vector3.UnitZ);
+            }
             return lot;
         }
 
@@ -442,6 +445,10 @@ namespace Host
                 {
                     Act(words, rest);
                 }
+                catch (NoSuchSim e)
+                {
+                    Say("  " + e.Message);
+                }
                 catch (Exception e)
                 {
                     Say("  failed: " + e);
@@ -491,7 +498,13 @@ namespace Host
                     Say("  returned " + CommandSystem.ExecuteCommand(rest));
                     break;
                 case "speed":
-                    Responder.Instance.HudModel.CurrentGameSpeed = (Sims3.SimIFace.Gameflow.GameSpeed)Enum.Parse(typeof(Sims3.SimIFace.Gameflow.GameSpeed), words[1], true);
+                    Sims3.SimIFace.Gameflow.GameSpeed speed;
+                    if (!Enum.TryParse(words[1], true, out speed) || !Enum.IsDefined(typeof(Sims3.SimIFace.Gameflow.GameSpeed), speed))
+                    {
+                        Say("  no speed " + words[1]);
+                        break;
+                    }
+                    Responder.Instance.HudModel.CurrentGameSpeed = speed;
                     Simulator.RunTicks(2);
                     Say("  speed: " + Responder.Instance.HudModel.CurrentGameSpeed);
                     break;
@@ -686,7 +699,15 @@ namespace Host
                     return sim;
                 }
             }
-            throw new ArgumentException("no sim named " + firstName);
+            throw new NoSuchSim("no sim named " + firstName + " in the world");
+        }
+
+        // The player names a sim who is not in the world (dead, taken away, abroad): the action is refused.
+        private sealed class NoSuchSim : Exception
+        {
+            public NoSuchSim(string message) : base(message)
+            {
+            }
         }
 
         // The target: a sim by first name, the lot, a lot by name, what the sim carries, or the nearest object of that class in
@@ -778,6 +799,13 @@ namespace Host
                         if (menuItem.mListObjs != null && menuItem.mNumSelectableRows != 0 && ModalDialog.Answers.Count > 0)
                         {
                             menuItem.mPickedObjects = PickRow(menuItem.mListObjs, ModalDialog.Answers.Dequeue());
+                            // With no row picked, the pie menu queues nothing.
+                            if (menuItem.mPickedObjects.Count == 0)
+                            {
+                                Sims3.UI.Hud.PieMenu.Hide();
+                                Say("  not queued: nothing picked for " + menuItem.mName);
+                                return;
+                            }
                         }
                         Sims3.UI.Hud.PieMenu.Select(menuItem);
                         Sims3.UI.Hud.PieMenu.Hide();
