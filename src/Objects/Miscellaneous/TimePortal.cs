@@ -78,11 +78,18 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
 			RestartPortal();
 			AddInteraction(TravelToFuture.Singleton);
 			AddInteraction(TravelHome.Singleton);
-			// A portal that comes after the active sim's map tags were made gets its tag there.
-			MapTagManager manager = MapTagManager.ActiveMapTagManager;
-			if (manager != null && !manager.HasTag(this))
+			// A portal that comes after the household's map tags were made gets its tag on each member's map.
+			Household household = Household.ActiveHousehold;
+			if (household != null)
 			{
-				manager.AddTag(this);
+				foreach (Sim sim in household.AllActors)
+				{
+					MapTagManager manager = sim.MapTagManager;
+					if (manager != null && !manager.HasTag(this))
+					{
+						manager.AddTag(this);
+					}
+				}
 			}
 		}
 
