@@ -60,6 +60,7 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Situations;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;
+using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.ActorSystems.Children;
 namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 {
@@ -423,6 +424,12 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
                 {
                     InteractionInstance instance = new VisitLotAndWaitForDaycareGreeting();
                     instance.Init(ref parameters);
+                    // The visit runs on foot or, dropping a toddler off, with the toddler still in the
+                    // parent's arms, to be put down once greeted.
+                    PosturePreconditionOptionsData options = new PosturePreconditionOptionsData();
+                    options.AddOption(new PosturePreconditionSetData(CommodityKind.Standing, 1f));
+                    options.AddOption(new PosturePreconditionSetData(CommodityKind.CarryingChild, 1f));
+                    instance.PosturePreconditions = new PreconditionOptions(options);
                     return instance;
                 }
 
