@@ -113,6 +113,9 @@ namespace Sims3.Gameplay.Services
                     killSim.CancelDeath = false;
                 }
                 Target.RemoveInteractionByType(InteractionDefinition);
+                // What else the soul has queued (a bitten sim's turning, queued as its bite ended in the death) ends now,
+                // while the soul still belongs to its household, which those interactions' cleanup reaches.
+                Target.InteractionQueue.CancelAllInteractions();
                 Urnstone grave = Urnstone.CreateGrave(soul, true, false);
                 if (grave != null)
                 {
