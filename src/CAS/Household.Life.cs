@@ -168,6 +168,8 @@ namespace Sims3.Gameplay.CAS
             }
             mAncientCoinCount += imported.mAncientCoinCount;
             UniqueObjectsObtained |= imported.UniqueObjectsObtained;
+            // The funds the household comes back with, what it spent and earned away included.
+            SetFamilyFunds(imported.FamilyFunds);
         }
 
         public bool WardrobeHasPart(CASPart part)

@@ -158,6 +158,14 @@ namespace Sims3.Gameplay.CAS
             {
                 mAgingState.MergeTravelInformation(imported);
             }
+            if (mSkillManager != null && imported.mSkillManager != null)
+            {
+                mSkillManager.MergeTravelData(imported.mSkillManager);
+            }
+            if (mCelebrityManager != null && imported.mCelebrityManager != null)
+            {
+                mCelebrityManager.MergeTravelData(imported.mCelebrityManager);
+            }
             if (mVisaManager != null && imported.mVisaManager != null)
             {
                 mVisaManager.MergeVisaData(imported.mVisaManager);

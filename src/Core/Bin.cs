@@ -764,6 +764,8 @@ namespace Sims3.Gameplay.Core
 			// fridgeIdx, reading contents.Inventories[giIdx] goes out of range.
 			if (fridgeIdx < (uint)contents.Inventories.Length)
 			{
+				// A household imported into another world holds no shared inventories of that world yet.
+				household.UpdateSharedInventories(household.LotHome, false);
 				//Import the fridge inventory only when the fridge does not handle it itself
 				if(bImportFridgeInventory == true) {
 					ulong inventoryIndex = contents.Inventories[fridgeIdx];

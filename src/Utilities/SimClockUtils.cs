@@ -222,6 +222,15 @@ namespace Sims3.Gameplay.Utilities
 						HolidayManager.Instance.ClearCurrentHoliday();
 					}
 				}
+				else if (GameStates.CurrentDayOfTrip > 0)
+				{
+					// Home again: the home world's save holds the time the household left, and
+					// the clock moves on by the days spent away.
+					int daysAway = GameStates.CurrentDayOfTrip;
+					SimClock.TicksAdvanced += SimClock.ConvertToTicks(daysAway, TimeUnit.Days);
+					AlarmManager.FixLoadAlarms(SimClock.CurrentTicks);
+					SeasonsManager.AdjustSeasonTimeValues(daysAway);
+				}
 			}
 		}
 
