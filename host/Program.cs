@@ -991,10 +991,18 @@ namespace Host
             long end = start + SimClock.ConvertToTicks(hours, TimeUnit.Hours);
             long nextReport = start + hourTicks;
             long guard = (end - start) * 4 + kMaxTicksPerStep;
+            long last = start;
             Report();
             while (SimClock.CurrentTicks < end && guard-- > 0)
             {
                 Simulator.Tick();
+                // The world a trip comes home to sets its clock ahead (by the days away): the run goes on from there.
+                if (SimClock.CurrentTicks - last > hourTicks)
+                {
+                    end += SimClock.CurrentTicks - last;
+                    nextReport += SimClock.CurrentTicks - last;
+                }
+                last = SimClock.CurrentTicks;
                 if (SimClock.CurrentTicks >= nextReport)
                 {
                     Report();
