@@ -254,9 +254,11 @@ namespace Sims3.Gameplay.ActorSystems
             if (this.mRunningInteractions.Count != 0)
             {
                 // Running interactions left on the stack at this point are leftovers from an
-                // interrupted run; OnReset clears them, and also empties the queue, so the check
-                // below then returns false.
+                // interrupted run (a loaded save's); OnReset clears them, and also empties the
+                // queue, and what the run left in the hand is put away as after any interaction.
+                InteractionInstance interrupted = this.mRunningInteractions.Peek();
                 OnReset();
+                PutDownCarriedObjects(interrupted);
             }
 
             // If there are no interactions in the queue, return.

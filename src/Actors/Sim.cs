@@ -89,6 +89,16 @@ namespace Sims3.Gameplay.Actors
             }
         }
 
+        // A loaded sim drops the interactions its save cannot run again and is reset when one cannot be fixed up.
+        public override void OnLoad()
+        {
+            base.OnLoad();
+            if (mInteractionQueue != null)
+            {
+                mInteractionQueue.OnLoadFixup();
+            }
+        }
+
         public override void OnStartup()
         {
             base.OnStartup();
