@@ -585,10 +585,11 @@ namespace Host
                 Say("  no such class");
                 return;
             }
-            // Buy mode refuses what the household can't afford.
-            if (price > Family.FamilyFunds)
+            // Buy mode refuses what the household can't afford (or what a renovation's budget can't, when the gameplay answers for the funds).
+            int funds = World.FamilyFundsQueryAvailableCallback != null ? World.FamilyFundsQueryAvailableCallback(null, EventArgs.Empty) : Family.FamilyFunds;
+            if (price > funds)
             {
-                Say("  refused: costs " + price + ", funds " + Family.FamilyFunds);
+                Say("  refused: costs " + price + ", funds " + funds);
                 return;
             }
             if (price > 0)
@@ -597,9 +598,18 @@ namespace Host
                 product.ProductResourceKey = GlobalFunctions.CreateProductKey(type.Name);
                 product.Price = price;
                 Sims3.SimIFace.BuildBuy.BuildBuyProduct.Register(product);
-                Family.ModifyFamilyFunds(-price);
+                if (World.FamilyFundsMakeChangeCallback == null || !World.FamilyFundsMakeChangeCallback(null, new World.FamilyFundsMakeChangeEventArgs(-price)))
+                {
+                    Family.ModifyFamilyFunds(-price);
+                }
             }
             GameObject obj = GlobalFunctions.CreateObject(GlobalFunctions.CreateProductKey(type.Name), position, 0, Vector3.UnitZ) as GameObject;
+            // In buy mode the hand tool tells the gameplay of the object it takes from the catalogue and of its placing, turned to its facing.
+            if (obj != null && GameStates.IsBuyState)
+            {
+                World.RaiseHandToolPickup(obj.ObjectId, ePickupTypeHandTool.InitialPlacement);
+                World.RaiseHandToolEdit(obj.ObjectId, World.eEditTypeHandTool.Rotate);
+            }
             if (obj is Sims3.Gameplay.Pools.Pool)
             {
                 DigPool(obj);

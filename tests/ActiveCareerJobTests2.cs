@@ -6,16 +6,19 @@ namespace Start.Tests
     public class NewActiveCareerJobTests
     {
         // Beth joins the interior designers from the computer's listings; the work day's job, a redecoration of the
-        // neighbours' home, shows on their lot, where the player opens the offer, accepts it and begins the renovation.
+        // neighbours' home, shows on their lot, where the player opens the offer, accepts it and begins the renovation:
+        // buy mode opens on their lot, the couch she buys there is paid from the job's budget (600 of 1000, the household's
+        // funds untouched) and meets the job's task, which pays her its cash (funds 20000 to 20100).
         [Fact]
-        public void BethTakesARenovationOfTheNeighboursHome()
+        public void BethRedecoratesTheNeighboursHomeAndIsPaidForItsTask()
         {
             string output = Game.Play(0f, "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:InteriorDesigner",
-                "pick Beth FindActiveJob Computer", "run 5", "answer yes", "pick Beth ShowOpportunityDialog Neighbours", "run 0.2",
-                "pick Beth BeginRenovation Neighbours", "run 1");
+                "pick Beth FindActiveJob Computer", "run 5", "answer yes", "pick Beth ShowOpportunityDialog Neighbours", "run 1",
+                "buy Couch 60 20 600", "mode live", "run 0.2");
             Assert.Contains("dialog: OpportunityDialog (accepted)", output);
-            Assert.Contains("queued: Gameplay/Excel/InteriorDesigner/Strings:BeginRenovation on Neighbours", output);
             Assert.Contains("InteriorDesignerWaitingForClientsToExitLot", output);
+            Assert.Contains("placed Couch on Neighbours, funds 20100", output);
+            Assert.Contains("event kSimCompletedOccupationTask (Beth)", output);
         }
     }
 }

@@ -489,7 +489,8 @@ namespace Sims3.SimIFace
                     entry.Finished = true;
                     continue;
                 }
-                if (entry.Disabled || entry.WakeTick > sTicks)
+                // While the buy or build panel is up, the world's objects (sims among them) stand: their tasks resume when it closes.
+                if (entry.Disabled || entry.WakeTick > sTicks || (entry.Task is ScriptProxy && (Sims3.UI.BuyController.IsLoaded || Sims3.UI.BuildController.IsLoaded)))
                 {
                     continue;
                 }

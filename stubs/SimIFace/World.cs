@@ -446,6 +446,14 @@ namespace Sims3.SimIFace
             return null;
         }
 
+        public static void RaiseHandToolPickup(ObjectGuid id, ePickupTypeHandTool pickupType)
+        {
+            if (OnHandToolPickupCallback != null)
+            {
+                OnHandToolPickupCallback(null, new HandToolPickupEventArgs(id, pickupType));
+            }
+        }
+
         public static void RaiseHandToolEdit(ObjectGuid id, eEditTypeHandTool editType)
         {
             if (OnHandToolEditCallback != null)
