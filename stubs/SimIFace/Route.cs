@@ -1917,14 +1917,21 @@ namespace Sims3.SimIFace
                 center += Objects.GetPosition(new ObjectGuid(id));
             }
             center = anchorIds.Length > 0 ? center / anchorIds.Length : center;
-            positions = new Vector3[movingIds.Length];
-            forwards = new Vector3[movingIds.Length];
+            // One place a sim, the anchors first (where they stand, facing the middle), then the moving sims round them.
+            positions = new Vector3[anchorIds.Length + movingIds.Length];
+            forwards = new Vector3[anchorIds.Length + movingIds.Length];
+            for (int i = 0; i < anchorIds.Length; i++)
+            {
+                positions[i] = Objects.GetPosition(new ObjectGuid(anchorIds[i]));
+                Vector3 toCenter = center - positions[i];
+                forwards[i] = toCenter.LengthSqr() > 0f ? toCenter.Normalize() : Vector3.UnitZ;
+            }
             for (int i = 0; i < movingIds.Length; i++)
             {
                 double angle = 2.0 * Math.PI * (i + 1) / (movingIds.Length + anchorIds.Length);
                 Vector3 offset = new Vector3((float)Math.Sin(angle), 0f, (float)Math.Cos(angle)) * separation;
-                positions[i] = center + offset;
-                forwards[i] = -offset / Math.Max(separation, 0.0001f);
+                positions[anchorIds.Length + i] = center + offset;
+                forwards[anchorIds.Length + i] = -offset / Math.Max(separation, 0.0001f);
             }
             return true;
         }
