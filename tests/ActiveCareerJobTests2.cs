@@ -22,5 +22,19 @@ namespace Start.Tests
             Assert.Contains("event kSimCompletedOccupationTask (Beth)", output);
             Assert.Contains("notice: Gameplay/Excel/InteriorDesigner/Strings:InvalidLotConditionTns", output);
         }
+
+        // Adam joins the private eyes from the computer's listings; the private eye's phone call offers him a case (the
+        // missing car), which he accepts; the case picks the salon's lot, where his stakeout deters the crime and solves
+        // it: the case pays its 500 (funds 20000 to 20500).
+        [Fact]
+        public void AdamTakesACaseByPhoneAndIsPaidWhenHisStakeoutSolvesIt()
+        {
+            string output = Game.Play(0f, "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:PrivateEye",
+                "pick Adam FindActiveJob Computer", "run 0.5", "answer yes", "run 11", "pick Adam Stakeout Salon", "run 5.5");
+            Assert.Contains("dialog: OpportunityDialog (accepted)", output);
+            Assert.Contains("event kSolvedCase (Adam)", output);
+            Assert.Contains("notice: Gameplay/Excel/Opportunities/Names:EP2_Case_MissingCar1_Completion", output);
+            Assert.Contains("funds: 20500", output);
+        }
     }
 }
