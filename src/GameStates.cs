@@ -1756,7 +1756,7 @@ namespace Sims3.Gameplay
                     }
                 }
 
-                if (ReturningFromWorld == WorldType.UniversityWorld)
+                if (ReturningFromWorld == WorldType.University)
                 {
                     Lot lot = LotManager.GetLot(currentHousehold.LotId);
                     if (lot != null)
@@ -2827,7 +2827,7 @@ namespace Sims3.Gameplay
                                     sims_NeedingFixup.Add(tmpSim);
                                 }
 
-                                if (ReturningFromWorld == WorldType.UniversityWorld)
+                                if (ReturningFromWorld == WorldType.University)
                                 {
                                     if (tmpSim.CareerManager != null)
                                     {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
@@ -69,7 +70,8 @@ namespace Start.Tests
         {
             // Enrolled as above and fed every ten hours (at the town square first, the dorm has no food), Adam goes through
             // the week's term; at its end (the seventh midnight) his progress is committed, he walks to the moving van with
-            // his suitcase and the household is home again, where his degrees panel shows the term's credits and grade.
+            // his suitcase and the household is home again, with the funds it came back with (what the term cost taken), where
+            // his degrees panel shows the term's credits and grade.
             List<string> actions = new List<string> { "answer ok", "answer Science", "answer yes", "pick Adam EnrollInUniversity PhoneCell", "run 16",
                 "pick Adam VisitCommunityLot TownSquare", "run 1" };
             for (int i = 0; i < 18; i++)
@@ -79,7 +81,10 @@ namespace Start.Tests
             actions.Add("degrees Adam");
             string output = Game.Play(0f, actions.ToArray());
             Assert.Contains("event kCommittedDegreeProgress (Adam)", output);
-            Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
+            int home = output.IndexOf("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home");
+            Assert.True(home > 0, output);
+            MatchCollection away = Regex.Matches(output.Substring(0, home), "funds: ([0-9]+)");
+            Assert.Equal(away[away.Count - 1].Groups[1].Value, Regex.Match(output.Substring(home), "funds: ([0-9]+)").Groups[1].Value);
             Assert.Matches("degree Science: [0-9]+ of [0-9]+ credits, grade [A-F]", output);
         }
     }
