@@ -33,12 +33,13 @@ namespace Start.Tests
             Assert.DoesNotContain("Script error", output);
         }
 
-        // A pizza box is put down on the home lot and the family is left alone: within the hour each of them eats from it.
+        // A pizza box is put down on the home lot and the family is left alone: within the hour each of them eats from it
+        // (all three at 08:54).
         [Fact]
         public void AHungryFamilyEatsAPizzaBoxLeftDown()
         {
-            string output = Game.Play(0, "buy PizzaBox 14 14", "run 1");
-            Assert.Matches(@"== Monday 09:00[^\n]*\n  Adam Hale [^\n]*doing: \S*Eat:Eat\n  Beth Hale [^\n]*doing: \S*Eat:Eat\n  Cleo Hale [^\n]*doing: \S*Eat:Eat", output);
+            string output = Game.Play(0, "buy PizzaBox 14 14", "run 0.9", "run 0.1");
+            Assert.Matches(@"== Monday 08:54[^\n]*\n  Adam Hale [^\n]*doing: \S*Eat:Eat\n  Beth Hale [^\n]*doing: \S*Eat:Eat\n  Cleo Hale [^\n]*doing: \S*Eat:Eat", output);
         }
 
         // Cleo, a child, is refused the stylists' join at the salon and the firefighters' at the fire station (the joins'

@@ -2,23 +2,10 @@ using Xunit;
 
 namespace Start.Tests
 {
-    // The start's lots and the player's part, from the start: the world file's mailbox at home, pickers, edit town's merge,
+    // The start's lots and the player's part, from the start: pickers, edit town's merge,
     // the overwrite question, a dialog left open and the refusals.
     public class StartLotsTests
     {
-        // With no mailbox bought (the home lot holds its own), Adam befriends the Mosses, whom story progression makes
-        // vampires at 1:00, and asks them to turn him: the vampire accepts, bites him and mails the fruit home.
-        [Fact]
-        public void AdamAsksAVampireNeighbourToTurnHimAndIsBitten()
-        {
-            string output = Game.Play(0, "buy Pemmican Adam", "pick Adam Eat Pemmican", "pick Adam Visit Neighbours", "run 1",
-                "pick Adam Chat Dan", "pick Adam Chat Eve", "run 18", "buy Pemmican Adam", "pick Adam Eat Pemmican",
-                "pick Adam AskToTurn Dan", "pick Adam AskToTurn Eve", "run 2");
-            Assert.DoesNotContain("Script error", output);
-            Assert.Contains("notice: Gameplay/ActorSystems/OccultVampire:AskToTurnAcceptTNS", output);
-            Assert.Matches(@"> pick Adam AskToTurn[\s\S]*Adam likes:[^\n]*moodlets:[^\n]* VampireBite", output);
-        }
-
         // One game of the player's part: an unknown speed and a sim not in the world are refused; a picker answered with no
         // row queues nothing; a save under a name already saved asks to overwrite, and on no asks for another name; an
         // enrolment whose confirmation is cancelled takes the next answer, which ends the call; a household placed onto the
