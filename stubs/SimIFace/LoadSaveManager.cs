@@ -308,6 +308,22 @@ namespace Sims3.SimIFace
             }
         }
 
+        // The engine makes a lot anew from its id (a lot is on its own lot from the start); the one made here never lives, so it hears no load.
+        private static object ConstructLot(ILotScript lot)
+        {
+            ConstructorInfo made = lot.GetType().GetConstructor(new Type[] { typeof(ulong) });
+            object fresh = made != null ? made.Invoke(new object[] { lot.LotId }) : Construct(lot.GetType());
+            GC.SuppressFinalize(fresh);
+            foreach (Delegate handler in ObjectGroupsPostLoad != null ? ObjectGroupsPostLoad.GetInvocationList() : new Delegate[0])
+            {
+                if (handler.Target == fresh)
+                {
+                    ObjectGroupsPostLoad -= (Action)handler;
+                }
+            }
+            return fresh;
+        }
+
         // A script object's own fields as they were when it was saved (those not persisted come back as constructed); what they refer to is kept as it is.
         private static Dictionary<FieldInfo, object> SaveFields(object obj)
         {
@@ -611,8 +627,10 @@ namespace Sims3.SimIFace
                 {
                     if (field.Value == sNotPersisted)
                     {
-                        fresh = fresh ?? Construct(entry.Key.GetType());
-                        field.Key.SetValue(entry.Key, fresh != null ? field.Key.GetValue(fresh) : null);
+                        fresh = fresh ?? (entry.Key is ILotScript ? ConstructLot((ILotScript)entry.Key) : Construct(entry.Key.GetType()));
+                        // What the new object's constructor pointed at the object itself points at the loaded one.
+                        object value = fresh != null ? field.Key.GetValue(fresh) : null;
+                        field.Key.SetValue(entry.Key, value == fresh && value != null ? entry.Key : value);
                     }
                     else
                     {
