@@ -57,11 +57,11 @@ namespace Start.Tests
         public void SavedGameLoadsWithItsFundsAndGoesOnLiving()
         {
             string output = Game.Play(0, "buy Couch", "buy PhotoBooth 20 55", "pick Adam Photo PhotoBooth", "run 1", "save Hales", "run 1", "answer 2", "mode mainmenu",
-                "load Hales", "pick Beth Sit Couch", "run 1").Replace("\r", "");
+                "load Hales", "pick Beth Sit Couch", "run 2").Replace("\r", "");
             Assert.Contains("funds: 19990\n", output);
             Assert.Contains("> mode mainmenu\n  state: main menu\n", output);
             string loaded = output.Substring(output.IndexOf("> load Hales"));
-            // The sims come back as they were saved, not as they were left.
+            // The sims come back as they were saved, not as they were left. Beth may finish the loaded social first and sit past the first hour.
             float savedHunger = Hunger(output, output.LastIndexOf("Adam Hale", output.IndexOf("> save Hales")));
             Assert.InRange(Hunger(loaded, loaded.IndexOf("Adam Hale")), savedHunger - 0.5f, savedHunger + 0.5f);
             Assert.Contains("state: live mode, household Hale, funds 19990, on Home\n", loaded);
