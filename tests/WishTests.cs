@@ -5,12 +5,12 @@ namespace Start.Tests
     // Wishes and opportunities, from the start.
     public class WishTests
     {
-        // Adam is offered the wish to sit on a couch; the player promises it and has him sit: the wish is fulfilled,
-        // gives him lifetime happiness and pays its reward (Rewards.xml: $100).
+        // Adam is offered the wish to sit on a couch; the player buys one at his feet (clear of the lot's mailbox), promises
+        // the wish and has him sit: the wish is fulfilled, gives him lifetime happiness and pays its reward (Rewards.xml: $100).
         [Fact]
         public void PromisedWishFulfilledGivesLifetimeHappinessAndItsReward()
         {
-            string output = Game.Play(0, "buy Couch", "promise f9367cf9", "pick Adam Sit Couch", "run 1");
+            string output = Game.Play(0, "buy Couch Adam", "promise f9367cf9", "pick Adam Sit Couch", "run 1");
             Assert.Contains("wish promised (Adam): Gameplay/Dreams/f9367cf9", output);
             Assert.Contains("wish fulfilled (Adam): Gameplay/Dreams/f9367cf9", output);
             Assert.Matches("Adam Hale .* happiness [1-9]", output);
