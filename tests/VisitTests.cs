@@ -37,12 +37,12 @@ namespace Start.Tests
             Assert.Matches(@"> pick Adam Chat Eve\s+queued", output);
         }
 
-        // Beth rubs a genie lamp; once the genie is out she picks a wish from him (the player's choice, answered before
-        // the pick): the wish for a fortune is granted.
+        // Beth rubs a genie lamp; as soon as the genie is out, before the household draws it into a conversation, she picks
+        // a wish from it (the player's choice, answered before the pick): the wish for a fortune is granted.
         [Fact]
         public void TheGenieGrantsItsSummonersWish()
         {
-            string output = Game.Play(0, "buy GenieLamp 22 16", "pick Beth Rub GenieLamp", "run 0.5", "answer 1", "pick Beth Wish Gameplay/SimNames/FemaleName:Name0", "answer 1", "pick Beth Wish Gameplay/SimNames/MaleName:Name0", "run 2");
+            string output = Game.Play(0, "buy GenieLamp 22 16", "pick Beth Rub GenieLamp", "run 0.2", "answer 1", "pick Beth Wish Gameplay/SimNames/FemaleName:Name0", "answer 1", "pick Beth Wish Gameplay/SimNames/MaleName:Name0", "run 2");
             Assert.Contains("dialog: GenieWishSelection (accepted)", output);
             Assert.Contains("notice: Gameplay/Objects/Rewards/GenieLamp:GenieGrantedWishTNS", output);
             Assert.Contains("funds: 30000", output);
