@@ -6,15 +6,15 @@ namespace Start.Tests
     public class NewActiveCareerJobTests
     {
         // Beth joins the interior designers from the computer's listings; the work day's job, a redecoration of the
-        // neighbours' home, shows on their lot, where the player opens the offer, accepts it and begins the renovation:
-        // buy mode opens on their lot, the couch she buys there is paid from the job's budget (600 of 1000, the household's
-        // funds untouched) and meets the job's task, which pays her its cash (funds 20000 to 20100). She then hands the
+        // neighbours' home, shows on their lot, where the player opens the offer, accepts it and begins the renovation
+        // (the family, chatting, is slow to leave the lot, which she is told): buy mode opens on their lot, the couch she
+        // buys there is paid from the job's budget (600 of 1000, the household's funds untouched) and meets the job's task, which pays her its cash (funds 20000 to 20100). She then hands the
         // renovation over: Dan, chatting in a group, takes her in, walks the lot and judges it, and finds no toilet or shower.
         [Fact]
         public void BethRedecoratesTheNeighboursHomeAndIsPaidForItsTask()
         {
             string output = Game.Play(0f, "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:InteriorDesigner",
-                "pick Beth FindActiveJob Computer", "run 5", "answer yes", "pick Beth ShowOpportunityDialog Neighbours", "run 1",
+                "pick Beth FindActiveJob Computer", "run 6", "answer yes", "pick Beth ShowOpportunityDialog Neighbours", "run 1",
                 "buy Couch 60 20 600", "mode live", "pick Beth CompleteRenovation Neighbours", "run 2.5");
             Assert.Contains("dialog: OpportunityDialog (accepted)", output);
             Assert.Contains("InteriorDesignerWaitingForClientsToExitLot", output);
@@ -24,13 +24,13 @@ namespace Start.Tests
         }
 
         // Adam joins the private eyes from the computer's listings; the private eye's phone call offers him a case (the
-        // missing car), which he accepts; the case picks the salon's lot, where his stakeout deters the crime and solves
-        // it: the case pays its 500 (funds 20000 to 20500).
+        // missing car), which he accepts (as Beth the book offer her phone brings first); the case picks the town square's
+        // lot (its map tag), where his stakeout deters the crime and solves it: the case pays its 500 (funds 20000 to 20500).
         [Fact]
         public void AdamTakesACaseByPhoneAndIsPaidWhenHisStakeoutSolvesIt()
         {
             string output = Game.Play(0f, "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:PrivateEye",
-                "pick Adam FindActiveJob Computer", "run 0.5", "answer yes", "run 11", "pick Adam Stakeout Salon", "run 5.5");
+                "pick Adam FindActiveJob Computer", "run 0.5", "answer yes", "answer yes", "run 11", "pick Adam Stakeout TownSquare", "run 5.5");
             Assert.Contains("dialog: OpportunityDialog (accepted)", output);
             Assert.Contains("event kSolvedCase (Adam)", output);
             Assert.Contains("notice: Gameplay/Excel/Opportunities/Names:EP2_Case_MissingCar1_Completion", output);
