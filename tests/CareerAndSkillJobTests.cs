@@ -45,7 +45,8 @@ namespace Start.Tests
             Assert.Contains("doing: Gameplay/Careers/WorkInRabbitHole:SchoolAttend", output);
         }
 
-        // Cleo comes home from her first school day with homework in her inventory and does it from its pie menu. Her social
+        // Cleo comes home from her first school day with homework in her inventory and, once she has come to from passing out
+        // (exhausted: no sleep), does it from its pie menu. Her social
         // need falls through the night (no sleep) and, once it is near its bottom, calls the social worker four hours later; Beth
         // chats with her through Monday so that it comes after the homework. The family is fed on the first evening: the player
         // picks each to eat, and with food to spare on the lot, one whose pemmican another ate first (any sim may eat food left
@@ -55,7 +56,7 @@ namespace Start.Tests
         {
             string output = Game.Play(0f, "pick Beth Chat Cleo", "run 3", "pick Beth Chat Cleo", "run 3", "pick Beth Chat Cleo", "run 3",
                 "pick Beth Chat Cleo", "run 3", "buy Pemmican", "buy Pemmican", "buy Pemmican", "buy Pemmican", "buy Pemmican",
-                "pick Cleo EatMorsel Pemmican", "pick Beth EatMorsel Pemmican", "pick Adam EatMorsel Pemmican", "run 18.5",
+                "pick Cleo EatMorsel Pemmican", "pick Beth EatMorsel Pemmican", "pick Adam EatMorsel Pemmican", "run 19.7",
                 "pick Cleo Homework Homework", "run 1");
             Assert.Contains("event kFinishedSchool (Cleo)", output);
             Assert.Contains("queued: Gameplay/Objects/Miscellaneous/Homework/DoHomework:InteractionName on Homework", output);
