@@ -54,14 +54,15 @@ namespace Start.Tests
             // The test-score notice, the enrollment dialog (Science for Adam, one course a day for a term at 100 a credit) and
             // its confirmation; he drives off, the world changes, and the university puts him up at the dorm. The dorm has no
             // food and its roommates starve (the first dies after 02:00, the rest stop to mourn), so at midnight he walks to the
-            // town square, where none of them takes his pemmican first. Fed, he may go to Tuesday's course (not in every run: left to be found) (the term's courses
-            // start the day after enrolment, the last at 18:00; a sim in a conversation may reach the annex hours late: the run goes on to Wednesday morning).
+            // town square, where none of them takes his pemmican first. Fed, he goes to Tuesday's course (the term's courses
+            // start the day after enrolment, the last at 18:00; the run goes on to Tuesday evening, past the course's end).
             string output = Game.Play(0f, "answer ok", "answer Science", "answer yes", "pick Adam EnrollInUniversity PhoneCell", "run 16",
-                "pick Adam VisitCommunityLot TownSquare", "run 1", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 30");
+                "pick Adam VisitCommunityLot TownSquare", "run 1", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 20");
             Assert.Contains("dialog: Enrollment (accepted)", output);
             Assert.Contains("event kEnrolledInUniversity (Adam)", output);
             Assert.Contains("funds: 19900", output);
             Assert.Contains("world University: household Hale: Adam home on Dorm", output);
+            Assert.Contains("event kAttendedUniversityClass (Adam)", output);
         }
 
         [Fact]

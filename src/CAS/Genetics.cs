@@ -1644,7 +1644,7 @@ namespace Sims3.Gameplay.CAS
 		{
 			SimDescription femaleParent = null;
 			SimDescription maleParent = null;
-			Random rnd = new Random();
+			Random rnd = new Random(RandomUtil.GetInt(Int32.MaxValue));
 
 			if (desc.Genealogy != null)
 			{

@@ -747,10 +747,10 @@ namespace Sims3.Gameplay.CAS
                     FamilyName = ChooseRandomLastName(dad, mom);
                 }
 
-                // The Gaussian value in [-100,100] is passed to MakeDescendant together with a new
-                // unseeded Random.
+                // The Gaussian value in [-100,100] is passed to MakeDescendant together with a Random
+                // seeded from the game's random numbers.
                 float percentage = RandomUtil.RandomFloatGaussianDistribution(-100, 100);
-                Random r = new Random();
+                Random r = new Random(RandomUtil.GetInt(Int32.MaxValue));
                 SimDescription descendant = Genetics.MakeDescendant(
                     dad, mom, Age, Gender, percentage, r, false, updateGenealogy, false, homeWorld, false);
                 descendant.FirstName = GivenName;
