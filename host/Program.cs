@@ -187,6 +187,9 @@ namespace Host
             {
                 Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(tipsJig, ProductVersion.EP6), typeof(SocialJigOnePerson).FullName);
             }
+            // The boom box a singer sets out beside the tip jar (PerformerPerformForTips.CreateAndPlaceBoomBox): a prop that, like
+            // the jar, is told whose performance it is (IPerformanceTips).
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("StereoSpeakerAmp", ProductVersion.EP6), typeof(Sims3.Gameplay.Objects.Misc.PerformanceTipJar).FullName);
             // The spot on the floor a cat or dog lies down and sleeps on (PetSurfacePosture.LayDownHere).
             foreach (string floorJig in new string[] { "dogGenericIdleJig", "smallPetGenericIdleJig" })
             {

@@ -2,7 +2,8 @@
 // parameters and current states it was given. It plays no animation, but a requested state takes as long as the engine
 // plays a clip (kClipTicks) before its state-entered handlers, then the script events registered for it, fire: a
 // synchronous request sleeps the calling task that long and then returns, an asynchronous one returns at once and its
-// events fire on a later tick.
+// events fire on a later tick; a state so asked for plays on, its persistent script events firing each time its clip comes
+// round, until the client is asked for another state.
 using System;
 using System.Collections.Generic;
 using Sims3.SimIFace.SACS;
@@ -367,11 +368,13 @@ namespace Sims3.SimIFace
             private readonly string mState;
 
             private readonly List<IHasScriptProxy> mActors = new List<IHasScriptProxy>();
+            private readonly int mRequests;
 
             public LaterEvents(StateMachineClient client, string state)
             {
                 mClient = client;
                 mState = state;
+                mRequests = client.mRequestLog.Count;
                 foreach (IHasScriptProxy actor in client.mActors.Values)
                 {
                     if (actor != null && actor.Proxy != null)
@@ -383,13 +386,29 @@ namespace Sims3.SimIFace
 
             public override void Simulate()
             {
-                Simulator.Sleep(kClipTicks);
-                Simulator.DestroyObject(ObjectId);
-                // A clip stops with an actor that was destroyed while it played.
-                if (!mClient.mDisposed && mActors.TrueForAll(delegate(IHasScriptProxy actor) { return actor.Proxy != null; }))
+                // The state last asked for plays on, its clip looping and its persistent script events firing each time
+                // round, until the client is asked for another state or disposed.
+                bool first = true;
+                do
                 {
-                    mClient.PlayOut(mState);
+                    Simulator.Sleep(kClipTicks);
+                    // A clip stops with an actor that was destroyed while it played.
+                    if (mClient.mDisposed || !mActors.TrueForAll(delegate(IHasScriptProxy actor) { return actor.Proxy != null; }))
+                    {
+                        break;
+                    }
+                    if (first)
+                    {
+                        mClient.PlayOut(mState);
+                    }
+                    else
+                    {
+                        mClient.FireScriptEvents();
+                    }
+                    first = false;
                 }
+                while (mRequests == mClient.mRequestLog.Count && mClient.mHandlers.Exists(delegate(Handler h) { return h.State == null; }));
+                Simulator.DestroyObject(ObjectId);
             }
         }
 

@@ -65,7 +65,6 @@ namespace Sims3.SimIFace.Enums
         SpontaneousCombustion = 65,
         Disappearing = 66,
         SongMoneyGlow = 67,
-        BoomBoxBump = 68,
         LightFixture = 69,
         ExtraInBox = 70,
         SongBreak = 71,
@@ -77,7 +76,6 @@ namespace Sims3.SimIFace.Enums
         kInvalid = 77,
         SongVerse = 78,
         CrowdSinging = 79,
-        BoomBoxFunk = 80,
         ArtisticHandStand = 81,
         StrawberryBlonde = 82,
         Singing = 83,
@@ -91,6 +89,10 @@ namespace Sims3.SimIFace.Enums
         Contortion = ContortedSim,
         TwirlFire = TwirlFireBaton,
         Fireball = FireBall,
-        InstantCard = InstantCards
+        InstantCard = InstantCards,
+        // The singer's tricks for tips (SingerCareer.GetPossibleTricksList) under the names the trick interactions read
+        // (GetInteractionFromTrickEnum: a song, sung where the singer performs for tips).
+        BoomBoxBump = Singing,
+        BoomBoxFunk = CrowdSinging
     }
 }
