@@ -182,6 +182,8 @@ namespace Host
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("HelpWithHomeworkJig"), typeof(SocialJigTwoPerson).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("SleepingJig"), typeof(Sims3.Gameplay.ActorSystems.BuffExhausted.PassOut.Jig).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("kickyBag_dual_jig", ProductVersion.EP9), typeof(SocialJigTwoPerson).FullName);
+            // The spot a singer sings a singagram on to its listener (SingerCareer.SingAGram).
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("singAGramFxPack_perform_jig", ProductVersion.EP7), typeof(SocialJigTwoPerson).FullName);
             // The spots a performance artist, a magician and a singer perform for tips on (PerformanceCareer.PerformerPerformForTips).
             foreach (string tipsJig in new string[] { "KitPerformerForTipsJig", "LevitateMagicianSoloForTipsJig", "singer_playForTips_jig" })
             {
@@ -489,6 +491,25 @@ namespace Host
                     break;
                 case "promise":
                     Promise(rest);
+                    break;
+                case "notice":
+                    // The button of the open notification whose text contains TEXT (a job offer's "Perform Job").
+                    StyledNotification button = null;
+                    foreach (StyledNotification shown in StyledNotification.Shown)
+                    {
+                        if (!shown.IsClosed && shown.Content.mButtonPressed != null && shown.Content.mText != null && shown.Content.mText.Contains(rest))
+                        {
+                            button = shown;
+                        }
+                    }
+                    if (button == null)
+                    {
+                        Say("  no open notice with a button: " + rest);
+                        break;
+                    }
+                    button.Content.mButtonPressed();
+                    Simulator.RunTicks(2);
+                    Say("  pressed: " + button.Content.mButtonText + " on " + button.Content.mText);
                     break;
                 case "answer":
                     ModalDialog.Answers.Enqueue(rest);

@@ -545,6 +545,9 @@ namespace Sims3.Gameplay.ActiveCareer
                 case OccupationNames.InteriorDesigner:
                     InteriorDesigner.ParseStaticData();
                     break;
+                case OccupationNames.SingerCareer:
+                    SingerCareer.GetSingAGramGifts();
+                    break;
                 default:
                     break;
             }
