@@ -2562,6 +2562,12 @@ namespace Sims3.Gameplay.Actors
                 {
                     return false;
                 }
+                // The social test again on arrival: the target may have taken up what the player picked meanwhile.
+                GreyedOutTooltipCallback greyedOutTooltipCallback = null;
+                if (!InteractionDefinitionUtilities.IsPass(SocialInteractionA.Definition.CanSocializeWith(null, Actor, Target, Autonomous, ref greyedOutTooltipCallback)))
+                {
+                    return false;
+                }
                 Actor.RouteTurnToFace(Target.Position);
                 return Actor.SocialComponent.JoinConversationWith(Target);
             }

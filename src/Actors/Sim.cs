@@ -194,6 +194,11 @@ namespace Sims3.Gameplay.Actors
             {
                 mInteractionQueue.CancelAllInteractions();
             }
+            // A sim gone from the world is no member of a conversation: its group would turn it to face the others.
+            if (Conversation != null)
+            {
+                mSocialComponent.LeaveConversation();
+            }
             if (mOwnsRoutingComponent && mSimRoutingComponent != null)
             {
                 mSimRoutingComponent.Dispose();
