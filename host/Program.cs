@@ -187,6 +187,9 @@ namespace Host
             {
                 Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(tipsJig, ProductVersion.EP6), typeof(SocialJigOnePerson).FullName);
             }
+            // The spot a beachgoer lies injured on and the lifeguard kneels by for CPR (Lifeguard.FakeInjury), and its routing jig.
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("lifeguardFakeInjury_jig", ProductVersion.EP10), typeof(SocialJigTwoPerson).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("lifeguardFakeInjuryRouting_jig", ProductVersion.EP10), typeof(Jig).FullName);
             // The spot on the floor a cat or dog lies down and sleeps on (PetSurfacePosture.LayDownHere).
             foreach (string floorJig in new string[] { "dogGenericIdleJig", "smallPetGenericIdleJig" })
             {
@@ -246,6 +249,7 @@ namespace Host
             TownLot = AddLot(new Vector3(10f, 0f, 50f), LotType.Community, "Town square");
             FireStationLot = AddLot(new Vector3(90f, 0f, 50f), LotType.Community, "Fire station", CommercialLotSubType.kFireStation);
             AddLot(new Vector3(10f, 0f, 90f), LotType.Community, "Salon", CommercialLotSubType.kEP2_Salon);
+            AddLot(new Vector3(50f, 0f, 90f), LotType.Community, "Beach", CommercialLotSubType.kLifeguard_Beach);
             if (GameUtils.GetCurrentWorldType() == WorldType.Vacation)
             {
                 AddLot(new Vector3(50f, 0f, 50f), LotType.Commercial, "Base camp", CommercialLotSubType.kEP12_BaseCampTemplate);

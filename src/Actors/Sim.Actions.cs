@@ -552,7 +552,8 @@ namespace Sims3.Gameplay.Actors
         }
 
         // Two sims doing one thing together wait for each other to reach a step. Each tick the
-        // other sim's level is checked; a loop callback may run meanwhile.
+        // other sim's level is checked; a loop callback may run meanwhile; with the socialize-with test, the other sim's
+        // current interaction may refuse us (IPreventSocialization), as StartSync asks before the wait.
         public bool WaitForSynchronizationLevelWithSim(Sim other, SyncLevel level, ExitReason exitReasons, float timeoutMinutes, SyncLoopCallbackFunction loopCallback, float notifySimMinutes, bool performSocializeWithTest)
         {
             if (other == null || other.HasBeenDestroyed)
@@ -588,7 +589,7 @@ namespace Sims3.Gameplay.Actors
                         return false;
                     }
                 }
-                if (performSocializeWithTest && !SocialInteraction.SocializationAllowedCommonTest(this, other))
+                if (performSocializeWithTest && other.InteractionQueue.GetHeadInteraction() is IPreventSocialization prevent && !prevent.SocializationAllowed(this, other))
                 {
                     return false;
                 }

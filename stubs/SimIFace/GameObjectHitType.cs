@@ -42,7 +42,7 @@ namespace Sims3.SimIFace
         ObjectShape = 36,
         ObjectName = 37,
         Island = 38,
-        Invalid = 39,
+        Invalid = None, // what a hit made by script rather than a click holds (the default hit): the same as None
         GenericTerrain = 40,
         FountainLiquid = 41,
         Floor = 42,

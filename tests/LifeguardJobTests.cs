@@ -1,0 +1,24 @@
+using Xunit;
+
+namespace Start.Tests
+{
+    public class LifeguardJobTests
+    {
+        // Beth joins the lifeguards from the computer's listings; the work day's beach survey shows on the town's beach,
+        // where the player sends her (she surveys it), and, on her phone's sim finder, asks a stranger there. The survey's
+        // event has the stranger lie injured; Beth, surveying, runs to her and gives CPR, which meets the survey's task
+        // and pays her its cash (funds 20000 to 20100).
+        [Fact]
+        public void ALifeguardGivesCPROnTheBeachAndIsPaid()
+        {
+            string output = Game.Play(0f, "seed 5", "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:Lifeguard",
+                "pick Beth FindActiveJob Computer", "run 3.5", "pick Beth GoToOccupationJobLocation Beach", "run 1",
+                "finder Beth Female Adult", "run 2.5");
+            Assert.Contains("queued: Gameplay/Excel/JobsAndTasks/Jobs: on Beach", output);
+            Assert.Contains("doing: Gameplay/ActiveCareer/ActiveCareers/Lifeguard:giveCPR", output);
+            Assert.Contains("event kSimCompletedOccupationTask (Beth)", output);
+            Assert.Contains("event kGotPaid (Beth)", output);
+            Assert.Contains("funds: 20100", output);
+        }
+    }
+}
