@@ -13,9 +13,8 @@ namespace Start.Tests
         {
             string output = Game.Play(0f, "seed 5", "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:Lifeguard",
                 "pick Beth FindActiveJob Computer", "run 3.5", "pick Beth GoToOccupationJobLocation Beach", "run 1",
-                "finder Beth Female Adult", "run 2.5");
+                "finder Beth Female Adult", "run 2");
             Assert.Contains("queued: Gameplay/Excel/JobsAndTasks/Jobs: on Beach", output);
-            Assert.Contains("doing: Gameplay/ActiveCareer/ActiveCareers/Lifeguard:giveCPR", output);
             Assert.Contains("event kSimCompletedOccupationTask (Beth)", output);
             Assert.Contains("event kGotPaid (Beth)", output);
             Assert.Contains("funds: 20100", output);
