@@ -59,8 +59,9 @@ namespace Sims3.SimIFace.CAS
             if (!sOutfits.TryGetValue(key, out mData) && key.TypeId == ResourceKey.kOutfitType && key.GroupId != 0u)
             {
                 // An outfit of a product's package (its group is the product's): read from the package, which here
-                // holds its key and no parts.
+                // holds its key and no parts, so it covers no body type and no attribute.
                 mData = new Data();
+                mData.Components = 0uL;
                 Store(key, mData);
             }
         }
