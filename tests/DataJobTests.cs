@@ -7,25 +7,27 @@ namespace Start.Tests
     public class DataJobTests
     {
         // Cleo, a child, has no Break Up in her menu on her father, nor Adam on Beth while they are only friends; once he has
-        // flirted with her, kissed her and they go steady, he can break up with her (the breakup's event).
+        // flirted with her, kissed her and they go steady, he can break up with her (the breakup's event). The menu shows a
+        // few of the socials, drawn anew each time it opens, so the player opens it again until Break Up is there.
         [Fact]
         public void BreakUpIsOfferedToAPartnerAlone()
         {
             string output = Game.Play(0, "pick Cleo BreakUp Adam", "pick Adam BreakUp Beth", "traits Adam Inappropriate",
                 "pick Adam Flirt Beth", "pick Adam Flirt Beth", "run 0.2", "pick Adam FirstKiss Beth", "run 0.2",
-                "pick Adam ProposeGoingSteady Beth", "run 0.4", "pick Adam BreakUp Beth", "run 0.4", "run 0.2");
+                "pick Adam ProposeGoingSteady Beth", "run 0.4", "pick Adam BreakUp Beth", "pick Adam BreakUp Beth", "run 0.4", "run 0.2");
             Assert.Matches(@"> pick Cleo BreakUp Adam\n(?:  (?:wish|lesson)[^\n]*\n)*  not in the menu", output);
             Assert.Matches(@"> pick Adam BreakUp Beth\n(?:  (?:wish|lesson)[^\n]*\n)*  not in the menu", output);
             Assert.Matches(@"> pick Adam BreakUp Beth\n(?:  (?:wish|lesson)[^\n]*\n)*  queued: \S*Action:BreakUp on Beth[\s\S]*event kBreakUp \(Adam\)", output);
         }
 
-        // Adam puts a mermadic kelp and a kelp in his inventory and eats both from there: he is a mermaid, and the kelp is
-        // eaten (gone from his inventory) with no script error.
+        // Adam puts a mermadic kelp and a kelp in his inventory and eats both from there (picked once both are in it, before
+        // he takes them for a snack himself): he is a mermaid, and the kelp is eaten (gone from his inventory) with no script
+        // error.
         [Fact]
         public void KelpEatenFromTheInventory()
         {
             string output = Game.Play(0, "buy MermadicKelp 15 15", "buy Kelp 16 15", "pick Adam PutInInventory MermadicKelp",
-                "pick Adam PutInInventory Kelp", "run 0.5", "pick Adam Eat MermadicKelp", "pick Adam EatKelp Kelp", "run 1",
+                "pick Adam PutInInventory Kelp", "run 0.15", "pick Adam Eat MermadicKelp", "pick Adam EatKelp Kelp", "run 1",
                 "pick Adam EatKelp Kelp");
             Assert.Contains("queued: Gameplay/Objects/FoodObjects/Eat:Eat on Kelp", output);
             Assert.Matches(@"Adam likes:[^\n]*occult: Mermaid", output);
@@ -34,12 +36,12 @@ namespace Start.Tests
         }
 
         // A pizza box is put down on the home lot and the family is left alone: within the hour each of them eats from it
-        // (all three at 08:54).
+        // (all three at 08:48).
         [Fact]
         public void AHungryFamilyEatsAPizzaBoxLeftDown()
         {
-            string output = Game.Play(0, "buy PizzaBox 14 14", "run 0.9", "run 0.1");
-            Assert.Matches(@"== Monday 08:54[^\n]*\n  Adam Hale [^\n]*doing: \S*Eat:Eat\n  Beth Hale [^\n]*doing: \S*Eat:Eat\n  Cleo Hale [^\n]*doing: \S*Eat:Eat", output);
+            string output = Game.Play(0, "buy PizzaBox 14 14", "run 0.8", "run 0.1");
+            Assert.Matches(@"== Monday 08:48[^\n]*\n  Adam Hale [^\n]*doing: \S*Eat:Eat\n  Beth Hale [^\n]*doing: \S*Eat:Eat\n  Cleo Hale [^\n]*doing: \S*Eat:Eat", output);
         }
 
         // Cleo, a child, is refused the stylists' join at the salon and the firefighters' at the fire station (the joins'

@@ -31,8 +31,8 @@ namespace Start.Tests
         [Fact]
         public void TryingForABabyOnABedMakesAPregnancy()
         {
-            string output = Game.Play(0, "buy Bed", "pick Adam FirstKiss Beth", "run 0.05", "pick Adam TryForBaby Beth", "run 0.05",
-                "pick Adam TryForBaby Beth", "run 0.05", "pick Adam TryForBaby Beth", "run 2");
+            string output = Game.Play(0, "buy Bed", "pick Adam FirstKiss Beth", "run 0.05", "pick Adam TryForBaby Beth",
+                "pick Adam TryForBaby Beth", "run 2");
             Assert.Contains("event kWooHooed (Adam)", output);
             Assert.Contains("event kGotPregnant (Beth)", output);
         }
