@@ -28,15 +28,16 @@ namespace Start.Tests
         // With no mailbox bought (the home lot holds its own, where a bite's vampire fruit is mailed), the player feeds Adam
         // and sends him to the Mosses, where he chats with Dan until they are friends. At 1:00 story progression makes Dan a
         // vampire (and Eve a werewolf) and celebrities, whom only a friend (or a sim who has impressed them) may socialize
-        // with. At 3:00 Adam eats and asks Dan to turn him: the vampire accepts and bites him; the bite counts down its two
-        // days (the player feeds Adam twice a day) and ends, and Adam turns into a vampire, which his panel shows.
+        // with. At 1:15, before Adam's own free will asks first, he eats and the player has him ask Dan to turn him: the
+        // vampire accepts and bites him; the bite counts down its two days (the player feeds Adam twice a day) and ends, and
+        // Adam turns into a vampire, which his panel shows.
         [Fact]
         public void AdamBefriendsTheMossesAndAsksTheVampireToTurnHim()
         {
-            string output = Game.Play(0, "buy Pemmican Adam", "pick Adam Eat Pemmican", "pick Adam Visit Neighbours", "run 1",
-                "pick Adam Chat Dan", "run 18", "buy Pemmican Adam", "pick Adam Eat Pemmican", "pick Adam AskToTurn Dan", "run 12",
+            string output = Game.Play(0, "buy Pemmican Adam", "pick Adam Eat Pemmican", "pick Adam Visit Neighbours", "run 2",
+                "pick Adam Chat Dan", "run 15.25", "buy Pemmican Adam", "pick Adam Eat Pemmican", "pick Adam AskToTurn Dan", "run 12",
                 "buy Pemmican Adam", "pick Adam Eat Pemmican", "run 12", "buy Pemmican Adam", "pick Adam Eat Pemmican", "run 12",
-                "buy Pemmican Adam", "pick Adam Eat Pemmican", "run 14");
+                "buy Pemmican Adam", "pick Adam Eat Pemmican", "run 13");
             Assert.DoesNotContain("Script error", output);
             Assert.Contains("notice: Gameplay/ActorSystems/OccultVampire:AskToTurnAcceptTNS", output);
             Assert.Matches(@"> pick Adam AskToTurn[\s\S]*moodlets:[^\n]* VampireBite[\s\S]*BuffVampireBiteUpdate2[\s\S]*event kBecameOccult \(Adam\)", output);

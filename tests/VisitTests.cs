@@ -24,14 +24,14 @@ namespace Start.Tests
             Assert.Matches(@"> pick Adam Visit Neighbours\s+queued[\s\S]*event kGainCelebrityPoints \(Adam\)", output);
         }
 
-        // On the visit to the Mosses, celebrities since 1:00, Adam has not met Eve yet, so her menu offers him only the
-        // celebrity's greeting. The player has him greet her (twice: she is busy with Finn's prank at first); she is no
-        // more than a level above him and accepts: she is impressed (her notice), and now her menu offers him a chat.
+        // On the visit to the Mosses, celebrities since 1:00, Dan has let Adam in, but Adam has not met Eve yet, so her menu
+        // offers him only the celebrity's greeting. The player has him greet her; she is no more than a level above him and
+        // accepts: she is impressed (her notice), and now her menu offers him a chat.
         [Fact]
         public void AdamGreetsACelebrityWhoIsImpressedAndChatsWithHim()
         {
-            string output = Game.Play(0, "run 12", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 9", "pick Adam Visit Neighbours", "run 1",
-                "pick Adam GreetCelebrity Eve", "pick Adam GreetCelebrity Eve", "run 1", "pick Adam Chat Eve");
+            string output = Game.Play(0, "run 12", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 9", "pick Adam Visit Neighbours", "run 0.5",
+                "pick Adam GreetCelebrity Eve", "run 1", "pick Adam Chat Eve");
             Assert.Matches(@"event kImpressedCelebritySim \(Adam\)", output);
             Assert.Contains("notice: Gameplay/Excel/Notifications/Notifications:CelebrityGreetAccepted", output);
             Assert.Matches(@"> pick Adam Chat Eve\s+queued", output);
