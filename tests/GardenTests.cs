@@ -20,12 +20,12 @@ namespace Start.Tests
             return values;
         }
 
-        // The courier hands the delivered pizza over and the family eats from the box; while slices are left (Adam and Beth
-        // have eaten them all by 10:30), Cleo eats one and her hunger rises.
+        // The courier hands the delivered pizza over and the family eats from the box; while slices are left (they have
+        // eaten them all by 10:15), Cleo eats one and her hunger rises.
         [Fact]
         public void TheFamilyEatsTheDeliveredPizza()
         {
-            string output = Game.Play(0, "answer PizzaDelivery", "pick Adam CallServices PhoneCell", "run 2.25", "pick Cleo Eat PizzaBox", "run 0.25", "run 0.25");
+            string output = Game.Play(0, "answer PizzaDelivery", "pick Adam CallServices PhoneCell", "run 1.75", "pick Cleo Eat PizzaBox", "run 0.25", "run 0.25");
             Assert.Contains("Eat on PizzaBox", output);
             List<float> hunger = Hunger(output, "Cleo");
             Assert.True(hunger[hunger.Count - 1] > hunger[hunger.Count - 2], output);
