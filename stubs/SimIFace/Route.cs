@@ -1657,6 +1657,13 @@ namespace Sims3.SimIFace
             Notify(happened, segment, routeEvent);
         }
 
+        // Leaving a world: the routes its objects were following end with it (a loaded game's objects may take their ids).
+        internal static void DropWorld()
+        {
+            sFollowing.Clear();
+            sActiveRoutes.Clear();
+        }
+
         internal static void UpdateFollowers()
         {
             foreach (Route route in new List<Route>(sFollowing))

@@ -369,6 +369,7 @@ namespace Sims3.SimIFace
         // Leaving a world ends the tasks of its objects, which the table no longer holds.
         internal static void DropWorld()
         {
+            Route.DropWorld();
             foreach (ulong id in ScriptProxy.DropWorld())
             {
                 Entry entry;
