@@ -16,11 +16,12 @@ namespace Start.Tests
         }
 
         // Adam joins the police at the station and comes out of it onto the town; left without instructions for the
-        // game's wait, he walks home by himself: there the home lot no longer offers him to go home.
+        // game's wait, he walks home by himself (after chatting with the neighbours he meets in town): there the home lot
+        // no longer offers him to go home.
         [Fact]
         public void TheSimWhoJoinedThePoliceGoesHomeByHimself()
         {
-            string output = Game.Play(0, "pick Adam JoinCareerLawEnforcement PoliceStation", "run 3", "pick Adam GoHome Home");
+            string output = Game.Play(0, "pick Adam JoinCareerLawEnforcement PoliceStation", "run 5", "pick Adam GoHome Home");
             Assert.Contains("event kExitedRabbithole (Adam)", output);
             Assert.Contains("refused: Sims3.Gameplay.Core.GoHome+Definition", output);
         }
