@@ -252,7 +252,7 @@ namespace Sims3.Gameplay.Academics
 		/// </summary>
 		protected override void OnJobTimeout()
 		{
-			if (Actor != null && Actor.InteractionQueue.HasInteractionOfType(AttendUniversityClassInRabbitHole.Singleton))
+			if (Actor != null && Actor.InteractionQueue.HasInteractionOfType(typeof(AttendUniversityClassInRabbitHole)))
 			{
 				mHasTimedOut = true;
 				// Sims the player does not control get no chance to finish, so their class is
