@@ -68,15 +68,16 @@ namespace Start.Tests
         [Fact]
         public void AdamsTermEndsAndHeComesHomeWithHisGrades()
         {
-            // Enrolled as above and fed every ten hours (at the town square first, the dorm has no food), Adam goes through
-            // the week's term; at its end (the seventh midnight) his progress is committed, he walks to the moving van with
-            // his suitcase and the household is home again, with the funds it came back with (what the term cost taken), where
-            // his degrees panel shows the term's credits and grade.
+            // Enrolled as above and fed every twelve hours (at the town square first, the dorm has no food), Adam goes through
+            // the week's term: his three classes raise his grade and he passes Friday's test; at its end (the seventh midnight)
+            // his progress is committed, he walks to the moving van with his suitcase and the household is home again, with the
+            // funds it came back with (what the term cost taken), where his degrees panel shows the term's credit (one course a
+            // day for a week at a passing grade) and his A.
             List<string> actions = new List<string> { "answer ok", "answer Science", "answer yes", "pick Adam EnrollInUniversity PhoneCell", "run 16",
                 "pick Adam VisitCommunityLot TownSquare", "run 1" };
-            for (int i = 0; i < 18; i++)
+            for (int i = 0; i < 15; i++)
             {
-                actions.AddRange(new string[] { "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 10" });
+                actions.AddRange(new string[] { "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 12" });
             }
             actions.Add("degrees Adam");
             string output = Game.Play(0f, actions.ToArray());
@@ -85,7 +86,7 @@ namespace Start.Tests
             Assert.True(home > 0, output);
             MatchCollection away = Regex.Matches(output.Substring(0, home), "funds: ([0-9]+)");
             Assert.Equal(away[away.Count - 1].Groups[1].Value, Regex.Match(output.Substring(home), "funds: ([0-9]+)").Groups[1].Value);
-            Assert.Matches("degree Science: [0-9]+ of [0-9]+ credits, grade [A-F]", output);
+            Assert.Contains("degree Science: 1 of 48 credits, grade A", output);
         }
     }
 
