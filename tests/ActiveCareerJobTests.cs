@@ -32,17 +32,19 @@ namespace Start.Tests
             Assert.Contains("CareerLevels:Stylist1_Description", output);
         }
 
-        // Adam joins the stylists at the salon, goes home by himself, and he and his family eat through the night (food for
-        // each, so none eats another's); on Tuesday the player sends him back to the salon, where a stranger the sim finder
-        // found visits and Adam chats with her, so she may be his client: the player sends him to the salon's job and to the
+        // Adam joins the stylists at the salon, goes home by himself, and the player has him and his family eat, each from
+        // his own inventory, at 17:00 and 06:00 (the lot has no fridge); on Tuesday the player sends him back to the salon,
+        // where a stranger the sim finder found visits and Adam chats with her, so she may be his client: the player sends him to the salon's job and to the
         // styling station, where he colours her hair in the stylist's CAS; the job is done, paid, and he is promoted.
         [Fact]
         public void AdamGivesHisClientAMakeoverAtTheStylingStation()
         {
             string client = "Gameplay/SimNames/FemaleName:Name0";
             string output = Game.Play(0f, "buy Mailbox 11 11", "buy StylingStation 16 96", "answer yes", "pick Adam JoinStylistActiveCareer Salon",
-                "run 9", "buy Pemmican Adam", "buy Pemmican Adam", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 13",
-                "buy Pemmican Adam", "buy Pemmican Adam", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam Visit Salon", "run 1",
+                "run 9", "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican",
+                "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "run 13", "buy Pemmican Adam", "buy Pemmican Beth",
+                "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican", "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican",
+                "pick Adam Visit Salon", "run 1",
                 "finder Adam Female Adult Virgo", "run 1.5", "pick Adam Chat " + client, "run 3.5",
                 "pick Adam GoToOccupationJobLocation+Definition Salon", "run 0.3", "pick Adam GiveMakeover StylingStation", "run 1",
                 "cashaircolor", "casdone", "run 1");
