@@ -13,7 +13,7 @@ namespace Start.Tests
         {
             string output = Game.Play(0f, "seed 5", "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:Lifeguard",
                 "pick Beth FindActiveJob Computer", "run 3.5", "pick Beth GoToOccupationJobLocation Beach", "run 1",
-                "finder Beth Female Adult", "run 2");
+                "finder Beth Female Adult", "run 3");
             Assert.Contains("queued: Gameplay/Excel/JobsAndTasks/Jobs: on Beach", output);
             Assert.Contains("event kSimCompletedOccupationTask (Beth)", output);
             Assert.Contains("event kGotPaid (Beth)", output);

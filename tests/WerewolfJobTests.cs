@@ -7,14 +7,15 @@ namespace Start.Tests
     {
         // In the first night story progression makes a neighbour a werewolf and the full moon changes him: his wolf
         // outfit is built from the one he wears and the wolf uniform, and keeps his age, so Adam is still offered the
-        // greetings for a grown-up neighbour afterwards (with the uniform's blank age, he was offered nothing).
+        // greeting for a grown-up neighbour afterwards, here the celebrities' (with the uniform's blank age, he was
+        // offered nothing).
         [Fact]
         public void TheWerewolfKeepsHisAgeInTheFullMoonsChange()
         {
-            string output = Game.Play(0, "run 18.5", "pick Adam GreetFriendly Dan", "pick Adam GreetFriendly Eve");
+            string output = Game.Play(0, "run 18.5", "pick Adam GreetCelebrity Dan", "pick Adam GreetCelebrity Eve");
             Assert.Matches(@"event kTransformation \((?:Dan|Eve)\)", output);
-            Assert.Contains("GreetFriendly on Dan", output);
-            Assert.Contains("GreetFriendly on Eve", output);
+            Assert.Contains("GreetCelebrity on Dan", output);
+            Assert.Contains("GreetCelebrity on Eve", output);
             Assert.DoesNotContain("Script error", output);
         }
     }

@@ -501,7 +501,10 @@ namespace Sims3.Gameplay.Skills {
 
         public override void OnSkillAddition(bool suppressTNS) {
             Tutorialette.TriggerLesson(Lessons.ScienceSkill, SkillOwner.CreatedSim);
-            ActiveTopic.AddToSim(SkillOwner.CreatedSim, "Science Skill");
+            if (SkillOwner.CreatedSim != null)
+            {
+                ActiveTopic.AddToSim(SkillOwner.CreatedSim, "Science Skill");
+            }
             base.OnSkillAddition(suppressTNS);
         }
 
