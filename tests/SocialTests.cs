@@ -46,16 +46,16 @@ namespace Start.Tests
         // Adam (the player gives him the Inappropriate trait, which lets him propose whatever he thinks of Beth) flirts with
         // Beth and gives her a first kiss, which makes them romantic interests; then he asks her to go steady, and as his
         // partner she is offered his proposal of marriage, which she accepts: they are engaged (the notice, the event and
-        // both newly engaged). Then he asks her to have a private wedding: the ceremony has them exchange rings and they
-        // are married (the event, both just married; the ceremony waits its full gathering time when Cleo, sent off by a
-        // paired social, stands off the lot). At last he asks her for a divorce: the marriage ends (the breakup's
-        // event, Cleo saw it).
+        // both newly engaged). As soon as they are engaged (before the pair's own free will weds them) he asks her to have
+        // a private wedding: the ceremony has them exchange rings and they are married (the event, both just married; the
+        // ceremony waits its full gathering time when Cleo, sent off by a paired social, stands off the lot). At last he
+        // asks her for a divorce: the marriage ends (the breakup's event, Cleo saw it).
         [Fact]
         public void AdamGoesSteadyWithBethMarriesHerAndDivorces()
         {
             string output = Game.Play(0, "traits Adam Inappropriate", "pick Adam Flirt Beth", "pick Adam Flirt Beth", "run 0.2",
                 "pick Adam FirstKiss Beth", "run 0.2", "pick Adam ProposeGoingSteady Beth", "run 0.2", "pick Adam ProposeMarriage Beth",
-                "run 0.3", "pick Adam HavePrivateWedding Beth", "run 2.2", "pick Adam Divorce Beth", "run 0.2", "run 0.2");
+                "run 0.15", "pick Adam HavePrivateWedding Beth", "run 2.2", "pick Adam Divorce Beth", "run 0.2", "run 0.2");
             Assert.Matches(@"> pick Adam ProposeGoingSteady Beth\n(?:  wish[^\n]*\n)*  queued", output);
             Assert.Matches(@"> pick Adam ProposeMarriage Beth\n(?:  wish[^\n]*\n)*  queued", output);
             Assert.Contains("notice: Gameplay/Socializing/SocialCallback:Engaged", output);
