@@ -89,18 +89,18 @@ namespace Start.Tests
     // The work days' jobs, in classes of their own so that they run beside the others.
     public class CareerPayJobTests
     {
-        // Adam, fed late on the first evening where he stays after the hire (the town square; the food at his feet, before the
-        // townies there reach it), goes to work on his first work day and is paid at the end of the shift (the day's wage); the autonomy of the sims
+        // Adam, who walks home after the hire, fed there in the afternoon (before he is drawn into his family's chats) and again
+        // before work, goes to work on his first work day and is paid at the end of the shift (the day's wage); the autonomy of the sims
         // who leave their workplace and school that day goes on (GoHome reads the venue table). At work the player picks the
-        // work-hard tone: his performance rises while he keeps it, though his mood (hungry, sleepy) scores below neutral and
+        // work-hard tone: his performance rises while he keeps it, though his mood (exhausted, mourning) scores below neutral and
         // alone would lower it. Fed again, he goes to work on the next work day too (the work-day alarm sends him ahead of the
         // start, and a sim that comes after it is turned away) and is paid again.
         [Fact]
         public void AdamFedGoesToWorkAndIsPaid()
         {
-            string output = Game.Play(0f, "pick Adam JoinCareerBusiness BusinessAndJournalism", "run 15", "buy Pemmican Adam",
-                "pick Adam EatMorsel Pemmican", "run 10.5", "tone Adam WorkHard", "run 8.5", "buy Pemmican Adam",
-                "pick Adam EatMorsel Pemmican", "run 24");
+            string output = Game.Play(0f, "pick Adam JoinCareerBusiness BusinessAndJournalism", "run 8", "buy Pemmican Adam",
+                "pick Adam EatMorsel Pemmican", "run 14.5", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 3",
+                "tone Adam WorkHard", "run 8.5", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 24");
             Assert.Contains("event kEventCareerHired (Adam)", output);
             Assert.Contains("doing: Gameplay/Careers/WorkInRabbitHole:WorkEndShiftStage", output);
             Assert.Contains("tone: WorkHardTone", output);

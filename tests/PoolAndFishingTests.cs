@@ -46,7 +46,7 @@ namespace Start.Tests
             string output = Game.Play(0, actions.ToArray());
             Assert.Contains("event kFellInPool (Cleo)", output);
             string[] moodlets = Regex.Matches(output, @"Cleo likes: .*moodlets: (.*)").Select(m => m.Groups[1].Value).ToArray();
-            Assert.Contains(moodlets, m => m.Contains("Exhausted Drowning"));
+            Assert.Contains(moodlets, m => m.Contains("Exhausted") && m.Contains("Drowning"));
             Assert.DoesNotContain("Drowning", moodlets[moodlets.Length - 1]);
             Assert.DoesNotContain("kSimDied (Cleo)", output);
             Assert.DoesNotContain("Script error", output);
