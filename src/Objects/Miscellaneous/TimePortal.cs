@@ -78,14 +78,16 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
 			RestartPortal();
 			AddInteraction(TravelToFuture.Singleton);
 			AddInteraction(TravelHome.Singleton);
-			// A portal that comes after the household's map tags were made gets its tag on each member's map.
+			// A portal that comes after the household's map tags were made gets its tag on each member's map. While another
+			// world loads, the household's sims are still those of the world left (gone with it, and back with their maps on
+			// the return): they take no tag of this world's portal.
 			Household household = Household.ActiveHousehold;
 			if (household != null)
 			{
 				foreach (Sim sim in household.AllActors)
 				{
 					MapTagManager manager = sim.MapTagManager;
-					if (manager != null && !manager.HasTag(this))
+					if (manager != null && !sim.HasBeenDestroyed && !manager.HasTag(this))
 					{
 						manager.AddTag(this);
 					}
