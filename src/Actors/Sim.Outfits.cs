@@ -89,6 +89,8 @@ namespace Sims3.Gameplay.Actors
             if (CurrentOutfit != null)
             {
                 mSimDescription.UpdateFromOutfit(mCurrentOutfitCategory);
+                // The game object wears it: aging and a job left match the worn outfit by this key.
+                CASUtils.SetOutfitInGameObject(CurrentOutfit.Key, ObjectId);
             }
         }
 
