@@ -1,0 +1,41 @@
+using System.Globalization;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Start.Tests
+{
+    // The sims' needs fall as the game time runs, after the game stood paused (Game.Play).
+    public class NeedsJobTests
+    {
+        private static float LastHunger(string output, string sim)
+        {
+            MatchCollection hunger = Regex.Matches(output, sim + @" Hale +hunger +([0-9.]+)");
+            return float.Parse(hunger[hunger.Count - 1].Groups[1].Value, CultureInfo.InvariantCulture);
+        }
+
+        // A paused start, an hour run while paused, then two at normal speed: every sim of the household gets its
+        // heartbeat, and Cleo's needs fall from those she had at the pause.
+        [Fact]
+        public void EverySimsNeedsFallAfterAPausedStart()
+        {
+            string output = Game.Play(0, "speed Pause", "run 1", "speed Normal", "run 2");
+            string paused = output.Substring(0, output.IndexOf("> speed Normal"));
+            string played = output.Substring(output.IndexOf("> speed Normal"));
+            foreach (string sim in new string[] { "Adam", "Beth", "Cleo" })
+            {
+                Assert.Contains("event kSimHeartbeat (" + sim + ")", played);
+            }
+            Assert.True(LastHunger(played, "Cleo") < LastHunger(paused, "Cleo"), output);
+        }
+
+        // The intro tutorial hides Beth and Cleo with their needs full and frozen; once the player quits it, the needs of
+        // both fall again.
+        [Fact]
+        public void TheHiddenSimsNeedsFallAfterTheIntroTutorial()
+        {
+            string output = Game.Play("-tutorialIntro:on", 0f, "answer yes", "tutorial quit", "speed Normal", "run 2");
+            Assert.True(LastHunger(output, "Beth") < 100f, output);
+            Assert.True(LastHunger(output, "Cleo") < 100f, output);
+        }
+    }
+}
