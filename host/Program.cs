@@ -537,10 +537,16 @@ namespace Host
                     Say("  speed: " + Responder.Instance.HudModel.CurrentGameSpeed);
                     break;
                 case "seasons":
-                    // The options menu's season lengths, in days, for every season.
+                    // The options menu's season lengths, in days, for every season: its slider runs from the shortest to the longest.
+                    uint days = uint.Parse(words[1], CultureInfo.InvariantCulture);
+                    if (days < Options.MinSeasonDays || days > Options.MaxSeasonDays)
+                    {
+                        Say("  seasons refused: " + days + " days, not " + Options.MinSeasonDays + " to " + Options.MaxSeasonDays);
+                        break;
+                    }
                     foreach (Sims3.SimIFace.Enums.Season season in new Sims3.SimIFace.Enums.Season[] { Sims3.SimIFace.Enums.Season.Summer, Sims3.SimIFace.Enums.Season.Fall, Sims3.SimIFace.Enums.Season.Winter, Sims3.SimIFace.Enums.Season.Spring })
                     {
-                        Options.SetSeasonLength(season, uint.Parse(words[1], CultureInfo.InvariantCulture));
+                        Options.SetSeasonLength(season, days);
                     }
                     Say("  seasons: " + Sims3.Gameplay.Seasons.SeasonsManager.CurrentSeason + ", " + Sims3.Gameplay.Seasons.SeasonsManager.ExpectedDaysUntilEndOfSeason.ToString("0.0", CultureInfo.InvariantCulture) + " days left");
                     break;
@@ -699,11 +705,14 @@ namespace Host
         private static void SetTraits(Sim sim, string[] words)
         {
             List<Sims3.Gameplay.ActorSystems.TraitNames> traits = new List<Sims3.Gameplay.ActorSystems.TraitNames>();
+            CASAGSAvailabilityFlags ageSpecies = CASUtils.CASAGSAvailabilityFlagsFromCASAgeGenderFlags(sim.SimDescription.Age | sim.SimDescription.Species);
             for (int i = 2; i < words.Length; i++)
             {
-                // A name that is no trait is refused; the others are still given.
+                // A name that the trait screen doesn't offer (no visible trait for the sim's age and species) is refused; the
+                // others are still given.
                 Sims3.Gameplay.ActorSystems.TraitNames trait;
-                if (Enum.TryParse(words[i], true, out trait) && Enum.IsDefined(typeof(Sims3.Gameplay.ActorSystems.TraitNames), trait))
+                Sims3.Gameplay.ActorSystems.Trait entry = Enum.TryParse(words[i], true, out trait) ? Sims3.Gameplay.ActorSystems.TraitManager.GetTraitFromDictionary(trait) : null;
+                if (entry != null && entry.IsVisible && entry.TraitValidForAgeSpecies(ageSpecies))
                 {
                     traits.Add(trait);
                 }
@@ -833,10 +842,11 @@ namespace Host
                             Say("  refused: " + menuItem.mName + " (" + menuItem.mToolTip + ")");
                             return;
                         }
-                        // The pie menu's own picker (a book, a sim...) takes the player's next answer: a row's number or name.
-                        if (menuItem.mListObjs != null && menuItem.mNumSelectableRows != 0 && ModalDialog.Answers.Count > 0)
+                        // The pie menu's own picker (a book, a sim...) takes the player's next answer: a row's number or name;
+                        // with no answer, the player picks nothing.
+                        if (menuItem.mListObjs != null && menuItem.mNumSelectableRows != 0)
                         {
-                            menuItem.mPickedObjects = PickRow(menuItem.mListObjs, ModalDialog.Answers.Dequeue());
+                            menuItem.mPickedObjects = ModalDialog.Answers.Count > 0 ? PickRow(menuItem.mListObjs, ModalDialog.Answers.Dequeue()) : new List<Sims3.UI.ObjectPicker.RowInfo>();
                             // With no row picked, the pie menu queues nothing.
                             if (menuItem.mPickedObjects.Count == 0)
                             {
@@ -967,7 +977,8 @@ namespace Host
             for (; sDialogs < ModalDialog.Shown.Count; sDialogs++)
             {
                 ModalDialog dialog = ModalDialog.Shown[sDialogs];
-                Say("  dialog: " + dialog.LayoutName + (dialog.PlayerAccepted ? " (accepted)" : " (cancelled)"));
+                StringInputDialog box = dialog as StringInputDialog;
+                Say("  dialog: " + dialog.LayoutName + (box != null && box.CancelsRefused > 0 ? " (cancel refused: no cancel button)" : "") + (dialog.PlayerAccepted ? " (accepted)" : " (cancelled)"));
             }
             SayLessons();
         }

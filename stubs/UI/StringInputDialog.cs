@@ -1,5 +1,6 @@
 // Stand-in for the engine UI's text entry box; unanswered, it is cancelled and gives back no text, unless it can be
-// neither cancelled nor left blank: then the task that shows it waits for the player's answer.
+// neither cancelled nor left blank: then the task that shows it waits for the player's answer. A box with no cancel button
+// refuses a cancel.
 using Sims3.SimIFace;
 
 namespace Sims3.UI
@@ -45,6 +46,9 @@ namespace Sims3.UI
         }
 
         public string Text { get; set; }
+
+        // The cancels the player answered that the box, with no cancel button, refused.
+        public int CancelsRefused { get; private set; }
 
         protected override bool OnEnd(uint endID)
         {
@@ -112,13 +116,22 @@ namespace Sims3.UI
                 return null;
             }
             // A box that can be neither cancelled nor left blank stays up until the player types an answer: the task that
-            // shows it waits for the answer, as the engine's modal dialog holds it.
-            bool needsText = validation == Validation.SimNameText || validation == Validation.NoBlankNames || validation == Validation.OnlyNonEmptyNames;
-            while (!allowCancel && needsText && Answers.Count == 0 && Simulator.CheckYieldingContext(false))
-            {
-                Simulator.Sleep(1u);
-            }
+            // shows it waits for the answer, as the engine's modal dialog holds it. A box with no cancel button takes no cancel:
+            // the player's cancel presses nothing, and the box takes the next answer.
             StringInputDialog dialog = new StringInputDialog(title, prompt, defaultText, maxLength, validation, pauseMode);
+            bool needsText = validation == Validation.SimNameText || validation == Validation.NoBlankNames || validation == Validation.OnlyNonEmptyNames;
+            while (!allowCancel && (Answers.Count > 0 ? string.Equals(Answers.Peek(), "cancel", System.StringComparison.OrdinalIgnoreCase) : needsText && Simulator.CheckYieldingContext(false)))
+            {
+                if (Answers.Count > 0)
+                {
+                    Answers.Dequeue();
+                    dialog.CancelsRefused++;
+                }
+                else
+                {
+                    Simulator.Sleep(1u);
+                }
+            }
             dialog.StartModal();
             return dialog.mResult;
         }

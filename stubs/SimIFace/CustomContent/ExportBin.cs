@@ -39,7 +39,7 @@ namespace Sims3.SimIFace.CustomContent
             return names.ToArray();
         }
 
-        // A package's info, as the bin lists it: its file, type and date; its lot (none kept here); its household (lot, worth,
+        // A package's info, as the bin lists it: its file, type and date; its lot (none kept here); its household (its id, worth,
         // name, difficulty, bio and each sim's first and last name, age and robot flag), read from the contents' household.
         public static string GetPackageInfo(string name)
         {
@@ -52,7 +52,7 @@ namespace Sims3.SimIFace.CustomContent
             object held = Member(contents, "Household");
             if (held != null)
             {
-                List<string> fields = new List<string> { "ffffffffffffffff", System.Convert.ToInt64(Member(held, "FamilyFunds")).ToString("x"), (string)Member(held, "Name"), "0", "-1", "" };
+                List<string> fields = new List<string> { "0x" + System.Convert.ToUInt64(Member(held, "HouseholdId")).ToString("x"), System.Convert.ToInt64(Member(held, "FamilyFunds")).ToString("x"), (string)Member(held, "Name"), "0", "-1", "" };
                 int count = 0;
                 foreach (object sim in (System.Collections.IEnumerable)Member(held, "AllSimDescriptions"))
                 {

@@ -1,6 +1,7 @@
 // Stand-in for the engine UI's vacation trip planner: the player's answer names the destination (its row or name) and,
-// after it, the trip's days (else the shortest offered); the planning sim goes alone, at the destination's cost for the
-// days and the sim's own cost. Unanswered, no trip is planned.
+// after it, the trip's days (else the shortest offered), then the first names of the household members who go along (else
+// the planning sim goes alone); each goes at the destination's cost for the sim's days and the sim's own cost. A name the
+// dialog doesn't offer, or of a sim who can't travel, plans no trip. Unanswered, no trip is planned.
 using System.Collections.Generic;
 
 namespace Sims3.UI.CAS
@@ -66,7 +67,23 @@ namespace Sims3.UI.CAS
             Choice.Destination = Destinations[row];
             Choice.Duration = days;
             Choice.Sims.Add(InitialSim.SimDescription);
-            Choice.Cost = Destinations[row].BaseCost(days) + InitialSim.Cost;
+            Choice.Cost = InitialSim.Cost;
+            // The household members named after the days go along: each one the dialog offers, and that may travel.
+            for (int i = 2; i < words.Length; i++)
+            {
+                string name = words[i];
+                ISimTravelInfo other = OtherSims.Find(delegate(ISimTravelInfo sim) { return string.Equals(sim.SimDescription.FirstName, name, System.StringComparison.OrdinalIgnoreCase); });
+                if (other != null && other.InvalidReason == null && !Choice.Sims.Contains(other.SimDescription))
+                {
+                    Choice.Sims.Add(other.SimDescription);
+                    Choice.Cost += other.Cost;
+                }
+                else if (!string.Equals(InitialSim.SimDescription.FirstName, name, System.StringComparison.OrdinalIgnoreCase))
+                {
+                    return CancelID;
+                }
+            }
+            Choice.Cost += Destinations[row].BaseCost(days * Choice.Sims.Count);
             return OkayID;
         }
 
