@@ -718,7 +718,7 @@ namespace Host
                 }
                 else
                 {
-                    Say("  trait refused: " + words[i]);
+                    Say("  trait refused: " + words[i] + " (not on the trait screen)");
                 }
             }
             foreach (Sims3.Gameplay.ActorSystems.Trait trait in new List<Sims3.Gameplay.ActorSystems.Trait>(sim.TraitManager.List))

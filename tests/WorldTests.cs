@@ -14,10 +14,9 @@ namespace Start.Tests
         [Fact]
         public void OverDaysTheWeatherChangesAHolidayComesAndTheSeasonTurns()
         {
-            // The options menu makes each season a day long; the first one still ends a day after the change at the
-            // earliest, on the morning of the third day. The first weather (6 to 18 hours) gives way to the next one drawn,
-            // which may be sunny again.
-            string output = Game.Play(0f, "speed Triple", "seasons 1", "run 49");
+            // The options menu makes each season two days long, the shortest it offers: the first one ends on the morning of
+            // the third day. The first weather (6 to 18 hours) gives way to the next one drawn, which may be sunny again.
+            string output = Game.Play(0f, "speed Triple", "seasons 2", "run 49");
             Assert.Contains("seasons: Summer", output);
             Assert.Contains("event kSummerHolidayStarted", output);
             Assert.Contains("season Fall, weather", output);

@@ -1,0 +1,33 @@
+using Xunit;
+
+namespace Start.Tests
+{
+    // The player's part from the start: a second household from Create-a-Sim, and a trip for more than the planner.
+    public class PlayerPartJobTests
+    {
+        // Two households made in Create-a-Sim, each saved to the bin with its own id: the second one placed is the Rooks, not
+        // the first made, and the first then goes onto another lot.
+        [Fact]
+        public void TheSecondHouseholdFromCasIsPlaced()
+        {
+            string output = Game.Play(0f, "mode cas", "casadd Adult Female", "casname Vera Quill", "casdone",
+                "mode cas", "casadd Elder Male", "casname Ned Rook", "casdone",
+                "answer 2", "mode edittown", "place Rook ForSale", "evict Moss", "place Quill Neighbours");
+            Assert.Contains("placed: IsSuccesfull, Rook home on For sale", output);
+            Assert.Contains("  Ned Rook (Elder Male", output);
+            Assert.Contains("placed: IsSuccesfull, Quill home on Neighbours", output);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(output, @"  Vera Quill \(Adult Female[^\n]*\) on "));
+        }
+
+        // Beth plans three days in France for herself and Cleo: both go, each charged for (600 for six sim-days, 70 and 10
+        // for an adult and a child), Adam stays; the go-home button brings both home.
+        [Fact]
+        public void BethAndCleoGoOnATripAndComeHome()
+        {
+            string output = Game.Play(0f, "answer 3 3 Beth Cleo", "answer yes", "pick Beth PlanVacation PhoneCell", "run 3", "gohome", "run 2");
+            Assert.Contains("world France: household Hale: Beth at the base camp, Cleo at the base camp", output);
+            Assert.Contains("funds: 19320", output);
+            Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
+        }
+    }
+}
