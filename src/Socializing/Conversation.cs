@@ -2041,6 +2041,7 @@ namespace Sims3.Gameplay.Socializing
 				mDiscourageRegion.RemoveMember(sim);
 			}
 			this.mMembers.Remove(sim);
+			sim.RemoveRole(this.SocialGroupSituation);
 			foreach (Sim s in this.mMembers)
 			{
 				// Skip pairs where neither Sim has a valid description; a pair needs at least one
@@ -2095,6 +2096,7 @@ namespace Sims3.Gameplay.Socializing
 				Sim other = mMembers[0];
 				other.SocialComponent.SetConversation(null);//prevent infinite recursion
 				this.mMembers.Remove(other);
+				other.RemoveRole(this.SocialGroupSituation);
 
 				SocialInteractionA.UnpauseSocialContextBuffs(other);
 
