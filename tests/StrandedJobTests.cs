@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Start.Tests
@@ -13,7 +12,7 @@ namespace Start.Tests
         {
             string output = Game.Play(0, "seed 21", "run 4");
             Assert.Contains("doing: RouteAway", output);
-            Assert.Matches(new Regex(@"Monday 12:00(.|\n)*Cleo Hale .*doing: Gameplay/Excel/Socializing"), output);
+            Assert.Matches(@"Cleo Hale [^\n]*doing: Gameplay/Excel/Socializing", output.Substring(output.IndexOf("Monday 12:00")));
         }
     }
 }
