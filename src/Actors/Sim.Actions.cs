@@ -541,9 +541,10 @@ namespace Sims3.Gameplay.Actors
             mSynchronizationRole = SyncRole.Initiator;
         }
 
+        // Without exit reasons of its own, the wait ends on any of the sim's (one its partner copied when it gave up).
         public bool WaitForSynchronizationLevelWithSim(Sim other, SyncLevel level, float timeoutMinutes)
         {
-            return WaitForSynchronizationLevelWithSim(other, level, ExitReason.None, timeoutMinutes);
+            return WaitForSynchronizationLevelWithSim(other, level, ExitReason.Default, timeoutMinutes);
         }
 
         public bool WaitForSynchronizationLevelWithSim(Sim other, SyncLevel level, ExitReason exitReasons, float timeoutMinutes)
