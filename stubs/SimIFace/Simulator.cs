@@ -490,9 +490,9 @@ namespace Sims3.SimIFace
                     entry.Finished = true;
                     continue;
                 }
-                // While the buy or build panel is up, or the game is paused, the world's objects (sims among them) stand: their
+                // While the buy or build panel is up, or the game speed is paused, the world's objects (sims among them) stand: their
                 // tasks resume when it closes or the game time runs again (the tick count stands meanwhile).
-                if (entry.Disabled || entry.WakeTick > sTicks || (entry.Task is ScriptProxy && (Sims3.UI.BuyController.IsLoaded || Sims3.UI.BuildController.IsLoaded || GameUtils.IsPaused() || GameUtils.GetGameTimeScale() <= 0f)))
+                if (entry.Disabled || entry.WakeTick > sTicks || (entry.Task is ScriptProxy && (Sims3.UI.BuyController.IsLoaded || Sims3.UI.BuildController.IsLoaded || GameUtils.GetGameTimeScale() <= 0f)))
                 {
                     continue;
                 }
