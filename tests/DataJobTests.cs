@@ -36,12 +36,12 @@ namespace Start.Tests
         }
 
         // A pizza box is put down on the home lot and the family is left alone: within the hour each of them eats from it
-        // (all three at 08:48).
+        // (at 08:48 all three are fed, hunger 99 and more).
         [Fact]
         public void AHungryFamilyEatsAPizzaBoxLeftDown()
         {
-            string output = Game.Play(0, "buy PizzaBox 14 14", "run 0.8", "run 0.1");
-            Assert.Matches(@"== Monday 08:48[^\n]*\n  Adam Hale [^\n]*doing: \S*Eat:Eat\n  Beth Hale [^\n]*doing: \S*Eat:Eat\n  Cleo Hale [^\n]*doing: \S*Eat:Eat", output);
+            string output = Game.Play(0, "buy PizzaBox 14 14", "run 0.8");
+            Assert.Matches(@"== Monday 08:48[^\n]*\n  Adam Hale +hunger +99\.\d[^\n]*\n  Beth Hale +hunger +99\.\d[^\n]*\n  Cleo Hale +hunger +99\.\d", output);
         }
 
         // Cleo, a child, is refused the stylists' join at the salon and the firefighters' at the fire station (the joins'

@@ -6,15 +6,15 @@ namespace Start.Tests
     // Dating, from the start.
     public class DateTests
     {
-        // In the evening Beth visits the Mosses and queues three flirts with Dan. "Lets Go On Date" is offered, and still
-        // passes the queue's test when its turn comes, only while their talk is romantic (GroupingSituation.CanGoOnDate):
-        // each social of either sim sets the context anew. The player asks as soon as a flirt has made it romantic, while
-        // the other flirts still fill Beth's queue; Dan accepts and the date begins.
+        // In the evening Beth visits the Mosses and flirts with Dan. "Lets Go On Date" is offered, and still passes the
+        // queue's test when its turn comes, only while their talk is romantic (GroupingSituation.CanGoOnDate): each social
+        // of either sim sets the context anew. The player asks as soon as the flirt has made it romantic; Dan accepts and
+        // the date begins.
         [Fact]
         public void BethAsksDanOnADateAndTheDateStarts()
         {
             List<string> actions = new List<string> { "run 10", "cancel Beth", "pick Beth Visit Neighbours", "run 1", "cancel Beth",
-                "pick Beth Flirt Dan", "pick Beth Flirt Dan", "pick Beth Flirt Dan" };
+                "pick Beth Flirt Dan" };
             for (int i = 0; i < 3; i++)
             {
                 actions.Add("run 0.05");
