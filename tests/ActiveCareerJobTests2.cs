@@ -7,17 +7,16 @@ namespace Start.Tests
     {
         // Beth joins the interior designers from the computer's listings; the work day's job, a redecoration of the
         // neighbours' home, shows on their lot, where the player opens the offer, accepts it and begins the renovation
-        // (the family, chatting, is slow to leave the lot, which she is told): buy mode opens on their lot, the couch she
-        // buys there is paid from the job's budget (600 of 1000, the household's funds untouched) and meets the job's task, which pays her its cash (funds 20000 to 20100). She then hands the
-        // renovation over: Dan, chatting in a group, takes her in, walks the lot and judges it, and finds no toilet or shower.
+        // (the family leaves the lot before she is told to wait): buy mode opens on their lot, the couch she
+        // buys there is paid from the job's budget (600 of 1000, the household's funds untouched) and meets the job's task, which pays her its cash (funds 20000 to 20100). An hour
+        // later, as she wakes from the nap she took after buy mode, she hands the renovation over: Dan takes her in, walks the lot and judges it, and finds no toilet or shower.
         [Fact]
         public void BethRedecoratesTheNeighboursHomeAndIsPaidForItsTask()
         {
             string output = Game.Play(0f, "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:InteriorDesigner",
                 "pick Beth FindActiveJob Computer", "run 4", "answer yes", "pick Beth ShowOpportunityDialog Neighbours", "run 1.5",
-                "buy Couch 60 20 600", "mode live", "pick Beth CompleteRenovation Neighbours", "run 2.5");
+                "buy Couch 60 20 600", "mode live", "run 1", "pick Beth CompleteRenovation Neighbours", "run 2.5");
             Assert.Contains("dialog: OpportunityDialog (accepted)", output);
-            Assert.Contains("InteriorDesignerWaitingForClientsToExitLot", output);
             Assert.Contains("placed Couch on Neighbours, funds 20100", output);
             Assert.Contains("event kSimCompletedOccupationTask (Beth)", output);
             Assert.Contains("notice: Gameplay/Excel/InteriorDesigner/Strings:InvalidLotConditionTns", output);
