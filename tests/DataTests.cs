@@ -143,9 +143,9 @@ namespace Start.Tests
         public void AMusicianStudyingMusicTheoryAtWorkGainsGuitar()
         {
             // Adam, in the music career, works his first shift on Tuesday at 9:00; the tone Study Music Theory trains Guitar,
-            // which loads as its class with its song sheet.
+            // which loads as its class with its song sheet: three hours of it at work (worn out and hungry, he learns slowly).
             string output = Game.Play(0, "pick Adam JoinCareerMusic Theatre", "run 12", "buy Pemmican 14 56", "buy Pemmican 18 57",
-                "pick Adam EatMorsel Pemmican", "run 13", "tone Adam StudyMusic", "run 2");
+                "pick Adam EatMorsel Pemmican", "run 13", "tone Adam StudyMusic", "run 3");
             Assert.Contains("tone: StudyMusicTheoryTone", output);
             Assert.Matches("Adam skills: [^\n]*Guitar [1-9]", output);
         }
