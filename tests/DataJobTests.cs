@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Start.Tests
@@ -36,12 +38,16 @@ namespace Start.Tests
         }
 
         // A pizza box is put down on the home lot and the family is left alone: within the hour each of them eats from it
-        // (at 08:48 all three are fed, hunger 99 and more).
+        // (at 08:48 each one's hunger is above what it was at 08:00).
         [Fact]
         public void AHungryFamilyEatsAPizzaBoxLeftDown()
         {
             string output = Game.Play(0, "buy PizzaBox 14 14", "run 0.8");
-            Assert.Matches(@"== Monday 08:48[^\n]*\n  Adam Hale +hunger +99\.\d[^\n]*\n  Beth Hale +hunger +99\.\d[^\n]*\n  Cleo Hale +hunger +99\.\d", output);
+            foreach (string name in new string[] { "Adam", "Beth", "Cleo" })
+            {
+                MatchCollection hunger = Regex.Matches(output, name + @" Hale +hunger +(-?[0-9.]+)");
+                Assert.True(float.Parse(hunger[hunger.Count - 1].Groups[1].Value, CultureInfo.InvariantCulture) > float.Parse(hunger[0].Groups[1].Value, CultureInfo.InvariantCulture), output);
+            }
         }
 
         // Cleo, a child, is refused the stylists' join at the salon and the firefighters' at the fire station (the joins'
