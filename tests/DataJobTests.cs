@@ -42,7 +42,7 @@ namespace Start.Tests
         [Fact]
         public void AHungryFamilyEatsAPizzaBoxLeftDown()
         {
-            string output = Game.Play(0, "buy PizzaBox 14 14", "run 0.8");
+            string output = Game.Play(0, "buy PizzaBox 14 14", "run 0.8", "run 0.1");
             foreach (string name in new string[] { "Adam", "Beth", "Cleo" })
             {
                 MatchCollection hunger = Regex.Matches(output, name + @" Hale +hunger +(-?[0-9.]+)");
