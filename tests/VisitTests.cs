@@ -24,13 +24,14 @@ namespace Start.Tests
             Assert.Matches(@"> pick Adam Visit Neighbours\s+queued[\s\S]*event kGainCelebrityPoints \(Adam\)", output);
         }
 
-        // On the visit to the Mosses, celebrities since 1:00, Dan has let Adam in, but Adam has not met Eve yet, so her menu
+        // Adam, who now socializes all Monday without eating, is given the pemmican at 21:00, when he stands idle, so he
+        // lives to Tuesday. On the visit to the Mosses, celebrities since 1:00, Dan has let Adam in, but Adam has not met Eve yet, so her menu
         // offers him only the celebrity's greeting. The player has him greet her; she is no more than a level above him and
         // accepts: she is impressed (her notice), and now her menu offers him a chat.
         [Fact]
         public void AdamGreetsACelebrityWhoIsImpressedAndChatsWithHim()
         {
-            string output = Game.Play(0, "run 12", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 9", "pick Adam Visit Neighbours", "run 0.5",
+            string output = Game.Play(0, "run 13", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 8", "pick Adam Visit Neighbours", "run 0.5",
                 "pick Adam GreetCelebrity Eve", "run 1", "pick Adam Chat Eve");
             Assert.Matches(@"event kImpressedCelebritySim \(Adam\)", output);
             Assert.Contains("notice: Gameplay/Excel/Notifications/Notifications:CelebrityGreetAccepted", output);
