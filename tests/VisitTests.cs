@@ -13,13 +13,15 @@ namespace Start.Tests
             Assert.Matches(@"event kVisitLot \(Adam\)[\s\S]*> pick Adam Chat Dan\s+(wish offered[^\n]*\s+)?queued: \S*Action:Chat on Dan", output);
         }
 
-        // At 1:00 story progression makes the Mosses celebrities. The player feeds Adam in the evening and at 05:30 (before,
+        // At 1:00 story progression makes the Mosses celebrities. The player feeds the family in the evening (a pemmican at
+        // each one's feet, so that Adam's is not taken by another) and at 05:30 (before,
         // Dan is busy and Finn lets Adam in) has him visit them: Dan lets him in, they meet, and Adam gains celebrity points
         // from his new acquaintance with a celebrity.
         [Fact]
         public void AdamMeetsACelebrityAndGainsCelebrityPoints()
         {
-            string output = Game.Play(0, "run 12", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 9.5", "pick Adam Visit Neighbours", "run 1");
+            string output = Game.Play(0, "run 12", "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican",
+                "run 9.5", "pick Adam Visit Neighbours", "run 1");
             Assert.Matches(@"> pick Adam Visit Neighbours\s+queued[\s\S]*event kMetSim \(Dan\)", output);
             Assert.Matches(@"> pick Adam Visit Neighbours\s+queued[\s\S]*event kGainCelebrityPoints \(Adam\)", output);
         }
