@@ -538,7 +538,7 @@ namespace Host
                     break;
                 case "seasons":
                     // The options menu's season lengths, in days, for every season: its slider runs from the shortest to the longest.
-                    uint days = uint.Parse(words[1], CultureInfo.InvariantCulture);
+                    int days = int.Parse(words[1], CultureInfo.InvariantCulture);
                     if (days < Options.MinSeasonDays || days > Options.MaxSeasonDays)
                     {
                         Say("  seasons refused: " + days + " days, not " + Options.MinSeasonDays + " to " + Options.MaxSeasonDays);
@@ -546,7 +546,7 @@ namespace Host
                     }
                     foreach (Sims3.SimIFace.Enums.Season season in new Sims3.SimIFace.Enums.Season[] { Sims3.SimIFace.Enums.Season.Summer, Sims3.SimIFace.Enums.Season.Fall, Sims3.SimIFace.Enums.Season.Winter, Sims3.SimIFace.Enums.Season.Spring })
                     {
-                        Options.SetSeasonLength(season, days);
+                        Options.SetSeasonLength(season, (uint)days);
                     }
                     Say("  seasons: " + Sims3.Gameplay.Seasons.SeasonsManager.CurrentSeason + ", " + Sims3.Gameplay.Seasons.SeasonsManager.ExpectedDaysUntilEndOfSeason.ToString("0.0", CultureInfo.InvariantCulture) + " days left");
                     break;
@@ -943,10 +943,16 @@ namespace Host
             return picked;
         }
 
+        // The item's name, or its definition's class name with the classes it is nested in (Nap+Definition), not their namespace.
         private static bool Names(InteractionObjectPair iop, string menuName, string item)
         {
+            string name = iop.InteractionDefinition.GetType().Name;
+            for (Type type = iop.InteractionDefinition.GetType().DeclaringType; type != null; type = type.DeclaringType)
+            {
+                name = type.Name + "+" + name;
+            }
             return (menuName != null && menuName.IndexOf(item, StringComparison.OrdinalIgnoreCase) >= 0)
-                || iop.InteractionDefinition.GetType().FullName.IndexOf(item, StringComparison.OrdinalIgnoreCase) >= 0;
+                || name.IndexOf(item, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         // The HUD's mode buttons and the options menu.

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Start.Tests
 {
-    // The player's part from the start: a second household from Create-a-Sim, and a trip for more than the planner.
+    // The player's part from the start: a second household from Create-a-Sim, and a trip for more than the planner, its days by their visas.
     public class PlayerPartJobTests
     {
         // Two households made in Create-a-Sim, each saved to the bin with its own id: the second one placed is the Rooks, not
@@ -28,6 +28,18 @@ namespace Start.Tests
             Assert.Contains("world France: household Hale: Beth at the base camp, Cleo at the base camp", output);
             Assert.Contains("funds: 19320", output);
             Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
+        }
+
+        // With no visa for China (3 days at level 0), the planner refuses Beth's seven days there for the three of them and
+        // takes three: all three go, charged 1950.
+        [Fact]
+        public void TheTripsDaysGoUpToTheTravellersVisas()
+        {
+            string output = Game.Play(0f, "answer 1 7 Adam Cleo Beth", "pick Beth PlanVacation PhoneCell",
+                "answer 1 3 Adam Cleo", "answer yes", "pick Beth PlanVacation PhoneCell", "run 1");
+            Assert.Contains("dialog: TripPlanner (cancelled)", output);
+            Assert.Contains("world China: household Hale: Adam at the base camp, Beth at the base camp, Cleo at the base camp", output);
+            Assert.Contains("funds: 18050", output);
         }
     }
 }

@@ -1,7 +1,8 @@
 // Stand-in for the engine UI's vacation trip planner: the player's answer names the destination (its row or name) and,
 // after it, the trip's days (else the shortest offered), then the first names of the household members who go along (else
-// the planning sim goes alone); each goes at the destination's cost for the sim's days and the sim's own cost. A name the
-// dialog doesn't offer, or of a sim who can't travel, plans no trip. Unanswered, no trip is planned.
+// the planning sim goes alone); each goes at the destination's cost for the sim's days and the sim's own cost. The days
+// offered go up to the stay that every traveller's visa for the destination allows, with the sim's own extra days. Days or
+// a name the dialog doesn't offer, or a sim who can't travel, plan no trip. Unanswered, no trip is planned.
 using System.Collections.Generic;
 
 namespace Sims3.UI.CAS
@@ -16,6 +17,7 @@ namespace Sims3.UI.CAS
             string ConfirmImage { get; }
             string ConfirmDescription { get; }
             int Index { get; }
+            int MaxBaseDuration(int visaLevel);
             int BaseCost(int simDays);
         }
 
@@ -24,6 +26,7 @@ namespace Sims3.UI.CAS
             ISimDescription SimDescription { get; }
             int Cost { get; }
             int DurationModifier(int locationIndex);
+            int VisaLevel(IDestinationInfo destInfo);
             string InvalidReason { get; }
         }
 
@@ -59,7 +62,7 @@ namespace Sims3.UI.CAS
             string[] words = answer.Split(' ');
             int row = Row(words[0], Destinations.Count, delegate(int i) { return Destinations[i].Name; });
             int days = Durations.Count > 0 ? Durations[0] : 0;
-            if (row < 0 || InitialSim == null || (words.Length > 1 && (!int.TryParse(words[1], out days) || !Durations.Contains(days))))
+            if (row < 0 || InitialSim == null || (words.Length > 1 && (!int.TryParse(words[1], out days) || !Durations.Contains(days))) || !Allows(InitialSim, Destinations[row], days))
             {
                 return CancelID;
             }
@@ -73,7 +76,7 @@ namespace Sims3.UI.CAS
             {
                 string name = words[i];
                 ISimTravelInfo other = OtherSims.Find(delegate(ISimTravelInfo sim) { return string.Equals(sim.SimDescription.FirstName, name, System.StringComparison.OrdinalIgnoreCase); });
-                if (other != null && other.InvalidReason == null && !Choice.Sims.Contains(other.SimDescription))
+                if (other != null && other.InvalidReason == null && !Choice.Sims.Contains(other.SimDescription) && Allows(other, Destinations[row], days))
                 {
                     Choice.Sims.Add(other.SimDescription);
                     Choice.Cost += other.Cost;
@@ -85,6 +88,12 @@ namespace Sims3.UI.CAS
             }
             Choice.Cost += Destinations[row].BaseCost(days * Choice.Sims.Count);
             return OkayID;
+        }
+
+        // The longest stay the sim's visa for the destination allows, with the sim's own extra days there.
+        private static bool Allows(ISimTravelInfo sim, IDestinationInfo destination, int days)
+        {
+            return days <= destination.MaxBaseDuration(sim.VisaLevel(destination)) + sim.DurationModifier(destination.Index);
         }
 
         protected override bool OnEnd(uint endID)
