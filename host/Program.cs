@@ -181,6 +181,8 @@ namespace Host
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("racoon_trashcan_jig", ProductVersion.EP5), typeof(Jig).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("HelpWithHomeworkJig"), typeof(SocialJigTwoPerson).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("SleepingJig"), typeof(Sims3.Gameplay.ActorSystems.BuffExhausted.PassOut.Jig).FullName);
+            // The passed-out sim's jig model holds the one-person jig's routing slot, where the sim lies down (BuffExhausted.PassOut).
+            Slots.SetSlotNames(GlobalFunctions.CreateProductKey("SleepingJig"), null, new Slot[] { SocialJigOnePerson.RoutingSlots.SimA });
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("kickyBag_dual_jig", ProductVersion.EP9), typeof(SocialJigTwoPerson).FullName);
             // The spot a singer sings a singagram on to its listener (SingerCareer.SingAGram).
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("singAGramFxPack_perform_jig", ProductVersion.EP7), typeof(SocialJigTwoPerson).FullName);
@@ -199,6 +201,7 @@ namespace Host
             foreach (string floorJig in new string[] { "dogGenericIdleJig", "smallPetGenericIdleJig" })
             {
                 Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(floorJig, ProductVersion.EP5), typeof(Sims3.Gameplay.ActorSystems.PetSurfacePosture.PetSurfaceFloorJig).FullName);
+                Slots.SetSlotNames(GlobalFunctions.CreateProductKey(floorJig, ProductVersion.EP5), null, new Slot[] { SocialJigOnePerson.RoutingSlots.SimA });
             }
             // The enrollment dialog's layout: its two tables, buttons, degree list, course load slider, credit bars and texts.
             Dictionary<uint, Type> enrollment = new Dictionary<uint, Type> { { 0x5EF6BD0u, typeof(TableContainer) }, { 0x5EF6BD3u, typeof(TableContainer) }, { 0x5EF6BD1u, typeof(Button) }, { 0x5EF6BD2u, typeof(Button) }, { 0x5EF6BD4u, typeof(Button) }, { 0x5EF6BD5u, typeof(Button) }, { 0xE7BD7A0u, typeof(Button) }, { 0xE7BD7A1u, typeof(Button) }, { 0xE55EB40u, typeof(ComboBox) }, { 0xE5C5F00u, typeof(Slider) }, { 0xE5F0040u, typeof(Sims3.UI.View.FillBarController) }, { 0xEB213B0u, typeof(Sims3.UI.View.FillBarController) }, { 0x5EF6BD9u, typeof(Window) }, { 0xEBDB8D0u, typeof(Window) }, { 0xE55BCB0u, typeof(Text) }, { 0xEBCC010u, typeof(Text) }, { 0xE61AF40u, typeof(Text) }, { 0xE7BDC60u, typeof(Text) }, { 0xEBCC7B0u, typeof(Text) }, { 0xEC20670u, typeof(Text) } };

@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -36,6 +37,18 @@ namespace Start.Tests
             string output = Game.Play("-tutorialIntro:on", 0f, "answer yes", "tutorial quit", "speed Normal", "run 2");
             Assert.True(LastHunger(output, "Beth") < 100f, output);
             Assert.True(LastHunger(output, "Cleo") < 100f, output);
+        }
+
+        // With no bed Adam is exhausted by midnight: he passes out where he stands, asleep, and his hour over he gets up
+        // again (reports every quarter of an hour from 02:00).
+        [Fact]
+        public void TheExhaustedAdamPassesOutAndGetsUpAgain()
+        {
+            string output = Game.Play(0, "run 18", "run 0.25", "run 0.25", "run 0.25", "run 0.25");
+            string[] doing = Regex.Matches(output, @"Adam Hale .*doing: (.*)").Select(m => m.Groups[1].Value).ToArray();
+            int passedOut = System.Array.FindIndex(doing, d => d.Contains("BuffExhausted/PassOut"));
+            Assert.Contains("event kSimPassedOut (Adam)", output);
+            Assert.True(passedOut >= 0 && doing.Skip(passedOut).Any(d => !d.Contains("PassOut")), output);
         }
     }
 }
