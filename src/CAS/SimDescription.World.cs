@@ -48,6 +48,10 @@ namespace Sims3.Gameplay.CAS
             {
                 return mSim;
             }
+            if (mAgingState != null)
+            {
+                mAgingState.PreInstantiateSim(ref outfitKey);
+            }
             Fixup();
             Hashtable overrides = new Hashtable(3);
             overrides["simOutfitKey"] = outfitKey;
