@@ -58,6 +58,16 @@ namespace Start.Tests
             Assert.Contains("event kSimAgeTransition (Cleo)", output);
         }
 
+        // The neighbours, NPCs, age too: each is taken out of the world, a stand-in left where he stood, and comes back older.
+        [Fact]
+        public void AgingPushAllAgesTheNeighboursToo()
+        {
+            string output = Game.Play(0, "type aging push all", "run 2");
+            Assert.Contains("event kSimAgeTransition (Dan)", output);
+            Assert.Contains("event kSimAgeTransition (Eve)", output);
+            Assert.Contains("event kSimAgeTransition (Finn)", output);
+        }
+
         [Fact]
         public void SimsHaveTraitsAndGetMoodletsFromWhatHappens()
         {
