@@ -205,6 +205,8 @@ namespace Host
             }
             // The stand-in a sim taken out of the world leaves where it stood (an NPC aging up, AgeUpNpcSituation).
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("SimPlaceholder"), typeof(Sim.Placeholder).FullName);
+            // ...and a child a caregiver leaves out of the world (CaregiverRoutingMonitor.ChildPlaceholder).
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("CaregiverRoutingMonitorChildPlaceholder"), typeof(Sims3.Gameplay.ActorSystems.Children.CaregiverRoutingMonitor.ChildPlaceholder).FullName);
             // The enrollment dialog's layout: its two tables, buttons, degree list, course load slider, credit bars and texts.
             Dictionary<uint, Type> enrollment = new Dictionary<uint, Type> { { 0x5EF6BD0u, typeof(TableContainer) }, { 0x5EF6BD3u, typeof(TableContainer) }, { 0x5EF6BD1u, typeof(Button) }, { 0x5EF6BD2u, typeof(Button) }, { 0x5EF6BD4u, typeof(Button) }, { 0x5EF6BD5u, typeof(Button) }, { 0xE7BD7A0u, typeof(Button) }, { 0xE7BD7A1u, typeof(Button) }, { 0xE55EB40u, typeof(ComboBox) }, { 0xE5C5F00u, typeof(Slider) }, { 0xE5F0040u, typeof(Sims3.UI.View.FillBarController) }, { 0xEB213B0u, typeof(Sims3.UI.View.FillBarController) }, { 0x5EF6BD9u, typeof(Window) }, { 0xEBDB8D0u, typeof(Window) }, { 0xE55BCB0u, typeof(Text) }, { 0xEBCC010u, typeof(Text) }, { 0xE61AF40u, typeof(Text) }, { 0xE7BDC60u, typeof(Text) }, { 0xEBCC7B0u, typeof(Text) }, { 0xEC20670u, typeof(Text) } };
             UIManager.RegisterLayoutWindow(ResourceKey.CreateUILayoutKey("Enrollment"), 1u, delegate(uint handle)
