@@ -368,13 +368,13 @@ namespace Sims3.SimIFace
 
         // An object whose move takes it off one lot and onto another leaves the first and comes onto the second (off
         // every lot is the world lot, whose id is kWorldLotId); a move to another lot, room or level than it was last told
-        // tells it its room and level (a new object was told none: the world lot, room -1).
+        // tells it its room and level (a new object was told none: the lot it was made on, where its startup placed it, room -1).
         public static void OnObjectMoved(ObjectGuid id, Vector3 from, Vector3 to)
         {
             KeyValuePair<ulong, LotLocation> told;
             if (!sPlaces.TryGetValue(id.Value, out told))
             {
-                told = new KeyValuePair<ulong, LotLocation>(kWorldLotId, new LotLocation(0, 0, 0, kInvalidRoomId));
+                told = new KeyValuePair<ulong, LotLocation>(LotIdAt(from), new LotLocation(0, 0, 0, kInvalidRoomId));
             }
             ulong beforeLot = told.Key;
             LotLocation before = told.Value;
