@@ -59,7 +59,7 @@ namespace Host
             sBooted = true;
             ResolveGameplayAssemblies();
             LoadData();
-            World.OnEnterNotInWorldEventHandler += delegate { sNotInWorld = true; };
+            World.OnEnterNotInWorldEventHandler += delegate { sNotInWorld = true; DropLots(); };
             World.OnFinishedLoadingWorldFileEventHandler += delegate { LoadWorldFileContents(); };
             Sims3.Gameplay.Gameflow gameflow = new Sims3.Gameplay.Gameflow();
             Simulator.AddObject(gameflow);
@@ -232,14 +232,6 @@ namespace Host
         // also holds the base camp lot that travellers stay on.
         private static void LoadWorldFileContents()
         {
-            // The lots of a world left ended with it: the engine takes them back before it hands in the new world's.
-            foreach (Lot lot in new List<Lot>(LotManager.AllLots))
-            {
-                if (lot.HasBeenDestroyed)
-                {
-                    LotManager.RemoveLot(lot);
-                }
-            }
             WorldLot worldLot = new WorldLot();
             Simulator.AddObject(worldLot);
             LotManager.AddObjectResourceCallback(worldLot);
@@ -281,6 +273,19 @@ namespace Host
                 }
             }
             ShowHud();
+        }
+
+        // The lots of a world left ended with it: the engine takes them back as it leaves, before it loads the next world
+        // (its world file or a save).
+        private static void DropLots()
+        {
+            foreach (Lot lot in new List<Lot>(LotManager.AllLots))
+            {
+                if (lot.HasBeenDestroyed)
+                {
+                    LotManager.RemoveLot(lot);
+                }
+            }
         }
 
         private static Lot AddLot(Vector3 corner, LotType type, string name, CommercialLotSubType subType = CommercialLotSubType.kCommInvalid)

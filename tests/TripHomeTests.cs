@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Start.Tests
@@ -27,6 +28,24 @@ namespace Start.Tests
             Assert.Contains("going home: the household on day 1", output);
             Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
             Assert.Contains("visa China: level 0, points 0, days 1", output);
+            Assert.DoesNotContain("Script error", output);
+        }
+
+        // Tired after a day at home, Adam and Beth go to China in the evening and come home from the HUD: the next evening
+        // at home the three of them, back where their home world left them, eat the pemmican bought there, sleep in their
+        // beds and chat within the hour, and none of them takes himself home again.
+        [Fact]
+        public void HomeFromATripTheFamilyLivesAtHome()
+        {
+            string output = Game.Play(0f, "buy Bed 20 14", "buy Bed 24 14", "buy Bed 28 14", "run 10", "answer 1 3 Beth", "answer yes",
+                "pick Adam PlanVacation PhoneCell", "run 2", "gohome", "run 1", "buy Pemmican", "buy Pemmican", "buy Pemmican", "run 1");
+            int home = output.IndexOf("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home");
+            Assert.True(home > 0, output);
+            string hour = output.Substring(output.LastIndexOf("> run 1"));
+            Assert.Equal(3, Regex.Matches(hour.Substring(hour.LastIndexOf("== ")), @"moodlets:[^\n]*CarbedUp").Count);
+            Assert.Contains("event kSimFellAsleep", hour);
+            Assert.Contains("event kSocialInteraction", hour);
+            Assert.DoesNotContain("GoHome", output.Substring(home));
             Assert.DoesNotContain("Script error", output);
         }
 

@@ -2,7 +2,7 @@
 // A save keeps the world it was made in: its lots, its script objects with their ids and transforms, the groups' attached
 // data (IPersistable data written out and read back into a new instance), the [PersistableStatic] fields and what all
 // these refer to, as it stood (persisted fields, arrays' elements); loading it
-// hands the objects back to the gameplay through the groups, as the engine does.
+// hands the objects back to the gameplay through the groups, as the engine does, the lots first.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -108,6 +108,8 @@ namespace Sims3.SimIFace
         public static event ObjectGroupLoadedHandler ObjectGroupSaving;
 
         private static readonly ObjectGroup sGlobalGroup = new ObjectGroup(ulong.MaxValue);
+        // A save's lots load before what stands on them, as the engine loads a world's lots first.
+        private static readonly ObjectGroup sLotGroup = new ObjectGroup(ulong.MaxValue);
         private static readonly Dictionary<ulong, ObjectGroup> sGroups = new Dictionary<ulong, ObjectGroup>();
         private sealed class SavedWorld
         {
@@ -520,6 +522,10 @@ namespace Sims3.SimIFace
                             fields[field] = value;
                             queue.Enqueue(value);
                         }
+                        else if (field.FieldType.IsValueType)
+                        {
+                            fields[field] = sNotPersisted;
+                        }
                     }
                 }
             }
@@ -659,9 +665,12 @@ namespace Sims3.SimIFace
                 {
                     continue;
                 }
+                // A plain field not persisted (a flag, a count) comes back as the constructor leaves it, as the engine makes the object anew.
+                object fresh = null;
                 foreach (KeyValuePair<FieldInfo, object> field in (Dictionary<FieldInfo, object>)entry.Value)
                 {
-                    field.Key.SetValue(entry.Key, field.Value);
+                    fresh = field.Value == sNotPersisted ? fresh ?? Construct(entry.Key.GetType()) : fresh;
+                    field.Key.SetValue(entry.Key, field.Value != sNotPersisted ? field.Value : fresh != null ? field.Key.GetValue(fresh) : null);
                 }
             }
             foreach (KeyValuePair<object, object> entry in save.Nested)
@@ -674,9 +683,10 @@ namespace Sims3.SimIFace
             foreach (KeyValuePair<ulong, KeyValuePair<IScriptLogic, ResourceKey>> entry in save.Objects)
             {
                 sLoadingKeys[entry.Key] = entry.Value.Value;
-                sGlobalGroup.AttachedObjects[entry.Value.Key] = entry.Key;
+                (entry.Value.Key is ILotScript ? sLotGroup : sGlobalGroup).AttachedObjects[entry.Value.Key] = entry.Key;
             }
             LoadObjectGroups();
+            sLotGroup.AttachedObjects.Clear();
             foreach (ulong objectId in save.Objects.Keys)
             {
                 sGlobalGroup.AttachedObjects.Remove(save.Objects[objectId].Key);
@@ -721,6 +731,7 @@ namespace Sims3.SimIFace
             }
             if (ObjectGroupLoaded != null)
             {
+                ObjectGroupLoaded(sLotGroup);
                 ObjectGroupLoaded(sGlobalGroup);
                 foreach (ObjectGroup group in new List<ObjectGroup>(sGroups.Values))
                 {
