@@ -266,7 +266,7 @@ namespace Sims3.SimIFace
 
         public static bool IsValidSavegame(string fileName)
         {
-            return !string.IsNullOrEmpty(fileName) && File.Exists(fileName);
+            return !string.IsNullOrEmpty(fileName) && (File.Exists(fileName) || LoadSaveManager.HasSave(fileName));
         }
 
         public static bool IsSaveGameCorruptedByEP1(string fileName)

@@ -113,6 +113,7 @@ namespace Sims3.SimIFace
         {
             public DateTime Time;
             public WorldName World;
+            public bool Travel;
             public string WorldFile;
             public object Lots;
             public readonly Dictionary<ulong, KeyValuePair<IScriptLogic, ResourceKey>> Objects = new Dictionary<ulong, KeyValuePair<IScriptLogic, ResourceKey>>();
@@ -181,6 +182,7 @@ namespace Sims3.SimIFace
             SavedWorld save = new SavedWorld();
             save.Time = DateTime.Now;
             save.World = GameUtils.GetCurrentWorld();
+            save.Travel = sSavingTravel;
             save.WorldFile = World.WorldFileName;
             save.Lots = World.SaveLots();
             foreach (ScriptProxy proxy in ScriptProxy.WorldObjects)
@@ -614,7 +616,11 @@ namespace Sims3.SimIFace
             Objects.Load(save.Transforms);
             foreach (KeyValuePair<FieldInfo, object> entry in save.Statics)
             {
-                entry.Key.SetValue(null, Copy(entry.Value));
+                // A trip's save is loaded by a trip: the statics marked to go across worlds keep what the trip carries.
+                if (!save.Travel || !AcrossWorlds(entry.Key))
+                {
+                    entry.Key.SetValue(null, Copy(entry.Value));
+                }
             }
             foreach (KeyValuePair<ulong, Hashtable> entry in save.Groups)
             {

@@ -7,7 +7,7 @@ namespace Sims3.SimIFace
         France = 1,
         China = 2,
         Egypt = 3,
-        FutureWorld = 4,
+        FutureWorld = 0x0F36012A,
         University = 5,
         UndefinedWorld = Undefined,
         UniversityWorld_Tournament = 7,

@@ -143,11 +143,12 @@ namespace Sims3.SimIFace.CustomContent
 
         // A household that the world it comes to already holds (on the way home, the home world's save, loaded again) is that
         // world's: the import makes the stored household and its sims anew from their data exported when it was stored (what
-        // they did abroad), as the engine's does, and leaves the world's own to the gameplay.
+        // they did abroad), as the engine's does, and leaves the world's own to the gameplay; so does a trip's household
+        // coming into any world loaded from its save (the future, a second time).
         private static void MakeLiveHouseholdAnew(object contents, object held, ulong contentId)
         {
             List<KeyValuePair<System.Type, PropertyNode>> export;
-            if (!(held is IExportableContent) || !sHouseholdExports.TryGetValue(contentId, out export) || export == null || !LoadSaveManager.HeldByLoadedSave(held))
+            if (!(held is IExportableContent) || !sHouseholdExports.TryGetValue(contentId, out export) || export == null || !(LoadSaveManager.HeldByLoadedSave(held) || (contentId == sTravelBin && LoadSaveManager.HasSave(GameUtils.LoadFileName))))
             {
                 return;
             }
