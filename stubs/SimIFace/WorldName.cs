@@ -4,11 +4,11 @@ namespace Sims3.SimIFace
     public enum WorldName
     {
         Undefined = -1,
-        France = 1,
-        China = 2,
-        Egypt = 3,
+        France = 0x0859DB50,
+        China = 0x0859DB4C,
+        Egypt = 0x0859DB48,
         FutureWorld = 0x0F36012A,
-        University = 5,
+        University = 0x0E41C954,
         UndefinedWorld = Undefined,
         UniversityWorld_Tournament = 7,
         NoWorld = 8,
