@@ -131,11 +131,12 @@ namespace Start.Tests
         [Fact]
         public void AChildAtSchoolIsOfferedTheSchoolsOpportunity()
         {
-            // Cleo, at school from Tuesday's 8:00 (the family fed the evening before), is offered her school's opportunity
-            // halfway through the school day, at 11:00, and accepts it; Adam's and Beth's opportunity calls come first, in
-            // the evening and night, and are accepted too.
-            string output = Game.Play(0, "run 12", "buy Pemmican", "buy Pemmican", "buy Pemmican", "pick Adam EatMorsel Pemmican",
-                "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "answer yes", "answer yes", "answer yes", "run 15.1");
+            // Cleo, at school from Tuesday's 8:00 (a pemmican bought for each the evening before, Cleo sent to bed), is offered
+            // her school's opportunity halfway through the school day, at 11:00, and accepts it; Adam's and Beth's opportunity
+            // calls come first, in the evening and night, and are accepted too.
+            string output = Game.Play(0, "run 12", "buy Bed", "buy Pemmican", "buy Pemmican", "buy Pemmican", "pick Adam EatMorsel Pemmican",
+                "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "pick Cleo Sleep Bed", "answer yes", "answer yes",
+                "answer yes", "run 15.1");
             Assert.Contains("event kOpportunityTracked (Cleo)", output);
         }
 
