@@ -33,7 +33,8 @@ namespace Start.Tests
         }
 
         // Adam joins the stylists at the salon, goes home by himself, and the player has him and his family eat, each from
-        // his own inventory, at 17:00 and 06:00 (the lot has no fridge); on Tuesday the player sends him back to the salon,
+        // his own inventory, at 17:00 and 06:00 (the lot has no fridge), and sends him to a bed bought for the night (else,
+        // exhausted, he passes out through Tuesday morning); on Tuesday the player sends him back to the salon,
         // where a stranger the sim finder found visits and Adam chats with her, so she may be his client: the player sends him to the salon's job and to the
         // styling station, where he colours her hair in the stylist's CAS; the job is done, paid, and he is promoted.
         [Fact]
@@ -42,9 +43,9 @@ namespace Start.Tests
             string client = "Gameplay/SimNames/FemaleName:Name0";
             string output = Game.Play(0f, "buy Mailbox 11 11", "buy StylingStation 16 96", "answer yes", "pick Adam JoinStylistActiveCareer Salon",
                 "run 9", "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican",
-                "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "run 13", "buy Pemmican Adam", "buy Pemmican Beth",
-                "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican", "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican",
-                "pick Adam Visit Salon", "run 1",
+                "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "buy Bed 20 14", "pick Adam Sleep Bed", "run 13",
+                "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican", "pick Beth EatMorsel Pemmican",
+                "pick Cleo EatMorsel Pemmican", "pick Adam Visit Salon", "run 1",
                 "finder Adam Female Adult Virgo", "run 1.5", "pick Adam Chat " + client, "run 3.5",
                 "pick Adam GoToOccupationJobLocation+Definition Salon", "run 0.3", "pick Adam GiveMakeover StylingStation", "run 1",
                 "cashaircolor", "casdone", "run 1");
