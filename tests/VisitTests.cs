@@ -33,7 +33,7 @@ namespace Start.Tests
         [Fact]
         public void AdamGreetsACelebrityWhoIsImpressedAndChatsWithHim()
         {
-            string output = Game.Play(0, "run 13", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 8", "pick Adam Visit Neighbours", "run 0.5",
+            string output = Game.Play(0, "run 13", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 7.5", "pick Adam Visit Neighbours", "run 0.5",
                 "pick Adam GreetCelebrity Eve", "run 1", "pick Adam Chat Eve");
             Assert.Matches(@"event kImpressedCelebritySim \(Adam\)", output);
             Assert.Contains("notice: Gameplay/Excel/Notifications/Notifications:CelebrityGreetAccepted", output);
