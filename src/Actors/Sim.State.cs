@@ -695,6 +695,10 @@ namespace Sims3.Gameplay.Actors
         public void OnBecameSelectable()
         {
             ResetMapTagManager();
+            if (mSimDescription.CareerManager != null)
+            {
+                mSimDescription.CareerManager.OnOwnerBecameSelectable();
+            }
             if (mDreamsAndPromisesManager == null && IsHuman && mSimDescription.ChildOrAbove)
             {
                 DreamsAndPromisesManager.CreateAndIntitForSim(this);

@@ -266,7 +266,7 @@ namespace Sims3.Gameplay.Careers
         }
 
         [Tunable, TunableComment("Hours before the start of work that a sim may show up.")]
-        public static float kNumHoursEarlyCanShowUpForWork = 1f;
+        public static float kNumHoursEarlyCanShowUpForWork = 2f;
         [Tunable, TunableComment("Hours before the start of work that the carpool arrives.")]
         public static float kHoursBeforeStartCarpoolArrives = 1f;
         [Tunable, TunableComment("Min days between two successful demands for a raise.")]
@@ -760,6 +760,71 @@ namespace Sims3.Gameplay.Careers
             get { return HasCarpool ? SimClockUtils.GetText(CarpoolPickUpTimeToWork) : null; }
         }
 
+        // The carpool of the level's row (its CarpoolType): it picks the worker up an hour before the start, drops him at
+        // the start and takes him home at the day's end, between his home and the workplace's lot.
+        public override bool HasCarpool
+        {
+            get { return mCurLevel != null && mCurLevel.HasCarpool; }
+        }
+
+        public override CarNpcManager.NpcCars CarpoolType
+        {
+            get { return mCurLevel != null ? mCurLevel.CarpoolType : base.CarpoolType; }
+        }
+
+        public override float CarpoolPickUpTimeToWork
+        {
+            get { return mCurLevel != null ? StartTime - kHoursBeforeStartCarpoolArrives : base.CarpoolPickUpTimeToWork; }
+        }
+
+        public override float CarpoolPickUpTimeDropAtWork
+        {
+            get { return mCurLevel != null ? StartTime : base.CarpoolPickUpTimeDropAtWork; }
+        }
+
+        public override float CarpoolPickUpTimeToHome
+        {
+            get { return mCurLevel != null ? StartTime + DayLength : base.CarpoolPickUpTimeToHome; }
+        }
+
+        public override Lot CarpoolLotEndLocation
+        {
+            get { return mCareerLoc != null && mCareerLoc.Owner != null ? mCareerLoc.Owner.RabbitHoleProxy.LotCurrent : null; }
+        }
+
+        public override bool AllowScheduleCarpool()
+        {
+            return true;
+        }
+
+        protected override bool AllowToTakeHome()
+        {
+            return true;
+        }
+
+        protected override OnArrivedDelegate GetWorkDelegate()
+        {
+            return new OnArrivedDelegate(StartWork);
+        }
+
+        // The carpool's rider goes in to work, as School.StartSchool sends the bus's.
+        private static bool StartWork(Sim sim, Lot lot, bool bFromOnEntered)
+        {
+            Career career = sim.OccupationAsCareer;
+            InteractionInstance work = career != null ? career.CreateWorkInteractionInstance() : null;
+            if (work == null)
+            {
+                return false;
+            }
+            return sim.InteractionQueue.HasInteractionOfType(work.InteractionDefinition) || sim.InteractionQueue.AddNext(work);
+        }
+
+        public override void OnOwnerBecameSelectable()
+        {
+            base.OnOwnerBecameSelectable();
+            ScheduleCarpool(false);
+        }
+
         public override string StartTimeText
         {
             get { return mCurLevel != null ? SimClockUtils.GetText(StartTime) : null; }
@@ -1202,6 +1267,7 @@ namespace Sims3.Gameplay.Careers
             {
                 return;
             }
+            ScheduleCarpool(false);
             DaysOfTheWeek days = DaysOfWeekToWork;
             mRegularWorkDayStartHandle = alarms.AddAlarmDay(StartTime, days, RegularWorkDayStartAlarmHandler, "Career: Work day start", AlarmType.NeverPersisted, OwnerDescription);
             SetupTwoHourBeforeStartHandle();
