@@ -148,6 +148,7 @@ namespace Host
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("FoodPizza"), typeof(Sims3.Gameplay.Objects.FoodObjects.PizzaBox).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(Sims3.Gameplay.Objects.FoodObjects.Recipe.kServingBowlMedatorName), typeof(Sims3.Gameplay.Objects.CookingObjects.ServingContainerGroup).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("CarServiceMaid"), typeof(Sims3.Gameplay.Objects.Vehicles.CarServiceMaidVan).FullName);
+            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey((ulong)Sims3.Gameplay.Objects.Vehicles.CarNpcManager.NpcCars.CarBusSchool), typeof(Sims3.Gameplay.Objects.Vehicles.CarBusSchool).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("HomeworkSoloJig"), typeof(SocialJigOnePerson).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("WorkOutJig"), typeof(SocialJigTwoPerson).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("SocialJigBabyToddler"), typeof(SocialJigTwoPerson).FullName);

@@ -56,10 +56,11 @@ namespace Sims3.SimIFace.CAS
         public SimOutfit(ResourceKey key, bool asReference)
         {
             mKey = key;
-            if (!sOutfits.TryGetValue(key, out mData) && key.TypeId == ResourceKey.kOutfitType && key.GroupId != 0u)
+            if (!sOutfits.TryGetValue(key, out mData) && key.TypeId == ResourceKey.kOutfitType)
             {
-                // An outfit of a product's package (its group is the product's): read from the package, which here
-                // holds its key and no parts, so it covers no body type and no attribute.
+                // An outfit of a product's package (its group is the product's, or 0 for the base game's, such as the
+                // drivers' uniforms): read from the package, which here holds its key and no parts, so it covers no
+                // body type and no attribute.
                 mData = new Data();
                 mData.Components = 0uL;
                 Store(key, mData);
