@@ -928,7 +928,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
                             {
                                 list2.Remove(sim);
                                 Lazy.Add<List<Sim>, Sim>(ref list, sim);
-                                InteractionInstance interactionToTakeSimToWork = sim.Occupation.GetInteractionToTakeSimToWork();
+                                InteractionInstance interactionToTakeSimToWork = sim.OccupationOrSchool.GetInteractionToTakeSimToWork();
                                 if (interactionToTakeSimToWork != null)
                                 {
                                     sim.InteractionQueue.AddNext(interactionToTakeSimToWork);
