@@ -351,7 +351,8 @@ namespace Host
         // the same way; the town's workplaces on the community lot.
         private static void MakeFamily()
         {
-            float x = TownLot.Position.x + 4f;
+            // From the square's west corner (its centre less 14 m), 2 m apart, so all fifteen stand on the square (x 11..39).
+            float x = TownLot.Position.x - 14f;
             foreach (Type type in typeof(Sims3.Gameplay.Gameflow).Assembly.GetTypes())
             {
                 if (typeof(Sims3.Gameplay.Abstracts.RabbitHole).IsAssignableFrom(type) && !type.IsAbstract && !typeof(Sims3.Gameplay.Interfaces.IUniversityRabbitHole).IsAssignableFrom(type))
