@@ -1,0 +1,28 @@
+using Xunit;
+
+namespace Start.Tests
+{
+    // The school bus and the carpool (Game.Play): they come for the household's student and worker, and take them
+    // there and home.
+    public class CarpoolJobTests
+    {
+        // Adam joins Culinary at the Restaurant (9:00-17:00); beds; fed Monday evening and Tuesday morning. On Tuesday the
+        // school bus's and the carpool's notices come; Cleo rides the bus to school and attends, and rides it home after
+        // school; Adam rides the carpool to work, works, is paid, and rides it home; no script error.
+        [Fact]
+        public void TheBusAndTheCarpoolTakeCleoAndAdamThereAndHome()
+        {
+            string output = Game.Play(0, "pick Adam JoinCareerCulinary Restaurant", "buy Bed 18 14", "buy Bed 22 14",
+                "buy Bed 26 14", "run 11",
+                "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Pemmican Beth", "pick Beth EatMorsel Pemmican",
+                "buy Pemmican Cleo", "pick Cleo EatMorsel Pemmican", "run 11.5",
+                "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Pemmican Beth", "pick Beth EatMorsel Pemmican",
+                "buy Pemmican Cleo", "pick Cleo EatMorsel Pemmican", "run 12");
+            Assert.DoesNotContain("Script error", output);
+            Assert.Contains("notice: Gameplay/Objects/Vehicles/CarpoolManager:SchoolBusComing", output);
+            Assert.Contains("notice: Gameplay/Objects/Vehicles/CarpoolManager:CarpoolComing", output);
+            Assert.Matches(@"event kUsedVehicle \(Cleo\)[\s\S]*Cleo Hale [^\n]*doing: [^\n]*SchoolAttend[\s\S]*event kFinishedSchool \(Cleo\)[\s\S]*event kUsedVehicle \(Cleo\)", output);
+            Assert.Matches(@"event kUsedVehicle \(Adam\)[\s\S]*Adam Hale [^\n]*doing: [^\n]*WorkEndShiftStage[\s\S]*event kGotPaid \(Adam\)[\s\S]*event kUsedVehicle \(Adam\)", output);
+        }
+    }
+}
