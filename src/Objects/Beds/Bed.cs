@@ -23,11 +23,18 @@ namespace Sims3.Gameplay.Objects.Beds
 		[Tunable, TunableComment("Range: Sim minutes. How long a couple woohoos in bed.")]
 		private static float kWooHooMinutes = 30f;
 
+		[Tunable, TunableComment("Range: Sim minutes. How long a sim takes to make a bed.")]
+		private static float kMakeBedMinutes = 10f;
+
 		private List<Sim> mOwners = new List<Sim>();
+
+		// Bought made; sleeping in it unmakes it (BedSleep), making it (MakeBed) makes it again.
+		internal bool mMade = true;
 
 		public override void OnStartup()
 		{
 			AddInteraction(BedSleep.Singleton);
+			AddInteraction(MakeBed.Singleton);
 		}
 
 		public int NumberOfSpots()
@@ -37,7 +44,7 @@ namespace Sims3.Gameplay.Objects.Beds
 
 		public bool IsMade()
 		{
-			return true;
+			return mMade;
 		}
 
 		public List<Sim> BedOwners()
@@ -114,6 +121,45 @@ namespace Sims3.Gameplay.Objects.Beds
 		public InteractionDefinition GetBeReadToSleepSingleton()
 		{
 			return null;
+		}
+
+		/// <summary>
+		/// The actor goes to an unmade bed and makes it (a maid at work does so on her own, MaidSituation's Cleaning).
+		/// </summary>
+		public class MakeBed : Interaction<Sim, Bed>
+		{
+			public static readonly InteractionDefinition Singleton = new Definition();
+
+			protected override bool Run()
+			{
+				if (!Actor.RouteToObjectRadius(Target, 1f))
+				{
+					return false;
+				}
+				StandardEntry();
+				BeginCommodityUpdates();
+				bool success = DoTimedLoop(kMakeBedMinutes);
+				if (success)
+				{
+					Target.mMade = true;
+				}
+				EndCommodityUpdates(success);
+				StandardExit();
+				return success;
+			}
+
+			private sealed class Definition : InteractionDefinition<Sim, Bed, MakeBed>
+			{
+				protected override string GetInteractionName(Sim actor, Bed target, InteractionObjectPair iop)
+				{
+					return "Gameplay/Objects/Beds/Bed:MakeBed";
+				}
+
+				protected override bool Test(Sim a, Bed target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+				{
+					return !target.IsMade() && target.ActorsUsingMe.Count == 0;
+				}
+			}
 		}
 
 		/// <summary>

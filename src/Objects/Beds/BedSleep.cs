@@ -33,6 +33,7 @@ namespace Sims3.Gameplay.Objects.Beds
 				return false;
 			}
 			StandardEntry();
+			Target.mMade = false;
 			Actor.SetIsSleeping(true);
 			LightGameObject.AutoLightsOff(Actor);
 			BeginCommodityUpdates();
