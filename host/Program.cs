@@ -812,7 +812,7 @@ namespace Host
             return nearest;
         }
 
-        // The pie menu: the player selects the sim, clicks the target, and picks the item whose name has ITEM.
+        // The pie menu: the player selects the sim, clicks the target, and picks the item that ITEM names (Names).
         private static void Pick(Sim actor, string item, string targetName, bool onGround = false)
         {
             GameObject target = FindTarget(actor, targetName);
@@ -899,8 +899,8 @@ namespace Host
             Say("  not in the menu; it offers: " + string.Join(", ", offered));
         }
 
-        // The HUD's interaction queue: the player selects SIM and clicks the icon of its interaction whose name or interaction
-        // definition contains ITEM (the running one when none is given); the queue cancels it as the HUD asks it to.
+        // The HUD's interaction queue: the player selects SIM and clicks the icon of its interaction that ITEM names (Names; the
+        // running one when none is given); the queue cancels it as the HUD asks it to.
         private static void Cancel(Sim sim, string item)
         {
             if (!PlumbBob.SelectActor(sim))
@@ -955,7 +955,8 @@ namespace Host
             return picked;
         }
 
-        // The item's name, or its definition's class name with the classes it is nested in (Nap+Definition), not their namespace.
+        // The item's whole name or its key's last part (Sit of Gameplay/Objects/Seating/Couch:Sit), or a class name of its definition,
+        // with the classes it is nested in or not (Nap, Nap+Definition), not their namespace.
         private static bool Names(InteractionObjectPair iop, string menuName, string item)
         {
             string name = iop.InteractionDefinition.GetType().Name;
@@ -963,8 +964,9 @@ namespace Host
             {
                 name = type.Name + "+" + name;
             }
-            return (menuName != null && menuName.IndexOf(item, StringComparison.OrdinalIgnoreCase) >= 0)
-                || name.IndexOf(item, StringComparison.OrdinalIgnoreCase) >= 0;
+            return (menuName != null && (string.Equals(menuName, item, StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(menuName.Substring(menuName.LastIndexOfAny(new char[] { '/', ':' }) + 1), item, StringComparison.OrdinalIgnoreCase)))
+                || ("+" + name + "+").IndexOf("+" + item + "+", StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         // The HUD's mode buttons and the options menu.

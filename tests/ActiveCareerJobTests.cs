@@ -13,7 +13,7 @@ namespace Start.Tests
         public void APerformanceArtistPerformsForTipsOnTheTownSquare()
         {
             string output = Game.Play(0f, "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:PerformanceArtistCareer",
-                "pick Adam FindActiveJob Computer", "run 0.5", "pick Adam VisitCommunityLot TownSquare", "run 1", "pick Adam PerformForTips Adam", "run 1.5");
+                "pick Adam FindActiveJob Computer", "run 0.5", "pick Adam VisitCommunityLot TownSquare", "run 1", "pick Adam PerformerPerformForTips Adam", "run 1.5");
             Assert.Contains("queued: PerformerPerformForTips on Adam", output);
             Assert.Contains("event kPerformForTipsAsPerformanceArtist (Adam)", output);
             Assert.Contains("event kPerformedTrick (Adam)", output);
@@ -43,9 +43,9 @@ namespace Start.Tests
             string client = "Gameplay/SimNames/FemaleName:Name0";
             string output = Game.Play(0f, "buy Mailbox 11 11", "buy StylingStation 16 96", "answer yes", "pick Adam JoinStylistActiveCareer Salon",
                 "run 9", "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican",
-                "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "buy Bed 20 14", "pick Adam Sleep Bed", "run 13",
+                "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "buy Bed 20 14", "pick Adam BedSleep Bed", "run 13",
                 "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican", "pick Beth EatMorsel Pemmican",
-                "pick Cleo EatMorsel Pemmican", "pick Adam Visit Salon", "run 1",
+                "pick Cleo EatMorsel Pemmican", "pick Adam VisitCommunityLot Salon", "run 1",
                 "finder Adam Female Adult Virgo", "run 1.5", "pick Adam Chat " + client, "run 3.5",
                 "pick Adam GoToOccupationJobLocation+Definition Salon", "run 0.3", "pick Adam GiveMakeover StylingStation", "run 1",
                 "cashaircolor", "casdone", "run 1");
@@ -60,7 +60,7 @@ namespace Start.Tests
         [Fact]
         public void AStudentStudiesOnHisLaptop()
         {
-            string output = Game.Play(0f, "answer ok", "answer Science", "answer yes", "pick Adam EnrollInUniversity PhoneCell", "run 16",
+            string output = Game.Play(0f, "answer ok", "answer Science", "answer yes", "pick Adam CallEnrollInUniversity PhoneCell", "run 16",
                 "pick Adam VisitCommunityLot TownSquare", "run 1", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 1",
                 "buy ComputerLaptop Adam", "pick Adam Study ComputerLaptop", "run 2");
             Assert.Contains("queued: Gameplay/Objects/Electronics/Computer:Study on ComputerLaptop", output);

@@ -119,11 +119,11 @@ namespace Start.Tests
         public void AdamIsPromotedWhenHisPerformanceIsHighEnough()
         {
             string output = Game.Play(0f, "traits Adam Workaholic", "buy Bed", "pick Adam JoinCareerBusiness BusinessAndJournalism", "run 12",
-                "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam Sleep Bed", "run 11",
+                "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam BedSleep Bed", "run 11",
                 "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 2.5", "tone Adam WorkHard", "run 8.5",
-                "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam Sleep Bed", "run 13",
+                "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam BedSleep Bed", "run 13",
                 "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 2.5", "tone Adam WorkHard", "run 8.5",
-                "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam Sleep Bed", "run 13",
+                "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam BedSleep Bed", "run 13",
                 "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 2.5", "tone Adam WorkHard", "run 8");
             Assert.Contains("event kEventCareerPromotion (Adam)", output);
             Assert.Contains("Adam works: Business level 2", output);

@@ -11,7 +11,7 @@ namespace Start.Tests
         [Fact]
         public void AQueuedAndARunningInteractionAreCancelledAndANeighbourIsNotSelected()
         {
-            string output = Game.Play(0, "buy BookshelfBasic 15 10", "buy Couch 14 16", "pick Adam ReadSomething BookshelfBasic", "pick Adam Sit Couch",
+            string output = Game.Play(0, "buy BookshelfBasic 15 10", "buy Couch 14 16", "pick Adam Bookshelf_ReadSomething BookshelfBasic", "pick Adam Sit Couch",
                 "cancel Adam Sit", "run 0.25", "cancel Adam", "pick Eve zzz Beth");
             Assert.Contains("cancelled: Gameplay/Objects/Seating/Couch:Sit; queue: 1", output);
             Assert.Contains("cancelled (running): Gameplay/Objects/ReadBook:Read; queue: 0", output);
@@ -35,7 +35,7 @@ namespace Start.Tests
         [Fact]
         public void ACancelledEnrollmentIsPrintedCancelled()
         {
-            string output = Game.Play(0, "answer ok", "answer cancel", "pick Beth EnrollInUniversity PhoneCell", "run 0.5");
+            string output = Game.Play(0, "answer ok", "answer cancel", "pick Beth CallEnrollInUniversity PhoneCell", "run 0.5");
             Assert.Contains("dialog: Enrollment (cancelled)", output);
             Assert.DoesNotContain("kEnrolledInUniversity", output);
         }
@@ -57,7 +57,7 @@ namespace Start.Tests
         {
             string output = Game.Play(0, "run 2", "answer 1", "answer Rex", "pick Adam CallAdoptPet PhoneCell", "run 2",
                 "buy LeafPile 18 14", "buy TrashcanOutside 20 16", "cancel Adam", "pick Adam CleanUp LeafPile", "buy TrashcanOutside 12 12", "pick Rex KnockOverPet TrashcanOutside", "run 1",
-                "pick Beth DisposeTrash TrashPile", "run 1", "buy HackySackObject 14 14", "answer 1", "pick Adam PlayWith HackySackObject", "run 1");
+                "pick Beth DisposeTrash TrashPile", "run 1", "buy HackySackObject 14 14", "answer 1", "pick Adam PlayHackyWith HackySackObject", "run 1");
             // Adam's bag goes in a can of his own: a can the dog is knocking over is in use, and then the bag is put down.
             Assert.Contains("event kCleanedObject (Adam)", output);
             // The dog's spilt trash is a trash pile in the world, that Beth is sent to throw away unless another sim is at it first.

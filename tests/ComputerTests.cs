@@ -33,7 +33,7 @@ namespace Start.Tests
         public void StocksBoughtAndSoldOnTheComputerMoveTheFunds()
         {
             string output = Game.Play(0f, "buy Computer", "answer 10", "pick Adam BuyStocks Computer", "run 0.3",
-                "pick Adam SellAll Computer", "run 0.3", "run 0.1");
+                "pick Adam SellAllStocks Computer", "run 0.3", "run 0.1");
             Assert.Contains("StocksManager:TradedStocksDialogText", output);
             Assert.Matches("StocksManager:Sold(Profit|Loss)DialogText", output);
             int[] funds = Funds(output);

@@ -29,7 +29,7 @@ namespace Start.Tests
         public void KelpEatenFromTheInventory()
         {
             string output = Game.Play(0, "buy MermadicKelp 15 15", "buy Kelp 16 15", "pick Adam PutInInventory MermadicKelp",
-                "pick Adam PutInInventory Kelp", "run 0.15", "pick Adam Eat MermadicKelp", "pick Adam EatKelp Kelp", "run 1",
+                "pick Adam PutInInventory Kelp", "run 0.15", "pick Adam EatMermadicKelp MermadicKelp", "pick Adam EatKelp Kelp", "run 1",
                 "pick Adam EatKelp Kelp");
             Assert.Contains("queued: Gameplay/Objects/FoodObjects/Eat:Eat on Kelp", output);
             Assert.Matches(@"Adam likes:[^\n]*occult: Mermaid", output);

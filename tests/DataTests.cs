@@ -23,7 +23,7 @@ namespace Start.Tests
         [Fact]
         public void SugarRushEndsAndFunFallsAgain()
         {
-            string output = Game.Play(0, "buy CandyBar", "pick Adam Eat CandyBar", "run 6");
+            string output = Game.Play(0, "buy CandyBar", "pick Adam EatCandyBar CandyBar", "run 6");
             string[] reports = output.Split("Adam Hale ");
             float funInRush = -1f;
             float lastFun = -1f;
@@ -56,7 +56,7 @@ namespace Start.Tests
             // home, it falls. The other sims' socials may add moodlets of their own (each moves the mood by at most 10), so a
             // report counts when the moodlet's share is seen past them.
             string output = Game.Play(0, "traits Adam Workaholic Artistic GreenThumb", "pick Adam JoinCareerLawEnforcement PoliceStation",
-                "pick Beth JoinCareerMedical Hospital", "run 1", "buy CandyBar", "pick Adam Eat CandyBar", "run 6");
+                "pick Beth JoinCareerMedical Hospital", "run 1", "buy CandyBar", "pick Adam EatCandyBar CandyBar", "run 6");
             bool up = false;
             bool down = false;
             foreach (Match match in Regex.Matches(output, "Adam likes:[^\n]*moodlets:([^\n]*)\n  Adam works: [^\n]*mood (-?[0-9]+)\n"))
@@ -74,8 +74,8 @@ namespace Start.Tests
         [Fact]
         public void AChildReadsAndNapsAndReadingRaisesFun()
         {
-            string output = Game.Play(0, "buy BookshelfBasic 15 10", "buy Couch 14 16", "pick Cleo ReadSomething BookshelfBasic",
-                "pick Cleo Nap Couch", "pick Adam ReadSomething BookshelfBasic", "run 4");
+            string output = Game.Play(0, "buy BookshelfBasic 15 10", "buy Couch 14 16", "pick Cleo Bookshelf_ReadSomething BookshelfBasic",
+                "pick Cleo Nap Couch", "pick Adam Bookshelf_ReadSomething BookshelfBasic", "run 4");
             Assert.Matches("Cleo Hale [^\n]*doing: Gameplay/Objects/ReadBook:Read", output);
             Assert.Matches("Cleo Hale [^\n]*doing: Gameplay/Abstracts/ScriptObject/Nap:InteractionName", output);
             List<float> cleo = Motive(output, "Cleo", "fun");
@@ -135,7 +135,7 @@ namespace Start.Tests
             // her school's opportunity halfway through the school day, at 11:00, and accepts it; Adam's and Beth's opportunity
             // calls come first, in the evening and night, and are accepted too.
             string output = Game.Play(0, "run 12", "buy Bed", "buy Pemmican", "buy Pemmican", "buy Pemmican", "pick Adam EatMorsel Pemmican",
-                "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "pick Cleo Sleep Bed", "answer yes", "answer yes",
+                "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "pick Cleo BedSleep Bed", "answer yes", "answer yes",
                 "answer yes", "run 15.1");
             Assert.Contains("event kOpportunityTracked (Cleo)", output);
         }
@@ -157,9 +157,9 @@ namespace Start.Tests
             // Adam, on a day's trip to China, takes the first adventure from a job board at the base camp (an expansion's
             // opportunity that names no world of its own) and completes it with a snack: the largest visa points reward,
             // what a visa level takes.
-            string output = Game.Play(0, "answer 1 1", "answer yes", "pick Adam PlanVacation PhoneCell", "run 2",
+            string output = Game.Play(0, "answer 1 1", "answer yes", "pick Adam CallPlanVacation PhoneCell", "run 2",
                 "buy PostBoxJobBoard Adam", "answer yes", "pick Adam CheckTheBoard PostBoxJobBoard", "run 1",
-                "buy CandyBar Adam", "pick Adam Eat CandyBar", "run 2", "visa Adam");
+                "buy CandyBar Adam", "pick Adam EatCandyBar CandyBar", "run 2", "visa Adam");
             Assert.Contains("dialog: OpportunityDialog (accepted)", output);
             Assert.Contains("event kOpportunityCompleted (Adam)", output);
             Assert.Contains("event kVisaLevelChanged (Adam)", output);
@@ -169,7 +169,7 @@ namespace Start.Tests
         [Fact]
         public void APetOnlyInteractionIsRefusedToAPerson()
         {
-            string output = Game.Play(0, "buy TrashPile 13 13", "pick Adam PetDig TrashPile");
+            string output = Game.Play(0, "buy TrashPile 13 13", "pick Adam PetDigThrough TrashPile");
             Assert.Contains("refused: Sims3.Gameplay.Objects.Miscellaneous.TrashPile+PetDigThrough+PetDigDefinition (Tuning_Age)", output);
         }
     }

@@ -13,12 +13,12 @@ namespace Start.Tests
         [Fact]
         public void BethAsksDanOnADateAndTheDateStarts()
         {
-            List<string> actions = new List<string> { "run 10", "cancel Beth", "pick Beth Visit Neighbours", "run 1", "cancel Beth",
+            List<string> actions = new List<string> { "run 10", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
                 "pick Beth Flirt Dan" };
             for (int i = 0; i < 3; i++)
             {
                 actions.Add("run 0.05");
-                actions.Add("pick Beth Date Dan");
+                actions.Add("pick Beth LetsGoOnDate Dan");
             }
             actions.Add("run 1");
             string output = Game.Play(0, actions.ToArray());

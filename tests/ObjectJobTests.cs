@@ -43,7 +43,7 @@ namespace Start.Tests
         public void AMagicianPerformsATrickInTheBoxOfDanger()
         {
             string output = Game.Play(0, "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:MagicianCareer",
-                "pick Adam FindActiveJob Computer", "run 0.5", "buy BoxOfDanger 14 14", "pick Adam Trick BoxOfDanger", "run 1");
+                "pick Adam FindActiveJob Computer", "run 0.5", "buy BoxOfDanger 14 14", "pick Adam DoTrick BoxOfDanger", "run 1");
             Assert.Contains("dialog: CareerSelection (accepted)", output);
             Assert.Contains("queued: Gameplay/Objects/PerformanceObjects/BoxOfDanger:", output);
             Assert.Contains("event kPerformedTrick (Adam)", output);

@@ -48,10 +48,10 @@ namespace Start.Tests
         [Fact]
         public void SimSleepsInABoughtBed()
         {
-            string output = Game.Play(0, "run 4", "buy Bed", "cancel Adam", "pick Adam Sleep Bed", "run 2");
+            string output = Game.Play(0, "run 4", "buy Bed", "cancel Adam", "pick Adam BedSleep Bed", "run 2");
             Assert.Contains("doing: Gameplay/Objects/Beds/BedSleep", output);
             Assert.Contains("event kSimFellAsleep (Adam)", output);
-            int sentToBed = output.IndexOf("> pick Adam Sleep Bed");
+            int sentToBed = output.IndexOf("> pick Adam BedSleep Bed");
             MatchCollection before = Regex.Matches(output.Substring(0, sentToBed), "Adam Hale +hunger +\\S+ energy +(\\S+)");
             MatchCollection after = Regex.Matches(output.Substring(sentToBed), "Adam Hale +hunger +\\S+ energy +(\\S+)");
             Assert.True(float.Parse(after[after.Count - 1].Groups[1].Value) > float.Parse(before[before.Count - 1].Groups[1].Value) + 20f);
@@ -73,7 +73,7 @@ namespace Start.Tests
             Sim beth = Find("Beth");
             beth.Motives.MaxEverything();
             beth.InteractionQueue.CancelAllInteractions();
-            Host.Start.Play(new string[] { "pick Beth ReadSomething BookshelfBasic", "run 4" });
+            Host.Start.Play(new string[] { "pick Beth Bookshelf_ReadSomething BookshelfBasic", "run 4" });
             Assert.Contains("event kFinishedBook (Beth)", output.ToString());
         }
 

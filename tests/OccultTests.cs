@@ -10,7 +10,7 @@ namespace Start.Tests
         [Fact]
         public void KelpMakesAMermaidAndALampReleasesAGenie()
         {
-            string output = Game.Play(0, "buy MermadicKelp", "pick Adam Eat MermadicKelp", "buy GenieLamp", "pick Beth Rub GenieLamp", "run 2");
+            string output = Game.Play(0, "buy MermadicKelp", "pick Adam EatMermadicKelp MermadicKelp", "buy GenieLamp", "pick Beth RubLamp GenieLamp", "run 2");
             Assert.Contains("event kBecameOccult (Adam)", output);
             Assert.Contains("notice: Gameplay/Memories/0c227db5:Notification", output);
             Assert.Contains("event kCleanLamp (Beth)", output);
@@ -34,10 +34,10 @@ namespace Start.Tests
         [Fact]
         public void AdamBefriendsTheMossesAndAsksTheVampireToTurnHim()
         {
-            string output = Game.Play(0, "buy Pemmican Adam", "pick Adam Eat Pemmican", "pick Adam Visit Neighbours", "run 2",
-                "pick Adam Chat Dan", "run 15.25", "buy Pemmican Adam", "pick Adam Eat Pemmican", "pick Adam AskToTurn Dan", "run 12",
-                "buy Pemmican Adam", "pick Adam Eat Pemmican", "run 12", "buy Pemmican Adam", "pick Adam Eat Pemmican", "run 12",
-                "buy Pemmican Adam", "pick Adam Eat Pemmican", "run 13");
+            string output = Game.Play(0, "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam VisitLot Neighbours", "run 2",
+                "pick Adam Chat Dan", "run 15.25", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam AskToTurn Dan", "run 12",
+                "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 12", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 12",
+                "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 13");
             Assert.DoesNotContain("Script error", output);
             Assert.Contains("notice: Gameplay/ActorSystems/OccultVampire:AskToTurnAcceptTNS", output);
             Assert.Matches(@"> pick Adam AskToTurn[\s\S]*moodlets:[^\n]* VampireBite[\s\S]*BuffVampireBiteUpdate2[\s\S]*event kBecameOccult \(Adam\)", output);

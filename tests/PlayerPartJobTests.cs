@@ -2,7 +2,8 @@ using Xunit;
 
 namespace Start.Tests
 {
-    // The player's part from the start: a second household from Create-a-Sim, and a trip for more than the planner, its days by their visas.
+    // The player's part from the start: a second household from Create-a-Sim, a trip for more than the planner, its days by their visas,
+    // and items named as a whole.
     public class PlayerPartJobTests
     {
         // Two households made in Create-a-Sim, each saved to the bin with its own id: the second one placed is the Rooks, not
@@ -24,7 +25,7 @@ namespace Start.Tests
         [Fact]
         public void BethAndCleoGoOnATripAndComeHome()
         {
-            string output = Game.Play(0f, "answer 3 3 Beth Cleo", "answer yes", "pick Beth PlanVacation PhoneCell", "run 3", "gohome", "run 2");
+            string output = Game.Play(0f, "answer 3 3 Beth Cleo", "answer yes", "pick Beth CallPlanVacation PhoneCell", "run 3", "gohome", "run 2");
             Assert.Contains("world France: household Hale: Beth at the base camp, Cleo at the base camp", output);
             Assert.Contains("funds: 19320", output);
             Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
@@ -35,11 +36,23 @@ namespace Start.Tests
         [Fact]
         public void TheTripsDaysGoUpToTheTravellersVisas()
         {
-            string output = Game.Play(0f, "answer 1 7 Adam Cleo Beth", "pick Beth PlanVacation PhoneCell",
-                "answer 1 3 Adam Cleo", "answer yes", "pick Beth PlanVacation PhoneCell", "run 1");
+            string output = Game.Play(0f, "answer 1 7 Adam Cleo Beth", "pick Beth CallPlanVacation PhoneCell",
+                "answer 1 3 Adam Cleo", "answer yes", "pick Beth CallPlanVacation PhoneCell", "run 1");
             Assert.Contains("dialog: TripPlanner (cancelled)", output);
             Assert.Contains("world China: household Hale: Adam at the base camp, Beth at the base camp, Cleo at the base camp", output);
             Assert.Contains("funds: 18050", output);
+        }
+
+        // An item is named as a whole (its name, its key's last part or a class name), not by a word inside its key: Eat, in
+        // the couch's Seating, names nothing, so Beth's pick is not in the menu and Adam's cancel leaves his Sit queued.
+        [Fact]
+        public void AWordInsideAnItemsKeyNamesNothing()
+        {
+            string output = Game.Play(0, "buy BookshelfBasic 15 10", "buy Couch 14 16", "pick Adam Bookshelf_ReadSomething BookshelfBasic", "pick Adam Sit Couch",
+                "pick Beth Eat Couch", "cancel Adam Eat", "cancel Adam Sit");
+            Assert.Matches(@"> pick Beth Eat Couch\n(?:  (?:wish|lesson)[^\n]*\n)*  not in the menu", output);
+            Assert.Matches(@"> cancel Adam Eat\n(?:  (?:wish|lesson)[^\n]*\n)*  not in the queue", output);
+            Assert.Contains("cancelled: Gameplay/Objects/Seating/Couch:Sit; queue: 1", output);
         }
     }
 }

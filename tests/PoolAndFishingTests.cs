@@ -25,7 +25,7 @@ namespace Start.Tests
         [Fact]
         public void CleoGetsIntoABoughtPoolAndSwims()
         {
-            string output = Game.Play(0, "buy Pool 24 12", "pick Cleo Swim Pool", "run 0.1", "run 1");
+            string output = Game.Play(0, "buy Pool 24 12", "pick Cleo SwimInPool Pool", "run 0.1", "run 1");
             Assert.Contains("queued: Gameplay/Pools:", output);
             Assert.Contains("doing: Gameplay/Pools:", output);
             Assert.Contains("event kFellInPool (Cleo)", output);
@@ -38,7 +38,7 @@ namespace Start.Tests
         public void CleoGoesIntoThePoolExhaustedAndStartsDrowning()
         {
             // The panel is read every 1.2 minutes from 04:12: she is in the water, drowning, for a few minutes only.
-            List<string> actions = new List<string> { "buy Pool 24 12", "run 20", "pick Cleo Swim Pool", "run 0.2" };
+            List<string> actions = new List<string> { "buy Pool 24 12", "run 20", "pick Cleo SwimInPool Pool", "run 0.2" };
             for (int i = 0; i < 10; i++)
             {
                 actions.Add("run 0.02");

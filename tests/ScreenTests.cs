@@ -10,7 +10,7 @@ namespace Start.Tests
         [Fact]
         public void TheRealEstatePanelSellsAShare()
         {
-            string output = Game.Play(0f, "run 0.05", "pick Beth Invest Bookstore", "run 1.5", "sell Bookstore", "sell Bookstore");
+            string output = Game.Play(0f, "run 0.05", "pick Beth InvestInRabbithole Bookstore", "run 1.5", "sell Bookstore", "sell Bookstore");
             Assert.Contains("sold Bookstore for 5000, funds 20000, properties left 0", output);
             Assert.Contains("the household owns no Bookstore", output);
         }

@@ -71,7 +71,7 @@ namespace Start.Tests
         [Fact]
         public void SimsHaveTraitsAndGetMoodletsFromWhatHappens()
         {
-            string output = Game.Play(0, "run 12", "buy CandyBar Adam", "pick Adam Eat CandyBar", "run 1");
+            string output = Game.Play(0, "run 12", "buy CandyBar Adam", "pick Adam EatCandyBar CandyBar", "run 1");
             Assert.Matches("Adam likes:[^\n]*; traits: \\w+", output);
             Assert.Matches("Adam likes:[^\n]*moodlets:[^\n]* Hungry", output);
             Assert.Matches("Adam likes:[^\n]*moodlets:[^\n]* SugarRush", output);

@@ -20,7 +20,7 @@ namespace Start.Tests
         [Fact]
         public void KelpIsEatenInMinutes()
         {
-            string output = Game.Play(0, "buy MermadicKelp 18 12", "pick Beth Eat MermadicKelp", "run 1");
+            string output = Game.Play(0, "buy MermadicKelp 18 12", "pick Beth EatMermadicKelp MermadicKelp", "run 1");
             Assert.Contains("event kBecameOccult (Beth)", output);
             Assert.DoesNotMatch(@"== Monday 09:00[^=]*Beth Hale[^\n]*EatMermadicKelp", output);
         }

@@ -14,9 +14,9 @@ namespace Start.Tests
         public void RefusalsPickerOverwriteEnrolmentAndMergeTakeThePlayersAnswers()
         {
             string output = Game.Play(0, "speed Slow", "pick Zed Chat Adam",
-                "buy HackySackObject 28 18", "answer Nobody", "pick Beth PlayWith HackySackObject",
+                "buy HackySackObject 28 18", "answer Nobody", "pick Beth PlayHackyWith HackySackObject",
                 "answer Elm Street", "save", "answer Elm Street", "answer no", "answer Oak Street", "save",
-                "answer ok", "answer Communications", "answer no", "answer cancel", "pick Beth EnrollInUniversity PhoneCell", "run 0.3",
+                "answer ok", "answer Communications", "answer no", "answer cancel", "pick Beth CallEnrollInUniversity PhoneCell", "run 0.3",
                 "pick Beth VisitCommunityLot TownSquare",
                 "mode cas", "casadd Elder Female", "casname Ruth Park", "casdone", "answer 2", "mode edittown",
                 "answer no", "place Park Neighbours", "answer yes", "place Park Neighbours");

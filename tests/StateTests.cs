@@ -56,7 +56,7 @@ namespace Start.Tests
         [Fact]
         public void SavedGameLoadsWithItsFundsAndGoesOnLiving()
         {
-            string output = Game.Play(0, "buy Couch", "buy PhotoBooth 20 55", "pick Adam Photo PhotoBooth", "run 1", "save Hales", "run 1", "answer 2", "mode mainmenu",
+            string output = Game.Play(0, "buy Couch", "buy PhotoBooth 20 55", "pick Adam TakePhoto PhotoBooth", "run 1", "save Hales", "run 1", "answer 2", "mode mainmenu",
                 "load Hales", "pick Beth Sit Couch", "run 2").Replace("\r", "");
             Assert.Contains("funds: 19990\n", output);
             Assert.Contains("> mode mainmenu\n  state: main menu\n", output);

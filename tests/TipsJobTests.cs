@@ -12,7 +12,7 @@ namespace Start.Tests
         public void AMagicianPerformingForTipsOnTheTownSquareIsWatchedAndTipped()
         {
             string output = Game.Play(0f, "seed 7", "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:MagicianCareer",
-                "pick Adam FindActiveJob Computer", "run 0.5", "pick Adam VisitCommunityLot TownSquare", "run 1", "pick Adam PerformForTips Adam",
+                "pick Adam FindActiveJob Computer", "run 0.5", "pick Adam VisitCommunityLot TownSquare", "run 1", "pick Adam PerformerPerformForTips Adam",
                 "run 2");
             Assert.Contains("event kPerformForTipsAsMagician (Adam)", output);
             Assert.Contains("event kGotTips (Adam)", output);

@@ -12,7 +12,7 @@ namespace Start.Tests
         public void ASingerPerformingForTipsOnTheTownSquareSingsAndIsTipped()
         {
             string output = Game.Play(0f, "seed 10", "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:SingerCareer",
-                "pick Adam FindActiveJob Computer", "run 0.5", "pick Adam VisitCommunityLot TownSquare", "run 1", "pick Adam PerformForTips Adam",
+                "pick Adam FindActiveJob Computer", "run 0.5", "pick Adam VisitCommunityLot TownSquare", "run 1", "pick Adam PerformerPerformForTips Adam",
                 "run 2");
             Assert.DoesNotContain("Script error", output);
             Assert.Contains("event kPerformForTipsAsSinger (Adam)", output);

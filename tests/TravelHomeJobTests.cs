@@ -10,7 +10,7 @@ namespace Start.Tests
         {
             // A day in China paid (20000 -> 19730); abroad Beth orders a pizza on her phone (19730 -> 19680); she goes home early
             // from the HUD and the household's funds at home are 19680, a day after it left.
-            string output = Game.Play(0f, "answer 1 1", "answer yes", "pick Beth PlanVacation PhoneCell", "run 1.5", "answer PizzaDelivery",
+            string output = Game.Play(0f, "answer 1 1", "answer yes", "pick Beth CallPlanVacation PhoneCell", "run 1.5", "answer PizzaDelivery",
                 "pick Beth CallServices PhoneCell", "run 4", "gohome", "run 1", "run 1");
             Assert.Contains("event kOrderedService (Beth)", output);
             int home = output.IndexOf("world SunsetValley: household Hale");

@@ -10,7 +10,7 @@ namespace Start.Tests
         public void AOneDayTripEndsAtMidnightWithAdamHomeAndHisPhone()
         {
             // A day in China: at midnight the trip's day is spent, the household travels home and Adam orders a pizza on his phone there.
-            string output = Game.Play(0f, "answer 1 1", "answer yes", "pick Adam PlanVacation PhoneCell", "run 16", "answer PizzaDelivery", "pick Adam CallServices PhoneCell", "run 1");
+            string output = Game.Play(0f, "answer 1 1", "answer yes", "pick Adam CallPlanVacation PhoneCell", "run 16", "answer PizzaDelivery", "pick Adam CallServices PhoneCell", "run 1");
             Assert.Contains("world China: household Hale: Adam at the base camp", output);
             Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
             Assert.Contains("event kReturnedFromVacation (Adam)", output);
@@ -24,7 +24,7 @@ namespace Start.Tests
         public void AdamCutsAThreeDayTripShortFromTheHud()
         {
             // Home again, his visa panel holds the one day he spent in China.
-            string output = Game.Play(0f, "answer 1 3", "answer yes", "pick Adam PlanVacation PhoneCell", "run 3", "gohome", "run 1", "visa Adam");
+            string output = Game.Play(0f, "answer 1 3", "answer yes", "pick Adam CallPlanVacation PhoneCell", "run 3", "gohome", "run 1", "visa Adam");
             Assert.Contains("going home: the household on day 1", output);
             Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
             Assert.Contains("visa China: level 0, points 0, days 1", output);
@@ -38,7 +38,7 @@ namespace Start.Tests
         public void HomeFromATripTheFamilyLivesAtHome()
         {
             string output = Game.Play(0f, "buy Bed 20 14", "buy Bed 24 14", "buy Bed 28 14", "run 10", "answer 1 3 Beth", "answer yes",
-                "pick Adam PlanVacation PhoneCell", "run 2", "gohome", "run 1", "buy Pemmican", "buy Pemmican", "buy Pemmican", "run 1");
+                "pick Adam CallPlanVacation PhoneCell", "run 2", "gohome", "run 1", "buy Pemmican", "buy Pemmican", "buy Pemmican", "run 1");
             int home = output.IndexOf("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home");
             Assert.True(home > 0, output);
             string hour = output.Substring(output.LastIndexOf("> run 1"));

@@ -9,7 +9,7 @@ namespace Start.Tests
         [Fact]
         public void AdamVisitsTheMossesAndChatsWithDan()
         {
-            string output = Game.Play(0, "run 10", "pick Adam Visit Neighbours", "run 1", "pick Adam Chat Dan", "run 1");
+            string output = Game.Play(0, "run 10", "pick Adam VisitLot Neighbours", "run 1", "pick Adam Chat Dan", "run 1");
             Assert.Matches(@"event kVisitLot \(Adam\)[\s\S]*> pick Adam Chat Dan\s+(wish offered[^\n]*\s+)?queued: \S*Action:Chat on Dan", output);
         }
 
@@ -21,9 +21,9 @@ namespace Start.Tests
         public void AdamMeetsACelebrityAndGainsCelebrityPoints()
         {
             string output = Game.Play(0, "run 12", "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican",
-                "run 9", "pick Adam Visit Neighbours", "run 1");
-            Assert.Matches(@"> pick Adam Visit Neighbours\s+queued[\s\S]*event kMetSim \(Dan\)", output);
-            Assert.Matches(@"> pick Adam Visit Neighbours\s+queued[\s\S]*event kGainCelebrityPoints \(Adam\)", output);
+                "run 9", "pick Adam VisitLot Neighbours", "run 1");
+            Assert.Matches(@"> pick Adam VisitLot Neighbours\s+queued[\s\S]*event kMetSim \(Dan\)", output);
+            Assert.Matches(@"> pick Adam VisitLot Neighbours\s+queued[\s\S]*event kGainCelebrityPoints \(Adam\)", output);
         }
 
         // Adam, who now socializes all Monday without eating, is given the pemmican at 21:00, when he stands idle, so he
@@ -33,7 +33,7 @@ namespace Start.Tests
         [Fact]
         public void AdamGreetsACelebrityWhoIsImpressedAndChatsWithHim()
         {
-            string output = Game.Play(0, "run 13", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 7.5", "pick Adam Visit Neighbours", "run 0.5",
+            string output = Game.Play(0, "run 13", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 7.5", "pick Adam VisitLot Neighbours", "run 0.5",
                 "pick Adam GreetCelebrity Eve", "run 1", "pick Adam Chat Eve");
             Assert.Matches(@"event kImpressedCelebritySim \(Adam\)", output);
             Assert.Contains("notice: Gameplay/Excel/Notifications/Notifications:CelebrityGreetAccepted", output);
@@ -45,7 +45,7 @@ namespace Start.Tests
         [Fact]
         public void TheGenieGrantsItsSummonersWish()
         {
-            string output = Game.Play(0, "buy GenieLamp 22 16", "pick Beth Rub GenieLamp", "run 0.2", "answer 1", "pick Beth Wish Gameplay/SimNames/FemaleName:Name0", "answer 1", "pick Beth Wish Gameplay/SimNames/MaleName:Name0", "run 2");
+            string output = Game.Play(0, "buy GenieLamp 22 16", "pick Beth RubLamp GenieLamp", "run 0.2", "answer 1", "pick Beth Wish Gameplay/SimNames/FemaleName:Name0", "answer 1", "pick Beth Wish Gameplay/SimNames/MaleName:Name0", "run 2");
             Assert.Contains("dialog: GenieWishSelection (accepted)", output);
             Assert.Contains("notice: Gameplay/Objects/Rewards/GenieLamp:GenieGrantedWishTNS", output);
             Assert.Contains("funds: 30000", output);

@@ -25,7 +25,7 @@ namespace Start.Tests
         public void OpportunityOfferedByACallIsAcceptedAndCompleted()
         {
             string output = Game.Play(0, "answer yes", "run 12", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 2", "buy BookshelfBasic",
-                "pick Adam ReadSomething BookshelfBasic", "run 2");
+                "pick Adam Bookshelf_ReadSomething BookshelfBasic", "run 2");
             Assert.Contains("event kOpportunityTracked (Adam)", output);
             Assert.Contains("dialog: OpportunityDialog (accepted)", output);
             Assert.Contains("event kOpportunityCompleted (Adam)", output);

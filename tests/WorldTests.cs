@@ -29,7 +29,7 @@ namespace Start.Tests
         {
             // Adam walks to the grocery and buys a share, and buys the lot for sale (free, its cost is 0). The share's weekly
             // payout comes on Monday at nine, a week after a share bought on the first morning, so a short game doesn't show it.
-            string output = Game.Play(0f, "run 0.1", "pick Adam Invest Grocery", "pick Adam PurchaseVenue ForSale", "run 2");
+            string output = Game.Play(0f, "run 0.1", "pick Adam InvestInRabbithole Grocery", "pick Adam PurchaseVenue ForSale", "run 2");
             // Two purchases: in one hour's report (x2) or in two.
             Assert.Matches("event kBoughtProperty \\(Adam\\)( x2|[^\\n]*\\n(.*\\n)*.*event kBoughtProperty \\(Adam\\))", output);
             Assert.Contains("funds: 15000", output);
@@ -41,7 +41,7 @@ namespace Start.Tests
         {
             // The planner's first destination for three days, Adam alone: 200 a day and 70 for an adult. The time portal's
             // warning is accepted; he drives off, the world changes and the arrival puts him up at the base camp.
-            string output = Game.Play(0f, "answer 1 3", "answer yes", "pick Adam PlanVacation PhoneCell", "run 2");
+            string output = Game.Play(0f, "answer 1 3", "answer yes", "pick Adam CallPlanVacation PhoneCell", "run 2");
             Assert.Contains("funds: 19330", output);
             Assert.Contains("event kVacationTelemetryInfo", output);
             Assert.Contains("world China: household Hale: Adam at the base camp", output);
@@ -55,7 +55,7 @@ namespace Start.Tests
             // food and its roommates starve (the first dies after 02:00, the rest stop to mourn), so at midnight he walks to the
             // town square, where none of them takes his pemmican first. Fed, he goes to Tuesday's course (the term's courses
             // start the day after enrolment, the last at 18:00; the run goes on to Tuesday evening, past the course's end).
-            string output = Game.Play(0f, "answer ok", "answer Science", "answer yes", "pick Adam EnrollInUniversity PhoneCell", "run 16",
+            string output = Game.Play(0f, "answer ok", "answer Science", "answer yes", "pick Adam CallEnrollInUniversity PhoneCell", "run 16",
                 "pick Adam VisitCommunityLot TownSquare", "run 1", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 20");
             Assert.Contains("dialog: Enrollment (accepted)", output);
             Assert.Contains("event kEnrolledInUniversity (Adam)", output);
@@ -74,7 +74,7 @@ namespace Start.Tests
             // his progress is committed, he walks to the moving van with his suitcase and the household is home again, with the
             // funds it came back with (what the term cost taken), where his degrees panel shows the term's credit (one course a
             // day for a week at a passing grade) and his grade (in the seeded course an A).
-            List<string> actions = new List<string> { "answer ok", "answer Science", "answer yes", "pick Adam EnrollInUniversity PhoneCell", "run 16",
+            List<string> actions = new List<string> { "answer ok", "answer Science", "answer yes", "pick Adam CallEnrollInUniversity PhoneCell", "run 16",
                 "pick Adam VisitCommunityLot TownSquare", "run 1" };
             for (int i = 0; i < 20; i++)
             {
