@@ -175,7 +175,7 @@ namespace Host
             Say(target == null ? "  no lot " + lotName : "  no household " + family + " in the bin");
         }
 
-        // The lifetime rewards panel: SIM buys the reward trait, paid from its spendable happiness.
+        // The lifetime rewards panel: SIM buys a reward trait it offers (those valid for SIM's age and species), paid from its spendable happiness.
         private static void Reward(Sim sim, string name)
         {
             TraitNames guid;
@@ -184,6 +184,11 @@ namespace Host
             if (trait == null || !trait.IsReward)
             {
                 Say("  no reward " + name);
+            }
+            else if (!trait.TraitValidForAgeSpecies(desc.GetCASAGSAvailabilityFlags()))
+            {
+                // The panel offers the rewards valid for the sim's age and species, as Create-a-Sim offers traits.
+                Say("  not offered: " + guid + " (not for a " + desc.Age + " " + desc.Species + ")");
             }
             else if (sim.TraitManager.HasElement(guid))
             {
