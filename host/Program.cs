@@ -180,10 +180,43 @@ namespace Host
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("rakeJig", ProductVersion.EP8), typeof(Jig).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("racoon_trashcan_jig", ProductVersion.EP5), typeof(Jig).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("HelpWithHomeworkJig"), typeof(SocialJigTwoPerson).FullName);
-            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("SleepingJig"), typeof(Sims3.Gameplay.ActorSystems.BuffExhausted.PassOut.Jig).FullName);
-            // The passed-out sim's jig model holds the one-person jig's routing slot, where the sim lies down (BuffExhausted.PassOut).
-            Slots.SetSlotNames(GlobalFunctions.CreateProductKey("SleepingJig"), null, new Slot[] { SocialJigOnePerson.RoutingSlots.SimA });
+            // The passed-out sim's and horse's jig models hold the one-person jig's routing slot, where they lie down (BuffExhausted.PassOut).
+            foreach (ResourceKey sleepingJig in new ResourceKey[] { GlobalFunctions.CreateProductKey("SleepingJig"), GlobalFunctions.CreateProductKey("horsePassOutJig", ProductVersion.EP5) })
+            {
+                Simulator.RegisterObjectResource(sleepingJig, typeof(Sims3.Gameplay.ActorSystems.BuffExhausted.PassOut.Jig).FullName);
+                Slots.SetSlotNames(sleepingJig, null, new Slot[] { SocialJigOnePerson.RoutingSlots.SimA });
+            }
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("kickyBag_dual_jig", ProductVersion.EP9), typeof(SocialJigTwoPerson).FullName);
+            // The other jigs the code creates by resource names that are not their classes' names, each as the class it is taken for
+            // where it is made (the umbrella's upgrade spot, the spell, jetpack, lifeguard, skating, fight and pet jigs...).
+            foreach ((string name, ProductVersion version, Type type) jig in new (string, ProductVersion, Type)[] {
+                ("umbrellaUpgrade_jig", ProductVersion.EP8, typeof(Jig)), ("horseTwoStoryAnimJig", ProductVersion.EP5, typeof(Jig)), ("elderCaneIdle_Jig", ProductVersion.EP7, typeof(Jig)),
+                ("moonBounce_jig", ProductVersion.EP11, typeof(Jig)), ("improvedProtesting_jig", ProductVersion.EP4, typeof(Jig)), ("sweep_jig", ProductVersion.EP10, typeof(Jig)),
+                ("lifeguardRescueWaterRouting_jig", ProductVersion.EP10, typeof(Jig)), ("kraken_jig", ProductVersion.EP10, typeof(JigHasFootprintOnWorldLot)),
+                ("simPlaceInWater_jig", ProductVersion.EP9, typeof(JigHasFootprintOnWorldLot)), ("simPlaceInWater_jig", ProductVersion.EP10, typeof(JigHasFootprintOnWorldLot)),
+                ("poolLounger_jig", ProductVersion.SP4, typeof(JigHasFootprintOnWorldLot)), ("skatingPondSpinSingle_jig", ProductVersion.EP8, typeof(JigHasFootprintOnWorldLot)),
+                ("skatingSpinSingle_jig", ProductVersion.EP8, typeof(JigHasFootprintOnWorldLot)), ("skatingSpinCouple_jig", ProductVersion.EP8, typeof(Sims3.Gameplay.Objects.CouplesSpinJig)),
+                ("horse_ageTransitionJig", ProductVersion.EP5, typeof(SocialJigOnePerson)), ("jetpackTakeOff_jig", ProductVersion.EP11, typeof(SocialJigOnePerson)),
+                ("jetpackLandFail_jig", ProductVersion.EP11, typeof(SocialJigOnePerson)), ("practiceSpell_jig", ProductVersion.EP5, typeof(SocialJigOnePerson)),
+                ("practiceSpell_jig", ProductVersion.EP7, typeof(SocialJigOnePerson)), ("mermDehydrate_jig", ProductVersion.EP10, typeof(SocialJigOnePerson)),
+                ("simFreezingJig", ProductVersion.EP5, typeof(SocialJigOnePerson)), ("vehicleUFO_jig", ProductVersion.EP8, typeof(SocialJigTwoPerson)),
+                ("jetpackFlyAround_jig", ProductVersion.EP11, typeof(SocialJigTwoPerson)), ("throwPotionAt_jig", ProductVersion.BaseGame, typeof(SocialJigTwoPerson)),
+                ("castSpellDuel_jig", ProductVersion.EP7, typeof(SocialJigTwoPerson)), ("castSpell_jig", ProductVersion.EP5, typeof(SocialJigTwoPerson)),
+                ("cloudRay_jig", ProductVersion.EP8, typeof(SocialJigTwoPerson)), ("cameraVideoMediumJig", ProductVersion.EP3, typeof(SocialJigTwoPerson)),
+                ("kitPerformer_solicit_jig", ProductVersion.EP6, typeof(SocialJigTwoPerson)), ("lifeguardRescueWater_jig", ProductVersion.EP10, typeof(SocialJigTwoPerson)),
+                ("SocialJigTwoPerson_3Unit", ProductVersion.BaseGame, typeof(SocialJigTwoPerson)), ("SocialJigTwoPerson_1Unit", ProductVersion.BaseGame, typeof(SocialJigTwoPerson)),
+                ("SocialJigTwoPerson_0_35Unit", ProductVersion.BaseGame, typeof(SocialJigTwoPerson)), ("SocialJigTwoPersonElboWest", ProductVersion.EP3, typeof(SocialJigTwoPerson)),
+                ("TeachToWalkJig", ProductVersion.BaseGame, typeof(SocialJigTwoPerson)), ("playingInOcean_jig", ProductVersion.EP10, typeof(SocialJigTwoPerson)),
+                ("daycareProblems_1pt25_r2_c0_jig", ProductVersion.EP4, typeof(SocialJigTwoPerson)), ("horseMountDismountJig", ProductVersion.EP5, typeof(SocialJigTwoPersonMountHorse)),
+                ("vehicleUFO_invasion_jig", ProductVersion.EP8, typeof(Sims3.Gameplay.Objects.Vehicles.CarUFO.InvasionJig)), ("tellTale_jig", ProductVersion.EP4, typeof(Sims3.Gameplay.ActiveCareer.ActiveCareers.TellTaleJig)),
+                ("barBrawlJig", ProductVersion.EP3, typeof(Sims3.Gameplay.Situations.BarBrawlSituation.BarBrawlJig)), ("playFetchJig", ProductVersion.EP5, typeof(Sims3.Gameplay.PetObjects.PlayFetchJig)),
+                ("catHuntJig", ProductVersion.EP5, typeof(Sims3.Gameplay.ObjectComponents.CatHuntingJig)), ("genericCatSurfaceJig", ProductVersion.EP5, typeof(Sims3.Gameplay.ActorSystems.CatSurfaceJig)),
+                ("playFetchWerewolf_jig", ProductVersion.EP7, typeof(Sims3.Gameplay.ActorSystems.WerewolfPlayFetchJig)), ("ballFightLarge_jig", ProductVersion.EP8, typeof(Sims3.Gameplay.Objects.SnowWaterFight)),
+                ("ballFightSmall_jig", ProductVersion.EP8, typeof(Sims3.Gameplay.Objects.SnowWaterFight)), ("dewFightLarge_jig", ProductVersion.EP19, typeof(Sims3.Gameplay.Objects.SnowWaterFight)),
+                ("dewFightSmall_jig", ProductVersion.EP19, typeof(Sims3.Gameplay.Objects.SnowWaterFight)), ("dewFightSmall_jig", ProductVersion.EP11, typeof(Sims3.Gameplay.Objects.SnowWaterFight)) })
+            {
+                Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(jig.name, jig.version), jig.type.FullName);
+            }
             // The spot a singer sings a singagram on to its listener (SingerCareer.SingAGram).
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("singAGramFxPack_perform_jig", ProductVersion.EP7), typeof(SocialJigTwoPerson).FullName);
             // The spots a performance artist, a magician and a singer perform for tips on (PerformanceCareer.PerformerPerformForTips).
