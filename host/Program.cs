@@ -583,10 +583,10 @@ namespace Host
                     break;
                 case "seasons":
                     // The options menu's season lengths, in days, for every season: its slider runs from the shortest to the longest.
-                    int days = int.Parse(words[1], CultureInfo.InvariantCulture);
-                    if (days < Options.MinSeasonDays || days > Options.MaxSeasonDays)
+                    int days;
+                    if (!int.TryParse(words[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out days) || days < Options.MinSeasonDays || days > Options.MaxSeasonDays)
                     {
-                        Say("  seasons refused: " + days + " days, not " + Options.MinSeasonDays + " to " + Options.MaxSeasonDays);
+                        Say("  seasons refused: " + words[1] + " days, not " + Options.MinSeasonDays + " to " + Options.MaxSeasonDays);
                         break;
                     }
                     foreach (Sims3.SimIFace.Enums.Season season in new Sims3.SimIFace.Enums.Season[] { Sims3.SimIFace.Enums.Season.Summer, Sims3.SimIFace.Enums.Season.Fall, Sims3.SimIFace.Enums.Season.Winter, Sims3.SimIFace.Enums.Season.Spring })
