@@ -181,10 +181,43 @@ namespace Host
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("rakeJig", ProductVersion.EP8), typeof(Jig).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("racoon_trashcan_jig", ProductVersion.EP5), typeof(Jig).FullName);
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("HelpWithHomeworkJig"), typeof(SocialJigTwoPerson).FullName);
-            Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("SleepingJig"), typeof(Sims3.Gameplay.ActorSystems.BuffExhausted.PassOut.Jig).FullName);
-            // The passed-out sim's jig model holds the one-person jig's routing slot, where the sim lies down (BuffExhausted.PassOut).
-            Slots.SetSlotNames(GlobalFunctions.CreateProductKey("SleepingJig"), null, new Slot[] { SocialJigOnePerson.RoutingSlots.SimA });
+            // The passed-out sim's and horse's jig models hold the one-person jig's routing slot, where they lie down (BuffExhausted.PassOut).
+            foreach (ResourceKey sleepingJig in new ResourceKey[] { GlobalFunctions.CreateProductKey("SleepingJig"), GlobalFunctions.CreateProductKey("horsePassOutJig", ProductVersion.EP5) })
+            {
+                Simulator.RegisterObjectResource(sleepingJig, typeof(Sims3.Gameplay.ActorSystems.BuffExhausted.PassOut.Jig).FullName);
+                Slots.SetSlotNames(sleepingJig, null, new Slot[] { SocialJigOnePerson.RoutingSlots.SimA });
+            }
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("kickyBag_dual_jig", ProductVersion.EP9), typeof(SocialJigTwoPerson).FullName);
+            // The other jigs the code creates by resource names that are not their classes' names, each as the class it is taken for
+            // where it is made (the umbrella's upgrade spot, the spell, jetpack, lifeguard, skating, fight and pet jigs...).
+            foreach ((string name, ProductVersion version, Type type) jig in new (string, ProductVersion, Type)[] {
+                ("umbrellaUpgrade_jig", ProductVersion.EP8, typeof(Jig)), ("horseTwoStoryAnimJig", ProductVersion.EP5, typeof(Jig)), ("elderCaneIdle_Jig", ProductVersion.EP7, typeof(Jig)),
+                ("moonBounce_jig", ProductVersion.EP11, typeof(Jig)), ("improvedProtesting_jig", ProductVersion.EP4, typeof(Jig)), ("sweep_jig", ProductVersion.EP10, typeof(Jig)),
+                ("lifeguardRescueWaterRouting_jig", ProductVersion.EP10, typeof(Jig)), ("kraken_jig", ProductVersion.EP10, typeof(JigHasFootprintOnWorldLot)),
+                ("simPlaceInWater_jig", ProductVersion.EP9, typeof(JigHasFootprintOnWorldLot)), ("simPlaceInWater_jig", ProductVersion.EP10, typeof(JigHasFootprintOnWorldLot)),
+                ("poolLounger_jig", ProductVersion.SP4, typeof(JigHasFootprintOnWorldLot)), ("skatingPondSpinSingle_jig", ProductVersion.EP8, typeof(JigHasFootprintOnWorldLot)),
+                ("skatingSpinSingle_jig", ProductVersion.EP8, typeof(JigHasFootprintOnWorldLot)), ("skatingSpinCouple_jig", ProductVersion.EP8, typeof(Sims3.Gameplay.Objects.CouplesSpinJig)),
+                ("horse_ageTransitionJig", ProductVersion.EP5, typeof(SocialJigOnePerson)), ("jetpackTakeOff_jig", ProductVersion.EP11, typeof(SocialJigOnePerson)),
+                ("jetpackLandFail_jig", ProductVersion.EP11, typeof(SocialJigOnePerson)), ("practiceSpell_jig", ProductVersion.EP5, typeof(SocialJigOnePerson)),
+                ("practiceSpell_jig", ProductVersion.EP7, typeof(SocialJigOnePerson)), ("mermDehydrate_jig", ProductVersion.EP10, typeof(SocialJigOnePerson)),
+                ("simFreezingJig", ProductVersion.EP5, typeof(SocialJigOnePerson)), ("vehicleUFO_jig", ProductVersion.EP8, typeof(SocialJigTwoPerson)),
+                ("jetpackFlyAround_jig", ProductVersion.EP11, typeof(SocialJigTwoPerson)), ("throwPotionAt_jig", ProductVersion.BaseGame, typeof(SocialJigTwoPerson)),
+                ("castSpellDuel_jig", ProductVersion.EP7, typeof(SocialJigTwoPerson)), ("castSpell_jig", ProductVersion.EP5, typeof(SocialJigTwoPerson)),
+                ("cloudRay_jig", ProductVersion.EP8, typeof(SocialJigTwoPerson)), ("cameraVideoMediumJig", ProductVersion.EP3, typeof(SocialJigTwoPerson)),
+                ("kitPerformer_solicit_jig", ProductVersion.EP6, typeof(SocialJigTwoPerson)), ("lifeguardRescueWater_jig", ProductVersion.EP10, typeof(SocialJigTwoPerson)),
+                ("SocialJigTwoPerson_3Unit", ProductVersion.BaseGame, typeof(SocialJigTwoPerson)), ("SocialJigTwoPerson_1Unit", ProductVersion.BaseGame, typeof(SocialJigTwoPerson)),
+                ("SocialJigTwoPerson_0_35Unit", ProductVersion.BaseGame, typeof(SocialJigTwoPerson)), ("SocialJigTwoPersonElboWest", ProductVersion.EP3, typeof(SocialJigTwoPerson)),
+                ("TeachToWalkJig", ProductVersion.BaseGame, typeof(SocialJigTwoPerson)), ("playingInOcean_jig", ProductVersion.EP10, typeof(SocialJigTwoPerson)),
+                ("daycareProblems_1pt25_r2_c0_jig", ProductVersion.EP4, typeof(SocialJigTwoPerson)), ("horseMountDismountJig", ProductVersion.EP5, typeof(SocialJigTwoPersonMountHorse)),
+                ("vehicleUFO_invasion_jig", ProductVersion.EP8, typeof(Sims3.Gameplay.Objects.Vehicles.CarUFO.InvasionJig)), ("tellTale_jig", ProductVersion.EP4, typeof(Sims3.Gameplay.ActiveCareer.ActiveCareers.TellTaleJig)),
+                ("barBrawlJig", ProductVersion.EP3, typeof(Sims3.Gameplay.Situations.BarBrawlSituation.BarBrawlJig)), ("playFetchJig", ProductVersion.EP5, typeof(Sims3.Gameplay.PetObjects.PlayFetchJig)),
+                ("catHuntJig", ProductVersion.EP5, typeof(Sims3.Gameplay.ObjectComponents.CatHuntingJig)), ("genericCatSurfaceJig", ProductVersion.EP5, typeof(Sims3.Gameplay.ActorSystems.CatSurfaceJig)),
+                ("playFetchWerewolf_jig", ProductVersion.EP7, typeof(Sims3.Gameplay.ActorSystems.WerewolfPlayFetchJig)), ("ballFightLarge_jig", ProductVersion.EP8, typeof(Sims3.Gameplay.Objects.SnowWaterFight)),
+                ("ballFightSmall_jig", ProductVersion.EP8, typeof(Sims3.Gameplay.Objects.SnowWaterFight)), ("dewFightLarge_jig", ProductVersion.EP19, typeof(Sims3.Gameplay.Objects.SnowWaterFight)),
+                ("dewFightSmall_jig", ProductVersion.EP19, typeof(Sims3.Gameplay.Objects.SnowWaterFight)), ("dewFightSmall_jig", ProductVersion.EP11, typeof(Sims3.Gameplay.Objects.SnowWaterFight)) })
+            {
+                Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(jig.name, jig.version), jig.type.FullName);
+            }
             // The spot a singer sings a singagram on to its listener (SingerCareer.SingAGram).
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("singAGramFxPack_perform_jig", ProductVersion.EP7), typeof(SocialJigTwoPerson).FullName);
             // The spots a performance artist, a magician and a singer perform for tips on (PerformanceCareer.PerformerPerformForTips).
@@ -552,10 +585,10 @@ namespace Host
                     break;
                 case "seasons":
                     // The options menu's season lengths, in days, for every season: its slider runs from the shortest to the longest.
-                    int days = int.Parse(words[1], CultureInfo.InvariantCulture);
-                    if (days < Options.MinSeasonDays || days > Options.MaxSeasonDays)
+                    int days;
+                    if (!int.TryParse(words[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out days) || days < Options.MinSeasonDays || days > Options.MaxSeasonDays)
                     {
-                        Say("  seasons refused: " + days + " days, not " + Options.MinSeasonDays + " to " + Options.MaxSeasonDays);
+                        Say("  seasons refused: " + words[1] + " days, not " + Options.MinSeasonDays + " to " + Options.MaxSeasonDays);
                         break;
                     }
                     foreach (Sims3.SimIFace.Enums.Season season in new Sims3.SimIFace.Enums.Season[] { Sims3.SimIFace.Enums.Season.Summer, Sims3.SimIFace.Enums.Season.Fall, Sims3.SimIFace.Enums.Season.Winter, Sims3.SimIFace.Enums.Season.Spring })
@@ -814,7 +847,7 @@ namespace Host
             return nearest;
         }
 
-        // The pie menu: the player selects the sim, clicks the target, and picks the item whose name has ITEM.
+        // The pie menu: the player selects the sim, clicks the target, and picks the item that ITEM names (Names).
         private static void Pick(Sim actor, string item, string targetName, bool onGround = false)
         {
             GameObject target = FindTarget(actor, targetName);
@@ -901,8 +934,8 @@ namespace Host
             Say("  not in the menu; it offers: " + string.Join(", ", offered));
         }
 
-        // The HUD's interaction queue: the player selects SIM and clicks the icon of its interaction whose name or interaction
-        // definition contains ITEM (the running one when none is given); the queue cancels it as the HUD asks it to.
+        // The HUD's interaction queue: the player selects SIM and clicks the icon of its interaction that ITEM names (Names; the
+        // running one when none is given); the queue cancels it as the HUD asks it to.
         private static void Cancel(Sim sim, string item)
         {
             if (!PlumbBob.SelectActor(sim))
@@ -957,7 +990,8 @@ namespace Host
             return picked;
         }
 
-        // The item's name, or its definition's class name with the classes it is nested in (Nap+Definition), not their namespace.
+        // The item's whole name or its key's last part (Sit of Gameplay/Objects/Seating/Couch:Sit), or a class name of its definition,
+        // with the classes it is nested in or not (Nap, Nap+Definition), not their namespace.
         private static bool Names(InteractionObjectPair iop, string menuName, string item)
         {
             string name = iop.InteractionDefinition.GetType().Name;
@@ -965,8 +999,9 @@ namespace Host
             {
                 name = type.Name + "+" + name;
             }
-            return (menuName != null && menuName.IndexOf(item, StringComparison.OrdinalIgnoreCase) >= 0)
-                || name.IndexOf(item, StringComparison.OrdinalIgnoreCase) >= 0;
+            return (menuName != null && (string.Equals(menuName, item, StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(menuName.Substring(menuName.LastIndexOfAny(new char[] { '/', ':' }) + 1), item, StringComparison.OrdinalIgnoreCase)))
+                || ("+" + name + "+").IndexOf("+" + item + "+", StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         // The HUD's mode buttons and the options menu.
