@@ -281,6 +281,8 @@ namespace Sims3.Gameplay.Actors
             {
                 OnLotChangedEvent(this, previous, current);
             }
+            EventTracker.SendEvent(EventTypeId.kEventSimMovedToLot, this, current);
+            EventTracker.SendEvent(new GuidEvent<CommercialLotSubType>(EventTypeId.kEventSimMovedToLotOfType, this, current, current.CommercialLotSubType));
         }
 
         public override string ToString()
