@@ -26,5 +26,23 @@ namespace Start.Tests
             Assert.Contains("event kStartedDate (Beth)", output);
             Assert.Contains("event kStartedDate (Dan)", output);
         }
+
+        // The same date, then Beth, its leader, goes home: her lot change is sent (kEventSimMovedToLot), so Dan follows
+        // her there, and the date goes on until, in the small hours, the unhappy Dan leaves it and it finishes for both.
+        [Fact]
+        public void BethGoesHomeFromTheDateDanFollowsAndTheDateEnds()
+        {
+            List<string> actions = new List<string> { "run 10", "cancel Beth", "pick Beth Visit Neighbours", "run 1", "cancel Beth",
+                "pick Beth Flirt Dan" };
+            for (int i = 0; i < 3; i++)
+            {
+                actions.Add("run 0.05");
+                actions.Add("pick Beth Date Dan");
+            }
+            actions.AddRange(new string[] { "run 1", "pick Beth GoHome Home", "run 7" });
+            string output = Game.Play(0, actions.ToArray());
+            Assert.Matches(@"> pick Beth GoHome Home[\s\S]*event kEventSimMovedToLot \(Dan\)[\s\S]*event kFinishedDate \(Dan\)", output);
+            Assert.Contains("event kFinishedDate (Beth)", output);
+        }
     }
 }
