@@ -1618,7 +1618,7 @@ namespace Sims3.SimIFace
         private int mTicksSinceTravellingEvent;
 
         // The engine's part of following a route: each simulator tick the follower moves along the planned paths by its
-        // speed; segment ends and arrival raise route events to the given handler and to the registered callbacks. A planned
+        // speed for each unit of game time the tick advances (a walk takes the same game time at any game speed); segment ends and arrival raise route events to the given handler and to the registered callbacks. A planned
         // route with nothing to walk still starts, and arrives on the next tick.
         public bool StartFollowing(RouteEventCallback callback, float speedPerTick)
         {
@@ -1674,7 +1674,7 @@ namespace Sims3.SimIFace
 
         private void Advance()
         {
-            float step = mSpeedPerTick;
+            float step = GameUtils.IsPaused() ? 0f : mSpeedPerTick * GameUtils.GetGameTimeScale();
             ObjectGuid follower = Follower != null ? Follower.ObjectId : ObjectGuid.InvalidObjectGuid;
             // Every travelling-event interval (seconds, as the follower set it) of following, the follower hears where it is.
             object interval = GetSetting("TravellingEventInterval", follower);
