@@ -9,7 +9,8 @@ using Xunit;
 namespace Start.Tests
 {
     // The engine's part that the player's actions rest on, through the start (host/): the HUD's speed buttons drive
-    // the clock, and the world the engine loads tells lots their type and objects their lot and room.
+    // the clock, a walk takes the same game time at any speed, and the world the engine loads tells lots their type and
+    // objects their lot and room.
     [Collection("One game: Start.Tests.StandInTests")]
     public class StandInTests
     {
@@ -32,6 +33,20 @@ namespace Start.Tests
             Host.Start.Play(new string[] { "speed normal" });
             Assert.True(normalSpan > 0);
             Assert.True(SimClock.CurrentTicks - fast > normalSpan);
+        }
+
+        // At Fast speed a walk takes the game time it takes at Normal: Cleo reaches school and Adam work by the start hour
+        // on Tuesday, so she finishes her day there and he is paid (walking a fixed distance a tick, both came late and
+        // were sent home).
+        [Fact]
+        public void AtFastTheFamilyReachesSchoolAndWorkOnTime()
+        {
+            string output = Game.Play(0, "speed Fast", "pick Adam JoinCareerMilitary MilitaryBase", "buy Bed 18 14", "buy Bed 22 14",
+                "buy Bed 26 14", "run 6", "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican",
+                "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "run 27.5");
+            Assert.Contains("event kFinishedSchool (Cleo)", output);
+            Assert.Contains("event kGotPaid (Adam)", output);
+            Assert.DoesNotContain("Script error", output);
         }
 
         [Fact]
