@@ -1,6 +1,7 @@
 // Stand-in for the engine's StateMachineClient: one actor's handle on an animation state machine. It keeps the actors,
 // parameters and current states it was given. It plays no animation, but a requested state takes as long as the engine
-// plays a clip (kClipTicks) before its state-entered handlers, then the script events registered for it, fire: a
+// plays a clip (kClipTicks) before its state-entered handlers, then the script events registered for it (those its clip
+// fires, where the gameplay tells the clips apart), fire: a
 // synchronous request sleeps the calling task that long and then returns, an asynchronous one returns at once and its
 // events fire on a later tick; a state so asked for plays on, its persistent script events firing each time its clip comes
 // round, until the client is asked for another state.
@@ -41,6 +42,14 @@ namespace Sims3.SimIFace
         public const uint kStateEnteredSubType = 1u;
         // A clip of the engine's lasts a couple of seconds (StopWatch.kTicksPerSecond ticks a second).
         public const uint kClipTicks = 2u * (uint)StopWatch.kTicksPerSecond;
+
+        // A script event that only one clip of its machine fires, where the gameplay registers events for several clips and
+        // the clip it plays decides which runs (machine:event, clip): the werewolf's Transformation fires 100 in its
+        // HumanToWerewolf clip and 101 in WerewolfToHuman. Any other event fires in whatever clip plays.
+        private static readonly Dictionary<string, string> sEventClips = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "Transformation:100", "HumanToWerewolf" }, { "Transformation:101", "WerewolfToHuman" }
+        };
 
         private static readonly Dictionary<string, StateMachineClient> sClients = new Dictionary<string, StateMachineClient>();
 
@@ -357,7 +366,7 @@ namespace Sims3.SimIFace
         private void PlayOut(string state)
         {
             FireStateEntered(state);
-            FireScriptEvents();
+            FireScriptEvents(state);
         }
 
         // An asynchronous request returns at once; the clip, and so its state-entered and script events, play out
@@ -403,7 +412,7 @@ namespace Sims3.SimIFace
                     }
                     else
                     {
-                        mClient.FireScriptEvents();
+                        mClient.FireScriptEvents(mState);
                     }
                     first = false;
                 }
@@ -420,9 +429,10 @@ namespace Sims3.SimIFace
             }
         }
 
-        private void FireScriptEvents()
+        private void FireScriptEvents(string state)
         {
-            List<Handler> handlers = Matching(delegate(Handler h) { return h.State == null; });
+            string clip;
+            List<Handler> handlers = Matching(delegate(Handler h) { return h.State == null && (!sEventClips.TryGetValue(mName + ":" + h.EventId, out clip) || string.Equals(clip, state, StringComparison.OrdinalIgnoreCase)); });
             handlers.Sort(delegate(Handler a, Handler b) { return a.EventId.CompareTo(b.EventId); });
             foreach (Handler handler in handlers)
             {
