@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Start.Tests
@@ -16,6 +17,19 @@ namespace Start.Tests
             Assert.Matches(@"event kTransformation \((?:Dan|Eve)\)", output);
             Assert.Contains("GreetCelebrity on Dan", output);
             Assert.Contains("GreetCelebrity on Eve", output);
+            Assert.DoesNotContain("Script error", output);
+        }
+
+        // Changed by the full moon, the werewolf stays a wolf through the night: the change's clip turns him and the clip
+        // back is never played, so he changes once (with the event back fired by every clip, he was human again at once
+        // and the full moon changed him three or four times an hour).
+        [Fact]
+        public void TheFullMoonsWerewolfChangesOnceAndStaysAWolf()
+        {
+            string output = Game.Play(0, "run 21");
+            MatchCollection changes = Regex.Matches(output, @"event kTransformation \(.*");
+            Assert.Single(changes);
+            Assert.Equal("event kTransformation (Dan)", changes[0].Value.TrimEnd());
             Assert.DoesNotContain("Script error", output);
         }
     }
