@@ -9,11 +9,12 @@ namespace Start.Tests
         // In the first night story progression makes a neighbour a werewolf and the full moon changes him: his wolf
         // outfit is built from the one he wears and the wolf uniform, and keeps his age, so Adam is still offered the
         // greeting for a grown-up neighbour afterwards, here the celebrities' (with the uniform's blank age, he was
-        // offered nothing).
+        // offered nothing). Re-seeded with seed 2 after the boot, where both neighbours are celebrities when Adam greets them
+        // (under seed 1 Eve, now the werewolf, is offered the ordinary greetings, not the celebrities').
         [Fact]
         public void TheWerewolfKeepsHisAgeInTheFullMoonsChange()
         {
-            string output = Game.Play(0, "run 18.5", "pick Adam GreetCelebrity Dan", "pick Adam GreetCelebrity Eve");
+            string output = Game.Play(0, "seed 2", "run 18.5", "pick Adam GreetCelebrity Dan", "pick Adam GreetCelebrity Eve");
             Assert.Matches(@"event kTransformation \((?:Dan|Eve)\)", output);
             Assert.Contains("GreetCelebrity on Dan", output);
             Assert.Contains("GreetCelebrity on Eve", output);
