@@ -23,11 +23,12 @@ namespace Start.Tests
 
         // Changed by the full moon, the werewolf stays a wolf through the night: the change's clip turns him and the clip
         // back is never played, so he changes once (with the event back fired by every clip, he was human again at once
-        // and the full moon changed him three or four times an hour).
+        // and the full moon changed him three or four times an hour). Re-seeded with seed 4 after the boot, where Dan is
+        // the one werewolf (under seed 1 story progression now makes Eve the werewolf).
         [Fact]
         public void TheFullMoonsWerewolfChangesOnceAndStaysAWolf()
         {
-            string output = Game.Play(0, "run 21");
+            string output = Game.Play(0, "seed 4", "run 21");
             MatchCollection changes = Regex.Matches(output, @"event kTransformation \(.*");
             Assert.Single(changes);
             Assert.Equal("event kTransformation (Dan)", changes[0].Value.TrimEnd());
