@@ -1674,10 +1674,15 @@ namespace Sims3.Gameplay.Socializing
 			{
 				// Relationship effects run if the conversation was updated or at least one
 				// animation pass played. On route failure both are false and nothing is applied.
-				// Get with create=true guarantees a relationship object here.
+				// Get with create=true gives none for a target disposed mid-chat (a temporary copy):
+				// then nothing is applied.
 				if (cleanup_rel || socialCount > 0)
 				{
 					Relationship relationship2 = Relationship.Get(Actor, Target, true);
+					if (relationship2 == null)
+					{
+						return cleanup_rel;
+					}
 					relationship2.CalculateAttractionScore();
 					if (mTargetEffect.RHS.InteractionBitsAdded != 0)
 					{
