@@ -73,7 +73,7 @@ namespace Start.Tests
         [Fact]
         public void CleoTalksToTheHouseholdsPet()
         {
-            string output = Game.Play(0, "run 2", "answer 1", "answer Rex", "pick Adam CallAdoptPet PhoneCell", "run 2",
+            string output = Game.Play(0, "run 2.1", "answer 1", "answer Rex", "pick Adam CallAdoptPet PhoneCell", "run 2",
                 "pick Cleo TalkToPet Rex", "run 0.1", "run 0.1");
             Assert.Matches(@"> pick Cleo TalkToPet Rex\n(?:  wish[^\n]*\n)*  queued: \S*Action:TalkToPet on Rex", output);
             Assert.Matches(@"Cleo Hale [^\n]*doing: \S*Action:TalkToPet\n  Rex Hale [^\n]*doing: \S*Action:TalkToPetPassive", output);
