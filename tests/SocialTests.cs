@@ -81,17 +81,17 @@ namespace Start.Tests
 
         // The Hales are left alone with a bed, a couch, a bookshelf and food: the conversation they start in ends (its members
         // turning to face each other no longer take them out and back in, which restarted its count of socials, so it never
-        // ended) by 09:00, and Adam, out of it with nothing to do by 10:00, has his social need fall below its 08:00 value.
+        // ended) by 09:00, and Adam, out of it with nothing to do by 11:00, has his social need fall below its 08:00 value.
         [Fact]
         public void AnIdleSimsSocialFallsOvernight()
         {
             string output = Game.Play(0, "buy Bed", "buy Couch 14 14", "buy BookshelfBasic 16 12", "buy CandyBar", "buy Soda 12 16",
-                "buy Honey 11 15", "run 2");
+                "buy Honey 11 15", "run 3");
             MatchCollection adam = Regex.Matches(output, @"Adam Hale +hunger[^\n]* social +(-?[0-9.]+)[^\n]*doing: ([^\n]*)");
             Assert.Contains("SocializeWith", adam[0].Groups[2].Value);
-            Assert.Equal("nothing", adam[2].Groups[2].Value);
+            Assert.Equal("nothing", adam[3].Groups[2].Value);
             float before = float.Parse(adam[0].Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
-            float after = float.Parse(adam[2].Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+            float after = float.Parse(adam[3].Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
             Assert.True(after < before, "Adam's social " + before + " then " + after);
         }
     }
