@@ -5,13 +5,14 @@ namespace Start.Tests
     // Story progression: the town moves on by itself at night, from the start.
     public class StoryTests
     {
-        // The player leaves the town alone for its first night (story progression acts at 1:00): once the Mosses have their
-        // jobs, it gives the neighbours a child, one added to the household or a baby on the way (the world's sims have
-        // their gender preference, so the pair can be chosen as parents); which of the two comes differs from run to run.
+        // The player leaves the town alone for its first two nights (story progression acts at 1:00): once the Mosses have their
+        // jobs (the first night, after 1:00), it gives the neighbours a child, one added to the household or a baby on the way
+        // (the world's sims have their gender preference, so the pair can be chosen as parents); which of the two comes differs
+        // from run to run.
         [Fact]
         public void StoryProgressionGivesTheNeighboursABaby()
         {
-            string output = Game.Play(0, "run 20");
+            string output = Game.Play(0, "run 44");
             Assert.Matches(@"event kGotPregnant \(Eve\)|event kGotChildAndAgeTransition \(Eve\)", output);
         }
     }
