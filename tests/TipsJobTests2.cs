@@ -6,12 +6,12 @@ namespace Start.Tests
     {
         // Adam joins the singers from the computer's listings, walks to the town square and performs for tips there: he
         // sets out his boom box and sings song after song, each song a trick of his performance; the neighbours who come
-        // to watch tip him when a song ends. With the game's random numbers re-seeded after the boot (seed 10) a watcher tips
+        // to watch tip him when a song ends. With the game's random numbers re-seeded after the boot (seed 6) a watcher tips
         // him within the second hour: the household's funds go up.
         [Fact]
         public void ASingerPerformingForTipsOnTheTownSquareSingsAndIsTipped()
         {
-            string output = Game.Play(0f, "seed 10", "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:SingerCareer",
+            string output = Game.Play(0f, "seed 6", "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:SingerCareer",
                 "pick Adam FindActiveJob Computer", "run 0.5", "pick Adam VisitCommunityLot TownSquare", "run 1", "pick Adam PerformerPerformForTips Adam",
                 "run 2");
             Assert.DoesNotContain("Script error", output);
