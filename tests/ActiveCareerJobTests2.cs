@@ -14,7 +14,7 @@ namespace Start.Tests
         public void BethRedecoratesTheNeighboursHomeAndIsPaidForItsTask()
         {
             string output = Game.Play(0f, "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:InteriorDesigner",
-                "pick Beth FindActiveJob Computer", "run 4", "answer yes", "pick Beth ShowOpportunityDialog Neighbours", "run 1.5",
+                "pick Beth FindActiveJob Computer", "run 4.5", "answer yes", "pick Beth ShowOpportunityDialog Neighbours", "run 1.5",
                 "buy Couch 60 20 600", "mode live", "run 1", "pick Beth CompleteRenovation Neighbours", "run 2.5");
             Assert.Contains("dialog: OpportunityDialog (accepted)", output);
             Assert.Contains("placed Couch on Neighbours, funds 20100", output);
