@@ -89,18 +89,21 @@ namespace Start.Tests
     // The work days' jobs, in classes of their own so that they run beside the others.
     public class CareerPayJobTests
     {
-        // Adam, who walks home after the hire, fed there in the afternoon (before he is drawn into his family's chats) and again
-        // before work, goes to work on his first work day and is paid at the end of the shift (the day's wage); the autonomy of the sims
-        // who leave their workplace and school that day goes on (GoHome reads the venue table). At work the player picks the
-        // work-hard tone: his performance rises while he keeps it, though his mood (exhausted, mourning) scores below neutral and
-        // alone would lower it. Fed again, he goes to work on the next work day too (the work-day alarm sends him ahead of the
-        // start, and a sim that comes after it is turned away) and is paid again.
+        // Adam, hired after Monday's start (so no shift of that day is missed), walks home, is fed there in the afternoon (before
+        // he is drawn into his family's chats) and again before work, goes to work on his first work day (the carpool) and is paid
+        // at the end of the shift (the day's wage); the autonomy of the sims who leave their workplace and school that day goes on
+        // (GoHome reads the venue table). At work the player picks the work-hard tone: his performance rises while he keeps it,
+        // though his mood (exhausted, mourning) scores below neutral and alone would lower it. Fed again and sent to a bed bought
+        // for the night (exhausted, he passed out through the carpool's coming), he is sent to work by the player on the next work
+        // day (a sim that comes after the start is turned away) and is paid again.
         [Fact]
         public void AdamFedGoesToWorkAndIsPaid()
         {
-            string output = Game.Play(0f, "pick Adam JoinCareerBusiness BusinessAndJournalism", "run 8", "buy Pemmican Adam",
+            string output = Game.Play(0f, "run 2", "pick Adam JoinCareerBusiness BusinessAndJournalism", "run 6", "buy Pemmican Adam",
                 "pick Adam EatMorsel Pemmican", "run 14.5", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 3",
-                "tone Adam WorkHard", "run 8.5", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 24");
+                "tone Adam WorkHard", "run 8.5", "buy Pemmican Adam", "buy Bed", "pick Adam EatMorsel Pemmican", "pick Adam BedSleep Bed",
+                "run 12.5", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 1",
+                "pick Adam WorkInRabbitHole BusinessAndJournalism", "run 11");
             Assert.Contains("event kEventCareerHired (Adam)", output);
             Assert.Contains("doing: Gameplay/Careers/WorkInRabbitHole:WorkEndShiftStage", output);
             Assert.Contains("tone: WorkHardTone", output);
