@@ -32,12 +32,12 @@ namespace Start.Tests
         [Fact]
         public void BethGoesHomeFromTheDateDanFollowsAndTheDateEnds()
         {
-            List<string> actions = new List<string> { "run 10", "cancel Beth", "pick Beth Visit Neighbours", "run 1", "cancel Beth",
+            List<string> actions = new List<string> { "run 10", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
                 "pick Beth Flirt Dan" };
             for (int i = 0; i < 3; i++)
             {
                 actions.Add("run 0.05");
-                actions.Add("pick Beth Date Dan");
+                actions.Add("pick Beth LetsGoOnDate Dan");
             }
             actions.AddRange(new string[] { "run 1", "pick Beth GoHome Home", "run 7" });
             string output = Game.Play(0, actions.ToArray());
