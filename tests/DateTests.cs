@@ -8,14 +8,15 @@ namespace Start.Tests
     {
         // In the evening Beth visits the Mosses and flirts with Dan. "Lets Go On Date" is offered, and still passes the
         // queue's test when its turn comes, only while their talk is romantic (GroupingSituation.CanGoOnDate): each social
-        // of either sim sets the context anew. The player asks as soon as the flirt has made it romantic; Dan accepts and
+        // of either sim sets the context anew. The player asks every three minutes for an hour from the flirt (Dan's answer
+        // to it makes their talk friendly again before the first ask's turn); once their talk is romantic, Dan accepts and
         // the date begins.
         [Fact]
         public void BethAsksDanOnADateAndTheDateStarts()
         {
             List<string> actions = new List<string> { "run 10", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
                 "pick Beth Flirt Dan" };
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < 20; i++)
             {
                 actions.Add("run 0.05");
                 actions.Add("pick Beth LetsGoOnDate Dan");
@@ -34,7 +35,7 @@ namespace Start.Tests
         {
             List<string> actions = new List<string> { "run 10", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
                 "pick Beth Flirt Dan" };
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < 20; i++)
             {
                 actions.Add("run 0.05");
                 actions.Add("pick Beth LetsGoOnDate Dan");
