@@ -14,30 +14,33 @@ namespace Start.Tests
         }
 
         // At 1:00 story progression makes the Mosses celebrities. The player feeds the family in the evening (a pemmican at
-        // each one's feet, so that Adam's is not taken by another) and at 05:00 (before, it is too late to visit; at 05:30
-        // the exhausted Adam passes out on his way) has him visit them: Dan lets him in, they meet, and Adam gains celebrity points
-        // from his new acquaintance with a celebrity.
+        // each one's feet, so that Adam's is not taken by another), sends Adam to a bed bought then (unslept, the exhausted
+        // Adam passes out on his way) and at 05:00 (before, it is too late to visit) has him visit them: Dan lets him in, they
+        // meet, and Adam gains celebrity points from his new acquaintance with a celebrity.
         [Fact]
         public void AdamMeetsACelebrityAndGainsCelebrityPoints()
         {
             string output = Game.Play(0, "run 12", "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican",
-                "run 9", "pick Adam VisitLot Neighbours", "run 1");
+                "buy Bed 20 14", "pick Adam BedSleep Bed", "run 9", "pick Adam VisitLot Neighbours", "run 1");
             Assert.Matches(@"> pick Adam VisitLot Neighbours\s+queued[\s\S]*event kMetSim \(Dan\)", output);
             Assert.Matches(@"> pick Adam VisitLot Neighbours\s+queued[\s\S]*event kGainCelebrityPoints \(Adam\)", output);
         }
 
         // Adam, who now socializes all Monday without eating, is given the pemmican at 21:00, when he stands idle, so he
-        // lives to Tuesday. On the visit to the Mosses, celebrities since 1:00, Dan has let Adam in, but Adam has not met Eve yet, so her menu
-        // offers him only the celebrity's greeting. The player has him greet her; she is no more than a level above him and
-        // accepts: she is impressed (her notice), and now her menu offers him a chat.
+        // lives to Tuesday, and is sent to one of three beds bought then (Beth and Cleo take a lone one; unslept, he passes
+        // out on his way). At 05:00 (before, it is too late to visit) he visits the Mosses, celebrities since 1:00: Dan has
+        // let Adam in, but Adam has not met Eve yet, so her menu offers him only the celebrity's greeting. The player has him
+        // greet her; she is no more than a level above him and accepts: she is impressed (her notice), and now her menu
+        // offers him a chat.
         [Fact]
         public void AdamGreetsACelebrityWhoIsImpressedAndChatsWithHim()
         {
-            string output = Game.Play(0, "run 13", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 7.5", "pick Adam VisitLot Neighbours", "run 0.5",
+            string output = Game.Play(0, "run 13", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Bed 18 14",
+                "buy Bed 22 14", "buy Bed 26 14", "pick Adam BedSleep Bed", "run 8", "pick Adam VisitLot Neighbours", "run 0.5",
                 "pick Adam GreetCelebrity Eve", "run 1", "pick Adam Chat Eve");
             Assert.Matches(@"event kImpressedCelebritySim \(Adam\)", output);
             Assert.Contains("notice: Gameplay/Excel/Notifications/Notifications:CelebrityGreetAccepted", output);
-            Assert.Matches(@"> pick Adam Chat Eve\s+queued", output);
+            Assert.Matches(@"> pick Adam Chat Eve\s+(wish offered[^\n]*\s+)?queued", output);
         }
 
         // Beth rubs a genie lamp; as soon as the genie is out, before the household draws it into a conversation, she picks
@@ -45,7 +48,7 @@ namespace Start.Tests
         [Fact]
         public void TheGenieGrantsItsSummonersWish()
         {
-            string output = Game.Play(0, "buy GenieLamp 22 16", "pick Beth RubLamp GenieLamp", "run 0.2", "answer 1", "pick Beth Wish Gameplay/SimNames/FemaleName:Name0", "answer 1", "pick Beth Wish Gameplay/SimNames/MaleName:Name0", "run 2");
+            string output = Game.Play(0, "buy GenieLamp 22 16", "pick Beth RubLamp GenieLamp", "run 0.2", "answer 1", "pick Beth MakeWish Gameplay/SimNames/FemaleName:Name0", "answer 1", "pick Beth MakeWish Gameplay/SimNames/MaleName:Name0", "run 2");
             Assert.Contains("dialog: GenieWishSelection (accepted)", output);
             Assert.Contains("notice: Gameplay/Objects/Rewards/GenieLamp:GenieGrantedWishTNS", output);
             Assert.Contains("funds: 30000", output);
