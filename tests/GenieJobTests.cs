@@ -12,7 +12,7 @@ namespace Start.Tests
         {
             string output = Game.Play(0, "buy GenieLamp 22 16", "pick Beth RubLamp GenieLamp", "run 0.2",
                 "pick Beth SocializeWith Gameplay/SimNames/FemaleName:Name0", "pick Beth SocializeWith Gameplay/SimNames/MaleName:Name0", "run 0.5",
-                "answer 1", "pick Beth Wish Gameplay/SimNames/FemaleName:Name0", "answer 1", "pick Beth Wish Gameplay/SimNames/MaleName:Name0", "run 1");
+                "answer 1", "pick Beth MakeWish Gameplay/SimNames/FemaleName:Name0", "answer 1", "pick Beth MakeWish Gameplay/SimNames/MaleName:Name0", "run 1");
             Assert.Contains("dialog: GenieWishSelection (accepted)", output);
             Assert.Contains("notice: Gameplay/Objects/Rewards/GenieLamp:GenieGrantedWishTNS", output);
             Assert.Contains("funds: 30000", output);
