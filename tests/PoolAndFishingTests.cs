@@ -32,13 +32,13 @@ namespace Start.Tests
             Assert.DoesNotContain("Script error", output);
         }
 
-        // With no bed, Cleo is exhausted by 4:00 (her energy below -80); sent to swim, she goes in exhausted and
+        // With no bed, Cleo is exhausted by 1:00 (her energy below -80, before she passes out); sent to swim, she goes in exhausted and
         // starts drowning, and is out of the water, the drowning over, before it can kill her.
         [Fact]
         public void CleoGoesIntoThePoolExhaustedAndStartsDrowning()
         {
-            // The panel is read every 1.2 minutes from 04:12: she is in the water, drowning, for a few minutes only.
-            List<string> actions = new List<string> { "buy Pool 24 12", "run 20", "pick Cleo SwimInPool Pool", "run 0.2" };
+            // The panel is read every 1.2 minutes from 01:12: she is in the water, drowning, for a few minutes only.
+            List<string> actions = new List<string> { "buy Pool 24 12", "run 17", "pick Cleo SwimInPool Pool", "run 0.2" };
             for (int i = 0; i < 10; i++)
             {
                 actions.Add("run 0.02");
