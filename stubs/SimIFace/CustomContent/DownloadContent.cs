@@ -27,7 +27,6 @@ namespace Sims3.SimIFace.CustomContent
     {
         private static readonly Dictionary<ulong, object> sHouseholdContents = new Dictionary<ulong, object>();
         private static readonly Dictionary<ulong, List<KeyValuePair<System.Type, PropertyNode>>> sHouseholdExports = new Dictionary<ulong, List<KeyValuePair<System.Type, PropertyNode>>>();
-        private static readonly Dictionary<ulong, ResKeyTable> sHouseholdOutfits = new Dictionary<ulong, ResKeyTable>();
         private static readonly Dictionary<ulong, object> sLotContents = new Dictionary<ulong, object>();
         private static readonly Dictionary<ulong, object> sInventories = new Dictionary<ulong, object>();
         private static readonly Dictionary<ResourceKey, StoredInventory> sSims = new Dictionary<ResourceKey, StoredInventory>();
@@ -76,15 +75,13 @@ namespace Sims3.SimIFace.CustomContent
                 return false;
             }
             sHouseholdContents[contentId] = contents;
-            ResKeyTable outfits = new ResKeyTable();
-            sHouseholdExports[contentId] = ExportHousehold(contents, outfits);
-            sHouseholdOutfits[contentId] = outfits;
+            sHouseholdExports[contentId] = ExportHousehold(contents);
             return true;
         }
 
         // The household stored and its sims as they were when stored (their export), which an import into a world that holds
-        // the household (loaded again from its save, as it was before) makes them anew from; their outfits are kept with it.
-        private static List<KeyValuePair<System.Type, PropertyNode>> ExportHousehold(object contents, ResKeyTable outfits)
+        // the household (loaded again from its save, as it was before) makes them anew from.
+        private static List<KeyValuePair<System.Type, PropertyNode>> ExportHousehold(object contents)
         {
             System.Reflection.PropertyInfo held = contents.GetType().GetProperty("Household");
             IExportableContent household = held != null ? held.GetValue(contents) as IExportableContent : null;
@@ -94,29 +91,25 @@ namespace Sims3.SimIFace.CustomContent
                 return null;
             }
             List<KeyValuePair<System.Type, PropertyNode>> export = new List<KeyValuePair<System.Type, PropertyNode>>();
-            export.Add(Export(household, outfits));
+            export.Add(Export(household));
             foreach (object sim in new List<object>((IEnumerable<object>)members.GetValue(household)))
             {
-                export.Add(Export((IExportableContent)sim, outfits));
-            }
-            foreach (ResourceKey outfit in outfits)
-            {
-                Sims3.SimIFace.CAS.SimOutfit.AddRef(outfit);
+                export.Add(Export((IExportableContent)sim));
             }
             return export;
         }
 
-        private static KeyValuePair<System.Type, PropertyNode> Export(IExportableContent stored, ResKeyTable outfits)
+        private static KeyValuePair<System.Type, PropertyNode> Export(IExportableContent stored)
         {
             PropertyStreamWriter writer = new PropertyStreamWriter();
-            stored.ExportContent(outfits, new ObjectIdTable(), writer);
+            stored.ExportContent(new ResKeyTable(), new ObjectIdTable(), writer);
             return new KeyValuePair<System.Type, PropertyNode>(stored.GetType(), writer.mNode);
         }
 
-        private static object Import(KeyValuePair<System.Type, PropertyNode> export, ResKeyTable outfits)
+        private static object Import(KeyValuePair<System.Type, PropertyNode> export)
         {
             IExportableContent fresh = (IExportableContent)System.Activator.CreateInstance(export.Key, true);
-            fresh.ImportContent(outfits, new ObjectIdTable(), new PropertyStreamReader(export.Value));
+            fresh.ImportContent(new ResKeyTable(), new ObjectIdTable(), new PropertyStreamReader(export.Value));
             return fresh;
         }
 
@@ -151,18 +144,18 @@ namespace Sims3.SimIFace.CustomContent
         // A household that the world it comes to already holds (on the way home, the home world's save, loaded again) is that
         // world's: the import makes the stored household and its sims anew from their data exported when it was stored (what
         // they did abroad), as the engine's does, and leaves the world's own to the gameplay; so does a trip's household
-        // coming into any world, so that the travellers abroad are never the household left at home.
+        // coming into any world loaded from its save (the future, a second time).
         private static void MakeLiveHouseholdAnew(object contents, object held, ulong contentId)
         {
             List<KeyValuePair<System.Type, PropertyNode>> export;
-            if (!(held is IExportableContent) || !sHouseholdExports.TryGetValue(contentId, out export) || export == null || !(LoadSaveManager.HeldByLoadedSave(held) || contentId == sTravelBin))
+            if (!(held is IExportableContent) || !sHouseholdExports.TryGetValue(contentId, out export) || export == null || !(LoadSaveManager.HeldByLoadedSave(held) || (contentId == sTravelBin && LoadSaveManager.HasSave(GameUtils.LoadFileName))))
             {
                 return;
             }
-            object fresh = Import(export[0], sHouseholdOutfits[contentId]);
+            object fresh = Import(export[0]);
             for (int i = 1; i < export.Count; i++)
             {
-                fresh.GetType().GetMethod("AddSilent").Invoke(fresh, new object[] { Import(export[i], sHouseholdOutfits[contentId]) });
+                fresh.GetType().GetMethod("AddSilent").Invoke(fresh, new object[] { Import(export[i]) });
             }
             foreach (System.Reflection.FieldInfo field in contents.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
             {
@@ -219,7 +212,6 @@ namespace Sims3.SimIFace.CustomContent
         {
             sHouseholdContents.Remove(contentId);
             sHouseholdExports.Remove(contentId);
-            sHouseholdOutfits.Remove(contentId);
         }
 
         public static ulong StoreLotContents(object lot, ulong lotId)
