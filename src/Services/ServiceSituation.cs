@@ -676,7 +676,10 @@ namespace Sims3.Gameplay.Services
 				foreach (Sims3.Gameplay.Actors.Sim member in Lot.EffectiveHousehold.AllActors)
 				{
 					Sims3.Gameplay.Socializing.Relationship relationship = Sims3.Gameplay.Socializing.Relationship.Get(Worker, member, true);
-					relationship.MakeAcquaintances();
+					if (relationship != null)
+					{
+						relationship.MakeAcquaintances();
+					}
 				}
 			}
 		}
