@@ -63,6 +63,13 @@ namespace Sims3.SimIFace.CAS
                 // body type and no attribute.
                 mData = new Data();
                 mData.Components = 0uL;
+                // Its name starts with the age and gender it is made for (YmDeath: a young adult male), which it carries.
+                string name = ResourceUtils.UnHash(key.InstanceId);
+                int age = name.Length > 2 && char.IsUpper(name[2]) && (name[1] == 'm' || name[1] == 'f') ? "BPCTYAE".IndexOf(name[0]) : -1;
+                if (age >= 0)
+                {
+                    mData.AgeGenderSpecies = (CASAgeGenderFlags)(1u << age) | (name[1] == 'm' ? CASAgeGenderFlags.Male : CASAgeGenderFlags.Female) | CASAgeGenderFlags.Human;
+                }
                 Store(key, mData);
             }
         }
