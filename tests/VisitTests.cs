@@ -16,14 +16,15 @@ namespace Start.Tests
         // At 1:00 story progression makes the Mosses celebrities. The player feeds the family in the evening (a pemmican at
         // each one's feet, so that Adam's is not taken by another), sends Adam to a bed bought then (unslept, the exhausted
         // Adam passes out on his way) and at 05:00 (before, it is too late to visit) has him visit them: Dan lets him in, they
-        // meet, and Adam gains celebrity points from his new acquaintance with a celebrity.
+        // meet, and Adam gains celebrity points from his new acquaintance with a celebrity. The visit's pick may follow a wish
+        // offered, as the chat's in the first visit test.
         [Fact]
         public void AdamMeetsACelebrityAndGainsCelebrityPoints()
         {
             string output = Game.Play(0, "run 12", "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican",
                 "buy Bed 20 14", "pick Adam BedSleep Bed", "run 9", "pick Adam VisitLot Neighbours", "run 1");
-            Assert.Matches(@"> pick Adam VisitLot Neighbours\s+queued[\s\S]*event kMetSim \(Dan\)", output);
-            Assert.Matches(@"> pick Adam VisitLot Neighbours\s+queued[\s\S]*event kGainCelebrityPoints \(Adam\)", output);
+            Assert.Matches(@"> pick Adam VisitLot Neighbours\s+(wish offered[^\n]*\s+)?queued[\s\S]*event kMetSim \(Dan\)", output);
+            Assert.Matches(@"> pick Adam VisitLot Neighbours\s+(wish offered[^\n]*\s+)?queued[\s\S]*event kGainCelebrityPoints \(Adam\)", output);
         }
 
         // Adam, who now socializes all Monday without eating, is given the pemmican at 21:00, when he stands idle, so he
