@@ -29,19 +29,19 @@ namespace Start.Tests
 
         // Adam, who now socializes all Monday without eating, is given the pemmican at 21:00, when he stands idle, so he
         // lives to Tuesday, and is sent to one of three beds bought then (Beth and Cleo take a lone one; unslept, he passes
-        // out on his way). At 05:00 (before, it is too late to visit) he visits the Mosses, celebrities since 1:00: Dan has
-        // let Adam in, but Adam has not met Eve yet, so her menu offers him only the celebrity's greeting. The player has him
-        // greet her; she is no more than a level above him and accepts: she is impressed (her notice), and now her menu
-        // offers him a chat.
+        // out on his way). At 05:00 (before, it is too late to visit) he visits the Mosses, Dan a celebrity since 1:00, and,
+        // while Adam has not met Dan and Dan's menu offers him the celebrity's greeting and no chat, the player queues the
+        // greeting behind the visit. Dan is no more than a level above him and accepts: he is impressed (his notice), and now
+        // his menu offers Adam a chat.
         [Fact]
         public void AdamGreetsACelebrityWhoIsImpressedAndChatsWithHim()
         {
             string output = Game.Play(0, "run 13", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Bed 18 14",
-                "buy Bed 22 14", "buy Bed 26 14", "pick Adam BedSleep Bed", "run 8", "pick Adam VisitLot Neighbours", "run 0.5",
-                "pick Adam GreetCelebrity Eve", "run 1", "pick Adam Chat Eve");
+                "buy Bed 22 14", "buy Bed 26 14", "pick Adam BedSleep Bed", "run 8", "pick Adam VisitLot Neighbours",
+                "pick Adam GreetCelebrity Dan", "run 1", "pick Adam Chat Dan");
             Assert.Matches(@"event kImpressedCelebritySim \(Adam\)", output);
             Assert.Contains("notice: Gameplay/Excel/Notifications/Notifications:CelebrityGreetAccepted", output);
-            Assert.Matches(@"> pick Adam Chat Eve\s+(wish offered[^\n]*\s+)?queued", output);
+            Assert.Matches(@"> pick Adam Chat Dan\s+(wish offered[^\n]*\s+)?queued", output);
         }
 
         // Beth rubs a genie lamp; as soon as the genie is out, before the household draws it into a conversation, she picks
