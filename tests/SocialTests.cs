@@ -69,11 +69,12 @@ namespace Start.Tests
         }
 
         // Adam adopts a pet from the phone and names it Rex; once Rex is a Hale, Cleo picks Talk To Pet on him (the pie menu on a
-        // pet lists the pet socials) and talks to him, Rex listening.
+        // pet lists the pet socials) and talks to him, Rex listening, at 11:36, before he lies down to sleep at noon (a
+        // sleeping pet is offered no socials).
         [Fact]
         public void CleoTalksToTheHouseholdsPet()
         {
-            string output = Game.Play(0, "run 2.1", "answer 1", "answer Rex", "pick Adam CallAdoptPet PhoneCell", "run 2",
+            string output = Game.Play(0, "run 2.1", "answer 1", "answer Rex", "pick Adam CallAdoptPet PhoneCell", "run 1.5",
                 "pick Cleo TalkToPet Rex", "run 0.1", "run 0.1");
             Assert.Matches(@"> pick Cleo TalkToPet Rex\n(?:  wish[^\n]*\n)*  queued: \S*Action:TalkToPet on Rex", output);
             Assert.Matches(@"Cleo Hale [^\n]*doing: \S*Action:TalkToPet\n  Rex Hale [^\n]*doing: \S*Action:TalkToPetPassive", output);
