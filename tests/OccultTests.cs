@@ -30,13 +30,13 @@ namespace Start.Tests
         // vampire (and Eve a werewolf) and celebrities, whom only a friend (or a sim who has impressed them) may socialize
         // with. At 1:15, before Adam's own free will asks first, he eats and the player has him ask Dan to turn him: the
         // vampire accepts and bites him; the bite counts down its two days (the player feeds Adam twice a day) and ends, and
-        // Adam turns into a vampire, which his panel shows. Re-seeded with seed 2 after the boot, where Dan is the vampire
-        // (under seed 1, with the carpool's course, story progression now makes Eve the vampire); the bite's third update
-        // comes about 02:00 on Thursday, so the last run goes on to 05:15.
+        // Adam turns into a vampire, which his panel shows. Re-seeded with seed 4 after the boot, where Dan is the vampire
+        // (under seed 1, with the carpool's course, story progression makes Eve the vampire, and under seed 2, with the
+        // reaper's, Dan the werewolf); the bite's third update comes about 02:00 on Thursday, so the last run goes on to 05:15.
         [Fact]
         public void AdamBefriendsTheMossesAndAsksTheVampireToTurnHim()
         {
-            string output = Game.Play(0, "seed 2", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam VisitLot Neighbours", "run 2",
+            string output = Game.Play(0, "seed 4", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam VisitLot Neighbours", "run 2",
                 "pick Adam Chat Dan", "run 15.25", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam AskToTurn Dan", "run 12",
                 "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 12", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 12",
                 "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 16");
