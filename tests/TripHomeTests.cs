@@ -58,5 +58,16 @@ namespace Start.Tests
             Assert.Contains("event kReturnedFromVacation (Adam)", output);
             Assert.DoesNotContain("Script error", output);
         }
+
+        [Fact]
+        public void ASecondTripGoesToAnotherPlaceWithAnotherTraveller()
+        {
+            // Adam alone in China, home; then France with Beth: both are there.
+            string output = Game.Play(0f, "answer 1 3", "answer yes", "pick Adam CallPlanVacation PhoneCell", "run 3", "gohome", "run 1",
+                "answer 3 3 Beth", "answer yes", "pick Adam CallPlanVacation PhoneCell", "run 3", "run 1");
+            Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
+            Assert.Contains("world France: household Hale: Adam at the base camp, Beth at the base camp", output);
+            Assert.DoesNotContain("Script error", output);
+        }
     }
 }

@@ -611,6 +611,19 @@ namespace Sims3.SimIFace
             return obj != null && sLoadedSave != null && string.Equals(sLoadedSave, GameUtils.LoadFileName, StringComparison.OrdinalIgnoreCase) && (sSaves[sLoadedSave].Nested.ContainsKey(obj) || (obj is IScriptLogic && sSaves[sLoadedSave].Fields.ContainsKey((IScriptLogic)obj)));
         }
 
+        // Whether the save of another world than the one named holds the object.
+        internal static bool HeldBySaveOfAnotherWorld(object obj, WorldName world)
+        {
+            foreach (SavedWorld save in sSaves.Values)
+            {
+                if (save.World != world && (save.Nested.ContainsKey(obj) || (obj is IScriptLogic && save.Fields.ContainsKey((IScriptLogic)obj))))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         // Loading a save: its world's lots, objects and statics come back, and the groups hand the objects to the gameplay.
         internal static WorldName LoadSavedWorld(string id)
         {

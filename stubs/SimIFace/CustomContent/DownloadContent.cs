@@ -27,6 +27,8 @@ namespace Sims3.SimIFace.CustomContent
     {
         private static readonly Dictionary<ulong, object> sHouseholdContents = new Dictionary<ulong, object>();
         private static readonly Dictionary<ulong, List<KeyValuePair<System.Type, PropertyNode>>> sHouseholdExports = new Dictionary<ulong, List<KeyValuePair<System.Type, PropertyNode>>>();
+        private static readonly Dictionary<ulong, ResKeyTable> sHouseholdOutfits = new Dictionary<ulong, ResKeyTable>();
+        private static readonly Dictionary<ulong, WorldName> sHouseholdWorlds = new Dictionary<ulong, WorldName>();
         private static readonly Dictionary<ulong, object> sLotContents = new Dictionary<ulong, object>();
         private static readonly Dictionary<ulong, object> sInventories = new Dictionary<ulong, object>();
         private static readonly Dictionary<ResourceKey, StoredInventory> sSims = new Dictionary<ResourceKey, StoredInventory>();
@@ -75,13 +77,16 @@ namespace Sims3.SimIFace.CustomContent
                 return false;
             }
             sHouseholdContents[contentId] = contents;
-            sHouseholdExports[contentId] = ExportHousehold(contents);
+            ResKeyTable outfits = new ResKeyTable();
+            sHouseholdExports[contentId] = ExportHousehold(contents, outfits);
+            sHouseholdOutfits[contentId] = outfits;
+            sHouseholdWorlds[contentId] = GameUtils.GetCurrentWorld();
             return true;
         }
 
         // The household stored and its sims as they were when stored (their export), which an import into a world that holds
-        // the household (loaded again from its save, as it was before) makes them anew from.
-        private static List<KeyValuePair<System.Type, PropertyNode>> ExportHousehold(object contents)
+        // the household (loaded again from its save, as it was before) makes them anew from; their outfits are kept with it.
+        private static List<KeyValuePair<System.Type, PropertyNode>> ExportHousehold(object contents, ResKeyTable outfits)
         {
             System.Reflection.PropertyInfo held = contents.GetType().GetProperty("Household");
             IExportableContent household = held != null ? held.GetValue(contents) as IExportableContent : null;
@@ -91,25 +96,29 @@ namespace Sims3.SimIFace.CustomContent
                 return null;
             }
             List<KeyValuePair<System.Type, PropertyNode>> export = new List<KeyValuePair<System.Type, PropertyNode>>();
-            export.Add(Export(household));
+            export.Add(Export(household, outfits));
             foreach (object sim in new List<object>((IEnumerable<object>)members.GetValue(household)))
             {
-                export.Add(Export((IExportableContent)sim));
+                export.Add(Export((IExportableContent)sim, outfits));
+            }
+            foreach (ResourceKey outfit in outfits)
+            {
+                Sims3.SimIFace.CAS.SimOutfit.AddRef(outfit);
             }
             return export;
         }
 
-        private static KeyValuePair<System.Type, PropertyNode> Export(IExportableContent stored)
+        private static KeyValuePair<System.Type, PropertyNode> Export(IExportableContent stored, ResKeyTable outfits)
         {
             PropertyStreamWriter writer = new PropertyStreamWriter();
-            stored.ExportContent(new ResKeyTable(), new ObjectIdTable(), writer);
+            stored.ExportContent(outfits, new ObjectIdTable(), writer);
             return new KeyValuePair<System.Type, PropertyNode>(stored.GetType(), writer.mNode);
         }
 
-        private static object Import(KeyValuePair<System.Type, PropertyNode> export)
+        private static object Import(KeyValuePair<System.Type, PropertyNode> export, ResKeyTable outfits)
         {
             IExportableContent fresh = (IExportableContent)System.Activator.CreateInstance(export.Key, true);
-            fresh.ImportContent(new ResKeyTable(), new ObjectIdTable(), new PropertyStreamReader(export.Value));
+            fresh.ImportContent(outfits, new ObjectIdTable(), new PropertyStreamReader(export.Value));
             return fresh;
         }
 
@@ -144,18 +153,19 @@ namespace Sims3.SimIFace.CustomContent
         // A household that the world it comes to already holds (on the way home, the home world's save, loaded again) is that
         // world's: the import makes the stored household and its sims anew from their data exported when it was stored (what
         // they did abroad), as the engine's does, and leaves the world's own to the gameplay; so does a trip's household
-        // coming into any world loaded from its save (the future, a second time).
+        // coming into any world loaded from its save (the future, a second time), or one that it or its sims live in too (held
+        // by the save of another world than the one it leaves: the travellers left there by an earlier trip, or home).
         private static void MakeLiveHouseholdAnew(object contents, object held, ulong contentId)
         {
             List<KeyValuePair<System.Type, PropertyNode>> export;
-            if (!(held is IExportableContent) || !sHouseholdExports.TryGetValue(contentId, out export) || export == null || !(LoadSaveManager.HeldByLoadedSave(held) || (contentId == sTravelBin && LoadSaveManager.HasSave(GameUtils.LoadFileName))))
+            if (!(held is IExportableContent) || !sHouseholdExports.TryGetValue(contentId, out export) || export == null || !(LoadSaveManager.HeldByLoadedSave(held) || (contentId == sTravelBin && (LoadSaveManager.HasSave(GameUtils.LoadFileName) || HeldByAnotherWorld(held, sHouseholdWorlds[contentId])))))
             {
                 return;
             }
-            object fresh = Import(export[0]);
+            object fresh = Import(export[0], sHouseholdOutfits[contentId]);
             for (int i = 1; i < export.Count; i++)
             {
-                fresh.GetType().GetMethod("AddSilent").Invoke(fresh, new object[] { Import(export[i]) });
+                fresh.GetType().GetMethod("AddSilent").Invoke(fresh, new object[] { Import(export[i], sHouseholdOutfits[contentId]) });
             }
             foreach (System.Reflection.FieldInfo field in contents.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
             {
@@ -164,6 +174,22 @@ namespace Sims3.SimIFace.CustomContent
                     field.SetValue(contents, fresh);
                 }
             }
+        }
+
+        private static bool HeldByAnotherWorld(object household, WorldName left)
+        {
+            if (LoadSaveManager.HeldBySaveOfAnotherWorld(household, left))
+            {
+                return true;
+            }
+            foreach (object sim in (IEnumerable<object>)household.GetType().GetProperty("AllSimDescriptions").GetValue(household))
+            {
+                if (LoadSaveManager.HeldBySaveOfAnotherWorld(sim, left))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         // What a stored household held of the world it left (its home lot, its sims' objects) was dropped with that world: it
@@ -212,6 +238,8 @@ namespace Sims3.SimIFace.CustomContent
         {
             sHouseholdContents.Remove(contentId);
             sHouseholdExports.Remove(contentId);
+            sHouseholdOutfits.Remove(contentId);
+            sHouseholdWorlds.Remove(contentId);
         }
 
         public static ulong StoreLotContents(object lot, ulong lotId)
