@@ -474,6 +474,11 @@ namespace Sims3.SimIFace
             while (queue.Count > 0)
             {
                 object obj = queue.Dequeue();
+                // A delegate is saved with what it calls on (an alarm's callback and its target), as the engine keeps it.
+                foreach (Delegate call in obj is Delegate ? ((Delegate)obj).GetInvocationList() : new Delegate[0])
+                {
+                    queue.Enqueue(call.Target);
+                }
                 if (obj == null || obj == sNotPersisted || !Nests(obj.GetType()) || (!obj.GetType().IsValueType && !seen.Add(obj)))
                 {
                     continue;
@@ -524,13 +529,20 @@ namespace Sims3.SimIFace
                             fields[field] = value;
                             queue.Enqueue(value);
                         }
-                        else if (field.FieldType.IsValueType)
+                        else if (field.FieldType.IsValueType || MadeAnew(obj.GetType()))
                         {
                             fields[field] = sNotPersisted;
                         }
                     }
                 }
             }
+        }
+
+        // An object of a class marked persistable (it or a class it derives from) the engine makes anew: its fields not persisted, values or not, come back as constructed.
+        private static bool MadeAnew(Type type)
+        {
+            PersistableAttribute persist = type != null ? (PersistableAttribute)Attribute.GetCustomAttribute(type, typeof(PersistableAttribute)) : null;
+            return type != null && (persist != null ? persist.Persistable : MadeAnew(type.BaseType));
         }
 
         // The gameplay's and the engine's own data, the collections they keep it in and every array (a dictionary's buckets are numbers); not strings,
@@ -702,15 +714,15 @@ namespace Sims3.SimIFace
         }
 
         // The engine's load makes each saved object of a class marked persistable anew through the constructor the class keeps
-        // for it (no parameters, not public), which sets up what the class keeps beside its objects' saved fields (its statics);
-        // here the loaded objects are the saved ones, so the constructor runs once a class on an object that never lives.
+        // for it (no parameters, not public), which sets up what the class keeps beside its objects' saved fields (its statics,
+        // the lists its objects enter themselves in); the saved fields are set after.
         private static void MakeAnew(object obj, HashSet<Type> made)
         {
             Type type = obj.GetType();
-            PersistableAttribute persist = (PersistableAttribute)Attribute.GetCustomAttribute(type, typeof(PersistableAttribute));
-            if (persist != null && persist.Persistable && type.GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null && made.Add(type))
+            ConstructorInfo constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            if (MadeAnew(type) && constructor != null)
             {
-                Construct(type);
+                constructor.Invoke(obj, null);
             }
         }
 
