@@ -683,12 +683,18 @@ namespace Sims3.SimIFace
                 {
                     continue;
                 }
-                // A plain field not persisted (a flag, a count) comes back as the constructor leaves it, as the engine makes the object anew.
+                // A field not persisted (a flag, a count, a list of menu items) comes back as the constructor leaves it, as the engine makes
+                // the object anew; one the constructor leaves unset the engine's load fixes up from what the game holds (a skill's data
+                // from its skill, a wish's node from its tree), which this layer leaves to the load: here it is the one it held.
                 object fresh = null;
                 foreach (KeyValuePair<FieldInfo, object> field in (Dictionary<FieldInfo, object>)entry.Value)
                 {
                     fresh = field.Value == sNotPersisted ? fresh ?? Construct(entry.Key.GetType()) : fresh;
-                    field.Key.SetValue(entry.Key, field.Value != sNotPersisted ? field.Value : fresh != null ? field.Key.GetValue(fresh) : null);
+                    object value = field.Value != sNotPersisted ? field.Value : fresh != null ? field.Key.GetValue(fresh) : null;
+                    if (value != null || field.Value != sNotPersisted || field.Key.FieldType.IsValueType)
+                    {
+                        field.Key.SetValue(entry.Key, value);
+                    }
                 }
             }
             foreach (KeyValuePair<object, object> entry in save.Nested)
