@@ -29,6 +29,17 @@ namespace Start.Tests
             Assert.Matches("> load Nowhere\n(  [^\n]*\n)*?  loading: False\n  no save named Nowhere: still at the main menu\n", loaded);
         }
 
+        // Saved and loaded at 09:00, before the neighbours' welcome wagon sets out: its start alarm comes back with what it
+        // calls, and Dan and Eve still walk over and ring.
+        [Fact]
+        public void TheWelcomeWagonComesAfterALoad()
+        {
+            string output = Game.Play("-tutorialIntro:off", 0, "run 1", "save Dew", "load Dew", "run 6");
+            string loaded = output.Substring(output.IndexOf("> load Dew"));
+            Assert.Contains("notice: Gameplay/Core/Lot:WelcomeWagonTNS", loaded);
+            Assert.DoesNotContain("Script error", output);
+        }
+
         private static string Menu(string text)
         {
             int offers = text.IndexOf("  not in the menu; it offers:", text.IndexOf("> pick Adam zzz Mannequin"));
