@@ -367,28 +367,28 @@ namespace Sims3.SimIFace
                     queue.Enqueue(value);
                 }
             }
-            // The world's statics are rolled back too; what only the statics marked to go across worlds hold (PersistableStatic(true):
-            // the trip's data, the mini sims, the future's) a trip's save names as the trip's own data, which the way back does not roll back.
+            // The world's statics are rolled back too; what the statics marked to go across worlds hold (PersistableStatic(true): the
+            // trip's data, the mini sims, the future's), up to the world's objects and the sims and households (which go by their
+            // export), a trip's save names as the trip's own data (the engine's own copy of it, the relationships the travellers
+            // carry among them): the world the trip loads (the way back, or a world visited before) does not roll it back.
+            List<object> across = new List<object>();
             foreach (KeyValuePair<FieldInfo, object> entry in save.Statics)
             {
-                if (!AcrossWorlds(entry.Key))
+                if (AcrossWorlds(entry.Key))
+                {
+                    across.Add(entry.Value);
+                }
+                else
                 {
                     queue.Enqueue(entry.Value);
                 }
             }
             Walk(save, queue, seen, null);
-            foreach (KeyValuePair<FieldInfo, object> entry in save.Statics)
-            {
-                if (AcrossWorlds(entry.Key))
-                {
-                    queue.Enqueue(entry.Value);
-                }
-            }
-            HashSet<object> tripData = new HashSet<object>(ReferenceEqualityComparer.Instance);
-            Walk(save, queue, seen, tripData);
+            Walk(save, new Queue<object>(across), seen, null);
             if (sSavingTravel)
             {
-                sTripData = tripData;
+                sTripData = new HashSet<object>(ReferenceEqualityComparer.Instance);
+                Walk(save, new Queue<object>(across), new HashSet<object>(ReferenceEqualityComparer.Instance), sTripData);
             }
         }
 
@@ -479,7 +479,7 @@ namespace Sims3.SimIFace
                 {
                     queue.Enqueue(call.Target);
                 }
-                if (obj == null || obj == sNotPersisted || !Nests(obj.GetType()) || (!obj.GetType().IsValueType && !seen.Add(obj)))
+                if (obj == null || obj == sNotPersisted || !Nests(obj.GetType()) || (reached != null && (obj is IScriptLogic || obj is Sims3.UI.CAS.ISimDescription)) || (!obj.GetType().IsValueType && !seen.Add(obj)))
                 {
                     continue;
                 }
@@ -676,13 +676,18 @@ namespace Sims3.SimIFace
                 }
             }
             HashSet<Type> made = new HashSet<Type>();
+            // A trip's save is loaded by the trip, which keeps what it carries as it is.
+            HashSet<object> carried = save.Travel ? sTripData : new HashSet<object>();
             foreach (object obj in save.Nested.Keys)
             {
-                MakeAnew(obj, made);
+                if (!carried.Contains(obj))
+                {
+                    MakeAnew(obj, made);
+                }
             }
             foreach (KeyValuePair<object, object> entry in save.Nested)
             {
-                if (sTripData.Contains(entry.Key))
+                if (carried.Contains(entry.Key))
                 {
                     continue;
                 }
@@ -712,7 +717,7 @@ namespace Sims3.SimIFace
             }
             foreach (KeyValuePair<object, object> entry in save.Nested)
             {
-                if (entry.Value is Persisted && !sTripData.Contains(entry.Key))
+                if (entry.Value is Persisted && !carried.Contains(entry.Key))
                 {
                     ((Persisted)entry.Value).Read(entry.Key);
                 }
