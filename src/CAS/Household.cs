@@ -62,6 +62,7 @@ namespace Sims3.Gameplay.CAS
         private static Household sTouristHousehold;
         [PersistableStatic]
         private static Household sServobotHousehold;
+        [PersistableStatic]
         private static Household sPreviousTravelerHousehold;
         private static RoommateManager sRoommateManager;
 
