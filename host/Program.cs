@@ -1136,8 +1136,9 @@ namespace Host
             while (SimClock.CurrentTicks < end && guard-- > 0)
             {
                 Simulator.Tick();
-                // The world a trip comes home to sets its clock ahead (by the days away): the run goes on from there.
-                if (SimClock.CurrentTicks - last > hourTicks)
+                // The world a trip comes to sets its own clock (home: ahead by the days away; a destination: often back
+                // before the departure): the run goes on from there.
+                if (SimClock.CurrentTicks - last > hourTicks || SimClock.CurrentTicks < last)
                 {
                     end += SimClock.CurrentTicks - last;
                     nextReport += SimClock.CurrentTicks - last;
