@@ -645,6 +645,12 @@ namespace Sims3.SimIFace
             World.WorldFileName = save.WorldFile;
             World.LoadLots(save.Lots);
             Objects.Load(save.Transforms);
+            // The objects are made anew before the statics are set: what a constructor enters itself in (a service in the services' list) is the save's.
+            HashSet<Type> made = new HashSet<Type>();
+            foreach (object obj in save.Nested.Keys)
+            {
+                MakeAnew(obj, made);
+            }
             foreach (KeyValuePair<FieldInfo, object> entry in save.Statics)
             {
                 // A trip's save is loaded by a trip: the statics marked to go across worlds keep what the trip carries.
@@ -674,11 +680,6 @@ namespace Sims3.SimIFace
                         field.Key.SetValue(entry.Key, field.Value);
                     }
                 }
-            }
-            HashSet<Type> made = new HashSet<Type>();
-            foreach (object obj in save.Nested.Keys)
-            {
-                MakeAnew(obj, made);
             }
             foreach (KeyValuePair<object, object> entry in save.Nested)
             {
@@ -733,12 +734,12 @@ namespace Sims3.SimIFace
         }
 
         // The engine's load makes each saved object of a class marked persistable anew through the constructor the class keeps
-        // for it (no parameters, not public), which sets up what the class keeps beside its objects' saved fields (its statics,
+        // for it (no parameters), which sets up what the class keeps beside its objects' saved fields (its statics,
         // the lists its objects enter themselves in); the saved fields are set after.
         private static void MakeAnew(object obj, HashSet<Type> made)
         {
             Type type = obj.GetType();
-            ConstructorInfo constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            ConstructorInfo constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
             if (MadeAnew(type) && constructor != null)
             {
                 constructor.Invoke(obj, null);
