@@ -316,7 +316,15 @@ namespace Sims3.SimIFace
         private static object ConstructLot(ILotScript lot)
         {
             ConstructorInfo made = lot.GetType().GetConstructor(new Type[] { typeof(ulong) });
+            // The world lot's constructor names its alarm manager the global one: the restored world's stays global, as the engine's load leaves it.
+            Type alarms = lot.GetType().Assembly.GetType("Sims3.Gameplay.Utilities.AlarmManager");
+            FieldInfo global = alarms != null ? alarms.GetField("sWorldAlarmManager", BindingFlags.Static | BindingFlags.NonPublic) : null;
+            object wasGlobal = global != null ? global.GetValue(null) : null;
             object fresh = made != null ? made.Invoke(new object[] { lot.LotId }) : Construct(lot.GetType());
+            if (global != null)
+            {
+                global.SetValue(null, wasGlobal);
+            }
             GC.SuppressFinalize(fresh);
             foreach (Delegate handler in ObjectGroupsPostLoad != null ? ObjectGroupsPostLoad.GetInvocationList() : new Delegate[0])
             {
