@@ -316,7 +316,15 @@ namespace Sims3.SimIFace
         private static object ConstructLot(ILotScript lot)
         {
             ConstructorInfo made = lot.GetType().GetConstructor(new Type[] { typeof(ulong) });
+            // The world lot's constructor names its alarm manager the global one: the restored world's stays global, as the engine's load leaves it.
+            Type alarms = lot.GetType().Assembly.GetType("Sims3.Gameplay.Utilities.AlarmManager");
+            FieldInfo global = alarms != null ? alarms.GetField("sWorldAlarmManager", BindingFlags.Static | BindingFlags.NonPublic) : null;
+            object wasGlobal = global != null ? global.GetValue(null) : null;
             object fresh = made != null ? made.Invoke(new object[] { lot.LotId }) : Construct(lot.GetType());
+            if (global != null)
+            {
+                global.SetValue(null, wasGlobal);
+            }
             GC.SuppressFinalize(fresh);
             foreach (Delegate handler in ObjectGroupsPostLoad != null ? ObjectGroupsPostLoad.GetInvocationList() : new Delegate[0])
             {
@@ -645,6 +653,17 @@ namespace Sims3.SimIFace
             World.WorldFileName = save.WorldFile;
             World.LoadLots(save.Lots);
             Objects.Load(save.Transforms);
+            // The objects are made anew before the statics are set: what a constructor enters itself in (a service in the services' list) is the save's.
+            HashSet<Type> made = new HashSet<Type>();
+            // A trip's save is loaded by the trip, which keeps what it carries as it is.
+            HashSet<object> carried = save.Travel ? sTripData : new HashSet<object>();
+            foreach (object obj in save.Nested.Keys)
+            {
+                if (!carried.Contains(obj))
+                {
+                    MakeAnew(obj, made);
+                }
+            }
             foreach (KeyValuePair<FieldInfo, object> entry in save.Statics)
             {
                 // A trip's save is loaded by a trip: the statics marked to go across worlds keep what the trip carries.
@@ -673,16 +692,6 @@ namespace Sims3.SimIFace
                     {
                         field.Key.SetValue(entry.Key, field.Value);
                     }
-                }
-            }
-            HashSet<Type> made = new HashSet<Type>();
-            // A trip's save is loaded by the trip, which keeps what it carries as it is.
-            HashSet<object> carried = save.Travel ? sTripData : new HashSet<object>();
-            foreach (object obj in save.Nested.Keys)
-            {
-                if (!carried.Contains(obj))
-                {
-                    MakeAnew(obj, made);
                 }
             }
             foreach (KeyValuePair<object, object> entry in save.Nested)
@@ -738,12 +747,12 @@ namespace Sims3.SimIFace
         }
 
         // The engine's load makes each saved object of a class marked persistable anew through the constructor the class keeps
-        // for it (no parameters, not public), which sets up what the class keeps beside its objects' saved fields (its statics,
+        // for it (no parameters), which sets up what the class keeps beside its objects' saved fields (its statics,
         // the lists its objects enter themselves in); the saved fields are set after.
         private static void MakeAnew(object obj, HashSet<Type> made)
         {
             Type type = obj.GetType();
-            ConstructorInfo constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            ConstructorInfo constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
             if (MadeAnew(type) && constructor != null)
             {
                 constructor.Invoke(obj, null);
