@@ -822,7 +822,10 @@ namespace Sims3.Gameplay.Careers
         public override void OnOwnerBecameSelectable()
         {
             base.OnOwnerBecameSelectable();
-            ScheduleCarpool(false);
+            if (!GameUtils.IsOnVacation())
+            {
+                ScheduleCarpool(false);
+            }
         }
 
         public override string StartTimeText
