@@ -67,15 +67,16 @@ namespace Start.Tests
         [Fact]
         public void AdamsTermEndsAndHeComesHomeWithHisGrades()
         {
-            // Enrolled as above and fed every nine hours (at the town square first, the dorm has no food; he passes out, exhausted,
+            // Enrolled as above and fed every nine hours (at the town square first, reached in a quarter hour before he heads back
+            // to the dorm, which has no food; he passes out, exhausted,
             // and a meal picked while he is out is lost), Adam goes through
             // the week's term: his three classes, at the work-hard tone the player picks in each (in the seeded course they
             // give too little at the normal tone), raise his grade and he passes Friday's test; at its end (the seventh midnight)
             // his progress is committed, he walks to the moving van with his suitcase and the household is home again, with the
             // funds it came back with (what the term cost taken), where his degrees panel shows the term's credit (one course a
             // day for a week at a passing grade) and his grade (in the seeded course an A).
-            List<string> actions = new List<string> { "answer ok", "answer Science", "answer yes", "pick Adam CallEnrollInUniversity PhoneCell", "run 16",
-                "pick Adam VisitCommunityLot TownSquare", "run 1" };
+            List<string> actions = new List<string> { "answer ok", "answer Science", "answer yes", "pick Adam CallEnrollInUniversity PhoneCell", "run 16.7",
+                "pick Adam VisitCommunityLot TownSquare", "run 0.25" };
             for (int i = 0; i < 20; i++)
             {
                 actions.AddRange(new string[] { "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "tone Adam FunAcademic", "run 9" });
