@@ -654,14 +654,13 @@ namespace Sims3.SimIFace
             World.LoadLots(save.Lots);
             Objects.Load(save.Transforms);
             // The objects are made anew before the statics are set: what a constructor enters itself in (a service in the services' list) is the save's.
-            HashSet<Type> made = new HashSet<Type>();
             // A trip's save is loaded by the trip, which keeps what it carries as it is.
             HashSet<object> carried = save.Travel ? sTripData : new HashSet<object>();
             foreach (object obj in save.Nested.Keys)
             {
                 if (!carried.Contains(obj))
                 {
-                    MakeAnew(obj, made);
+                    MakeAnew(obj);
                 }
             }
             foreach (KeyValuePair<FieldInfo, object> entry in save.Statics)
@@ -749,7 +748,7 @@ namespace Sims3.SimIFace
         // The engine's load makes each saved object of a class marked persistable anew through the constructor the class keeps
         // for it (no parameters), which sets up what the class keeps beside its objects' saved fields (its statics,
         // the lists its objects enter themselves in); the saved fields are set after.
-        private static void MakeAnew(object obj, HashSet<Type> made)
+        private static void MakeAnew(object obj)
         {
             Type type = obj.GetType();
             ConstructorInfo constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
