@@ -421,8 +421,9 @@ namespace Host
                 Sims3.Gameplay.Situations.WelcomeWagonSituation.Create(HomeLot);
             }
             // A world file's households exist before the post-world start-ups run; these come after them, so the real
-            // estate start-up runs again to fix up their property in their home world.
-            Sims3.Gameplay.RealEstate.RealEstateManager.PostWorldInit();
+            // estate start-up's fix-up runs again for their property in their home world (not the whole start-up: its notice
+            // of the new real estate system would come twice).
+            typeof(Sims3.Gameplay.RealEstate.RealEstateManager).GetMethod("FixupRealEstate", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             // The sims Create-a-Sim starts from, as the engine's package holds them.
             AddPresetSims();
         }
