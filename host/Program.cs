@@ -914,10 +914,10 @@ namespace Host
             // Not offered: the test of the interaction with that name, if the target has one, tells why.
             foreach (InteractionObjectPair iop in target.GetAllInteractionsForActor(actor))
             {
-                if (Names(iop, null, item))
+                InteractionInstanceParameters parameters = new InteractionInstanceParameters(iop, actor, new InteractionPriority(InteractionPriorityLevel.UserDirected),
+                    AutonomySearchType.kAutonomySearchTypeForStrategy, InteractionFlags.UserDirected, hit, null, false);
+                if (Names(iop, InteractionDefinitionUtilities.GetInteractionNameForUI(ref parameters), item))
                 {
-                    InteractionInstanceParameters parameters = new InteractionInstanceParameters(iop, actor, new InteractionPriority(InteractionPriorityLevel.UserDirected),
-                        AutonomySearchType.kAutonomySearchTypeForStrategy, InteractionFlags.UserDirected, hit, null, false);
                     GreyedOutTooltipCallback reason = null;
                     InteractionTestResult result = iop.InteractionDefinition.Test(ref parameters, ref reason);
                     Say("  refused: " + iop.InteractionDefinition.GetType().FullName + " (" + result + (reason != null ? ": " + reason() : "") + ")");
