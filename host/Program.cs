@@ -1036,6 +1036,12 @@ namespace Host
                 StringInputDialog box = dialog as StringInputDialog;
                 Say("  dialog: " + dialog.LayoutName + (box != null && box.CancelsRefused > 0 ? " (cancel refused: no cancel button)" : "") + (dialog.PlayerAccepted ? " (accepted)" : " (cancelled)"));
             }
+            // The phone's services window: what each answer clicked.
+            foreach (string picked in ServicesController.Picked)
+            {
+                Say("  services: picked " + picked);
+            }
+            ServicesController.Picked.Clear();
             SayLessons();
         }
 

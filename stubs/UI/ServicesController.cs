@@ -1,7 +1,7 @@
 // Stand-in for the engine UI's services menu of the phone: it lists the services the model offers and, as the player
 // clicks one, turns its request on or off through the model. The player's clicks are the answers queued for the
-// dialogs (the host's "answer" lines): an answer that names an offered service (the end of its caption) clicks it; a
-// cancel (or no) closes the window.
+// dialogs (the host's "answer" lines): an answer that names an offered service (the end of its caption) clicks it, one that
+// names none clicks nothing; a cancel (or no) closes the window. What each answer clicked is kept for the host to show.
 using System;
 using System.Collections.Generic;
 using Sims3.SimIFace;
@@ -11,6 +11,8 @@ namespace Sims3.UI
     public static class ServicesController
     {
         public static ObjectGuid LastSim { get; private set; } = ObjectGuid.InvalidObjectGuid;
+
+        public static readonly List<string> Picked = new List<string>();
 
         public static bool Show(ObjectGuid simGuid)
         {
@@ -22,28 +24,26 @@ namespace Sims3.UI
             IServicesModel model = Responder.Instance.ServicesModel;
             while (ModalDialog.Answers.Count > 0)
             {
-                // A cancel closes the window; an answer that names no offered service is left for the dialog it is meant for.
-                string answer = ModalDialog.Answers.Peek();
+                // A cancel closes the window; an answer that names no offered service clicks nothing.
+                string answer = ModalDialog.Answers.Dequeue();
                 if (string.Equals(answer, "cancel", StringComparison.OrdinalIgnoreCase) || string.Equals(answer, "no", StringComparison.OrdinalIgnoreCase))
                 {
-                    ModalDialog.Answers.Dequeue();
                     break;
                 }
                 ServiceInfo clicked = null;
                 foreach (ServiceInfo info in model.GetServices())
                 {
-                    if (info.mName != null && info.mName.EndsWith(ModalDialog.Answers.Peek(), StringComparison.OrdinalIgnoreCase))
+                    if (info.mName != null && info.mName.EndsWith(answer, StringComparison.OrdinalIgnoreCase))
                     {
                         clicked = info;
                     }
                 }
-                if (clicked == null)
+                Picked.Add(clicked != null ? clicked.mName : "nothing");
+                if (clicked != null)
                 {
-                    break;
+                    clicked.mActive = !clicked.mActive;
+                    model.MakeServiceRequest(clicked);
                 }
-                ModalDialog.Answers.Dequeue();
-                clicked.mActive = !clicked.mActive;
-                model.MakeServiceRequest(clicked);
             }
             return true;
         }
