@@ -535,6 +535,7 @@ namespace Host
                     Pick(FindSim(words[1]), words[2], words.Length > 3 ? words[3] : null);
                     break;
                 case "ground": Pick(FindSim(words[1]), words[2], words[3], true); break;
+                case "handtool": HandTool(words); break;
                 case "cancel":
                     Cancel(FindSim(words[1]), words.Length > 2 ? words[2] : null);
                     break;
@@ -933,6 +934,30 @@ namespace Host
                 }
             }
             Say("  not in the menu; it offers: " + string.Join(", ", offered));
+        }
+
+        // The hand tool holding what the gameplay gave it (Place from an inventory): the player clicks the floor at x z, where
+        // the hand tool sets it down and ends the edit, or presses Escape, which cancels it.
+        private static void HandTool(string[] words)
+        {
+            SceneMgrWindow scene = UIManager.GetSceneWindow();
+            GameObject obj = GameObject.GetObject(scene.TopDraggedObject);
+            if (obj == null)
+            {
+                Say("  the hand tool holds nothing");
+                return;
+            }
+            bool escape = words[1].Equals("escape", StringComparison.OrdinalIgnoreCase);
+            if (!escape)
+            {
+                obj.SetPosition(new Vector3(Number(words[1]), 0f, Number(words[2])));
+                obj.AddToWorld();
+            }
+            scene.ConsumeDraggedObjectsTopObject(false);
+            World.RaiseHandToolEdit(obj.ObjectId, escape ? World.eEditTypeHandTool.kCancel : World.eEditTypeHandTool.kFinish);
+            Simulator.RunTicks(2);
+            Say("  " + obj.GetType().Name + (obj.InWorld ? " stands on " + (obj.LotCurrent != null ? obj.LotCurrent.Name : "no lot") + " at " + obj.Position.x.ToString(CultureInfo.InvariantCulture) + " " + obj.Position.z.ToString(CultureInfo.InvariantCulture) : " is out of the world")
+                + (obj.InInventory ? ", in the inventory" : ""));
         }
 
         // The HUD's interaction queue: the player selects SIM and clicks the icon of its interaction that ITEM names (Names; the

@@ -3,7 +3,7 @@ using Xunit;
 namespace Start.Tests
 {
     // The player's part from the start: a second household from Create-a-Sim, a trip for more than the planner, its days by their visas,
-    // and items named as a whole.
+    // items named as a whole, and an item placed from the inventory with the hand tool.
     public class PlayerPartJobTests
     {
         // Two households made in Create-a-Sim, each saved to the bin with its own id: the second one placed is the Rooks, not
@@ -53,6 +53,18 @@ namespace Start.Tests
             Assert.Matches(@"> pick Beth Eat Couch\n(?:  (?:wish|lesson)[^\n]*\n)*  not in the menu", output);
             Assert.Matches(@"> cancel Adam Eat\n(?:  (?:wish|lesson)[^\n]*\n)*  not in the queue", output);
             Assert.Contains("cancelled: Gameplay/Objects/Seating/Couch:Sit; queue: 1", output);
+        }
+
+        // Adam places his wand from his inventory: Escape leaves it there; then the floor clicked at 20 15 is where it stands,
+        // out of the inventory, where Place is no longer offered.
+        [Fact]
+        public void AnItemPlacedFromTheInventoryStandsInTheWorld()
+        {
+            string output = Game.Play(0f, "buy DefaultWand Adam", "pick Adam PutInInventory DefaultWand", "run 0.2", "pick Adam IPlaceableObject_Place DefaultWand",
+                "handtool escape", "pick Adam IPlaceableObject_Place DefaultWand", "handtool 20 15", "pick Adam IPlaceableObject_Place DefaultWand");
+            Assert.Contains("DefaultWand is out of the world, in the inventory", output);
+            Assert.Contains("DefaultWand stands on Home at 20 15\n", output);
+            Assert.Contains("not in the menu; it offers: PutInInventory, AttemptToCastSpell", output);
         }
     }
 }
