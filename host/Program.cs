@@ -421,8 +421,9 @@ namespace Host
                 Sims3.Gameplay.Situations.WelcomeWagonSituation.Create(HomeLot);
             }
             // A world file's households exist before the post-world start-ups run; these come after them, so the real
-            // estate start-up runs again to fix up their property in their home world.
-            Sims3.Gameplay.RealEstate.RealEstateManager.PostWorldInit();
+            // estate start-up's fix-up runs again for their property in their home world (not the whole start-up: its notice
+            // of the new real estate system would come twice).
+            typeof(Sims3.Gameplay.RealEstate.RealEstateManager).GetMethod("FixupRealEstate", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             // The sims Create-a-Sim starts from, as the engine's package holds them.
             AddPresetSims();
         }
@@ -534,6 +535,7 @@ namespace Host
                     Pick(FindSim(words[1]), words[2], words.Length > 3 ? words[3] : null);
                     break;
                 case "ground": Pick(FindSim(words[1]), words[2], words[3], true); break;
+                case "handtool": HandTool(words); break;
                 case "cancel":
                     Cancel(FindSim(words[1]), words.Length > 2 ? words[2] : null);
                     break;
@@ -913,10 +915,10 @@ namespace Host
             // Not offered: the test of the interaction with that name, if the target has one, tells why.
             foreach (InteractionObjectPair iop in target.GetAllInteractionsForActor(actor))
             {
-                if (Names(iop, null, item))
+                InteractionInstanceParameters parameters = new InteractionInstanceParameters(iop, actor, new InteractionPriority(InteractionPriorityLevel.UserDirected),
+                    AutonomySearchType.kAutonomySearchTypeForStrategy, InteractionFlags.UserDirected, hit, null, false);
+                if (Names(iop, InteractionDefinitionUtilities.GetInteractionNameForUI(ref parameters), item))
                 {
-                    InteractionInstanceParameters parameters = new InteractionInstanceParameters(iop, actor, new InteractionPriority(InteractionPriorityLevel.UserDirected),
-                        AutonomySearchType.kAutonomySearchTypeForStrategy, InteractionFlags.UserDirected, hit, null, false);
                     GreyedOutTooltipCallback reason = null;
                     InteractionTestResult result = iop.InteractionDefinition.Test(ref parameters, ref reason);
                     Say("  refused: " + iop.InteractionDefinition.GetType().FullName + " (" + result + (reason != null ? ": " + reason() : "") + ")");
@@ -932,6 +934,30 @@ namespace Host
                 }
             }
             Say("  not in the menu; it offers: " + string.Join(", ", offered));
+        }
+
+        // The hand tool holding what the gameplay gave it (Place from an inventory): the player clicks the floor at x z, where
+        // the hand tool sets it down and ends the edit, or presses Escape, which cancels it.
+        private static void HandTool(string[] words)
+        {
+            SceneMgrWindow scene = UIManager.GetSceneWindow();
+            GameObject obj = GameObject.GetObject(scene.TopDraggedObject);
+            if (obj == null)
+            {
+                Say("  the hand tool holds nothing");
+                return;
+            }
+            bool escape = words[1].Equals("escape", StringComparison.OrdinalIgnoreCase);
+            if (!escape)
+            {
+                obj.SetPosition(new Vector3(Number(words[1]), 0f, Number(words[2])));
+                obj.AddToWorld();
+            }
+            scene.ConsumeDraggedObjectsTopObject(false);
+            World.RaiseHandToolEdit(obj.ObjectId, escape ? World.eEditTypeHandTool.kCancel : World.eEditTypeHandTool.kFinish);
+            Simulator.RunTicks(2);
+            Say("  " + obj.GetType().Name + (obj.InWorld ? " stands on " + (obj.LotCurrent != null ? obj.LotCurrent.Name : "no lot") + " at " + obj.Position.x.ToString(CultureInfo.InvariantCulture) + " " + obj.Position.z.ToString(CultureInfo.InvariantCulture) : " is out of the world")
+                + (obj.InInventory ? ", in the inventory" : ""));
         }
 
         // The HUD's interaction queue: the player selects SIM and clicks the icon of its interaction that ITEM names (Names; the
@@ -1035,6 +1061,12 @@ namespace Host
                 StringInputDialog box = dialog as StringInputDialog;
                 Say("  dialog: " + dialog.LayoutName + (box != null && box.CancelsRefused > 0 ? " (cancel refused: no cancel button)" : "") + (dialog.PlayerAccepted ? " (accepted)" : " (cancelled)"));
             }
+            // The phone's services window: what each answer clicked.
+            foreach (string picked in ServicesController.Picked)
+            {
+                Say("  services: picked " + picked);
+            }
+            ServicesController.Picked.Clear();
             SayLessons();
         }
 
