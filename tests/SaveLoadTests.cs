@@ -40,6 +40,19 @@ namespace Start.Tests
             Assert.DoesNotContain("Script error", output);
         }
 
+        // Saved at 08:00 while Dan and Eve walk together as a group (seed 8141: their kGroupingWithSim shows in the report after
+        // the load): the load's spare copy of their situation, made only to read its unsaved fields, hears no post-load, so
+        // the load reaches live mode and the clock goes on from the save.
+        [Fact]
+        public void ASaveWithAGroupOutLoads()
+        {
+            string output = Game.Play("-tutorialIntro:off", 0, "seed 8141", "speed Fast", "pick Adam JoinCareerBusiness BusinessAndJournalism",
+                "run 0.5", "save Birch", "load Birch", "run 0.5").Replace("\r", "");
+            Assert.DoesNotContain("Script error", output);
+            Assert.Matches("> load Birch\n  loading: True\n(  [^\n]*\n)*?  state: live mode, household Hale[\\s\\S]*== Monday 08:30", output);
+            Assert.Contains("event kGroupingWithSim (Dan)", output);
+        }
+
         private static string Menu(string text)
         {
             int offers = text.IndexOf("  not in the menu; it offers:", text.IndexOf("> pick Adam zzz Mannequin"));

@@ -301,10 +301,7 @@ namespace Sims3.SimIFace
         {
             try
             {
-                // Only its fields are read: it never lives, so its finalizer must not run (PlumbBob's clears the live marker).
-                object fresh = Activator.CreateInstance(type, true);
-                GC.SuppressFinalize(fresh);
-                return fresh;
+                return Spare(Activator.CreateInstance(type, true));
             }
             catch (MissingMethodException)
             {
@@ -325,6 +322,13 @@ namespace Sims3.SimIFace
             {
                 global.SetValue(null, wasGlobal);
             }
+            return Spare(fresh);
+        }
+
+        // Only a spare object's fields are read: it never lives, so its finalizer must not run (PlumbBob's clears the live marker)
+        // and it hears no load (a situation's constructor hooks its PostLoad).
+        private static object Spare(object fresh)
+        {
             GC.SuppressFinalize(fresh);
             foreach (Delegate handler in ObjectGroupsPostLoad != null ? ObjectGroupsPostLoad.GetInvocationList() : new Delegate[0])
             {
