@@ -60,7 +60,7 @@ namespace Sims3.Gameplay.Actors
             name += "_" + skillLevel;
         }
 
-        private List<InteractionDefinition> mSoloInteractions = new List<InteractionDefinition>();
+        private List<InteractionObjectPair> mSoloInteractions = new List<InteractionObjectPair>();
         private Dictionary<Sim, List<InteractionObjectPair>> mSituationSpecificInteractions = new Dictionary<Sim, List<InteractionObjectPair>>();
         private SyncLevel mSynchronizationLevel = SyncLevel.NotStarted;
         private Sim mSynchronizationTarget;
@@ -390,7 +390,7 @@ namespace Sims3.Gameplay.Actors
             return mSimDescription != null ? mSimDescription.GetThumbnailKey(ThumbnailSize.Medium, 0) : base.GetThoughtBalloonThumbnailKey();
         }
 
-        public List<InteractionDefinition> SoloInteractions
+        public List<InteractionObjectPair> SoloInteractions
         {
             get { return mSoloInteractions; }
         }
@@ -398,15 +398,15 @@ namespace Sims3.Gameplay.Actors
         public void AddSoloInteraction(ISoloInteractionDefinition definition)
         {
             InteractionDefinition interaction = definition as InteractionDefinition;
-            if (interaction != null && !mSoloInteractions.Contains(interaction))
+            if (interaction != null && !mSoloInteractions.Exists(delegate(InteractionObjectPair iop) { return iop.InteractionDefinition == interaction; }))
             {
-                mSoloInteractions.Add(interaction);
+                mSoloInteractions.Add(new InteractionObjectPair(interaction, this));
             }
         }
 
         public void RemoveSoloInteraction(ISoloInteractionDefinition definition)
         {
-            mSoloInteractions.Remove(definition as InteractionDefinition);
+            mSoloInteractions.RemoveAll(delegate(InteractionObjectPair iop) { return iop.InteractionDefinition == definition as InteractionDefinition; });
         }
 
         // Interactions the sim offers on any target: its solo ones when it picks itself.
@@ -414,10 +414,7 @@ namespace Sims3.Gameplay.Actors
         {
             if (target == this)
             {
-                foreach (InteractionDefinition definition in mSoloInteractions)
-                {
-                    results.Add(new InteractionObjectPair(definition, this));
-                }
+                results.AddRange(mSoloInteractions);
             }
             Sim targetSim = target as Sim;
             if (targetSim != null)

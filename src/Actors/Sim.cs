@@ -134,6 +134,37 @@ namespace Sims3.Gameplay.Actors
             }
             // A performer's menu on itself offers performing for tips (its definition lists it only for a performance career).
             AddInteraction(PerformanceCareer.PerformerPerformForTips.Singleton as InteractionDefinition);
+            // The sim's own menu on itself, and its autonomy, offer the solo interactions of its traits, occults, skills, careers,
+            // groups and surroundings; each one's Test decides who is offered it.
+            foreach (ISoloInteractionDefinition solo in new ISoloInteractionDefinition[] {
+                TraitFunctions.TalkToSelf.Singleton, TraitFunctions.ComplimentSelf.Singleton, TraitFunctions.ConjureApple.Singleton,
+                TraitFunctions.DramaticPassout.Singleton, TraitFunctions.Tada.Singleton, OccultWerewolf.TransformationToWerewolf.Singleton,
+                OccultWerewolf.TransformationToHuman.Singleton, OccultWerewolf.TerrifyingHowl.Singleton,
+                OccultWerewolf.WerewolfHunt.Singleton, OccultWerewolf.ScratchGround.Singleton, OccultGenie.SummonFood.Singleton,
+                OccultFairy.PickNewWings.Singleton, OccultFairy.ProjectAura.Singleton, OccultFairy.SetWingColor.Singleton,
+                OccultMermaid.SignalMermaid.SelfSingleton, OccultUnicorn.UnicornReturnToWild.Singleton,
+                OccultImaginaryFriend.BeNeglected.Singleton, OccultImaginaryFriend.GetNearOwner.Singleton,
+                OccultImaginaryFriend.ImaginaryFriendAgeUpToOwnersAge.Singleton, OccultImaginaryFriend.ImaginaryFriendChangeMode.Singleton,
+                OccultImaginaryFriend.ImaginaryFriendEat.Singleton, OccultTimeTraveler.ReferenceTimeAlmanac.Singleton,
+                OccultTimeTraveler.TimeTravelerScanObject.Singleton, TimeTraveler.InspectPastObject.Singleton,
+                SingingInfo.PerformSing.Singleton, MartialArts.Meditate.Singleton, Photography.ChooseObjectToPhotograph.Singleton,
+                Sims3.Gameplay.Objects.Alchemy.MagicWand.PracticeSpellCasting.Singleton, Astronomer.CheckAlignmentOfStars.Singleton,
+                Medical.GiveExperimentalDrugsToSelf.Singleton, ActiveFireFighter.UpgradeExtinguisher.Singleton, Daycare.TellTale.Singleton,
+                UniversityMascot.Backflip.Singleton, UniversityMascot.MascotDance.Singleton, UniversityMascot.RunningMan.Singleton,
+                Sims3.Gameplay.Situations.GroupingSituation.DisbandGroup.Singleton,
+                Sims3.Gameplay.Situations.GroupingSituation.QuitGroup.Singleton,
+                Sims3.Gameplay.Situations.ImprovedProtestSituation.HungerStrike.SneakATaste.Singleton,
+                Sims3.Gameplay.Objects.Jetpack.FlyAround.Singleton, Sims3.Gameplay.Objects.Cane.TraitHarassWithCane.Singleton,
+                Terrain.GoJogging.Singleton, Terrain.GoAndPlayInOcean.Singleton, Terrain.AutonomousMakeIgloo.Singleton,
+                Terrain.AutonomousPlayInSand.Singleton, Sims3.Gameplay.Objects.Environment.SnowAngel.AutonomousMakeSnowAngel.Singleton,
+                Sims3.Gameplay.Objects.Environment.Snowman.AutonomousMakeSnowman.Singleton,
+                Sims3.Gameplay.Objects.Environment.LeafPile.AutonomousRake.Singleton,
+                Sims3.Gameplay.Pools.Ocean.AutonomousSplash.Singleton, Sims3.Gameplay.Pools.SwimAroundInOcean.Singleton,
+                ResortMaintenance.AutonomousSweep.Singleton,
+                Sims3.Gameplay.Objects.Island.BeachTowelPosture.AutonomousEnterBeachTowel.Singleton })
+            {
+                AddSoloInteraction(solo);
+            }
         }
 
         private void SetSimDescription(SimDescription description)
