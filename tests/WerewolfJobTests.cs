@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -32,6 +33,32 @@ namespace Start.Tests
             MatchCollection changes = Regex.Matches(output, @"event kTransformation \(.*");
             Assert.Single(changes);
             Assert.Equal("event kTransformation (Dan)", changes[0].Value.TrimEnd());
+            Assert.DoesNotContain("Script error", output);
+        }
+
+        // Adam greets Dan, changed at the full moon, and asks him for the werewolf's curse; bitten, Adam becomes a werewolf
+        // when Once Bitten ends, at once in a feral change. The feral change ends after four hours and the player turns him
+        // back with Transform to Human from his own menu: the change back's clip takes his Werewolf moodlet (What Just
+        // Happened instead), and he stays a werewolf. Re-seeded with seed 4 after the boot, where Dan is the werewolf; the
+        // family is fed in the morning and the evening.
+        [Fact]
+        public void TheBittenWerewolfIsTurnedBackByThePlayer()
+        {
+            string[] feed = { "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Pemmican Beth", "pick Beth EatMorsel Pemmican",
+                "buy Pemmican Cleo", "pick Cleo EatMorsel Pemmican" };
+            List<string> actions = new List<string> { "seed 4" };
+            actions.AddRange(feed);
+            actions.Add("run 10");
+            actions.AddRange(feed);
+            actions.AddRange(new string[] { "run 8.5", "pick Adam GreetCelebrity Dan", "run 0.5", "pick Adam AskForWerewolfCurse Dan",
+                "run 10", "pick Adam TransformationToHuman", "run 1" });
+            string output = Game.Play(0, actions.ToArray());
+            Assert.Contains("event kTransformation (Adam)", output);
+            Assert.Matches(@"> pick Adam TransformationToHuman\s+queued: \S*OccultWerewolf:TransformToHuman", output);
+            MatchCollection adam = Regex.Matches(output, @"Adam likes: .*moodlets:([^;\n]*); occult: Werewolf");
+            string moodlets = adam[adam.Count - 1].Groups[1].Value;
+            Assert.Contains("WhatJustHappened", moodlets);
+            Assert.DoesNotMatch(@"\bWerewolf\b", moodlets);
             Assert.DoesNotContain("Script error", output);
         }
     }
