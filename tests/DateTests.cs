@@ -45,5 +45,20 @@ namespace Start.Tests
             Assert.Matches(@"> pick Beth GoHome Home[\s\S]*event kEventSimMovedToLot \(Dan\)[\s\S]*event kFinishedDate \(Dan\)", output);
             Assert.Contains("event kFinishedDate (Beth)", output);
         }
+
+        // Beth, the date's leader, ends it with End Date from her own menu: the date is scored (a notice of how it went, a
+        // moodlet) and finishes for both. With the intro tutorial off and re-seeded with seed 623 after the boot, Dan takes
+        // her first ask, made in the morning three minutes after her flirt.
+        [Fact]
+        public void BethEndsTheDateWithEndDateAndTheDateIsScored()
+        {
+            string output = Game.Play("-tutorialIntro:off", 0, "seed 623", "run 1", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1",
+                "pick Beth Flirt Dan", "run 0.05", "pick Beth LetsGoOnDate Dan", "run 0.2", "pick Beth DisbandGroup", "run 0.5");
+            Assert.Contains("event kStartedDate (Dan)", output);
+            Assert.Matches(@"> pick Beth DisbandGroup\s+queued: \S*GroupingSituation:EndDate", output);
+            Assert.Matches(@"notice: \S*GroupingSituation:DateEpic(?:Fail|Success)", output);
+            Assert.Contains("event kFinishedDate (Beth)", output);
+            Assert.Contains("event kFinishedDate (Dan)", output);
+        }
     }
 }
