@@ -1025,19 +1025,23 @@ namespace Sims3.Gameplay.Socializing
 						EventTracker.SendEvent(EventTypeId.kLeftConversation, mSim, current);
 					}
 				}
+				// The reference is cleared (the socializing posture runs its exit handling) before the
+				// sim is removed: RemoveSim plays the last partner's leave, whose cheer waits for its
+				// clip, and a sim walking up meanwhile must not join through this one the conversation
+				// it has left.
+				Conversation conversation = Conversation;
+				SetConversation(null);
 				// The sim is removed before the size check. The discourage footprint is kept only
 				// while at least two members remain.
-				Conversation.RemoveSim(mSim);
-				if (Conversation.NumMembers > 1)
+				conversation.RemoveSim(mSim);
+				if (conversation.NumMembers > 1)
 				{
-					Conversation.DiscourageRegion.UpdateFootprint();
+					conversation.DiscourageRegion.UpdateFootprint();
 				}
 				else
 				{
-					Conversation.DiscourageRegion.Cleanup();
+					conversation.DiscourageRegion.Cleanup();
 				}
-				// Clears the reference and lets the socializing posture run its exit handling.
-				SetConversation(null);
 				if (!negative)
 				{
 					TraitFunctions.TraitReactionToFinishingConversationNegatively(mSim, ReactionSpeed.AfterInteraction);
