@@ -160,6 +160,13 @@ namespace Sims3.Gameplay
 				// Initialize systems that require all objects be instantiated at this point.
 				mPostWorldInitializers = new Initializers("PostWorldInitializers", this);
 				mPostWorldInitializers.Initialize();
+				if (!GameStates.IsNewGame && !GameUtils.IsAnyTravelBasedWorld())
+				{
+					foreach (SimDescription simDescription in Household.EverySimDescription())
+					{
+						simDescription.OnLoadFixup();
+					}
+				}
 
 				List<SimDescription> travelingSims = null;
 				if (GameStates.IsTravelling)

@@ -588,6 +588,14 @@ namespace Sims3.Gameplay.CAS
             CreateManagers();
         }
 
+        public void OnLoadFixup()
+        {
+            if (mCareerManager != null)
+            {
+                mCareerManager.OnLoadFixup();
+            }
+        }
+
         public void Dispose()
         {
             Dispose(true, false, true, false, false);

@@ -980,6 +980,25 @@ namespace Sims3.Gameplay.Careers
             SetupWorkDayAlarms();
         }
 
+        public override bool OnLoadFixup(bool isQuitCareer)
+        {
+            if (!base.OnLoadFixup(isQuitCareer))
+            {
+                return false;
+            }
+            if (!isQuitCareer)
+            {
+                // A rabbit hole makes its career locations anew; the career joins its workplace's again.
+                CareerLocation location;
+                if (mCareerLoc != null && mCareerLoc.Owner != null && mCareerLoc.Owner.CareerLocations.TryGetValue((ulong)Guid, out location))
+                {
+                    TransferBetweenCareerLocations(location, false);
+                }
+                SetupWorkDayAlarms();
+            }
+            return true;
+        }
+
         public override void JumpStartJob(AcquireOccupationParameters jobParameters)
         {
             if (jobParameters.JumpStartLevel != null)
