@@ -822,7 +822,7 @@ namespace Sims3.Gameplay.Careers
         public override void OnOwnerBecameSelectable()
         {
             base.OnOwnerBecameSelectable();
-            if (!GameUtils.IsOnVacation())
+            if (!GameUtils.IsOnVacation() && !(GameUtils.IsFutureWorld() && !AvailableInFutureWorld))
             {
                 ScheduleCarpool(false);
             }
