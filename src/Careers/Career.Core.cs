@@ -627,6 +627,7 @@ namespace Sims3.Gameplay.Careers
             clone.Coworkers = new List<SimDescription>();
             clone.mHistoryOfTimeToReachWork = new List<float>();
             clone.mCurLevel = Level1;
+            clone.mWhenCurLevelStarted = SimClock.CurrentTime();
             clone.mPerformance = 0f;
             clone.CareerEventManager = null;
             // Each sim's career has tones of its own: a tone keeps its career and its motive deltas.
