@@ -24,5 +24,24 @@ namespace Start.Tests
             Assert.Matches(@"event kUsedVehicle \(Cleo\)[\s\S]*Cleo Hale [^\n]*doing: [^\n]*SchoolAttend[\s\S]*event kFinishedSchool \(Cleo\)[\s\S]*event kUsedVehicle \(Cleo\)", output);
             Assert.Matches(@"event kUsedVehicle \(Adam\)[\s\S]*Adam Hale [^\n]*doing: [^\n]*WorkEndShiftStage[\s\S]*event kGotPaid \(Adam\)[\s\S]*event kUsedVehicle \(Adam\)", output);
         }
+
+        // The same after a save and a load on Monday evening: the work-day alarms are never saved, and the load's fix-up
+        // sets them again, so on Tuesday the bus and the carpool come and take Cleo to school and Adam to work.
+        [Fact]
+        public void AfterASaveAndLoadTheBusAndTheCarpoolStillCome()
+        {
+            string output = Game.Play(0, "pick Adam JoinCareerCulinary Restaurant", "buy Bed 18 14", "buy Bed 22 14",
+                "buy Bed 26 14", "run 11", "save Cedar", "load Cedar",
+                "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Pemmican Beth", "pick Beth EatMorsel Pemmican",
+                "buy Pemmican Cleo", "pick Cleo EatMorsel Pemmican", "run 11.5",
+                "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Pemmican Beth", "pick Beth EatMorsel Pemmican",
+                "buy Pemmican Cleo", "pick Cleo EatMorsel Pemmican", "run 11");
+            Assert.DoesNotContain("Script error", output);
+            string afterLoad = output.Substring(output.IndexOf("> load Cedar"));
+            Assert.Contains("notice: Gameplay/Objects/Vehicles/CarpoolManager:SchoolBusComing", afterLoad);
+            Assert.Contains("notice: Gameplay/Objects/Vehicles/CarpoolManager:CarpoolComing", afterLoad);
+            Assert.Matches(@"event kUsedVehicle \(Cleo\)[\s\S]*Cleo Hale [^\n]*doing: [^\n]*SchoolAttend", afterLoad);
+            Assert.Matches(@"event kUsedVehicle \(Adam\)[\s\S]*Adam Hale [^\n]*doing: [^\n]*WorkEndShiftStage[\s\S]*event kGotPaid \(Adam\)", afterLoad);
+        }
     }
 }
