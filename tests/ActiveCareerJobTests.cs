@@ -46,7 +46,7 @@ namespace Start.Tests
                 "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "buy Bed 20 14", "pick Adam BedSleep Bed", "run 13",
                 "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican", "pick Beth EatMorsel Pemmican",
                 "pick Cleo EatMorsel Pemmican", "pick Adam VisitCommunityLot Salon", "run 1",
-                "finder Adam Female Adult Virgo", "run 1.5", "pick Adam Chat " + client, "run 3.5",
+                "finder Adam Female Adult Virgo", "run 1.5", "pick Adam Chat " + client, "run 4",
                 "pick Adam GoToOccupationJobLocation+Definition Salon", "run 0.3", "pick Adam GiveMakeover StylingStation", "run 1",
                 "cashaircolor", "casdone", "run 1");
             Assert.Contains("cas: hair colour changed", output);

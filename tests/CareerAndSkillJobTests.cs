@@ -56,7 +56,7 @@ namespace Start.Tests
         {
             string output = Game.Play(0f, "pick Beth Chat Cleo", "run 3", "pick Beth Chat Cleo", "run 3", "pick Beth Chat Cleo", "run 3",
                 "pick Beth Chat Cleo", "run 3", "buy Pemmican", "buy Pemmican", "buy Pemmican", "buy Pemmican", "buy Pemmican",
-                "pick Cleo EatMorsel Pemmican", "pick Beth EatMorsel Pemmican", "pick Adam EatMorsel Pemmican", "run 19.7",
+                "pick Cleo EatMorsel Pemmican", "pick Beth EatMorsel Pemmican", "pick Adam EatMorsel Pemmican", "run 20.2",
                 "pick Cleo Homework Homework", "run 1");
             Assert.Contains("event kFinishedSchool (Cleo)", output);
             Assert.Contains("queued: Gameplay/Objects/Miscellaneous/Homework/DoHomework:InteractionName on Homework", output);
