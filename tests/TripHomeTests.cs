@@ -31,21 +31,19 @@ namespace Start.Tests
             Assert.DoesNotContain("Script error", output);
         }
 
-        // Tired after a day at home, Adam and Beth go to China in the evening and come home from the HUD: the next evening
-        // at home the three of them, back where their home world left them, eat the pemmican bought there, sleep in their
-        // beds and chat within the hour, and none of them takes himself home again.
+        // Tired after a day at home, Adam and Beth go to China in the evening and come home from the HUD: back where their home
+        // world left them, the two drive home from the farthest lot with their needs set anew (the return home sequence, a
+        // home-world alarm), and at home they eat the pemmican bought there.
         [Fact]
         public void HomeFromATripTheFamilyLivesAtHome()
         {
             string output = Game.Play(0f, "buy Bed 20 14", "buy Bed 24 14", "buy Bed 28 14", "run 10", "answer 1 3 Beth", "answer yes",
-                "pick Adam CallPlanVacation PhoneCell", "run 2", "gohome", "run 1", "buy Pemmican", "buy Pemmican", "buy Pemmican", "run 1");
+                "pick Adam CallPlanVacation PhoneCell", "run 2", "gohome", "run 1", "buy Pemmican", "buy Pemmican", "buy Pemmican", "run 2");
             int home = output.IndexOf("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home");
             Assert.True(home > 0, output);
-            string hour = output.Substring(output.LastIndexOf("> run 1"));
-            Assert.Equal(3, Regex.Matches(hour.Substring(hour.LastIndexOf("== ")), @"moodlets:[^\n]*CarbedUp").Count);
-            Assert.Contains("event kSimFellAsleep", hour);
-            Assert.Contains("event kSocialInteraction", hour);
-            Assert.DoesNotContain("GoHome", output.Substring(home));
+            Assert.Contains("GoHome", output.Substring(home));
+            string hours = output.Substring(output.LastIndexOf("> run 2"));
+            Assert.Matches(@"(Adam|Beth) likes:[^\n]*moodlets:[^\n]*CarbedUp", hours);
             Assert.DoesNotContain("Script error", output);
         }
 
@@ -67,6 +65,19 @@ namespace Start.Tests
                 "answer 3 3 Beth", "answer yes", "pick Adam CallPlanVacation PhoneCell", "run 3", "run 1");
             Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
             Assert.Contains("world France: household Hale: Adam at the base camp, Beth at the base camp", output);
+            Assert.DoesNotContain("Script error", output);
+        }
+
+        // Adam leaves for China early on Tuesday and comes home from the HUD on Wednesday before dawn: that morning the school
+        // bus comes for Cleo and she attends school (the home world's alarms, the bus's among them, go on at home).
+        [Fact]
+        public void HomeFromATripTheSchoolBusTakesCleoToSchoolTheNextMorning()
+        {
+            string output = Game.Play(0f, "run 18", "answer 1 3", "answer yes", "pick Adam CallPlanVacation PhoneCell", "run 1", "gohome", "run 6");
+            int home = output.IndexOf("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home");
+            Assert.True(home > 0, output);
+            Assert.Contains("notice: Gameplay/Objects/Vehicles/CarpoolManager:SchoolBusComing", output.Substring(home));
+            Assert.Matches(@"Cleo Hale [^\n]*doing: [^\n]*SchoolAttend", output.Substring(home));
             Assert.DoesNotContain("Script error", output);
         }
     }

@@ -118,6 +118,7 @@ namespace Sims3.SimIFace
             public bool Travel;
             public string WorldFile;
             public object Lots;
+            public object GlobalAlarms;
             public readonly Dictionary<ulong, KeyValuePair<IScriptLogic, ResourceKey>> Objects = new Dictionary<ulong, KeyValuePair<IScriptLogic, ResourceKey>>();
             public Dictionary<ulong, object> Transforms;
             public readonly Dictionary<ulong, Hashtable> Groups = new Dictionary<ulong, Hashtable>();
@@ -191,6 +192,10 @@ namespace Sims3.SimIFace
             {
                 save.Objects[proxy.ObjectId.Value] = new KeyValuePair<IScriptLogic, ResourceKey>(proxy.Target, proxy.GetResourceKey());
                 save.Fields[proxy.Target] = SaveFields(proxy.Target);
+                if (proxy.Target is ILotScript && GlobalAlarmsField(proxy.Target) != null)
+                {
+                    save.GlobalAlarms = GlobalAlarmsField(proxy.Target).GetValue(null);
+                }
             }
             save.Transforms = Objects.Save(save.Objects.Keys);
             save.Groups[sGlobalGroup.Id] = SaveGroup(sGlobalGroup);
@@ -310,19 +315,25 @@ namespace Sims3.SimIFace
         }
 
         // The engine makes a lot anew from its id (a lot is on its own lot from the start); the one made here never lives, so it hears no load.
-        private static object ConstructLot(ILotScript lot)
+        private static object ConstructLot(ILotScript lot, object savedGlobal)
         {
             ConstructorInfo made = lot.GetType().GetConstructor(new Type[] { typeof(ulong) });
-            // The world lot's constructor names its alarm manager the global one: the restored world's stays global, as the engine's load leaves it.
-            Type alarms = lot.GetType().Assembly.GetType("Sims3.Gameplay.Utilities.AlarmManager");
-            FieldInfo global = alarms != null ? alarms.GetField("sWorldAlarmManager", BindingFlags.Static | BindingFlags.NonPublic) : null;
-            object wasGlobal = global != null ? global.GetValue(null) : null;
+            // The world lot's constructor names its alarm manager the global one: the restored world's (the one saved with it, not
+            // the one of a world left for it) is global, as the engine's load leaves it.
+            FieldInfo global = GlobalAlarmsField(lot);
             object fresh = made != null ? made.Invoke(new object[] { lot.LotId }) : Construct(lot.GetType());
             if (global != null)
             {
-                global.SetValue(null, wasGlobal);
+                global.SetValue(null, savedGlobal);
             }
             return Spare(fresh);
+        }
+
+        // The gameplay's global alarm manager, the world lot's.
+        private static FieldInfo GlobalAlarmsField(object lot)
+        {
+            Type alarms = lot.GetType().Assembly.GetType("Sims3.Gameplay.Utilities.AlarmManager");
+            return alarms != null ? alarms.GetField("sWorldAlarmManager", BindingFlags.Static | BindingFlags.NonPublic) : null;
         }
 
         // Only a spare object's fields are read: it never lives, so its finalizer must not run (PlumbBob's clears the live marker)
@@ -686,7 +697,7 @@ namespace Sims3.SimIFace
                 {
                     if (field.Value == sNotPersisted)
                     {
-                        fresh = fresh ?? (entry.Key is ILotScript ? ConstructLot((ILotScript)entry.Key) : Construct(entry.Key.GetType()));
+                        fresh = fresh ?? (entry.Key is ILotScript ? ConstructLot((ILotScript)entry.Key, save.GlobalAlarms) : Construct(entry.Key.GetType()));
                         // What the new object's constructor pointed at the object itself points at the loaded one.
                         object value = fresh != null ? field.Key.GetValue(fresh) : null;
                         field.Key.SetValue(entry.Key, value == fresh && value != null ? entry.Key : value);
