@@ -192,9 +192,10 @@ namespace Sims3.SimIFace
             {
                 save.Objects[proxy.ObjectId.Value] = new KeyValuePair<IScriptLogic, ResourceKey>(proxy.Target, proxy.GetResourceKey());
                 save.Fields[proxy.Target] = SaveFields(proxy.Target);
-                if (proxy.Target is ILotScript && GlobalAlarmsField(proxy.Target) != null)
+                FieldInfo global = proxy.Target is ILotScript ? GlobalAlarmsField(proxy.Target) : null;
+                if (global != null)
                 {
-                    save.GlobalAlarms = GlobalAlarmsField(proxy.Target).GetValue(null);
+                    save.GlobalAlarms = global.GetValue(null);
                 }
             }
             save.Transforms = Objects.Save(save.Objects.Keys);
