@@ -912,15 +912,38 @@ namespace Host
                     }
                 }
             }
-            // Not offered: the test of the interaction with that name, if the target has one, tells why.
-            foreach (InteractionObjectPair iop in target.GetAllInteractionsForActor(actor))
+            // Not offered: the items the menu was built from (the inventory's for an item in one), expanded as the menu's
+            // definitions expand them; the test of the one with that name tells why. As the menu, it names only an item it
+            // would show (one that passes or tells why it fails); the rest by their definition.
+            List<InteractionObjectPair> listed = new List<InteractionObjectPair>();
+            foreach (InteractionObjectPair each in target.ItemComp != null && target.ItemComp.InventoryParent != null ? target.GetAllInventoryInteractionsForActor(actor) : target.GetAllInteractionsForActor(actor))
+            {
+                each.AddInteractions(actor, listed);
+            }
+            foreach (InteractionObjectPair iop in listed)
             {
                 InteractionInstanceParameters parameters = new InteractionInstanceParameters(iop, actor, new InteractionPriority(InteractionPriorityLevel.UserDirected),
                     AutonomySearchType.kAutonomySearchTypeForStrategy, InteractionFlags.UserDirected, hit, null, false);
-                if (Names(iop, InteractionDefinitionUtilities.GetInteractionNameForUI(ref parameters), item))
+                GreyedOutTooltipCallback reason = null;
+                InteractionTestResult result = iop.InteractionDefinition.Test(ref parameters, ref reason);
+                string name = result.IsPass() || reason != null ? InteractionDefinitionUtilities.GetInteractionNameForUI(ref parameters) : null;
+                if (Names(iop, name, item))
                 {
-                    GreyedOutTooltipCallback reason = null;
-                    InteractionTestResult result = iop.InteractionDefinition.Test(ref parameters, ref reason);
+                    // Passing, yet not shown: the menu lists only so many items on its branch (a tone's socials), this time others.
+                    if (result.IsPass())
+                    {
+                        string[] path = iop.InteractionDefinition.GetPath(actor.IsFemale);
+                        List<string> branch = new List<string>();
+                        foreach (MenuItem menuItem in tree ?? new MenuTree())
+                        {
+                            if (path.Length > 0 && menuItem.mName == path[path.Length - 1])
+                            {
+                                branch.AddRange(menuItem.mChildren.ConvertAll(delegate(MenuItem child) { return child.mName; }));
+                            }
+                        }
+                        Say("  not in the menu: " + name + " passes its test, but the menu's " + (path.Length > 0 ? path[path.Length - 1] : "top level") + " lists only " + string.Join(", ", branch));
+                        return;
+                    }
                     Say("  refused: " + iop.InteractionDefinition.GetType().FullName + " (" + result + (reason != null ? ": " + reason() : "") + ")");
                     return;
                 }

@@ -18,6 +18,15 @@ namespace Start.Tests
             Assert.Contains("not selectable: Eve is not of the active household", output);
         }
 
+        // End Date on Adam's own menu with no date is refused with its test's result (the menu's song template no longer stops
+        // the lookup).
+        [Fact]
+        public void EndDateOnASimsOwnMenuWithNoDateIsRefusedWithItsReason()
+        {
+            string output = Game.Play(0, "pick Adam DisbandGroup");
+            Assert.Contains("refused: Sims3.Gameplay.Situations.GroupingSituation+DisbandGroup+Definition (Def_TestFailed)", output);
+        }
+
         // A wrong trait name is refused beside a good one; buy mode refuses what the funds don't cover; an object in Adam's
         // inventory is not there for Beth to click.
         [Fact]
