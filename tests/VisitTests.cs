@@ -44,6 +44,16 @@ namespace Start.Tests
             Assert.Matches(@"> pick Adam Chat Dan\s+(wish offered[^\n]*\s+)?queued", output);
         }
 
+        // Beth visits the town square with Adam, picked in the sim picker: he walks along, and on the lot the two make a
+        // group (kGroupingWithSim, in the report after the walk), which Adam's End Group then ends.
+        [Fact]
+        public void AVisitWithACompanionEndsWithBothInAGroupOnTheLot()
+        {
+            string output = Game.Play(0, "answer Adam Hale", "pick Beth VisitCommunityLotWith TownSquare", "run 0.5", "pick Adam DisbandGroup", "run 0.1");
+            Assert.Matches(@"> pick Adam DisbandGroup\s+(wish offered[^\n]*\s+)*queued: DisbandGroup[^\n]*\s+notice: \S*GroupingSituation:NeutralExit", output);
+            Assert.Matches(@"event kGroupingWithSim \(Adam\)\s+event kGroupingWithSim \(Beth\)", output);
+        }
+
         // Beth rubs a genie lamp; as soon as the genie is out, before the household draws it into a conversation, she picks
         // a wish from it (the player's choice, answered before the pick): the wish for a fortune is granted.
         [Fact]

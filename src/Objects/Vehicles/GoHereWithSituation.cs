@@ -2021,7 +2021,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 			if (this.Leader != this.Owner)
 			{
 				this.mSimsQueued.Add(this.Owner);
-				base.AddPerson(this.Owner);
+				this.AddPerson(this.Owner);
 			}
 			this.SetFlagsForSim(this.Leader);
 			this.RouteToFollow = route;
@@ -2029,7 +2029,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 			{
 				foreach (Sim current in followers)
 				{
-					base.AddPerson(current);
+					this.AddPerson(current);
 				}
 			}
 			this.mOnFailBehavior = failBehavior;
