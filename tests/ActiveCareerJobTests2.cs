@@ -35,5 +35,20 @@ namespace Start.Tests
             Assert.Contains("notice: Gameplay/Excel/Opportunities/Names:EP2_Case_MissingCar1_Completion", output);
             Assert.Contains("funds: 20500", output);
         }
+
+        // Adam joins the doctors at the hospital; after a save and a load (the career's lot listener is set up there)
+        // he walks to the town square, where a stranger the sim finder found comes; the emergency the game's random
+        // numbers (seed 6) roll there strikes her: Adam gives her medical attention (the situation's own social, with its
+        // interaction tuning) and the emergency ends in his success (performance 10).
+        [Fact]
+        public void ADoctorGivesMedicalAttentionInAnEmergency()
+        {
+            string output = Game.Play("-tutorialIntro:off", 0f, "pick Adam JoinCareerMedical Hospital", "run 3", "save Doctor", "load Doctor",
+                "seed 6", "pick Adam VisitNamedLot TownSquare", "run 0.5", "finder Adam Female Adult Virgo", "run 1");
+            Assert.Contains("notice: Gameplay/Situations/MedicalEmergencySituation:MedicalEmergencyStartTNS", output);
+            Assert.Contains("event kDoctorHelpedSimInMedicalEmergency (Adam)", output);
+            Assert.Contains("notice: Gameplay/Excel/Notifications/Notifications:GiveMedicalAttentionSuccess", output);
+            Assert.DoesNotContain("Script error", output);
+        }
     }
 }
