@@ -672,11 +672,12 @@ namespace Sims3.SimIFace
             // The objects are made anew before the statics are set: what a constructor enters itself in (a service in the services' list) is the save's.
             // A trip's save is loaded by the trip, which keeps what it carries as it is.
             HashSet<object> carried = save.Travel ? sTripData : new HashSet<object>();
+            HashSet<object> madeAnew = new HashSet<object>(ReferenceEqualityComparer.Instance);
             foreach (object obj in save.Nested.Keys)
             {
-                if (!carried.Contains(obj))
+                if (!carried.Contains(obj) && MakeAnew(obj))
                 {
-                    MakeAnew(obj);
+                    madeAnew.Add(obj);
                 }
             }
             foreach (KeyValuePair<FieldInfo, object> entry in save.Statics)
@@ -727,10 +728,15 @@ namespace Sims3.SimIFace
                 }
                 // A field not persisted (a flag, a count, a list of menu items) comes back as the constructor leaves it, as the engine makes
                 // the object anew; one the constructor leaves unset the engine's load fixes up from what the game holds (a skill's data
-                // from its skill, a wish's node from its tree), which this layer leaves to the load: here it is the one it held.
+                // from its skill, a wish's node from its tree), which this layer leaves to the load: here it is the one it held. An object
+                // made anew through its constructor above keeps what that constructor gave it (a skill's journal lists hold the skill itself).
                 object fresh = null;
                 foreach (KeyValuePair<FieldInfo, object> field in (Dictionary<FieldInfo, object>)entry.Value)
                 {
+                    if (field.Value == sNotPersisted && !field.Key.FieldType.IsValueType && madeAnew.Contains(entry.Key))
+                    {
+                        continue;
+                    }
                     fresh = field.Value == sNotPersisted ? fresh ?? Construct(entry.Key.GetType()) : fresh;
                     object value = field.Value != sNotPersisted ? field.Value : fresh != null ? field.Key.GetValue(fresh) : null;
                     if (value != null || field.Value != sNotPersisted || field.Key.FieldType.IsValueType)
@@ -764,14 +770,16 @@ namespace Sims3.SimIFace
         // The engine's load makes each saved object of a class marked persistable anew through the constructor the class keeps
         // for it (no parameters), which sets up what the class keeps beside its objects' saved fields (its statics,
         // the lists its objects enter themselves in); the saved fields are set after.
-        private static void MakeAnew(object obj)
+        private static bool MakeAnew(object obj)
         {
             Type type = obj.GetType();
             ConstructorInfo constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
             if (MadeAnew(type) && constructor != null)
             {
                 constructor.Invoke(obj, null);
+                return true;
             }
+            return false;
         }
 
         // The resource an object was made from, while its save is loading.
