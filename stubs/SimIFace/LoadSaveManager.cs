@@ -330,10 +330,10 @@ namespace Sims3.SimIFace
             return Spare(fresh);
         }
 
-        // The gameplay's global alarm manager, the world lot's.
-        private static FieldInfo GlobalAlarmsField(object lot)
+        // The gameplay's global alarm manager, the world lot's (found through any object of the gameplay's).
+        private static FieldInfo GlobalAlarmsField(object gameplay)
         {
-            Type alarms = lot.GetType().Assembly.GetType("Sims3.Gameplay.Utilities.AlarmManager");
+            Type alarms = gameplay.GetType().Assembly.GetType("Sims3.Gameplay.Utilities.AlarmManager");
             return alarms != null ? alarms.GetField("sWorldAlarmManager", BindingFlags.Static | BindingFlags.NonPublic) : null;
         }
 
@@ -669,6 +669,13 @@ namespace Sims3.SimIFace
             World.WorldFileName = save.WorldFile;
             World.LoadLots(save.Lots);
             Objects.Load(save.Transforms);
+            // The world comes before its lots and objects: the alarm manager saved with it is the global one from the start (the one of
+            // the world left was shut down with it), for what a constructor made anew below sets an alarm on.
+            FieldInfo globalAlarms = save.GlobalAlarms != null ? GlobalAlarmsField(save.GlobalAlarms) : null;
+            if (globalAlarms != null)
+            {
+                globalAlarms.SetValue(null, save.GlobalAlarms);
+            }
             // The objects are made anew before the statics are set: what a constructor enters itself in (a service in the services' list) is the save's.
             // A trip's save is loaded by the trip, which keeps what it carries as it is.
             HashSet<object> carried = save.Travel ? sTripData : new HashSet<object>();
@@ -789,11 +796,20 @@ namespace Sims3.SimIFace
             return sLoadingKeys.TryGetValue(id.Value, out key) ? key : ResourceKey.kInvalidResourceKey;
         }
 
-        // Leaving a world drops what the groups held for it.
+        // Leaving a world drops what the groups held for it, and its scripts are shut down with it: the gameplay's global alarm
+        // manager goes with the world left (a world made afresh starts its own, a world loaded again gets back the one saved with it).
         internal static void LeaveWorld()
         {
             sGlobalGroup.AttachedObjects.Clear();
             sGroups.Clear();
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type alarms = assembly.IsDynamic ? null : assembly.GetType("Sims3.Gameplay.Utilities.AlarmManager", false);
+                if (alarms != null)
+                {
+                    alarms.GetMethod("ShutdownGlobalAlarmManager").Invoke(null, null);
+                }
+            }
         }
 
         // Loading hands every group to the listeners, between the pre- and post-load events.
