@@ -1691,6 +1691,9 @@ namespace Sims3.Gameplay
                 // saved before the switch is used instead.
                 Household currentHousehold = Household.ActiveHousehold ?? sOldActiveHousehold;
                 currentHousehold.RemoveVacationAlarms();
+                // The trip's day alarm goes before the world left is saved: a later visit there counts its own days.
+                AlarmManager.Global.RemoveAlarm(sTravelData.mTripDayAlarm);
+                sTravelData.mTripDayAlarm = AlarmHandle.kInvalidHandle;
 
                 foreach (Sim sim in currentHousehold.AllActors)
                 {
@@ -3331,7 +3334,8 @@ namespace Sims3.Gameplay
                 sTravelData.mCurrentDayOfTrip = 1;
                 if (sTravelData.mTripLength > 0)
                 {
-                    AlarmManager.Global.AddAlarmDay(0f, DaysOfTheWeek.All, OnTripDayOver, "Trip day", AlarmType.AlwaysPersisted, null);
+                    AlarmManager.Global.RemoveAlarm(sTravelData.mTripDayAlarm);
+                    sTravelData.mTripDayAlarm = AlarmManager.Global.AddAlarmDay(0f, DaysOfTheWeek.All, OnTripDayOver, "Trip day", AlarmType.AlwaysPersisted, null);
                 }
             }
             catch (Exception)
@@ -3541,6 +3545,7 @@ namespace Sims3.Gameplay
             public List<ulong> mEarlyDepartureIds;
             public int mCurrentDayOfTrip;
             public int mTripLength;
+            public AlarmHandle mTripDayAlarm;
             public List<Sim> mEarlyDepartures;
             public Household mTravelHouse;
             public List<TravelRelationship> mTravelingRelationships; // capture all new relationships made while in a temporary world
