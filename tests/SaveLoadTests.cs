@@ -53,6 +53,18 @@ namespace Start.Tests
             Assert.Contains("event kGroupingWithSim (Dan)", output);
         }
 
+        // Cleo insults Adam, which gives her the Charisma skill; saved and loaded, within the hour she makes a friend (NewFriend) and her
+        // skill checks its lifetime opportunities (Celebrity's against her own known sims).
+        [Fact]
+        public void AfterALoadASkillsLifetimeOpportunityIsCheckedAgainstItsOwner()
+        {
+            string output = Game.Play("-tutorialIntro:off", 0, "pick Cleo Insult Adam", "run 1", "save Rude", "load Rude", "run 1");
+            int loaded = output.IndexOf("> load Rude");
+            Assert.Contains("event kInsulting (Cleo)", output.Substring(0, loaded));
+            Assert.Matches("Cleo likes:[^\n]*NewFriend", output.Substring(loaded));
+            Assert.DoesNotContain("Script error", output);
+        }
+
         private static string Menu(string text)
         {
             int offers = text.IndexOf("  not in the menu; it offers:", text.IndexOf("> pick Adam zzz Mannequin"));

@@ -80,5 +80,18 @@ namespace Start.Tests
             Assert.Matches(@"Cleo Hale [^\n]*doing: [^\n]*SchoolAttend", output.Substring(home));
             Assert.DoesNotContain("Script error", output);
         }
+
+        // Two visits to the future: the first, an hour, must leave no day alarm in the future's save; the second, from Monday 09:58
+        // there to past its midnight, counts its own day 2 alone, so home the clock has moved on two days, Tuesday to Thursday.
+        [Fact]
+        public void ASecondVisitToTheSameWorldCountsItsDaysFromItsOwnArrival()
+        {
+            string output = Game.Play(0f, "buy TimePortal 14 14", "answer yes", "pick Adam TravelToFuture TimePortal", "run 1", "pick Adam TravelHome TimePortal",
+                "run 1", "answer yes", "pick Adam TravelToFuture TimePortal", "run 16", "pick Adam TravelHome TimePortal", "run 1");
+            int home = output.LastIndexOf("world SunsetValley: household Hale");
+            Assert.True(home > output.LastIndexOf("world FutureWorld"), output);
+            Assert.StartsWith("== Thursday", output.Substring(output.IndexOf('\n', home) + 1));
+            Assert.DoesNotContain("Script error", output);
+        }
     }
 }
