@@ -330,10 +330,10 @@ namespace Sims3.SimIFace
             return Spare(fresh);
         }
 
-        // The gameplay's global alarm manager, the world lot's.
-        private static FieldInfo GlobalAlarmsField(object lot)
+        // The gameplay's global alarm manager, the world lot's (found through any object of the gameplay's).
+        private static FieldInfo GlobalAlarmsField(object gameplay)
         {
-            Type alarms = lot.GetType().Assembly.GetType("Sims3.Gameplay.Utilities.AlarmManager");
+            Type alarms = gameplay.GetType().Assembly.GetType("Sims3.Gameplay.Utilities.AlarmManager");
             return alarms != null ? alarms.GetField("sWorldAlarmManager", BindingFlags.Static | BindingFlags.NonPublic) : null;
         }
 
@@ -669,14 +669,22 @@ namespace Sims3.SimIFace
             World.WorldFileName = save.WorldFile;
             World.LoadLots(save.Lots);
             Objects.Load(save.Transforms);
+            // The world comes before its lots and objects: the alarm manager saved with it is the global one from the start (the one of
+            // the world left was shut down with it), for what a constructor made anew below sets an alarm on.
+            FieldInfo globalAlarms = save.GlobalAlarms != null ? GlobalAlarmsField(save.GlobalAlarms) : null;
+            if (globalAlarms != null)
+            {
+                globalAlarms.SetValue(null, save.GlobalAlarms);
+            }
             // The objects are made anew before the statics are set: what a constructor enters itself in (a service in the services' list) is the save's.
             // A trip's save is loaded by the trip, which keeps what it carries as it is.
             HashSet<object> carried = save.Travel ? sTripData : new HashSet<object>();
+            HashSet<object> madeAnew = new HashSet<object>(ReferenceEqualityComparer.Instance);
             foreach (object obj in save.Nested.Keys)
             {
-                if (!carried.Contains(obj))
+                if (!carried.Contains(obj) && MakeAnew(obj))
                 {
-                    MakeAnew(obj);
+                    madeAnew.Add(obj);
                 }
             }
             foreach (KeyValuePair<FieldInfo, object> entry in save.Statics)
@@ -727,10 +735,15 @@ namespace Sims3.SimIFace
                 }
                 // A field not persisted (a flag, a count, a list of menu items) comes back as the constructor leaves it, as the engine makes
                 // the object anew; one the constructor leaves unset the engine's load fixes up from what the game holds (a skill's data
-                // from its skill, a wish's node from its tree), which this layer leaves to the load: here it is the one it held.
+                // from its skill, a wish's node from its tree), which this layer leaves to the load: here it is the one it held. An object
+                // made anew through its constructor above keeps what that constructor gave it (a skill's journal lists hold the skill itself).
                 object fresh = null;
                 foreach (KeyValuePair<FieldInfo, object> field in (Dictionary<FieldInfo, object>)entry.Value)
                 {
+                    if (field.Value == sNotPersisted && !field.Key.FieldType.IsValueType && madeAnew.Contains(entry.Key))
+                    {
+                        continue;
+                    }
                     fresh = field.Value == sNotPersisted ? fresh ?? Construct(entry.Key.GetType()) : fresh;
                     object value = field.Value != sNotPersisted ? field.Value : fresh != null ? field.Key.GetValue(fresh) : null;
                     if (value != null || field.Value != sNotPersisted || field.Key.FieldType.IsValueType)
@@ -764,14 +777,16 @@ namespace Sims3.SimIFace
         // The engine's load makes each saved object of a class marked persistable anew through the constructor the class keeps
         // for it (no parameters), which sets up what the class keeps beside its objects' saved fields (its statics,
         // the lists its objects enter themselves in); the saved fields are set after.
-        private static void MakeAnew(object obj)
+        private static bool MakeAnew(object obj)
         {
             Type type = obj.GetType();
             ConstructorInfo constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
             if (MadeAnew(type) && constructor != null)
             {
                 constructor.Invoke(obj, null);
+                return true;
             }
+            return false;
         }
 
         // The resource an object was made from, while its save is loading.
@@ -781,11 +796,20 @@ namespace Sims3.SimIFace
             return sLoadingKeys.TryGetValue(id.Value, out key) ? key : ResourceKey.kInvalidResourceKey;
         }
 
-        // Leaving a world drops what the groups held for it.
+        // Leaving a world drops what the groups held for it, and its scripts are shut down with it: the gameplay's global alarm
+        // manager goes with the world left (a world made afresh starts its own, a world loaded again gets back the one saved with it).
         internal static void LeaveWorld()
         {
             sGlobalGroup.AttachedObjects.Clear();
             sGroups.Clear();
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type alarms = assembly.IsDynamic ? null : assembly.GetType("Sims3.Gameplay.Utilities.AlarmManager", false);
+                if (alarms != null)
+                {
+                    alarms.GetMethod("ShutdownGlobalAlarmManager").Invoke(null, null);
+                }
+            }
         }
 
         // Loading hands every group to the listeners, between the pre- and post-load events.
