@@ -250,7 +250,9 @@ namespace Sims3.SimIFace
         public static string WorldNameKey = string.Empty;
         public static long StartTime;
         public static float AdvancedTime;
-        private static int sLunarPhase;
+        private static int sLunarPhase = -1;
+        // The gameplay clock ticks this many times a day (a tick is 1.6 sim seconds).
+        private const double kTicksPerDay = 24 * 60 * 60 / 1.6;
         private static int sLunarCycle;
         private static uint sVisualOverride;
         private static ObjectGuid sHandToolObject = ObjectGuid.InvalidObjectGuid;
@@ -1652,12 +1654,25 @@ namespace Sims3.SimIFace
         // Sun, moon, time and rendering settings.
         public static float GetSunriseTime() { return SunriseTime; }
         public static float GetSunsetTime() { return SunsetTime; }
-        public static int GetLunarPhase() { return sLunarPhase; }
+        // The moon: a phase set or forced stays; otherwise, day by day (sunrise to sunrise), it goes through the eight
+        // phases from the full moon (0) in a cycle of sLunarCycle + 1 days (the option's cycle length), full on the first
+        // day and night (Monday). Forcing a cycle lets the moon move again.
+        public static int GetLunarPhase()
+        {
+            if (sLunarPhase >= 0)
+            {
+                return sLunarPhase;
+            }
+            long ticks = Simulator.TicksElapsed() + StartTime + (long)AdvancedTime;
+            int day = (int)Math.Floor(ticks / kTicksPerDay - SunriseTime / 24f) - 1;
+            int length = Math.Max(1, sLunarCycle + 1);
+            return (day % length + length) % length * 8 / length;
+        }
         public static void SetLunarPhase(int phase) { sLunarPhase = phase; }
         public static void ForceLunarPhase(int phase) { sLunarPhase = phase; }
         public static int GetLunarCycle() { return sLunarCycle; }
         public static void SetLunarCycle(int cycle) { sLunarCycle = cycle; }
-        public static void ForceLunarCycle(int cycle) { sLunarCycle = cycle; }
+        public static void ForceLunarCycle(int cycle) { sLunarCycle = cycle; sLunarPhase = -1; }
         public static void SetStartTime(long ticks) { StartTime = ticks; }
         public static void SetAdvancedTime(float value) { AdvancedTime = value; }
         public static void SetVisualOverride(uint state) { sVisualOverride = state; }
