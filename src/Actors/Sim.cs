@@ -110,6 +110,11 @@ namespace Sims3.Gameplay.Actors
             {
                 mSimDescription.CelebrityManager.OnStartup();
             }
+            // Its occults set up their handlers for the sim (a werewolf's moonrise and sunrise).
+            if (mSimDescription != null && mSimDescription.OccultManager != null)
+            {
+                mSimDescription.OccultManager.SetupForInstantiatedSim();
+            }
             if (mStartRoutingComponentMyself)
             {
                 mStartRoutingComponentMyself = false;
