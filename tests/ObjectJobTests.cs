@@ -49,5 +49,15 @@ namespace Start.Tests
             Assert.Contains("event kPerformedTrick (Adam)", output);
             Assert.DoesNotContain("Script error", output);
         }
+
+        // Adam sits on a couch bought across the lot, some 14 m away: the route to a seat from afar goes to the seat and
+        // not to the ring around the couch, and he sits (the couch's Comfy moodlet).
+        [Fact]
+        public void ASimSitsOnACouchAcrossTheLot()
+        {
+            string output = Game.Play(0, "buy Couch 16 24", "pick Adam Sit Couch", "run 0.1", "run 0.1", "run 0.1");
+            Assert.Matches(@"Adam likes:[^\n]*moodlets:[^\n]*Comfy", output);
+            Assert.DoesNotContain("kUsedObect (Adam)", output);
+        }
     }
 }

@@ -488,6 +488,7 @@ namespace Sims3.SimIFace
         private uint mRouteActionResult;
         private RouteAnimationSpec mAnimationSpec;
         private bool mDisposed;
+        private int mDestinationChanges;
 
         public IScriptProxy Follower;
         public uint FollowerAgeGenderSpecies;
@@ -663,15 +664,17 @@ namespace Sims3.SimIFace
         public void AddDestination(RouteDestination destination)
         {
             mDestinations.Add(destination);
+            mDestinationChanges++;
         }
 
         public void ClearDestinationList()
         {
             mDestinations.Clear();
+            mDestinationChanges++;
         }
 
-        // Planning: every request ends in Plan(), which picks the destination point nearest to the start and lays one
-        // straight path to it.
+        // Planning: every request ends in Plan(), which picks the destination of the highest weight that offers a point
+        // (the nearest of those weighted alike) and lays one straight path to it.
         public RoutePlanResult Plan()
         {
             return PlanFromPoint(CurrentFollowerPosition());
@@ -702,7 +705,7 @@ namespace Sims3.SimIFace
                     point = World.ClampToLot(mValidLotId, point);
                 }
                 float distance = (point - start).LengthSqr();
-                if (point != Vector3.Invalid && distance < bestDistance)
+                if (point != Vector3.Invalid && (best == null || destination.Weight > best.Weight || (destination.Weight == best.Weight && distance < bestDistance)))
                 {
                     best = destination;
                     bestPoint = point;
@@ -1709,12 +1712,31 @@ namespace Sims3.SimIFace
                 mDistanceTravelled += left;
                 step -= left;
                 uint done = mCurrentSegment++;
+                int changes = mDestinationChanges;
                 Raise(RouteEvent.tEventType.kEventTypeSegmentComplete, "SegmentComplete", segment[1], done);
+                // A segment callback that changed the destinations, so that the route's end is none of them, has the route go
+                // on from here to the new ones.
+                if (changes != mDestinationChanges && IsFollowing && !IsDestinationPoint(GetDestPoint()))
+                {
+                    PlanFromPoint(segment[1]);
+                }
                 if (mCurrentSegment <= LastSegment && Segment(mCurrentSegment) != null)
                 {
                     Notify("EnteringSegment", mCurrentSegment, new RouteEvent(RouteEvent.tEventType.TravellingEvent, segment[1], GetPlanStartPoint(), Vector3.Zero, mDistanceTravelled, GetDistanceRemaining(), follower, mCurrentSegment, mCurrentSegment));
                 }
             }
+        }
+
+        private bool IsDestinationPoint(Vector3 point)
+        {
+            foreach (RouteDestination destination in mDestinations)
+            {
+                if (destination.GetGoalPoint(point).IsSimilarTo(point))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         // The engine follows the paths before a portal, the portal path and those after it each as a sub-path of their own, so
