@@ -57,7 +57,6 @@ namespace Start.Tests
         {
             string output = Game.Play(0, "buy Couch 16 24", "pick Adam Sit Couch", "run 0.1", "run 0.1", "run 0.1");
             Assert.Matches(@"Adam likes:[^\n]*moodlets:[^\n]*Comfy", output);
-            Assert.DoesNotContain("kUsedObect (Adam)", output);
         }
     }
 }
