@@ -36,15 +36,15 @@ namespace Start.Tests
             Assert.Contains("funds: 20500", output);
         }
 
-        // Adam joins the doctors at the hospital; after a save and a load (the career's lot listener is set up there)
-        // he walks to the town square, where a stranger the sim finder found comes; the emergency the game's random
-        // numbers (seed 6) roll there strikes her: Adam gives her medical attention (the situation's own social, with its
+        // Adam joins the doctors at the hospital (the hire enters his first level, which sets up the career's lot listener)
+        // and walks to the town square, where a stranger the sim finder found comes; the emergency the game's random
+        // numbers (seed 3) roll there strikes her: Adam gives her medical attention (the situation's own social, with its
         // interaction tuning) and the emergency ends in his success (performance 10).
         [Fact]
         public void ADoctorGivesMedicalAttentionInAnEmergency()
         {
-            string output = Game.Play("-tutorialIntro:off", 0f, "pick Adam JoinCareerMedical Hospital", "run 3", "save Doctor", "load Doctor",
-                "seed 6", "pick Adam VisitNamedLot TownSquare", "run 0.5", "finder Adam Female Adult Virgo", "run 1");
+            string output = Game.Play("-tutorialIntro:off", 0f, "pick Adam JoinCareerMedical Hospital", "run 3",
+                "seed 3", "pick Adam VisitNamedLot TownSquare", "run 0.5", "finder Adam Female Adult Virgo", "run 1");
             Assert.Contains("notice: Gameplay/Situations/MedicalEmergencySituation:MedicalEmergencyStartTNS", output);
             Assert.Contains("event kDoctorHelpedSimInMedicalEmergency (Adam)", output);
             Assert.Contains("notice: Gameplay/Excel/Notifications/Notifications:GiveMedicalAttentionSuccess", output);

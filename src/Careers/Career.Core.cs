@@ -978,7 +978,10 @@ namespace Sims3.Gameplay.Careers
             base.SetAttributesForNewJob(location, lotId, bRequestFromCharacterImport);
             AssignOccupation(this);
             TransferBetweenCareerLocations(location, false);
-            SetupWorkDayAlarms();
+            // The sim enters its first level as it enters each later one, so a career's own SetLevel
+            // (its lot listener, beeper, topics, metric alarms) runs from the hire; SetLevel sets the
+            // work-day alarms.
+            SetLevel(mCurLevel);
         }
 
         public override bool OnLoadFixup(bool isQuitCareer)
