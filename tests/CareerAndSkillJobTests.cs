@@ -89,21 +89,23 @@ namespace Start.Tests
     // The work days' jobs, in classes of their own so that they run beside the others.
     public class CareerPayJobTests
     {
-        // Adam, hired after Monday's start (so no shift of that day is missed), walks home, is fed there in the afternoon (before
-        // he is drawn into his family's chats; the hungry Beth and Cleo get pemmican of their own, as either may eat his, and
-        // unfed he starved before Tuesday's shift) and again before work, goes to work on his first work day (the carpool) and is
-        // paid at the end of the shift (the day's wage); the autonomy of the sims who leave their workplace and school that day
-        // goes on (GoHome reads the venue table). At work the player picks the work-hard tone: his performance rises while he
-        // keeps it, though his mood (exhausted, stir-crazy) scores below neutral and alone would lower it. Fed again and sent to a
-        // bed bought for the night (exhausted, he passed out through the carpool's coming), he is sent to work by the player on
-        // the next work day (a sim that comes after the start is turned away) and is paid again.
+        // Adam, hired after Monday's start (so no shift of that day is missed), walks home and in the afternoon is given
+        // pemmican (the hungry Beth and Cleo get pemmican of their own, as either may eat his; here Cleo eats first the one
+        // he was sent to) and a bed bought then: he sleeps off his exhaustion through the evening (kept awake by the family's
+        // chats through Monday night, he passed out on Tuesday morning through his meal and was too unhappy at work for the
+        // work-hard tone). Fed on Tuesday morning, he goes to work on his first work day (the carpool) and is paid at the end
+        // of the shift (the day's wage); the autonomy of the sims who leave their workplace and school that day goes on (GoHome
+        // reads the venue table). At work the player picks the work-hard tone: his performance rises while he keeps it, though
+        // his mood (stir-crazy, unwashed) scores below neutral and alone would lower it. Fed again and sent to bed for the
+        // night, he is sent to work by the player on the next work day (a sim that comes after the start is turned away) and is
+        // paid again.
         [Fact]
         public void AdamFedGoesToWorkAndIsPaid()
         {
             string output = Game.Play(0f, "run 2", "pick Adam JoinCareerBusiness BusinessAndJournalism", "run 6", "buy Pemmican Adam",
-                "buy Pemmican", "buy Pemmican", "pick Adam EatMorsel Pemmican", "run 14.5", "buy Pemmican Adam",
-                "pick Adam EatMorsel Pemmican", "run 3",
-                "tone Adam WorkHard", "run 8.5", "buy Pemmican Adam", "buy Bed", "pick Adam EatMorsel Pemmican", "pick Adam BedSleep Bed",
+                "buy Pemmican", "buy Pemmican", "buy Bed", "pick Adam EatMorsel Pemmican", "pick Adam BedSleep Bed", "run 14.5",
+                "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 3",
+                "tone Adam WorkHard", "run 8.5", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam BedSleep Bed",
                 "run 12.5", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 1",
                 "pick Adam WorkInRabbitHole BusinessAndJournalism", "run 11");
             Assert.Contains("event kEventCareerHired (Adam)", output);
