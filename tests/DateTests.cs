@@ -8,13 +8,13 @@ namespace Start.Tests
     {
         // In the evening Beth visits the Mosses and flirts with Dan. "Lets Go On Date" is offered, and still passes the
         // queue's test when its turn comes, only while their talk is romantic (GroupingSituation.CanGoOnDate): each social
-        // of either sim sets the context anew. The player asks every three minutes for an hour from the flirt (Dan's answer
-        // to it makes their talk friendly again before the first ask's turn); once their talk is romantic, Dan accepts and
-        // the date begins.
+        // of either sim sets the context anew. The player asks every three minutes for an hour from the flirt; re-seeded
+        // with seed 5 (from seed 1, in the course the moon and route mends moved, their talk stays friendly all hour), Dan takes an
+        // ask at 19:07 and the date begins.
         [Fact]
         public void BethAsksDanOnADateAndTheDateStarts()
         {
-            List<string> actions = new List<string> { "run 10", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
+            List<string> actions = new List<string> { "seed 5", "run 10", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
                 "pick Beth Flirt Dan" };
             for (int i = 0; i < 20; i++)
             {
