@@ -28,12 +28,14 @@ namespace Start.Tests
             Assert.Contains("event kStartedDate (Dan)", output);
         }
 
-        // The same date, then Beth, its leader, goes home: her lot change is sent (kEventSimMovedToLot), so Dan follows
-        // her there, and the date goes on until, in the small hours, the unhappy Dan leaves it and it finishes for both.
+        // The same date two hours earlier, then Beth, its leader, goes home at 19:01: her lot change is sent
+        // (kEventSimMovedToLot), so Dan follows her there before the moon rises at 20:00 (a full moon that night, whose
+        // zombie draw may take Dan, and a zombie refuses the date's FollowLeader). Re-seeded with seed 9, Dan takes an ask
+        // at 17:07, and the date goes on until, in the small hours, the unhappy Dan leaves it and it finishes for both.
         [Fact]
         public void BethGoesHomeFromTheDateDanFollowsAndTheDateEnds()
         {
-            List<string> actions = new List<string> { "run 10", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
+            List<string> actions = new List<string> { "seed 9", "run 8", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
                 "pick Beth Flirt Dan" };
             for (int i = 0; i < 20; i++)
             {
