@@ -8,13 +8,13 @@ namespace Start.Tests
     {
         // In the evening Beth visits the Mosses and flirts with Dan. "Lets Go On Date" is offered, and still passes the
         // queue's test when its turn comes, only while their talk is romantic (GroupingSituation.CanGoOnDate): each social
-        // of either sim sets the context anew. The player asks every three minutes for an hour from the flirt (Dan's answer
-        // to it makes their talk friendly again before the first ask's turn); once their talk is romantic, Dan accepts and
-        // the date begins.
+        // of either sim sets the context anew. The player asks every three minutes for an hour from the flirt; re-seeded
+        // with seed 5 (from seed 1, in the course the moon and route mends moved, their talk stays friendly all hour), Dan takes an
+        // ask at 19:07 and the date begins.
         [Fact]
         public void BethAsksDanOnADateAndTheDateStarts()
         {
-            List<string> actions = new List<string> { "run 10", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
+            List<string> actions = new List<string> { "seed 5", "run 10", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
                 "pick Beth Flirt Dan" };
             for (int i = 0; i < 20; i++)
             {
@@ -28,12 +28,14 @@ namespace Start.Tests
             Assert.Contains("event kStartedDate (Dan)", output);
         }
 
-        // The same date, then Beth, its leader, goes home: her lot change is sent (kEventSimMovedToLot), so Dan follows
-        // her there, and the date goes on until, in the small hours, the unhappy Dan leaves it and it finishes for both.
+        // The same date two hours earlier, then Beth, its leader, goes home at 19:01: her lot change is sent
+        // (kEventSimMovedToLot), so Dan follows her there before the moon rises at 20:00 (a full moon that night, whose
+        // zombie draw may take Dan, and a zombie refuses the date's FollowLeader). Re-seeded with seed 9, Dan takes an ask
+        // at 17:07, and the date goes on until, in the small hours, the unhappy Dan leaves it and it finishes for both.
         [Fact]
         public void BethGoesHomeFromTheDateDanFollowsAndTheDateEnds()
         {
-            List<string> actions = new List<string> { "run 10", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
+            List<string> actions = new List<string> { "seed 9", "run 8", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
                 "pick Beth Flirt Dan" };
             for (int i = 0; i < 20; i++)
             {
