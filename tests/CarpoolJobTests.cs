@@ -7,8 +7,10 @@ namespace Start.Tests
     public class CarpoolJobTests
     {
         // Adam joins Culinary at the Restaurant (9:00-17:00); beds; fed Monday evening and Tuesday morning. On Tuesday the
-        // school bus's and the carpool's notices come; Cleo rides the bus to school and attends, and rides it home after
-        // school; Adam rides the carpool to work, works, is paid, and rides it home; no script error.
+        // school bus's and the carpool's notices come; Cleo rides the bus to school and attends; at 13:30 the player
+        // cancels the autonomous SocializeWith left in Cleo's queue from before school (the take-home bus invites a
+        // rider away from home only when at most one visible interaction is queued), so she rides it home after school;
+        // Adam rides the carpool to work, works, is paid, and rides it home; no script error.
         [Fact]
         public void TheBusAndTheCarpoolTakeCleoAndAdamThereAndHome()
         {
@@ -17,7 +19,7 @@ namespace Start.Tests
                 "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Pemmican Beth", "pick Beth EatMorsel Pemmican",
                 "buy Pemmican Cleo", "pick Cleo EatMorsel Pemmican", "run 11.5",
                 "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Pemmican Beth", "pick Beth EatMorsel Pemmican",
-                "buy Pemmican Cleo", "pick Cleo EatMorsel Pemmican", "run 12");
+                "buy Pemmican Cleo", "pick Cleo EatMorsel Pemmican", "run 7", "cancel Cleo SocializeWith", "run 5");
             Assert.DoesNotContain("Script error", output);
             Assert.Contains("notice: Gameplay/Objects/Vehicles/CarpoolManager:SchoolBusComing", output);
             Assert.Contains("notice: Gameplay/Objects/Vehicles/CarpoolManager:CarpoolComing", output);
