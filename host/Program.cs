@@ -628,6 +628,8 @@ namespace Host
                     }
                     break;
                 case "save":
+                    // The player opens the options menu (its model reports the opening) and presses its save button.
+                    Options.OptionsOpened();
                     Options.SaveName = rest;
                     Say("  saved: " + Options.SaveGame(true, true, false));
                     break;
@@ -1013,6 +1015,18 @@ namespace Host
                     Say("  cancelled" + (running ? " (running): " : ": ") + name + "; queue: " + sim.InteractionQueue.Count + ", doing: " + (current != null ? current.GetInteractionName() : "nothing"));
                     return;
                 }
+            }
+            // With nothing queued, the HUD's queue shows the icon of a seated sim's posture: clicking it stands the sim up.
+            if (item == null && sim.InteractionQueue.Count == 0 && sim.Posture != sim.Standing)
+            {
+                Sims3.Gameplay.ActorSystems.Posture posture = sim.Posture;
+                sim.InteractionQueue.CancelPosture(sim);
+                for (int tick = 0; tick < 2000 && sim.Posture == posture; tick++)
+                {
+                    Simulator.Tick();
+                }
+                Say("  cancelled the posture: " + posture.Name + "; now: " + sim.Posture.Name);
+                return;
             }
             Say("  not in the queue");
         }

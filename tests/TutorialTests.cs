@@ -21,5 +21,26 @@ namespace Start.Tests
             Assert.DoesNotContain("SocializationTns", afterClose);
             Assert.Contains("lesson shown: Gameplay/Excel/Tutorial/Tutorialettes:BuildModeTns", afterClose);
         }
+
+        // The intro tutorial's steps done as the player does them: Adam, seated on the couch with nothing queued, is stood up
+        // by the HUD's posture icon (the ActionCancelled step is done), and the options menu's save does the save step
+        // with no Next: the final message follows.
+        [Fact]
+        public void TheTutorialsCancelAndSaveStepsAreDoneByThePostureIconAndTheOptionsMenusSave()
+        {
+            string output = Game.Play("-tutorialIntro:on", 0f, "tutorial next", "tutorial next", "tutorial next", "tutorial next",
+                "tutorial next", "tutorial next", "tutorial next", "speed Normal", "run 0.05", "promise 4993f36", "tutorial next",
+                "mode buy", "tutorial next", "buy Couch 27 22", "tutorial next", "tutorial next", "tutorial next", "tutorial next",
+                "mode live", "tutorial next", "tutorial next", "promise f9367cf9", "pick Adam Sit Couch", "speed Normal", "run 0.2",
+                "cancel Adam", "tutorial next", "tutorial next", "save tutorial", "speed Normal", "run 0.05");
+            string cancel = output.Substring(output.IndexOf("> cancel Adam"));
+            cancel = cancel.Substring(0, cancel.IndexOf("> tutorial next"));
+            Assert.Contains("tutorial step: Gameplay/Tutorial/TutorialState:ActionCancelled", output.Substring(0, output.IndexOf("> cancel Adam")));
+            Assert.Contains("cancelled the posture: Gameplay/Actors/Postures:Sitting; now: Standing", cancel);
+            Assert.Contains("tutorial step: Gameplay/Tutorial/TutorialState:MouseOverMoodlet", cancel);
+            string save = output.Substring(output.IndexOf("> save tutorial"));
+            Assert.Contains("saved: True", save);
+            Assert.Contains("tutorial step: Gameplay/Tutorial/TutorialState:End", save);
+        }
     }
 }
