@@ -1017,7 +1017,7 @@ namespace Host
                 }
             }
             // With nothing queued, the HUD's queue shows the icon of a seated sim's posture: clicking it stands the sim up.
-            if (item == null && sim.InteractionQueue.Count == 0 && sim.Posture != sim.Standing)
+            if (item == null && sim.InteractionQueue.Count == 0 && !(sim.Posture is Sim.StandingPosture))
             {
                 Sims3.Gameplay.ActorSystems.Posture posture = sim.Posture;
                 sim.InteractionQueue.CancelPosture(sim);
