@@ -26,15 +26,16 @@ namespace Start.Tests
             Assert.Contains("notice: UI/Caption/SimFinderApp:SimFound", output);
         }
 
-        // In edit town the Mosses go to the bin and back onto their house, which costs its 10000; sent to the bin again,
-        // they move back in free once free real estate is on.
+        // In edit town the Mosses go to the bin, paid their house's 10000, and back onto it, which costs its 10000; sent to
+        // the bin again, they move back in free once free real estate is on.
         [Fact]
         public void EditTownMovesAHouseholdFromTheBinOntoALotItBuys()
         {
             string output = Game.Play(0f, "answer 2", "mode edittown", "evict Moss", "place Moss Neighbours", "evict Moss",
                 "type freeRealEstate on", "place Moss Neighbours");
             Assert.Contains("Moss to the bin: no home", output);
-            Assert.Equal(2, Regex.Matches(output, "placed: IsSuccesfull, Moss home on Neighbours, funds 10000").Count);
+            Assert.Contains("placed: IsSuccesfull, Moss home on Neighbours, funds 20000", output);
+            Assert.Contains("placed: IsSuccesfull, Moss home on Neighbours, funds 30000", output);
         }
 
         // Adam can't afford a reward until a fulfilled wish (sitting on the couch bought at his feet) gives him 500 points; he buys

@@ -391,8 +391,7 @@ namespace Sims3.Gameplay.CAS
 
         public void OnHouseholdEvicted()
         {
-            MoveOut();
-            FindSuitableVirtualHome();
+            Sims3.Gameplay.Careers.Occupation.OnHouseholdEvicted(this);
         }
 
         public void UpdateSharedInventories(Lot lot, bool onLoad)
