@@ -1314,6 +1314,11 @@ namespace Sims3.Gameplay
 			{
 				lot.MoveIn(household);
 			}
+			// A household from the bin comes back into the world's list, once.
+			if (!Household.sHouseholdList.Contains(household))
+			{
+				Household.sHouseholdList.Add(household);
+			}
 
 			// add our 'new-to-the-world' topic to all our current occupants
 			foreach (Sim sim in household.AllActors)

@@ -563,6 +563,7 @@ namespace Sims3.Gameplay.Core
 
 			ThumbnailManager.InvalidateHouseholdThumbnail(household.HouseholdId, contentID, sizeMask);
 			InvalidateSimThumbnails(household, contentID);
+			Household.sHouseholdList.Remove(household);
 
 			return package;
 		}
@@ -830,6 +831,7 @@ namespace Sims3.Gameplay.Core
 			{
 				household.MoveOut();
 			}
+			Household.sHouseholdList.Remove(household);
 
 			// Here we check if who selected is our stored Sim so we can move to the next Sim
 			if (PlumbBob.SelectedActor != null)
