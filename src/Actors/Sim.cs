@@ -131,6 +131,8 @@ namespace Sims3.Gameplay.Actors
             }
             // Other sims' autonomy finds this sim on its lot's map to start a conversation with it.
             AddInteraction(SocializeWith.Singleton, true);
+            // A sim who dislikes children finds the shoo on a child, on its menu and to its autonomy (the shoo's Test).
+            AddInteraction(TraitFunctions.DislikesChildrenTraitShoo.Singleton, true);
             // A cat or dog's autonomy finds its sleep on the floor on itself: the lay-down lets a pet target itself only
             // autonomously, and lies down where it stands.
             if (mSimDescription != null && (mSimDescription.IsCat || mSimDescription.IsADogSpecies))
