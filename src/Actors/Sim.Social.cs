@@ -709,14 +709,16 @@ namespace Sims3.Gameplay.Actors
                     return false;
                 }
                 int atHome = 0;
+                Sim lastAtHome = null;
                 foreach (Sim sim in active.Sims)
                 {
                     if (sim.IsAtHome)
                     {
                         atHome++;
+                        lastAtHome = sim;
                     }
                 }
-                return atHome == 1 && Relationship.AreAcquaintedOrBetter(this, PlumbBob.SelectedActor);
+                return atHome == 1 && Relationship.AreAcquaintedOrBetter(this, lastAtHome);
             }
         }
 
