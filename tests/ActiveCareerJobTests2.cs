@@ -38,14 +38,16 @@ namespace Start.Tests
 
         // Adam joins the doctors at the hospital (the hire enters his first level, which sets up the career's lot listener),
         // visits the town square and has the sim finder bring a stranger; the emergency the game's random numbers (seed 12)
-        // roll there starts (the situation's own social, with its interaction tuning, no longer throws) and runs to its end
-        // (in this course, with the sims sitting from afar and the moon's draws, Adam does not treat her in time: the failure).
+        // roll there starts, and the player, after its notice, picks Give Medical Attention on the victim (offered on the
+        // community lot, its tuning's lot): Adam treats her and the emergency ends in success.
         [Fact]
         public void ADoctorGivesMedicalAttentionInAnEmergency()
         {
             string output = Game.Play("-tutorialIntro:off", 0f, "pick Adam JoinCareerMedical Hospital", "run 4",
-                "seed 12", "pick Adam VisitNamedLot TownSquare", "run 0.5", "finder Adam Female Adult Virgo", "run 2.5");
-            Assert.Matches(@"MedicalEmergencySituation:MedicalEmergencyStartTNS[\s\S]*Notifications:GiveMedicalAttention(Success|Failure)", output);
+                "seed 12", "pick Adam VisitNamedLot TownSquare", "run 0.5", "finder Adam Female Adult Virgo", "run 1.4",
+                "pick Adam SituationSocial+Definition Gameplay/SimNames/FemaleName:Name0", "run 1.1");
+            Assert.Matches(@"MedicalEmergencySituation:MedicalEmergencyStartTNS[\s\S]*Notifications:GiveMedicalAttentionSuccess", output);
+            Assert.Contains("event kDoctorHelpedSimInMedicalEmergency (Adam)", output);
             Assert.DoesNotContain("Script error", output);
         }
     }
