@@ -2102,9 +2102,16 @@ namespace Sims3.Gameplay.Actors
                 }
             }
 
+            // The session takes the celebrity to the rabbit hole and brings the fans (AutographSessionSituation).
             protected override bool Run()
             {
-                return Actor.RouteToObjectRadius(Target, 2f) && !Actor.WaitForExitReason(60f, ExitReason.Default);
+                RabbitHole rabbitHole = Target as RabbitHole;
+                if (rabbitHole == null)
+                {
+                    return false;
+                }
+                AutographSessionSituation.Create(Actor, rabbitHole);
+                return true;
             }
         }
 

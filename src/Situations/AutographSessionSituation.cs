@@ -28,7 +28,8 @@ namespace Sims3.Gameplay.Situations
     {
         #region Class Members & Localization
         [Tunable, TunableComment("Broadcaster for pushing Sims into 'Ask For Autograph' interaction.")]
-        private static ReactionBroadcasterParams kAskForAutographBroadcasterParams = new ReactionBroadcasterParams();
+        // Reaches past MaxDistanceForAutonomousSign over the rabbit hole's lot, where the fans wait at its entrance.
+        private static ReactionBroadcasterParams kAskForAutographBroadcasterParams = new ReactionBroadcasterParams { PulseRadius = 20f };
 
 		[Tunable, TunableComment("Base chance that Sim who received autograph will enter the Rabbit Hole.  This value is modified by the STC of the Autographer/Autographee at end of conversation, see other tuning vars.")]
         private static float kBaseChanceEnterRabbitHole = 0.35f;
