@@ -1,0 +1,25 @@
+using Xunit;
+
+namespace Start.Tests
+{
+    // The celebrity's autograph session, in a fresh game of its own (Game.Play, from seed 1).
+    public class AutographJobTests
+    {
+        // VisitTests' course (seed 2): Adam, given X Factor, greets the celebrity Dan at 05:00, who accepts, and so becomes a
+        // celebrity (level 1); he holds an autograph session at the hospital: the session takes him there and brings the
+        // fans, Dan among them, whose menu then holds the session's items; the player ends it from there.
+        [Fact]
+        public void ACelebritysAutographSessionBringsFansAndEndsWhenCancelled()
+        {
+            string output = Game.Play(0, "seed 2", "run 13", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Bed 18 14",
+                "buy Bed 22 14", "buy Bed 26 14", "pick Adam BedSleep Bed", "run 8", "pick Adam VisitLot Neighbours",
+                "traits Adam XFactor", "pick Adam GreetCelebrity Dan", "run 1", "pick Adam AutographSession Hospital", "run 1",
+                "pick Adam CancelAutographSession Dan", "run 0.5");
+            Assert.Contains("event kGainCelebrityLevel (Adam)", output);
+            Assert.Contains("queued: AutographSession on Hospital", output);
+            Assert.Contains("notice: Gameplay/Situations/AutographSessionSituation/RouteEveryoneToLot:Tns2AutographSessionStarting", output);
+            Assert.Matches(@"> pick Adam CancelAutographSession Dan\s+queued: CancelAutographSession on Dan[^\n]*\s+notice: Gameplay/Situations/AutographSessionSituation:TnsAutographSessionOver", output);
+            Assert.DoesNotContain("Script error", output);
+        }
+    }
+}
