@@ -225,6 +225,11 @@ namespace Host
             {
                 Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(tipsJig, ProductVersion.EP6), typeof(SocialJigOnePerson).FullName);
             }
+            // The spots a hired magician, singer, DJ and performance artist put on their show on (PerformerSituation.StartShow).
+            foreach (string showJig in new string[] { "LevitateMagicianSoloJig", "kitFrontStage_Sing_Jig", "MeditateSoloJig", "KitPerformerJig" })
+            {
+                Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey(showJig, ProductVersion.EP6), typeof(SocialJigOnePerson).FullName);
+            }
             // The boom box a singer sets out beside the tip jar (PerformerPerformForTips.CreateAndPlaceBoomBox): a prop that, like
             // the jar, is told whose performance it is (IPerformanceTips).
             Simulator.RegisterObjectResource(GlobalFunctions.CreateProductKey("StereoSpeakerAmp", ProductVersion.EP6), typeof(Sims3.Gameplay.Objects.Misc.PerformanceTipJar).FullName);

@@ -65,7 +65,7 @@ namespace Start.Tests
         public void TheTrashPilesAndTheHackySackJigTheCodeCreatesByNameResolve()
         {
             string output = Game.Play(0, "run 2", "answer 1", "answer Rex", "pick Adam CallAdoptPet PhoneCell", "run 2",
-                "buy LeafPile 18 14", "buy TrashcanOutside 20 16", "cancel Adam", "pick Adam CleanUp LeafPile", "buy TrashcanOutside 12 12", "pick Rex KnockOverPet TrashcanOutside", "run 1",
+                "buy LeafPile 18 14", "buy TrashcanOutside 20 16", "cancel Adam", "pick Adam CleanUp LeafPile", "buy TrashcanOutside 12 12", "pick Rex KnockOverPet TrashcanOutside", "seed 2", "run 1",
                 "pick Beth DisposeTrash TrashPile", "run 1", "buy HackySackObject 14 14", "answer 1", "pick Adam PlayHackyWith HackySackObject", "run 1");
             // Adam's bag goes in a can of his own: a can the dog is knocking over is in use, and then the bag is put down.
             Assert.Contains("event kCleanedObject (Adam)", output);

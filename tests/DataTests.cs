@@ -144,10 +144,11 @@ namespace Start.Tests
         public void AMusicianStudyingMusicTheoryAtWorkGainsGuitar()
         {
             // Adam, in the music career, works his first shift on Tuesday at 9:00; the tone Study Music Theory trains Guitar,
-            // which loads as its class with its song sheet: two hours of it at work (worn out and hungry, he learns slowly).
+            // which loads as its class with its song sheet: four hours of it at work (worn out, hungry and mourning Beth, who
+            // starved by 07:00, he learns slowly: Guitar 1 at the 12:00 report, 2 at 13:00).
             // Seed 2: in seed 1's course his shift ends before 10:00, before Guitar 1.
             string output = Game.Play(0, "seed 2", "pick Adam JoinCareerMusic Theatre", "run 12", "buy Pemmican 14 56", "buy Pemmican 18 57",
-                "pick Adam EatMorsel Pemmican", "run 13", "tone Adam StudyMusic", "run 2");
+                "pick Adam EatMorsel Pemmican", "run 13", "tone Adam StudyMusic", "run 4");
             Assert.Contains("tone: StudyMusicTheoryTone", output);
             Assert.Matches("Adam skills: [^\n]*Guitar [1-9]", output);
         }

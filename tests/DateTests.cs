@@ -9,12 +9,12 @@ namespace Start.Tests
         // In the evening Beth visits the Mosses and flirts with Dan. "Lets Go On Date" is offered, and still passes the
         // queue's test when its turn comes, only while their talk is romantic (GroupingSituation.CanGoOnDate): each social
         // of either sim sets the context anew. The player asks every three minutes for an hour from the flirt; re-seeded
-        // with seed 5 (from seed 1, in the course the moon and route mends moved, their talk stays friendly all hour), Dan takes an
-        // ask at 19:07 and the date begins.
+        // with seed 9 (under seed 5, in the course the socials' own tests and callbacks moved, their talk stays friendly all
+        // hour), Beth's asks from 19:04 queue and Dan takes one at 19:10; the date begins.
         [Fact]
         public void BethAsksDanOnADateAndTheDateStarts()
         {
-            List<string> actions = new List<string> { "seed 5", "run 10", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
+            List<string> actions = new List<string> { "seed 9", "run 10", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
                 "pick Beth Flirt Dan" };
             for (int i = 0; i < 20; i++)
             {
@@ -30,12 +30,14 @@ namespace Start.Tests
 
         // The same date two hours earlier, then Beth, its leader, goes home at 19:01: her lot change is sent
         // (kEventSimMovedToLot), so Dan follows her there before the moon rises at 20:00 (a full moon that night, whose
-        // zombie draw may take Dan, and a zombie refuses the date's FollowLeader). Re-seeded with seed 9, Dan takes an ask
-        // at 17:07, and the date goes on until, in the small hours, the unhappy Dan leaves it and it finishes for both.
+        // zombie draw may take Dan, and a zombie refuses the date's FollowLeader). Re-seeded with seed 20 (under seed 9,
+        // in the course the socials' own tests and callbacks moved, no date starts), Dan takes an ask and follows Beth home;
+        // the date does not end by its own course that night: it finishes for both at about 02:00, when Dan's full-moon
+        // transformation (kFullMoonTransformation) takes him out of it (notices UnhappyDateExit, DateEpicFail).
         [Fact]
         public void BethGoesHomeFromTheDateDanFollowsAndTheDateEnds()
         {
-            List<string> actions = new List<string> { "seed 9", "run 8", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
+            List<string> actions = new List<string> { "seed 20", "run 8", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
                 "pick Beth Flirt Dan" };
             for (int i = 0; i < 20; i++)
             {
@@ -49,12 +51,12 @@ namespace Start.Tests
         }
 
         // Beth, the date's leader, ends it with End Date from her own menu: the date is scored (a notice of how it went, a
-        // moodlet) and finishes for both. With the intro tutorial off and re-seeded with seed 623 after the boot, Dan takes
+        // moodlet) and finishes for both. With the intro tutorial off and re-seeded with seed 624 after the boot, Dan takes
         // her first ask, made in the morning three minutes after her flirt.
         [Fact]
         public void BethEndsTheDateWithEndDateAndTheDateIsScored()
         {
-            string output = Game.Play("-tutorialIntro:off", 0, "seed 623", "run 1", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1",
+            string output = Game.Play("-tutorialIntro:off", 0, "seed 624", "run 1", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1",
                 "pick Beth Flirt Dan", "run 0.05", "pick Beth LetsGoOnDate Dan", "run 0.2", "pick Beth DisbandGroup", "run 0.5");
             Assert.Contains("event kStartedDate (Dan)", output);
             Assert.Matches(@"> pick Beth DisbandGroup\s+queued: \S*GroupingSituation:EndDate", output);

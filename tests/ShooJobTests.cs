@@ -6,11 +6,11 @@ namespace Start.Tests
     public class ShooJobTests
     {
         // Adam, who dislikes children, is offered the shoo on Cleo, a child: he turns to her and asks her
-        // to leave (08:03), and she routes away out of the room (08:06).
+        // to leave, and she routes away out of the room (seed 2: with seed 1's draws she is in a chat with Beth and stays).
         [Fact]
         public void AdamWhoDislikesChildrenShoosCleoAway()
         {
-            string output = Game.Play(0, "traits Adam DislikesChildren", "pick Adam DislikesChildrenTraitShoo Cleo",
+            string output = Game.Play(0, "traits Adam DislikesChildren", "seed 2", "pick Adam DislikesChildrenTraitShoo Cleo",
                 "run 0.05", "run 0.05", "run 0.05");
             Assert.Contains("queued: DislikesChildrenTraitShoo on Cleo", output);
             Assert.Matches(@"Adam Hale .*doing: TurnToFaceAndAskToLeave", output);

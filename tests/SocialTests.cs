@@ -55,7 +55,7 @@ namespace Start.Tests
         {
             string output = Game.Play(0, "traits Adam Inappropriate", "pick Adam Flirt Beth", "pick Adam Flirt Beth", "run 0.2",
                 "pick Adam FirstKiss Beth", "run 0.2", "pick Adam ProposeGoingSteady Beth", "run 0.2", "pick Adam ProposeMarriage Beth",
-                "run 0.15", "pick Adam HavePrivateWedding Beth", "run 2.2", "pick Adam Divorce Beth", "run 0.2", "run 0.2");
+                "run 0.15", "pick Adam HavePrivateWedding Beth", "run 2", "pick Adam Divorce Beth", "run 0.2", "run 0.2");
             Assert.Matches(@"> pick Adam ProposeGoingSteady Beth\n(?:  wish[^\n]*\n)*  queued", output);
             Assert.Matches(@"> pick Adam ProposeMarriage Beth\n(?:  wish[^\n]*\n)*  queued", output);
             Assert.Contains("notice: Gameplay/Socializing/SocialCallback:Engaged", output);
@@ -83,12 +83,12 @@ namespace Start.Tests
         // The Hales are left alone with a bed, a couch, a bookshelf and food: the conversation they start in ends (its members
         // turning to face each other no longer take them out and back in, which restarted its count of socials, so it never
         // ended) by 09:00, and Adam, out of it with nothing to do by 11:00, has his social need fall below its 08:00 value.
-        // Re-seeded with seed 13 after the boot (under seed 1 Adam is idle at 10:00 with his social above its 08:00 value,
-        // and socializing again at 11:00).
+        // Re-seeded with seed 14 after the boot (under seed 1 Adam is idle at 10:00 with his social above its 08:00 value,
+        // and at 11:00 too; under seed 13 he talks about the cosmos at 11:00).
         [Fact]
         public void AnIdleSimsSocialFallsOvernight()
         {
-            string output = Game.Play(0, "seed 13", "buy Bed", "buy Couch 14 14", "buy BookshelfBasic 16 12", "buy CandyBar", "buy Soda 12 16",
+            string output = Game.Play(0, "seed 14", "buy Bed", "buy Couch 14 14", "buy BookshelfBasic 16 12", "buy CandyBar", "buy Soda 12 16",
                 "buy Honey 11 15", "run 3");
             MatchCollection adam = Regex.Matches(output, @"Adam Hale +hunger[^\n]* social +(-?[0-9.]+)[^\n]*doing: ([^\n]*)");
             Assert.Contains("SocializeWith", adam[0].Groups[2].Value);

@@ -1,5 +1,6 @@
 // Stand-in for the engine's class tuning: as it loads the gameplay, the engine sets the static [Tunable] fields of each class
-// from the XML resource named by the class's full name: <Tuning><kField>value</kField></Tuning>, an array as comma-separated values.
+// from the XML resource named by the class's full name: <Tuning><kField>value</kField></Tuning>, an array as comma-separated values,
+// an object's fields as child elements.
 using System;
 using System.Globalization;
 using System.Reflection;
@@ -23,10 +24,24 @@ namespace Sims3.SimIFace
                     FieldInfo field = node is XmlElement ? type.GetField(node.Name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic) : null;
                     if (field != null && field.IsDefined(typeof(TunableAttribute), false))
                     {
-                        field.SetValue(null, Parse(field.FieldType, node.InnerText.Trim()));
+                        field.SetValue(null, node.SelectNodes("*").Count > 0 ? ParseFields(field.GetValue(null) ?? Activator.CreateInstance(field.FieldType), node) : Parse(field.FieldType, node.InnerText.Trim()));
                     }
                 }
             }
+        }
+
+        // A tunable of a class (a reaction broadcaster's params) is set field by field from its child elements.
+        private static object ParseFields(object value, XmlNode node)
+        {
+            foreach (XmlNode child in node.SelectNodes("*"))
+            {
+                FieldInfo field = value.GetType().GetField(child.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (field != null)
+                {
+                    field.SetValue(value, Parse(field.FieldType, child.InnerText.Trim()));
+                }
+            }
+            return value;
         }
 
         private static object Parse(Type type, string text)

@@ -180,7 +180,11 @@ namespace Sims3.SimIFace
             {
                 IScriptLogic target = proxy.mTarget;
                 target.Dispose();
-                target.Proxy = null;
+                // The running task's own object keeps its proxy until that task yields: its script goes on to there.
+                if (id != Simulator.CurrentTask)
+                {
+                    target.Proxy = null;
+                }
             }
             else
             {

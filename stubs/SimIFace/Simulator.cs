@@ -65,6 +65,7 @@ namespace Sims3.SimIFace
             public bool Threaded;
             public long WakeTick;
             public bool Killed;
+            public bool Destroyed;
             public bool Unwound;
             public bool Finished;
             public bool Disabled;
@@ -360,6 +361,7 @@ namespace Sims3.SimIFace
             if (sEntriesById.TryGetValue(id.Value, out entry))
             {
                 entry.Killed = true;
+                entry.Destroyed = true;
                 sEntriesById.Remove(id.Value);
             }
             sInitParameters.Remove(id.Value);
@@ -443,7 +445,18 @@ namespace Sims3.SimIFace
             if (entry.Killed && !entry.Unwound)
             {
                 entry.Unwound = true;
+                DetachDestroyed(entry);
                 throw new ResetException();
+            }
+        }
+
+        // A task whose own object was destroyed while it ran ends its turn here: the object loses its proxy now.
+        private static void DetachDestroyed(Entry entry)
+        {
+            ScriptProxy own = entry.Task as ScriptProxy;
+            if (entry.Destroyed && own != null && own.Target != null)
+            {
+                own.Target.Proxy = null;
             }
         }
 
@@ -535,6 +548,7 @@ namespace Sims3.SimIFace
             {
                 tCurrent = null;
                 sRunning = null;
+                DetachDestroyed(entry);
             }
             entry.WakeTick = sTicks;
         }
@@ -582,6 +596,7 @@ namespace Sims3.SimIFace
             }
             finally
             {
+                DetachDestroyed(entry);
                 entry.Finished = true;
                 sEntriesById.Remove(entry.Id.Value);
                 sYielded.Release();
