@@ -23,13 +23,13 @@ namespace Start.Tests
         }
 
         // Adam joins the private eyes from the computer's listings; the private eye's phone call, which the game's random
-        // numbers (seed 6) place the same day, offers him a case (the missing car), which he accepts; the case picks the
+        // numbers (seed 2) place the same day, offers him a case (the missing car), which he accepts; the case picks the
         // neighbours' lot (its map tag), where his stakeout deters the crime and solves it: the case pays its 500 (funds 20000 to 20500).
         [Fact]
         public void AdamTakesACaseByPhoneAndIsPaidWhenHisStakeoutSolvesIt()
         {
             string output = Game.Play(0f, "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:PrivateEye",
-                "seed 6", "pick Adam FindActiveJob Computer", "run 0.5", "answer yes", "run 11", "pick Adam Stakeout Neighbours", "run 5.5");
+                "seed 2", "pick Adam FindActiveJob Computer", "run 0.5", "answer yes", "run 11", "pick Adam Stakeout Neighbours", "run 5.5");
             Assert.Contains("dialog: OpportunityDialog (accepted)", output);
             Assert.Contains("event kSolvedCase (Adam)", output);
             Assert.Contains("notice: Gameplay/Excel/Opportunities/Names:EP2_Case_MissingCar1_Completion", output);
@@ -43,8 +43,8 @@ namespace Start.Tests
         [Fact]
         public void ADoctorGivesMedicalAttentionInAnEmergency()
         {
-            string output = Game.Play("-tutorialIntro:off", 0f, "pick Adam JoinCareerMedical Hospital", "run 4",
-                "seed 12", "pick Adam VisitNamedLot TownSquare", "run 0.5", "finder Adam Female Adult Virgo", "run 1.4",
+            string output = Game.Play("-tutorialIntro:off", 0f, "pick Adam JoinCareerMedical Hospital", "run 4.5",
+                "seed 12", "pick Adam VisitNamedLot TownSquare", "run 0.5", "finder Adam Female Adult Virgo", "run 0.8",
                 "pick Adam SituationSocial+Definition Gameplay/SimNames/FemaleName:Name0", "run 1.1");
             Assert.Matches(@"MedicalEmergencySituation:MedicalEmergencyStartTNS[\s\S]*Notifications:GiveMedicalAttentionSuccess", output);
             Assert.Contains("event kDoctorHelpedSimInMedicalEmergency (Adam)", output);
