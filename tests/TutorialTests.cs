@@ -7,12 +7,14 @@ namespace Start.Tests
     {
         // A new game with the intro tutorial to do: the play flow starts it as the household goes live, its first steps
         // show with the family hidden but Adam; the player quits it and the family is back. A lesson the player closes
-        // (the socialization lesson the sims' chats raise) does not come back, and other lessons still show.
+        // (the socialization lesson the sims' chats raise) does not come back, and other lessons still show. Build mode is
+        // entered at 10:45, not 10:30 (with the socials' tests the chats moved, and at 10:30 the relationships lesson shown
+        // just before held the build mode lesson back by the lessons' shared cooldown).
         [Fact]
         public void TheIntroTutorialShowsItsStepsAndIsQuitAndAClosedLessonStaysClosed()
         {
             string output = Game.Play("-tutorialIntro:on", 0f, "tutorial next", "answer yes", "tutorial quit", "speed Normal",
-                "run 1", "tutorial close SocializationTns", "run 1.5", "mode build", "mode live");
+                "run 1", "tutorial close SocializationTns", "run 1.75", "mode build", "mode live");
             Assert.Contains("tutorial step: Gameplay/Tutorial/TutorialState:Intro", output);
             Assert.Contains("intro tutorial running, family in the world: 1", output);
             Assert.Contains("tutorial step: Gameplay/Tutorial/TutorialState:CameraRotated", output);
