@@ -682,6 +682,11 @@ namespace Sims3.Gameplay.Actors
         {
             get
             {
+                // A sim with no home (a townie, a visitor) has no bed.
+                if (LotHome == null)
+                {
+                    return null;
+                }
                 foreach (IBed bed in Queries.GetObjects<IBed>(LotHome))
                 {
                     if (bed.BedOwners().Contains(this))
