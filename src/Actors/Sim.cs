@@ -237,6 +237,12 @@ namespace Sims3.Gameplay.Actors
             {
                 mSocialComponent.LeaveConversation();
             }
+            // Nor a rider of a vehicle: the vehicle would get it out where it stops.
+            Sims3.Gameplay.Objects.Vehicles.Vehicle vehicle = mPosture != null ? mPosture.Container as Sims3.Gameplay.Objects.Vehicles.Vehicle : null;
+            if (vehicle != null)
+            {
+                vehicle.GetOut(this, true);
+            }
             if (mOwnsRoutingComponent && mSimRoutingComponent != null)
             {
                 mSimRoutingComponent.Dispose();
