@@ -13,32 +13,34 @@ namespace Start.Tests
             Assert.Matches(@"event kVisitLot \(Adam\)[\s\S]*> pick Adam Chat Dan\s+(wish offered[^\n]*\s+)?queued: \S*Action:Chat on Dan", output);
         }
 
-        // Re-seeded with seed 3 (with seed 1 Monday's full moon leaves Dan, made a werewolf by story progression, changed
-        // till sunrise, and Adam meets only Eve). At 1:00 story progression makes the Mosses celebrities. The player feeds the family in the evening (a pemmican at
-        // each one's feet, so that Adam's is not taken by another), sends Adam to a bed bought then (unslept, the exhausted
-        // Adam passes out on his way) and at 05:00 (before, it is too late to visit) has him visit them: Dan lets him in, they
+        // Re-seeded with seed 4 (with seed 1 Monday's full moon leaves Dan, made a werewolf by story progression, changed
+        // till sunrise, and Adam meets only Eve; with seed 3, since the socials name their own tests, Adam meets Dan at 05:00
+        // but gains no celebrity points). At 1:00 story progression makes the Mosses celebrities. The player feeds the family in the evening (a pemmican at
+        // each one's feet, so that Adam's is not taken by another), sends Adam to a bed bought then (he eats and sleeps in it
+        // till 03:00) and at 05:00 (before, it is too late to visit) has him visit them: Dan lets him in, they
         // meet, and Adam gains celebrity points from his new acquaintance with a celebrity. The visit's pick may follow a wish
         // offered, as the chat's in the first visit test.
         [Fact]
         public void AdamMeetsACelebrityAndGainsCelebrityPoints()
         {
-            string output = Game.Play(0, "seed 3", "run 12", "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican",
+            string output = Game.Play(0, "seed 4", "run 12", "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican",
                 "buy Bed 20 14", "pick Adam BedSleep Bed", "run 9", "pick Adam VisitLot Neighbours", "run 1");
             Assert.Matches(@"> pick Adam VisitLot Neighbours\s+(wish offered[^\n]*\s+)?queued[\s\S]*event kMetSim \(Dan\)", output);
             Assert.Matches(@"> pick Adam VisitLot Neighbours\s+(wish offered[^\n]*\s+)?queued[\s\S]*event kGainCelebrityPoints \(Adam\)", output);
         }
 
-        // Re-seeded with seed 2 (with seed 1, since the full moon draws at moonrise, Dan's menu offers Adam no celebrity's
-        // greeting at 05:00). Adam, who now socializes all Monday without eating, is given the pemmican at 21:00, when he stands idle, so he
-        // lives to Tuesday, and is sent to one of three beds bought then (Beth and Cleo take a lone one; unslept, he passes
-        // out on his way). At 05:00 (before, it is too late to visit) he visits the Mosses, Dan a celebrity since 1:00, and,
+        // Re-seeded with seed 6 (with seed 1, since the full moon draws at moonrise, Dan's menu offers Adam no celebrity's
+        // greeting at 05:00; with seed 2, since the socials name their own tests, story progression's draws leave Dan's menu
+        // offering Adam only the ordinary greetings). Adam, who socializes all Monday without eating, is given the pemmican at
+        // 21:00 (Cleo eats it; hungry, he still lives past the visit) and is sent to one of three beds bought then (Beth and
+        // Cleo take a lone one), where he sleeps till 04:00. At 05:00 (before, it is too late to visit) he visits the Mosses, Dan a celebrity since 1:00, and,
         // while Adam has not met Dan and Dan's menu offers him the celebrity's greeting and no chat, the player queues the
         // greeting behind the visit. Dan is no more than a level above him and accepts: he is impressed (his notice), and now
         // his menu offers Adam a chat.
         [Fact]
         public void AdamGreetsACelebrityWhoIsImpressedAndChatsWithHim()
         {
-            string output = Game.Play(0, "seed 2", "run 13", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Bed 18 14",
+            string output = Game.Play(0, "seed 6", "run 13", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Bed 18 14",
                 "buy Bed 22 14", "buy Bed 26 14", "pick Adam BedSleep Bed", "run 8", "pick Adam VisitLot Neighbours",
                 "pick Adam GreetCelebrity Dan", "run 1", "pick Adam Chat Dan");
             Assert.Matches(@"event kImpressedCelebritySim \(Adam\)", output);
