@@ -10,12 +10,13 @@ namespace Start.Tests
         // In the first night story progression makes a neighbour a werewolf and the full moon changes him: his wolf
         // outfit is built from the one he wears and the wolf uniform, and keeps his age, so Adam is still offered the
         // greeting for a grown-up neighbour afterwards, here the celebrities' (with the uniform's blank age, he was
-        // offered nothing). Re-seeded with seed 3 after the boot, where both neighbours are celebrities when Adam greets them
-        // and Dan has changed (under seed 2, with the full moon's zombies drawn at moonrise, no neighbour has changed by then).
+        // offered nothing). Re-seeded with seed 7 after the boot, where both neighbours are celebrities when Adam greets them
+        // and Dan has changed (under seed 3, with the draws the later mends moved, no neighbour has changed
+        // by then; under seed 2 Dan has, but neither is a celebrity).
         [Fact]
         public void TheWerewolfKeepsHisAgeInTheFullMoonsChange()
         {
-            string output = Game.Play(0, "seed 3", "run 18.5", "pick Adam GreetCelebrity Dan", "pick Adam GreetCelebrity Eve");
+            string output = Game.Play(0, "seed 7", "run 18.5", "pick Adam GreetCelebrity Dan", "pick Adam GreetCelebrity Eve");
             Assert.Matches(@"event kTransformation \((?:Dan|Eve)\)", output);
             Assert.Contains("GreetCelebrity on Dan", output);
             Assert.Contains("GreetCelebrity on Eve", output);
@@ -24,12 +25,12 @@ namespace Start.Tests
 
         // Changed by the full moon, the werewolf stays a wolf through the night: the change's clip turns him and the clip
         // back is never played, so he changes once (with the event back fired by every clip, he was human again at once
-        // and the full moon changed him three or four times an hour). Re-seeded with seed 5 after the boot, where Dan is
-        // the one werewolf (under seed 4, with the full moon's zombies drawn at moonrise, the werewolf has not changed by 05:00).
+        // and the full moon changed him three or four times an hour). Re-seeded with seed 7 after the boot, where Dan is
+        // the one werewolf (under seed 5, with the draws the later mends moved, no one has changed by 05:00).
         [Fact]
         public void TheFullMoonsWerewolfChangesOnceAndStaysAWolf()
         {
-            string output = Game.Play(0, "seed 5", "run 21");
+            string output = Game.Play(0, "seed 7", "run 21");
             MatchCollection changes = Regex.Matches(output, @"event kTransformation \(.*");
             Assert.Single(changes);
             Assert.Equal("event kTransformation (Dan)", changes[0].Value.TrimEnd());
@@ -39,14 +40,14 @@ namespace Start.Tests
         // Adam greets Dan (no celebrity in this course), changed at the full moon, and asks him for the werewolf's curse; bitten, Adam becomes a werewolf
         // when Once Bitten ends, at once in a feral change. The feral change ends after four hours and the player turns him
         // back with Transform to Human from his own menu: the change back's clip takes his Werewolf moodlet (What Just
-        // Happened instead), and he stays a werewolf. Re-seeded with seed 4 after the boot, where Dan is the werewolf; the
-        // family is fed in the morning and the evening.
+        // Happened instead), and he stays a werewolf. Re-seeded with seed 8 after the boot, where Dan is the werewolf and no celebrity; the
+        // family is fed in the morning and the evening (under seed 4, with the draws the later mends moved, Adam is no werewolf by Tuesday 09:00).
         [Fact]
         public void TheBittenWerewolfIsTurnedBackByThePlayer()
         {
             string[] feed = { "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Pemmican Beth", "pick Beth EatMorsel Pemmican",
                 "buy Pemmican Cleo", "pick Cleo EatMorsel Pemmican" };
-            List<string> actions = new List<string> { "seed 4" };
+            List<string> actions = new List<string> { "seed 8" };
             actions.AddRange(feed);
             actions.Add("run 10");
             actions.AddRange(feed);
@@ -65,13 +66,14 @@ namespace Start.Tests
         // A werewolf made in the daytime changes at the next full moon: bitten by Dan (changed by Monday's full moon), Adam
         // becomes a werewolf on Tuesday morning and the player turns him back at 13:00; Tuesday's night, a new moon, leaves him
         // be, and at Wednesday's moonrise, full again, he changes. The family is fed every six hours; at 18:00 the player turns
-        // Adam back once more should hunger have changed him. Re-seeded with seed 4 after the boot, where Dan is the werewolf.
+        // Adam back once more should hunger have changed him. Re-seeded with seed 8 after the boot, where Dan is the werewolf
+        // (under seed 4, with the draws the later mends moved, Adam is no werewolf by Tuesday 09:00).
         [Fact]
         public void AWerewolfMadeInTheDaytimeChangesAtTheNextFullMoon()
         {
             string[] feed = { "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Pemmican Beth", "pick Beth EatMorsel Pemmican",
                 "buy Pemmican Cleo", "pick Cleo EatMorsel Pemmican" };
-            List<string> actions = new List<string> { "seed 4" };
+            List<string> actions = new List<string> { "seed 8" };
             actions.AddRange(feed);
             actions.Add("run 10");
             actions.AddRange(feed);
