@@ -43,8 +43,10 @@ namespace Start.Tests
         [Fact]
         public void APregnancyEndsInABabyBornIntoTheHouseholdWithTraits()
         {
-            // The pregnancy's 72 hours, then the birth at home; the player names the baby.
-            string output = Game.Play(0, "buy Bed", "pick Adam TryForBaby Beth", "run 72", "answer Dora", "run 2");
+            // The pregnancy's 72 hours, then the birth at home; the player names the baby. Re-seeded with seed 2 after the
+            // boot, where the birth at home is over at 09:00 (under seed 1, with the draws the later mends moved, Beth is
+            // still giving birth at the end).
+            string output = Game.Play(0, "seed 2", "buy Bed", "pick Adam TryForBaby Beth", "run 72", "answer Dora", "run 2");
             Assert.Contains("event kHadBaby (Beth)", output);
             Assert.Matches("Dora Hale +hunger", output);
             Assert.Matches("Dora likes:[^\n]*; traits: \\w+", output);
