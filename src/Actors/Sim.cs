@@ -237,9 +237,10 @@ namespace Sims3.Gameplay.Actors
             {
                 mSocialComponent.LeaveConversation();
             }
-            // Nor a rider of a vehicle: the vehicle would get it out where it stops.
+            // Nor a rider of a vehicle: the vehicle would get it out where it stops. A driver stays: the car's own
+            // release destroys its hired driver in the seat, then the car, and reads the driver after.
             Sims3.Gameplay.Objects.Vehicles.Vehicle vehicle = mPosture != null ? mPosture.Container as Sims3.Gameplay.Objects.Vehicles.Vehicle : null;
-            if (vehicle != null)
+            if (vehicle != null && vehicle.Driver != this)
             {
                 vehicle.GetOut(this, true);
             }
