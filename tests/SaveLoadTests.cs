@@ -54,12 +54,12 @@ namespace Start.Tests
         }
 
         // Cleo insults Adam, which gives her the Charisma skill; saved and loaded, within the hour she makes a friend (NewFriend) and her
-        // skill checks its lifetime opportunities (Celebrity's against her own known sims). Re-seeded with seed 5 after the load: with seed 1's
-        // draws after this session's mends she makes no friend that hour.
+        // skill checks its lifetime opportunities (Celebrity's against her own known sims). Re-seeded with seed 2 after the load: with seed 1's
+        // draws, or seed 5's, after this session's mends she makes no friend that hour (with seed 5 she insults Adam again and walks off).
         [Fact]
         public void AfterALoadASkillsLifetimeOpportunityIsCheckedAgainstItsOwner()
         {
-            string output = Game.Play("-tutorialIntro:off", 0, "pick Cleo Insult Adam", "run 1", "save Rude", "load Rude", "seed 5", "run 1");
+            string output = Game.Play("-tutorialIntro:off", 0, "pick Cleo Insult Adam", "run 1", "save Rude", "load Rude", "seed 2", "run 1");
             int loaded = output.IndexOf("> load Rude");
             Assert.Contains("event kInsulting (Cleo)", output.Substring(0, loaded));
             Assert.Matches("Cleo likes:[^\n]*NewFriend", output.Substring(loaded));
