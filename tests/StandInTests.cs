@@ -37,13 +37,13 @@ namespace Start.Tests
 
         // At Fast speed a walk takes the game time it takes at Normal: Cleo reaches school and Adam work by the start hour
         // on Tuesday, so she finishes her day there and he is paid (walking a fixed distance a tick, both came late and
-        // were sent home).
+        // were sent home). Re-seeded (seed 2) after the first hours: with seed 1 on, a werewolf's bite keeps Adam from work.
         [Fact]
         public void AtFastTheFamilyReachesSchoolAndWorkOnTime()
         {
             string output = Game.Play(0, "speed Fast", "pick Adam JoinCareerMilitary MilitaryBase", "buy Bed 18 14", "buy Bed 22 14",
-                "buy Bed 26 14", "run 6", "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican",
-                "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "run 27.5");
+                "buy Bed 26 14", "run 6", "seed 2", "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo",
+                "pick Adam EatMorsel Pemmican", "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "run 27.5");
             Assert.Contains("event kFinishedSchool (Cleo)", output);
             Assert.Contains("event kGotPaid (Adam)", output);
             Assert.DoesNotContain("Script error", output);

@@ -1239,7 +1239,7 @@ namespace Sims3.Gameplay.ActorSystems
                     baby.FirstName = string.Empty;
                 }
 
-                Genetics.AssignTraits(baby, null, Actor.SimDescription, hasName, Actor.MoodManager.MoodValue, new Random());
+                Genetics.AssignTraits(baby, null, Actor.SimDescription, hasName, Actor.MoodManager.MoodValue, RandomGen.NewRandom());
 
                 Actor.Genealogy.AddChild(baby.Genealogy);
                 // The alien parent may no longer exist. In that case the baby only gets the

@@ -176,7 +176,7 @@ namespace Sims3.Gameplay.CAS
         {
             // Each new fairy gets a random colour and type. Import, Read or Clone later overwrite
             // them when data is loaded or copied.
-            mWingColor = Genetics.GenerateRandomWingColor(new Random());
+            mWingColor = Genetics.GenerateRandomWingColor(RandomGen.NewRandom());
             mWingType = (WingTypes)RandomUtil.GetInt(5);
         }
 

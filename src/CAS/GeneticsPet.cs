@@ -219,10 +219,10 @@ namespace Sims3.Gameplay.CAS
             // default.
             if (pureBreedChance >= 0)
             {
-                breed = CASLogic.RandomizePet(builder, simDescCore, new Random(), pureBreedChance);
+                breed = CASLogic.RandomizePet(builder, simDescCore, RandomGen.NewRandom(), pureBreedChance);
             }
             else
-                breed = CASLogic.RandomizePet(builder, simDescCore, new Random());
+                breed = CASLogic.RandomizePet(builder, simDescCore, RandomGen.NewRandom());
 
             // Age and gender are set again after randomizing in case the randomizer changed them.
             builder.Gender = gender;
@@ -449,7 +449,7 @@ namespace Sims3.Gameplay.CAS
             SimDescription dad = null;
             SimDescription mom = null;
 
-            Random petRandom = new Random();
+            Random petRandom = RandomGen.NewRandom();
 
             if (petDescription.Genealogy != null)
             {

@@ -10,6 +10,7 @@ namespace Sims3.Gameplay.Core
     {
         private static readonly object sLock = new object();
         private static Random sRandom = new Random();
+        private static Random sSeeds = new Random();
 
         // A value in [0, 1).
         public static double NextDouble()
@@ -47,12 +48,23 @@ namespace Sims3.Gameplay.Core
             }
         }
 
+        // A generator of its own for the gameplay that makes one (a pet's looks and traits, a baby's): seeded from a stream
+        // of seeds that follows the run's seed, so a seeded run repeats, and the shared sequence does not move.
+        public static Random NewRandom()
+        {
+            lock (sLock)
+            {
+                return new Random(sSeeds.Next());
+            }
+        }
+
         // Restarts the sequence from a fixed seed, so a run (e.g. a test) can be repeated.
         public static void Seed(int seed)
         {
             lock (sLock)
             {
                 sRandom = new Random(seed);
+                sSeeds = new Random(seed);
             }
         }
     }

@@ -740,7 +740,7 @@ namespace Sims3.Gameplay.Objects
 					{
 						// The same description is passed as both parents, with a 100 weighting, so
 						// the baby inherits from the donor alone.
-						SimDescription newSimDescription = Genetics.MakeDescendant(dnaSampleSubject.Subject, dnaSampleSubject.Subject, CASAgeGenderFlags.Baby, dnaSampleSubject.Subject.Gender, 100f, new Random(), false, true, false);
+						SimDescription newSimDescription = Genetics.MakeDescendant(dnaSampleSubject.Subject, dnaSampleSubject.Subject, CASAgeGenderFlags.Baby, dnaSampleSubject.Subject.Gender, 100f, RandomGen.NewRandom(), false, true, false);
 						newSimDescription.WasCasCreated = false;
 						base.Actor.Household.Add(newSimDescription);
 						List<Trait> list = new List<Trait>();
@@ -1134,7 +1134,7 @@ namespace Sims3.Gameplay.Objects
 				Gameflow.Singleton.DisableSave(this, "Gameplay/ActorSystems/Pregnancy:DisableSave");
 				SimDescription simDescription = null;
 				CASAgeGenderFlags gender = dnaSubject.Subject.Gender;
-				simDescription = Genetics.MakePlantSimBaby(dnaSubject.Subject, gender, 100f, new Random());
+				simDescription = Genetics.MakePlantSimBaby(dnaSubject.Subject, gender, 100f, RandomGen.NewRandom());
 				Genetics.AssignRandomTraits(simDescription);
 				// Two random visible traits are removed and then replaced by two drawn from the
 				// outcome list. This needs at least two visible traits, and at least two entries

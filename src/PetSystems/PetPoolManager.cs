@@ -704,7 +704,7 @@ namespace Sims3.Gameplay.PetSystems
                 }
             }
 
-            Random rand = new Random();
+            Random rand = RandomGen.NewRandom();
 
             // Every candidate is removed once drawn, even when AddElement rejects it, so the loop
             // always ends. It can return fewer traits than asked for when the candidates run out.

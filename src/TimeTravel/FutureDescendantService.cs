@@ -1464,7 +1464,7 @@ namespace Sims3.Gameplay.TimeTravel
 							{
 								Vector3 wingColor;
 								WingTypes wingType;
-								Genetics.InheritWings(child, femalePro, malePro, new Random(), 
+								Genetics.InheritWings(child, femalePro, malePro, RandomGen.NewRandom(), 
 									out wingColor, out wingType);
 
 								fairyOccult.WingType = wingType;
