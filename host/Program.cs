@@ -797,7 +797,7 @@ namespace Host
         {
             foreach (Sim sim in Sims3.Gameplay.Queries.GetObjects<Sim>())
             {
-                if (sim.SimDescription != null && string.Equals(sim.SimDescription.FirstName, firstName, StringComparison.OrdinalIgnoreCase))
+                if (sim.SimDescription != null && sim.InWorld && string.Equals(sim.SimDescription.FirstName, firstName, StringComparison.OrdinalIgnoreCase))
                 {
                     return sim;
                 }
@@ -805,7 +805,7 @@ namespace Host
             throw new NoSuchSim("no sim named " + firstName + " in the world");
         }
 
-        // The player names a sim who is not in the world (dead, taken away, abroad): the action is refused.
+        // The player names a sim who is not in the world (dead, taken away, abroad, hidden by the intro tutorial): the action is refused.
         private sealed class NoSuchSim : Exception
         {
             public NoSuchSim(string message) : base(message)

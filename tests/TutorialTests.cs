@@ -44,5 +44,20 @@ namespace Start.Tests
             Assert.Contains("saved: True", save);
             Assert.Contains("tutorial step: Gameplay/Tutorial/TutorialState:End", save);
         }
+
+        // Traits for Cleo while the intro tutorial hides her are refused and change nothing; a Moss's, and Beth's once the
+        // quit (answered yes before it) brings the family back, change.
+        [Fact]
+        public void ASimTheIntroTutorialHidesIsNotInTheWorld()
+        {
+            string output = Game.Play("-tutorialIntro:on", 0f, "traits Cleo Loner Neat", "traits Dan Grumpy Loner", "answer yes",
+                "tutorial quit", "traits Beth Neat Loner", "run 0");
+            Assert.Contains("no sim named Cleo in the world", output);
+            Assert.Contains("trait: Grumpy", output);
+            Assert.Contains("trait: Neat", output.Substring(output.IndexOf("> traits Beth")));
+            Assert.Matches("Cleo likes: .*; traits: Friendly Artistic Genius;", output);
+            Assert.DoesNotContain("failed:", output);
+            Assert.DoesNotContain("Script error", output);
+        }
     }
 }
