@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Start.Tests
@@ -16,6 +17,22 @@ namespace Start.Tests
             Assert.Contains("event kOrderedService (Adam)", output);
             Assert.Contains("event kPerformedTrick", output);
             Assert.Contains("notice: Gameplay/Services/ServiceDone:NPC", output);
+            Assert.Contains("funds: 19950", output);
+            Assert.DoesNotContain("Script error", output);
+        }
+
+        // A turntable bought on the Hales' lot; at 09:00 Adam hires the DJ on the phone: the DJ comes, plays his sets on
+        // it until his show is over, is paid (funds 20000 to 19950) and drives off.
+        [Fact]
+        public void ADjHiredOnThePhonePlaysTheTurntableIsPaidAndLeaves()
+        {
+            string output = Game.Play(0, "buy DjTurntable", "run 1", "answer DJ", "answer cancel",
+                "pick Adam CallServices PhoneCell", "run 3");
+            Assert.Contains("placed DjTurntable on Home", output);
+            Assert.Contains("services: picked Ui/Caption/Services/Service:DJ", output);
+            Assert.Contains("event kUsedObect (Gameplay/SimNames/FemaleName:Name0)", output);
+            Assert.Contains("notice: Gameplay/Services/ServiceDone:NPC", output);
+            Assert.Equal(2, Regex.Matches(output, @"event kUsedVehicle \(Gameplay/SimNames/FemaleName:Name0\)").Count);
             Assert.Contains("funds: 19950", output);
             Assert.DoesNotContain("Script error", output);
         }
