@@ -60,6 +60,17 @@ namespace Start.Tests
             Assert.Contains("event kSimAgeTransition (Cleo)", output);
         }
 
+        // Cleo pushed three times (child to teen, young adult, adult): the second and third age-ups find the outfit she
+        // wears and her Career outfit, which leaving school keeps.
+        [Fact]
+        public void ThreeBirthdaysAgeCleoToAnAdult()
+        {
+            string output = Game.Play(0, "pick Cleo Chat Beth", "type aging push", "run 1", "type aging push", "run 1",
+                "type aging push", "run 1");
+            Assert.Equal(3, Regex.Matches(output, @"event kSimAgeTransition \(Cleo\)").Count);
+            Assert.DoesNotContain("Script error", output);
+        }
+
         // The neighbours, NPCs, age too: each is taken out of the world, a stand-in left where he stood, and comes back older.
         [Fact]
         public void AgingPushAllAgesTheNeighboursToo()

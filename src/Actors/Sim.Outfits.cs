@@ -71,6 +71,8 @@ namespace Sims3.Gameplay.Actors
             }
             if (category == mCurrentOutfitCategory && index == mCurrentOutfitIndex)
             {
+                // The slot may hold a new outfit (an age-up's swap): the game object is told it.
+                UpdateOutfitInfo();
                 return;
             }
             mPreviousOutfitCategory = mCurrentOutfitCategory;

@@ -2109,11 +2109,11 @@ namespace Sims3.Gameplay.Careers
             ResourceKey currentOutfitKey = (OwnerSim != null) ? CASUtils.GetOutfitInGameObject(OwnerSim.ObjectId) : ResourceKey.kInvalidResourceKey;
             ArrayList outfits = OwnerDescription.GetOutfits(OutfitCategories.Career);
             // Walks backwards so removals do not shift indexes still to be visited; the outfit
-            // currently worn is kept.
+            // currently worn is kept, or the first when none is: an age-up needs one Career outfit.
             for (int i = outfits.Count - 1; i >= 0; i--)
             {
                 SimOutfit outfit = outfits[i] as SimOutfit;
-                if (outfit.Key != currentOutfitKey)
+                if (outfit.Key != currentOutfitKey && outfits.Count > 1)
                 {
                     OwnerDescription.RemoveOutfit(OutfitCategories.Career, i, true);
                 }

@@ -1,6 +1,7 @@
 // Stand-in for the engine's Simulator: runs the script tasks one at a time, in the order they were added, each on its
 // own coroutine (a thread that only runs while the simulator hands it the turn); creates script objects from resource
-// keys (by hand-registered names, else by the script class the key names); keeps the game time in ticks, which runs
+// keys (by hand-registered names, else by the script class the key names; a sim's game object wears the outfit it is
+// made with, its `simOutfitKey`); keeps the game time in ticks, which runs
 // at the game's time scale and stands while the game is paused; holds the resources (XML tuning) and export files the
 // host hands it.
 using System;
@@ -221,6 +222,10 @@ namespace Sims3.SimIFace
                 if (initData != null)
                 {
                     sInitParameters[proxy.ObjectId.Value] = initData;
+                }
+                if (data != null && data["simOutfitKey"] is ResourceKey)
+                {
+                    CAS.CASUtils.SetOutfitInGameObject((ResourceKey)data["simOutfitKey"], proxy.ObjectId);
                 }
                 Schedule(proxy, proxy.ObjectId, proxy.ExecuteType);
                 return proxy.ObjectId;
