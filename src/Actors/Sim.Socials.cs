@@ -584,6 +584,25 @@ namespace Sims3.Gameplay.Actors
         {
             public DateAndTime LastHairballIncreaseTime = SimClock.CurrentTime();
             public DateAndTime mLoopStartTime = SimClock.CurrentTime();
+
+            public class Definition : SocialInteractionA.Definition
+            {
+                public Definition()
+                {
+                }
+
+                public Definition(string name, string[] path, ActiveTopic topic, bool initialGreet)
+                    : base(name, path, topic, initialGreet)
+                {
+                }
+
+                protected override InteractionInstance CreateInstance(ref InteractionInstanceParameters parameters)
+                {
+                    SocialInteractionA i = new PetGroom();
+                    i.Init(ref parameters);
+                    return i;
+                }
+            }
         }
 
         // Feeding a horse something from the inventory; the fed item is the harvestable.

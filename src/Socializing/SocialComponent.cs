@@ -2077,7 +2077,7 @@ namespace Sims3.Gameplay.Socializing
 					// passes its test, is offered in that case.
 					if (flag && interactionObjectPair == null)
 					{
-						interactionObjectPair = new InteractionObjectPair(new SocialInteractionA.Definition(current.Name, inlineParentMenu, current.Topic, false), target);
+						interactionObjectPair = new InteractionObjectPair(current.Name == "Pet Groom" ? new Sim.PetGroom.Definition(current.Name, inlineParentMenu, current.Topic, false) : new SocialInteractionA.Definition(current.Name, inlineParentMenu, current.Topic, false), target);
 					}
 					if (interactionObjectPair != null)
 					{
@@ -2579,7 +2579,7 @@ namespace Sims3.Gameplay.Socializing
 					}
 					if (interactionObjectPair == null)
 					{
-						interactionObjectPair = new InteractionObjectPair(new SocialInteractionA.Definition(current.Name, array, current.Topic, false, trait), target);
+						interactionObjectPair = new InteractionObjectPair(current.Name == "Pet Groom" ? new Sim.PetGroom.Definition(current.Name, array, current.Topic, false) { mTrait = trait } : new SocialInteractionA.Definition(current.Name, array, current.Topic, false, trait), target);
 					}
 					InteractionInstanceParameters parameters = new InteractionInstanceParameters(interactionObjectPair, actor, priority, isAutonomous, true);
 					InteractionTestResult testResult = interactionObjectPair.InteractionDefinition.Test(ref parameters, ref tooltipCallback);

@@ -345,7 +345,11 @@ namespace Sims3.SimIFace
                 return false;
             }
             mRequestLog.Add(actor + ":" + state);
-            mStates[actor] = state;
+            // A request with no actor asks the state of all the machine's actors.
+            foreach (string name in actor == null ? new List<string>(mActors.Keys) : new List<string> { actor })
+            {
+                mStates[name] = state;
+            }
             if (synchronous && Simulator.CheckYieldingContext(false))
             {
                 Simulator.Sleep(kClipTicks);
