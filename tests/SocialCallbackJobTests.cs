@@ -46,5 +46,22 @@ namespace Start.Tests
             Assert.Matches(@"> pick Adam GiveDesignation Finn\n  not in the menu", output);
             Assert.Matches(@"> pick Adam GreetFriendly Finn\n  queued: \S*Action:GreetFriendly on Finn", output);
         }
+
+        // At the Neighbours', on land, with no megaphone, robot or descendant, Adam's menu on Finn, a stranger, offers none of
+        // the greetings gated by their rows' tests (UnderwaterSocialProcTest, TestLoudIntro, TestIsActorRobot,
+        // IsFutureDescendant), and still the ordinary ones.
+        [Fact]
+        public void AStrangersMenuOnLandOffersOnlyTheOrdinaryGreetings()
+        {
+            string output = Game.Play(0f, "pick Adam VisitLot Neighbours", "run 0.5", "pick Adam Menu Finn", "run 0.1");
+            string menu = System.Text.RegularExpressions.Regex.Match(output, @"> pick Adam Menu Finn\n  not in the menu; it offers: [^\n]*").Value;
+            Assert.Contains("Action:GreetFriendly", menu);
+            Assert.Contains("Action:GreetInsulting", menu);
+            foreach (string greeting in new[] { "ScubaGreet", "ReallyLoudIntroduction", "FriendlyServoGreet", "LongLostDescendantGreeting" })
+            {
+                Assert.DoesNotContain("Action:" + greeting, menu);
+            }
+            Assert.DoesNotContain("Script error", output);
+        }
     }
 }
