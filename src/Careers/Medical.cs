@@ -508,7 +508,7 @@ namespace Sims3.Gameplay.Careers
         private EventListener mNewLotListener;
         private DateAndTime mLastFollowupTime;
         private DateAndTime mLastExperimentalTime;
-        private Lot mHouseCallLot;
+        internal Lot mHouseCallLot;
         private Sim mHouseCallSim;
 		#endregion Member variables
 

@@ -64,6 +64,8 @@ namespace Sims3.Gameplay.Careers
             switch (taskId)
             {
                 case TaskId.HouseCall:
+                    // The patient is one of the household the job calls on, as for InitiateHouseCall's lot.
+                    (Occupation as Medical).mHouseCallLot = Lot;
                     mHouseCallSim = (Occupation as Medical).GetSimToFollowUp();
 
                     if (mHouseCallSim == null)
