@@ -2545,10 +2545,11 @@ namespace Sims3.Gameplay.Actors
             public class InteractionTuningDefinition : InteractionDefinition<Sim, Sim, SocializeWith>, IOverrideStartInteractionBehavior
             {
                 // The base social test (so ScubaSocializeWith names it): a sim asleep, eating or busy with what the player
-                // picked is not walked up to, as a conversation's members are turned to face it ahead of what they do.
+                // picked is not walked up to, as a conversation's members are turned to face it ahead of what they do; nor is
+                // a member of the actor's own conversation, which it already socializes with.
                 protected override bool Test(Sim a, Sim target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
-                    return a.CanBeSocializedWith && InteractionDefinitionUtilities.IsPass(SocialInteractionA.Definition.CanSocializeWith(null, a, target, isAutonomous, ref greyedOutTooltipCallback));
+                    return (a.Conversation == null || a.Conversation != target.Conversation) && a.CanBeSocializedWith && InteractionDefinitionUtilities.IsPass(SocialInteractionA.Definition.CanSocializeWith(null, a, target, isAutonomous, ref greyedOutTooltipCallback));
                 }
 
                 // As a social: the actor leaves only a conversation it does not share with the target, so walking up to a
