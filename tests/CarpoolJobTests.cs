@@ -7,19 +7,20 @@ namespace Start.Tests
     public class CarpoolJobTests
     {
         // Adam joins Culinary at the Restaurant (9:00-17:00); beds; fed Monday evening and Tuesday morning. On Tuesday the
-        // school bus's and the carpool's notices come; Cleo rides the bus to school and attends; at 13:30 the player
-        // cancels the autonomous SocializeWith left in Cleo's queue from before school (the take-home bus invites a
-        // rider away from home only when at most one visible interaction is queued), so she rides it home after school;
-        // Adam rides the carpool to work, works, is paid, and rides it home; no script error.
+        // school bus's and the carpool's notices come; Cleo rides the bus to school (07:31-08:31) and attends, finishes
+        // at 14:00 and rides it home; Adam rides the carpool to work (by 09:31), works, is paid (17:31-18:31), and rides it
+        // home; no script error. Re-seeded (seed 2) after the boot: with seed 1 on, the Mosses wed at the school's lot while
+        // Cleo is in class, and the rice-throwing the wedding queues for her keeps her from the bus home.
+        // (The take-home bus invites a rider away from home only when at most one visible interaction is queued.)
         [Fact]
         public void TheBusAndTheCarpoolTakeCleoAndAdamThereAndHome()
         {
-            string output = Game.Play(0, "pick Adam JoinCareerCulinary Restaurant", "buy Bed 18 14", "buy Bed 22 14",
+            string output = Game.Play(0, "seed 2", "pick Adam JoinCareerCulinary Restaurant", "buy Bed 18 14", "buy Bed 22 14",
                 "buy Bed 26 14", "run 11",
                 "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Pemmican Beth", "pick Beth EatMorsel Pemmican",
                 "buy Pemmican Cleo", "pick Cleo EatMorsel Pemmican", "run 11.5",
                 "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Pemmican Beth", "pick Beth EatMorsel Pemmican",
-                "buy Pemmican Cleo", "pick Cleo EatMorsel Pemmican", "run 7", "cancel Cleo SocializeWith", "run 5");
+                "buy Pemmican Cleo", "pick Cleo EatMorsel Pemmican", "run 7", "run 5");
             Assert.DoesNotContain("Script error", output);
             Assert.Contains("notice: Gameplay/Objects/Vehicles/CarpoolManager:SchoolBusComing", output);
             Assert.Contains("notice: Gameplay/Objects/Vehicles/CarpoolManager:CarpoolComing", output);
