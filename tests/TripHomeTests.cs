@@ -69,11 +69,13 @@ namespace Start.Tests
         }
 
         // Adam leaves for China early on Tuesday and comes home from the HUD on Wednesday before dawn: that morning the school
-        // bus comes for Cleo and she attends school (the home world's alarms, the bus's among them, go on at home).
+        // bus comes for Cleo and she attends school (the home world's alarms, the bus's among them, go on at home). Picked at
+        // 02:00, the trip waits for Adam to come to from passing out, exhausted: he drives off near 03:00, so the HUD's
+        // go-home is pressed two hours on, once he is at the base camp; home at 04:17, Cleo is at school by 08:17.
         [Fact]
         public void HomeFromATripTheSchoolBusTakesCleoToSchoolTheNextMorning()
         {
-            string output = Game.Play(0f, "run 18", "answer 1 3", "answer yes", "pick Adam CallPlanVacation PhoneCell", "run 1", "gohome", "run 6");
+            string output = Game.Play(0f, "run 18", "answer 1 3", "answer yes", "pick Adam CallPlanVacation PhoneCell", "run 2", "gohome", "run 6");
             int home = output.IndexOf("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home");
             Assert.True(home > 0, output);
             Assert.Contains("notice: Gameplay/Objects/Vehicles/CarpoolManager:SchoolBusComing", output.Substring(home));
