@@ -37,12 +37,14 @@ namespace Start.Tests
 
         // At Fast speed a walk takes the game time it takes at Normal: Cleo reaches school and Adam work by the start hour
         // on Tuesday, so she finishes her day there and he is paid (walking a fixed distance a tick, both came late and
-        // were sent home). Re-seeded (seed 2) after the first hours: with seed 1 on, a werewolf's bite keeps Adam from work.
+        // were sent home). Re-seeded (seed 3) after the first hours: with seed 1 on, a werewolf's bite keeps Adam from work;
+        // with seed 2, the Mosses wed at the school's lot as Cleo's bus comes in, and she throws rice there instead of going
+        // in. With seed 3 she is in class by 08:02 and finishes at 14:00; Adam is at work by 09:02 and paid after 17:00.
         [Fact]
         public void AtFastTheFamilyReachesSchoolAndWorkOnTime()
         {
             string output = Game.Play(0, "speed Fast", "pick Adam JoinCareerMilitary MilitaryBase", "buy Bed 18 14", "buy Bed 22 14",
-                "buy Bed 26 14", "run 6", "seed 2", "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo",
+                "buy Bed 26 14", "run 6", "seed 3", "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo",
                 "pick Adam EatMorsel Pemmican", "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "run 27.5");
             Assert.Contains("event kFinishedSchool (Cleo)", output);
             Assert.Contains("event kGotPaid (Adam)", output);
