@@ -145,9 +145,10 @@ namespace Start.Tests
         {
             // Adam, in the music career, works his first shift on Tuesday at 9:00; the tone Study Music Theory trains Guitar,
             // which loads as its class with its song sheet: four hours of it at work (worn out, hungry and mourning Beth, who
-            // starved by 07:00, he learns slowly: Guitar 1 at the 12:00 report, 2 at 13:00).
-            // Seed 2: in seed 1's course his shift ends before 10:00, before Guitar 1.
-            string output = Game.Play(0, "seed 2", "pick Adam JoinCareerMusic Theatre", "run 12", "buy Pemmican 14 56", "buy Pemmican 18 57",
+            // starved by 09:00, her soul reaped at 08:00, he learns slowly: Guitar 1 at the 11:00 report, 2 at 13:00).
+            // Seed 3: in seed 1's course his shift ends before 10:00, before Guitar 1; in seed 2's, now that conversations speak
+            // real socials, he passes out at work before 10:00 and his shift ends so.
+            string output = Game.Play(0, "seed 3", "pick Adam JoinCareerMusic Theatre", "run 12", "buy Pemmican 14 56", "buy Pemmican 18 57",
                 "pick Adam EatMorsel Pemmican", "run 13", "tone Adam StudyMusic", "run 4");
             Assert.Contains("tone: StudyMusicTheoryTone", output);
             Assert.Matches("Adam skills: [^\n]*Guitar [1-9]", output);
