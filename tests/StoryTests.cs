@@ -8,12 +8,12 @@ namespace Start.Tests
         // The player leaves the town alone for its first two nights (story progression acts at 1:00): once the Mosses have their
         // jobs (the first night, after 1:00), it gives the neighbours a child, one added to the household or a baby on the way
         // (the world's sims have their gender preference, so the pair can be chosen as parents); which of the two comes differs
-        // from run to run. Re-seeded with seed 2 after the boot, where Eve has a baby on the way the first night (under seed 1,
-        // with the draws the later mends moved, the Mosses have neither in the two nights).
+        // from run to run. Re-seeded with seed 7 after the boot, where Eve has a baby on the way the first night, after 02:00
+        // (under seed 2, since conversations speak real socials, the Mosses have neither in the two nights).
         [Fact]
         public void StoryProgressionGivesTheNeighboursABaby()
         {
-            string output = Game.Play(0, "seed 2", "run 44");
+            string output = Game.Play(0, "seed 7", "run 44");
             Assert.Matches(@"event kGotPregnant \(Eve\)|event kGotChildAndAgeTransition \(Eve\)", output);
         }
     }
