@@ -46,9 +46,10 @@ namespace Start.Tests
         }
 
         // Cleo comes home from her first school day with homework in her inventory and, once she has come to from passing out
-        // (exhausted: no sleep), does it from its pie menu. Her social
-        // need falls through the night (no sleep) and, once it is near its bottom, calls the social worker four hours later; Beth
-        // chats with her through Monday so that it comes after the homework. The family is fed on the first evening: the player
+        // (exhausted: no sleep), does it from its pie menu, picked at 17:12 (since conversations speak real socials, the Mosses
+        // marry on Tuesday afternoon: picked at 16:12, Cleo threw rice at their wedding first and passed out again before the
+        // homework). Beth chats with her through Monday, so that her social need, falling from Tuesday's school, is not near
+        // its bottom, where it calls the social worker, before the homework. The family is fed on the first evening: the player
         // picks each to eat, and with food to spare on the lot, one whose pemmican another ate first (any sim may eat food left
         // there) eats another.
         [Fact]
@@ -56,7 +57,7 @@ namespace Start.Tests
         {
             string output = Game.Play(0f, "pick Beth Chat Cleo", "run 3", "pick Beth Chat Cleo", "run 3", "pick Beth Chat Cleo", "run 3",
                 "pick Beth Chat Cleo", "run 3", "buy Pemmican", "buy Pemmican", "buy Pemmican", "buy Pemmican", "buy Pemmican",
-                "pick Cleo EatMorsel Pemmican", "pick Beth EatMorsel Pemmican", "pick Adam EatMorsel Pemmican", "run 20.2",
+                "pick Cleo EatMorsel Pemmican", "pick Beth EatMorsel Pemmican", "pick Adam EatMorsel Pemmican", "run 21.2",
                 "pick Cleo Homework Homework", "run 1");
             Assert.Contains("event kFinishedSchool (Cleo)", output);
             Assert.Contains("queued: Gameplay/Objects/Miscellaneous/Homework/DoHomework:InteractionName on Homework", output);
