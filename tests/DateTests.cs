@@ -51,12 +51,13 @@ namespace Start.Tests
         }
 
         // Beth, the date's leader, ends it with End Date from her own menu: the date is scored (a notice of how it went, a
-        // moodlet) and finishes for both. With the intro tutorial off and re-seeded with seed 624 after the boot, Dan takes
-        // her first ask, made in the morning three minutes after her flirt.
+        // moodlet) and finishes for both. With the intro tutorial off and re-seeded with seed 626 after the boot (under seed
+        // 624, since conversations speak real socials, Beth is still chatting with Eve at the flirt and the talk is not yet
+        // romantic at the ask), Dan takes her first ask, made in the morning three minutes after her flirt.
         [Fact]
         public void BethEndsTheDateWithEndDateAndTheDateIsScored()
         {
-            string output = Game.Play("-tutorialIntro:off", 0, "seed 624", "run 1", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1",
+            string output = Game.Play("-tutorialIntro:off", 0, "seed 626", "run 1", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1",
                 "pick Beth Flirt Dan", "run 0.05", "pick Beth LetsGoOnDate Dan", "run 0.2", "pick Beth DisbandGroup", "run 0.5");
             Assert.Contains("event kStartedDate (Dan)", output);
             Assert.Matches(@"> pick Beth DisbandGroup\s+queued: \S*GroupingSituation:EndDate", output);
