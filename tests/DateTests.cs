@@ -30,14 +30,15 @@ namespace Start.Tests
 
         // The same date two hours earlier, then Beth, its leader, goes home at 19:01: her lot change is sent
         // (kEventSimMovedToLot), so Dan follows her there before the moon rises at 20:00 (a full moon that night, whose
-        // zombie draw may take Dan, and a zombie refuses the date's FollowLeader). Re-seeded with seed 20 (under seed 9,
-        // in the course the socials' own tests and callbacks moved, no date starts), Dan takes an ask and follows Beth home;
+        // zombie draw may take Dan, and a zombie refuses the date's FollowLeader). Re-seeded with seed 25 (under seed 20, since
+        // conversations speak real socials, Dan is no werewolf that night and the date goes on past 09:00), Dan takes the
+        // ask of 17:01 and follows Beth home;
         // the date does not end by its own course that night: it finishes for both at about 02:00, when Dan's full-moon
         // transformation (kFullMoonTransformation) takes him out of it (notices UnhappyDateExit, DateEpicFail).
         [Fact]
         public void BethGoesHomeFromTheDateDanFollowsAndTheDateEnds()
         {
-            List<string> actions = new List<string> { "seed 20", "run 8", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
+            List<string> actions = new List<string> { "seed 25", "run 8", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
                 "pick Beth Flirt Dan" };
             for (int i = 0; i < 20; i++)
             {
