@@ -8,14 +8,15 @@ namespace Start.Tests
         // Beth joins the interior designers from the computer's listings; the work day's job, a redecoration of the
         // neighbours' home, shows on their lot, where the player opens the offer, accepts it and begins the renovation
         // (the family leaves the lot before she is told to wait): buy mode opens on their lot, the couch she
-        // buys there is paid from the job's budget (600 of 1000, the household's funds untouched) and meets the job's task, which pays her its cash (funds 20000 to 20100). An hour
-        // later, as she wakes from the nap she took after buy mode, she hands the renovation over: Dan takes her in, walks the lot and judges it, and finds no toilet or shower.
+        // buys there is paid from the job's budget (600 of 1000, the household's funds untouched) and meets the job's task, which pays her its cash (funds 20000 to 20100). Two hours
+        // later (15:37), awake from the nap she took after buy mode and in a talk there (at 14:37 Dan was still in one and took no hand-over), the player takes her out of it
+        // and she hands the renovation over: Dan takes her in, walks the lot and judges it, and finds no toilet or shower.
         [Fact]
         public void BethRedecoratesTheNeighboursHomeAndIsPaidForItsTask()
         {
             string output = Game.Play(0f, "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:InteriorDesigner",
                 "pick Beth FindActiveJob Computer", "run 4.5", "answer yes", "pick Beth ShowOpportunityDialog Neighbours", "run 1.5",
-                "buy Couch 60 20 600", "mode live", "run 1", "pick Beth CompleteRenovation Neighbours", "run 2.5");
+                "buy Couch 60 20 600", "mode live", "run 2", "cancel Beth", "pick Beth CompleteRenovation Neighbours", "run 2.5");
             Assert.Contains("dialog: OpportunityDialog (accepted)", output);
             Assert.Contains("placed Couch on Neighbours, funds 20100", output);
             Assert.Contains("event kSimCompletedOccupationTask (Beth)", output);
@@ -36,16 +37,17 @@ namespace Start.Tests
             Assert.Contains("funds: 20500", output);
         }
 
-        // Adam joins the doctors at the hospital (the hire enters his first level, which sets up the career's lot listener),
-        // visits the town square and has the sim finder bring a stranger; the emergency the game's random numbers (seed 12)
-        // roll there starts, and the player, after its notice, picks Give Medical Attention on the victim (offered on the
-        // community lot, its tuning's lot): Adam treats her and the emergency ends in success.
+        // Adam joins the doctors at the hospital (the hire enters his first level, which sets up the career's lot listener);
+        // at 12:00 the player takes him out of the family's talk and sends him to the town square, where at 13:30 he has the
+        // sim finder bring a stranger (a new townie); the emergency the game's random numbers (seed 12) roll there starts at
+        // about 14:10 with Eve as its victim, and the player, after its notice, picks Give Medical Attention on her (offered
+        // on the community lot, its tuning's lot): Adam treats her and the emergency ends in success.
         [Fact]
         public void ADoctorGivesMedicalAttentionInAnEmergency()
         {
             string output = Game.Play("-tutorialIntro:off", 0f, "pick Adam JoinCareerMedical Hospital", "run 4.5",
-                "seed 12", "pick Adam VisitNamedLot TownSquare", "run 0.5", "finder Adam Female Adult Virgo", "run 0.8",
-                "pick Adam SituationSocial+Definition Gameplay/SimNames/FemaleName:Name0", "run 1.1");
+                "cancel Adam", "seed 12", "pick Adam VisitNamedLot TownSquare", "run 1", "finder Adam Female Adult Virgo", "run 0.7",
+                "pick Adam SituationSocial+Definition Eve", "run 1.1");
             Assert.Matches(@"MedicalEmergencySituation:MedicalEmergencyStartTNS[\s\S]*Notifications:GiveMedicalAttentionSuccess", output);
             Assert.Contains("event kDoctorHelpedSimInMedicalEmergency (Adam)", output);
             Assert.DoesNotContain("Script error", output);
