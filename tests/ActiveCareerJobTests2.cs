@@ -24,13 +24,14 @@ namespace Start.Tests
         }
 
         // Adam joins the private eyes from the computer's listings; the private eye's phone call, which the game's random
-        // numbers (seed 2) place the same day, offers him a case (the missing car), which he accepts; the case picks the
-        // neighbours' lot (its map tag), where his stakeout deters the crime and solves it: the case pays its 500 (funds 20000 to 20500).
+        // numbers (seed 6) set for the same day (about 16:30; with the family talking, it is answered by 19:30), offers him a
+        // case (the missing car), which he accepts; the case picks the fire station's lot (its map tag), where his stakeout
+        // (picked at 19:30) deters the crime and solves it after midnight: the case pays its 500 (funds 20000 to 20500).
         [Fact]
         public void AdamTakesACaseByPhoneAndIsPaidWhenHisStakeoutSolvesIt()
         {
             string output = Game.Play(0f, "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:PrivateEye",
-                "seed 2", "pick Adam FindActiveJob Computer", "run 0.5", "answer yes", "run 11", "pick Adam Stakeout Neighbours", "run 5.5");
+                "seed 6", "pick Adam FindActiveJob Computer", "run 0.5", "answer yes", "run 11", "pick Adam Stakeout Firestation", "run 6.5");
             Assert.Contains("dialog: OpportunityDialog (accepted)", output);
             Assert.Contains("event kSolvedCase (Adam)", output);
             Assert.Contains("notice: Gameplay/Excel/Opportunities/Names:EP2_Case_MissingCar1_Completion", output);
