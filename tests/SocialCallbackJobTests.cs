@@ -34,26 +34,27 @@ namespace Start.Tests
             Assert.DoesNotContain("rror", output);
         }
 
-        // At the Neighbours', a greeting that its test now gates is no longer offered to Finn, a stranger: Greet New
-        // Identity (TestGreetNewIdentity: Adam has no new identity) and Give Designation (TestGiveDesignation: Adam is no
-        // bot); Greet Friendly still is, and Adam greets him with it.
+        // At the Neighbours' (08:27: Dan has let Adam in, Finn is still a stranger; by 08:30 Adam talks with the Mosses), a
+        // greeting that its test now gates is no longer offered to Finn: Greet New Identity (TestGreetNewIdentity: Adam has
+        // no new identity) and Give Designation (TestGiveDesignation: Adam is no bot); Greet Friendly still is, and Adam
+        // greets him with it.
         [Fact]
         public void AGreetingItsTestRefusesIsNotOfferedToAStranger()
         {
-            string output = Game.Play(0f, "pick Adam VisitLot Neighbours", "run 0.5", "pick Adam GreetNewIdentity Finn",
+            string output = Game.Play(0f, "pick Adam VisitLot Neighbours", "run 0.45", "pick Adam GreetNewIdentity Finn",
                 "pick Adam GiveDesignation Finn", "pick Adam GreetFriendly Finn", "run 0.3");
             Assert.Matches(@"> pick Adam GreetNewIdentity Finn\n  not in the menu; it offers: [^\n]*Action:GreetFriendly", output);
             Assert.Matches(@"> pick Adam GiveDesignation Finn\n  not in the menu", output);
             Assert.Matches(@"> pick Adam GreetFriendly Finn\n  queued: \S*Action:GreetFriendly on Finn", output);
         }
 
-        // At the Neighbours', on land, with no megaphone, robot or descendant, Adam's menu on Finn, a stranger, offers none of
-        // the greetings gated by their rows' tests (UnderwaterSocialProcTest, TestLoudIntro, TestIsActorRobot,
-        // IsFutureDescendant), and still the ordinary ones.
+        // At the Neighbours' (08:27, let in by Dan, before Adam talks with the Mosses), on land, with no megaphone, robot or
+        // descendant, Adam's menu on Finn, a stranger, offers none of the greetings gated by their rows' tests
+        // (UnderwaterSocialProcTest, TestLoudIntro, TestIsActorRobot, IsFutureDescendant), and still the ordinary ones.
         [Fact]
         public void AStrangersMenuOnLandOffersOnlyTheOrdinaryGreetings()
         {
-            string output = Game.Play(0f, "pick Adam VisitLot Neighbours", "run 0.5", "pick Adam Menu Finn", "run 0.1");
+            string output = Game.Play(0f, "pick Adam VisitLot Neighbours", "run 0.45", "pick Adam Menu Finn", "run 0.1");
             string menu = System.Text.RegularExpressions.Regex.Match(output, @"> pick Adam Menu Finn\n  not in the menu; it offers: [^\n]*").Value;
             Assert.Contains("Action:GreetFriendly", menu);
             Assert.Contains("Action:GreetInsulting", menu);
