@@ -83,12 +83,13 @@ namespace Start.Tests
         // The Hales are left alone with a bed, a couch, a bookshelf and food: the conversation they start in ends (its members
         // turning to face each other no longer take them out and back in, which restarted its count of socials, so it never
         // ended) by 09:00, and Adam, out of it with nothing to do by 11:00, has his social need fall below its 08:00 value.
-        // Re-seeded with seed 14 after the boot (under seed 1 Adam is idle at 10:00 with his social above its 08:00 value,
-        // and at 11:00 too; under seed 13 he talks about the cosmos at 11:00).
+        // Re-seeded with seed 10 after the boot: Adam leaves the conversation before 09:00 and naps, is idle at 10:00 (social
+        // 72.2), talks a while with Beth and Cleo and is idle again at 11:00 (social 77.0, below 81.4 at 08:00). (Under seed
+        // 1 he pranks at 11:00, social 99.9; under seed 14 he reads then.)
         [Fact]
         public void AnIdleSimsSocialFallsOvernight()
         {
-            string output = Game.Play(0, "seed 14", "buy Bed", "buy Couch 14 14", "buy BookshelfBasic 16 12", "buy CandyBar", "buy Soda 12 16",
+            string output = Game.Play(0, "seed 10", "buy Bed", "buy Couch 14 14", "buy BookshelfBasic 16 12", "buy CandyBar", "buy Soda 12 16",
                 "buy Honey 11 15", "run 3");
             MatchCollection adam = Regex.Matches(output, @"Adam Hale +hunger[^\n]* social +(-?[0-9.]+)[^\n]*doing: ([^\n]*)");
             Assert.Contains("SocializeWith", adam[0].Groups[2].Value);
