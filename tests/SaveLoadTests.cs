@@ -53,13 +53,15 @@ namespace Start.Tests
             Assert.Contains("event kGroupingWithSim (Dan)", output);
         }
 
-        // Cleo insults Adam, which gives her the Charisma skill; saved and loaded, within the hour she makes a friend (NewFriend) and her
-        // skill checks its lifetime opportunities (Celebrity's against her own known sims). Re-seeded with seed 2 after the load: with seed 1's
-        // draws, or seed 5's, after this session's mends she makes no friend that hour (with seed 5 she insults Adam again and walks off).
+        // Cleo insults Adam, which gives her the Charisma skill; saved and loaded, the player has her chat with Beth, and within the hour
+        // she makes a friend of her (NewFriend, Beth 37.3 -> 43.3) and her skill checks its lifetime opportunities (Celebrity's against her
+        // own known sims). Re-seeded with seed 2 after the load. Left alone after the load Cleo stays idle that hour (seeds 1 to 12), while
+        // Adam and Beth, friends since before the save, talk with each other.
         [Fact]
         public void AfterALoadASkillsLifetimeOpportunityIsCheckedAgainstItsOwner()
         {
-            string output = Game.Play("-tutorialIntro:off", 0, "pick Cleo Insult Adam", "run 1", "save Rude", "load Rude", "seed 2", "run 1");
+            string output = Game.Play("-tutorialIntro:off", 0, "pick Cleo Insult Adam", "run 1", "save Rude", "load Rude", "seed 2",
+                "pick Cleo Chat Beth", "run 1");
             int loaded = output.IndexOf("> load Rude");
             Assert.Contains("event kInsulting (Cleo)", output.Substring(0, loaded));
             Assert.Matches("Cleo likes:[^\n]*NewFriend", output.Substring(loaded));
