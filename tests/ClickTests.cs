@@ -69,9 +69,10 @@ namespace Start.Tests
                 "pick Beth DisposeTrash TrashPile", "run 1", "buy HackySackObject 14 14", "answer 1", "pick Adam PlayHackyWith HackySackObject", "run 1");
             // Adam's bag goes in a can of his own: a can the dog is knocking over is in use, and then the bag is put down.
             Assert.Contains("event kCleanedObject (Adam)", output);
-            // The dog's spilt trash is a trash pile in the world, that Beth is sent to throw away unless another sim is at it first.
+            // The dog's spilt trash is a trash pile in the world, that Beth is sent to throw away unless another sim is at it first
+            // (now she is: queued under the definition's name, Gameplay/Abstracts/ScriptObject/DisposeTrash:InteractionName).
             Assert.Contains("event kDigThroughGarbage (Rex)", output);
-            Assert.Matches("queued: DisposeTrash on TrashPile|refused: [^\n]*TrashPile\\+DisposeTrash", output);
+            Assert.Matches("queued: \\S*DisposeTrash\\S* on TrashPile|refused: [^\n]*TrashPile\\+DisposeTrash", output);
             // Beth plays with Adam: in his game (PlayWith) or in the two-sim jig's own interaction (PlayHacky).
             Assert.Matches("Beth Hale [^\n]*doing: Gameplay/(Objects/HobbiesSkills/HackySack:PlayWith|Abstracts/ScriptObject/PlayHacky)", output);
             Assert.DoesNotContain("Script error", output);
