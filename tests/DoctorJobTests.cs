@@ -22,9 +22,10 @@ namespace Start.Tests
             Assert.DoesNotContain("Script error", output);
         }
 
-        // Beth joins the doctors (careers/t11_j7_docjob_c's course, seed 6243 after seed 1); Tuesday's job, at 13:00, is a
-        // house call, which the player takes from its notice: the patient is Eve of the neighbours' household, the job's
-        // lot, and Beth's follow-up exam on her ends it, with its notice, the task completed and her performance.
+        // Beth joins the doctors (careers/t11_j7_docjob_c's course, seed 6243 after seed 1); Tuesday at 09:00 the game's random
+        // numbers (seed 4 then) make the day's job a house call, which the player takes from its notice (11:00): the job's
+        // lot is the neighbours', the patient Dan Moss (talking on the town square), and Beth's follow-up exam on him ends
+        // it, with its notice, the task completed and her performance (1.0 -> 21.0).
         [Fact]
         public void BethsHouseCallEndsWithTheFollowUpExam()
         {
@@ -33,12 +34,12 @@ namespace Start.Tests
                 "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican",
                 "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "buy Bed 18 22", "pick Beth BedSleep Bed", "run 12",
                 "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican",
-                "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "run 3", "run 1", "tone Adam WorkHard", "run 1",
-                "map", "notice NewActiveCareerJob", "run 0.5", "run 1", "run 1", "notice NewActiveCareerJob", "run 1.5",
-                "pick Beth GiveFollowUpExamInteraction+Definition Eve", "run 2");
+                "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "run 3", "seed 4", "run 1", "run 1",
+                "notice NewActiveCareerJob", "run 0.5", "notice NewActiveCareerJob", "run 0.5",
+                "pick Beth GiveFollowUpExamInteraction+Definition Dan", "run 2");
             Assert.Matches(@"Notifications:FollowUpExam(Ok|Ill)", output);
             Assert.Contains("kSimCompletedOccupationTask (Beth)", output);
-            Assert.Contains("Beth works: Medical level 1, performance 21.5", output);
+            Assert.Contains("Beth works: Medical level 1, performance 21.0", output);
             Assert.DoesNotContain("Script error", output);
         }
     }
