@@ -76,12 +76,15 @@ namespace Start.Tests
             // funds it came back with (what the term cost taken), where his degrees panel shows the term's credit (one course a
             // day for a week at a passing grade) and his grade (in the seeded course an A).
             // Re-seeded with seed 3 after the boot (with the full moon's draws the seed 1 course no longer passes the term; with the
-            // socials' tests and the performers' rows the seed 2 course no longer passes it either).
+            // socials' tests and the performers' rows the seed 2 course no longer passes it either). Since conversations speak real
+            // socials and last, Adam is often talking when a meal is picked and never eats it (he starved on Thursday): before each
+            // meal the player cancels his running social (or his SocializeWith), so he eats; the tone lands in his morning class on
+            // Tuesday and Friday, and he ends the term with an A.
             List<string> actions = new List<string> { "seed 3", "answer ok", "answer Science", "answer yes", "pick Adam CallEnrollInUniversity PhoneCell", "run 16.7",
                 "pick Adam VisitCommunityLot TownSquare", "run 0.25" };
             for (int i = 0; i < 20; i++)
             {
-                actions.AddRange(new string[] { "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "tone Adam FunAcademic", "run 9" });
+                actions.AddRange(new string[] { "cancel Adam SocialInteractionA", "cancel Adam SocializeWith", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "tone Adam FunAcademic", "run 9" });
             }
             actions.Add("degrees Adam");
             string output = Game.Play(0f, actions.ToArray());
