@@ -29,11 +29,12 @@ namespace Start.Tests
         }
 
         // The same after a save and a load on Monday evening: the work-day alarms are never saved, and the load's fix-up
-        // sets them again, so on Tuesday the bus and the carpool come and take Cleo to school and Adam to work.
+        // sets them again, so on Tuesday the bus and the carpool come and take Cleo to school and Adam to work. Re-seeded with
+        // seed 2 after the boot, as above (with seed 1 the Mosses may marry on the school's lot and keep Cleo out of class).
         [Fact]
         public void AfterASaveAndLoadTheBusAndTheCarpoolStillCome()
         {
-            string output = Game.Play(0, "pick Adam JoinCareerCulinary Restaurant", "buy Bed 18 14", "buy Bed 22 14",
+            string output = Game.Play(0, "seed 2", "pick Adam JoinCareerCulinary Restaurant", "buy Bed 18 14", "buy Bed 22 14",
                 "buy Bed 26 14", "run 11", "save Cedar", "load Cedar",
                 "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Pemmican Beth", "pick Beth EatMorsel Pemmican",
                 "buy Pemmican Cleo", "pick Cleo EatMorsel Pemmican", "run 11.5",
