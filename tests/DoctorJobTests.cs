@@ -24,8 +24,8 @@ namespace Start.Tests
 
         // Beth joins the doctors (careers/t11_j7_docjob_c's course, seed 6243 after seed 1); Tuesday at 09:00 the game's random
         // numbers (seed 4 then) make the day's job a house call, which the player takes from its notice (11:00): the job's
-        // lot is the neighbours', the patient Dan Moss (talking on the town square), and Beth's follow-up exam on him ends
-        // it, with its notice, the task completed and her performance (1.0 -> 21.0).
+        // lot is the neighbours', the patient Dan Moss (talking on the town square) walks to its mailbox (12:10) and is
+        // ready, and Beth's follow-up exam on him ends it, with its notice, the task completed and her performance (1.0 -> 21.0).
         [Fact]
         public void BethsHouseCallEndsWithTheFollowUpExam()
         {
@@ -35,9 +35,9 @@ namespace Start.Tests
                 "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "buy Bed 18 22", "pick Beth BedSleep Bed", "run 12",
                 "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican",
                 "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "run 3", "seed 4", "run 1", "run 1",
-                "notice NewActiveCareerJob", "run 0.5", "notice NewActiveCareerJob", "run 0.5",
+                "notice NewActiveCareerJob", "run 0.5", "notice NewActiveCareerJob", "run 0.5", "run 1",
                 "pick Beth GiveFollowUpExamInteraction+Definition Dan", "run 2");
-            Assert.Matches(@"Notifications:FollowUpExam(Ok|Ill)", output);
+            Assert.Matches(@"Notifications:ReadyForFollowUpExam[\s\S]*Notifications:FollowUpExam(Ok|Ill)", output);
             Assert.Contains("kSimCompletedOccupationTask (Beth)", output);
             Assert.Contains("Beth works: Medical level 1, performance 21.0", output);
             Assert.DoesNotContain("Script error", output);

@@ -254,7 +254,9 @@ namespace Sims3.Gameplay.Careers
         private void KeepOnLot(Sim sim)
         {
             WaitForSim.Definition eventDef = new WaitForSim.Definition(new WaitForSim.WaitForSimDelegate(WaitForSimPreWait));
-            InteractionInstance instance = eventDef.CreateInstance(Specification.mOccupation.OwnerDescription.CreatedSim, sim, new InteractionPriority(InteractionPriorityLevel.NonCriticalNPCBehavior, 0f), true, true);
+            // The highest value of its level, so that a talking partner's reaction (queued at this level with its
+            // autonomy score) doesn't cancel the walk; a user-directed social, the exam too, still comes first.
+            InteractionInstance instance = eventDef.CreateInstance(Specification.mOccupation.OwnerDescription.CreatedSim, sim, new InteractionPriority(InteractionPriorityLevel.NonCriticalNPCBehavior, float.MaxValue), true, true);
             sim.InteractionQueue.Add(instance);
             sim.Autonomy.SetIsHighAutonomyLOD(true);
         }
