@@ -6,6 +6,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Reflection;
 
@@ -61,7 +62,7 @@ namespace Sims3.SimIFace
         private sealed class ObjectGroup : IScriptObjectGroup
         {
             private readonly ulong mId;
-            private readonly Hashtable mAttached = new Hashtable();
+            private readonly Hashtable mAttached = new AttachedTable();
 
             public ObjectGroup(ulong id)
             {
@@ -98,6 +99,56 @@ namespace Sims3.SimIFace
                     }
                 }
                 return null;
+            }
+        }
+
+        // A group's objects come out in the order they were attached (a Hashtable's own order follows the objects' hash codes,
+        // which differ from process to process): the load hands the objects to the gameplay, which starts their tasks, in it.
+        private sealed class AttachedTable : Hashtable
+        {
+            private readonly OrderedDictionary mOrdered = new OrderedDictionary();
+
+            public override object this[object key]
+            {
+                get { return base[key]; }
+                set
+                {
+                    base[key] = value;
+                    mOrdered[key] = value;
+                }
+            }
+
+            public override ICollection Keys
+            {
+                get { return mOrdered.Keys; }
+            }
+
+            public override ICollection Values
+            {
+                get { return mOrdered.Values; }
+            }
+
+            public override void Add(object key, object value)
+            {
+                base.Add(key, value);
+                mOrdered.Add(key, value);
+            }
+
+            public override void Remove(object key)
+            {
+                base.Remove(key);
+                mOrdered.Remove(key);
+            }
+
+            public override void Clear()
+            {
+                base.Clear();
+                mOrdered.Clear();
+            }
+
+            public override IDictionaryEnumerator GetEnumerator()
+            {
+                return mOrdered.GetEnumerator();
             }
         }
 
@@ -261,7 +312,7 @@ namespace Sims3.SimIFace
         // IPersistable data is written out as it stands; other attached data is kept as it is.
         private static Hashtable SaveGroup(ObjectGroup group)
         {
-            Hashtable saved = new Hashtable();
+            Hashtable saved = new AttachedTable();
             foreach (DictionaryEntry entry in group.AttachedObjects)
             {
                 IPersistable persistable = entry.Key as IPersistable;
