@@ -123,17 +123,6 @@ namespace Sims3.SimIFace
                 get { return mOrdered.Keys; }
             }
 
-            public override ICollection Values
-            {
-                get { return mOrdered.Values; }
-            }
-
-            public override void Add(object key, object value)
-            {
-                base.Add(key, value);
-                mOrdered.Add(key, value);
-            }
-
             public override void Remove(object key)
             {
                 base.Remove(key);
