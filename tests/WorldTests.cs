@@ -64,6 +64,17 @@ namespace Start.Tests
             Assert.Contains("event kAttendedUniversityClass (Adam)", output);
         }
 
+        // Beth enrolls and moves into the dorm; the dorm's welcome party's invitation notice (its text names the host and Beth,
+        // both sims) opens the invitation dialog, which takes the player's answer.
+        [Fact]
+        public void TheDormsPartyInvitationOpensItsDialog()
+        {
+            string output = Game.Play("-tutorialIntro:off", 0f, "seed 7311", "answer ok", "answer Technology", "answer yes",
+                "pick Beth CallEnrollInUniversity PhoneCell", "run 10", "answer yes", "notice NpcPartyInvitation", "run 0.1");
+            Assert.Contains("dialog: NpcPartyInvitationDialog (accepted)", output);
+            Assert.DoesNotContain("Script error", output);
+        }
+
         [Fact]
         public void AdamsTermEndsAndHeComesHomeWithHisGrades()
         {

@@ -29,6 +29,7 @@ using Sims3.Gameplay.Visa;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;
+using Sims3.UI.CAS;
 using Sims3.UI.Hud;
 
 namespace Sims3.Gameplay.Actors
@@ -36,7 +37,7 @@ namespace Sims3.Gameplay.Actors
     // The sim as it stands in the world: its managers, its state and what it is doing.
     // Who the sim is (age, traits, skills, career) lives in its SimDescription.
     [Persistable]
-    public partial class Sim : GameObject, IActor, ISupportMapTags
+    public partial class Sim : GameObject, IActor, ISupportMapTags, INameProxy
     {
         public delegate void OnLotChanged(Sim sim, Lot oldLot, Lot newLot);
         public delegate void ExitReasonsAddedCallback(ExitReason exitReasonsAdded);
