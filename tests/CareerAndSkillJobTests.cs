@@ -33,6 +33,17 @@ namespace Start.Tests
             Assert.Contains("SkillList:SkatingLevel2", output);
         }
 
+        // Adam plays a hacky sack bought for the home lot: the play gives him the Athletic skill and practises it (the
+        // play's Athletic output, through the commodity the skill table gives Athletic).
+        [Fact]
+        public void PlayingTheHackySackPractisesAthletic()
+        {
+            string output = Game.Play(0f, "buy HackySackObject 23 23", "pick Adam PlayHacky HackySackObject", "run 1");
+            Assert.Matches("Adam Hale [^\n]*doing: Gameplay/Abstracts/ScriptObject/PlayHacky", output);
+            Assert.Contains("event kPracticedSkill (Adam)", output);
+            Assert.DoesNotContain("Script error", output);
+        }
+
         // Cleo, enrolled at creation, is taken to school by the school day's alarm (the day of enrolment is no school day);
         // the family is fed on the first evening. She is looked at just after the 07:00 alarm sends her, as the way there
         // takes its minutes.
