@@ -431,10 +431,11 @@ namespace Sims3.Gameplay
 
 				// Step 3.
 				tsimDesc.HomeWorld = simWorld;
-				// The description joins the NPC household before it is instantiated on the visited
-				// sim's lot, so CreatedSim below is read after both steps.
+				// The description joins the NPC household before it is instantiated off the visited
+				// sim's lot, where services' sims start, so it is sent there; CreatedSim below is read
+				// after both steps.
 				Household.NpcHousehold.Add(tsimDesc);
-				tsimDesc.Instantiate(simToVisit.LotCurrent);
+				tsimDesc.Instantiate(Services.Service.GetPositionInRandomLot(simToVisit.LotCurrent));
 				tsimDesc.ShowSocialsOnSim = true;
 				tsimDesc.MotivesDontDecay = false;
 

@@ -6,7 +6,7 @@ namespace Start.Tests
     {
         // Beth joins the lifeguards from the computer's listings (seed 7); the work day's beach survey shows on the town's
         // beach, where the player sends her once she leaves the family's talk (she surveys it from 12:30), and, on her
-        // phone's sim finder, asks a stranger there (a new townie made on the beach). Within the hour the survey's event has
+        // phone's sim finder, asks a stranger there (a new townie, sent to the beach). Within the hour the survey's event has
         // the stranger lie injured; Beth, surveying, runs to her and gives CPR, which meets the survey's task and pays her
         // its cash (funds 20000 to 20100); the stranger thanks her.
         [Fact]

@@ -16,7 +16,7 @@ namespace Start.Tests
         }
 
         // The sim finder on Adam's phone looks for an adult woman born under Virgo; none of the town's strangers is one, so
-        // the app makes her and sends her to visit (she comes in by the mailbox).
+        // the app makes her on the road off the lot and sends her to visit.
         [Fact]
         public void TheSimFinderFindsASimByWhatItIsGiven()
         {
@@ -24,6 +24,20 @@ namespace Start.Tests
             Assert.Contains("dialog: SimFinderApp", output);
             Assert.Matches("found .* \\(a new townie\\): Adult Female Virgo", output);
             Assert.Contains("notice: UI/Caption/SimFinderApp:SimFound", output);
+        }
+
+        // Beth, on the town square, has the sim finder look for an athletic adult man born under Leo: the app makes him off
+        // the square and sends him there, where he meets her; the elder woman it makes for Adam at home visits him.
+        [Fact]
+        public void TheSimFinderSendsAStrangerToTheTownSquare()
+        {
+            string output = Game.Play("-tutorialIntro:off", 0f, "seed 12282", "run 0.1", "pick Beth VisitCommunityLot TownSquare",
+                "run 1.2", "finder Beth Male Adult Leo Athletic", "finder Adam Female Elder Aries", "run 1.5");
+            Assert.Matches(@"> finder Beth .*\n  found \S+ \S+ \(a new townie\): Adult Male Leo.*\n  notice: UI/Caption/SimFinderApp:SimFound", output);
+            Assert.Matches(@"> finder Adam .*\n  found \S+ \S+ \(a new townie\): Elder Female Aries.*\n  notice: UI/Caption/SimFinderApp:SimFound", output);
+            Assert.Matches(@"> run 1\.5[\s\S]*event kVisitLot \(Gameplay/SimNames/FemaleName:Name0\)", output);
+            Assert.Matches(@"> run 1\.5[\s\S]*event kMetSim \(Gameplay/SimNames/MaleName:Name0\)[\s\S]*event kMetSim \(Beth\)", output);
+            Assert.DoesNotContain("Script error", output);
         }
 
         // In edit town the Mosses go to the bin, paid their house's 10000, and back onto it, which costs its 10000; sent to
