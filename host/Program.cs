@@ -710,9 +710,11 @@ namespace Host
                 }
             }
             GameObject obj = GlobalFunctions.CreateObject(GlobalFunctions.CreateProductKey(type.Name), position, 0, Vector3.UnitZ) as GameObject;
-            // In buy mode the hand tool tells the gameplay of the object it takes from the catalogue and of its placing, turned to its facing.
+            // In buy mode the hand tool tells the gameplay of the object it takes from the catalogue (to the object as picked up from
+            // the buy list, to the world as its initial placement) and of its placing, turned to its facing.
             if (obj != null && GameStates.IsBuyState)
             {
+                obj.OnHandToolPickupBase(ePickupTypeHandTool.kPickupToShowBuyList);
                 World.RaiseHandToolPickup(obj.ObjectId, ePickupTypeHandTool.InitialPlacement);
                 World.RaiseHandToolEdit(obj.ObjectId, World.eEditTypeHandTool.Rotate);
             }

@@ -58,5 +58,17 @@ namespace Start.Tests
             string output = Game.Play(0, "buy Couch 16 24", "pick Adam Sit Couch", "run 0.1", "run 0.1", "run 0.1");
             Assert.Matches(@"Adam likes:[^\n]*moodlets:[^\n]*Comfy", output);
         }
+
+        // A couch taken from the catalogue in buy mode is a new purchase: leaving buy mode ends the build/buy session,
+        // which tells each sim of the household that it was bought.
+        [Fact]
+        public void LeavingBuyModeTellsTheHouseholdOfTheCouchBought()
+        {
+            string output = Game.Play(0, "seed 1399", "mode buy", "buy Couch 20 18 600", "mode live", "run 0.5");
+            Assert.Contains("placed Couch on Home, funds 19400", output);
+            Assert.Contains("event kBoughtObject (Adam)", output);
+            Assert.Contains("event kBoughtObject (Beth)", output);
+            Assert.Contains("event kBoughtObject (Cleo)", output);
+        }
     }
 }

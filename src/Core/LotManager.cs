@@ -538,6 +538,7 @@ namespace Sims3.Gameplay.Core
             {
                 ExitingBuildBuyMode();
             }
+            GameObject.DepreciateNewPurchasesAndSendBoughtEvent();
             sIsBuildBuyModeOn = false;
             sActiveBuildBuyLot = null;
         }
