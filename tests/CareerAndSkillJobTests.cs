@@ -44,6 +44,16 @@ namespace Start.Tests
             Assert.DoesNotContain("Script error", output);
         }
 
+        // Adam plays the soccer ball's own play (PlaySoccer, the hacky sack's play under its own definition): its tuning row
+        // gives Fun and practises Athletic as the hacky sack's does.
+        [Fact]
+        public void PlayingTheSoccerBallPractisesAthleticAndGivesFun()
+        {
+            string output = Game.Play(0f, "buy SoccerBallObject 26 16", "pick Adam PlaySoccer SoccerBallObject", "run 1");
+            Assert.Matches(@"Adam Hale [^\n]*fun +(100|[5-9]\d)\.\d  happiness \d+  doing: [^\n]*PlaySoccer", output);
+            Assert.Contains("event kPracticedSkill (Adam)", output);
+        }
+
         // Cleo, enrolled at creation, is taken to school by the school day's alarm (the day of enrolment is no school day);
         // the family is fed on the first evening. She is looked at just after the 07:00 alarm sends her, as the way there
         // takes its minutes.
