@@ -66,6 +66,7 @@ namespace Host
                 model.ChangeTraitsForFinder(ref traits);
             }
             List<Sim> strangers = new List<Sim>();
+            List<Sim> before = new List<Sim>(LotManager.Actors);
             foreach (Sim sim in LotManager.Actors)
             {
                 if (sim != actor && Sims3.Gameplay.Socializing.Relationship.Get(actor, sim, false) == null)
@@ -77,7 +78,7 @@ namespace Host
             Simulator.RunTicks(2);
             foreach (Sim sim in LotManager.Actors)
             {
-                if (sim != actor && Sims3.Gameplay.Socializing.Relationship.Get(actor, sim, false) != null && (strangers.Contains(sim) || sim.SimDescription.Household == Household.NpcHousehold))
+                if (sim != actor && Sims3.Gameplay.Socializing.Relationship.Get(actor, sim, false) != null && (strangers.Contains(sim) || !before.Contains(sim)))
                 {
                     bool made = !strangers.Contains(sim);
                     Say("  found " + sim.SimDescription.FullName + (made ? " (a new townie)" : "") + ": " + sim.SimDescription.Age + " " + sim.SimDescription.Gender + " " + sim.SimDescription.Zodiac + ", " + string.Join(" ", TraitList(sim)));
@@ -175,13 +176,15 @@ namespace Host
             Say(target == null ? "  no lot " + lotName : "  no household " + family + " in the bin");
         }
 
-        // The lifetime rewards panel: SIM buys a reward trait it offers (those valid for SIM's age and species), paid from its spendable happiness.
+        // The lifetime rewards panel: SIM buys a reward trait it offers (those with a price in points, valid for SIM's age and
+        // species), paid from its spendable happiness; the rewards at no points (the robots' chips, the university's marker)
+        // are the code's to give, not the panel's to sell.
         private static void Reward(Sim sim, string name)
         {
             TraitNames guid;
             Trait trait = Enum.TryParse(name, true, out guid) ? TraitManager.GetTraitFromDictionary(guid) : null;
             SimDescription desc = sim.SimDescription;
-            if (trait == null || !trait.IsReward)
+            if (trait == null || !trait.IsReward || trait.Score <= 0)
             {
                 Say("  no reward " + name);
             }

@@ -16,13 +16,14 @@ namespace Start.Tests
         }
 
         // The sim finder on Adam's phone looks for an adult woman born under Virgo; none of the town's strangers is one, so
-        // the app makes her on the road off the lot and sends her to visit.
+        // the app makes her on the road off the lot and sends her to visit. His next search prints only the sim it finds,
+        // not her again.
         [Fact]
         public void TheSimFinderFindsASimByWhatItIsGiven()
         {
-            string output = Game.Play(0f, "buy Mailbox 11 11", "finder Adam Female Adult Virgo");
+            string output = Game.Play(0f, "buy Mailbox 11 11", "finder Adam Female Adult Virgo", "finder Adam Male Elder Leo");
             Assert.Contains("dialog: SimFinderApp", output);
-            Assert.Matches("found .* \\(a new townie\\): Adult Female Virgo", output);
+            Assert.Single(Regex.Matches(output, "found .* \\(a new townie\\): Adult Female Virgo"));
             Assert.Contains("notice: UI/Caption/SimFinderApp:SimFound", output);
         }
 
@@ -62,6 +63,17 @@ namespace Start.Tests
             Assert.Contains("too few points: 0 of 500", output);
             Assert.Contains("reward SteelBladder bought for 500, points left 0; rewards: 1", output);
             Assert.Contains("no reward Loner", output);
+        }
+
+        // The panel sells only the rewards with a price: the robots' chips and the university's marker, rewards at no points
+        // that the code gives, are not for sale.
+        [Fact]
+        public void TheRewardsPanelSellsNoChipOrMarker()
+        {
+            string output = Game.Play(0f, "reward Beth RoboNannyChip", "reward Adam SentienceChip", "reward Cleo RecentlyGotUniversityOpportunity");
+            Assert.Contains("no reward RoboNannyChip", output);
+            Assert.Contains("no reward SentienceChip", output);
+            Assert.Contains("no reward RecentlyGotUniversityOpportunity", output);
         }
     }
 }
