@@ -52,5 +52,15 @@ namespace Start.Tests
                 Assert.DoesNotMatch("Chip|OfficeHero|CareerCashBooster|AllWeatherChampion|ImmuneToHeat|NeverDull|HighRoller|Jetsetter|NextBigThing", townie.Groups[1].Value);
             }
         }
+
+        // Cleo, aged to a teen, rolls for a mood swing at the day's first update (seed 6: she has one that night).
+        [Fact]
+        public void ATeenHasAMoodSwingOnANewDay()
+        {
+            string output = Game.Play(0f, "seed 6", "pick Cleo Chat Beth", "type aging push", "run 17");
+            Assert.Contains("notice: Gameplay/ChildAndTeenUpdates/TeenMoodSwings:GotMoodSwing", output);
+            Assert.Contains("event kStartHavingTeenMoodSwing (Cleo)", output);
+            Assert.Matches(@"Cleo likes:[^\n]*moodlets:[^\n]*TeenMoodSwing", output);
+        }
     }
 }

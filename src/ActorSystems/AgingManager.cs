@@ -1797,6 +1797,7 @@ namespace Sims3.Gameplay.ActorSystems
                 simDescription.UserDaysInCurrentAge++;
             }
             MidlifeCrisisManager.OnDayPassed(simDescription);
+            TeenMoodSwings.TryToGiveMoodSwing(simDescription.CreatedSim);
             if (GameUtils.IsInstalled(ProductVersion.EP4)) {
                 // The equality test matches on one day only. A young adult who passes
                 // kDaysBeforeGraduation without GraduationType None is never flagged again by this
