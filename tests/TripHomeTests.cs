@@ -60,8 +60,8 @@ namespace Start.Tests
         [Fact]
         public void ASecondTripGoesToAnotherPlaceWithAnotherTraveller()
         {
-            // Adam alone in China, home; then France with Beth: both are there.
-            string output = Game.Play(0f, "answer 1 3", "answer yes", "pick Adam CallPlanVacation PhoneCell", "run 3", "gohome", "run 1",
+            // Adam alone in China, home; once his WentToLocation (four hours) is over, France with Beth: both are there.
+            string output = Game.Play(0f, "answer 1 3", "answer yes", "pick Adam CallPlanVacation PhoneCell", "run 3", "gohome", "run 5",
                 "answer 3 3 Beth", "answer yes", "pick Adam CallPlanVacation PhoneCell", "run 3", "run 1");
             Assert.Contains("world SunsetValley: household Hale: Adam home on Home, Beth home on Home, Cleo home on Home", output);
             Assert.Contains("world France: household Hale: Adam at the base camp, Beth at the base camp", output);
@@ -94,6 +94,19 @@ namespace Start.Tests
             Assert.True(home > output.LastIndexOf("world FutureWorld"), output);
             Assert.StartsWith("== Thursday", output.Substring(output.IndexOf('\n', home) + 1));
             Assert.DoesNotContain("Script error", output);
+        }
+
+        // Home from a day in China, Adam has WentToLocation, and while it lasts the planner refuses him a new trip.
+        [Fact]
+        public void HomeFromATripAdamRecoversAndCannotPlanAnother()
+        {
+            string output = Game.Play(0f, "answer 1 3", "answer yes", "pick Adam CallPlanVacation PhoneCell", "run 3", "gohome", "run 1",
+                "answer 1 1", "answer yes", "pick Adam CallPlanVacation PhoneCell", "run 1");
+            int home = output.IndexOf("world SunsetValley: household Hale");
+            Assert.True(home > 0, output);
+            Assert.Matches(@"Adam likes:[^\n]*moodlets:[^\n]*WentToLocation", output.Substring(home));
+            Assert.Contains("refused: Gameplay/Objects/Electronics/Phone:CallPlanVacation (Gameplay/Visa/TravelUtil:RecoveringFromVacation)", output);
+            Assert.Equal(1, Regex.Matches(output, "world China").Count);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Sims3.SimIFace
         OtherUserCreatedWorld = 5,
         Rainbow = 6,
         Downtown = 7,
-        AdventureWorld = 8,
+        AdventureWorld = Vacation,
         Downloaded = 9,
         UniversityWorld = 10,
         Foreign = 11,
