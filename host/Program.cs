@@ -59,6 +59,7 @@ namespace Host
             sBooted = true;
             ResolveGameplayAssemblies();
             LoadData();
+            AddStoreCatalogue();
             World.OnEnterNotInWorldEventHandler += delegate { sNotInWorld = true; DropLots(); };
             World.OnFinishedLoadingWorldFileEventHandler += delegate { LoadWorldFileContents(); };
             Sims3.Gameplay.Gameflow gameflow = new Sims3.Gameplay.Gameflow();
@@ -608,6 +609,7 @@ namespace Host
                     Mode(words[1].ToLowerInvariant());
                     break;
                 case "sell": Sell(words[1]); break;
+                case "shop": Shop(words); break;
                 case "finder": Finder(FindSim(words[1]), words); break;
                 case "evict": Evict(words[1]); break;
                 case "place": Place(words[1], words[2]); break;

@@ -35,7 +35,7 @@ namespace Start.Tests
         // Adam joins the stylists at the salon, goes home by himself, and the player has him and his family eat, each from
         // his own inventory, at 17:00 and 06:00 (the lot has no fridge), and sends him to a bed bought for the night (else,
         // exhausted, he passes out through Tuesday morning); on Tuesday the player sends him back to the salon,
-        // where a stranger the sim finder found visits and Adam chats with her, so she may be his client: the player sends him to the salon's job and to the
+        // where a stranger the sim finder found visits and Adam greets her (they never met), so she may be his client: the player sends him to the salon's job and to the
         // styling station, where he colours her hair in the stylist's CAS; the job is done, paid, and he is promoted.
         [Fact]
         public void AdamGivesHisClientAMakeoverAtTheStylingStation()
@@ -46,7 +46,7 @@ namespace Start.Tests
                 "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "buy Bed 20 14", "pick Adam BedSleep Bed", "run 13",
                 "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican", "pick Beth EatMorsel Pemmican",
                 "pick Cleo EatMorsel Pemmican", "pick Adam VisitCommunityLot Salon", "run 1",
-                "finder Adam Female Adult Virgo", "run 1.5", "pick Adam Chat " + client, "run 4",
+                "finder Adam Female Adult Virgo", "run 1.5", "pick Adam GreetFriendly " + client, "pick Adam Chat " + client, "run 4",
                 "pick Adam GoToOccupationJobLocation+Definition Salon", "run 0.3", "pick Adam GiveMakeover StylingStation", "run 1",
                 "cashaircolor", "casdone", "run 1");
             Assert.Contains("cas: hair colour changed", output);

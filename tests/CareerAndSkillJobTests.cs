@@ -67,18 +67,17 @@ namespace Start.Tests
         }
 
         // Cleo comes home from her first school day with homework in her inventory and, once she has come to from passing out
-        // (exhausted: no sleep), does it from its pie menu, picked at 17:12 (since conversations speak real socials, the Mosses
-        // marry on Tuesday afternoon: picked at 16:12, Cleo threw rice at their wedding first and passed out again before the
-        // homework). Beth chats with her through Monday, so that her social need, falling from Tuesday's school, is not near
-        // its bottom, where it calls the social worker, before the homework. The family is fed on the first evening: the player
-        // picks each to eat, and with food to spare on the lot, one whose pemmican another ate first (any sim may eat food left
-        // there) eats another.
+        // (exhausted: no sleep), does it from its pie menu, picked at 16:12 (since the boot's first draws moved, picked at 17:12
+        // she passes out again before the homework). Beth chats with her through Monday, so that her social need, falling
+        // from Tuesday's school, is not near its bottom, where it calls the social worker, before the homework. The family is
+        // fed on the first evening: the player picks each to eat, and with food to spare on the lot, one whose pemmican
+        // another ate first (any sim may eat food left there) eats another.
         [Fact]
         public void CleoComesHomeWithHomeworkAndDoesIt()
         {
             string output = Game.Play(0f, "pick Beth Chat Cleo", "run 3", "pick Beth Chat Cleo", "run 3", "pick Beth Chat Cleo", "run 3",
                 "pick Beth Chat Cleo", "run 3", "buy Pemmican", "buy Pemmican", "buy Pemmican", "buy Pemmican", "buy Pemmican",
-                "pick Cleo EatMorsel Pemmican", "pick Beth EatMorsel Pemmican", "pick Adam EatMorsel Pemmican", "run 21.2",
+                "pick Cleo EatMorsel Pemmican", "pick Beth EatMorsel Pemmican", "pick Adam EatMorsel Pemmican", "run 20.2",
                 "pick Cleo Homework Homework", "run 1");
             Assert.Contains("event kFinishedSchool (Cleo)", output);
             Assert.Contains("queued: Gameplay/Objects/Miscellaneous/Homework/DoHomework:InteractionName on Homework", output);
@@ -143,11 +142,12 @@ namespace Start.Tests
     {
         // Adam, a workaholic (the player's trait choice), works hard three days, fed each morning and evening and sent to
         // bed each night (a sim who never sleeps is exhausted, which lowers his mood and so his performance): his
-        // performance reaches its top on Thursday and the end of that shift promotes him.
+        // performance reaches its top on Thursday and the end of that shift promotes him. (Seed 2: under seed 1 Beth, never
+        // fed, starves at Tuesday 09:00 and the reaper's gathering keeps Adam from Tuesday's shift.)
         [Fact]
         public void AdamIsPromotedWhenHisPerformanceIsHighEnough()
         {
-            string output = Game.Play(0f, "traits Adam Workaholic", "buy Bed", "pick Adam JoinCareerBusiness BusinessAndJournalism", "run 12",
+            string output = Game.Play(0f, "seed 2", "traits Adam Workaholic", "buy Bed", "pick Adam JoinCareerBusiness BusinessAndJournalism", "run 12",
                 "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam BedSleep Bed", "run 11",
                 "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 2.5", "tone Adam WorkHard", "run 8.5",
                 "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam BedSleep Bed", "run 13",

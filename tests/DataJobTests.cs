@@ -23,12 +23,12 @@ namespace Start.Tests
         }
 
         // Adam puts a mermadic kelp and a kelp in his inventory and eats both from there (picked once both are in it, before
-        // he takes them for a snack himself): he is a mermaid, and the kelp is eaten (gone from his inventory) with no script
-        // error.
+        // he takes them for a snack himself; seed 2, as with seed 1 Beth eats the kelp off the floor first): he is a mermaid,
+        // and the kelp is eaten (gone from his inventory) with no script error.
         [Fact]
         public void KelpEatenFromTheInventory()
         {
-            string output = Game.Play(0, "buy MermadicKelp 15 15", "buy Kelp 16 15", "pick Adam PutInInventory MermadicKelp",
+            string output = Game.Play(0, "seed 2", "buy MermadicKelp 15 15", "buy Kelp 16 15", "pick Adam PutInInventory MermadicKelp",
                 "pick Adam PutInInventory Kelp", "run 0.15", "pick Adam EatMermadicKelp MermadicKelp", "pick Adam EatKelp Kelp", "run 1",
                 "pick Adam EatKelp Kelp");
             Assert.Contains("queued: Gameplay/Objects/FoodObjects/Eat:Eat on Kelp", output);

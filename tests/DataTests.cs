@@ -120,10 +120,10 @@ namespace Start.Tests
         public void AnEmployedSimGetsACareerOpportunityCall()
         {
             // Beth, in the medical career, is called with an opportunity of her career and accepts it. Each adult's call comes
-            // at a random hour of the day (4:00 to 22:00, the next day when less than half an hour off), so by the next
-            // morning at 8:30; Adam's skill opportunity call may come first, and is accepted too.
+            // at a random hour of the day (4:00 to 22:00, the next day when less than half an hour off): Beth's on Tuesday at
+            // 13:00, at work; Adam's skill opportunity call comes first, and is accepted too.
             string output = Game.Play(0, "pick Beth JoinCareerMedical Hospital", "answer yes", "answer yes", "run 12", "buy Pemmican 14 56",
-                "buy Pemmican 18 57", "pick Beth EatMorsel Pemmican", "pick Adam EatMorsel Pemmican", "run 13");
+                "buy Pemmican 18 57", "pick Beth EatMorsel Pemmican", "pick Adam EatMorsel Pemmican", "run 18");
             Assert.Contains("event kOpportunityTracked (Beth)", output);
             Assert.Contains("dialog: OpportunityDialog (accepted)", output);
         }

@@ -6,7 +6,7 @@ namespace Start.Tests
     public class DoctorJobTests
     {
         // Adam joins the doctors, is fed and put to bed; Tuesday at work the day's job comes, which the game's random
-        // numbers (seed 9 that morning) make a free clinic on the town square. The player cancels the work and
+        // numbers (seed 3 that morning) make a free clinic on the town square. The player cancels the work and
         // takes the job: Adam goes there, the session starts as he comes within its broadcaster, patients come and are
         // diagnosed, and the session ends with its notice and his performance.
         [Fact]
@@ -15,7 +15,7 @@ namespace Start.Tests
             string output = Game.Play("-tutorialIntro:off", 0f, "pick Adam JoinCareerMedical Hospital", "run 9",
                 "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican",
                 "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "buy Bed 20 14", "pick Adam BedSleep Bed", "run 13",
-                "seed 9", "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican",
+                "seed 3", "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican",
                 "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "run 5", "run 4", "cancel Adam", "run 0.3",
                 "pick Adam GoToOccupationJobLocation+Definition TownSquare", "run 4");
             Assert.Matches(@"FreeClinicSessionSituation/RouteEveryoneToLot:Tns1GetToLocation[\s\S]*Tns2VaccinationSessionStarting[\s\S]*FreeClinicSessionSituation:TnsVaccinationSessionOver", output);
@@ -23,9 +23,9 @@ namespace Start.Tests
         }
 
         // Beth joins the doctors (careers/t11_j7_docjob_c's course, seed 6243 after seed 1); Tuesday at 09:00 the game's random
-        // numbers (seed 4 then) make the day's job a house call, which the player takes from its notice (11:00): the job's
-        // lot is the neighbours', the patient Dan Moss (talking on the town square) walks to its mailbox (12:10) and is
-        // ready, and Beth's follow-up exam on him ends it, with its notice, the task completed and her performance (1.0 -> 21.0).
+        // numbers (seed 4 then) make the day's job a house call, which the player takes from its notice (11:30): the job's
+        // lot is the neighbours', the patient Dan Moss (talking on the town square) walks to its mailbox and is
+        // ready, and Beth's follow-up exam on him ends it, with its notice, the task completed and her performance (1.2 -> 21.2).
         [Fact]
         public void BethsHouseCallEndsWithTheFollowUpExam()
         {
@@ -35,11 +35,11 @@ namespace Start.Tests
                 "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "buy Bed 18 22", "pick Beth BedSleep Bed", "run 12",
                 "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican",
                 "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "run 3", "seed 4", "run 1", "run 1",
-                "notice NewActiveCareerJob", "run 0.5", "notice NewActiveCareerJob", "run 0.5", "run 1",
+                "notice NewActiveCareerJob", "run 0.5", "run 0.5", "notice NewActiveCareerJob", "run 1",
                 "pick Beth GiveFollowUpExamInteraction+Definition Dan", "run 2");
             Assert.Matches(@"Notifications:ReadyForFollowUpExam[\s\S]*Notifications:FollowUpExam(Ok|Ill)", output);
             Assert.Contains("kSimCompletedOccupationTask (Beth)", output);
-            Assert.Contains("Beth works: Medical level 1, performance 21.0", output);
+            Assert.Contains("Beth works: Medical level 1, performance 21.2", output);
             Assert.DoesNotContain("Script error", output);
         }
     }

@@ -6,13 +6,13 @@ namespace Start.Tests
     // A player's pick queued behind a running social, as a player plays it (Game.Play).
     public class LostPickJobTests
     {
-        // At 19:57 Adam is in a social with Beth (she cries on his shoulder; at 20:00 their prank has just ended); the player
-        // has him eat the mummy snack bought at his feet (which only a mummy eats of its own accord, so no one else takes
-        // it): the pick queues behind the social (queue: 2), the social yields to it and Adam eats the snack within the hour.
+        // At 19:54 Adam is in a social with Beth (she reveals her prank to him); the player has him eat the mummy snack bought
+        // at his feet (which only a mummy eats of its own accord, so no one else takes it): the pick queues behind the social
+        // (queue: 2), the social yields to it and Adam eats the snack within the hour.
         [Fact]
         public void APickBehindASocialRunsWithinTheHour()
         {
-            string output = Game.Play(0, "run 11.95", "buy MummySnacks Adam", "pick Adam EatMorsel MummySnacks", "run 1");
+            string output = Game.Play(0, "run 11.9", "buy MummySnacks Adam", "pick Adam EatMorsel MummySnacks", "run 1");
             Assert.Matches(@"queued: \S*EatMorsel\S* on MummySnacks; queue: 2[\s\S]*event kAteMummySnack \(Adam\)", output);
         }
     }

@@ -39,13 +39,15 @@ namespace Start.Tests
             Assert.True(LastHunger(output, "Cleo") < 100f, output);
         }
 
-        // With no bed Adam is exhausted by midnight: talking with the family through the night, he passes out where he
-        // stands before 02:00, asleep, and his hour over he gets up again before 03:00 (reports every quarter of an hour
-        // from 02:00 to 03:15).
+        // With no bed Adam is exhausted by 04:00: talking with the family through the night, he passes out where he
+        // stands before 06:00, asleep, and his hour over he gets up again before 06:45 (reports every quarter of an hour
+        // from 06:00 to 07:15). He eats pemmican at the start: since the boot's first draws moved he starts with more
+        // energy, and unfed he starved (05:15) before his exhaustion made him pass out.
         [Fact]
         public void TheExhaustedAdamPassesOutAndGetsUpAgain()
         {
-            string output = Game.Play(0, "run 18", "run 0.25", "run 0.25", "run 0.25", "run 0.25", "run 0.25", "run 0.25");
+            string output = Game.Play(0, "buy Pemmican", "pick Adam EatMorsel Pemmican", "run 22", "run 0.25", "run 0.25",
+                "run 0.25", "run 0.25", "run 0.25", "run 0.25");
             string[] doing = Regex.Matches(output, @"Adam Hale .*doing: (.*)").Select(m => m.Groups[1].Value).ToArray();
             int passedOut = System.Array.FindIndex(doing, d => d.Contains("BuffExhausted/PassOut"));
             Assert.Contains("event kSimPassedOut (Adam)", output);

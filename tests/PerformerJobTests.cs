@@ -21,13 +21,14 @@ namespace Start.Tests
             Assert.DoesNotContain("Script error", output);
         }
 
-        // A turntable bought on the Hales' lot; re-seeded after the boot (seed 6: with seed 1, now that conversations speak
-        // real socials, the coin flip makes a male DJ), at 09:00 Adam hires the DJ on the phone: she comes at 10:00, plays her
-        // sets on it until her show is over, is paid (funds 20000 to 19950 by 12:00) and drives off.
+        // A turntable bought on the Hales' lot; re-seeded after the boot (seed 3: with seed 1, now that conversations speak
+        // real socials, and with seed 6 since the boot's first draws moved, the coin flip makes a male DJ), at 09:00 Adam
+        // hires the DJ on the phone: she comes at 10:00, plays her sets on it until her show is over, is paid (funds 20000
+        // to 19950 by 12:00) and drives off.
         [Fact]
         public void ADjHiredOnThePhonePlaysTheTurntableIsPaidAndLeaves()
         {
-            string output = Game.Play(0, "seed 6", "buy DjTurntable", "run 1", "answer DJ", "answer cancel",
+            string output = Game.Play(0, "seed 3", "buy DjTurntable", "run 1", "answer DJ", "answer cancel",
                 "pick Adam CallServices PhoneCell", "run 3");
             Assert.Contains("placed DjTurntable on Home", output);
             Assert.Contains("services: picked Ui/Caption/Services/Service:DJ", output);

@@ -23,7 +23,7 @@ namespace Start.Tests
         public void APetGroomsAnotherAndItsHygieneRises()
         {
             string output = Game.Play(0, "run 2.1", "answer 1", "answer Mochi", "pick Adam CallAdoptPet PhoneCell", "run 2",
-                "answer 1", "answer Tofu", "pick Beth CallAdoptPet PhoneCell", "run 3", "pick Mochi PetGroom Tofu",
+                "answer 1", "answer Tofu", "pick Beth CallAdoptPet PhoneCell", "run 3.5", "pick Mochi PetGroom Tofu",
                 "run 0.1", "run 0.1", "run 0.1", "run 0.1");
             string groom = output.Substring(output.IndexOf("> pick Mochi PetGroom Tofu"));
             Assert.Contains("doing: Gameplay/Excel/Socializing/Action:PetGroomPassive", groom);

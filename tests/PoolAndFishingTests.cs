@@ -32,14 +32,13 @@ namespace Start.Tests
             Assert.DoesNotContain("Script error", output);
         }
 
-        // With no bed, Cleo is exhausted by midnight (her energy below -80, before she passes out, at 01:00 since conversations
-        // speak real socials); sent to swim, she goes in exhausted and starts drowning, and is out of the water, the drowning
-        // over, before it can kill her.
+        // With no bed, Cleo is exhausted by 04:30 (her energy below -80, before she passes out); sent to swim, she goes in
+        // exhausted and starts drowning, and is out of the water, the drowning over, before it can kill her.
         [Fact]
         public void CleoGoesIntoThePoolExhaustedAndStartsDrowning()
         {
-            // The panel is read every 1.2 minutes from 00:12: she is in the water, drowning, for a few minutes only.
-            List<string> actions = new List<string> { "buy Pool 24 12", "run 16", "pick Cleo SwimInPool Pool", "run 0.2" };
+            // The panel is read every 1.2 minutes from 04:42: she is in the water, drowning, for a few minutes only.
+            List<string> actions = new List<string> { "buy Pool 24 12", "run 20.5", "pick Cleo SwimInPool Pool", "run 0.2" };
             for (int i = 0; i < 10; i++)
             {
                 actions.Add("run 0.02");

@@ -54,13 +54,13 @@ namespace Start.Tests
         }
 
         // Cleo insults Adam, which gives her the Charisma skill; saved and loaded, the player has her chat with Beth, and within the hour
-        // she makes a friend of her (NewFriend, Beth 37.3 -> 43.3) and her skill checks its lifetime opportunities (Celebrity's against her
-        // own known sims). Re-seeded with seed 2 after the load. Left alone after the load Cleo stays idle that hour (seeds 1 to 12), while
-        // Adam and Beth, friends since before the save, talk with each other.
+        // she makes a friend of her (NewFriend, Beth 5.3 -> 20.3) and her skill checks its lifetime opportunities (Celebrity's against her
+        // own known sims). Straight to live mode Cleo and Beth are not yet friends at boot (through the game entry she has been a friend of
+        // both); with seed 2 they are not befriended before the save (with seed 1 they are); re-seeded with seed 2 after the load.
         [Fact]
         public void AfterALoadASkillsLifetimeOpportunityIsCheckedAgainstItsOwner()
         {
-            string output = Game.Play("-tutorialIntro:off", 0, "pick Cleo Insult Adam", "run 1", "save Rude", "load Rude", "seed 2",
+            string output = Game.Play(0, "seed 2", "pick Cleo Insult Adam", "run 1", "save Rude", "load Rude", "seed 2",
                 "pick Cleo Chat Beth", "run 1");
             int loaded = output.IndexOf("> load Rude");
             Assert.Contains("event kInsulting (Cleo)", output.Substring(0, loaded));

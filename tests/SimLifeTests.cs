@@ -68,5 +68,20 @@ namespace Start.Tests
             Host.Start.RunHours(1f);
             Assert.False(sim.BuffManager.HasElement(BuffNames.Hungry));
         }
+
+        // Beth a singer and Adam a magician perform for tips at the town square (seed 857); each promotion
+        // (kEventCareerPromotion) pays the promoted sim 50 lifetime happiness (LifeEventRewards, started after the world loads).
+        [Fact]
+        public void APromotionPaysLifetimeHappiness()
+        {
+            string output = Game.Play(0, "seed 857", "buy Computer 18 20", "answer Gameplay/Occupation/XpBasedCareer:SingerCareer",
+                "pick Beth FindActiveJob Computer", "run 0.5", "answer Gameplay/Occupation/XpBasedCareer:MagicianCareer",
+                "pick Adam FindActiveJob Computer", "run 0.5", "pick Adam PerformerPerformForTips Beth", "pick Beth VisitCommunityLot TownSquare",
+                "pick Adam VisitCommunityLot TownSquare", "run 1", "pick Beth PerformerPerformForTips Beth",
+                "pick Adam PerformerPerformForTips Adam", "run 3");
+            Assert.Contains("event kEventCareerPromotion (Adam)", output);
+            Assert.Contains("event kEventCareerPromotion (Beth)", output);
+            Assert.Matches(@"== Monday 13:00[^=]*Adam Hale[^\n]*happiness 50 [^=]*Beth Hale[^\n]*happiness 50 ", output);
+        }
     }
 }

@@ -83,13 +83,13 @@ namespace Start.Tests
         // The Hales are left alone with a bed, a couch, a bookshelf and food: the conversation they start in ends (its members
         // turning to face each other no longer take them out and back in, which restarted its count of socials, so it never
         // ended) by 09:00, and Adam, out of it with nothing to do by 11:00, has his social need fall below its 08:00 value.
-        // Re-seeded with seed 10 after the boot: Adam leaves the conversation before 09:00 and naps, is idle at 10:00 (social
-        // 72.2), talks a while with Beth and Cleo and is idle again at 11:00 (social 77.0, below 81.4 at 08:00). (Under seed
-        // 1 he pranks at 11:00, social 99.9; under seed 14 he reads then.)
+        // Re-seeded with seed 18 after the boot: Adam leaves the conversation before 09:00 and reads (social 61.1), eats a
+        // candy bar at 10:00 (58.1) and is idle at 11:00 (social 55.6, below 68.9 at 08:00). (Under seed 10 he talks with
+        // Beth and Cleo from 10:00 and is idle at 11:00 with social 98.5; under seed 1 he is idle then at 72.9.)
         [Fact]
         public void AnIdleSimsSocialFallsOvernight()
         {
-            string output = Game.Play(0, "seed 10", "buy Bed", "buy Couch 14 14", "buy BookshelfBasic 16 12", "buy CandyBar", "buy Soda 12 16",
+            string output = Game.Play(0, "seed 18", "buy Bed", "buy Couch 14 14", "buy BookshelfBasic 16 12", "buy CandyBar", "buy Soda 12 16",
                 "buy Honey 11 15", "run 3");
             MatchCollection adam = Regex.Matches(output, @"Adam Hale +hunger[^\n]* social +(-?[0-9.]+)[^\n]*doing: ([^\n]*)");
             Assert.Contains("SocializeWith", adam[0].Groups[2].Value);

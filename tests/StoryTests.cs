@@ -16,5 +16,18 @@ namespace Start.Tests
             string output = Game.Play(0, "seed 7", "run 44");
             Assert.Matches(@"event kGotPregnant \(Eve\)|event kGotChildAndAgeTransition \(Eve\)", output);
         }
+
+        // The town's news keeps being told: Beth takes a job (a rumour about her), then she and Adam starve by Tuesday 10:00
+        // (seed 10033 after the boot, Beth first); each death is told to the household (SimDied:Starve). Without the gossip
+        // table, the rumour of Beth's death threw (KeyNotFound) in the death listener, which was then dropped, and Adam's death
+        // went untold.
+        [Fact]
+        public void BothDeathsAreToldAfterARumourAboutTheFirst()
+        {
+            string output = Game.Play(0, "seed 10033", "pick Beth JoinCareerBusiness BusinessAndJournalism", "pick Beth VisitCommunityLot TownSquare",
+                "pick Cleo VisitCommunityLot TownSquare", "run 30");
+            Assert.Matches(@"event kSimDied \(Beth\)[\s\S]*event kSimDied \(Adam\)", output);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(output, "notice: Gameplay/Notifications/SimDied:Starve").Count);
+        }
     }
 }

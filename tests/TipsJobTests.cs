@@ -13,7 +13,7 @@ namespace Start.Tests
         [Fact]
         public void AMagicianPerformingForTipsOnTheTownSquareIsWatchedAndTipped()
         {
-            string output = Game.Play(0f, "seed 12", "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:MagicianCareer",
+            string output = Game.Play(0f, "seed 42", "buy Computer", "answer Gameplay/Occupation/XpBasedCareer:MagicianCareer",
                 "pick Adam FindActiveJob Computer", "run 0.5", "pick Adam VisitCommunityLot TownSquare", "run 1", "pick Adam PerformerPerformForTips Adam",
                 "run 1");
             Assert.Contains("event kPerformForTipsAsMagician (Adam)", output);

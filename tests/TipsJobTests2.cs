@@ -20,7 +20,7 @@ namespace Start.Tests
             Assert.Contains("event kPerformForTipsAsSinger (Adam)", output);
             Assert.Contains("event kPerformedSong (Adam)", output);
             Assert.Contains("event kGotTips (Adam)", output);
-            Assert.Contains("funds: 20013", output);
+            Assert.Contains("funds: 20008", output);
         }
     }
 }

@@ -53,11 +53,11 @@ namespace Start.Tests
             }
         }
 
-        // Cleo, aged to a teen, rolls for a mood swing at the day's first update (seed 6: she has one that night).
+        // Cleo, aged to a teen, rolls for a mood swing at the day's first update (seed 7: she has one that night).
         [Fact]
         public void ATeenHasAMoodSwingOnANewDay()
         {
-            string output = Game.Play(0f, "seed 6", "pick Cleo Chat Beth", "type aging push", "run 17");
+            string output = Game.Play(0f, "seed 7", "pick Cleo Chat Beth", "type aging push", "run 17");
             Assert.Contains("notice: Gameplay/ChildAndTeenUpdates/TeenMoodSwings:GotMoodSwing", output);
             Assert.Contains("event kStartHavingTeenMoodSwing (Cleo)", output);
             Assert.Matches(@"Cleo likes:[^\n]*moodlets:[^\n]*TeenMoodSwing", output);

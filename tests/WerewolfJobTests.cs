@@ -10,13 +10,13 @@ namespace Start.Tests
         // In the first night story progression makes a neighbour a werewolf and the full moon changes him: his wolf
         // outfit is built from the one he wears and the wolf uniform, and keeps his age, so Adam is still offered the
         // greeting for a grown-up neighbour afterwards, here the celebrities' (with the uniform's blank age, he was
-        // offered nothing). Re-seeded with seed 6 after the boot, where both neighbours are celebrities when Adam greets them
-        // at 02:30 and Dan has changed (under seed 7, since conversations speak real socials, no neighbour has changed by
-        // then; not re-seeded, Eve has, but neither is a celebrity).
+        // offered nothing). Re-seeded with seed 7 after the boot, where both neighbours are celebrities when Adam greets them
+        // at 02:30 and Dan has changed (under seed 6, since the boot's startup draws, Dan has changed but neither is a
+        // celebrity).
         [Fact]
         public void TheWerewolfKeepsHisAgeInTheFullMoonsChange()
         {
-            string output = Game.Play(0, "seed 6", "run 18.5", "pick Adam GreetCelebrity Dan", "pick Adam GreetCelebrity Eve");
+            string output = Game.Play(0, "seed 7", "run 18.5", "pick Adam GreetCelebrity Dan", "pick Adam GreetCelebrity Eve");
             Assert.Matches(@"event kTransformation \((?:Dan|Eve)\)", output);
             Assert.Contains("GreetCelebrity on Dan", output);
             Assert.Contains("GreetCelebrity on Eve", output);
@@ -25,13 +25,13 @@ namespace Start.Tests
 
         // Changed by the full moon, the werewolf stays a wolf through the night: the change's clip turns him and the clip
         // back is never played, so he changes once (with the event back fired by every clip, he was human again at once
-        // and the full moon changed him three or four times an hour). Re-seeded with seed 8 after the boot, where Dan, made
-        // a werewolf after 02:00, changes before 03:00 and is the one change by 05:00 (under seed 7, since conversations speak
-        // real socials, no one has changed by 05:00).
+        // and the full moon changed him three or four times an hour). Re-seeded with seed 11 after the boot, where Dan, made
+        // a werewolf after 02:00, changes before 03:00 and is the one change by 05:00 (under seed 8, since the boot's startup draws,
+        // Dan and Eve are made werewolves but no one changes by 05:00).
         [Fact]
         public void TheFullMoonsWerewolfChangesOnceAndStaysAWolf()
         {
-            string output = Game.Play(0, "seed 8", "run 21");
+            string output = Game.Play(0, "seed 11", "run 21");
             MatchCollection changes = Regex.Matches(output, @"event kTransformation \(.*");
             Assert.Single(changes);
             Assert.Equal("event kTransformation (Dan)", changes[0].Value.TrimEnd());

@@ -18,17 +18,17 @@ namespace Start.Tests
         }
 
         // Each adult's first opportunity call comes at a random hour of the day (4:00 to 22:00, the next day when less than
-        // half an hour off); Adam's comes first, in the evening, once the player has fed him: he answers, the offer is shown
-        // and the player accepts it (read a new book within a day); he reads one from a bought bookshelf within that day: the
-        // opportunity is completed and pays $500.
+        // half an hour off), drawn at boot; through the game entry (tutorial intro off) Beth's comes first, at 9:00-10:00: she
+        // answers, the offer is shown and the player accepts it (read a new book within a day); she reads one from a bought
+        // bookshelf within that day: the opportunity is completed and pays $500.
         [Fact]
         public void OpportunityOfferedByACallIsAcceptedAndCompleted()
         {
-            string output = Game.Play(0, "answer yes", "run 12", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 2", "buy BookshelfBasic",
-                "pick Adam Bookshelf_ReadSomething BookshelfBasic", "run 2");
-            Assert.Contains("event kOpportunityTracked (Adam)", output);
+            string output = Game.Play("-tutorialIntro:off", 0, "answer yes", "run 2", "buy BookshelfBasic",
+                "pick Beth Bookshelf_ReadSomething BookshelfBasic", "run 2");
+            Assert.Contains("event kOpportunityTracked (Beth)", output);
             Assert.Contains("dialog: OpportunityDialog (accepted)", output);
-            Assert.Contains("event kOpportunityCompleted (Adam)", output);
+            Assert.Contains("event kOpportunityCompleted (Beth)", output);
             Assert.Contains("notice: Gameplay/Excel/Opportunities/Names:LogicSkill_NewLogicBook_Completion", output);
             Assert.Contains("funds: 20500", output);
         }

@@ -68,6 +68,23 @@ namespace Sims3.UI
             return tags;
         }
 
+        // The player's answer picks a tag by its row number or by the name of what it marks (a workplace's class, as the map
+        // names it: `Grocery`).
+        protected override uint Answer(string answer)
+        {
+            int row = Row(answer, Candidates != null ? Candidates.Count : 0, delegate(int i)
+            {
+                IScriptProxy proxy = Simulator.GetProxy(Candidates[i].NonProxyObjectGuid);
+                return proxy != null && proxy.Target != null ? proxy.Target.GetType().Name : null;
+            });
+            if (row < 0)
+            {
+                return base.Answer(answer);
+            }
+            Choice = Candidates[row];
+            return OkayID;
+        }
+
         protected override bool OnEnd(uint endID)
         {
             mResult = endID == OkayID ? Choice : null;
