@@ -41,18 +41,19 @@ namespace Start.Tests
         // Adam greets Dan (no celebrity in this course), changed at the full moon, and asks him for the werewolf's curse; bitten, Adam becomes a werewolf
         // when Once Bitten ends, at once in a feral change. The feral change ends after four hours and the player turns him
         // back with Transform to Human from his own menu: the change back's clip takes his Werewolf moodlet (What Just
-        // Happened instead), and he stays a werewolf. Re-seeded with seed 8 after the boot, where Dan is the werewolf and no celebrity; the
-        // family is fed in the morning and the evening (under seed 4, with the draws the later mends moved, Adam is no werewolf by Tuesday 09:00).
+        // Happened instead), and he stays a werewolf. Re-seeded with seed 17 after the boot, where Dan is the werewolf and no celebrity, and Adam greets
+        // him at 03:00, after his bladder failure; the family is fed in the morning and the evening (under seed 8, since the
+        // boot's startup draws, Dan is a celebrity and does not change).
         [Fact]
         public void TheBittenWerewolfIsTurnedBackByThePlayer()
         {
             string[] feed = { "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Pemmican Beth", "pick Beth EatMorsel Pemmican",
                 "buy Pemmican Cleo", "pick Cleo EatMorsel Pemmican" };
-            List<string> actions = new List<string> { "seed 8" };
+            List<string> actions = new List<string> { "seed 17" };
             actions.AddRange(feed);
             actions.Add("run 10");
             actions.AddRange(feed);
-            actions.AddRange(new string[] { "run 8.5", "pick Adam GreetFriendly Dan", "run 0.5", "pick Adam AskForWerewolfCurse Dan",
+            actions.AddRange(new string[] { "run 9", "pick Adam GreetFriendly Dan", "run 0.5", "pick Adam AskForWerewolfCurse Dan",
                 "run 10", "pick Adam TransformationToHuman", "run 1" });
             string output = Game.Play(0, actions.ToArray());
             Assert.Contains("event kTransformation (Adam)", output);
@@ -65,20 +66,20 @@ namespace Start.Tests
         }
 
         // A werewolf made in the daytime changes at the next full moon: bitten by Dan (changed by Monday's full moon), Adam
-        // becomes a werewolf on Tuesday morning and the player turns him back at 13:00; Tuesday's night, a new moon, leaves him
-        // be, and at Wednesday's moonrise, full again, he changes. The family is fed every six hours; at 18:00 the player turns
-        // Adam back once more should hunger have changed him. Re-seeded with seed 8 after the boot, where Dan is the werewolf
-        // (under seed 4, with the draws the later mends moved, Adam is no werewolf by Tuesday 09:00).
+        // becomes a werewolf on Tuesday morning and the player turns him back at 13:30; Tuesday's night, a new moon, leaves him
+        // be, and at Wednesday's moonrise, full again, he changes. The family is fed every six hours; at 18:30 the player turns
+        // Adam back once more should hunger have changed him. Re-seeded with seed 17 after the boot, where Dan is the werewolf
+        // and Adam greets him at 03:00 (under seed 8, since the boot's startup draws, Dan is a celebrity and does not change).
         [Fact]
         public void AWerewolfMadeInTheDaytimeChangesAtTheNextFullMoon()
         {
             string[] feed = { "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Pemmican Beth", "pick Beth EatMorsel Pemmican",
                 "buy Pemmican Cleo", "pick Cleo EatMorsel Pemmican" };
-            List<string> actions = new List<string> { "seed 8" };
+            List<string> actions = new List<string> { "seed 17" };
             actions.AddRange(feed);
             actions.Add("run 10");
             actions.AddRange(feed);
-            actions.AddRange(new string[] { "run 8.5", "pick Adam GreetFriendly Dan", "run 0.5", "pick Adam AskForWerewolfCurse Dan",
+            actions.AddRange(new string[] { "run 9", "pick Adam GreetFriendly Dan", "run 0.5", "pick Adam AskForWerewolfCurse Dan",
                 "run 10", "pick Adam TransformationToHuman" });
             foreach (int hours in new int[] { 6, 6, 6, 6, 5 })
             {
