@@ -39,12 +39,13 @@ namespace Start.Tests
         // on Tuesday, so she finishes her day there and he is paid (walking a fixed distance a tick, both came late and
         // were sent home). Re-seeded (seed 3) after the first hours: with seed 1 on, a werewolf's bite keeps Adam from work;
         // with seed 2, the Mosses wed at the school's lot as Cleo's bus comes in, and she throws rice there instead of going
-        // in. With seed 3 she is in class by 08:02 and finishes at 14:00; Adam is at work by 09:02 and paid after 17:00.
+        // in. With seed 3 she is in class by 08:02 and finishes at 14:00; Adam is at work by 09:02 and paid after 17:00. Adam
+        // eats at the start too (with the boot's own random draws his hunger at 08:00 is lower, and fed once he starves at work).
         [Fact]
         public void AtFastTheFamilyReachesSchoolAndWorkOnTime()
         {
             string output = Game.Play(0, "speed Fast", "pick Adam JoinCareerMilitary MilitaryBase", "buy Bed 18 14", "buy Bed 22 14",
-                "buy Bed 26 14", "run 6", "seed 3", "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo",
+                "buy Bed 26 14", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 6", "seed 3", "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo",
                 "pick Adam EatMorsel Pemmican", "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "run 27.5");
             Assert.Contains("event kFinishedSchool (Cleo)", output);
             Assert.Contains("event kGotPaid (Adam)", output);
