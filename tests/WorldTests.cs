@@ -134,7 +134,10 @@ namespace Start.Tests
             // The mailbox at its catalogue price: the bill is a share of what the household's objects are worth.
             Host.Start.Play(new string[] { "buy Mailbox 1000" });
             Mailbox mailbox = Mailbox.GetMailboxOnLot(Host.Start.HomeLot);
+            int bought = mailbox.Value;
             Assert.True(RunUntil(96f, delegate { return mailbox.Inventory.AmountIn<Bill>() > 0; }), output.ToString());
+            // Each midnight the household's objects lose value, so the bill is a share of a smaller worth.
+            Assert.True(mailbox.Value < bought);
 
             uint due = 0u;
             foreach (Bill bill in mailbox.Inventory.FindAll<Bill>(false))
