@@ -29,5 +29,24 @@ namespace Start.Tests
             Assert.Matches(@"event kSimDied \(Beth\)[\s\S]*event kSimDied \(Adam\)", output);
             Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(output, "notice: Gameplay/Notifications/SimDied:Starve").Count);
         }
+
+        // An NPC throws a party and the Hales are asked: Adam and Beth meet Eve and Dan next door (seed 10 after the boot,
+        // tutorial intro off), the Lunds are made and moved in about Tuesday 01:30 and the Hales eat before they starve; at
+        // 04:00 Dan plans a party and at 16:17 the Hales are invited (the notice, whose button opens the dialog, accepted).
+        [Fact]
+        public void AnNpcInvitesTheHalesToHisParty()
+        {
+            string output = Game.Play("-tutorialIntro:off", 0, "seed 10", "pick Adam VisitLot Neighbours", "pick Beth VisitLot Neighbours",
+                "run 0.5", "pick Adam GreetFriendly Eve", "pick Adam GreetFriendly Dan", "pick Beth GreetFriendly Eve",
+                "pick Beth GreetFriendly Dan", "run 17", "mode cas", "casadd Adult Male", "casname Ivo Lund", "casadd Adult Female",
+                "casname Mira Lund", "casadd Elder Male", "casname Otto Lund", "casdone", "mode edittown", "place Lund ForSale",
+                "mode live", "run 1.0", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Pemmican Beth",
+                "pick Beth EatMorsel Pemmican", "buy Pemmican Cleo", "pick Cleo EatMorsel Pemmican", "run 13.6", "answer yes",
+                "notice Invitation");
+            Assert.Contains("event kPartyBeInvitedTo (Adam)", output);
+            Assert.Contains("notice: Gameplay/Excel/Notifications/Notifications:NpcPartyInvitation", output);
+            Assert.Contains("dialog: NpcPartyInvitationDialog (accepted)", output);
+            Assert.DoesNotContain("Script error", output);
+        }
     }
 }
