@@ -132,12 +132,14 @@ namespace Start.Tests
             StringWriter output = new StringWriter();
             Host.Start.Boot(output);
             // The mailbox at its catalogue price: the bill is a share of what the household's objects are worth.
+            // A Hale selected, as the midnight depreciation counts the selected sim's home (the tests before run with none).
+            PlumbBob.ForceSelectActor(Host.Start.Family.AllActors[0]);
             Host.Start.Play(new string[] { "buy Mailbox 1000" });
             Mailbox mailbox = Mailbox.GetMailboxOnLot(Host.Start.HomeLot);
-            int bought = mailbox.Value;
+            Mailbox bought = System.Array.Find(Sims3.Gameplay.Queries.GetObjects<Mailbox>(Host.Start.HomeLot), delegate (Mailbox box) { return box.Value == 1000; });
             Assert.True(RunUntil(96f, delegate { return mailbox.Inventory.AmountIn<Bill>() > 0; }), output.ToString());
             // Each midnight the household's objects lose value, so the bill is a share of a smaller worth.
-            Assert.True(mailbox.Value < bought);
+            Assert.True(bought.Value < 1000);
 
             uint due = 0u;
             foreach (Bill bill in mailbox.Inventory.FindAll<Bill>(false))
