@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Xunit;
 
 namespace Start.Tests
@@ -46,6 +47,31 @@ namespace Start.Tests
             Assert.Contains("event kPartyBeInvitedTo (Adam)", output);
             Assert.Contains("notice: Gameplay/Excel/Notifications/Notifications:NpcPartyInvitation", output);
             Assert.Contains("dialog: NpcPartyInvitationDialog (accepted)", output);
+            Assert.DoesNotContain("Script error", output);
+        }
+
+        // A play date: on Monday morning the Hales visit the Mosses next door (seed 4 after the boot, tutorial intro off), where
+        // they meet (Adam greets Eve, Beth Dan; Cleo meets Finn; the other greetings picked are no longer in the menu); they go
+        // home, sleep in their beds and eat every eight hours. The weekend check of Saturday 12:15 rolls a play date: Dan,
+        // Finn's father, calls Adam, who answers; the player accepts (the call's dialog) and Dan and Finn come over by 12:27.
+        [Fact]
+        public void TheNeighboursCallForAPlayDateAndComeOver()
+        {
+            List<string> actions = new List<string> { "seed 4", "buy Bed 15 21", "buy Bed 20 21", "buy Bed 25 21",
+                "pick Adam VisitLot Neighbours", "pick Beth VisitLot Neighbours", "pick Cleo VisitLot Neighbours", "run 0.5",
+                "pick Adam GreetFriendly Eve", "pick Adam GreetFriendly Dan", "pick Beth GreetFriendly Eve",
+                "pick Beth GreetFriendly Dan", "pick Cleo GreetFriendly Finn", "run 1", "pick Adam GoHome Home",
+                "pick Beth GoHome Home", "pick Cleo GoHome Home" };
+            for (int i = 0; i < 16; i++)
+            {
+                actions.AddRange(new string[] { "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Pemmican Beth",
+                    "pick Beth EatMorsel Pemmican", "buy Pemmican Cleo", "pick Cleo EatMorsel Pemmican", "pick Cleo Chat Beth",
+                    i < 15 ? "run 8" : "run 2.6" });
+            }
+            actions.AddRange(new string[] { "answer yes", "run 0.25", "run 0.25" });
+            string output = Game.Play("-tutorialIntro:off", 0, actions.ToArray());
+            Assert.Matches(@"dialog: AcceptCancelDialog \(accepted\)[\s\S]*event kVisitLot \(Finn\)", output);
+            Assert.Contains("event kVisitLot (Dan)", output);
             Assert.DoesNotContain("Script error", output);
         }
     }
