@@ -131,9 +131,9 @@ namespace Start.Tests
         {
             StringWriter output = new StringWriter();
             Host.Start.Boot(output);
-            // The mailbox at its catalogue price: the bill is a share of what the household's objects are worth.
             // A Hale selected, as the midnight depreciation counts the selected sim's home (the tests before run with none).
             PlumbBob.ForceSelectActor(Host.Start.Family.AllActors[0]);
+            // The mailbox at its catalogue price: the bill is a share of what the household's objects are worth.
             Host.Start.Play(new string[] { "buy Mailbox 1000" });
             Mailbox mailbox = Mailbox.GetMailboxOnLot(Host.Start.HomeLot);
             Mailbox bought = System.Array.Find(Sims3.Gameplay.Queries.GetObjects<Mailbox>(Host.Start.HomeLot), delegate (Mailbox box) { return box.Value == 1000; });
