@@ -59,7 +59,6 @@ namespace Host
             sBooted = true;
             ResolveGameplayAssemblies();
             LoadData();
-            AddStoreCatalogue();
             World.OnEnterNotInWorldEventHandler += delegate { sNotInWorld = true; DropLots(); };
             World.OnFinishedLoadingWorldFileEventHandler += delegate { LoadWorldFileContents(); };
             Sims3.Gameplay.Gameflow gameflow = new Sims3.Gameplay.Gameflow();

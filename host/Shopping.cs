@@ -1,14 +1,12 @@
 // The stores' shopping screen (`shop`), which a sim's Shop at a store opens: the player buys items of the store's tabs,
 // sells what the store takes from the shopper's inventory and leaves, each through the gameplay's shopping model
-// (ShoppingModel) as the screen asks it; and the catalogue entries of what the stores sell, which the engine's package
-// holds.
+// (ShoppingModel) as the screen asks it.
 using System;
 using System.Collections.Generic;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Core;
 using Sims3.SimIFace;
-using Sims3.SimIFace.BuildBuy;
 using Sims3.UI;
 using Sims3.UI.Controller;
 
@@ -16,22 +14,6 @@ namespace Host
 {
     public static partial class Start
     {
-        // The catalogue's entries for the objects the stores' tables name (src/Abstracts/Shopping.xml): name, pack, price.
-        private static void AddStoreCatalogue()
-        {
-            foreach ((string name, ProductVersion version, int price) entry in new (string, ProductVersion, int)[] {
-                ("BookGeneral", ProductVersion.BaseGame, 20),
-                ("Ingredient", ProductVersion.BaseGame, 5) })
-            {
-                BuildBuyProduct product = new BuildBuyProduct();
-                product.ProductResourceKey = GlobalFunctions.CreateProductKey(entry.name, entry.version);
-                product.ObjectInstanceName = entry.name;
-                product.CatalogName = entry.name;
-                product.Price = entry.price;
-                BuildBuyProduct.Register(product);
-            }
-        }
-
         // `shop`: the screen's items and the shopper's funds; `shop buy ITEM [COUNT]`: the cart holds COUNT of the item
         // (by its name) and the player presses buy, which the screen refuses when the cart costs more than the funds;
         // `shop sell ITEM`: the item of the sell tab (what the store takes from the shopper's inventory) is sold;

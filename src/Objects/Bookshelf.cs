@@ -775,7 +775,7 @@ namespace Sims3.Gameplay.Objects
         /// In base worlds, a book must list the current world by name. In other world types, it
         /// must allow that type and list no specific worlds.
         /// </summary>
-        private bool IsBookValidForWorld(BookData data, WorldType currentWorldType, WorldName currentWorldName)
+        internal static bool IsBookValidForWorld(BookData data, WorldType currentWorldType, WorldName currentWorldName)
         {
             switch (currentWorldType)
             {

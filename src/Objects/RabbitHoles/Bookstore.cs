@@ -4,6 +4,7 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
+using Sims3.Gameplay.Skills;
 using Sims3.SimIFace;
 using Sims3.UI;
 
@@ -12,8 +13,9 @@ namespace Sims3.Gameplay.Objects.RabbitHoles
     /// <summary>
     /// The bookstore, where the bookstore clerks work and sims shop.
     /// A rabbit hole the engine creates with its parameterless constructor; at start-up it
-    /// offers a career location for each career it hosts. Its stock is the "Bookstore" table
-    /// of the shopping data.
+    /// offers a career location for each career it hosts. Its stock is the general and skill
+    /// books of the book data a store may sell in this world, on the tabs "Books" and
+    /// "SkillBooks"; the "Bookstore" table of the shopping data gives the "All" tab.
     /// </summary>
     public class Bookstore : ShoppingRabbitHole, IBookstore
     {
@@ -57,10 +59,62 @@ namespace Sims3.Gameplay.Objects.RabbitHoles
                 if (sItemDictionary == null)
                 {
                     sItemDictionary = new Dictionary<string, List<StoreItem>>();
+                    AddBookItems(sItemDictionary);
                     CreateItemDictionary(DataTableName, sItemDictionary);
                 }
                 return sItemDictionary;
             }
+        }
+
+        // The books a store may sell: not NotInBookStore and valid for the world as the bookshelf tests it,
+        // priced at their value, created and set up from their data as the books' own out-of-world creation does.
+        private static void AddBookItems(Dictionary<string, List<StoreItem>> itemDictionary)
+        {
+            WorldType currentWorldType = GameUtils.GetCurrentWorldType();
+            WorldName currentWorldName = GameUtils.GetCurrentWorld();
+            List<StoreItem> generalBooks = new List<StoreItem>();
+            foreach (BookGeneralData data in BookData.BookGeneralDataList.Values)
+            {
+                if (!data.NotInBookStore && Bookshelf.IsBookValidForWorld(data, currentWorldType, currentWorldName))
+                {
+                    generalBooks.Add(new BookGeneralStoreItem(data.Title, data.Value, data, GetBookThumbnail(data), data.GenerateUIStoreItemID(), CreateBookGeneral, ProcessBookGeneral, data.AllowedWorlds, data.AllowedWorldTypes, data.Author, data.Title, data.Length, data.GenreLocalizedString));
+                }
+            }
+            List<StoreItem> skillBooks = new List<StoreItem>();
+            foreach (BookSkillData data in BookData.BookSkillDataList.Values)
+            {
+                if (!data.NotInBookStore && Bookshelf.IsBookValidForWorld(data, currentWorldType, currentWorldName))
+                {
+                    skillBooks.Add(new SkillBookStoreItem(data.Title, data.Value, data, GetBookThumbnail(data), data.GenerateUIStoreItemID(), CreateBookSkill, ProcessBookSkill, data.AllowedWorlds, data.AllowedWorldTypes, data.Author, data.Title, data.Length, data.MinSkill, data.MaxSkill, SkillManager.GetStaticSkill(data.SkillGuid).IconKey));
+                }
+            }
+            itemDictionary.Add("Books", generalBooks);
+            itemDictionary.Add("SkillBooks", skillBooks);
+        }
+
+        private static ThumbnailKey GetBookThumbnail(BookData data)
+        {
+            return new ThumbnailKey(new ResourceKey(ResourceUtils.XorFoldHashString32("book_standard"), 23466547u, 1u), ThumbnailSize.Medium, ResourceUtils.HashString32(data.GeometryState), ResourceUtils.HashString32(data.MaterialState));
+        }
+
+        private static ObjectGuid CreateBookGeneral(object customData, ref Simulator.ObjectInitParameters initData, Quality quality)
+        {
+            return BookGeneral.CreateOutOfWorldID(customData as BookGeneralData, ref initData);
+        }
+
+        private static void ProcessBookGeneral(object customData, IGameObject item)
+        {
+            BookGeneral.ProcessCallback(customData as BookGeneralData, item as BookGeneral);
+        }
+
+        private static ObjectGuid CreateBookSkill(object customData, ref Simulator.ObjectInitParameters initData, Quality quality)
+        {
+            return BookSkill.CreateOutOfWorldID(customData as BookSkillData, ref initData);
+        }
+
+        private static void ProcessBookSkill(object customData, IGameObject item)
+        {
+            BookSkill.ProcessCallback(customData as BookSkillData, item as BookSkill);
         }
 
         public override InteractionDefinition GetShoppingInteraction()

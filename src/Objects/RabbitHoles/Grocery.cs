@@ -13,8 +13,8 @@ namespace Sims3.Gameplay.Objects.RabbitHoles
     /// <summary>
     /// The grocery store, where the grocery clerks work and sims shop.
     /// A rabbit hole the engine creates with its parameterless constructor; at start-up it
-    /// offers a career location for each career it hosts. Its stock is the "Grocery" table
-    /// of the shopping data.
+    /// offers a career location for each career it hosts. Its stock is the ingredients their
+    /// data lets a store sell, and the "Grocery" table of the shopping data.
     /// </summary>
     public class Grocery : RecipeShoppingRabbitHole, IGrocery, IShoppingStoreSetsQuality
     {
@@ -60,10 +60,32 @@ namespace Sims3.Gameplay.Objects.RabbitHoles
                 if (sItemDictionary == null)
                 {
                     sItemDictionary = new Dictionary<string, List<StoreItem>>();
+                    // Each ingredient a store may sell, on its data's tab at its price; recipes buy it through
+                    // RecipeIngredientMap. The table's rows and the "All" tab are added after.
+                    foreach (IngredientData data in IngredientData.IngredientDataList)
+                    {
+                        if (data.CanBuyFromStore && !data.IsAbstract)
+                        {
+                            StoreItem item = new StoreItem(data.Name, data.Price, data, data.GetThumbnailKey(), data.Key, new CreateObjectCallback(CreateIngredient), new ProcessObjectCallback(ShoppingRabbitHole.ProcessObject), null);
+                            List<StoreItem> tab;
+                            if (!sItemDictionary.TryGetValue(data.UiTab, out tab))
+                            {
+                                tab = new List<StoreItem>();
+                                sItemDictionary.Add(data.UiTab, tab);
+                            }
+                            tab.Add(item);
+                            sRecipeIngredientMap[data] = item;
+                        }
+                    }
                     CreateItemDictionary(DataTableName, sItemDictionary);
                 }
                 return sItemDictionary;
             }
+        }
+
+        private static ObjectGuid CreateIngredient(object customData, ref Simulator.ObjectInitParameters initData, Quality quality)
+        {
+            return Ingredient.CreateID((IngredientData)customData, quality, ref initData);
         }
 
         public override Dictionary<IngredientData, StoreItem> RecipeIngredientMap
