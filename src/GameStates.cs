@@ -2795,6 +2795,9 @@ namespace Sims3.Gameplay
                                     if (inWorldSim != null)
                                     {
                                         inWorldSim.BuffManager.LoadBuffsFromTravel(desc);
+                                        // The days away were lived abroad: the sim's time at home runs from now, not from
+                                        // when it left, else its first update takes them at once and times out these buffs.
+                                        inWorldSim.Autonomy.mLastTime = 0f;
                                     }
 
                                     tmpSim.MergePregnancyInformation(desc);

@@ -108,5 +108,16 @@ namespace Start.Tests
             Assert.Contains("refused: Gameplay/Objects/Electronics/Phone:CallPlanVacation (Gameplay/Visa/TravelUtil:RecoveringFromVacation)", output);
             Assert.Equal(1, Regex.Matches(output, "world China").Count);
         }
+
+        // Adam takes Cleo to China for a day and they come home from the HUD: the child has WentToLocation as he has.
+        [Fact]
+        public void HomeFromATripTheChildHasWentToLocationToo()
+        {
+            string output = Game.Play(0f, "answer 1 1 Cleo", "answer yes", "pick Adam CallPlanVacation PhoneCell", "run 3", "gohome", "run 1");
+            Assert.Contains("world China: household Hale: Adam at the base camp, Cleo at the base camp", output);
+            int home = output.IndexOf("world SunsetValley: household Hale");
+            Assert.True(home > 0, output);
+            Assert.Matches(@"Cleo likes:[^\n]*moodlets:[^\n]*WentToLocation", output.Substring(home));
+        }
     }
 }

@@ -428,7 +428,7 @@ namespace Sims3.Gameplay.Autonomy
 
 		public InteractionInstanceParameters? OverrideInteractionParameters;
 
-		private float mLastTime;
+		internal float mLastTime;
 
 		public bool OverrideCurrentInteraction;
 
