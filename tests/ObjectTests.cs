@@ -68,12 +68,12 @@ namespace Start.Tests
             Assert.Equal(3, shelf.Inventory.FindAll<BookGeneral>(false).Count);
             // In the shared game Beth may come here starving and worn out from the earlier tests, and busy: the player
             // fills her needs and stops what she is doing, so that she goes to the shelf at once and reads to the end
-            // (a book takes her some three hours). The others are left as they are: bored, they read the shelf's other two
+            // (a book takes her some three hours, after any talk she is in; six are run). The others are left as they are: bored, they read the shelf's other two
             // books rather than draw her away into their talk.
             Sim beth = Find("Beth");
             beth.Motives.MaxEverything();
             beth.InteractionQueue.CancelAllInteractions();
-            Host.Start.Play(new string[] { "pick Beth Bookshelf_ReadSomething BookshelfBasic", "run 4" });
+            Host.Start.Play(new string[] { "pick Beth Bookshelf_ReadSomething BookshelfBasic", "run 6" });
             Assert.Contains("event kFinishedBook (Beth)", output.ToString());
         }
 
