@@ -357,7 +357,7 @@ namespace Sims3.Gameplay.Abstracts
                 // animation switches are due; the counter rises once per switch. With the default
                 // 30 and a lifetime of 95, 95 / 30 = 3, so a fourth switch waits until the
                 // lifetime reaches 120.
-                if (ld.mLifeTime / this.Target.SwitchAnimationLoopTime() > this.mAnimLoopCounter)
+                if ((int)(ld.mLifeTime / this.Target.SwitchAnimationLoopTime()) > this.mAnimLoopCounter)
                 {
                     this.mAnimLoopCounter++;
                     this.Target.SwitchWorkoutAnimation(this.mCurrentStateMachine);
