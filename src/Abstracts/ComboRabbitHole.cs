@@ -189,8 +189,8 @@ namespace Sims3.Gameplay.Abstracts
         }
 
         /// <summary>
-        /// Contained venues exist only inside the combo, so they are destroyed with it; base
-        /// Dispose is not called.
+        /// Contained venues exist only inside the combo, so they are destroyed with it before
+        /// base Dispose runs.
         /// </summary>
         public override void Dispose()
         {
@@ -198,6 +198,7 @@ namespace Sims3.Gameplay.Abstracts
             {
                 hole.Destroy();
             }
+            base.Dispose();
         }
 
     }
