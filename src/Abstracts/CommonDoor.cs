@@ -520,7 +520,7 @@ public abstract class CommonDoor : RoomConnectionObject, IPortalConnectionObject
 						case tLock.Pets:
 							foreach (PhoneSimPicker.SimPickerInfo item2 in list)
 							{
-								if ((item2.SimDescription as SimDescription).IsPet)
+								if (!(item2.SimDescription as SimDescription).IsPet)
 								{
 									list2.Add(item2);
 								}
@@ -1123,15 +1123,16 @@ public abstract class CommonDoor : RoomConnectionObject, IPortalConnectionObject
 		}
 
 		/// <summary>
-		/// The pet interactions replace the definition list only while it holds exactly one entry.
+		/// The pet interactions replace the definition list only while it holds exactly two entries.
 		/// </summary>
 		public override void OnStartup()
 		{
-			if (GameUtils.IsInstalled(ProductVersion.EP5) && sInteractionDefinitions.Length == 1)
+			if (GameUtils.IsInstalled(ProductVersion.EP5) && sInteractionDefinitions.Length == 2)
 			{
-				sInteractionDefinitions = new Interactions.InteractionDefinition[3]
+				sInteractionDefinitions = new Interactions.InteractionDefinition[4]
 				{
 					LockDoor.Singleton,
+					SwitchVIPDoor.Singleton,
 					PetGoToSideOfDoor.Singleton,
 					PetLetThroughDoor.Singleton
 				};
@@ -1580,7 +1581,7 @@ public abstract class CommonDoor : RoomConnectionObject, IPortalConnectionObject
 
 		/// <summary>
 		/// Sets the lock to Pets for a moment so routing planned as this actor will not treat the
-		/// door as passable, and a non-pet can reach a slot on its own side. Each SetLockType call
+		/// door as passable, and a pet can reach a slot on its own side. Each SetLockType call
 		/// fires the full lock-change side effects, and the original type is restored before the
 		/// route runs. The lock owner is not restored because SetLockType clears it.
 		/// </summary>
