@@ -437,9 +437,8 @@ namespace Sims3.Gameplay.Abstracts
                         Actor.AddExitReason(ExitReason.FailedToStart);
                         return false;
                     }
-                    // The first station in the full list is taken even when it is the broken one;
-                    // the unbroken list only confirms that at least one station works.
-                    mResearchStation = researchStations[0];
+                    // The first unbroken station on the lot is taken.
+                    mResearchStation = list[0];
                 }
                 if (!Actor.RouteToSlotAndCheckInUse(mResearchStation as IGameObject, Slot.RoutingSlot_5))
                 {
