@@ -135,9 +135,9 @@ namespace Sims3.Gameplay.Abstracts
 				Lot currentLot = LotCurrent;
 				if (currentLot != null)
 				{
-					sb.AppendFormat($"\n Lot: {currentLot}");
-					sb.AppendFormat($"\n Lot Name: {currentLot.Name}");
-					sb.AppendFormat($"\n Lot Address: {currentLot.Address}");
+					sb.Append($"\n Lot: {currentLot}");
+					sb.Append($"\n Lot Name: {currentLot.Name}");
+					sb.Append($"\n Lot Address: {currentLot.Address}");
 				}
 				else
 				{
@@ -154,7 +154,7 @@ namespace Sims3.Gameplay.Abstracts
 		public string GetTabDelimitedObjectLocationInformation()
 		{
 			StringBuilder sb = new StringBuilder();
-			sb.AppendFormat(string.Format(GetLocalizedName()));
+			sb.Append(GetLocalizedName());
 			sb.AppendFormat($"\t{GetType()}");
 			sb.AppendFormat($"\t{ObjectId}");
 			sb.AppendFormat($"\t{Position}");
@@ -164,9 +164,9 @@ namespace Sims3.Gameplay.Abstracts
 			Lot currentLot = LotCurrent;
 			if (currentLot != null)
 			{
-				sb.AppendFormat($"\t{currentLot}");
-				sb.AppendFormat($"\t{currentLot.Name}");
-				sb.AppendFormat($"\t{currentLot.Address}");
+				sb.Append($"\t{currentLot}");
+				sb.Append($"\t{currentLot.Name}");
+				sb.Append($"\t{currentLot.Address}");
 			}
 			else
 			{
