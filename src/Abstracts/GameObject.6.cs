@@ -98,7 +98,7 @@ namespace Sims3.Gameplay.Abstracts
 
 							if (treasureChest != null)
 							{
-								if (treasureChest.CanItemsBeRemovedFromInventory())
+								if (!treasureChest.CanItemsBeRemovedFromInventory())
 								{
 									canPickUp = treasureChest.CanItemsBeRemovedFromInventory();
 								}
@@ -119,10 +119,13 @@ namespace Sims3.Gameplay.Abstracts
 								List<IGameObject> stackObjects = new List<IGameObject>(fromInventory.GetStackObjects(stackNum, true));
 
 								// The Sim's inventory is only added to after removal from the
-								// source succeeds. The result of the add is not checked.
+								// source succeeds. A failed add returns the stack to the source.
 								if (fromInventory.TryToRemoveStack(stackNum))
 								{
-									simInventory.TryToAddStack(stackObjects);
+									if (!simInventory.TryToAddStack(stackObjects))
+									{
+										fromInventory.TryToAddStack(stackObjects);
+									}
 								}
 							}
 							else
@@ -131,7 +134,10 @@ namespace Sims3.Gameplay.Abstracts
 								// from the source first, then add to the Sim's inventory.
 								if (fromInventory.TryToRemove(this))
 								{
-									simInventory.TryToAdd(this);
+									if (!simInventory.TryToAdd(this))
+									{
+										fromInventory.TryToAdd(this);
+									}
 								}
 							}
 
