@@ -420,17 +420,17 @@ namespace Sims3.Gameplay.Abstracts
             }
         }
 
-        private sealed class ShellDoorInteractionProxy : Interaction<Sim, HybridShellWithDoorAndRabbitHole>
+        private sealed class ShellDoorInteractionProxy : Interaction<Sim, ShellWithDoorPrivateVenue>
         {
             [DoesntRequireTuning]
-            private sealed class Definition : InteractionDefinition<Sim, HybridShellWithDoorAndRabbitHole, ShellDoorInteractionProxy>
+            private sealed class Definition : InteractionDefinition<Sim, ShellWithDoorPrivateVenue, ShellDoorInteractionProxy>
             {
-                protected override bool Test(Sim a, HybridShellWithDoorAndRabbitHole target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+                protected override bool Test(Sim a, ShellWithDoorPrivateVenue target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
                     return target.HasShellDoor;
                 }
 
-                protected override void AddInteractions(InteractionObjectPair iop, Sim actor, HybridShellWithDoorAndRabbitHole target, List<InteractionObjectPair> results)
+                protected override void AddInteractions(InteractionObjectPair iop, Sim actor, ShellWithDoorPrivateVenue target, List<InteractionObjectPair> results)
                 {
                     CommonDoor mainEntranceDoor = target.MainEntranceDoor;
                     if (mainEntranceDoor != null)
