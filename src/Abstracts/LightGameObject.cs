@@ -1607,12 +1607,11 @@ namespace Sims3.Gameplay.Abstracts
 				if (lightGameObject.RoomId == roomId)
 				{
 					// The caller's custom value is copied before SetLightIntensity reads
-					// mCustomIntensity, and Intensity here already holds the caller's new custom
-					// value because the caller is set first only if it comes earlier in the lot
-					// list.
+					// mCustomIntensity; the caller's mCustomIntensity already holds the newly
+					// entered value wherever the caller sits in the lot list.
 					if (intensity == LightIntensity.CustomIntensity && this != lightGameObject)
 					{
-						lightGameObject.mCustomIntensity = Intensity;
+						lightGameObject.mCustomIntensity = mCustomIntensity;
 					}
 					lightGameObject.SetLightIntensity(intensity);
 				}
@@ -1629,7 +1628,7 @@ namespace Sims3.Gameplay.Abstracts
 				{
 					if (intensity == LightIntensity.CustomIntensity && this != lightGameObject)
 					{
-						lightGameObject.mCustomIntensity = Intensity;
+						lightGameObject.mCustomIntensity = mCustomIntensity;
 					}
 					lightGameObject.SetLightIntensity(intensity);
 				}
