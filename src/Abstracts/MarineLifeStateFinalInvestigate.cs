@@ -43,6 +43,11 @@ namespace Sims3.Gameplay.Abstracts
 		public override void Run()
 		{
 			Sim sim = this.mTarget.CreatedSim;
+			if (sim == null)
+			{
+				this.mOwner.RequestState(MarineLifeStateType.Wander);
+				return;
+			}
 			this.mOwner.mActiveRoute = this.mOwner.CreateRoute();
 			this.mOwner.mActiveRoute.DoRouteFail = false;
 			Simulator.AddObject(new OneShotFunctionTask(new Function(this.PrePlanNextRoute)));
