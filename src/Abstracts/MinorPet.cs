@@ -571,7 +571,7 @@ namespace Sims3.Gameplay.Abstracts
                 }
                 base.Actor.Posture = new MinorPetCarryPosture(Actor, Target, mCurrentStateMachine);
                 base.StandardExit(false, false);
-                if (base.Actor.HasExitReason(ExitReason.CancelExternal))
+                if (base.Actor.HasExitReason(ExitReason.UserCanceled))
                 {
                     base.Actor.InteractionQueue.PushAsContinuation(PutInInventory.Singleton, Target, false);
                 }
