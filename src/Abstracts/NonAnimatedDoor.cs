@@ -690,13 +690,19 @@ namespace Sims3.Gameplay.Abstracts
 				try
 				{
 					StateMachineClient stateMachineClient = StateMachineClient.Acquire(this, StateMachineName);
-					AddEventHandlers(open, stateMachineClient);
-					stateMachineClient.SetActor(StateMachineActorName, this);
-					// The state machine starts in the opposite state and then requests the target
-					// state, so the transition events fire and do the real state change.
-					stateMachineClient.EnterState(StateMachineActorName, open ? "Closed" : "Open");
-					stateMachineClient.RequestState(true, StateMachineActorName, open ? "Open" : "Closed");
-					stateMachineClient.Dispose();
+					try
+					{
+						AddEventHandlers(open, stateMachineClient);
+						stateMachineClient.SetActor(StateMachineActorName, this);
+						// The state machine starts in the opposite state and then requests the target
+						// state, so the transition events fire and do the real state change.
+						stateMachineClient.EnterState(StateMachineActorName, open ? "Closed" : "Open");
+						stateMachineClient.RequestState(true, StateMachineActorName, open ? "Open" : "Closed");
+					}
+					finally
+					{
+						stateMachineClient.Dispose();
+					}
 				}
 				catch (ResetException)
 				{
