@@ -170,6 +170,7 @@ namespace Sims3.Gameplay.Abstracts
                                             // route the actor alone to the planned slot.
                                             if (!flag && list2 != null && (list2.Count > 1 || (list2.Count == 1 && list2[0].Posture.Container != a)))
                                             {
+                                                flag = true;
                                                 if (RouteOutside(a, list2, RabbitHoleProxy.EnterSlots[0], false, true, true, false))
                                                 {
                                                     flag = true;
