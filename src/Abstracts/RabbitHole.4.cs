@@ -280,7 +280,7 @@ namespace Sims3.Gameplay.Abstracts
                             {
                                 Actor,
                                 Target.CatalogName
-                            }), StyledNotification.NotificationStyle.kGameMessageNegative, ObjectGuid.InvalidObjectGuid, Actor.ObjectId);
+                            }), StyledNotification.NotificationStyle.kGameMessagePositive, ObjectGuid.InvalidObjectGuid, Actor.ObjectId);
                         }
                         else
                         {
@@ -288,7 +288,7 @@ namespace Sims3.Gameplay.Abstracts
                             {
                                 Actor,
                                 Target.CatalogName
-                            }), StyledNotification.NotificationStyle.kGameMessageNegative, ObjectGuid.InvalidObjectGuid, Actor.ObjectId);
+                            }), StyledNotification.NotificationStyle.kGameMessagePositive, ObjectGuid.InvalidObjectGuid, Actor.ObjectId);
                         }
                         // The sting plays only for selectable sims, since a notification and sound
                         // for sims outside the player's control would be noise.
