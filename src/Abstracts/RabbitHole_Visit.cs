@@ -171,8 +171,8 @@ namespace Sims3.Gameplay.Abstracts
                             }
                         }
                     }
-                    // Pregnancy is rolled in each partner's interaction, not only the woohooer's.
-                    if (RomanticType == RabbitHoleRomanticType.TryForBaby && RandomUtil.RandomChance(baseDefinition.VisitTuning.VisitTryForBabySuccessRate))
+                    // Pregnancy is rolled only in the woohooer's interaction.
+                    if (Actor == WooHooer && RomanticType == RabbitHoleRomanticType.TryForBaby && RandomUtil.RandomChance(baseDefinition.VisitTuning.VisitTryForBabySuccessRate))
                     {
                         Pregnancy.Start(WooHooer, WooHooee);
                     }
@@ -294,7 +294,7 @@ namespace Sims3.Gameplay.Abstracts
                 }
 
                 // The message key ends in 1 or 2, picked at random.
-                Actor.ShowTNSIfSelectable(Localization.LocalizeString(Actor.IsFemale, "Gameplay/Objects/RabbitHoles:CaughtWooHooing" + RandomUtil.GetInt(1, 3), Actor, Target.GetLocalizedName()), StyledNotification.NotificationStyle.kGameMessageNegative, Target.ObjectId, Actor.ObjectId);
+                Actor.ShowTNSIfSelectable(Localization.LocalizeString(Actor.IsFemale, "Gameplay/Objects/RabbitHoles:CaughtWooHooing" + RandomUtil.GetInt(1, 2), Actor, Target.GetLocalizedName()), StyledNotification.NotificationStyle.kGameMessageNegative, Target.ObjectId, Actor.ObjectId);
             }
             protected override bool AfterExitingRabbitHole()
             {
