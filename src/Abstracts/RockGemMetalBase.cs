@@ -1521,6 +1521,7 @@ namespace Sims3.Gameplay.Abstracts
                     mPackage.Destroy();
                     mPackage = null;
                 }
+                base.Cleanup();
             }
 
             private sealed class Definition : InteractionDefinition<Sim, RockGemMetalBase, MailImaginaryFriendRgm>, IOverridesVisualType
