@@ -31,7 +31,7 @@ namespace Sims3.Gameplay.Abstracts
 			{
 				// A proxy whose target is not an IGameObject leaves the field null, so resolution
 				// is retried on every access.
-				if (mScriptObject == null && mObjectId != Simulator.kBadObjectGuid)
+				if (mScriptObject == null && mObjectId != Simulator.kBadObjectGuid && Simulator.GetProxy(mObjectId) != null)
 				{
 					mScriptObject = Simulator.GetProxy(mObjectId).Target as IGameObject;
 				}
@@ -50,7 +50,7 @@ namespace Sims3.Gameplay.Abstracts
 			this()
 		{
 			mObjectId = objectId;
-			if (objectId != Simulator.kBadObjectGuid)
+			if (objectId != Simulator.kBadObjectGuid && Simulator.GetProxy(objectId) != null)
 			{
 				mScriptObject = Simulator.GetProxy(objectId).Target as IGameObject;
 			}
