@@ -79,8 +79,16 @@ namespace Sims3.Gameplay.Abstracts
 
 		public virtual void StopSequencer()
 		{
-			OnSequenceComplete();
+			CompleteSequence();
 			m_LastEnteredIndex = 0;
+		}
+
+		private void CompleteSequence()
+		{
+			bool looping = mLooping;
+			mLooping = false;
+			OnSequenceComplete();
+			mLooping = looping;
 		}
 
 		public virtual void UpdateSequencer()
@@ -107,7 +115,7 @@ namespace Sims3.Gameplay.Abstracts
 			}
 			else
 			{
-				OnSequenceComplete();
+				CompleteSequence();
 				OnSequenceStart();
 				m_LastEnteredIndex = 0;
 				mControlledObjects[m_LastEnteredIndex].OnSequenceEnter();
@@ -126,7 +134,7 @@ namespace Sims3.Gameplay.Abstracts
 			}
 			else
 			{
-				OnSequenceComplete();
+				CompleteSequence();
 				OnSequenceStart();
 				// Restarting from the top: with 3 objects the next cycle enters index 2 and counts
 				// down.
@@ -146,7 +154,7 @@ namespace Sims3.Gameplay.Abstracts
 			if (m_LastEnteredIndex == 0)
 			{
 				m_Increment = 1;
-				OnSequenceComplete();
+				CompleteSequence();
 				OnSequenceStart();
 				return;
 			}
@@ -197,8 +205,9 @@ namespace Sims3.Gameplay.Abstracts
 			{
 				mControlledObjects[i].OnSequenceComplete();
 			}
-			// When looping, completion immediately restarts at index 0, so callers that complete a
-			// cycle also trigger a fresh start.
+			// When looping, completion immediately restarts at index 0. The controller's own
+			// callers go through CompleteSequence, which turns looping off for the call, since they
+			// stop or restart the sequence themselves.
 			if (mLooping)
 			{
 				mStartCalled = true;
