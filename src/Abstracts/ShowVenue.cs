@@ -1424,7 +1424,7 @@ namespace Sims3.Gameplay.Abstracts
                     // Each follower gets an AttendShowWith instance. Its Test always passes and
                     // its pre-loop never charges, so only the leader pays for the group.
                     InteractionInstance followerAttendShowInteraction = 
-                        AttendShowWith.AttendShowWithSingleton.CreateInstance(
+                        new AttendShowWith.AttendShowWithDefinition().CreateInstance(
                         Target, i, GetPriority(), Autonomous, true);
 
                     AttendShow followerAttendShow = followerAttendShowInteraction as AttendShow;
