@@ -716,6 +716,7 @@ namespace Sims3.Gameplay.Abstracts
 					this.mCurrentTarget.RemoveFromUseList(Actor);
 					this.mCurrentTarget = staircaseSpiral;
 					this.mCurrentTarget.AddToUseList(Actor);
+					return;
 				}
 			}
 
