@@ -198,7 +198,7 @@ namespace Sims3.Gameplay.Abstracts
         {
             // Books check their own list rather than AllowedWorldType. With a null list a book is
             // allowed in no world, which PersistPostLoad prevents for loaded items.
-            return ((mAllowedWorldTypes != null) && (mAllowedWorldTypes.Contains(worldType)));
+            return ((mAllowedWorldTypes != null) && (mAllowedWorldTypes.Contains(worldType) || mAllowedWorldTypes.Contains(WorldType.Undefined)));
         }
 
         // This function is provided so that previous versions (those that do not have multi-world support)
