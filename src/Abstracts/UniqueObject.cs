@@ -235,7 +235,7 @@ namespace Sims3.Gameplay.Abstracts
 					return;
 				}
 				bool flag4 = true;
-				flag4 &= this.ItemComp.InventoryParent.TryToRemove(this);
+				flag4 &= (this.ItemComp.InventoryParent == null || this.ItemComp.InventoryParent.TryToRemove(this));
 				flag4 &= inventory.TryToAdd(this);
 				// If the object cannot be moved between inventories it is destroyed rather than
 				// left ownerless, and the pending re-claim is dropped.
@@ -321,7 +321,7 @@ namespace Sims3.Gameplay.Abstracts
 				sharedFamilyInventory = null;
 				gameObject = null;
 			}
-			if (gameObject == null)
+			if (gameObject == null && this.Claimant != null)
 			{
 				this.Claimant.Inventory.ForceAdd(this);
 			}
