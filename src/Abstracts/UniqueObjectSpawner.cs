@@ -43,6 +43,7 @@ namespace Sims3.Gameplay.Abstracts
 		{
 			// Household split or merge, and sim selection, can change the active household. So
 			// whether the object should exist is re-checked on both events.
+			GameEntryMovingModel.SplitMergeHouseholdsComplete -= new VoidEventHandler(this.GameEntryMovingModel_SplitMergeHouseholdsComplete);
 			GameEntryMovingModel.SplitMergeHouseholdsComplete += new VoidEventHandler(this.GameEntryMovingModel_SplitMergeHouseholdsComplete);
 			// Guarded so a repeated startup does not register a second listener.
 			if (this.mOnSimSelectedEventListener == null)
@@ -107,6 +108,7 @@ namespace Sims3.Gameplay.Abstracts
 			// calls back into a destroyed object.
 			this.DestroySpawnedObject();
 			EventTracker.RemoveListener(this.mOnSimSelectedEventListener);
+			GameEntryMovingModel.SplitMergeHouseholdsComplete -= new VoidEventHandler(this.GameEntryMovingModel_SplitMergeHouseholdsComplete);
 			base.Destroy();
 		}
 
@@ -247,6 +249,10 @@ namespace Sims3.Gameplay.Abstracts
 		public void OnDestroyed(UniqueObject obj)
 		{
 			// A new collectible can spawn if the active household still lacks the item.
+			if (obj == this.mSpawnedObject)
+			{
+				this.mSpawnedObject = default(SpawnedObject);
+			}
 			this.CheckSpawnedObject(false);
 		}
 	}
