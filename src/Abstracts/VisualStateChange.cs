@@ -64,9 +64,8 @@ namespace Sims3.Gameplay.Abstracts
                 mRabbitHole.RemoveAlarm(mHandle);
             }
 
-            // The new alarm's handle is not stored, so mHandle still holds the one made in the
-            // constructor.
-            mRabbitHole.AddAlarmDay(mTime, DaysOfTheWeek.All, new AlarmTimerCallback(ChangeVisualState), mName, AlarmType.NeverPersisted);
+            // The new alarm's handle is stored so later removal targets the live alarm.
+            mHandle = mRabbitHole.AddAlarmDay(mTime, DaysOfTheWeek.All, new AlarmTimerCallback(ChangeVisualState), mName, AlarmType.NeverPersisted);
         }
 
         /// <summary>
