@@ -1118,7 +1118,7 @@ namespace Sims3.Gameplay.Abstracts
             {
                 // Rotate Sim to face the window.
                 Sims3.SimIFace.Vector4 vForward = routingFwd.V4;
-                Sims3.SimIFace.Vector4 vRight = Sims3.SimIFace.Vector4.CrossProduct(vForward, Vector4.UnitY);
+                Sims3.SimIFace.Vector4 vRight = Sims3.SimIFace.Vector4.CrossProduct(Vector4.UnitY, vForward);
                 // These build a facing frame from routingFwd and world up, so the pet ends up
                 // facing the wall.
                 Sims3.SimIFace.Vector4 vUp = Sims3.SimIFace.Vector4.CrossProduct(vForward, vRight);
@@ -1406,10 +1406,8 @@ namespace Sims3.Gameplay.Abstracts
 
         void SpreadWindowFire()
         {
-            // The handle is cleared on every tick even though the alarm repeats, so
-            // StartExtinguishAlarm and CleanUp then remove an invalid handle rather than this
-            // repeating alarm.
-            mSpreadAlarm = AlarmHandle.kInvalidHandle;
+            // The handle is kept while the alarm repeats, so StartExtinguishAlarm and CleanUp
+            // can remove this repeating alarm.
             if (mbAllowSpread)
             {
                 if (LotCurrent.FireManager.HasMajorWindowFires())
