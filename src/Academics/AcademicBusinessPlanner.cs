@@ -395,6 +395,11 @@ namespace Sims3.Gameplay.Academics
 
 			bool foundZone = RouteToEmptyZoneNearObject(this, watcher, newJig, kMaxWatchDistance, kMinWatchDistance, out watchJig);
 
+			if (watchJig != null)
+			{
+				watchJig.Destroy();
+			}
+
 			if (!foundZone)
 			{
 				return false;
@@ -583,9 +588,9 @@ namespace Sims3.Gameplay.Academics
 				if (Autonomous && (definition.mUsageType == BusinessPlanning.None))
 				{
 					// Autonomous runs with no chosen usage pick one of the first two enum values,
-					// present or work, so None is never picked here. This writes into the shared
-					// Definition, so later runs through the same definition keep that choice.
-					definition.mUsageType = (BusinessPlanning)RandomUtil.GetInt(0, 1);
+					// present or work, so None is never picked here. The choice goes into a new
+					// Definition for this run only, so the shared one keeps None.
+					definition = new Definition((BusinessPlanning)RandomUtil.GetInt(0, 1));
 				}
 
 				IInteractionNameCanBeOverriden nameBearer = this;
@@ -595,6 +600,7 @@ namespace Sims3.Gameplay.Academics
 					base.UpdateCaption = true;
 				}
 
+				bool takenFromInventory = false;
 				if (mRunFromInventory && Actor.Inventory.Contains(Target))
 				{
 
@@ -612,6 +618,7 @@ namespace Sims3.Gameplay.Academics
 					}
 
 					Actor.Inventory.TryToRemove(Target);
+					takenFromInventory = true;
 					Target.SetPosition(goodPosition);
 					Target.SetForward(goodFacing);
 					Target.AddToWorld();
@@ -621,17 +628,23 @@ namespace Sims3.Gameplay.Academics
 					Target.SetOpacity(0f, 0f);
 				}
 
-				// If the sim times out in line, the planner goes back into the sim's inventory.
-				// This covers the case where it was just taken out above.
+				// If the sim times out in line, the planner goes back into the sim's inventory
+				// only when it was just taken out above.
 				if (!Target.Line.WaitForTurn(this, SimQueue.WaitBehavior.CutAheadOfLowerPrioritySims, ExitReason.Default, AcademicBusinessPlanner.kTimeToWaitInLine))
 				{
-					Actor.Inventory.TryToAdd(Target);
+					if (takenFromInventory)
+					{
+						Actor.Inventory.TryToAdd(Target);
+					}
 					return false;
 				}
 
 				if (!Actor.RouteToSlotAndCheckInUse(Target, Slot.RoutingSlot_0))
 				{
-					Actor.Inventory.TryToAdd(Target);
+					if (takenFromInventory)
+					{
+						Actor.Inventory.TryToAdd(Target);
+					}
 					return false;
 				}
 
