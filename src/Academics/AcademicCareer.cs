@@ -168,8 +168,15 @@ namespace Sims3.Gameplay.Academics
 
             public void ChangeRabbitHoleTo(RabbitHole newRabbitHole)
             {
+                if (mRabbitHoleDisposed != null)
+                {
+                    EventTracker.RemoveListener(mRabbitHoleDisposed);
+                    mRabbitHoleDisposed = null;
+                }
+
                 mJobCreationSpec.mRabbitHole = newRabbitHole;
                 mJobCreationSpec.mLot = newRabbitHole.RabbitHoleProxy.LotCurrent;
+                SetRabbitHoleDisposedEventListener();
             }
 
             public void SetRabbitHoleDisposedEventListener()
@@ -186,7 +193,11 @@ namespace Sims3.Gameplay.Academics
             /// </summary>
             private ListenerAction RabbitHoleDisposedDelegate(Event e)
             {
-                mOwner.CourseInvalidated(this);
+                if (mOwner != null && mOwner.OwnerDescription != null && mOwner.OwnerDescription.Occupation == mOwner && mOwner.mCourseSchedule != null && mOwner.mCourseSchedule.Contains(this))
+                {
+                    mOwner.CourseInvalidated(this);
+                }
+
                 mRabbitHoleDisposed = null;
                 return ListenerAction.Remove;
             }
