@@ -740,16 +740,17 @@ namespace Sims3.Gameplay.Academics
 				: base(localizedNameKey, localizedDescriptionKey, multiplier)
 			{ }
 
-			private DateAndTime mLastTime;
+			private Dictionary<InteractionInstance, DateAndTime> mLastTimes = new Dictionary<InteractionInstance, DateAndTime>();
 
 			public override void Begin(InteractionInstance interactionInstance)
 			{
-				mLastTime = SimClock.CurrentTime();
+				mLastTimes[interactionInstance] = SimClock.CurrentTime();
 				interactionInstance.BeginCommodityUpdate(CommodityKind.Social, 1.0f);
 			}
 
 			public override void End(InteractionInstance interactionInstance, Sims3.Gameplay.Interactions.Tone newTone)
 			{
+				mLastTimes.Remove(interactionInstance);
 				interactionInstance.EndCommodityUpdate(CommodityKind.Social, true);
 			}
 
@@ -758,8 +759,13 @@ namespace Sims3.Gameplay.Academics
 				base.Update(interactionInstance);
 				// The elapsed minutes are measured since the last update and the mark is reset
 				// straight away, so each span is counted once.
-				float mElapsed = SimClock.ConvertFromTicks((SimClock.CurrentTime() - mLastTime).Ticks, TimeUnit.Minutes);
-				mLastTime = SimClock.CurrentTime();
+				DateAndTime lastTime;
+				if (!mLastTimes.TryGetValue(interactionInstance, out lastTime))
+				{
+					lastTime = SimClock.CurrentTime();
+				}
+				float mElapsed = SimClock.ConvertFromTicks((SimClock.CurrentTime() - lastTime).Ticks, TimeUnit.Minutes);
+				mLastTimes[interactionInstance] = SimClock.CurrentTime();
 
 				Sim sim = interactionInstance.InstanceActor;
                 // Counts down toward the next classmate introduction. It can go negative before
