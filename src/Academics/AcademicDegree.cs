@@ -227,12 +227,12 @@ namespace Sims3.Gameplay.Academics
         }
 
         /// <summary>
-        /// The first-term check looks at total credits, bonuses included. If only bonus credits are
-        /// present, the term is blended with a stored GPA weighted by zero earned credits.
+        /// The first-term check looks at earned credits only, bonuses excluded. If only bonus credits
+        /// are present, the term's GPA is stored as it is.
         /// </summary>
         public void CommitCreditsAndGpaEarnedForTerm(int numberOfCreditsEarned, float gpaPercentForTerm)
         {
-            if (NumberOfCreditsTowardDegree == 0)
+            if (EarnedNumberOfCreditsTowardDegree == 0)
             {
                 //First term, gpa is just whatever came out of the term
                 EarnedNumberOfCreditsTowardDegree = numberOfCreditsEarned;
@@ -244,7 +244,7 @@ namespace Sims3.Gameplay.Academics
                 float previousGpaTotal = mGpa * EarnedNumberOfCreditsTowardDegree;
                 float thisTermGpaTotal = gpaPercentForTerm * numberOfCreditsEarned;
                 // Earned credits must be increased before the division so the divisor includes
-                // this term. If the earned total stays at zero, the result is NaN.
+                // this term. The earned total is above zero here, so the divisor is never zero.
                 EarnedNumberOfCreditsTowardDegree += numberOfCreditsEarned;
                 mGpa = (previousGpaTotal + thisTermGpaTotal) / (EarnedNumberOfCreditsTowardDegree);
             }
