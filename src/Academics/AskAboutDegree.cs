@@ -159,12 +159,12 @@ namespace Sims3.Gameplay.Academics
                     if (relationship != null)
                     {
                         InformationLearnedAboutSim informationLearnAboutSim = relationship.InformationAbout(target);
-                        foreach (Sims3.UI.Hud.IDegreeEntry entry in target.CareerManager.DegreeManager.GetCompletedDegreeEntries())
+                        foreach (Sims3.UI.Hud.IDegreeEntry entry in target.CareerManager.DegreeManager.GetDegreeEntries())
                         {
-                            // Test requires an unknown completed degree, while CreateInstance
-                            // below collects only uncompleted ones. So the candidate list can be
-                            // empty even when Test passed.
-                            if (entry.IsDegreeCompleted && !informationLearnAboutSim.KnowsDegree((AcademicDegreeNames)entry.DegreeGuid))
+                            // Test requires an unknown uncompleted degree, matching what
+                            // CreateInstance below collects. So the candidate list is not
+                            // empty when Test passed.
+                            if (!entry.IsDegreeCompleted && !informationLearnAboutSim.KnowsDegree((AcademicDegreeNames)entry.DegreeGuid))
                             {
                                 return base.Test(a, target, isAutonomous, ref greyedOutTooltipCallback);
                             }
