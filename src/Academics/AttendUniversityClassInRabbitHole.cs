@@ -224,7 +224,7 @@ namespace Sims3.Gameplay.Academics
 							else
 							{
 								Actor.BuffManager.AddElement(BuffNames.BadTestTaker, Origin.FromFailingTest);
-								Actor.ShowTNSIfSelectable(LocalizeString(Actor.IsFemale, "FailedTest", Actor, mCourse.LocalizedCourseName), StyledNotification.NotificationStyle.kDebugAlert);
+								Actor.ShowTNSIfSelectable(LocalizeString(Actor.IsFemale, "FailedTest", Actor, mCourse.LocalizedCourseName), StyledNotification.NotificationStyle.kAddToGameplayHistory);
 								mCourse.AdjustAcademicPerformanceForTest(false);
 							}
 							// The degree is passed as null and the grade is always A; only the
