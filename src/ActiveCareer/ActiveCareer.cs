@@ -1562,9 +1562,8 @@ namespace Sims3.Gameplay.ActiveCareer
         }
 
         /// <summary>
-        /// Sets the fired-for-inappropriate-behaviour key on each occupation. The loop returns at
-        /// the first row that is invalid or unregistered, so later rows get no key. In that case
-        /// the inappropriate-action map is never built and keeps its previous value.
+        /// Sets the fired-for-inappropriate-behaviour key on each occupation. Rows that are invalid
+        /// or unregistered are skipped, and the inappropriate-action map is then built.
         /// </summary>
         static void ParseRemainingOccupationStaticData(XmlDbTable inappropriateActionsTable, XmlDbTable occupationsTable)
         {
@@ -1574,13 +1573,13 @@ namespace Sims3.Gameplay.ActiveCareer
                 OccupationNames occupation;
                 if (!occupationRow.TryGetEnum(kOccupationColumnName, out occupation, OccupationNames.Undefined))
                 {
-                    return;
+                    continue;
                 }
 
                 OccupationStaticData staticData;
                 if (!Occupation.sOccupationStaticDataMap.TryGetValue((ulong)occupation, out staticData))
                 {
-                    return;
+                    continue;
                 }
 
                 staticData.FiredForInappropriateBehaviorLocalizationKey = kLocalizationPathFireForInappropriateActionsTns + occupationRow.GetString(kOccupationTextFiredForInappropriateBehavior);
@@ -1975,7 +1974,7 @@ namespace Sims3.Gameplay.ActiveCareer
 
         /// <summary>
         /// Prefers the current job; otherwise picks a uniformly random visible job. Returns null if
-        /// the list is null. If the list is empty, the index lookup throws.
+        /// the list is null or empty.
         /// </summary>
         public Job GetCurrentOrRandomActiveJob()
         {
@@ -1983,7 +1982,7 @@ namespace Sims3.Gameplay.ActiveCareer
             if (job == null)
             {
                 List<Job> jobs = PlayerVisibleJobs;
-                if (jobs == null)
+                if (jobs == null || jobs.Count == 0)
                 {
                     return null;
                 }
