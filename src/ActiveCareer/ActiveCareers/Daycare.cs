@@ -1740,9 +1740,9 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
             mDaycareSituation = DaycareWorkdaySituation.CreateSituation(this);
             mDaycareSituation.OnExit += new Situation.SituationCallback(this.OnDaycareSituationExit);
 
-            // The history holds at most kNumMissedAppointmentsRecordsHistory + 1 entries after the
-            // Add below. With the default 4, that is five days of records, today included.
-            if (mMissedAppointmentsRecordsHistory.Count > kNumMissedAppointmentsRecordsHistory)
+            // The history holds at most kNumMissedAppointmentsRecordsHistory entries after the
+            // Add below. With the default 4, that is four days of records, today included.
+            while (mMissedAppointmentsRecordsHistory.Count >= kNumMissedAppointmentsRecordsHistory)
             {
                 mMissedAppointmentsRecordsHistory.RemoveAt(0);
             }
@@ -1783,7 +1783,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
                 SimDescription daycareChildSimDesc = SimDescription.Find(childSimDescId);
                 // A child who has moved into the owner's household, can no longer be found, or is
                 // no longer eligible is dropped without a forbidden-list entry or a cooldown.
-                if (daycareChildSimDesc != null && !OwnerDescription.Household.Contains( daycareChildSimDesc ) && IsValidDaycareSim(daycareChildSimDesc))
+                if (daycareChildSimDesc != null && (OwnerDescription.Household == null || !OwnerDescription.Household.Contains( daycareChildSimDesc )) && IsValidDaycareSim(daycareChildSimDesc))
                 {
 
                     if (bCheckForAgeUp && daycareChildSimDesc.WillAgeUpOnInstantiation) {
@@ -2330,10 +2330,11 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
             float experience = baseExperience;
 
             SimDescription childSimDesc = SimDescription.Find(childSimDescId);
-            // A new Relationship object is built here for reading, rather than fetched from the
-            // existing relationship table.
-            Relationship relationship = new Relationship(childSimDesc, OwnerDescription);
-            float ltrMultiplier = RatingTuning<float>.GetData(ref sLTRRatingData, relationship.LTR.Liking);
+            // The existing relationship is read from the relationship table. With none, liking
+            // counts as zero.
+            Relationship relationship = Relationship.Get(childSimDesc, OwnerDescription, false);
+            float liking = relationship != null ? relationship.LTR.Liking : 0f;
+            float ltrMultiplier = RatingTuning<float>.GetData(ref sLTRRatingData, liking);
             // Each multiplier adds its surplus over 1 to the base experience, so the bonuses add
             // rather than multiply. For example, with a base of 100, an LTR multiplier of 1.2 and
             // the weekend multiplier of 1.25, the result is 100 + 20 + 25 = 145, not 150.
