@@ -221,9 +221,9 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
         /// </summary>
         public void UpdateScoreRecords(int nNewScore)
         {
-            // The check runs before adding, so the list can hold kNumScoringRecordsHistory + 1
+            // Room is made before adding, so the list holds at most kNumScoringRecordsHistory
             // entries.
-            if (mScoringRecordsHistory.Count > Daycare.kNumScoringRecordsHistory)
+            while (mScoringRecordsHistory.Count >= Daycare.kNumScoringRecordsHistory)
             {
                 mScoringRecordsHistory.RemoveAt(0);
             }
