@@ -61,7 +61,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
                 // regardless.
                 if (simDescription2 != null && simDescription3 != null && daycare != null)
                 {
-                    createdSim.ShowTNSAndPlayStingIfSelectable(Daycare.LocalizeDaycareString("TnsMessage_ProblemChildVictoryReward", simDescription3, simDescription2, simDescription, Daycare.kProblemChildVictoryBonusSimoleans), StyledNotification.NotificationStyle.kGameMessageNegative, simDescription3, simDescription, string.Empty);
+                    createdSim.ShowTNSAndPlayStingIfSelectable(Daycare.LocalizeDaycareString("TnsMessage_ProblemChildVictoryReward", simDescription3, simDescription2, simDescription, Daycare.kProblemChildVictoryBonusSimoleans), StyledNotification.NotificationStyle.kGameMessagePositive, simDescription3, simDescription, string.Empty);
                     daycare.PayOwnerSim(Daycare.kProblemChildVictoryBonusSimoleans, GotPaidEvent.PayType.kCareerBonus);
                 }
                 // The alarm is removed after running, so the bonus is paid only once.
