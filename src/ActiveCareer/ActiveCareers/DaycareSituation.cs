@@ -217,6 +217,9 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
             return (s == Daycare.OwnerSim);
         }
 
+        [Sims3.SimIFace.Persistable(false)]
+        private Event mLastChildAgedUpEvent = null;
+
         ListenerAction ChildAgedUpEventListener(Event e)
         {
             if (!(e is SimDescriptionEvent)) // this is all we listen for.
@@ -231,6 +234,13 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
             {
                 return ListenerAction.Keep;
             }
+
+            // every per-child listener receives the same event; handle it only once
+            if (e == mLastChildAgedUpEvent)
+            {
+                return ListenerAction.Keep;
+            }
+            mLastChildAgedUpEvent = e;
 
             OnChildAgedUp(simDesc);
 
@@ -304,10 +314,20 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
             foreach (ulong simDescId in listCopy)
             {
                 SimDescription simDesc = SimDescription.Find(simDescId);
-                if (simDesc != null)
+                if (simDesc != null && simDesc.CreatedSim != null)
                 {
-                    // CreatedSim may be null; RemovePerson then does nothing and the id remains.
                     RemovePerson(simDesc.CreatedSim);
+                }
+                else
+                {
+                    // No instantiated sim; clear the listener and id directly.
+                    EventListener listener;
+                    if (mEventListenersChildAgeUp.TryGetValue(simDescId, out listener))
+                    {
+                        EventTracker.RemoveListener(listener);
+                        mEventListenersChildAgeUp.Remove(simDescId);
+                    }
+                    mSimDescIds.Remove(simDescId);
                 }
             }
         }
