@@ -150,7 +150,10 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 						Sim ownerSim = daycareSim.CreatedSim;
 						int bonus = RandomUtil.GetInt(Daycare.kLateParentRewardSimoleansMin, Daycare.kLateParentRewardSimoleansMax);
 						Daycare.PayOwnerSim(bonus, GotPaidEvent.PayType.kCareerBonus);
-						ownerSim.ShowTNSAndPlayStingIfSelectable(Daycare.LocalizeDaycareString("TnsMessage_LateParentPickup", parentSim, ChildSimDesc, daycareSim, bonus), StyledNotification.NotificationStyle.kSystemMessage, parentSim, daycareSim, string.Empty);
+						if (ownerSim != null)
+						{
+							ownerSim.ShowTNSAndPlayStingIfSelectable(Daycare.LocalizeDaycareString("TnsMessage_LateParentPickup", parentSim, ChildSimDesc, daycareSim, bonus), StyledNotification.NotificationStyle.kSystemMessage, parentSim, daycareSim, string.Empty);
+						}
 					}
 				}
 			}
