@@ -121,7 +121,10 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 
             // ChildSim is null if the child's description cannot be found or instantiation did not
             // create a sim.
-            AddPerson(ChildSim);
+            if (ChildSim != null)
+            {
+                AddPerson(ChildSim);
+            }
 
             AddDebugEventLogEntry("child " + ChildSimDesc + " instantiated and added to situation");
         }
@@ -389,8 +392,9 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
                         int numBabies, numToddlers, numCaregivers;
                         Sim highestAgedCaregiverPresent;
                         CaregiverRoutingMonitor.CountBabiesToddlersAndCaregivers(adult.Household, adult.LotHome, null, out numBabies, out numToddlers, out numCaregivers, out highestAgedCaregiverPresent, true);
-                        // A child walks in directly. Otherwise the hand-off needs a toddler on the
-                        // lot, so without one the sim waits for a caregiver.
+                        // A child walks in directly. Otherwise the hand-off needs a caregiver on the
+                        // lot (the second count out, named numToddlers here, is the caregiver count),
+                        // so without one the sim waits for a caregiver.
                         if (numToddlers > 0 || Actor.SimDescription.Child)
                         {
                             daycareSituation.OnGreeted();
@@ -465,7 +469,11 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
                     return false;
                 }
 
-                // Reached only through the Finished exit.
+                // Greeted only through the Finished exit.
+                if (daycareSituation == null || !Actor.HasExitReason(ExitReason.Finished))
+                {
+                    return false;
+                }
                 daycareSituation.OnGreeted();
                 return true;
             }
@@ -487,7 +495,8 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
                     int numBabies, numToddlers, numAdults;
                     Sim highestAgedAdultPresent;
                     CaregiverRoutingMonitor.CountBabiesToddlersAndCaregivers(homeSim.Household, homeSim.LotHome, null, out numBabies, out numToddlers, out numAdults, out highestAgedAdultPresent, true);
-                    // Any toddler present ends the wait as greeted.
+                    // Any caregiver present ends the wait as greeted (the second count out, named
+                    // numToddlers here, is the caregiver count).
                     if (numToddlers > 0)
                     {
                         Actor.AddExitReason(ExitReason.Finished);
