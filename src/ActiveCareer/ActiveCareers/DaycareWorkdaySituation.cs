@@ -347,7 +347,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
                       SimDescription.Find(childId);
                     // Missing SimDesc is not a problem here since we are
                     // only removing toddlers on lateparent.
-                    if (simDescription.Toddler &&
+                    if (simDescription != null && simDescription.Toddler &&
                       RandomUtil.RandomChance(
                         Daycare.kDaycareChildChanceLateParent))
                     {
@@ -422,6 +422,20 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
         private void HandleRemoval(ulong childSimDescId)
         {
             SimDescription childSimDesc = SimDescription.Find(childSimDescId);
+            if (childSimDesc == null || childSimDesc.CreatedSim == null)
+            {
+                DaycareChildMonitor monitor;
+                if (mChildMonitors.TryGetValue(childSimDescId, out monitor))
+                {
+                    monitor.Dispose();
+                    mChildMonitors.Remove(childSimDescId);
+                }
+                if (mChildMonitors.Count == 0 && !SituationExited)
+                {
+                    Exit();
+                }
+                return;
+            }
             RemovePerson(childSimDesc.CreatedSim);
             int score;
             ScoringRecord record;
