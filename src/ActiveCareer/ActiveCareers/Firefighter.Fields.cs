@@ -87,7 +87,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 				{
 					return false;
 				}
-				Handiness skill = this.Actor.SkillManager.GetSkill<Handiness>(SkillNames.Handiness);
+				Handiness skill = this.Actor.SkillManager.GetSkill<Handiness>(SkillNames.Handiness) ?? this.Actor.SkillManager.AddElement(SkillNames.Handiness) as Handiness;
 				base.StandardEntry();
 				base.BeginCommodityUpdates();
 				base.EnterStateMachine("ExtinguisherUpgrade", "Enter", "x");
