@@ -478,9 +478,10 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
                                              | FindGoodLocationBooleans.StayInRoom;
                 fglParams.RequiredRoomID = roomId;
 
-                // When placement fails, the jig is returned as null and not destroyed here.
+                // When placement fails, the jig is destroyed and null is returned.
                 if (!GlobalFunctions.PlaceAtGoodLocation(ghostJig, fglParams, true /*bEffects*/))
                 {
+                    ghostJig.Destroy();
                     return null;
                 }
 
@@ -1084,17 +1085,23 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
                         jig.SetHiddenFlags(HiddenFlags.Footprint);
                         SimDescription dummy;
                         // CreateAngryGhost can fail and leave dummy null or without a CreatedSim.
-                        // The lines after it dereference it directly.
-                        CreateAngryGhost(jig.Position, out dummy);
-                        dummy.CreatedSim.SetOpacity(0f, 0);
-                        dummy.CreatedSim.FadeIn(true, 2);
+                        // The ghost is only faded in and counted when it was created.
+                        bool created = CreateAngryGhost(jig.Position, out dummy);
+                        if (created)
+                        {
+                            dummy.CreatedSim.SetOpacity(0f, 0);
+                            dummy.CreatedSim.FadeIn(true, 2);
+                        }
                         // The jig is taken out of the managed list before it is destroyed, so job
                         // teardown does not touch a destroyed object.
                         RemoveFromManagedObjectList((GameObject)jig);
                         jig.Destroy();
                         // Each ghost revealed completes one FindGhost task. Through OnTaskComplete
                         // it queues an EvictGhost task for that ghost.
-                        Occupation.SimCompletedTask(Occupation.OwnerDescription.CreatedSim, TaskId.FindGhost, dummy.CreatedSim);
+                        if (created)
+                        {
+                            Occupation.SimCompletedTask(Occupation.OwnerDescription.CreatedSim, TaskId.FindGhost, dummy.CreatedSim);
+                        }
                     }
 
                     // The room entry is dropped once its ghosts are revealed, so scanning the same
