@@ -180,8 +180,11 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 						StyledNotification styledNotification = createdSim.ShowTNSIfSelectable(TNSNames.InteriorDesignerAcceptRenovation, null, createdSim, AcceptJobEnterRenovationModeButtonPressed, AcceptJobVisitLotModeButtonPressed, createdSim.IsFemale, createdSim.IsFemale, new object[0]);
 						// The notification is stored on the renovation so it can be closed once
 						// the Sim enters renovation mode.
-						styledNotification.Closed += renovation.OnAcceptedJobNotificationClosed;
-						renovation.AcceptedJobNotification = styledNotification;
+						if (styledNotification != null)
+						{
+							styledNotification.Closed += renovation.OnAcceptedJobNotificationClosed;
+							renovation.AcceptedJobNotification = styledNotification;
+						}
 					}
 				}
 				return flag;
