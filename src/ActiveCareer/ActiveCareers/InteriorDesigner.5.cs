@@ -761,7 +761,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 					{
 						TraitNames traitName = trait.Guid;
 
-						if (trait.IsVisible && TraitHasModifier(traitName) && mSim.GetRelationship(mSecondaryClient, true).KnownTraitsContains(mSecondaryClient.SimDescription, (ulong)traitName))
+						if (trait.IsVisible && TraitHasModifier(traitName) && mSim.GetRelationship(mSecondaryClient, true).KnownTraitsContains(mSim.SimDescription, (ulong)traitName))
 						{
 							knownTraits.Add(trait);
 						}
