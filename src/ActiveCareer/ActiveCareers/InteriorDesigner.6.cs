@@ -498,10 +498,10 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
                 {
                     if (kAllowPlayerToUseFamilyFundsToGoOverBudget)
                     {
-                        // With a negative delta this is the delta minus the balance. Example:
-                        // balance 100 and delta -150 give -250, which is checked against household
+                        // With a negative delta this is the balance plus the delta. Example:
+                        // balance 100 and delta -150 give -50, which is checked against household
                         // funds.
-                        int extraFundsRequiredBeyondBalance = delta - mBalance;
+                        int extraFundsRequiredBeyondBalance = mBalance + delta;
                         if (mSim.FamilyFunds + extraFundsRequiredBeyondBalance < 0)
                         {
                             return false;
