@@ -2414,7 +2414,10 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
                     if (propDesc == null)
                     {
                         MiniSimDescription mini = MiniSimDescription.Find(steadyGig.ProprietorId);
-                        propDesc = mini.UnpackSim();
+                        if (mini != null)
+                        {
+                            propDesc = mini.UnpackSim();
+                        }
                     }
                     if (propDesc != null)
                     {
@@ -3605,6 +3608,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
                 {
                     if (false == CareerRouteToPerformanceJig(out jig, Actor, "singer_playForTips_jig", SocialJigOnePerson.RoutingSlots.SimA))
                     {
+                        mJig = jig;
                         Actor.PlayRouteFailure();
                         return false;
                     }
@@ -3613,6 +3617,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
                 {
                     if (false == CareerRouteToPerformanceJig(out jig, Actor, "LevitateMagicianSoloForTipsJig", (Slot)824351308u))
                     {
+                        mJig = jig;
                         Actor.PlayRouteFailure();
                         return false;
                     }
@@ -3621,6 +3626,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
                 {
                     if (false == CareerRouteToPerformanceJig(out jig, Actor, "KitPerformerForTipsJig", (Slot)824351308u))
                     {
+                        mJig = jig;
                         Actor.PlayRouteFailure();
                         return false;
                     }
