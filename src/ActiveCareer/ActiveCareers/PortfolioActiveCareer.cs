@@ -320,12 +320,12 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 			Relationship relationship = OwnerSim.GetRelationship(client, false);
 			if (relationship != null)
 			{
-				// The sign of LTR/STC picks the multiplier, so a negative liking times a negative
-				// multiplier adds to the chance; e.g. liking -20 with -1 gives +20. Tuning a
-				// negative-context multiplier negative only lowers the chance if the underlying
-				// value is positive.
+				// The sign of LTR/STC picks the multiplier, and the liking's magnitude is used, so
+				// a negative liking with a negative multiplier lowers the chance; e.g. liking -20
+				// with -1 gives -20. For STC, tuning a negative-context multiplier negative only
+				// lowers the chance if the underlying value is positive.
 				float num4 = relationship.LTR.IsPositive ? kClientLikesPortfolioLtrPositiveMultiplier : kClientLikesPortfolioLtrNegativeMultiplier;
-				float num5 = (float)relationship.CurrentLTRLiking * num4;
+				float num5 = Math.Abs((float)relationship.CurrentLTRLiking) * num4;
 				num += num5;
 				float num6 = relationship.STC.IsPositive ? kClientLikesPortfolioStcPositiveMultiplier : kClientLikesPortfolioStcNegativeMultiplier;
 				float num7 = relationship.STC.CurrentCommodityValue * num6;
