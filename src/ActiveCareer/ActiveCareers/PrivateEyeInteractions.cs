@@ -451,8 +451,8 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 
 				protected override bool Test(Sim a, Mailbox target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
 				{
-					// With no opportunity manager, this test passes.
-					return a.OpportunityManager == null || a.OpportunityManager.TestStillValid(a, target, this);
+					// With no opportunity manager, this test fails.
+					return a.OpportunityManager != null && a.OpportunityManager.TestStillValid(a, target, this);
 				}
 
 				public InteractionVisualTypes GetVisualType
@@ -512,10 +512,10 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 				// table; with the defaults, level 0 snoops for 120 * 5 = 600 minutes and level 10
 				// for 120 * 0.85 = 102 minutes.
 				this.mSnoopTime = PrivateEyeInteractions.SnoopForClues.kTimeToSnoop * PrivateEyeInteractions.SnoopForClues.kTimeMultiplierPerLevel[num];
-				// The alarm handle is not kept in mSnoopDoneAlarm, so RemoveAlarm only clears an
-				// alarm stored there; completion on the alarm path works by adding
+				// The alarm handle is kept in mSnoopDoneAlarm, so RemoveAlarm can clear the
+				// alarm; completion on the alarm path works by adding
 				// ExitReason.Finished, which the loop also checks.
-				base.Actor.AddAlarm(this.mSnoopTime, TimeUnit.Minutes, new AlarmTimerCallback(this.SnoopAlarmDelegate), "Private Eye snoop finished alarm", AlarmType.AlwaysPersisted);
+				this.mSnoopDoneAlarm = base.Actor.AddAlarm(this.mSnoopTime, TimeUnit.Minutes, new AlarmTimerCallback(this.SnoopAlarmDelegate), "Private Eye snoop finished alarm", AlarmType.AlwaysPersisted);
 				bool result = base.DoLoop(ExitReason.Default, new InteractionInstance.InsideLoopFunction(this.SnoopLoopDel), this.mCurrentStateMachine);
 				base.AnimateSim("Exit Snoop");
 				base.Actor.UnrequestWalkStyle(PrivateEyeInteractions.SnoopForClues.kSimSnoopWalkStyle);
@@ -903,7 +903,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 				if (eventListener != null && eventListener.mRequiredSimID != 0UL)
 				{
 					SimDescription simDescription = SimDescription.Find(eventListener.mRequiredSimID);
-					if (simDescription.IsValidDescription && simDescription.CreatedSim != null)
+					if (simDescription != null && simDescription.IsValidDescription && simDescription.CreatedSim != null)
 					{
 						list.Add(simDescription.CreatedSim);
 					}
@@ -989,7 +989,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 					// A witness stakeout is cancelled when the staged interaction is gone,
 					// cancelled, or rejected, or when the normal length runs out before the
 					// sketchy meeting starts.
-					if (this.Sketchy == null || this.Sketchy.Cancelled || this.Sketchy.IsRejected || loopData.mLifeTime > PrivateEyeInteractions.Stakeout.kLengthOfStakeout)
+					if (this.Sketchy == null || this.Sketchy.Cancelled || this.Sketchy.IsRejected || (!this.SketchyStarted && loopData.mLifeTime > PrivateEyeInteractions.Stakeout.kLengthOfStakeout))
 					{
 						base.Actor.AddExitReason(ExitReason.CanceledByScript);
 					}
