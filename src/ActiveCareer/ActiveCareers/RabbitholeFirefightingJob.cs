@@ -270,12 +270,12 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
             if (skillLevel > 0)
             {
                 // subtract off a percentage of the time based on sim's athletic skill.
-                mInRabbitholeDuration -= temp * kAthleticSkillPercentOf * skillLevel / 10f;
+                temp -= mInRabbitholeDuration * kAthleticSkillPercentOf * skillLevel / 10f;
             }
             TimedStage ourTimedStage = inst.ActiveStage as TimedStage;
             // This assumes the active stage is the TimedStage built in ConfigureInteraction. Any
             // other stage type makes the cast null and this call throws.
-            ourTimedStage.ResetCompletionTime(mInRabbitholeDuration);
+            ourTimedStage.ResetCompletionTime(temp);
         }
 
     }
