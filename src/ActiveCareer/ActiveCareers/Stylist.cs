@@ -1878,9 +1878,10 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 				{
 					if (WaitedTooLong())
 					{
-						// The interaction can still be pushed after ForceLeaveJob, because
-						// execution does not return here.
+						// No interaction is pushed after ForceLeaveJob, because execution
+						// returns here.
 						Parent.ForceLeaveJob();
+						return;
 					}
 
 					Opportunities.WaitForSim.Definition def = new Sims3.Gameplay.Opportunities.WaitForSim.Definition(new WaitForSim.LocalizationDelegate(Sims3.Gameplay.Opportunities.WaitForSim.DefaultGetInteractionName), new Sims3.Gameplay.Opportunities.WaitForSim.WaitForSimDelegate(RouteToGoodLocationForWait), new Sims3.Gameplay.Opportunities.WaitForSim.WaitForSimDelegate(WaitBehavior));
