@@ -30,6 +30,8 @@ namespace Sims3.Gameplay.ActorSystems
 
         private SimBuilderTask mBuilder;
 
+        private bool mHoldsAgingFlag;
+
         private readonly ExitReason AgingExitReasons = ExitReason.HigherPriorityNext;
 
         public static readonly InteractionDefinition Singleton = new Definition();
@@ -89,7 +91,11 @@ namespace Sims3.Gameplay.ActorSystems
 
             Gameflow.Singleton.EnableSave(this);
 
-            ActiveAgingInteraction = false;
+            if (mHoldsAgingFlag)
+            {
+                ActiveAgingInteraction = false;
+                mHoldsAgingFlag = false;
+            }
 
             base.Cleanup();
         }
@@ -127,6 +133,7 @@ namespace Sims3.Gameplay.ActorSystems
             }
 
             ActiveAgingInteraction = true;
+            mHoldsAgingFlag = true;
 
             bool succeeded = RunNonPersistable();
 
