@@ -59,6 +59,7 @@ namespace Sims3.Gameplay.ActorSystems
 		private ReactionBroadcaster mCheerBroadcaster;
 		private readonly ExitReason AgingExitReasons = ExitReason.HigherPriorityNext;
 		private SimBuilderTask mBuilder;
+		private bool mClaimedAgingFlag;
 		public override bool Test()
 		{
 			// Ages are compared as raw flag values, so this passes only when NewAge has a higher
@@ -88,7 +89,11 @@ namespace Sims3.Gameplay.ActorSystems
 				mBuilder = null;
 			}
 			Gameflow.Singleton.EnableSave(this);
-			ActiveAgingInteraction = false;
+			if (mClaimedAgingFlag)
+			{
+				ActiveAgingInteraction = false;
+				mClaimedAgingFlag = false;
+			}
 			base.Cleanup();
 		}
 		protected override bool Run()
@@ -127,8 +132,9 @@ namespace Sims3.Gameplay.ActorSystems
 				Gameflow.Singleton.DisableSave(this, AgingManager.sLocalizationKey + ":SaveDisableReason");
 			}
 			// Set only after the wait loop, so a run that bailed out while waiting never claims
-			// the flag; Cleanup clears it on every exit path.
+			// the flag; Cleanup clears it on every exit path of the run that claimed it.
 			ActiveAgingInteraction = true;
+			mClaimedAgingFlag = true;
 			bool succeeded = RunNonPersistable();
 			if (succeeded)
 			{
