@@ -665,9 +665,9 @@ namespace Sims3.Gameplay.ActorSystems
 
             // Approximate number of days spent as an elder before dying
             do {
-                // The daily chance comes back as a percentage such as 9, so this sum passes 0.5 on
-                // the first pass and days is normally 1.
-                chanceSimDiesThisDay += GetChancePerDayElderWillDie(CASAgeGenderFlags.Human, false, false) * (1f-chanceSimDiesThisDay);
+                // The daily chance comes back as a percentage such as 9, so it is turned into a
+                // fraction before it is added.
+                chanceSimDiesThisDay += (GetChancePerDayElderWillDie(CASAgeGenderFlags.Human, false, false) / 100f) * (1f-chanceSimDiesThisDay);
                 days++;
             } while (chanceSimDiesThisDay < 0.5f);
 
