@@ -79,7 +79,7 @@ namespace Sims3.Gameplay.ActorSystems
                         mSleeping = true;
                         // Sleeps without a deadline, so only Start's wake call resumes the loop.
                         Simulator.Sleep(2147483647u);
-                        return;
+                        continue;
                     }
 
                     mQueue.Sort(CompareFunction);
