@@ -479,7 +479,7 @@ namespace Sims3.Gameplay.ActorSystems
 				Sims3.Gameplay.EventSystem.EventTracker.SendEvent(new Sims3.Gameplay.EventSystem.SimDescriptionEvent(Sims3.Gameplay.EventSystem.EventTypeId.kSimAgeTransition, this.SimDescription));
 				Sims3.Gameplay.EventSystem.EventTracker.SendEvent(new Sims3.Gameplay.EventSystem.GotChildAndAgeTransitionEvent(createdSim, null, true));
 			}
-			else if (createdSim.IsPet)
+			else if (createdSim != null && createdSim.IsPet)
 			{
 				Sims3.Gameplay.EventSystem.EventTracker.SendEvent(Sims3.Gameplay.EventSystem.EventTypeId.kPetAgedDown, createdSim);
 			}
