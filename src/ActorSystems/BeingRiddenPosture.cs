@@ -231,11 +231,12 @@ namespace Sims3.Gameplay.ActorSystems
 
 		/// <summary>
 		/// On reset the lucky mount alarm is left alone because it is created as DeleteOnReset. The
-		/// rider exit-reason handler is not detached here, unlike in OnExitPosture.
+		/// rider exit-reason handler is detached here, as in OnExitPosture.
 		/// </summary>
 		public override Posture OnReset(IGameObject objectBeingReset)
 		{
 			this.mMount.MoodManager.MoodChanged -= OnHorseMoodChanged;
+			this.mRider.OnExitReasonsAdded -= OnRiderExitReasonAdded;
 			base.CurrentStateMachine = null;
 			this.RemoveThrowAlarm();
 			this.RemoveSaddleSoreAlarm();
