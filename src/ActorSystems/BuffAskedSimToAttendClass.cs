@@ -39,11 +39,14 @@ namespace Sims3.Gameplay.ActorSystems
 			{
 			}
 			/// <summary>
-			/// The clone does not copy the academic performance or relationship fields.
+			/// The clone copies the academic performance and relationship fields.
 			/// </summary>
 			public override BuffInstance Clone()
 			{
-				return new BuffInstanceAskedSimToAttendClass(mBuff, mBuffGuid, mEffectValue, mTimeoutCount);
+				BuffInstanceAskedSimToAttendClass clone = new BuffInstanceAskedSimToAttendClass(mBuff, mBuffGuid, mEffectValue, mTimeoutCount);
+				clone.mAcademicPerformanceOfAskedSim = mAcademicPerformanceOfAskedSim;
+				clone.mLTRWithAskedSim = mLTRWithAskedSim;
+				return clone;
 			}
 
 
