@@ -200,6 +200,7 @@ namespace Sims3.Gameplay.ActorSystems
                     if (0 < mAllBetrayers.Count)
                     {
                         base.mTimeoutCount = mAllBetrayers[0].TimeoutCount;
+                        mLastUpdatedTime = base.mTimeoutCount;
                     }
                 }
                 else
@@ -291,6 +292,7 @@ namespace Sims3.Gameplay.ActorSystems
                 mAllBetrayers.Add(item);
                 // The front entry may not be the one just added, because the earliest expiry wins.
                 base.mTimeoutCount = mAllBetrayers[0].TimeoutCount;
+                mLastUpdatedTime = base.mTimeoutCount;
                 // Romantic betrayals are counted against the betrayer only for these two origins.
                 if (base.mBuffOrigin == Origin.FromBreakingUp || base.mBuffOrigin == Origin.FromRomanticBetrayal)
                 {
