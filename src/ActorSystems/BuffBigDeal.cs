@@ -30,6 +30,10 @@ namespace Sims3.Gameplay.ActorSystems
         public override void OnAddition(BuffManager bm, BuffInstance bi, bool travelReaddition)
         {
             base.OnAddition(bm, bi, travelReaddition);
+            if (travelReaddition)
+            {
+                return;
+            }
             bm.Actor.Motives.ChangeValue(CommodityKind.Fun, kBigDealFunBonus);
 
             //dramatic sims get a weird reaction to making a big deal out of something
