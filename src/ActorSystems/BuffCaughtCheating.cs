@@ -45,9 +45,9 @@ namespace Sims3.Gameplay.ActorSystems
 			bm.RemoveElement(BuffNames.GeniusIQ);
 			bm.RemoveElement(BuffNames.HerbWonderpetal);
 
-			// This sets academic performance to -kAcademicPerformanceRemoved (-10 by default)
-			// rather than subtracting 10 from the current value.
-			bm.Actor.Motives.SetValue(CommodityKind.AcademicPerformance, -kAcademicPerformanceRemoved);
+			// This subtracts kAcademicPerformanceRemoved (10 by default) from the current academic
+			// performance value.
+			bm.Actor.Motives.SetValue(CommodityKind.AcademicPerformance, bm.Actor.Motives.GetValue(CommodityKind.AcademicPerformance) - kAcademicPerformanceRemoved);
 		}
 
 		#endregion // Overrides
