@@ -32,13 +32,12 @@ namespace Sims3.Gameplay.ActorSystems {
             }
 
             /// <summary>
-            /// The clone gets an empty dictionary; multipliers held by this instance are not
-            /// carried over.
+            /// The clone gets its own copy of the multipliers held by this instance.
             /// </summary>
             public override BuffInstance Clone() {
                 // So that defaults for the new dictionary object aren't used (dictionary create params not being set.
                 return new BuffInstanceCommodityDecayModifier(this.mBuff, this.mBuffGuid, this.mEffectValue, 
-                    this.mTimeoutCount) { mCommodityDecayMultipliers = new Dictionary<CommodityKind, float>() };
+                    this.mTimeoutCount) { mCommodityDecayMultipliers = new Dictionary<CommodityKind, float>(this.mCommodityDecayMultipliers) };
 
             }
 
