@@ -72,9 +72,11 @@ namespace Sims3.Gameplay.ActorSystems
 
             public override BuffInstance Clone()
             {
-                // The clone starts with an empty stored list, so it won't restore traits on
+                // The clone gets its own copy of the stored list, so it still restores traits on
                 // removal.
-                return new BuffInstanceDelusional(mBuff, mBuffGuid, mEffectValue, mTimeoutCount);
+                BuffInstanceDelusional clone = new BuffInstanceDelusional(mBuff, mBuffGuid, mEffectValue, mTimeoutCount);
+                clone.mStoredTraits = new List<ulong>(mStoredTraits);
+                return clone;
             }
 
             public override void Dispose(BuffManager bm)
