@@ -95,8 +95,8 @@ namespace Sims3.Gameplay.ActorSystems
                     }
 
                     // Gated by the nectar's own flag, so each nectar buff adds this bonus only
-                    // once across all meals.
-                    if (!goodNectar.HasStacked)
+                    // once, and only to instances without their own flag.
+                    if ((biMeal == null) && (!goodNectar.HasStacked))
                     {
                         // Set this to true so that we don't do this again
                         goodNectar.HasStacked = true;
