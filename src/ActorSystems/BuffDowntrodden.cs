@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Sims3.Gameplay;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Interactions;
@@ -38,10 +39,9 @@ namespace Sims3.Gameplay.ActorSystems
 		private static int kNumFailedFlirtsNeededForBuff = 2;
 
 		/// <summary>
-		/// Stored on the Buff object rather than on an instance, so two Sims with this buff at once
-		/// would share this one handle.
+		/// Alarm handle for each Sim that currently has this buff.
 		/// </summary>
-		private AlarmHandle mPushDowntroddenAlarm = AlarmHandle.kInvalidHandle;
+		private Dictionary<Sim, AlarmHandle> mPushDowntroddenAlarms = new Dictionary<Sim, AlarmHandle>();
 
 		public static float GainBuffFromDrinkingSocialThreshold
 		{
@@ -98,7 +98,7 @@ namespace Sims3.Gameplay.ActorSystems
 			actor.RequestWalkStyle(Sim.WalkStyle.WalkOfShameWalk);
 			// Starts after a 0-minute delay, then repeats every 5 sim minutes by default, and is
 			// stored as persisted.
-			this.mPushDowntroddenAlarm = actor.AddAlarmRepeating(0f, TimeUnit.Minutes, new AlarmTimerCallback(actor.PushDowntrodden), kPushDowntroddenTime, TimeUnit.Minutes, "Push Downtrodden Interaction", AlarmType.AlwaysPersisted);
+			this.mPushDowntroddenAlarms[actor] = actor.AddAlarmRepeating(0f, TimeUnit.Minutes, new AlarmTimerCallback(actor.PushDowntrodden), kPushDowntroddenTime, TimeUnit.Minutes, "Push Downtrodden Interaction", AlarmType.AlwaysPersisted);
 		}
 		
 		public override void OnRemoval(BuffManager bm, BuffInstance bi)
@@ -106,8 +106,12 @@ namespace Sims3.Gameplay.ActorSystems
 			Sim actor = bm.Actor;
 			// The alarm is removed before the walk style is released and the running animation is
 			// cancelled, so nothing pushes it again afterwards.
-			actor.RemoveAlarm(this.mPushDowntroddenAlarm);
-			this.mPushDowntroddenAlarm = AlarmHandle.kInvalidHandle;
+			AlarmHandle handle;
+			if (this.mPushDowntroddenAlarms.TryGetValue(actor, out handle))
+			{
+				actor.RemoveAlarm(handle);
+				this.mPushDowntroddenAlarms.Remove(actor);
+			}
 			actor.UnrequestWalkStyle(Sim.WalkStyle.WalkOfShameWalk);
 			actor.CancelDowntrodden();
 			base.OnRemoval(bm, bi);
