@@ -217,7 +217,7 @@ namespace Sims3.Gameplay.ActorSystems
                                 Actor.ClearExitReasons();
                             }
                         }
-                        while (!routeSucceeded && num >= 0);
+                        while (!routeSucceeded && num > 0);
 
                         // Without a spot to lie down the Sim stays awake. A failed knockout costs
                         // energy instead, and the KnockedOut buff is removed so it does not
