@@ -21,7 +21,7 @@ namespace Sims3.Gameplay.ActorSystems
         public class BuffInstanceFeelingShocked : BuffInstance
         {
             /// <summary>
-            /// Energy read at addition time; OnRemoval adds this value back.
+            /// Energy read at addition time; OnRemoval gives back the share of it taken on addition.
             /// </summary>
             public float mEnergyVal = 0;
 
@@ -45,9 +45,9 @@ namespace Sims3.Gameplay.ActorSystems
         {
             BuffInstanceFeelingShocked fsbi = bi as BuffInstanceFeelingShocked;
             fsbi.mEnergyVal = bm.Actor.Motives.GetValue(CommodityKind.Energy);
-            // Example: energy 50 with the 0.8 multiplier passes 40 to ChangeValue, and removal
-            // later passes 50.
-            float energy = fsbi.mEnergyVal * BuffFeelingShocked.kFeelingShockedEnergyMultiplier;
+            // Example: energy 50 with the 0.8 multiplier passes -10 to ChangeValue, and removal
+            // later passes 10.
+            float energy = fsbi.mEnergyVal * (BuffFeelingShocked.kFeelingShockedEnergyMultiplier - 1f);
             bm.Actor.Motives.ChangeValue(CommodityKind.Energy, energy);
 
             base.OnAddition(bm, bi, travelReaddition);
@@ -55,8 +55,8 @@ namespace Sims3.Gameplay.ActorSystems
         public override void OnRemoval(BuffManager bm, BuffInstance bi)
         {
             BuffInstanceFeelingShocked fsbi = bi as BuffInstanceFeelingShocked;
-            // Adds back the full value read on addition, not the amount changed on addition.
-            bm.Actor.Motives.ChangeValue(CommodityKind.Energy, fsbi.mEnergyVal);
+            // Adds back the amount taken on addition.
+            bm.Actor.Motives.ChangeValue(CommodityKind.Energy, fsbi.mEnergyVal * (1f - BuffFeelingShocked.kFeelingShockedEnergyMultiplier));
 
             base.OnRemoval(bm, bi);
         }
