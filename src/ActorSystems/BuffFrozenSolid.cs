@@ -252,7 +252,7 @@ namespace Sims3.Gameplay.ActorSystems
 				}
 				if (mFrozenSim != null)
 				{
-					mFrozenSim.SetOpacity(0f, 0f);
+					mFrozenSim.SetOpacity(1f, 0f);
 				}
 			}
 			public void CleanupLODSim()
