@@ -81,8 +81,8 @@ namespace Sims3.Gameplay.ActorSystems
                 if (Effect != null)
                 {
                     Effect.Stop();
-                    // Unlike the smelly instances, Dispose is not called on the effect here. It is
-                    // stopped and dropped.
+                    // As with the smelly instances, the effect is stopped, disposed and dropped.
+                    Effect.Dispose();
                     Effect = null;
                 }
                 base.Dispose(bm);
