@@ -276,6 +276,7 @@ namespace Sims3.Gameplay.ActorSystems
             /// </summary>
             public void WakeUpSleepers()
             {
+                mIISleep = null;
                 if (mHauntedSim.IsSleeping && !mHauntedSim.TraitManager.HasElement(TraitNames.HeavySleeper))
                 {
                     mIISleep = mHauntedSim.InteractionQueue.GetCurrentInteraction();
