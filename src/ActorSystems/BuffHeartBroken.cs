@@ -82,7 +82,7 @@ namespace Sims3.Gameplay.ActorSystems
 					}
 					sim.PlayReaction(ReactionTypes.HeartBroken, ReactionSpeed.AfterInteraction);
 				}
-				else
+				else if (heartBrokenInstance.MissedSim != null)
 				{
 					ThumbnailKey key2 = heartBrokenInstance.MissedSim.GetThumbnailKey(ThumbnailSize.ExtraLarge, 0);
 					if (key2 != ThumbnailKey.kInvalidThumbnailKey)
