@@ -46,12 +46,15 @@ namespace Sims3.Gameplay.ActorSystems
             }
 
             /// <summary>
-            /// The clone does not copy mBuffName or mDescription, so text set by SetBuffType is
-            /// lost on the copy.
+            /// The clone copies mBuffName and mDescription, so text set by SetBuffType is
+            /// kept on the copy.
             /// </summary>
             public override BuffInstance Clone()
             {
-                return new BuffInstanceHorrified(mBuff, mBuffGuid, mEffectValue, mTimeoutCount);
+                BuffInstanceHorrified clone = new BuffInstanceHorrified(mBuff, mBuffGuid, mEffectValue, mTimeoutCount);
+                clone.mBuffName = mBuffName;
+                clone.mDescription = mDescription;
+                return clone;
             }
 
             /// <summary>
@@ -146,7 +149,7 @@ namespace Sims3.Gameplay.ActorSystems
                 // The effect is attached to the spine joint so it follows the Sim.
                 vfx.ParentTo(sim, Sim.FXJoints.Spine0);
 
-                vfx.Start();
+                vfx.SubmitOneShotEffect(VisualEffect.TransitionType.SoftTransition);
             }
         }
         #endregion
