@@ -88,7 +88,9 @@ namespace Sims3.Gameplay.ActorSystems
 
 			public override BuffInstance Clone()
 			{
-				return new BuffKnockedOut.BuffInstanceBuffKnockedOut(this.mBuff, this.mBuffGuid, this.mEffectValue, this.mTimeoutCount);
+				BuffKnockedOut.BuffInstanceBuffKnockedOut clone = new BuffKnockedOut.BuffInstanceBuffKnockedOut(this.mBuff, this.mBuffGuid, this.mEffectValue, this.mTimeoutCount);
+				clone.mTargetSim = this.mTargetSim;
+				return clone;
 			}
 
 			public override void SetTargetSim(SimDescription targetSim)
