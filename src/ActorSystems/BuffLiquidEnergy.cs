@@ -117,8 +117,10 @@ namespace Sims3.Gameplay.ActorSystems
 
          public override BuffInstance Clone()
          {
-            // Clone does not copy mStack, so a cloned instance starts again at 1 stack.
-            return new BuffInstanceLiquidEnergy(mBuff, mBuffGuid, mEffectValue, mTimeoutCount);
+            // Clone copies mStack, so a cloned instance keeps its stack count.
+            BuffInstanceLiquidEnergy clone = new BuffInstanceLiquidEnergy(mBuff, mBuffGuid, mEffectValue, mTimeoutCount);
+            clone.mStack = mStack;
+            return clone;
          }
       }
       #endregion
