@@ -20,10 +20,12 @@ namespace Sims3.Gameplay.ActorSystems
     public class BuffLunacy : Buff
     {
         /// <summary>
-        /// Held on the Buff rather than on a BuffInstance, so this state and the alarm below are
-        /// shared by every Sim holding this buff at once.
+        /// Held on the Buff rather than on a BuffInstance, so this state and the alarm below only
+        /// describe the Sim being handled right now; each Sim's own alarm is kept in mSocialAlarms.
         /// </summary>
         private Sim mActorSim;
+
+        private Dictionary<Sim, AlarmHandle> mSocialAlarms = new Dictionary<Sim, AlarmHandle>();
 
         public AlarmHandle mRandomSocialAlarm = AlarmHandle.kInvalidHandle;
 
@@ -62,7 +64,12 @@ namespace Sims3.Gameplay.ActorSystems
 
         public override void OnRemoval(BuffManager bm, BuffInstance bi)
         {
-            bm.Actor.RemoveAlarm(mRandomSocialAlarm);
+            AlarmHandle handle;
+            if (mSocialAlarms.TryGetValue(bm.Actor, out handle))
+            {
+                bm.Actor.RemoveAlarm(handle);
+                mSocialAlarms.Remove(bm.Actor);
+            }
             mRandomSocialAlarm = AlarmHandle.kInvalidHandle;
 
             mActorSim = null;
@@ -72,6 +79,9 @@ namespace Sims3.Gameplay.ActorSystems
 
         private void ResetRandomSocialAlarm()
         {
+            Sim actor = this.mActorSim;
+            AlarmHandle handle;
+            this.mRandomSocialAlarm = this.mSocialAlarms.TryGetValue(actor, out handle) ? handle : AlarmHandle.kInvalidHandle;
             if (this.mRandomSocialAlarm != AlarmHandle.kInvalidHandle)
             {
                 this.mActorSim.RemoveAlarm(this.mRandomSocialAlarm);
@@ -80,7 +90,8 @@ namespace Sims3.Gameplay.ActorSystems
             // Uniform delay in [kMinRange, kMaxRange) minutes; with defaults it falls between 30
             // and 180.
             float randomTime = kMinRange + (float)(RandomGen.NextDouble() * (kMaxRange - kMinRange));
-            this.mRandomSocialAlarm = this.mActorSim.AddAlarm(randomTime, TimeUnit.Minutes, AddRandomSocial, "Buff Lunacy Social", AlarmType.NeverPersisted);
+            this.mRandomSocialAlarm = actor.AddAlarm(randomTime, TimeUnit.Minutes, delegate { this.mActorSim = actor; AddRandomSocial(); }, "Buff Lunacy Social", AlarmType.NeverPersisted);
+            this.mSocialAlarms[actor] = this.mRandomSocialAlarm;
         }
 
         public void AddRandomSocial()
