@@ -99,9 +99,9 @@ namespace Sims3.Gameplay.ActorSystems
                     bimeal.mEffectValue += BuffGoodNectar.kFoodNectarBonus;
                 }
 
-                // The nectar's flag is shared across meals, so this second bonus is granted once
-                // per nectar buff, even on a meal that already took the first one.
-                if (!goodNectar.HasStacked)
+                // The nectar's flag is shared across instances, so this bonus is granted once
+                // per nectar buff, and only to instances without their own flag.
+                if ((bimeal == null) && (!goodNectar.HasStacked))
                 {
                     // Set this to true so that we don't do this again
                     goodNectar.HasStacked = true;
