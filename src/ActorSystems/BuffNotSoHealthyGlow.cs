@@ -320,9 +320,10 @@ namespace Sims3.Gameplay.ActorSystems
 
                 AnimateSim("Exit");
 
-                // Destroyed before StandardExit; mJig is kept so Cleanup can destroy it again if
+                // Destroyed before StandardExit; mJig is cleared so Cleanup only destroys it if
                 // Run stopped early.
                 mJig.Destroy();
+                mJig = null;
 
                 StandardExit();
 
