@@ -25,9 +25,9 @@ namespace Sims3.Gameplay.ActorSystems
 				// Brave pets scale the random duration by the brave multiplier.
 				bi.mTimeoutCount *= TraitTuning.BravePetTraitPanickedTimerMultiplier;
 			}
-			if (traitManager.HasElement(TraitNames.NervousPet))
+			if (traitManager.HasElement(TraitNames.NervousPet) && bm.Actor.SimDescription.IsHorse)
 			{
-				// Any Sim with NervousPet gets the nervous effect value, whatever its species.
+				// Horses with NervousPet get the nervous effect value.
 				bi.mEffectValue = kEffectValueNervousTraitHorse;
 			}
 		}
