@@ -88,9 +88,9 @@ namespace Sims3.Gameplay.ActorSystems
 
 		public override void OnRemoval(BuffManager bm, BuffInstance bi)
 		{
-			// Subtracts only when the same vampire-age check holds as at addition. If the age or
-			// occult state changed between, the modifiers are left in place.
-			if (bm.Actor.SimDescription.IsVampire && bm.Actor.SimDescription.YoungAdultOrAbove)
+			// Subtracts only when OnAddition added the modifiers, which it marks by setting the
+			// Slow name on the instance.
+			if (bi.mBuffName == kSlowBuffName)
 			{
 				SkillManager skillManager = bm.Actor.SkillManager;
 				skillManager.SubtractFromCategoryGainModifier(SkillCategory.Artistic, kSkillGainModifierArtistic - 1f);
