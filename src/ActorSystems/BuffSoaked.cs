@@ -74,11 +74,11 @@ namespace Sims3.Gameplay.ActorSystems
                 mRArmFx.Start();
 
                 mLThighFx = VisualEffect.Create("ep1SoakedDripsThigh");
-                mLThighFx.ParentTo(owner, Sim.FXJoints.LeftForearm);
+                mLThighFx.ParentTo(owner, Sim.FXJoints.LeftThigh);
                 mLThighFx.Start();
 
                 mRThighFx = VisualEffect.Create("ep1SoakedDripsThigh");
-                mRThighFx.ParentTo(owner, Sim.FXJoints.RightForearm);
+                mRThighFx.ParentTo(owner, Sim.FXJoints.RightThigh);
                 mRThighFx.Start();
             }
 
