@@ -121,10 +121,10 @@ namespace Sims3.Gameplay.ActorSystems
 				this.mRArmFx.ParentTo(owner, Sim.FXJoints.RightForearm);
 				this.mRArmFx.Start();
 				this.mLThighFx = VisualEffect.Create("ep1SoakedDripsThigh");
-				this.mLThighFx.ParentTo(owner, Sim.FXJoints.LeftForearm);
+				this.mLThighFx.ParentTo(owner, Sim.FXJoints.LeftThigh);
 				this.mLThighFx.Start();
 				this.mRThighFx = VisualEffect.Create("ep1SoakedDripsThigh");
-				this.mRThighFx.ParentTo(owner, Sim.FXJoints.RightForearm);
+				this.mRThighFx.ParentTo(owner, Sim.FXJoints.RightThigh);
 				this.mRThighFx.Start();
 			}
 			public void PauseEffects()
@@ -216,12 +216,12 @@ namespace Sims3.Gameplay.ActorSystems
 				Lot lotCurrent = this.Actor.LotCurrent;
 				Sim[] objects = Queries.GetObjects<Sim>(this.Actor.Position, BuffSoakedPet.ShakeWaterOff.kReactionRadius);
 				Sim[] array = objects;
-				// The query can return the shaking pet itself; it then gets a reaction too if its
-				// posture test passes.
+				// The query can return the shaking pet itself; it is skipped and gets no
+				// reaction.
 				for (int i = 0; i < array.Length; i++)
 				{
 					Sim sim = array[i];
-					if (lotCurrent == sim.LotCurrent || this.Actor.RoomId == 0u)
+					if (sim != this.Actor && (lotCurrent == sim.LotCurrent || this.Actor.RoomId == 0u))
 					{
 						if (this.Actor.RoomId == sim.RoomId && this.Actor.Level == sim.Level)
 						{
