@@ -54,11 +54,13 @@ namespace Sims3.Gameplay.ActorSystems
                 if (SmokeEffectEars != null)
                 {
                     SmokeEffectEars.Stop();
+                    SmokeEffectEars.Dispose();
                     SmokeEffectEars = null;
                 }
                 if (EffectMouth != null)
                 {
                     EffectMouth.Stop();
+                    EffectMouth.Dispose();
                     EffectMouth = null;
                 }
             }
@@ -119,11 +121,13 @@ namespace Sims3.Gameplay.ActorSystems
                 if (SmokeEffectEars != null)
                 {
                     SmokeEffectEars.Stop();
+                    SmokeEffectEars.Dispose();
                     SmokeEffectEars = null;
                 }
                 if (EffectMouth != null)
                 {
                     EffectMouth.Stop();
+                    EffectMouth.Dispose();
                     EffectMouth = null;
                 }
                 base.Dispose(bm);
