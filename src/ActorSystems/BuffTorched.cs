@@ -6,6 +6,7 @@ using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
+using System.Collections.Generic;
 
 namespace Sims3.Gameplay.ActorSystems
 {
@@ -45,6 +46,8 @@ namespace Sims3.Gameplay.ActorSystems
         
         private bool mHadSingedBuff;
         private ReactionBroadcaster mPanicReactionBroadcaster;
+        private Dictionary<Sim, bool> mHadSingedBuffByActor = new Dictionary<Sim, bool>();
+        private Dictionary<Sim, ReactionBroadcaster> mPanicBroadcastersByActor = new Dictionary<Sim, ReactionBroadcaster>();
 
         public BuffTorched(Buff.BuffData info) : base(info)
         {
@@ -65,6 +68,7 @@ namespace Sims3.Gameplay.ActorSystems
             base.OnAddition(bm, bi, travelReaddition);
             // Must be read before Singed is removed below, or the flag would always be false.
             mHadSingedBuff = bm.HasElement(BuffNames.Singed);
+            mHadSingedBuffByActor[bm.Actor] = mHadSingedBuff;
             if (mHadSingedBuff)
             {
                 bm.RemoveElement(BuffNames.Singed);
@@ -78,6 +82,7 @@ namespace Sims3.Gameplay.ActorSystems
             // Onlookers in range panic through OnPanicReaction; OnRemoval disposes this
             // broadcaster so reactions stop with the buff.
             mPanicReactionBroadcaster = new ReactionBroadcaster(bm.Actor, kFireReactionBroadcastParams, OnPanicReaction, OnPanicEnd);
+            mPanicBroadcastersByActor[bm.Actor] = mPanicReactionBroadcaster;
         }
 
         public override bool OnReAddition(BuffManager bm, BuffInstance existingBuff, BuffInstance newBuff, BuffNames guid, Origin origin, bool timeoutPaused)
@@ -109,9 +114,12 @@ namespace Sims3.Gameplay.ActorSystems
         public override void OnRemoval(BuffManager bm, BuffInstance bi)
         {
             base.OnRemoval(bm, bi);
+            mHadSingedBuffByActor.Remove(bm.Actor);
+            mPanicBroadcastersByActor.TryGetValue(bm.Actor, out mPanicReactionBroadcaster);
             // Guarded because OnRemoval may run after the broadcaster was already cleared.
             if (mPanicReactionBroadcaster != null)
             {
+                mPanicBroadcastersByActor.Remove(bm.Actor);
                 mPanicReactionBroadcaster.Dispose();
                 mPanicReactionBroadcaster = null;
             }
@@ -121,6 +129,7 @@ namespace Sims3.Gameplay.ActorSystems
         {
             ((BuffInstanceOnFire)bi).TimeoutOccurred = false;
             Sim actor = bm.Actor;
+            mHadSingedBuffByActor.TryGetValue(actor, out mHadSingedBuff);
             // Daredevils and Sims with the Blizzard buff never pass out; they get the warning
             // notice instead.
             if (mHadSingedBuff && !actor.HasTrait(TraitNames.Daredevil) && !actor.BuffManager.HasElement(BuffNames.Blizzard))
