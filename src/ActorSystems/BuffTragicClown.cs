@@ -96,11 +96,15 @@ namespace Sims3.Gameplay.ActorSystems
 
             public void ExitTragicClownRange(Sim s, ReactionBroadcaster broadcaster)
             {
-                // Exit removes the buff whatever its origin, so leaving any clown's range clears
-                // it even if another clown is still nearby.
+                // Exit removes the buff only when it was given by this broadcaster's clown (or by
+                // an unknown one), so leaving another clown's range does not clear it.
                 if (s != null && s.BuffManager != null && s.BuffManager.HasElement(BuffNames.ItsJustSoTragic))
                 {
-                    s.BuffManager.RemoveElement(BuffNames.ItsJustSoTragic);
+                    var tragic = s.BuffManager.GetElement(BuffNames.ItsJustSoTragic) as BuffItsJustSoTragic.BuffInstanceItsJustSoTragic;
+                    if (tragic == null || tragic.ClownSim == null || tragic.ClownSim == broadcaster.BroadcastingObject as Sim)
+                    {
+                        s.BuffManager.RemoveElement(BuffNames.ItsJustSoTragic);
+                    }
                 }
             }
         }
