@@ -20,9 +20,9 @@ namespace Sims3.Gameplay.ActorSystems
 			List<BuffNames> list = new List<BuffNames>();
 			foreach (BuffInstance buffInstance in bm.List)
 			{
-				// The sign test reads the added instance bi, not the matched buff, so matches are
-				// removed only while this buff's own value is negative.
-				if ((buffInstance.mAxisEffected == MoodAxis.Angry || buffInstance.mAxisEffected == MoodAxis.Stressed) && bi.EffectValueForSim(bm.Actor) < 0)
+				// The sign test reads the matched buff, so only negative anger or stress buffs
+				// are removed.
+				if ((buffInstance.mAxisEffected == MoodAxis.Angry || buffInstance.mAxisEffected == MoodAxis.Stressed) && buffInstance.EffectValueForSim(bm.Actor) < 0)
 				{
 					list.Add(buffInstance.mBuffGuid);
 				}
