@@ -14,7 +14,8 @@ namespace Sims3.Gameplay.ActorSystems
         public class BuffInstanceTraumatizedByTrash : BuffInstance
         {
             /// <summary>
-            /// Trait taken away to make room for Neat; stays Unknown when a free slot was used.
+            /// Trait taken away to make room for Neat; stays Unknown when a free slot was used, and
+            /// is Neat when the Sim already had the Neat trait of its own.
             /// </summary>
             private TraitNames mTraitRemoved;
 
@@ -67,6 +68,13 @@ namespace Sims3.Gameplay.ActorSystems
             BuffInstanceTraumatizedByTrash tbi = bi as BuffInstanceTraumatizedByTrash;
             TraitManager tm = bm.Actor.TraitManager;
 
+            // A Sim that already has Neat keeps it; nothing is added or removed.
+            if (tm.HasElement(TraitNames.Neat))
+            {
+                if (!travelReaddition)
+                    tbi.TraitRemoved = TraitNames.Neat;
+                return;
+            }
             // A free slot means Neat is added with nothing removed.
             if (!(tm.TraitsMaxed()))
             {
@@ -90,7 +98,7 @@ namespace Sims3.Gameplay.ActorSystems
             BuffInstanceTraumatizedByTrash tbi = bi as BuffInstanceTraumatizedByTrash;
             TraitManager tm = bm.Actor.TraitManager;
             // If Neat is already gone, the removed trait is not restored either.
-            if (!(tm.HasElement(TraitNames.Neat)))
+            if (!(tm.HasElement(TraitNames.Neat)) || tbi.TraitRemoved == TraitNames.Neat)
                 return;
             tm.RemoveElement(TraitNames.Neat);
             // Unknown means Neat took a free slot, so there is nothing to give back.
