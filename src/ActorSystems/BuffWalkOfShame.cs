@@ -53,10 +53,25 @@ namespace Sims3.Gameplay.ActorSystems
 		
 		public override void OnRemoval(BuffManager bm, BuffInstance bi)
 		{
-			Sim.OnLotChangedEvent -= new Sim.OnLotChanged(OnLotChanged);
+			if (!AnotherSimHasBuff(bm.Actor))
+			{
+				Sim.OnLotChangedEvent -= new Sim.OnLotChanged(OnLotChanged);
+			}
 			Sim actor = bm.Actor;
 			actor.UnrequestWalkStyle(Sim.WalkStyle.WalkOfShameWalk);
 			base.OnRemoval(bm, bi);
+		}
+
+		private static bool AnotherSimHasBuff(Sim actor)
+		{
+			foreach (Sim sim in Queries.GetObjects<Sim>())
+			{
+				if (sim != actor && sim.BuffManager != null && sim.BuffManager.HasElement(BuffNames.WalkOfShame))
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 
 		/// <summary>
