@@ -42,7 +42,9 @@ namespace Sims3.Gameplay.ActorSystems
 			}
 			public override BuffInstance Clone()
 			{
-				return new BuffWentToLocation.BuffInstanceWentToLocation(this.mBuff, this.mBuffGuid, this.mEffectValue, this.mTimeoutCount);
+				BuffWentToLocation.BuffInstanceWentToLocation copy = new BuffWentToLocation.BuffInstanceWentToLocation(this.mBuff, this.mBuffGuid, this.mEffectValue, this.mTimeoutCount);
+				copy.SetVacationWorldName(this.VacationWorld);
+				return copy;
 			}
 			/// <summary>
 			/// Worlds not listed in the switch keep the default buff name.
