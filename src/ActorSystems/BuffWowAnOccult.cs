@@ -64,12 +64,17 @@ namespace Sims3.Gameplay.ActorSystems
                 mOccultBuffHistory.Add(buffGuid);
             }
             /// <summary>
-            /// Builds a new instance through the main constructor, so the clone's history restarts
-            /// with one entry rather than copying the current list.
+            /// Builds a new instance through the main constructor, then gives the clone a copy of
+            /// the current history list.
             /// </summary>
             public override BuffInstance Clone()
             {
-                return new BuffInstanceWowAnOccult(mBuff, mBuffGuid, mEffectValue, mTimeoutCount);
+                BuffInstanceWowAnOccult clone = new BuffInstanceWowAnOccult(mBuff, mBuffGuid, mEffectValue, mTimeoutCount);
+                if (mOccultBuffHistory != null)
+                {
+                    clone.mOccultBuffHistory = new List<BuffNames>(mOccultBuffHistory);
+                }
+                return clone;
             }
         }
     }
