@@ -96,7 +96,10 @@ namespace Sims3.Gameplay.ActorSystems
                 IGameObject rtile = GlobalFunctions.CreateAtGoodLocation("ReservedTile", null, fglp);
                 // With no free spot found, the interaction fails before routing or animating.
                 if (rtile==null)
+                {
+                    StandardExit();
                     return false;
+                }
                 Route route = Actor.CreateRoute();
                 // The route ignores the tile itself so it does not block reaching its own
                 // position.
