@@ -26,7 +26,10 @@ namespace Sims3.Gameplay.ActorSystems
         /// </summary>
         public override void OnAddition(BuffManager bm, BuffInstance bi, bool travelReaddition)
         {
-            bm.Actor.Motives.ChangeValue(CommodityKind.Hunger, kHungerMotiveAddition);
+            if (!travelReaddition)
+            {
+                bm.Actor.Motives.ChangeValue(CommodityKind.Hunger, kHungerMotiveAddition);
+            }
             base.OnAddition(bm, bi, travelReaddition);
         }
 
