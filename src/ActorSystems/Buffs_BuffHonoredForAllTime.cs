@@ -329,12 +329,12 @@ namespace Sims3.Gameplay.ActorSystems
 
                 // The trendsetter's sim id and current outfit are recorded here when the reaction
                 // is queued, so the copied look is what the trendsetter wore at that moment.
-                InteractionInstance reactionInteraction = FollowTrendsetter.Singleton.CreateInstance(s, s,
-                    new InteractionPriority(InteractionPriorityLevel.NonCriticalNPCBehavior), true, true) as FollowTrendsetter;
-                FollowTrendsetter.Definition reactionDefinition = reactionInteraction.InteractionDefinition as FollowTrendsetter.Definition;
+                FollowTrendsetter.Definition reactionDefinition = new FollowTrendsetter.Definition();
                 reactionDefinition.TrendSettingSimId = trendsetter.SimDescription.SimDescriptionId;
                 reactionDefinition.TrendingOutfit = trendsetter.CurrentOutfit;
                 reactionDefinition.TrendingCategory = trendsetter.CurrentOutfitCategory;
+                InteractionInstance reactionInteraction = reactionDefinition.CreateInstance(s, s,
+                    new InteractionPriority(InteractionPriorityLevel.NonCriticalNPCBehavior), true, true) as FollowTrendsetter;
 
                 // Skips queuing when an equal interaction is already waiting, so repeated
                 // broadcasts do not stack copies.
