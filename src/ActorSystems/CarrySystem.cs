@@ -724,9 +724,10 @@ namespace Sims3.Gameplay.ActorSystems
                 }
                 else
                 {
-                    // The use entry is removed even if TryToAdd fails, so the object can end up
-                    // still held but no longer marked in use.
-                    actor.Inventory.TryToAdd(objectInRightHand);
+                    // If TryToAdd fails the object stays held and marked in use, and false is
+                    // returned.
+                    if (!actor.Inventory.TryToAdd(objectInRightHand))
+                        return false;
                     objectInRightHand.RemoveFromUseList(actor);
                 }
                 return true;
