@@ -1067,11 +1067,12 @@ namespace Sims3.Gameplay.ActorSystems.Children
 
             void CheckForCaregiver()
             {
-                // An invalid description triggers Destroy, but the caregiver scan below still runs
-                // afterwards.
+                // An invalid description triggers Destroy, and the caregiver scan below is
+                // skipped.
                 if (!mSimDescription.IsValidDescription)
                 {
                     Destroy();
+                    return;
                 }
 
                 // The list is copied because Rematerialize can change the lot's Sim set.
