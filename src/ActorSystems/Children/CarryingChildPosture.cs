@@ -516,11 +516,11 @@ namespace Sims3.Gameplay.ActorSystems.Children
 
             protected override bool Run()
             {
-                // An autonomous instance that is already the actor's current interaction returns
-                // false rather than running again.
+                // An autonomous instance that is not the actor's current interaction returns
+                // false rather than running.
                 if (Autonomous)
                 {
-                    if (Actor.CurrentInteraction == this)
+                    if (Actor.CurrentInteraction != this)
                     {
                         return false;
                     }
