@@ -32,13 +32,12 @@ public static class ScoringFunctionsForBabiesAndToddlers
 		float currentIntensity = sim.Motives.GetValue(motive);
 		float num = sim.Autonomy.InteractionScorer.GetDesireYFromX(motive, currentIntensity);
 		Desire desire = sim.Autonomy.InteractionScorer.GetDesire(motive);
-		// With no desire curve the maximum counts as 0, so the result is negative or zero unless
-		// the curve value is itself negative.
+		// With no desire curve the maximum counts as 0.
 		float maxIntensity2 = (desire == null) ? 0f : desire.MaxY;
-		// Result is the distance of the motive's desire from its curve maximum, scaled by
-		// maxIntensity. With MaxY 100, desire 40 and maxIntensity 100, this gives 0.6; a fully
-		// satisfied motive scores near 0. A zero maxIntensity divides to infinity or NaN.
-		float num3 = (maxIntensity2 - num) / maxIntensity;
+		// Result is the motive's desire scaled by maxIntensity. With desire 40 and
+		// maxIntensity 100, this gives 0.4; a fully satisfied motive scores near 0. A zero
+		// maxIntensity divides to infinity or NaN.
+		float num3 = num / maxIntensity;
 		// A zero result for Energy means no desire at all; when autonomy still wants sleep
 		// considered, a fixed sleepy desire relative to the curve top stands in so bedtime actions
 		// keep a score.
