@@ -2028,9 +2028,9 @@ namespace Sims3.Gameplay.ActorSystems
 
         /// <summary>
         /// Collects the distress candidates whose priority equals the one asked for. Buffs are
-        /// checked first, then the current mood. With testOnly set, no queue is touched. In that
-        /// mode only the mood check sets the return value, because foundCandidate for buffs is set
-        /// only inside the !testOnly branch. Priorities outside the distress range return false.
+        /// checked first, then the current mood. With testOnly set, no queue is touched, but buff
+        /// and mood candidates still set the return value. Priorities outside the distress range
+        /// return false.
         /// </summary>
         private bool ScheduleCurrentDistressIdles(IdleAnimationPriority desiredPriority, bool testOnly)
         {
@@ -2047,6 +2047,10 @@ namespace Sims3.Gameplay.ActorSystems
                         IdleAnimationPriority priority = bi.GetDistressIdlePriority();
                         if (priority == desiredPriority)
                         {
+                            if (testOnly && (mSim.SimDescription.ChildOrAbove || mSim.SimDescription.Toddler))
+                            {
+                                foundCandidate = true;
+                            }
                             if (!testOnly)
                             {
                                 // Children and older use the buff data. Toddlers use the toddler
