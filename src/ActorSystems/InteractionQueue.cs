@@ -2513,7 +2513,7 @@ namespace Sims3.Gameplay.ActorSystems
             // Ensure all of these instances are cleaned up, including the ones that are waiting on callbacks.
             // Sometimes the callback will push one of these instances back onto the queue, it was trying to cancel
             // before the reset, so repeat whole process a bounded amount of times
-            for (int i = 0; ((mInteractionList.Count > 0) && (i < kMaximumNumberOfPushedInteractionsThatGetCleanedUp)); i++)
+            for (int i = 0; (((i == 0) || (mInteractionList.Count > 0)) && (i < kMaximumNumberOfPushedInteractionsThatGetCleanedUp)); i++)
             {
                 List<InteractionInstance> clone = new List<InteractionInstance>(mInteractionList);
                 foreach (InteractionInstance ii in clone)
