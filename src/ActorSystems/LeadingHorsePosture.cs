@@ -359,7 +359,10 @@ namespace Sims3.Gameplay.ActorSystems {
 				this.Actor.PlaySoloAnimation("ah_idle_breathe_x", Sims3.SimIFace.ProductVersion.EP5);
 				this.Actor.SynchronizationLevel = Sims3.Gameplay.Actors.Sim.SyncLevel.Committed;
 				this.DoLoop(Sims3.Gameplay.Actors.ExitReason.Default);
-				Sims3.Gameplay.ActorSystems.LeadingHorsePosture.FinishInteractionWithLeadingHorse(this);
+				if (this.Actor.Posture is Sims3.Gameplay.ActorSystems.HorseBeingLedPosture) {
+					this.FinishLinkedInteraction();
+					this.WaitForSyncComplete();
+				}
 				return base.Run();
 			}
 			public void SetInteractionName(string interactionName) {
