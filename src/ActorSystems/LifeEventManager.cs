@@ -2381,7 +2381,7 @@ namespace Sims3.Gameplay.ActorSystems
                         // The dream node's feedback function decides whether the event really
                         // meets the memory's conditions.
                         LifeEventActiveNode node = GetActiveNode(data, subject);
-                        if (ShouldAddLifeEvent(data, node, e))
+                        if (node != null && ShouldAddLifeEvent(data, node, e))
                         {
                             AddLifeEventToQueue(currentLifeEvents, data, subject, e);
                         }
@@ -2662,11 +2662,11 @@ namespace Sims3.Gameplay.ActorSystems
                 mActiveNodes[data.Id] = nodes;
             }
 
-            // Create returns null when no one-off dream instance can be made. That null still
-            // reaches ShouldAddLifeEvent.
+            // Create returns null when no one-off dream instance can be made. That null is not
+            // cached, and the caller skips ShouldAddLifeEvent for it.
             LifeEventActiveNode nodeNew = LifeEventActiveNode.Create(Actor, data.Id, data.InputNumber, subject);
             
-            if (Actor.IsSelectable && !sIsLifeEventLightweightModeOn)
+            if (nodeNew != null && Actor.IsSelectable && !sIsLifeEventLightweightModeOn)
             {
                 nodes.Add(nodeNew);
             }
