@@ -187,6 +187,7 @@ namespace Sims3.Gameplay.ActorSystems
 				// then.
 				if (doProduct > lookAtTunable.DotProductThresholdForBehindObjects)
 				{
+					ClearReactionData();
 					mReactionPriority = priority;
 					SetLookAt(Type.Reaction, target, priority, jointFilter);
 					mReactionHandle = AlarmManager.AddAlarm(5f, TimeUnit.Minutes, RemoveReactionLookAt,
