@@ -781,7 +781,7 @@ namespace Sims3.Gameplay.ActorSystems
 			{
 				this.mMoodFlavor = MoodFlavor.VeryHappy;
 			}
-			else if (this.mMoodValue <= MoodManager.kMoodSuperBarEnd)
+			else if (this.mMoodValue < MoodManager.kMoodSuperBarStart)
 			{
 				this.mMoodFlavor = MoodFlavor.Elated;
 			}
@@ -825,6 +825,10 @@ namespace Sims3.Gameplay.ActorSystems
 					this.mPreviousMotiveToTank = commodityKind;
 					Actor.Motives.SetValue(commodityKind, -100f);
 				}
+			}
+			else
+			{
+				this.mPreviousMotiveToTank = CommodityKind.None;
 			}
 			
             // Every mood commodity not chosen this tick is refilled to 100.
