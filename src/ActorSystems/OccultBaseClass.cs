@@ -151,6 +151,7 @@ namespace Sims3.Gameplay.ActorSystems
 				OutfitUtils.SetAutomaticModifiers(simBuilder);
 				OutfitUtils.SetOutfit(simBuilder, simOutfit, null);
 				ResourceKey outfitKey = simBuilder.CacheOutfit(uniformName);
+				simBuilder.Dispose();
 				SimOutfit result = new SimOutfit(outfitKey);
 				return result;
 			}
