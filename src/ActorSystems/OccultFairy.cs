@@ -383,9 +383,9 @@ namespace Sims3.Gameplay.ActorSystems
 					// against the restored Sim.
 					mOwningSim.BuffManager.RemoveElement(buffGuid);
 					mOwningSim.BuffManager.AddElement(buffGuid, buffOrigin);
-					// Only the Soothe buff gets its timeout state copied back; the other auras
-					// restart their timing after being re-added.
-					if (mOwningSim.BuffManager.GetElement(BuffNames.FairyAuraProjectingSoothe) is BuffFairyAuraProjecting.BuffAuraInstanceBase buffAuraInstanceBase2)
+					// The re-added aura buff gets its timeout state copied back, so its timing
+					// continues after being re-added.
+					if (mOwningSim.BuffManager.GetElement(buffGuid) is BuffFairyAuraProjecting.BuffAuraInstanceBase buffAuraInstanceBase2)
 					{
 						buffAuraInstanceBase2.mTimeoutCount = buffAuraInstanceBase.mTimeoutCount;
 						buffAuraInstanceBase2.mTimeoutPaused = buffAuraInstanceBase.mTimeoutPaused;
@@ -789,9 +789,11 @@ namespace Sims3.Gameplay.ActorSystems
 				simRoutingComponent.EnableDynamicFootprint();
 			}
 			mOwningSim.SetHiddenFlags(HiddenFlags.Nothing);
-			// mWings is used without a null check, so the wings are expected to exist when the
-			// human form is shown again.
-			mWings.Start();
+			// The wings are restarted when they exist as the human form is shown again.
+			if (mWings != null)
+			{
+				mWings.Start();
+			}
 			if (mOwningSim.TraitManager.HasElement(TraitNames.FairyQueen))
 			{
 				AddHoveringFairies();
@@ -2463,6 +2465,7 @@ namespace Sims3.Gameplay.ActorSystems
 
 			public override void Cleanup()
 			{
+				Actor.RemoveExitReason(ExitReason.Finished);
 				if (Actor.IsActiveSim)
 				{
 					PlumbBob.ShowPlumbBob();
