@@ -898,7 +898,7 @@ namespace Sims3.Gameplay.ActorSystems
                 AnimateSim("Enter");
 
                 // The whirlwind effect starts on animation event 2001, so mWhirlwindFX is still
-                // null if the loop ends before that event fires.
+                // null if the loop ends before that event fires; it is only stopped when present.
                 AddOneShotScriptEventHandler(2001u, StartFX);
 
                 BeginCommodityUpdates();
@@ -906,7 +906,10 @@ namespace Sims3.Gameplay.ActorSystems
 
                 bool succeeded = DoLoop(ExitReason.Default, LoopDel, mCurrentStateMachine);
 
-                mWhirlwindFX.Stop();
+                if (mWhirlwindFX != null)
+                {
+                    mWhirlwindFX.Stop();
+                }
                 EndCommodityUpdates(succeeded);
 
                 AnimateSim("Exit");
