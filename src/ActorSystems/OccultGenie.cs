@@ -388,9 +388,9 @@ namespace Sims3.Gameplay.ActorSystems
             info.OccultProductVersion = ProductVersion.EP6;
             info.ShowAgeIcon = true;
             info.ShowGenderIcon = true;
-            // Motive overlays are hidden only for a freed genie. A lamp-bound genie's motives do
+            // Motive overlays are hidden only for a lamp-bound genie. A lamp-bound genie's motives do
             // not decay.
-            if (!this.IsTiedToLamp)
+            if (this.IsTiedToLamp)
             {
                 info.ShowMotiveOverlays = false;
             }
