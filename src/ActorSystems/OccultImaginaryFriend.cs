@@ -2823,7 +2823,7 @@ namespace Sims3.Gameplay.ActorSystems
 				OccultImaginaryFriend occ;
 				if (OccultImaginaryFriend.TryGetOccultFromSim(Target, out occ)) {
 					occ.MakeReal();
-					occ.AddToActiveHousehold(Actor);
+					occ.AddToActiveHousehold(Target);
 					occ.RebuildAppearance();
 				}
 
