@@ -101,10 +101,15 @@ namespace Sims3.Gameplay.ActorSystems
 		{
 			uint value;
 			reader.ReadUint32(kCurrentOccultTypes, out value, 0U);
-			// Values that are not defined enum members fall back to None. A combination of several
-			// flags is usually not a defined member, so a record holding more than one type loads
-			// as None.
-			if (Enum.IsDefined(typeof(OccultTypes), value))
+			// Values holding bits outside the defined enum members fall back to None; combinations
+			// of defined flags are kept.
+			uint occultMask = 0U;
+			foreach (OccultTypes definedType in Enum.GetValues(typeof(OccultTypes)))
+			{
+				occultMask |= (uint)definedType;
+			}
+
+			if ((value & ~occultMask) == 0U)
 			{
 				mCurrentOccultTypes = (OccultTypes)value;
 			}
@@ -637,11 +642,10 @@ namespace Sims3.Gameplay.ActorSystems
 
 		public string GetSleepFXName()
 		{
-			if (HasAnyOccultType())
+			if (HasAnyOccultType() && mOccultList != null && mOccultList.Count > 0)
 			{
-				// This indexes the list whenever any flag is set, so it depends on the list being
-				// non-empty whenever flags are, which MergeOccult and PrePackAddVampire do not
-				// ensure.
+				// The list is indexed only when it has an entry, since MergeOccult and
+				// PrePackAddVampire can set flags without one.
 				return mOccultList[0].SleepFX;
 			}
 
