@@ -1745,7 +1745,7 @@ namespace Sims3.Gameplay.ActorSystems
                 AnimateSim("Exit");
 
                 // Don't kill them unless they are currently able to die.
-                if (DiedFromTimeout && Actor.CanBeKilled())
+                if (mDehydratedToDeath && Actor.CanBeKilled())
                 {
                     Actor.Kill(SimDescription.DeathType.MermaidDehydrated, null, false);
                 }
