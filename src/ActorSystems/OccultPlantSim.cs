@@ -314,6 +314,7 @@ namespace Sims3.Gameplay.ActorSystems
                 sim.Motives.RemoveMotive(CommodityKind.BePlantSim);
                 sim.Motives.EnableMotive(CommodityKind.Bladder);
                 sim.Motives.EnableMotive(CommodityKind.Hunger);
+                sim.Motives.EnableMotive(CommodityKind.Hygiene);
                 sim.BuffManager.RemoveElement(BuffNames.PlantSimDehydrated);
                 sim.BuffManager.RemoveElement(BuffNames.PlantSimHydrated);
                 sim.TraitManager.RemoveElement(TraitNames.PlantSim);
@@ -329,7 +330,7 @@ namespace Sims3.Gameplay.ActorSystems
                 {
                     skinToneKey = mOldSkinToneKey;
                 }
-                simDes.SetSkinAndHairForAllOutfits(simDes.Age, skinToneKey, mOldSkinIndex, ResourceKey.kInvalidResourceKey, true, mOldHairColor);
+                simDes.SetSkinAndHairForAllOutfits(simDes.Age, skinToneKey, mOldSkinIndex, mOldHairStyle, mOldHairStyle == ResourceKey.kInvalidResourceKey, mOldHairColor);
 
                 // Reset the birth mark
                 simDes.RemoveBodyTypeFromAllOutfits(BodyTypes.BalloonAnimalBody);
@@ -411,8 +412,8 @@ namespace Sims3.Gameplay.ActorSystems
 
         /// <summary>
         /// Bladder and Hunger are set to full before they are disabled, so they stay frozen at 100.
-        /// Babies and toddlers also get Hygiene frozen at 100. OnRemoval enables Bladder and Hunger
-        /// again.
+        /// Babies and toddlers also get Hygiene frozen at 100. OnRemoval enables Bladder, Hunger and
+        /// Hygiene again.
         /// </summary>
         public override void CreateMotives(Sim sim, InteractionScorer scorer)
         {
