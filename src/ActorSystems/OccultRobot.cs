@@ -218,8 +218,6 @@ namespace Sims3.Gameplay.ActorSystems
                     cachedMotives.RemoveMotive(CommodityKind.Energy);
                     cachedMotives.RemoveMotive(CommodityKind.Bladder);
                     cachedMotives.RemoveMotive(CommodityKind.Hygiene);
-                    cachedMotives.RemoveMotive(CommodityKind.Social);
-                    cachedMotives.RemoveMotive(CommodityKind.Fun);
 
                     cachedMotives.CreateMotive(CommodityKind.BatteryPower);
                     cachedMotives.CreateMotive(CommodityKind.Maintenence);
@@ -500,8 +498,6 @@ namespace Sims3.Gameplay.ActorSystems
 			sim.Motives.RemoveMotive(CommodityKind.Energy);
 			sim.Motives.RemoveMotive(CommodityKind.Bladder);
 			sim.Motives.RemoveMotive(CommodityKind.Hygiene);
-			sim.Motives.RemoveMotive(CommodityKind.Social);
-			sim.Motives.RemoveMotive(CommodityKind.Fun);
 
 			sim.Motives.CreateMotive(CommodityKind.BatteryPower);
 			sim.Motives.CreateMotive(CommodityKind.Maintenence);
@@ -849,6 +845,11 @@ namespace Sims3.Gameplay.ActorSystems
 		/// </summary>
 		private ListenerAction OnConversationLeft(Event e)
 		{
+			if (e.Actor != mOwningSim)
+			{
+				return ListenerAction.Keep;
+			}
+
 			if (mSTCTimeoutAlarmHandle != AlarmHandle.kInvalidHandle)
 			{
 				mOwningSim.RemoveAlarm(mSTCTimeoutAlarmHandle);
