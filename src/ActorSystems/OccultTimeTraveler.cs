@@ -138,8 +138,11 @@ namespace Sims3.Gameplay.ActorSystems {
       public override void OnRemoval(SimDescription simDes) {
          Sim simInstance = simDes.CreatedSim;
          simDes.RemoveOutfit(OutfitCategories.Everyday, 0, true);
-         // Ageing comes back, but the traits set on addition stay.
+         // Ageing comes back and the hidden trait goes, but the other traits set on addition stay.
          simDes.AgingEnabled = true;
+         if (simDes.TraitManager != null) {
+            simDes.TraitManager.RemoveElement(TraitNames.TimeTravelerHiddenTrait);
+         }
          
 		 if (simInstance != null) {
             simInstance.SwitchToOutfitWithoutSpin(OutfitCategories.Everyday);
@@ -149,10 +152,9 @@ namespace Sims3.Gameplay.ActorSystems {
 				HudModel.OnSimAppearanceChanged(simInstance.ObjectId);
 			}
 
-            // Motive, hidden trait and topic exist only on a live Sim, so they are removed only
+            // Motive and topic exist only on a live Sim, so they are removed only
             // when one is present.
             simInstance.Motives.RemoveMotive(CommodityKind.BeTimeTraveler);
-            simInstance.TraitManager.RemoveElement(TraitNames.TimeTravelerHiddenTrait);
             ActiveTopic.RemoveTopicFromSim(simInstance, "Time Traveler");
 		 }
       }
