@@ -1113,6 +1113,8 @@ namespace Sims3.Gameplay.ActorSystems
                 smc.EnterState("x", "Enter");
                 smc.RequestState("x", "Play Animation");
                 smc.RequestState("x", "Exit");
+                smc.RemoveAllEventHandlers();
+                smc.Dispose();
 
                 ActiveTopic.AddToSim(Actor, "Wild Horse");
                 Actor.SwitchToOutfitWithoutSpin(Sim.ClothesChangeReason.Force, OutfitCategories.Everyday);
