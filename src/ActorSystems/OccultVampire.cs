@@ -245,9 +245,9 @@ namespace Sims3.Gameplay.ActorSystems
                     simDes.RemoveBodyTypeFromAllOutfits(BodyTypes.DentalAndBirthmarks);
                 }
                 createdSim.SwitchToOutfitWithoutSpin(Sim.ClothesChangeReason.Force, createdSim.CurrentOutfitCategory, true);
+                createdSim.TraitManager.RemoveElement(TraitNames.VampireHiddenTrait);
                 if (simDes.YoungAdultOrAbove)
                 {
-                    createdSim.TraitManager.RemoveElement(TraitNames.VampireHiddenTrait);
                     if (this.mVampireAlarmNight != Sims3.Gameplay.Utilities.AlarmHandle.kInvalidHandle)
                     {
                         createdSim.RemoveAlarm(this.mVampireAlarmNight);
@@ -407,7 +407,7 @@ namespace Sims3.Gameplay.ActorSystems
                     this.mOwningSim.SimDescription.FavoriteFood = FavoriteFoodType.Blood;
                     (Responder.Instance.HudModel as HudModel).OnSimFavoritesChanged(this.mOwningSim.ObjectId);
                 }
-                if (!this.mOwningSim.BuffManager.HasElement(BuffNames.TooMuchSun))
+                if (!this.mAppliedNightBenefits && !this.mOwningSim.BuffManager.HasElement(BuffNames.TooMuchSun))
                 {
                     // The tunables are multipliers, so one is subtracted to get the extra gain;
                     // with the default of 2 each category gets +1.
@@ -507,6 +507,7 @@ namespace Sims3.Gameplay.ActorSystems
             if (this.mPreyMapTag != null)
             {
                 this.mOwningSim.MapTagManager.RemoveTag(this.mPreyMapTag);
+                this.mPreyMapTag = null;
             }
             this.mHuntedSimDescription = null;
             this.mOwningSim.OccultManager.UpdateOccultUI();
@@ -870,6 +871,7 @@ namespace Sims3.Gameplay.ActorSystems
                 {
                     if (sim.LotCurrent != base.Actor.LotCurrent)
                     {
+                        World.ObjectSetVisualOverride(sim.ObjectId, eVisualOverrideTypes.None, null);
                         this.mHuntableSims.Remove(sim);
                     }
                 }
