@@ -1096,6 +1096,8 @@ namespace Sims3.Gameplay.ActorSystems
                         {
                             return false;
                         }
+                        mJig.SetPosition(position);
+                        mJig.SetForward(forward);
                     }
 
                     mJig.RegisterParticipants(Actor, Target);
