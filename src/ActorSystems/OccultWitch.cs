@@ -75,8 +75,8 @@ namespace Sims3.Gameplay.ActorSystems
 				ActiveTopic.AddToSim(owningSim, "Witch Topic");
 				Tutorialette.TriggerLesson(Lessons.WitchAbilities, owningSim);
 				owningSim.Motives.CreateMotive(CommodityKind.MagicFatigue);
-				// Magic fatigue starts at its minimum, so a new witch begins with no fatigue.
-				owningSim.Motives.SetValue(CommodityKind.MagicFatigue, owningSim.Motives.GetMin(CommodityKind.MagicFatigue));
+				// The magic motive starts at its maximum, so a new witch begins with full magic.
+				owningSim.Motives.SetValue(CommodityKind.MagicFatigue, owningSim.Motives.GetMax(CommodityKind.MagicFatigue));
 			}
 		}
 
