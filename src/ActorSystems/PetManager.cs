@@ -418,9 +418,8 @@ namespace Sims3.Gameplay.ActorSystems
                     if (simList != null && simList.Count > 0)
                     {
                         Sim simToPickSleepingSpotFrom = RandomUtil.GetRandomObjectFromList(simList);
-                        // When obj is non-null, ChangeSleepingSpot stores obj and ignores the bed
-                        // position.
-                        ChangeSleepingSpot(obj, simToPickSleepingSpotFrom.Bed.Position);
+                        // The bed position is stored as a position favorite, with no object.
+                        ChangeSleepingSpot(null, simToPickSleepingSpotFrom.Bed.Position);
                     }
                     break;
                 default:
