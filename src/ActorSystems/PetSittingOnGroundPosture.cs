@@ -149,7 +149,7 @@ namespace Sims3.Gameplay.ActorSystems
 			// requested.
 			mActor.Posture = mActor.Standing;
 			// This value becomes the result of PetStandFromSittingOnGround.Run.
-			return mActor.HasExitReason();
+			return !mActor.HasExitReason();
 		}
 
         /// <summary>
