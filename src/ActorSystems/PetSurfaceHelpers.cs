@@ -109,8 +109,8 @@ namespace Sims3.Gameplay.ActorSystems
                 partPetWasOccupying.SetContainedSim(null, petSurface.PartComponent);
             }
 
-            // Dereferenced without the null check above, so partPetWasOccupying must not be null.
-            ISittable sittable = partPetWasOccupying.Sittable;
+            // A null partPetWasOccupying has no seat or bed parts to release.
+            ISittable sittable = partPetWasOccupying != null ? partPetWasOccupying.Sittable : null;
             if (sittable != null)
             {
                 PartData part = sittable.PartComponent.GetPart(partPetWasOccupying.RoutingSlot[0]);
@@ -137,7 +137,7 @@ namespace Sims3.Gameplay.ActorSystems
                 }
             }
 
-            IBed bed = partPetWasOccupying.Container as IBed;
+            IBed bed = partPetWasOccupying != null ? partPetWasOccupying.Container as IBed : null;
             if (bed != null)
             {
                 PartData part = bed.PartComponent.GetPart(partPetWasOccupying.RoutingSlot[0]);
