@@ -1383,6 +1383,8 @@ namespace Sims3.Gameplay.ActorSystems
 				}
 			}
 
+			private bool mLookAtsDisabled;
+
 			protected override bool Run()
 			{
 				this.Actor.OnSocializedWith();
@@ -1408,6 +1410,7 @@ namespace Sims3.Gameplay.ActorSystems
 				}
 				this.Actor.SynchronizationLevel = Sim.SyncLevel.Routed;
 				this.Actor.LookAtManager.DisableLookAts();
+				this.mLookAtsDisabled = true;
 				if (!this.Actor.WaitForSynchronizationLevelWithSim(this.Target, Sim.SyncLevel.Routed, 40f))
 				{
 					return false;
@@ -1426,7 +1429,7 @@ namespace Sims3.Gameplay.ActorSystems
 
 			public override void Cleanup()
 			{
-				if (base.StandardEntryCalled)
+				if (base.StandardEntryCalled || this.mLookAtsDisabled)
 				{
 					this.Actor.LookAtManager.EnableLookAts();
 				}
