@@ -576,7 +576,7 @@ namespace Sims3.Gameplay.ActorSystems
 			HasBeenCanceled = true;
 			InteractionQueue queue = sim.InteractionQueue;
 			InteractionInstance cancelTransiton = GetCancelTransition();
-			if (cancelTransiton != null && cancelTransiton.InteractionDefinition == queue.GetHeadInteraction())
+			if (cancelTransiton != null && queue.GetHeadInteraction() != null && cancelTransiton.InteractionDefinition == queue.GetHeadInteraction().InteractionDefinition)
 			{
 				return;
 			}
