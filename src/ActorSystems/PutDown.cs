@@ -75,10 +75,14 @@ namespace Sims3.Gameplay.ActorSystems
 			Actor.Inventory.SetInUse(Target);
 			Actor.PlaySoloAnimation("a2o_object_genericSwipe_x", true);
 
-			// If parenting fails the character stays on the surface's use list and the item stays
-			// marked in use.
+			// If parenting fails the character leaves the surface's use list and the item is no
+			// longer marked in use.
 			if (!Target.ParentToSlot((IGameObject)nearestEmptySurface, nearestEmptySurfaceSlot.ContainmentSlot))
+			{
+				((IGameObject)nearestEmptySurface).RemoveFromUseList(Actor);
+				Actor.Inventory.SetNotInUse(Target);
 				return false;
+			}
 
 			// The item leaves the inventory only once it is on the slot, so a failed placement
 			// keeps it in the inventory.
@@ -253,15 +257,14 @@ namespace Sims3.Gameplay.ActorSystems
 				if (Actor.HasExitReason(ExitReason.Default))
 					return false;
 
-				// This branch retries the wider surface search after the same-room floor attempt
-				// and never tries the floor outside the room.
+				// This branch tries the floor outside the room after the same-room floor attempt.
 				if (TryToPlaceOnGround(true))
 					return true;
 
 				if (Actor.HasExitReason(ExitReason.Default))
 					return false;
 
-				if (TryToPlaceOnSurface(false))
+				if (TryToPlaceOnGround(false))
 					return true;
 			}
 
