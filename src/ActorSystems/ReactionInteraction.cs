@@ -195,10 +195,10 @@ namespace Sims3.Gameplay.ActorSystems
                 {
                     if (s.RoomId == obj.RoomId)
                     {
-                        // The reaction is passed by ref and never reset inside the loop, so a
-                        // trait reaction chosen for one Sim carries over to every later Sim in the
-                        // list.
-                        ReactionByTrait(s, sim, isNegative, ref reaction);
+                        // Each Sim starts from the requested reaction, so a trait reaction chosen
+                        // for one Sim does not carry over to later Sims in the list.
+                        ReactionTypes simReaction = reaction;
+                        ReactionByTrait(s, sim, isNegative, ref simReaction);
 
                         InteractionPriority priority = s.InheritedPriority();
                         // Only Sims whose inherited priority is below NonCriticalNPCBehavior
@@ -213,7 +213,7 @@ namespace Sims3.Gameplay.ActorSystems
                                 s.ThoughtBalloonManager.ShowBalloon(data);
                             }
 
-                            s.PlayReaction(reaction, new InteractionPriority(priorityLevel), obj, string.Empty, ResourceKey.kInvalidResourceKey, ThoughtBalloonAxis.kNeutral, reactionSpeed, BeforeReactionCallback, null, false, s.ReactionDefaultTimeout);
+                            s.PlayReaction(simReaction, new InteractionPriority(priorityLevel), obj, string.Empty, ResourceKey.kInvalidResourceKey, ThoughtBalloonAxis.kNeutral, reactionSpeed, BeforeReactionCallback, null, false, s.ReactionDefaultTimeout);
                         }
                     }
                 }
@@ -287,13 +287,17 @@ namespace Sims3.Gameplay.ActorSystems
         {
             // A Grumpy Sim replaces any reaction whose idle animation is marked Positive with
             // TraitGrumpy. A non-positive reaction, or one missing from sReactionAnimations,
-            // leaves mReactionType unchanged rather than setting it to the requested type.
+            // sets mReactionType to the requested type.
             if (Actor.TraitManager.HasElement(TraitNames.Grumpy))
             {
                 IdleAnimationInfo info;
                 if (IdleManager.sReactionAnimations.TryGetValue(reactionType, out info) && info.Positive)
                 {
                     mReactionType = ReactionTypes.TraitGrumpy;
+                }
+                else
+                {
+                    mReactionType = reactionType;
                 }
             }
             else
@@ -355,7 +359,7 @@ namespace Sims3.Gameplay.ActorSystems
         public void SetTimeout(float timeout, DateAndTime creationTime)
         {
             mTimeout = timeout;
-            mTimeoutTime = creationTime;
+            mTimeoutTime = SimClock.Add(creationTime, TimeUnit.Minutes, timeout);
         }
 
         public override bool Test()
@@ -386,8 +390,8 @@ namespace Sims3.Gameplay.ActorSystems
             }
 
             // A negative mTimeout disables the expiry check. Otherwise the reaction fails its test
-            // once the current time reaches mTimeoutTime, which SetTimeout takes as the creation
-            // time.
+            // once the current time reaches mTimeoutTime, which SetTimeout sets to the creation
+            // time plus the timeout.
             if (mTimeout >= 0 && !(SimClock.CurrentTime() < mTimeoutTime))
             {
                 return false;
