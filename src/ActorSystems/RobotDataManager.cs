@@ -318,7 +318,7 @@ namespace Sims3.Gameplay.ActorSystems
             if (IsRobotPart(instance))
             {
                 RobotDataManager.RobotPartData data = sDicitonary[instance];
-                if ((data.mPartFlags & 1) != 0)
+                if ((data.mPartFlags & (1U << (int)RobotParts.CABHoverVFX)) != 0)
                 {
                     return true;
                 }
