@@ -357,8 +357,8 @@ namespace Sims3.Gameplay.ActorSystems
 				}
 
 				// The line is re-sorted after the wait, so distance changes during the wait are
-				// seen before the place and timeout checks. Sorting can move this Sim to index 0
-				// ahead of the Sim being serviced.
+				// seen before the place and timeout checks. Sorting never moves this Sim ahead of
+				// the Sim being serviced at index 0.
 				if ((behavior & WaitBehavior.OrderByProximity) != 0)
 				{
 					SortLineByDistance(target);
@@ -548,7 +548,13 @@ namespace Sims3.Gameplay.ActorSystems
 		protected virtual void SortLineByDistance(IGameObject target)
 		{
 			// List.Sort is not stable: Sims at equal distance may swap places between sorts. Index
-			// 0 is not pinned, so the Sim being serviced can lose the head to a closer waiter.
+			// 0 is pinned, so the Sim being serviced keeps the head.
+			if (mQueue.Count < 2)
+			{
+				return;
+			}
+			QueueRecord head = mQueue[0];
+			mQueue.RemoveAt(0);
 			mQueue.Sort(
 				delegate(QueueRecord a, QueueRecord b)
 				{
@@ -556,6 +562,7 @@ namespace Sims3.Gameplay.ActorSystems
 					float bDistance = b.Sim.GetDistanceToObjectSquared(target);
 					return aDistance.CompareTo(bDistance);
 				});
+			mQueue.Insert(0, head);
 		}
 
 		/// <summary>
@@ -854,10 +861,14 @@ namespace Sims3.Gameplay.ActorSystems
 					Route testRoute = sim.CreateRoute();
 					RoutePlanResult routePlanResult = testRoute.PlanToPointRadialRange(door.Position, kMinimumRadialDistanceFromDoor, kMaximumRadialDistanceFromDoor, RouteDistancePreference.PreferNearestToRouteDestination, RouteOrientationPreference.NoPreference, door.LotCurrent.LotId, new int[] { adjoiningRoom });
 					// Only the candidate with the shortest planned distance is kept; others are
-					// disposed. A route that was best earlier but is later beaten is not disposed
+					// disposed. A route that was best earlier but is later beaten is disposed
 					// here.
 					if (routePlanResult.Succeeded() && routePlanResult.mDistanceTotal < shortestDistance)
 					{
+						if (route != null)
+						{
+							route.Dispose();
+						}
 						shortestDistance = routePlanResult.mDistanceTotal;
 						route = testRoute;
 					}
