@@ -1029,13 +1029,13 @@ namespace Sims3.Gameplay.ActorSystems
                             Actor.ClearExitReasons();
                         }
                     }
-                } while (!routed && tryAgainCount >= 0);
-                // If the Sim cannot reach the jig, its temperature is raised to exactly the thaw
+                } while (!routed && tryAgainCount > 0);
+                // If the Sim cannot reach the jig, its temperature is raised to just above the thaw
                 // threshold. That stops an immediate refreeze, because Test requires a value at or
-                // below the threshold and this value is equal to it.
+                // below the threshold and this value is above it.
                 if (!routed)
-                {//couldn't quite find a way to route to this place. set the sim's temp to the thaw threshold and return false.
-                    Actor.Motives.SetValue(CommodityKind.Temperature, kTemperatureThresholdToRemoveFrozenSolid);
+                {//couldn't quite find a way to route to this place. set the sim's temp just above the thaw threshold and return false.
+                    Actor.Motives.SetValue(CommodityKind.Temperature, kTemperatureThresholdToRemoveFrozenSolid + 1);
                     return false;
                 }
                 else
