@@ -287,7 +287,7 @@ namespace Sims3.Gameplay.ActorSystems
 		/// <summary>
 		/// Each stored name key is resolved against the static song tables through GetComposition,
 		/// so ParseSongData must already have filled those tables when this runs. A key with no
-		/// matching song resolves to null, and that null is added as is.
+		/// matching song resolves to null and is skipped.
 		/// </summary>
 		private bool ImportCompositions(IPropertyStreamReader reader, List<SingingInfo.SingingComposition> compositions, uint hashVal)
 		{
@@ -296,7 +296,10 @@ namespace Sims3.Gameplay.ActorSystems
 			for (int i = 0; i < array.Length; i++)
 			{
 				SingingInfo.SingingComposition composition = GetComposition(array[i]);
-				compositions.Add(composition);
+				if (composition != null)
+				{
+					compositions.Add(composition);
+				}
 			}
 			return true;
 		}
