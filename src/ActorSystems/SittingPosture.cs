@@ -286,14 +286,14 @@ namespace Sims3.Gameplay.ActorSystems
                     {
                         return 1.0f;
                     }
-                    else if (targetContainer.Parent == Container.Parent && Container.Parent != null)
+                    else if (targetContainer != null && targetContainer.Parent == Container.Parent && Container.Parent != null)
                     {
                         return 1.0f;
                     }
                     else if (Container.RoomId == target.RoomId
                         && Container.GetDistanceToObject(target) < Sim.MaxDistanceForGroupTalk
                         && Container.PointIsInVisionCone(target.Position)
-                        && (targetSim.Posture is Sim.StandingPosture || target.PointIsInVisionCone(Container.Position)))
+                        && ((targetSim != null && targetSim.Posture is Sim.StandingPosture) || target.PointIsInVisionCone(Container.Position)))
                     {
                         return 1.0f;
                     }
