@@ -757,8 +757,8 @@ namespace Sims3.Gameplay.ActorSystems
 
         #endregion
         /// <summary>
-        /// Destroys every chip whose owner can no longer be resolved, including uninstalled chips
-        /// lying in inventories, since Owner is null for them too.
+        /// Destroys every chip whose recorded owner can no longer be resolved; uninstalled chips
+        /// lying in inventories have no owner id and are kept.
         /// </summary>
         public static void NukeZombieTraitChips()
         {
@@ -767,7 +767,7 @@ namespace Sims3.Gameplay.ActorSystems
             // while it is being enumerated.
             foreach (TraitChip chip in Queries.GetObjects<TraitChip>())
             {
-                if (chip.Owner == null)
+                if (chip.mSimDescriptionId != 0ul && chip.Owner == null)
                 {
                     if (doomed == null)
                     {
