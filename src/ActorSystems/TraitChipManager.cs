@@ -145,7 +145,11 @@ namespace Sims3.Gameplay.ActorSystems
 		{
 			TraitChipStaticData data = GetStaticElement(traitChipName);
 
-			// Assumes the name has static data; an unknown name leaves data null.
+			// An unknown name has no static data and creates no chip.
+			if (data == null)
+			{
+				return null;
+			}
 			TraitChip traitChip = GlobalFunctions.CreateObjectOutOfWorld( data.MedatorName, ProductVersion.EP11) as TraitChip;
 			if (traitChip != null)
 			{
@@ -252,8 +256,8 @@ namespace Sims3.Gameplay.ActorSystems
 
 		public TraitChip GetTraitChip(int slot)
 		{
-			// The check allows slot == mNumTraitChipSlots, one past the unlocked range.
-			if ((slot < 0) || (slot > mNumTraitChipSlots))
+			// The check allows only the unlocked range.
+			if ((slot < 0) || (slot >= mNumTraitChipSlots))
 			{
 				return null;
 			}
@@ -273,13 +277,22 @@ namespace Sims3.Gameplay.ActorSystems
 		{
 			if (traitChip != null)
 			{
-				bool bResult = (slot >= 0) && (slot <= mNumTraitChipSlots);
+				bool bResult = (slot >= 0) && (slot < mNumTraitChipSlots);
 
 				if (bResult)
 				{
 					// Removing the same chip type first keeps mValues to one chip per name, and
 					// OnRemoved takes its effect off the Sim.
+					TraitChip oldChip = GetElement(traitChip.TraitChipName);
+					if ((oldChip != null) && (oldChip.TraitChipSlot >= 0) && (oldChip.TraitChipSlot < kNumTraitChipSlots) && (mTraitChipSlots[oldChip.TraitChipSlot] == oldChip))
+					{
+						mTraitChipSlots[oldChip.TraitChipSlot] = null;
+					}
 					RemoveElement((ulong)traitChip.TraitChipName);
+					if ((oldChip != null) && (oldChip != traitChip))
+					{
+						oldChip.Destroy();
+					}
 					mValues.Add((ulong)traitChip.TraitChipName, traitChip);
 
 					traitChip.TraitChipSlot = slot;
@@ -299,7 +312,7 @@ namespace Sims3.Gameplay.ActorSystems
 			TraitChip traitChipB = null;
 
 			// Only the slot array and each chip's TraitChipSlot change; mValues stays the same.
-			if ((slotA != slotB) && (slotA >= 0) && (slotA <= mNumTraitChipSlots) && (slotB >= 0) && (slotB <= mNumTraitChipSlots))
+			if ((slotA != slotB) && (slotA >= 0) && (slotA < mNumTraitChipSlots) && (slotB >= 0) && (slotB < mNumTraitChipSlots))
 			{
 				traitChipA = mTraitChipSlots[slotA];
 				traitChipB = mTraitChipSlots[slotB];
@@ -323,7 +336,7 @@ namespace Sims3.Gameplay.ActorSystems
 		{
 			TraitChip traitChip = null;
 
-			if ((slot >= 0) && (slot <= mNumTraitChipSlots))
+			if ((slot >= 0) && (slot < mNumTraitChipSlots))
 			{
 				traitChip = mTraitChipSlots[slot];
 
