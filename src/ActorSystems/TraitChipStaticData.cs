@@ -627,10 +627,10 @@ namespace Sims3.Gameplay.ActorSystems
 								uint count = RemoveComponent(sim, mComponents[i].mCount, typeof(ChipBlankSmall));
 								if (count < mComponents[i].mCount)
 								{
-									count += RemoveComponent(sim, mComponents[i].mCount, typeof(ChipBlankMedium));
+									count += RemoveComponent(sim, mComponents[i].mCount - count, typeof(ChipBlankMedium));
 									if (count < mComponents[i].mCount)
 									{
-										RemoveComponent(sim, mComponents[i].mCount, typeof(ChipBlankLarge));
+										RemoveComponent(sim, mComponents[i].mCount - count, typeof(ChipBlankLarge));
 									}
 								}
 							}
