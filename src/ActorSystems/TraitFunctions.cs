@@ -496,7 +496,7 @@ namespace Sims3.Gameplay.ActorSystems
                     item.Destroy();
                     item = null;
                 }
-                else if (!actor.Household.SharedFamilyInventory.Inventory.TryToAdd(item as IGameObject))
+                else if ((item != null) && !actor.Household.SharedFamilyInventory.Inventory.TryToAdd(item as IGameObject))
                 {
                     item.Destroy();
                     item = null;
