@@ -413,8 +413,8 @@ namespace Sims3.Gameplay.ActorSystems
 
 		/// <summary>
 		/// With no alarm running, starts one repeating alarm if any current trait wants items. With
-		/// an alarm already set, the call removes it and leaves the field at kInvalidHandle. A sim
-		/// with no instantiated Sim gets no alarm.
+		/// an alarm already set, the call removes it and then starts a new one if any current trait
+		/// still wants items. A sim with no instantiated Sim gets no alarm.
 		/// </summary>
 		public void AddDesireAlarm()
 		{
@@ -450,6 +450,7 @@ namespace Sims3.Gameplay.ActorSystems
 			{
 				s.RemoveAlarm(mTraitDesiredItemsAlarm);
 				mTraitDesiredItemsAlarm = Sims3.Gameplay.Utilities.AlarmHandle.kInvalidHandle;
+				AddDesireAlarm();
 			}
 		}
 
@@ -1124,6 +1125,7 @@ namespace Sims3.Gameplay.ActorSystems
 		public void AddRandomTrait(int NumberToAdd, bool duringGameplay)
 		{
 			bool result = false;
+			bool anyAdded = false;
 			List<Trait> traitList = new List<Trait>();
 
 			traitList.AddRange(sDictionary.Values);
@@ -1164,6 +1166,7 @@ namespace Sims3.Gameplay.ActorSystems
 									AddEffectiveness(s.SocialComponent, (TraitNames)trait.TraitGuid);
 								}
 
+								anyAdded = true;
 								NumberToAdd--;
 							}
 						}
@@ -1171,9 +1174,8 @@ namespace Sims3.Gameplay.ActorSystems
 				}
 			}
 
-			// result holds only the outcome of the last attempt, so motives are rebuilt only when
-			// the last tried trait was added.
-			if (result && s != null)
+			// Motives are rebuilt when any trait was added.
+			if (anyAdded && s != null)
 			{
 				s.Autonomy.RecreateAllMotives();
 				s.SocialComponent.UpdateTopicsForTraits();
@@ -1602,9 +1604,9 @@ namespace Sims3.Gameplay.ActorSystems
 					break;
 
 				case TraitNames.HatesJumpingPet:
-					// The sign differs from the other penalties. 1 minus the multiplier is added
-					// here, and the removal path subtracts the same amount.
-					actor.SkillManager.AddToSkillGainModifier(SkillNames.Jumping, (1f - TraitTuning.HatesJumpingSkillMultiplier));
+					// 1 minus the multiplier is subtracted here, and the removal path adds the
+					// same amount back.
+					actor.SkillManager.SubtractFromSkillGainModifier(SkillNames.Jumping, (1f - TraitTuning.HatesJumpingSkillMultiplier));
 					break;
 
 				case TraitNames.HunterPet:
@@ -1813,7 +1815,7 @@ namespace Sims3.Gameplay.ActorSystems
 					break;
 
 				case TraitNames.HatesJumpingPet:
-					actor.SkillManager.SubtractFromSkillGainModifier(SkillNames.Jumping, 1f - TraitTuning.HatesJumpingSkillMultiplier);
+					actor.SkillManager.AddToSkillGainModifier(SkillNames.Jumping, 1f - TraitTuning.HatesJumpingSkillMultiplier);
 					break;
 
 				case TraitNames.HunterPet:
@@ -1982,7 +1984,7 @@ namespace Sims3.Gameplay.ActorSystems
 		}
 
 		/// <summary>
-		/// Everything is looked up from a dictionary clone, not from the held instance. A reward
+		/// The held instance is used when present, otherwise a dictionary clone. A reward
 		/// trait adds its Score to lifetime happiness when removed. An unknown guid with a live Sim
 		/// throws on trait.Guid.
 		/// </summary>
@@ -2006,7 +2008,11 @@ namespace Sims3.Gameplay.ActorSystems
 
 		public override void RemoveElement(ulong guid)
 		{
-			Trait trait = GetTraitFromDictionary((TraitNames)guid);
+			Trait trait;
+			if (!mValues.TryGetValue(guid, out trait))
+			{
+				trait = GetTraitFromDictionary((TraitNames)guid);
+			}
 			
 			if (trait != null && trait.TraitListener != null)
 			{
