@@ -140,6 +140,7 @@ namespace Sims3.Gameplay.ActorSystems
                 {
                     FinishLinkedInteraction(true);
                     WaitForSyncComplete();
+                    StandardExit();
                     
                     return false;
                 }
