@@ -214,7 +214,7 @@ namespace Sims3.Gameplay.ActorSystems
                     }
 
                     if (actor.IsActiveSim)
-                        SetCursedScreenFX(instance.CurseStage, true);
+                        SetCursedScreenFX(instance.CurseStage, instance.CurseStage > 0);
                 }
                 else
                 {
