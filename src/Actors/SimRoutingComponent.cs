@@ -4283,7 +4283,7 @@ namespace Sims3.Gameplay.Actors
             }
 
             // route saves enough distance to consider subway use
-            if (subwayCheck || subwayEntryStartRoute.GetDistanceRemaining() + r.GetDistanceRemaining() < routeDistSimple + DistanceMustSaveInOrderToUseSubway)
+            if (subwayCheck || subwayEntryStartRoute.GetDistanceRemaining() + r.GetDistanceRemaining() < routeDistSimple - DistanceMustSaveInOrderToUseSubway)
             {
                 if (bestInRangeStation is IHoverTrainStation)
                 {
