@@ -683,12 +683,14 @@ namespace Sims3.Gameplay.Actors
                     List<GameObject> roomObjects = lotCurrent.GetObjectsInRoom<GameObject>(mSim.RoomId);
                     IAromainator[] aromainators = lotCurrent.GetObjects<IAromainator>();
                     // Aromainators elsewhere on the lot are added to the room's objects so they
-                    // count from any room. Taking the first N of the lot list assumes the in-room
-                    // ones come after the others.
-                    int aromainatorsOutsideRoom = aromainators.Length - lotCurrent.GetObjectsInRoom<IAromainator>(mSim.RoomId).Count;
-                    for (int j = 0; j < aromainatorsOutsideRoom; j++)
+                    // count from any room. Only those not already among the room's objects are
+                    // added.
+                    for (int j = 0; j < aromainators.Length; j++)
                     {
-                        roomObjects.Add((GameObject)aromainators[j]);
+                        if (!roomObjects.Contains((GameObject)aromainators[j]))
+                        {
+                            roomObjects.Add((GameObject)aromainators[j]);
+                        }
                     }
                     foreach (GameObject roomObject in roomObjects)
                     {
