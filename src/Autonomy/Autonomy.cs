@@ -856,6 +856,10 @@ namespace Sims3.Gameplay.Autonomy
 							return true;
 						}
 					}
+					catch (ResetException)
+					{
+						throw;
+					}
 					catch (Exception)
 					{
 						lot.Map.RemoveInteractionForObject(iop);
@@ -1733,7 +1737,7 @@ namespace Sims3.Gameplay.Autonomy
 			// The first hourly alarm is delayed to the start of the next hour, assuming Hours24 is
 			// the whole hour. At 14.25 hours the delay is 0.75.
 			float timeUntilBeginning = 1f - (SimClock.HoursPassedOfDay - SimClock.Hours24);
-			sOnceAnHourAlarm = AlarmManager.Global.AddAlarmRepeating(timeUntilBeginning, TimeUnit.Hours, MetaAutonomyManager.CalculateTotalDesiredNumSims, 1f, TimeUnit.Hours, "AutomomyManager.OnceAnHourAlarm", AlarmType.NeverPersisted, null);
+			sOnceAnHourAlarm = AlarmManager.Global.AddAlarmRepeating(timeUntilBeginning, TimeUnit.Hours, OnceAnHourCallback, 1f, TimeUnit.Hours, "AutomomyManager.OnceAnHourAlarm", AlarmType.NeverPersisted, null);
 		}
 
 		private static void OnceAnHourCallback()
@@ -1760,7 +1764,7 @@ namespace Sims3.Gameplay.Autonomy
 		public void OnLoadFixup(string name, Sim actor)
 		{
 			// Null situations left over from a load are removed before anything iterates the list.
-			while (mSituationComponent.Situations.Contains(null))
+			while (mSituationComponent != null && mSituationComponent.Situations.Contains(null))
 			{
 				mSituationComponent.Situations.Remove(null);
 			}
