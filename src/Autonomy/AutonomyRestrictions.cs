@@ -193,8 +193,8 @@ namespace Sims3.Gameplay.Autonomy
 
 		public static bool IsDefault()
 		{
-			// True if either level is normal, not only when both are.
-			return AutonomyRestrictions.sLevel == AutonomyLevel.Three || AutonomyRestrictions.sPetLevel == AutonomyLevel.Three;
+			// True only when both levels are normal.
+			return AutonomyRestrictions.sLevel == AutonomyLevel.Three && AutonomyRestrictions.sPetLevel == AutonomyLevel.Three;
 		}
 
 		public static bool IsMotiveDecayEnabled(Sim sim)
