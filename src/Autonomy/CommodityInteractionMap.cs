@@ -55,7 +55,7 @@ namespace Sims3.Gameplay.Autonomy
         private void Dispose( bool bFromDtor )
         {
 
-            if ( sAllMaps.Contains( this ) )
+            if ( !bFromDtor && sAllMaps.Contains( this ) )
             {
                 sAllMaps.Remove( this );
                 this.Source = null;
