@@ -46,6 +46,10 @@ namespace Sims3.Gameplay.Autonomy
 
 		public override string ToString()
 		{
+			if (this.InteractionObjectPair == null)
+			{
+				return base.ToString();
+			}
 			return this.InteractionObjectPair.ToString();
 		}
 	}
