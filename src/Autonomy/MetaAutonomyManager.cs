@@ -583,7 +583,7 @@ namespace Sims3.Gameplay.Autonomy
             {
                 // The target is checked before each pick, so a target of 0 creates no list at all
                 // and sHotSpots stays null.
-                if (sHotSpots != null && sHotSpots.Count >= targetHotSpots)
+                if (targetHotSpots <= 0 || (sHotSpots != null && sHotSpots.Count >= targetHotSpots))
                 { 
                     return;
                 }
@@ -613,7 +613,7 @@ namespace Sims3.Gameplay.Autonomy
         {
             while (candidates.Count != 0)
             {
-                if (sDeadZones != null && sDeadZones.Count >= targetDeadZones)
+                if (targetDeadZones <= 0 || (sDeadZones != null && sDeadZones.Count >= targetDeadZones))
                 { 
                     return;
                 }
