@@ -2823,6 +2823,10 @@ namespace Sims3.Gameplay.Autonomy
                     if (daycareWorkday.Daycare.OwnerDescription != null)
                     {
                         household = daycareWorkday.Daycare.OwnerDescription.Household; // its possible to get nulled out
+                        if (household == null)
+                        {
+                            return;
+                        }
                     }
                     else
                     {
