@@ -97,9 +97,9 @@ namespace Sims3.Gameplay.Autonomy
         // Adding a point at the default "far point" of 24 hours keeps the decay table from having a huge step after a certain number of hours.
         internal void AddPointFor24Hours()
         {
-            // Copies the first point's y to x = 24; this needs at least one point, and an existing
+            // Copies the last point's y to x = 24; this needs at least one point, and an existing
             // x = 24 is replaced.
-            Vector2 lastPoint = m_points[0];
+            Vector2 lastPoint = m_points[m_points.Count - 1];
             lastPoint.x = 24f;
             Add(lastPoint);
         }
