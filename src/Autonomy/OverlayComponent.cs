@@ -322,6 +322,11 @@ namespace Sims3.Gameplay.Autonomy
         /// </summary>
         public bool RequestOverlay(OverlayInstance oi, bool yield, AwarenessLevel level)
         {
+            if (mActiveOverlayInstances == null)
+            {
+                return false;
+            }
+
             if (!this.mOwner.Posture.AllowsOverlays())
             {
                 return false;
