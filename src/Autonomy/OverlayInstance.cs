@@ -138,10 +138,6 @@ namespace Sims3.Gameplay.Autonomy
 				if (!mOverlayStopRequested)
 				{
 					mOverlayData = OverlayComponent.GetOverlayData(mOverlay.ReactionName, Actor);
-					if (mOverlayData == null)
-					{
-						return;
-					}
 					CustomOverlayData customOverlayData = mOverlayData as CustomOverlayData;
 					bool canPlay = true;
 					bool disableLookAts = false;
