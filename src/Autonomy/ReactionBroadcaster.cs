@@ -615,7 +615,10 @@ namespace Sims3.Gameplay.Autonomy
 			if (this.mSimsReacting.ContainsKey(s) == false)
 			{
 				this.mSimsReacting.Add(s, s);
-				this.BroadcastingObject.LotCurrent.AddActiveBroadcaster(this);
+				if (this.BroadcastingObject.LotCurrent != null)
+				{
+					this.BroadcastingObject.LotCurrent.AddActiveBroadcaster(this);
+				}
 			}
 		}
 
@@ -800,12 +803,17 @@ namespace Sims3.Gameplay.Autonomy
 				SimsAlreadyConsidered.Clear();
 				SimsAlreadyConsidered = null;
 			}
-			if (mBroadcastingObject != null && mBroadcastingObject.LotCurrent != null)
+			if (mBroadcastingObject != null)
 			{
-				// Unregistering needs the object's current lot. If the object has no lot, it stays
-				// registered and keeps its reference.
-				mBroadcastingObject.LotCurrent.RemoveReaction(this);
-				mBroadcastingObject.LotCurrent.RemoveActiveBroadcaster(this);
+				// Unregistering uses the object's current lot, or the world lot if the object has
+				// no lot.
+				Lot lot = mBroadcastingObject.LotCurrent;
+				if (lot == null)
+				{
+					lot = LotManager.GetWorldLot();
+				}
+				lot.RemoveReaction(this);
+				lot.RemoveActiveBroadcaster(this);
 				mBroadcastingObject = null;
 			}
 			mOnEnterInteraction = null;
