@@ -1357,7 +1357,7 @@ namespace Sims3.Gameplay
 						// In the tutorial, the youngest selectable sim older than child is chosen,
 						// and a teen always replaces or beats older candidates; if none qualifies,
 						// tutorialSim stays null and reading CreatedSim throws.
-						if (tutorialSim == null || tutorialSim.Age == CASAgeGenderFlags.Teen || (currentSimDesc.Age < tutorialSim.Age && currentSimDesc.Age != CASAgeGenderFlags.Teen))
+						if (tutorialSim == null || (currentSimDesc.Age == CASAgeGenderFlags.Teen && tutorialSim.Age != CASAgeGenderFlags.Teen) || (currentSimDesc.Age < tutorialSim.Age && tutorialSim.Age != CASAgeGenderFlags.Teen))
 						{
 							if (!currentSimDesc.IsNeverSelectable)
 							{
