@@ -1332,6 +1332,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 					SocialJigOnePerson socialJigOnePerson = null;
 					if (!PerformanceCareer.CareerRouteToPerformanceJig(out socialJigOnePerson, this.Actor, "KitPerformerJig", (Slot)824351308u))
 					{
+						this.mJig = socialJigOnePerson;
 						this.Actor.AddExitReason(ExitReason.RouteFailed);
 						this.Actor.PlayRouteFailure();
 						return false;
