@@ -44,7 +44,7 @@ namespace Sims3.Gameplay.ActorSystems
                 string vfxName = (actor.SimDescription.Age != CASAgeGenderFlags.Child) ? "ep4PotionWearOff" : "ep4PotionWearOffChild";
                 VisualEffect wearOffEffect = VisualEffect.Create(vfxName);
                 wearOffEffect.ParentTo(actor, Sim.FXJoints.Spine0);
-                wearOffEffect.Start();
+                wearOffEffect.SubmitOneShotEffect(VisualEffect.TransitionType.SoftTransition);
             }
         }
     }
