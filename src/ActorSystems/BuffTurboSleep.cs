@@ -71,7 +71,7 @@ namespace Sims3.Gameplay.ActorSystems
                 string EffectString = sim.SimDescription.Age == CASAgeGenderFlags.Child ? "ep4PotionWearOffChild" : "ep4PotionWearOff";
                 VisualEffect visualEffect = VisualEffect.Create(EffectString);
                 visualEffect.ParentTo(sim, Sim.FXJoints.Spine0);
-                visualEffect.Start();
+                visualEffect.SubmitOneShotEffect(VisualEffect.TransitionType.SoftTransition);
             }
         }
 	}
