@@ -813,7 +813,7 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
 			{
 				rate += kCompletetionRateModifierMoodVeryHappy;
 			}
-			else if (sim.MoodManager.MoodFlavor == MoodFlavor.Elated)
+			else if (sim.MoodManager.MoodFlavor == MoodFlavor.Elated || sim.MoodManager.MoodFlavor == MoodFlavor.Fulfilled)
 			{
 				rate += kCompletetionRateModifierMoodElated;
 			}
