@@ -66,6 +66,11 @@ namespace Start.Tests
             {
                 Assert.True(dying.Kill(SimDescription.DeathType.Starve));
                 Host.Start.RunHours(6f);
+                // In the shared game the reaper's visit may run past six hours: up to six more, an hour at a time.
+                for (int hour = 0; hour < 6 && !dying.HasBeenDestroyed; hour++)
+                {
+                    Host.Start.RunHours(1f);
+                }
             }
             finally
             {
