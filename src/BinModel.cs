@@ -345,6 +345,8 @@ namespace Sims3.Gameplay
             {
                 // On an explicit Dispose the cleanup is already done, so the finalizer is
                 // suppressed. The finalizer itself does not call GC.SuppressFinalize.
+                UIManager.NewContentInstalled -= NewContentAdded;
+                CommandSystem.UnregisterCommand("freeRealEstate");
                 GC.SuppressFinalize(this);
             }
         }
