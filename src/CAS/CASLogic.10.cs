@@ -218,11 +218,11 @@ namespace Sims3.Gameplay.CAS {
 
             public override void Apply() {
                 CASLogic singleton = CASLogic.GetSingleton();
-                // The outfit and index are captured only on the first Apply. A redo runs after
-                // Undo has restored them, so capturing again would record the same values.
+                // The index is captured only on the first Apply. A redo runs after Undo has
+                // restored it, so capturing again would record the same value. The outfit is the
+                // one RemoveOutfit hands back below.
                 if (this.mFirstTime) {
                     this.mFirstTime = false;
-                    this.mOldOutfit = singleton.GetCurrentOutfit();
                     this.mOldIndex = singleton.OutfitIndex;
                 }
                 int num = this.mOldIndex;
@@ -235,7 +235,10 @@ namespace Sims3.Gameplay.CAS {
                 }
                 SimDescriptionCore simDescriptionCore = singleton.CurrentSimDescription as SimDescriptionCore;
                 if (simDescriptionCore != null) {
-                    simDescriptionCore.RemoveOutfit(this.mCategory, this.mIndex, false);
+                    SimOutfit removed = simDescriptionCore.RemoveOutfit(this.mCategory, this.mIndex, false);
+                    if (removed != null) {
+                        this.mOldOutfit = removed;
+                    }
                     singleton.CallRemoveOutfitEvent();
                 }
             }
