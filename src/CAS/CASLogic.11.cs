@@ -815,6 +815,7 @@ namespace Sims3.Gameplay.CAS
 
 			protected override void Initialize()
 			{
+				mSimIndex = CASLogic.GetSingleton().PreviewSimIndex;
 				AddStep(new CASLogic.SaveSimToWorldStep());
 			}
 
