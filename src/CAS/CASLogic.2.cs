@@ -421,14 +421,13 @@ namespace Sims3.Gameplay.CAS
             // Snap to the target once the offset reaches or passes it in the direction of travel.
             // Without this the offset would overshoot, because each step is sized by frame time
             // rather than by the distance left.
+            mCurrentSimOffset += elapsedSimOffset;
             if ((mSimOffsetDelta > 0f) && (mCurrentSimOffset >= mTargetSimOffset)
                 || (mSimOffsetDelta < 0f) && (mCurrentSimOffset <= mTargetSimOffset))
             {
                 mCurrentSimOffset = mTargetSimOffset;
                 CancelSimOffsetLerp();
-                return;
             }
-            mCurrentSimOffset += elapsedSimOffset;
 
             Vector3 positionOffset = new Vector3(0.0f, 0.0f, mCurrentSimOffset);
             float rotationAngle = CASController.Singleton.SimRotationAngle;
