@@ -52,12 +52,13 @@ namespace Sims3.Gameplay.CAS
             // gives a mutt and a chance of 1 always tries a purebred.
             if ((float)random.NextDouble() < pureBreedChance && sBreedOutfitDict.TryGetValue(builder.Species, out breedOutfits))
             {
-                // The outfit list is the shared one kept in sBreedOutfitDict. Removing from it
-                // here drops that breed from every later call until the table is loaded again.
+                // The outfit list is copied before a removal, so the shared one kept in
+                // sBreedOutfitDict keeps every breed for later calls.
                 CASController.BreedOutfit lBreedOutfit = breedOutfits[random.Next(breedOutfits.Count)];
                 if (sCreatePetBreedOutfitNames.Contains(lBreedOutfit.BreedOutfitName))
                 {
                     //We don't want to pull pure-bred create a pet breeds so remove it from the pool and keep trying other breeds.
+                    breedOutfits = new List<CASController.BreedOutfit>(breedOutfits);
                     breedOutfits.Remove(lBreedOutfit);
                     // There is only one retry, so a second pick can still land on a create-a-pet
                     // breed. If the list held a single entry, its removal leaves it empty and
@@ -533,10 +534,9 @@ namespace Sims3.Gameplay.CAS
 
 		private float GetFilteredFloat(float min, float max)
 		{
-			// num is half the width of the range and not its midpoint, so it matches the center
-			// only when min is 0. Values cluster at the ends because 1 - r² tends to stay close to
-			// 1.
-			float num = (max - min) / 2f;
+			// num is the midpoint of the range. Values cluster at the ends because 1 - r² tends to
+			// stay close to 1.
+			float num = (max + min) / 2f;
 			float num2 = RandomUtil.GetFloat(1f);
 			if (RandomUtil.CoinFlip())
 			{
