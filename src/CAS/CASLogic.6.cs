@@ -315,15 +315,15 @@ namespace Sims3.Gameplay.CAS
 
                 if (mRequestedIndex >= mCurrentIndex)
                 {
-                    mRequestedIndex -= mCurrentIndex;
+                    mRequestedIndex -= (mCurrentIndex - 1);
                 }
                 else
                 {
                     mCurrentIndex = 0;
                 }
 
-                // The current index is set to zero whichever branch runs.
-                mCurrentIndex = 0;
+                // The current index is set to one, just past the kept baseline, whichever branch runs.
+                mCurrentIndex = 1;
             }
 
             /// <summary>
@@ -919,7 +919,7 @@ namespace Sims3.Gameplay.CAS
                 else
                 {
                     // If these changed in any way we need to repopulate
-                    if (basePart.Key != mBasePart.Key)
+                    if (!sourceHSVs.ContainsKey(basePart.Key))
                     {
                         PopulateHSVs(partsToShift);
                         return;
