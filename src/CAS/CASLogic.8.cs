@@ -455,6 +455,10 @@ namespace Sims3.Gameplay.CAS
 				{
 				case BodyTypes.Hair:
 					singleton.mCurrentSimData.ActiveHairColors = mColors;
+					if (mIncludeEyebrows)
+					{
+						singleton.mCurrentSimData.ActiveEyebrowColor = mSingleColor;
+					}
 					break;
 				case BodyTypes.FacialHair:
 					// With the flag set, the beard follows the hair color and the stored
