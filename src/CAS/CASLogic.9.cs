@@ -193,7 +193,7 @@ namespace Sims3.Gameplay.CAS
                     {
                         return;
                     }
-                    var.Value = opacity.ToString();
+                    var.Value = MakeRenderSafeFloatString(opacity);
                     c.Process();
                     string presetString = CompositorUtil.GetPresetString(preset);
                     GetSingleton().ExecuteApplyPresetStringToPart(part, presetString);

@@ -966,7 +966,7 @@ namespace Sims3.Gameplay.CAS
                         maximumMaximumOpacity = 1.0f;
                     float randomScale = maximumMaximumOpacity - kPeltLayerOpacityMutation[2];
                     float randomScalar = (((float)rnd.NextDouble()) * randomScale) + kPeltLayerOpacityMutation[2];
-                    opacityVar.Value = randomScalar.ToString();
+                    opacityVar.Value = CASLogic.MakeRenderSafeFloatString(randomScalar);
                     hasMutated = true;
                 }
             }

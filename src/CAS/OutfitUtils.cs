@@ -1436,7 +1436,7 @@ namespace Sims3.Gameplay.CAS
 
 				if (variable.Type == Complate.Variable.Types.Float)
 				{
-					variable.Value = RandomGen.NextDouble().ToString();
+					variable.Value = CASLogic.MakeRenderSafeFloatString((float)RandomGen.NextDouble());
 				}
 				else if (variable.Type == Complate.Variable.Types.Pattern)
 				{
