@@ -143,7 +143,7 @@ namespace Sims3.Gameplay.CAS
 
 				// Captured before the loop because MakeCategoryAppropriate rewrites the builder's
 				// parts; this outfit is what gets put back afterwards.
-				SimOutfit newOutfit		= mCurrentSimData.GetOutfit( mCurrentOutfitCategory, 0 );
+				SimOutfit newOutfit		= mCurrentSimData.GetOutfit( mCurrentOutfitCategory, mCurrentOutfitIndex );
 
 				foreach(OutfitCategories cat in Enum.GetValues(typeof(OutfitCategories)))
 				{
@@ -694,6 +694,8 @@ namespace Sims3.Gameplay.CAS
 				CASController.BreedOutfit currentBreed = null;
 				uint groupId = ResourceUtils.ProductVersionToGroupId(ProductVersion.EP6);
 				XmlReader breedsReader = Simulator.ReadXml("CAPPetBreeds");
+				try
+				{
 				while (breedsReader.Read())
 				{
 					if (breedsReader.NodeType == XmlNodeType.Element)
@@ -788,6 +790,11 @@ namespace Sims3.Gameplay.CAS
 				if (currentBreedList != null)
 				{
 					currentBreedList.Sort(BreedComparison);
+				}
+				}
+				finally
+				{
+					breedsReader.Close();
 				}
 			}
 		}
