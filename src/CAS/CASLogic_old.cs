@@ -627,6 +627,10 @@ namespace Sims3.Gameplay.CAS
 		{
 			int context = -1;
 			SimDescription simDesc = CreateSimDescription(true);
+			if (simDesc == null)
+			{
+				return false;
+			}
 			simDesc.Description = description;
 			
 			RemoveRewardTraits(simDesc);
