@@ -606,9 +606,9 @@ namespace Sims3.Gameplay.CAS
 							break;
 						case CASAgeGenderFlags.Toddler:
 						case CASAgeGenderFlags.Child:
+						case CASAgeGenderFlags.Teen:
 							fxName = sChildWings[wingType];
 							break;
-						case CASAgeGenderFlags.Teen:
 						case CASAgeGenderFlags.YoungAdult:
 						case CASAgeGenderFlags.Adult:
 						case CASAgeGenderFlags.Elder:
@@ -945,13 +945,14 @@ namespace Sims3.Gameplay.CAS
 		}
 
 		/// <summary>
-		/// The talking effect is stopped but not disposed here, unlike in StopRobotFaceVFX.
+		/// The talking effect is stopped and disposed here, as in StopRobotFaceVFX.
 		/// </summary>
 		private void HandleStopTalkingVFX()
 		{
 			VisualEffect.OnEffectFinishedEventHandler -= TalkingCompleteEffectCallback;
 
 			mTalkingFaceVFX.Stop(VisualEffect.TransitionType.HardTransition);
+			mTalkingFaceVFX.Dispose();
 			mTalkingFaceVFX = null;
 
 			if (mRobotFaceVFX != null)
