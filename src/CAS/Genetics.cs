@@ -288,7 +288,7 @@ namespace Sims3.Gameplay.CAS
 		/// </summary>
 		public static object[] GeneticColors = new object[]
 		{
-			BlondeLight,BlondeYellow,BlondeStraw,BrownReddish,BrownDark,BrownVeryDark,BrownUltraDark,
+			BlondeLight,BlondeYellow,BlondeStraw,BrownReddish,BrownMedium,BrownDark,BrownVeryDark,BrownUltraDark,
 			BlackBrown,BlackGray,Black1,Black2
 		};
 
@@ -1152,8 +1152,8 @@ namespace Sims3.Gameplay.CAS
 					for (int numTraits2 = (grandparentPosTraits.Count + grandparentNegTraits.Count); !didAddTrait && (numTraits2 > 0); numTraits2 = (grandparentPosTraits.Count + grandparentNegTraits.Count))
 					{
 						List<float> weights = new List<float>();
-						Genetics.AddWeights(weights, grandparentPosTraits);
 						Genetics.AddWeights(weights, grandparentNegTraits);
+						Genetics.AddWeights(weights, grandparentPosTraits);
 
 						// Note that the weighted random method will mutate the weights list.
 						int traitIndex = RandomUtil.GetWeightedIndex(weights, rnd);
@@ -1207,8 +1207,8 @@ namespace Sims3.Gameplay.CAS
 					for (int numTraits2 = (parentPosTraits.Count + parentNegTraits.Count); !didAddTrait && (numTraits2 > 0); numTraits2 = (parentPosTraits.Count + parentNegTraits.Count))
 					{
 						List<float> weights = new List<float>();
-						Genetics.AddWeights(weights, parentPosTraits);
 						Genetics.AddWeights(weights, parentNegTraits);
+						Genetics.AddWeights(weights, parentPosTraits);
 
 						// Note that the weighted random method will mutate the weights list.
 						int traitIndex = RandomUtil.GetWeightedIndex(weights, rnd);
@@ -1674,7 +1674,7 @@ namespace Sims3.Gameplay.CAS
 
 			// An average mood of 0 falls in the Average band, since it is not below 0 and is below
 			// 31.
-			Genetics.AssignTraits(desc, femaleParent, maleParent, false, 0f, rnd);
+			Genetics.AssignTraits(desc, maleParent, femaleParent, false, 0f, rnd);
 		}
 
 		/// <summary>
@@ -2145,7 +2145,7 @@ namespace Sims3.Gameplay.CAS
 
 			Genetics.InheritFacialBlends(builder, parents, pregoRandom);
 			// Alien babies skip the random hair-style mutation and always try to inherit.
-			ResourceKey hairStyle = Genetics.InheritHairStyle(gender, mom, dad, pregoRandom, isAlien);
+			ResourceKey hairStyle = Genetics.InheritHairStyle(gender, dad, mom, pregoRandom, isAlien);
 			Genetics.InheritBodyShape(builder, parents, pregoRandom);
 
 			// These draws are taken at this point in the pregoRandom sequence. Moving them would
@@ -2235,11 +2235,11 @@ namespace Sims3.Gameplay.CAS
 					{
 						baby.TraitManager.AddRandomTrait(2 - customizeData.CurrentTraits.Count);
 					}
+				}
 
-					foreach (Trait trait in hiddenTraits)
-					{
-						baby.TraitManager.AddHiddenElement(trait.Guid);
-					}
+				foreach (Trait trait in hiddenTraits)
+				{
+					baby.TraitManager.AddHiddenElement(trait.Guid);
 				}
 
 				foreach (Trait trait in baby.TraitManager.List)
@@ -2554,6 +2554,7 @@ namespace Sims3.Gameplay.CAS
 				geneticParent = haveGenetics[geneticIndex].SimDescription;
 			}
 
+			fairydata = (geneticParent != null) ? geneticParent.SupernaturalData as CASFairyData : null;
 			if (fairydata != null)
 			{
 				wingshape = fairydata.WingType;
@@ -3154,6 +3155,7 @@ namespace Sims3.Gameplay.CAS
 				{
 					// A failed everyday cache aborts the whole sim. Every other outfit derives
 					// from it.
+					builder.Dispose();
 					return null;
 				}
 

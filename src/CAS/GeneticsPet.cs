@@ -423,7 +423,10 @@ namespace Sims3.Gameplay.CAS
 
             // An instance of 0 means caching failed. In that case no description is made.
             if (outfitKey.InstanceId == 0)
+            {
+                builder.Dispose();
                 return null;
+            }
 
             SimOutfit outfit = new SimOutfit(outfitKey);
 
