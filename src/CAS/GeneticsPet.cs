@@ -326,6 +326,8 @@ namespace Sims3.Gameplay.CAS
 
             AddAdditionalOutfitCategories(builder, category, desc);
 
+            builder.Dispose();
+
             desc.FirstName = firstName;
             desc.LastName = lastName;
             desc.Gender = gender;
@@ -667,6 +669,8 @@ namespace Sims3.Gameplay.CAS
             }
 
             Dictionary<ResourceKey, float> blendShape = CalculateBlendShapeInheritanceOutcome(target, adjustedParents, adjustedGrandParents, ResourceTypes.CurlShape, rnd);
+            if (blendShape == null)
+                return;
 
             float normalizationFactor = 1.0f;
             float blendShapeSum = 0f;
@@ -889,13 +893,13 @@ namespace Sims3.Gameplay.CAS
                                 break;
                             case PeltRegionConflictResolution.KeepCurrentSource:
                                 CASPartPreset mutatedPeltLayerKeep = new CASPartPreset(part, outfit.GetPartPreset(part.Key));
-                                peltLayerSortHelper.AddPeltRegion(peltRegion, ancestorId, mutatedPeltLayerKeep);
                                 MutateLayerColorOpacityAndType(mutatedPeltLayerKeep, false, false, false, false, rnd);
+                                peltLayerSortHelper.AddPeltRegion(peltRegion, ancestorId, mutatedPeltLayerKeep);
                                 break;
                             case PeltRegionConflictResolution.MergeColorOpacity:
                                 CASPartPreset mutatedPeltLayerMerge = new CASPartPreset(part, outfit.GetPartPreset(part.Key));
-                                peltLayerSortHelper.MergePeltRegions(peltRegion, mutatedPeltLayerMerge, rnd);
                                 MutateLayerColorOpacityAndType(mutatedPeltLayerMerge, false, false, false, false, rnd);
+                                peltLayerSortHelper.MergePeltRegions(peltRegion, mutatedPeltLayerMerge, rnd);
                                 break;
                         }
 
@@ -2229,8 +2233,18 @@ namespace Sims3.Gameplay.CAS
             CloneEyeColor(builder, eggLead, pregoRandom);
             CloneBasePeltLayer(builder, eggLead);
 
-            CloneBlendShape(builder, eggLead, ResourceTypes.FacialBlend);
-            CloneBlendShape(builder, eggLead, ResourceTypes.CurlShape);
+            Dictionary<ResourceKey, float> bodyBlends = CloneBlendShape(builder, eggLead, ResourceTypes.FacialBlend);
+            if (bodyBlends != null)
+            {
+                foreach (KeyValuePair<ResourceKey, float> pair in bodyBlends)
+                    builder.SetFacialBlend(pair.Key, pair.Value);
+            }
+            Dictionary<ResourceKey, float> curlBlends = CloneBlendShape(builder, eggLead, ResourceTypes.CurlShape);
+            if (curlBlends != null)
+            {
+                foreach (KeyValuePair<ResourceKey, float> pair in curlBlends)
+                    builder.SetFacialBlend(pair.Key, pair.Value);
+            }
 
             ClonePeltLayers(builder, eggLead, pregoRandom);
             CloneSpeciesSpecificParts(builder, eggLead, pregoRandom);
