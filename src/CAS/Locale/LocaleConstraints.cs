@@ -555,9 +555,10 @@ namespace Sims3.Gameplay.CAS.Locale
                 chance += (entry.chance == 0 ? 1f/(float)entries.Count : entry.chance);
                 if (val <= chance)
                 {
-                    if (entry.range > 1)
-                        blends = null;
-                    AddTentDistributionBlends(ref blends, entry.presetKey, entry.range);
+                    if (blends == null)
+                        blends = new Dictionary<ResourceKey, float>();
+                    if (!AddTentDistributionBlends(ref blends, entry.presetKey, entry.range))
+                        return false;
                     if (blends == null)
                         return false;
                     return true;
