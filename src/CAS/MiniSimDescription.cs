@@ -487,6 +487,9 @@ namespace Sims3.Gameplay.CAS {
 		bool SetMemberFields(SimDescription desc, bool updateOtherMiniRelationship) {
 			bool changed = false;
 			mHomeWorld = desc.HomeWorld;
+			// Taken before the reset below, so the comparison at the end picks up any flag gained
+			// or lost since the last refresh.
+			SimDescriptionStatus oldFlags = mStatusFlags;
 			// Every status bit except IsInstantiated is cleared, so each flag below is rebuilt
 			// from the live description. A flag the Sim no longer has does not survive a refresh.
 			mStatusFlags &= SimDescriptionStatus.IsInstantiated;
@@ -510,9 +513,6 @@ namespace Sims3.Gameplay.CAS {
 			}
 			mAgeGenderFlags = (CASAgeGenderFlags)desc.SimFlags;
 			mbAgingEnabled = desc.AgingEnabled;
-			// Taken after the reset above, so the comparison at the end picks up any flag gained
-			// or lost since the last refresh, apart from IsInstantiated.
-			SimDescriptionStatus oldFlags = mStatusFlags;
 			if (desc.Pregnancy != null) {
 				mStatusFlags |= SimDescriptionStatus.Pregnant;
 			}
@@ -713,11 +713,12 @@ namespace Sims3.Gameplay.CAS {
 					}
 				}
 			}
+			miniRel.DegreesKnown.Clear();
 			if ((other.CareerManager != null) && (other.CareerManager.DegreeManager != null)) {
 				foreach (IDegreeEntry degree in other.CareerManager.DegreeManager.GetCompletedDegreeEntries()) {
 					if (info.KnowsDegree((AcademicDegreeNames)degree.DegreeGuid)) {
-						// DegreesKnown is not cleared before this loop, so when an existing entry
-						// is refreshed, degrees already recorded stay in the list.
+						// DegreesKnown is cleared before this loop, so each refresh rebuilds the
+						// list from the degrees known now.
 						miniRel.DegreesKnown.Add((AcademicDegreeNames)degree.DegreeGuid);
 					}
 				}
