@@ -731,6 +731,7 @@ namespace Sims3.Gameplay.CAS
 				return source.Key;
 			}
 
+			bool ownsBuilder = (builder == null);
 			if (builder == null)
 			{
 				builder = new SimBuilder();
@@ -745,6 +746,10 @@ namespace Sims3.Gameplay.CAS
 
 			string simName = (simDesc != null) ? simDesc.FullName : "";
 			ResourceKey key = builder.CacheOutfit("ApplyUniformToOutfit_" + uniformLogName + "_" + simName);
+			if (ownsBuilder)
+			{
+				builder.Dispose();
+			}
 
 			return key;
 		}
@@ -779,7 +784,7 @@ namespace Sims3.Gameplay.CAS
 		{
 			if (simDescription == null || !simDescription.OccultManager.DisallowClothesChange())
 			{
-				ResourceKey key = ApplyUniformToOutfit(source, uniform, simDescription, uniformLogName);
+				ResourceKey key = ApplyUniformToOutfit(source, uniform, simDescription, uniformLogName, builder);
 				return TryGenerateSimOutfit(key, out resultOutfit);
 			}
 
@@ -819,6 +824,7 @@ namespace Sims3.Gameplay.CAS
                 return source.Key;
             }
 
+            bool ownsBuilder = (builder == null);
             if (builder == null)
             {
 				builder = new SimBuilder();
@@ -832,6 +838,10 @@ namespace Sims3.Gameplay.CAS
 			SetOutfit(builder, uniform, simDesc, uniformComponentMask);
 
 			ResourceKey key = builder.CacheOutfit("ApplyUniformToOutfit_" + uniformLogName + "_" + simDesc.FullName);
+			if (ownsBuilder)
+			{
+				builder.Dispose();
+			}
 
 			return key;
 		}
@@ -3713,6 +3723,7 @@ namespace Sims3.Gameplay.CAS
 				}
 			}
 			sim.SimDescription.PreSurgeryFacialBlends = nativeFacialBlends; 
+			builder.Dispose();
 		}
 		
 		public static void RestoreFace(Sim sim)
@@ -3849,6 +3860,9 @@ namespace Sims3.Gameplay.CAS
 						for (index = 0; index < count; index++)
 						{
 							specialOutfits[index] = simDesc.GetSpecialOutfitKeyForIndex(index);
+						}
+						for (index = 0; index < count; index++)
+						{
 							if (specialOutfits[index] != 0)
 							{
 								simDesc.RemoveSpecialOutfit(specialOutfits[index]);
