@@ -881,7 +881,15 @@ namespace Sims3.Gameplay.CAS
 						break;
 					// Types other than vampire and werewolf have no parts removed here.
 					default:
-						break;
+						return;
+				}
+				// RemoveBodyTypeOnAllOutfits loads every outfit into the builder in turn, so the
+				// outfit on display is loaded again.
+				SimOutfit current = CASLogic.GetSingleton().mCurrentSimData.GetOutfit(CASLogic.GetSingleton().OutfitCategory, CASLogic.GetSingleton().OutfitIndex);
+				if (current != null)
+				{
+					CASLogic.GetSingleton().mBuilder.Clear();
+					CASLogic.GetSingleton().ExecuteSetOutfit(current);
 				}
 			}
 

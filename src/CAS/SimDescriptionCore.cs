@@ -119,12 +119,16 @@ namespace Sims3.Gameplay.CAS
             ClearOutfits(true);
             CopyAllOutfits(sdCore);
 
-            // These arrays and colour objects are shared with the source, not copied. A later
-            // in-place edit such as the ActiveColor setters touches both descriptions.
-            mHairColors = sdCore.mHairColors;
-            mEyebrowColor = sdCore.mEyebrowColor;
-            mBodyHairColor = sdCore.mBodyHairColor;
-            mFacialHairColors = sdCore.mFacialHairColors;
+            // These arrays and colour objects are copied from the source. A later in-place edit
+            // such as the ActiveColor setters touches only this description.
+            mHairColors = sdCore.HairColors;
+            mEyebrowColor = new GeneticColor(sdCore.mEyebrowColor);
+            mBodyHairColor = new GeneticColor(sdCore.mBodyHairColor);
+            mFacialHairColors = new GeneticColor[sdCore.mFacialHairColors.Length];
+            for (int i = 0; i < mFacialHairColors.Length; i++)
+            {
+                mFacialHairColors[i] = new GeneticColor(sdCore.mFacialHairColors[i]);
+            }
 
             mBeardUsesHairColor = sdCore.mBeardUsesHairColor;
             mEyebrowsUseHairColor = sdCore.mEyebrowsUseHairColor;
@@ -642,11 +646,11 @@ namespace Sims3.Gameplay.CAS
                 return changed;
             }
 
-            // This walks mOutfits whatever map was passed in. The parameter is only tested for
-            // null.
-            foreach (OutfitCategories category in mOutfits.Keys)
+            // This walks the map that was passed in.
+            bool isMaternity = (outfits == mMaternityOutfits);
+            foreach (OutfitCategories category in outfits.Keys)
             {
-                ArrayList outfitsIn = mOutfits[category] as ArrayList;
+                ArrayList outfitsIn = outfits[category] as ArrayList;
 
                 if (outfitsIn != null)
                 {
@@ -680,7 +684,7 @@ namespace Sims3.Gameplay.CAS
                             // The old outfit is removed and the rebuilt one inserted at the same
                             // index i, so positions and any index references stay put. If caching
                             // fails, the outfit is removed and not replaced.
-                            RemoveOutfit(category, i, true);
+                            RemoveOutfit(category, i, true, isMaternity);
 
                             // Category and index are part of the cache name so outfits rebuilt in
                             // one pass get distinct names.
@@ -689,7 +693,7 @@ namespace Sims3.Gameplay.CAS
                             if (key != ResourceKey.kInvalidResourceKey)
                             {
                                 SimOutfit newOutfit = new SimOutfit(key);
-                                AddOutfit(newOutfit, category, i);
+                                AddOutfit(newOutfit, category, i, isMaternity);
                                 changed = true;
                             }
                         }
@@ -698,6 +702,7 @@ namespace Sims3.Gameplay.CAS
                         // outfit to keep parts from leaking into the next one.
                         outfitComponents.Clear();
                     }
+                    outfitComponents.Dispose();
                 }
             }
             return changed;
@@ -1537,8 +1542,10 @@ namespace Sims3.Gameplay.CAS
                         {
                             SimOutfit outfit = outfits[i] as SimOutfit;
 
-                            // The builder is never reset between outfits, so removals pile up
-                            // across iterations. The result is cached even if nothing was removed.
+                            // The builder is reset and loaded with each outfit before removal.
+                            // The result is cached even if nothing was removed.
+                            builder.Clear();
+                            OutfitUtils.SetOutfit(builder, outfit, this);
                             foreach (CASPart part in outfit.Parts)
                             {
                                 if (part.BodyType == bodyType)
@@ -1607,6 +1614,7 @@ namespace Sims3.Gameplay.CAS
                         builder.SkinToneIndex = skinToneIndex;
 
                         ResourceKey key = builder.CacheOutfit(string.Format("RebuiltOccult_{0}_{1}", category, i));
+                        builder.Dispose();
 
                         SimOutfit newOutfit = new SimOutfit(key);
 
