@@ -1405,8 +1405,9 @@ namespace Sims3.Gameplay.CAS
                         ltrWeights, kRomanticRelationshipStates, out probability);
                     
                     ltr.ForceChangeState(newLiking);
-                    // Only simA.Partner is assigned here.
+                    // Both Sims are assigned as each other's partner.
                     simA.Partner = simB;
+                    simB.Partner = simA;
                     ltr.AddInteractionBit(LongTermRelationship.InteractionBits.Kissed);
 
                     if (child != null)
