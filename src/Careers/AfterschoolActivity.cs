@@ -815,7 +815,7 @@ namespace Sims3.Gameplay.Careers
 					{
 						if (isActorChild)
 						{
-							if (activitySkill.SkillLevel >= activitySkill.MaxSkillLevel)
+							if (!activity.HasHadRecitalOffered && activitySkill.SkillLevel >= activitySkill.MaxSkillLevel)
 							{
 								bool recitalSuccessfullyOffered = om.AddOpportunityNow(recitalOppName, true, false);
 
@@ -861,7 +861,7 @@ namespace Sims3.Gameplay.Careers
 							// aging up. It only runs while aging is enabled, because with aging
 							// off the remaining-days value does not count down toward a real
 							// age-up.
-							if (actorYearsUntilAgingUpInStatDays <= kDaysBeforeAgingTrigger)
+							if (!activity.HasHadRecitalOffered && actorYearsUntilAgingUpInStatDays <= kDaysBeforeAgingTrigger)
 							{
 								bool recitalSuccessfullyOffered = om.AddOpportunityNow(recitalOppName, true, false);
 
