@@ -453,12 +453,12 @@ namespace Sims3.Gameplay.Careers
         /// </summary>
         protected override void OnPromoteDemote(CareerLevel oldLevel, CareerLevel newLevel)
         {
-            base.OnPromoteDemote(oldLevel, newLevel);
-
             if (oldLevel != null)
             {
                 RemoveHoldMeetingInteractionForSim(oldLevel.PromotionRewardData);
             }
+
+            base.OnPromoteDemote(oldLevel, newLevel);
 
             if (newLevel.Level >= 10)
             {
