@@ -474,6 +474,13 @@ namespace Sims3.Gameplay.Careers
                 return false;
             }
 
+            // The pension confirmation is asked before the old job is left, so declining it keeps
+            // the current job.
+            if (RetiredCareer != null && RetiredCareer.Guid == newCareer.Guid && (showUserInterface || isActiveSelectableSim) && !Occupation.ShowYesNoCareerOptionDialog(Localization.LocalizeString(mSimDescription.IsFemale, "Gameplay/Careers/Career:ConfirmPensionLoss", mSimDescription, RetiredCareer.CareerName)))
+            {
+                return false;
+            }
+
             string text2;
             // School is not treated as a job to leave here. Any other current job is left as a
             // transfer before the new one is assigned.
@@ -491,9 +498,9 @@ namespace Sims3.Gameplay.Careers
                         return false;
                     }
 
-                    // This dereferences sim. The branch is reached when showUserInterface is set
-                    // even if no Sim is instantiated.
-                    if (sim.GetCurrentOutfitCategoryFromOutfitInGameObject() == OutfitCategories.Career)
+                    // The branch is reached when showUserInterface is set even if no Sim is
+                    // instantiated, so sim is checked first.
+                    if (sim != null && sim.GetCurrentOutfitCategoryFromOutfitInGameObject() == OutfitCategories.Career)
                     {
                         sim.PushSwitchToOutfitInteraction(Sim.ClothesChangeReason.Force, OutfitCategories.Everyday);
                     }
@@ -507,15 +514,10 @@ namespace Sims3.Gameplay.Careers
                 mJob.LeaveJob(false, Career.LeaveJobReason.kTransfered);
             }
 
-            // Taking any job ends the pension. The confirmation dialog appears only when rejoining
-            // the career the Sim retired from.
+            // Taking any job ends the pension. The confirmation dialog, asked earlier, appears only
+            // when rejoining the career the Sim retired from.
             if (RetiredCareer != null)
             {
-                if (RetiredCareer.Guid == newCareer.Guid && (showUserInterface || isActiveSelectableSim) && !Occupation.ShowYesNoCareerOptionDialog(Localization.LocalizeString(mSimDescription.IsFemale, "Gameplay/Careers/Career:ConfirmPensionLoss", mSimDescription, RetiredCareer.CareerName)))
-                {
-                    return false;
-                }
-
                 RetirementKillPension();
             }
 
