@@ -207,6 +207,7 @@ namespace Sims3.Gameplay.Careers
 			{
 				mHomeLotMapTag = new HomeLotMapTag(mSim.LotHome, mSim);
 				mCurrentObject = interactingObject;
+				mCurrentCareerLocation = null;
 				mCurrentState = CareerSelectionStates.Details;
 				if (CameraController.GetControllerType() == CameraControllerType.ObjectViewer)
 				{
