@@ -195,12 +195,15 @@ namespace Sims3.Gameplay.Careers
 					else
 					{
 						ReactionTypes reaction = RandomUtil.GetRandomObjectFromList(kNegativeReactions);
-						actor.PlayReaction
+						if (!actor.PlayReaction
 							(reaction, new InteractionPriority(kReactionPriority),
 							mOwner, null, moodlet, ThoughtBalloonAxis.kDislike,
 							ReactionSpeed.NowOrLater, null, OnSimReactedNegative,
 							false,
-							actor.ReactionDefaultTimeout, (moodlet != ResourceKey.kInvalidResourceKey), false);
+							actor.ReactionDefaultTimeout, (moodlet != ResourceKey.kInvalidResourceKey), false))
+						{
+							mWaitingToReact.Remove(actor);
+						}
 					}
 				}
 			}
@@ -271,7 +274,7 @@ namespace Sims3.Gameplay.Careers
 						InteractionQueue queue = actor.InteractionQueue;
 						// The paired photo is only tried when the Sim has at most one queued
 						// interaction. If the queue is busier nothing is pushed, and the Sim is
-						// not removed from the waiting list on this path.
+						// removed from the waiting list.
 						if (queue != null && queue.Count <= 1)
 						{
 							InteractionInstance currentInteraction = queue.GetCurrentInteraction();
@@ -289,6 +292,10 @@ namespace Sims3.Gameplay.Careers
 								mWaitingToReact.Remove(actor);
 							}
 						}
+						else
+						{
+							mWaitingToReact.Remove(actor);
+						}
 						break;
 					case ReactionToCelebrity.Undefined:
 					default:
@@ -298,16 +305,23 @@ namespace Sims3.Gameplay.Careers
 			}
 			else
 			{
-				// If a reaction is already queued nothing is played here, and the Sim is not
-				// removed from the waiting list on this path.
+				// If a reaction is already queued nothing is played here, and the Sim is
+				// removed from the waiting list.
 				if (actor.InteractionQueue.HasInteractionOfType(ReactionInteraction.Singleton) == false)
 				{
 					ReactionTypes reaction = RandomUtil.GetRandomObjectFromList(kPositiveReactions);
-					actor.PlayReaction
+					if (!actor.PlayReaction
 						(reaction, new InteractionPriority(kReactionPriority),
 						mOwner, string.Empty, ResourceKey.kInvalidResourceKey, ThoughtBalloonAxis.kLike,
 						ReactionSpeed.NowOrLater, null, OnSimReactedNoticedCelebrityPositive, false,
-						actor.ReactionDefaultTimeout);
+						actor.ReactionDefaultTimeout))
+					{
+						mWaitingToReact.Remove(actor);
+					}
+				}
+				else
+				{
+					mWaitingToReact.Remove(actor);
 				}
 			}
 		}
