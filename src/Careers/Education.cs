@@ -335,7 +335,7 @@ namespace Sims3.Gameplay.Careers
                     // only while in Education; the per-level metric check is skipped in that case.
                     if (Actor != null)
                     {
-                        containsGiveLecturesMetric = a == Actor && a.Occupation.mCareerGuid == OccupationNames.Education;
+                        containsGiveLecturesMetric = a == Actor && a.Occupation != null && a.Occupation.mCareerGuid == OccupationNames.Education;
                     }
                     else
                     {
