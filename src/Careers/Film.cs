@@ -439,14 +439,24 @@ namespace Sims3.Gameplay.Careers
 			Sim ownerSim = OwnerSim;
 
 			ownerSim.SimDescription.RemoveOutfits(OutfitCategories.Career, true);
-			// Keeps drawing a random costume until one produces a career outfit. It leaves with no
+			// Draws random costumes, each at most once, until one produces a career outfit. It leaves with no
 			// outfit when no costume list exists for the current level.
+			List<CostumeData> untried = null;
 			while (ownerSim.SimDescription.GetOutfitCount(OutfitCategories.Career) == 0)
 			{
 				List<CostumeData> stack2;
 				if (sCostumeDictionary != null && sCostumeDictionary.TryGetValue(CurLevel.Level, out stack2) && (stack2.Count > 0))
 				{
-					CostumeData data = RandomUtil.GetRandomObjectFromList<CostumeData>(stack2);
+					if (untried == null)
+					{
+						untried = new List<CostumeData>(stack2);
+					}
+					if (untried.Count == 0)
+					{
+						break;
+					}
+					CostumeData data = RandomUtil.GetRandomObjectFromList<CostumeData>(untried);
+					untried.Remove(data);
 					ResourceKey careerCostumeKey = data.GetCareerCostumeKey(age, gender);
 					SimOutfit outfit;
 					string header = string.Empty;
