@@ -637,22 +637,21 @@ namespace Sims3.Gameplay.Careers
         }
 
         /// <summary>
-        /// Toggles the alarm: it is added when none exists and the level can interview, otherwise
-        /// any existing alarm is removed. Calling it while an alarm exists and the level still
-        /// qualifies removes that alarm.
+        /// Rebuilds the alarm: any existing alarm is removed, then a new one is added when the
+        /// level can interview, so a level that still qualifies keeps a daily rollover.
         /// </summary>
         private void UpdateReportsAndReviewsAlarm()
         {
-            if (mUpdateReportsandReviewsHandle == AlarmHandle.kInvalidHandle && CanInterview())
+            if (mUpdateReportsandReviewsHandle != AlarmHandle.kInvalidHandle)
+            {
+                AlarmManager.Global.RemoveAlarm(mUpdateReportsandReviewsHandle);
+                mUpdateReportsandReviewsHandle = AlarmHandle.kInvalidHandle;
+            }
+            if (CanInterview())
             {
                 // Fires daily at the level's finish time and is persisted with the save, so the
                 // counts roll over once per day even across loads.
                 mUpdateReportsandReviewsHandle = AlarmManager.Global.AddAlarmDay(CurLevel.FinishTime(), DaysOfTheWeek.All, ReportsAndReviewsCallback, "Journalism - Reports And Reviews Metric", AlarmType.AlwaysPersisted, OwnerDescription);
-            }
-            else if (mUpdateReportsandReviewsHandle != AlarmHandle.kInvalidHandle)
-            {
-                AlarmManager.Global.RemoveAlarm(mUpdateReportsandReviewsHandle);
-                mUpdateReportsandReviewsHandle = AlarmHandle.kInvalidHandle;
             }
         }
 
@@ -698,8 +697,8 @@ namespace Sims3.Gameplay.Careers
 			{
 				CompletedStorySubjects = new List<SimDescription>();
 			}
-			// The alarm is only set up when none is held, so a repeated startup does not hit the
-			// removal branch of UpdateReportsAndReviewsAlarm.
+			// The alarm is only set up when none is held, so a repeated startup keeps the alarm
+			// already held.
 			if (mUpdateReportsandReviewsHandle == AlarmHandle.kInvalidHandle)
 			{
 				UpdateReportsAndReviewsAlarm();
