@@ -138,7 +138,7 @@ namespace Sims3.Gameplay.Careers
                     }
                     else
                     {
-                        Career.ShowOccupationTNS(LocalizeString(Career.OwnerDescription.IsFemale, "BuildCaseSuccessText"));
+                        Career.ShowOccupationTNS(LocalizeString(Career.OwnerDescription.IsFemale, "BuildCaseFailureText"));
                         // Only relationships with sims whose current occupation is LawEnforcement
                         // lose liking. With the default -10, every such relationship drops by 10
                         // each time a case fails.
@@ -534,11 +534,11 @@ namespace Sims3.Gameplay.Careers
                 mBeeperEventsThisWeek = 0;
             }
             
-            if (mBeeper != null && mBeeperEventsThisWeek < kMaxBeeperEventsPerWeek && RandomUtil.RandomChance(kChanceOfBeeperGoingOff))
+            if (mBeeper != null && OwnerDescription.CreatedSim != null && mBeeperEventsThisWeek < kMaxBeeperEventsPerWeek && RandomUtil.RandomChance(kChanceOfBeeperGoingOff))
             {
                 // Schedule a beeper event to start during non-work hours
                 float hoursToWait = RandomUtil.GetFloat(HoursUntilWork - kHoursToWorkWhenPaged);
-                // The alarm belongs to CreatedSim, which is not null-checked here.
+                // The alarm belongs to CreatedSim, so it is only added while the sim is instantiated.
                 // BeeperEventHandler checks all its conditions again when it fires, because things
                 // may have changed in the meantime.
                 OwnerDescription.CreatedSim.AddAlarm(hoursToWait, TimeUnit.Hours, BeeperEventHandler, "Law Enforcement Career Beeper event", AlarmType.AlwaysPersisted);
@@ -984,8 +984,7 @@ namespace Sims3.Gameplay.Careers
                 SimsReported = new List<SimDescription>();
             }
 
-            // The alarm is added only if there is none yet. Otherwise UpdateReportsAlarm would see
-            // a valid handle and remove the alarm.
+            // The alarm is added only if there is none yet; an alarm already held is kept.
             if (mUpdateReportsHandle == AlarmHandle.kInvalidHandle)
             {
                 UpdateReportsAlarm();
@@ -1061,9 +1060,8 @@ namespace Sims3.Gameplay.Careers
 
         private void UpdateReportsAlarm()
         {
-            // This works as a toggle. With no alarm and a level that allows interviews, an alarm
-            // is added. With an existing alarm, it is removed. A level that allows interviews but
-            // already has an alarm loses it.
+            // With no alarm and a level that allows interviews, an alarm is added. An existing
+            // alarm is removed, and then added again if the level allows interviews.
             if (mUpdateReportsHandle == AlarmHandle.kInvalidHandle && CanInterview())
             {
                 // The alarm fires daily at the level's finish time, so each day's reports are
@@ -1074,6 +1072,7 @@ namespace Sims3.Gameplay.Careers
             {
                 AlarmManager.Global.RemoveAlarm(mUpdateReportsHandle);
                 mUpdateReportsHandle = AlarmHandle.kInvalidHandle;
+                UpdateReportsAlarm();
             }
         }
 
