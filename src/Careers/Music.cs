@@ -185,7 +185,7 @@ namespace Sims3.Gameplay.Careers
             // through IsCelebrity.
             base.SetLevel(level);
 
-            if (level.BranchName == "ElectricRock" && level.Level >= kRockWorshipInteractionLevel)
+            if (level.BranchName == "ElectricRock" && level.Level >= kRockWorshipInteractionLevel && OwnerDescription.CreatedSim != null)
             {                
                 ActiveTopic.AddToSim(OwnerDescription.CreatedSim, "Career Music");                
             }
@@ -194,10 +194,10 @@ namespace Sims3.Gameplay.Careers
             // ElectricRock.
             if (level.BranchName == "ElectricRock" && level.Level >= kRockIdleLevel)
             {
-                OwnerDescription.CreatedSim.TraitManager.AddHiddenElement(TraitNames.Rocker);
+                OwnerDescription.TraitManager.AddHiddenElement(TraitNames.Rocker);
             }
 
-            if (level.BranchName == "Symphonic" && level.Level >= kSymphonicWorshipInteractionLevel)
+            if (level.BranchName == "Symphonic" && level.Level >= kSymphonicWorshipInteractionLevel && OwnerDescription.CreatedSim != null)
             {
                 ActiveTopic.AddToSim(OwnerDescription.CreatedSim, "Career Music");
             }
