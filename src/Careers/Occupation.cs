@@ -3208,6 +3208,7 @@ namespace Sims3.Gameplay.Careers
                     {
                         if (TryCreateJobForCustomer(jobCreationSpec, curLevelStaticData))
                         {
+                            sChanceToIgnoreCooldown = 0;
                             break;
                         }
                     }
@@ -3908,25 +3909,21 @@ namespace Sims3.Gameplay.Careers
             OccupationTaskEvent sct = (e as OccupationTaskEvent);
             if (sct == null)
             {
-                this.mTaskEventListener = null;
                 return ListenerAction.Keep;
             }
             Sim sim = (sct.Actor as Sim);
             if (sim == null)
             {
-                this.mTaskEventListener = null;
                 return ListenerAction.Keep;
             }
             Occupation occupation = sim.Occupation;
             if (occupation == null)
             {
-                this.mTaskEventListener = null;
                 return ListenerAction.Keep;
             }
             TaskId taskId = sct.TaskId;
             if (taskId == TaskId.NoTask)
             {
-                this.mTaskEventListener = null;
                 return ListenerAction.Keep;
             }
             if (sim != this.OwnerSim)
