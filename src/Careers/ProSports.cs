@@ -782,7 +782,7 @@ namespace Sims3.Gameplay.Careers
                 }
                 mGameDayTakeHomeCarpool = null;
             }
-            if (mGameDayEarlyWarningBeforeStartHandle != AlarmHandle.kInvalidHandle)
+            if (!HasWinLossRecordMetric() && mGameDayEarlyWarningBeforeStartHandle != AlarmHandle.kInvalidHandle)
             {
                 AlarmManager.Global.RemoveAlarm(mGameDayEarlyWarningBeforeStartHandle);
                 mGameDayEarlyWarningBeforeStartHandle = AlarmHandle.kInvalidHandle;
@@ -1130,7 +1130,7 @@ namespace Sims3.Gameplay.Careers
             }
             // A regular shift still ahead or in progress today means zero days until work, and the
             // next work is not a game.
-            if ((float)dateAndTime.Hour <= CurLevel.FinishTime())
+            if ((CurLevel.DaysToWork & daysOfTheWeek) != DaysOfTheWeek.None && (float)dateAndTime.Hour <= CurLevel.FinishTime())
             {
                 mNextWorkIsGameDay = false;
                 return 0;
