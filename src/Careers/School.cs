@@ -1199,7 +1199,7 @@ namespace Sims3.Gameplay.Careers
                }
 
                Sim simToVisit;
-               if (RandomUtil.RandomChance(SchoolTuning.BringSomeoneHomeFriendChance) && friendsWhoCanBeVisited.Count > 0)
+               if (RandomUtil.RandomChance(SchoolTuning.VisitSomeonesHouseFriendChance) && friendsWhoCanBeVisited.Count > 0)
                {
                   simToVisit = RandomUtil.GetRandomObjectFromList(friendsWhoCanBeVisited);
                }
@@ -3068,7 +3068,7 @@ namespace Sims3.Gameplay.Careers
                if (!anyGraduatesEnRoute || Actor.HasExitReason(ExitReason.StageComplete))
                {
                   // The table may have emptied during the wait.
-                  if (sGraduatingSims.Count > 0)
+                  if (sGraduatingSims != null && sGraduatingSims.Count > 0)
 			      {
                      Actor.RemoveExitReason(ExitReason.StageComplete);
                      ActiveStage = GetStages()[1];
@@ -3084,6 +3084,12 @@ namespace Sims3.Gameplay.Careers
 
          private void WaitingLoopDel(StateMachineClient smc, LoopData loopData)
          {
+            // The table may have emptied during the wait; then nobody is en route.
+            if (sGraduatingSims == null)
+            {
+               Actor.AddExitReason(ExitReason.StageComplete);
+               return;
+            }
             bool anyGraduatesEnRoute = false;
             foreach (GraduationInformation graduation in sGraduatingSims.Values)
             {
