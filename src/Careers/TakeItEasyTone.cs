@@ -114,7 +114,7 @@ namespace Sims3.Gameplay.Careers
             {
                 // Medical slacking reports the elapsed time as TV watching for event listeners.
                 EventTracker.SendEvent(new TimePassedEvent(EventTypeId.kWatchedTv,
-                Career.OwnerDescription.CreatedSim, null, totalTime));
+                Career.OwnerDescription.CreatedSim, null, deltaTime));
             }
         }
     }
