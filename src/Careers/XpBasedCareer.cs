@@ -137,9 +137,9 @@ namespace Sims3.Gameplay.Careers
 			bool promoted = false;
             // Each pass subtracts the current goal and levels up, so one large gain can climb
             // several levels; the goal is re-read after every level because overmax goals grow. A
-            // goal of -1 (no level data) would keep this loop true forever, since mXp stays at or
+            // goal of zero or below (no level data) ends the loop at once, since mXp stays at or
             // above zero.
-            while (mXp >= goalXpForCurrentLevel)
+            while (goalXpForCurrentLevel > 0f && mXp >= goalXpForCurrentLevel)
 			{
 				// Carries the leftover XP into the next level. With a goal of 100 and mXp of 250,
 				// two level-ups leave 50, assuming the next goal is also 100.
@@ -310,8 +310,8 @@ namespace Sims3.Gameplay.Careers
                         }
                     }
                 }
-				// occupationData is dereferenced here without the null check used above.
-				if (skillMultiplier > 1.0f + occupationData.XpGainMultiplierFromSkillContributionMax)
+				// The cap applies only when the career static data exists.
+				if (occupationData != null && skillMultiplier > 1.0f + occupationData.XpGainMultiplierFromSkillContributionMax)
 				{
 					skillMultiplier = 1.0f + occupationData.XpGainMultiplierFromSkillContributionMax;
 				}
@@ -353,9 +353,9 @@ namespace Sims3.Gameplay.Careers
 					mOvermaxLevel = 0;
 				}
 			}
-			// GenerateRewardsAndLevelUpTNS also plays the sting in live mode, so a normal level-up
-			// can call PlayLevelUpSting twice.
-			if (GameStates.IsLiveState)
+			// GenerateRewardsAndLevelUpTNS plays the sting for normal levels in live mode, so only
+			// overmax level-ups play it here.
+			else if (GameStates.IsLiveState)
 			{
 				PlayLevelUpSting();
 			}
