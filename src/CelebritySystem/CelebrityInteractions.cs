@@ -100,15 +100,17 @@ namespace Sims3.Gameplay.CelebritySystem
             StartStages();
             BeginCommodityUpdates();
             bool succeeded = DoLoop(ExitReason.Default);
-            // The chosen celebrity is needed only after the loop, so leaving early here skips
-            // EndCommodityUpdates even though the stages have already run.
+            // The chosen celebrity is needed only after the loop, so leaving early here must still
+            // end the commodity updates begun above.
             if (SelectedObjects == null)
             {
+                EndCommodityUpdates(false);
                 return false;
             }
             SimDescription selectedSimDescription = SelectedObjects[0] as SimDescription;
             if (selectedSimDescription == null)
             {
+                EndCommodityUpdates(false);
                 return false;
             }
             // A celebrity without an instantiated sim cannot receive the buff or the relationship
@@ -116,6 +118,7 @@ namespace Sims3.Gameplay.CelebritySystem
             Sim selectedSim = selectedSimDescription.CreatedSim;
             if (selectedSim == null)
             {
+                EndCommodityUpdates(false);
                 return false;
             }
             if (succeeded)
