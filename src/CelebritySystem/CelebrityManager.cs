@@ -1155,7 +1155,7 @@ namespace Sims3.Gameplay.CelebritySystem
             {
                 string levelUpText = LocalizeSpreadsheetString(ownerSim.IsFemale, tnsKey, LevelName, ownerSim);
                 StyledNotification.Format format = new StyledNotification.Format(levelUpText,
-                    ObjectGuid.InvalidObjectGuid, ownerSim.ObjectId, StyledNotification.NotificationStyle.kGameMessageNegative);
+                    ObjectGuid.InvalidObjectGuid, ownerSim.ObjectId, StyledNotification.NotificationStyle.kGameMessagePositive);
                 StyledNotification.Show(format);
             }
 
