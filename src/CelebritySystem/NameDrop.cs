@@ -134,7 +134,7 @@ namespace Sims3.Gameplay.CelebritySystem {
                         // Each candidate must have a relationship with the actor whose long-term
                         // liking meets the threshold.
                         Relationship relationship = Relationship.Get(playerSim, simDescription, false);
-                        if (relationship.LTR.Liking >= minimumLtrLiking) {
+                        if (relationship != null && relationship.LTR.Liking >= minimumLtrLiking) {
                             namedropableCelebrities.Add(simDescription);
                         }
                     }
