@@ -113,11 +113,11 @@ namespace Sims3.Gameplay.CelebritySystem {
 
                 int currentPieMenuOptionCount = 0;
 
-                // As with skills, "<=" permits one more best choice than the tunable, so up to six
+                // Best choices are capped at the tunable, so up to five
                 // with the defaults.
                 for (int bestChoiceIndex = 0; ((bestChoiceIndex < listForBestChoiceOccupations.Count) &&
-                    (currentPieMenuOptionCount <= TalkAboutOccupation.kMaximumNumberOfBestChoiceOccupationsInPieMenu) &&
-                    (currentPieMenuOptionCount <= TalkAboutOccupation.kMaximumNumberOfOccupationsInPieMenu));
+                    (currentPieMenuOptionCount < TalkAboutOccupation.kMaximumNumberOfBestChoiceOccupationsInPieMenu) &&
+                    (currentPieMenuOptionCount < TalkAboutOccupation.kMaximumNumberOfOccupationsInPieMenu));
                     ++currentPieMenuOptionCount, ++bestChoiceIndex)
                 {
                     ImpressMerticTuple tuple = listForBestChoiceOccupations[bestChoiceIndex];
