@@ -87,12 +87,12 @@ namespace Sims3.Gameplay.CelebritySystem {
 
                 int skillOptionIndex = 0;
 
-                // The "<=" checks allow one more best-choice option than the tunable; with the
-                // default 5 up to six can be added.
+                // The checks allow at most as many best-choice options as the tunable; with the
+                // default 5 up to five can be added.
                 for (int bestChoiceIndex = 0;
                     ((bestChoiceIndex < listForBestChoiceSkills.Count) &&
-                    (skillOptionIndex <= TalkAboutSkill.kMaximumNumberOfBestChoiceSkillsInPieMenu) &&
-                    (skillOptionIndex <= TalkAboutSkill.kMaximumNumberOfSkillsInPieMenu));
+                    (skillOptionIndex < TalkAboutSkill.kMaximumNumberOfBestChoiceSkillsInPieMenu) &&
+                    (skillOptionIndex < TalkAboutSkill.kMaximumNumberOfSkillsInPieMenu));
                     ++skillOptionIndex, ++bestChoiceIndex)
                 {
                     ImpressMerticTuple tuple = listForBestChoiceSkills[bestChoiceIndex];
