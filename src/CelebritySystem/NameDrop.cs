@@ -44,8 +44,7 @@ namespace Sims3.Gameplay.CelebritySystem {
             public const int kCelebrityColumnWidth = 120;
 
             /// <summary>
-            /// Set only by the bool constructor; GetPath uses it in place of its argument, so the
-            /// default Singleton localizes as male.
+            /// Set only by the bool constructor; GetPath localizes with its own argument.
             /// </summary>
             bool mIsFemale;
 
@@ -66,7 +65,7 @@ namespace Sims3.Gameplay.CelebritySystem {
             }
 
             public override string[] GetPath( bool isFemale ) {
-                return new string[] { CelebrityManager.GetLocalizedImpressPieMenuPath(mIsFemale) };
+                return new string[] { CelebrityManager.GetLocalizedImpressPieMenuPath(isFemale) };
             }
 
             public override void PopulatePieMenuPicker( ref InteractionInstanceParameters parameters, out

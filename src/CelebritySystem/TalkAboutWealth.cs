@@ -21,8 +21,7 @@ namespace Sims3.Gameplay.CelebritySystem {
             const string kLocalizationKeyNotRichEnough = "NotRichEnough";
 
             /// <summary>
-            /// Stored only by the bool constructor; GetPath uses it in place of its own argument,
-            /// so the parameterless form localizes as male.
+            /// Stored only by the bool constructor; GetPath localizes with its own argument.
             /// </summary>
             bool mIsFemale;
 
@@ -44,7 +43,7 @@ namespace Sims3.Gameplay.CelebritySystem {
             }
 
             public override string[] GetPath( bool isFemale ) {
-                return new string[] { CelebrityManager.GetLocalizedImpressPieMenuPath(mIsFemale) };
+                return new string[] { CelebrityManager.GetLocalizedImpressPieMenuPath(isFemale) };
             }
 
             /// <summary>
