@@ -810,11 +810,11 @@ namespace Sims3.Gameplay.ChildAndTeenUpdates
 				BoardingSchoolData.sBoardingSchoolDataList.TryGetValue(CurrentSchoolType, out boardingSchoolData);
 				if (simDescription != null && boardingSchoolData != null)
 				{
-					if (simDescription.Child)
+					if (simDescription.ChildOrBelow || simDescription.Teen)
 					{
 						// The student's current age decides which level the graduation counts for:
-						// a child records an elementary graduation, anyone older a high-school
-						// one.
+						// a teen (just aged up from child) records an elementary graduation, anyone
+						// older a high-school one.
 						mGraduatedElementary = CurrentSchoolType;
 					}
 					else
