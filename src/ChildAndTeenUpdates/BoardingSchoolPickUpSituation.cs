@@ -255,7 +255,7 @@ namespace Sims3.Gameplay.ChildAndTeenUpdates
                 BoardingSchool.BoardingSchoolData result;
                 if(BoardingSchool.BoardingSchoolData.sBoardingSchoolDataList.TryGetValue(Actor.SimDescription.BoardingSchool.CurrentSchoolType, out result))
                 {
-                    Actor.ShowTNSIfSelectable(Localization.LocalizeGenderString("Gameplay/ChildAndTeenUpdates/BoardingSchool:LeavingForSchoolTNS", new object[] { Actor.IsFemale,Actor.IsFemale,Localization.LocalizeString(result.SchoolNameKey, new object[0])}), StyledNotification.NotificationStyle.kGameMessageNegative, Actor.ObjectId);
+                    Actor.ShowTNSIfSelectable(Localization.LocalizeGenderString("Gameplay/ChildAndTeenUpdates/BoardingSchool:LeavingForSchoolTNS", new object[] { Actor,Actor,Localization.LocalizeString(result.SchoolNameKey, new object[0])}), StyledNotification.NotificationStyle.kGameMessageNegative, Actor.ObjectId);
                 }
                 // Disposed in Cleanup, so reactions stop once this interaction ends.
                 mLeaveForSchoolBroadcaster = new ReactionBroadcaster(Actor, kLeaveForSchoolBroadcasterParams, OnEnterCallback);
