@@ -101,9 +101,9 @@ namespace Sims3.Gameplay.ChildAndTeenUpdates
                 DaysOfTheWeek dayOfTheWeek = SimClock.CurrentDayOfWeek;
                 DaysOfTheWeek day;
 
-                // Compares the whole current hour with a fractional target; at 13:xx with a target
-                // of 13.4, 13 < 13.4, so today is still chosen.
-                if (SimClock.CurrentTime().Hour >= hour)
+                // Compares the fractional current hour with the fractional target, so a target
+                // already passed within the current hour is not chosen for today.
+                if (SimClock.HoursPassedOfDay >= hour)
                 {
                     //
                     // Too late for today, set the alarm for the next weekend day.
@@ -410,7 +410,7 @@ namespace Sims3.Gameplay.ChildAndTeenUpdates
                 {
                     SimDescription childSimDescription = g.SimDescription;
                     
-                    if ((childSimDescription != null) && childSimDescription.Child)
+                    if ((childSimDescription != null) && childSimDescription.Child && !childSimDescription.IsDead)
                     {
                         Sim child = childSimDescription.CreatedSim;
                         
