@@ -1069,11 +1069,12 @@ namespace Sims3.Gameplay.ChildAndTeenUpdates
 
             ApplyRebelliousBuff(mOwner, BuffNames.FightThePower, Origin.FromSneakingOut);
 
-            if (mSneakingOnHomeLotListener != null)
+            if (mSneakingFromHomeLotListener != null)
             {
                 EventTracker.RemoveListener(mSneakingFromHomeLotListener);
                 mSneakingFromHomeLotListener = null;
             }
+            ClearEventListener(ref mSneakingOnHomeLotListener);
             // This listener fires on each of the owner's lot moves and keeps itself until the
             // owner is back home.
             mSneakingOnHomeLotListener = EventTracker.AddListener(EventTypeId.kEventSimMovedToLot, new ProcessEventDelegate(ReturnHomeFromSneakOut), mOwner);
