@@ -313,9 +313,9 @@ namespace Sims3.Gameplay.ChildAndTeenUpdates
 		}
 
 		/// <summary>
-		/// Does nothing once the alarm is set, so rewards are granted once per dream. The start
-		/// time moves forward by the required hours each call; waking before that point returns
-		/// with no buff and no alarm.
+		/// Does nothing once the alarm is set, so rewards are granted once per dream. Waking
+		/// before the required hours have passed since the start time returns with no buff and
+		/// no alarm.
 		/// </summary>
 		public void OnWakeUpFromDream()
 		{
@@ -325,8 +325,8 @@ namespace Sims3.Gameplay.ChildAndTeenUpdates
 			}
 			// Example: a dream starting at 22:00 with 4 required hours pays off only on waking at
 			// 02:00 or later.
-			mDreamStartTime = SimClock.Add(mDreamStartTime, TimeUnit.Hours, kHoursRequiredToDream);
-			if (!(SimClock.CurrentTime() >= mDreamStartTime))
+			DateAndTime dreamEndTime = SimClock.Add(mDreamStartTime, TimeUnit.Hours, kHoursRequiredToDream);
+			if (!(SimClock.CurrentTime() >= dreamEndTime))
 			{
 				return;
 			}
