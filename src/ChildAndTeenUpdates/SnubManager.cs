@@ -296,9 +296,11 @@ namespace Sims3.Gameplay.ChildAndTeenUpdates
                 ActiveTopic.AddToSim(Actor, "IsSnubbing");
                 Actor.mSnubManager.mListOfSnubTargets = new List<ulong>();
             }
-            // Each call adds the id again, so snubbing the same target twice leaves a duplicate
-            // that one StopSnubbing will not fully remove.
-            Actor.mSnubManager.mListOfSnubTargets.Add(Target.SimDescription.SimDescriptionId);                
+            // The id is added only once, so a single StopSnubbing fully removes the target.
+            if (!Actor.mSnubManager.mListOfSnubTargets.Contains(Target.SimDescription.SimDescriptionId))
+            {
+                Actor.mSnubManager.mListOfSnubTargets.Add(Target.SimDescription.SimDescriptionId);
+            }
 
             // true also cancels the interaction running now, so any social with the target ends at
             // once.
