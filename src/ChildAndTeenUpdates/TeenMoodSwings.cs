@@ -210,7 +210,7 @@ namespace Sims3.Gameplay.ChildAndTeenUpdates
 
             protected override bool Run()
             {
-                TeenMoodSwings.GiveTeenMoodSwing(this.Actor);
+                TeenMoodSwings.GiveTeenMoodSwing(this.Target);
                 return true;
             }
 
