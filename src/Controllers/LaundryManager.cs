@@ -233,6 +233,17 @@ namespace Sims3.Gameplay.Controllers
 			// a multiplier of 1.5 applies 360.
 			timeoutToApply *= laundryManager.mTimeoutMultiplier;
 
+			// A Sim who changed out of the buff earlier resumes with the duration saved for them.
+			float savedTimeout;
+			if (laundryManager.mFreshClothingTimeouts.TryGetValue(actor.SimDescription.SimDescriptionId, out savedTimeout))
+			{
+				if (savedTimeout <= 0f)
+				{
+					return;
+				}
+				timeoutToApply = savedTimeout;
+			}
+
 			// Actor is wearing clean laundry.
 			actor.BuffManager.AddElement(buffName, timeoutToApply, Origin.FromCleanLaundry);
 			BuffInstance bi = actor.BuffManager.GetElement(buffName);
