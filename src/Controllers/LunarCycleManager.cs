@@ -108,6 +108,9 @@ namespace Sims3.Gameplay.Controllers
 
             AlarmManager.Global.RemoveAlarm(mSunRiseAlarm);
             mSunRiseAlarm = AlarmHandle.kInvalidHandle;
+
+            AlarmManager.Global.RemoveAlarm(mZombieAlarm);
+            mZombieAlarm = AlarmHandle.kInvalidHandle;
         }
 
         private static void TriggerLunarLighting()
