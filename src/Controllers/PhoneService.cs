@@ -188,6 +188,10 @@ namespace Sims3.Gameplay.Controllers
         private void RegisterPhoneInternal(IPhone phone)
         {
             PhoneCall pendingCall = null;
+            if (mPhones.Contains(phone))
+            {
+                return; // Do nothing
+            }
 
             // A phone that is already registered is ignored. Otherwise a newly registered phone
             // joins the first incoming call that is ringing on another phone, if the call is valid
