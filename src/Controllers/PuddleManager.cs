@@ -173,14 +173,14 @@ namespace Sims3.Gameplay.Controllers
 		}
 
 		private static LotLocation AddPuddle(Vector3 worldPos, bool miniPuddle) {
-			LotLocation newPuddleLocation = new LotLocation();
+			LotLocation newPuddleLocation = LotLocation.Invalid;
 			LotLocation loc = LotLocation.Invalid;
 			ushort subLocMask;
 
 			ulong lotId = GetPuddleLocation(worldPos, miniPuddle, ref loc, out subLocMask);
 
-			// A lot id of 0 means the position is not on any lot, so nothing is placed and an
-			// empty LotLocation is returned.
+			// A lot id of 0 means the position is not on any lot, so nothing is placed and
+			// LotLocation.Invalid is returned.
 			if(lotId != 0) {
 				// Find appropriate lifetime for puddles in different locations
 				float lifetime = 0f;
