@@ -1166,7 +1166,7 @@ namespace Sims3.Gameplay.Controllers
         }
         public List<VIPRoomData> VIPRooms = new List<VIPRoomData>();
         private List<int> mMaintenaceWorkers = new List<int>();
-        private bool mInoperative = true;
+        private bool mInoperative = false;
         [Persistable]        
         private AlarmHandle mBubbleFeedbackAlarm = AlarmHandle.kInvalidHandle;
         [Persistable]
@@ -1372,16 +1372,16 @@ namespace Sims3.Gameplay.Controllers
             List<ulong> simsToRemove = new List<ulong>();
             foreach (KeyValuePair<ulong, CheckinInformation> data in mCheckedInSims)
             {
+                doOneDayWarning = false;
                 if (data.Value.HasCheckinExpired(ref doOneDayWarning))
                 {
                     simsToRemove.Add(data.Key);
                 }
                 if ((toBeWarned == null) && doOneDayWarning)
                 {
-                    // SimDescription.Find can return null for a removed Sim, and this dereferences
-                    // the result without checking.
+                    // SimDescription.Find can return null for a removed Sim.
                     SimDescription simDesc = SimDescription.Find(data.Key);
-                    Sim sim = simDesc.CreatedSim;
+                    Sim sim = (simDesc != null) ? simDesc.CreatedSim : null;
                     if ((sim != null) && sim.IsSelectable)
                     {
                         toBeWarned = sim;
@@ -1389,7 +1389,7 @@ namespace Sims3.Gameplay.Controllers
                     }
                 }
             }
-            if (doOneDayWarning && (toBeWarned != null))
+            if (toBeWarned != null)
             {
                 TryDoWarningTNS(toBeWarned, simsInGroupWarned);
             }
@@ -2533,7 +2533,7 @@ namespace Sims3.Gameplay.Controllers
             }
 
             // The pool object bonus needs both pool objects and real lanes. The no-pool bullet
-            // below can never be added because NumPoolObjects is greater than zero here.
+            // is added when there are no pool objects.
             if ((mAmenityScoreData.NumPoolObjects > 0) && (mAmenityScoreData.NumPoolLanes > 0))
             {
                 if (mAmenityScoreData.NumPoolObjects * occupancyPercent >= kPoolObjectsRequired)
@@ -2544,10 +2544,10 @@ namespace Sims3.Gameplay.Controllers
                     }
                     score += kPoolObjectBonus;
                 }
-                else if (mAmenityScoreData.NumPoolObjects == 0)
-                {
-                    AddBulletPoint(kNoPoolString, kNoPoolCount, reviewBullets);
-                }
+            }
+            else if (mAmenityScoreData.NumPoolObjects == 0)
+            {
+                AddBulletPoint(kNoPoolString, kNoPoolCount, reviewBullets);
             }
 
             if (mOwnerLot.IsPartiallyInSea)
@@ -2665,9 +2665,8 @@ namespace Sims3.Gameplay.Controllers
                     ratings.Add(new ResortRatingDialog.RatingData("GarbagePiles", mOwnerLot.GetThumbnailKey(), (-numGarbagePenalty)));
                 }
             }
-            // With the threshold at 0 this comparison is always true, so the roach bullet is
-            // offered even with no roaches.
-            if (numRoaches >= kNumRoachesThreshold)
+            // The roach bullet is offered only when the roach count is above the threshold.
+            if (numRoaches > kNumRoachesThreshold)
             {
                 AddBulletPoint(kRoachInfestationString, kRoachInfestationStringCount, reviewBullets);
             }
@@ -3864,8 +3863,8 @@ namespace Sims3.Gameplay.Controllers
 
         private void SetNPCWedding()
         {
-            // Only one wedding is pending at a time. The handle is cleared only after a successful
-            // wedding.
+            // Only one wedding is pending at a time. The handle is cleared after a successful
+            // wedding or when the day's retries run out.
             if (mWeddingArchAlarm == AlarmHandle.kInvalidHandle)
             {
                 mWeddingArchAlarm = AlarmManager.Global.AddAlarmDayNonRepeating(RandomUtil.GetInt(kNPCWeddingEarliestHourOfDay, kNPCWeddingLatestHourOfDay), SimClock.CurrentDayOfWeek, WeddingCallback, "Resort Arch Alarm", AlarmType.NeverPersisted, null);
@@ -3885,6 +3884,10 @@ namespace Sims3.Gameplay.Controllers
                 if (SimClock.HoursPassedOfDay < kNPCWeddingLatestHourOfDay)
                 {
                     mWeddingArchAlarm = AlarmManager.Global.AddAlarm(30, TimeUnit.Minutes, WeddingCallback, "Wedding Alarm retry", AlarmType.NeverPersisted, null);
+                }
+                else
+                {
+                    mWeddingArchAlarm = AlarmHandle.kInvalidHandle;
                 }
             }
         }
