@@ -19,13 +19,20 @@ namespace Sims3.Gameplay.Controllers
 
         VisualEffect mAlarmEffect;
 
+        AlarmHandle mStopAlarmHandle = AlarmHandle.kInvalidHandle;
+
         /// <summary>
-        /// Each call adds its own stop alarm, so the sound stops kSimMinutesAlarmSoundsFor minutes
-        /// after that call.
+        /// Each call replaces the earlier effect and stop alarm, so the sound stops
+        /// kSimMinutesAlarmSoundsFor minutes after the latest call.
         /// </summary>
         public void StartAlarm(bool firstInRoomToGoOff)
         {
-            base.AddAlarm(kSimMinutesAlarmSoundsFor, TimeUnit.Minutes, new AlarmTimerCallback(StopAlarm), "Stop Smoke Detector Sound", AlarmType.AlwaysPersisted);
+            if (mStopAlarmHandle != AlarmHandle.kInvalidHandle)
+            {
+                base.RemoveAlarm(mStopAlarmHandle);
+            }
+            StopAlarm();
+            mStopAlarmHandle = base.AddAlarm(kSimMinutesAlarmSoundsFor, TimeUnit.Minutes, new AlarmTimerCallback(StopAlarm), "Stop Smoke Detector Sound", AlarmType.AlwaysPersisted);
             mAlarmEffect = VisualEffect.Create("smokeDetector");
             mAlarmEffect.ParentTo(this, (Slot)831137836);
             mAlarmEffect.Start();
