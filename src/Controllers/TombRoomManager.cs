@@ -597,12 +597,9 @@ namespace Sims3.Gameplay.Controllers
         void UnfogObject(GameObject gameObject)
         {
             float opacity;
-            // The stored opacity is consumed here, so a later unfog without a new request restores
-            // full opacity (1.0).
-            if (mDesiredOpacities.TryGetValue(gameObject.ObjectId, out opacity)) {
-                mDesiredOpacities.Remove(gameObject.ObjectId);
-            }
-            else {
+            // The stored opacity is kept, so every later unfog restores it; objects without a
+            // stored opacity return to full opacity (1.0).
+            if (!mDesiredOpacities.TryGetValue(gameObject.ObjectId, out opacity)) {
                 opacity = 1.0f;
             }
             World.ObjectSetOpacity(gameObject.ObjectId, opacity, kSecondsToFadeFoggedRoom);
@@ -1425,7 +1422,7 @@ namespace Sims3.Gameplay.Controllers
                             actor.ShowTNSAndPlayStingIfSelectable(Localization.LocalizeString(actor.IsFemale, "Gameplay/Objects/TombText/Completion:Description", tombText, actor), StyledNotification.NotificationStyle.kGameMessagePositive, ObjectGuid.InvalidObjectGuid, actor.ObjectId, kTombCompletionSoundName);
                         }
                     }
-                    EventTracker.SendEvent(new StringEvent(EventTypeId.kSimCompletedTomb, actor, Lot, tombRoomInfo.Owner.AdventureKey));
+                    EventTracker.SendEvent(new StringEvent(EventTypeId.kSimCompletedTomb, sim, Lot, tombRoomInfo.Owner.AdventureKey));
                 }
             }
         }
@@ -1546,8 +1543,8 @@ namespace Sims3.Gameplay.Controllers
         {
             // The household is marked as having visited the room whether or not it was fogged.
             // Only an actual unfog counts toward explored-room stats and refreshes the level
-            // display. The table lookup assumes roomId is listed; UnfogRoomContainingObject passes
-            // any room.
+            // display. Rooms not in the table are skipped; UnfogRoomContainingObject passes any
+            // room.
             if (IsRoomFogged(roomId)) {
                 UnfogRoom(roomId);
                 sim.SimDescription.TombStats.IncrementTombRoomsExplored();
@@ -1558,7 +1555,10 @@ namespace Sims3.Gameplay.Controllers
                 }
                 return true;
             }
-            mTombRoomInfoTable[roomId].SetWhetherOrNotHouseholdHasBeenToThisRoom(sim.SimDescription.HouseholdMembers, true);
+            TombRoomInfo tombRoomInfo;
+            if (mTombRoomInfoTable.TryGetValue(roomId, out tombRoomInfo)) {
+                tombRoomInfo.SetWhetherOrNotHouseholdHasBeenToThisRoom(sim.SimDescription.HouseholdMembers, true);
+            }
             return false;
         }
 
