@@ -705,6 +705,10 @@ namespace Sims3.Gameplay.Controllers
             if (!GlobalFunctions.FindGoodLocationOnWorldAtCustomDepth(jig, new ObjectGuid[] { boat.ObjectId }, fglParams,
                                                                        3.0f, 999.0f, out goodPos, out goodForward))
             {
+                if (jig != null)
+                {
+                    jig.Destroy();
+                }
                 return;
             }
 
@@ -717,7 +721,10 @@ namespace Sims3.Gameplay.Controllers
             // Moving the boat needs a driver to run PositionBoatForAttack, so a boat without a
             // driver is attacked only if it is already in place.
             if (posMoved && !atSeaHasDriver)
-            { return; }
+            {
+                jig.Destroy();
+                return;
+            }
 
             // Interactions are disabled before the attack. AttackFailed enables them again; on
             // success the boat is destroyed later.
