@@ -220,15 +220,15 @@ namespace Sims3.Gameplay.Core
 						host = Target.CheckForHostWhenVisiting(Actor as Sim, Target, null, null);
 					}
      
-					// When a host is found outside, the doorbell animation is suppressed. This
-					// writes to the shared definition, so later runs of this definition are
-					// affected too.
+					// When a host is found outside, the doorbell animation is suppressed for
+					// this run only.
+					bool ringDoorbell = def.bRingDoorbell;
 					if (host != null)
 					{
 						InteractWithHostOutside(host, mFollowers);
 
 						//If we call the interaction OutdoorHost, we assume we want to watch it. We dont need to ring doorbell.
-						def.bRingDoorbell = false;
+						ringDoorbell = false;
 					}
 					// Set before announcing, so CommonVisitTest sees this visit even if the
 					// announcement fails.
@@ -326,7 +326,7 @@ namespace Sims3.Gameplay.Core
 									// ring doorbell
 									broutedtobell = true;
 									BeginCommodityUpdates();
-									if (def.bRingDoorbell)
+									if (ringDoorbell)
 									{
 										if (Actor.IsHuman)
 										{
