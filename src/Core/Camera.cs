@@ -874,7 +874,9 @@ the position."
 				// always succeeds and the new actor takes its place.
 				if (mActorBeingFollowed != null)
 				{
+					bool smartFollowEnabled = sbSmartFollowEnabled;
 					ResetCameraFollowCallbacks(mActorBeingFollowed);
+					sbSmartFollowEnabled = smartFollowEnabled;
 				}
 
 				if (mActorBeingFollowed == null)
@@ -1758,9 +1760,8 @@ the position."
 					LotManager.SetBestDisplayLevelForSim(actor);
 				}
 
-				// The target lerp always uses kDefaultLerpDuration; only the zoom and rotation
-				// lerp uses customDuration.
-				CameraController.RequestLerpToTarget(actor.DisplayPosition, kDefaultLerpDuration, true);
+				// The target lerp and the zoom and rotation lerp both use customDuration.
+				CameraController.RequestLerpToTarget(actor.DisplayPosition, customDuration, true);
 
 				if (!disallowZoom)
 				{
