@@ -1205,8 +1205,8 @@ namespace Sims3.Gameplay.Core
             protected override bool Test(Sim a, RabbitHole target, bool isAutonomous,
                                    ref GreyedOutTooltipCallback greyedOutTooltipCallback)
             {
-               // The test reads the active sim's career, while Run reads the actor's.
-               Career career = Sim.ActiveActor.OccupationOrSchool as Career;
+               // The test reads the actor's career, as Run does.
+               Career career = a.OccupationOrSchool as Career;
                RabbitHole rh = target as RabbitHole;
                CareerLocation loc;
 
