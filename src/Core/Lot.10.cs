@@ -162,8 +162,8 @@ namespace Sims3.Gameplay.Core
 						doorRoomId = door.LotCurrent.GetRoomConnectedToOutside(door);
 					}
 					// Doors stored by the engine are re-checked lazily: a door found invalid here
-					// is not returned, and its room is seeded with score 0 so the search below
-					// still treats that room as usable.
+					// is not returned, and its room is seeded with float.MaxValue so the search
+					// below treats that room as unusable.
 					if (ValidateRoomForFrontDoor(doorRoomId, door.Level) != 3.40282347E+38f)
 					{
 						if (doorType == eFrontDoorType.Override)
@@ -178,7 +178,7 @@ namespace Sims3.Gameplay.Core
 						return result;
 					}
 					roomScores = new Dictionary<int, float>();
-					roomScores[doorRoomId] = 0f;
+					roomScores[doorRoomId] = 3.40282347E+38f;
 				}
 				else
 				{
@@ -202,11 +202,14 @@ namespace Sims3.Gameplay.Core
 					}
 				}
 			}
-			// An override door is never calculated here. With no valid override, the flag is set
+			// An override door is never calculated here. With no stored override, the flag is set
 			// so later calls return null straight away instead of querying again.
 			if (doorType == eFrontDoorType.Override)
 			{
-				FrontDoorOverrideValidated = true;
+				if (objectGuid == ObjectGuid.InvalidObjectGuid)
+				{
+					FrontDoorOverrideValidated = true;
+				}
 				result = null;
 				return result;
 			}
