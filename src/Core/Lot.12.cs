@@ -120,7 +120,7 @@ namespace Sims3.Gameplay.Core
             else
             {
                 mIsEnchanted = false;
-                AlarmManager.RemoveAlarm(mEnchantmentAlarmHandle);
+                AlarmManager.Global.RemoveAlarm(mEnchantmentAlarmHandle);
                 mEnchantmentAlarmHandle = AlarmHandle.kInvalidHandle;
             }
         }

@@ -373,12 +373,12 @@ namespace Sims3.Gameplay.Core
 				// again.
 				if (mEnchantmentAlarmHandle != AlarmHandle.kInvalidHandle)
 				{
-					alarmManager.RemoveAlarm(mEnchantmentAlarmHandle);
+					AlarmManager.Global.RemoveAlarm(mEnchantmentAlarmHandle);
 					mEnchantmentAlarmHandle = AlarmHandle.kInvalidHandle;
 				}
 				if (mVfxAlarmHandle != AlarmHandle.kInvalidHandle)
 				{
-					alarmManager.RemoveAlarm(mVfxAlarmHandle);
+					AlarmManager.Global.RemoveAlarm(mVfxAlarmHandle);
 					mVfxAlarmHandle = AlarmHandle.kInvalidHandle;
 				}
 				alarmManager.RemoveAlarm(mGoHomeForSeasonChangeTimer);
