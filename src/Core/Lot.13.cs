@@ -674,8 +674,8 @@ namespace Sims3.Gameplay.Core
 					{
 						l.UnparentFromHouseboat ();
 						Household household = l.Household;
-						// The household is read before the lot is deleted. The alarm below still
-						// dereferences household, so it must not be null here.
+						// The household is read before the lot is deleted. It may be null; the
+						// sims on the lot are still reset by the alarm below.
 						MoveOrEvictHouse (household);
 						Lot.HouseboatUninstallHelper alarmData = new Lot.HouseboatUninstallHelper ();
 						alarmData.Sims = new List<ulong> ();
@@ -685,7 +685,7 @@ namespace Sims3.Gameplay.Core
 						{
 							alarmData.Sims.Add (s.SimDescription.SimDescriptionId);
 						}
-						alarmData.HouseholdId = household.HouseholdId;
+						alarmData.HouseholdId = (household != null) ? household.HouseholdId : 0;
 						// A zero-delay persisted alarm runs the rehousing behaviour on the next
 						// tick, after the lot has been deleted.
 						AlarmHandle alarmHandle = AlarmManager.Global.AddAlarm (0f, TimeUnit.Seconds, alarmData.DoHouseboatUninstallBehavior, "DoHouseboatUninstallBehavior", AlarmType.AlwaysPersisted, household);
