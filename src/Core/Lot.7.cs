@@ -475,7 +475,7 @@ namespace Sims3.Gameplay.Core
 					        var pathPlanEventHandler = (PortalPathPlanHandler) pathDelegate;
 					        var target = pathPlanEventHandler.Target as PrivacySituation;
 
-					        if (target != null)
+					        if (target != null && target.SyncTarget != null)
 					        {
 					            list.Add(target.SyncTarget.RoomId);
 					        }
