@@ -25,9 +25,9 @@ namespace Sims3.Gameplay.Core
 
 		public bool HasPublicRooms(int level)
 		{
-		    // Levels outside the range 1 to below the maximum available level are always reported
+		    // Levels outside the range 1 to the maximum available level are always reported
 		    // as public.
-		    if (level<1 || level>=mDisplayLevelInfo.mMaxAvailableLevel) {return true;}
+		    if (level<1 || level>mDisplayLevelInfo.mMaxAvailableLevel) {return true;}
 		    var rooms=World.GetInsideRoomsAtLevel(LotId,level,(eRoomDefinition)0);
 		    if (rooms.Length==0) {return false;}
 		    foreach (var room in rooms) {
