@@ -382,12 +382,13 @@ namespace Sims3.Gameplay.Core
 		public List<GameObject> ObjectsToLookAtInRoom(int roomId, bool includeSims)
 		{
 			List<GameObject> list = ObjectsToLookAtInRoom(roomId);
-			// Removing Sims works on the stored list, so they are dropped from the room for every
-			// later caller too, not only this one.
+			// Sims are removed from a copy, so the stored list for the room keeps them for later
+			// callers.
 			if ((list != null) && (!includeSims)) {
+				list = new List<GameObject>(list);
 				list.RemoveAll((GameObject o) => o is Sim);
 				// An emptied list is reported as null so callers need only one "nothing to look
-				// at" check; the empty list stays in the dictionary.
+				// at" check; the stored list stays in the dictionary.
 				if (list.Count == 0)
 				{
 					list = null;
