@@ -262,8 +262,8 @@ namespace Sims3.Gameplay.Core
     }
 
     /// <summary>
-    /// The unit map is cleared too, so every household gets a new random unit. Doors already
-    /// assigned stay where they are.
+    /// The unit map is cleared too, so every household gets a new random unit. Doors are freed
+    /// and assigned again at random.
     /// </summary>
     public void ResetUnitAssignment()
     {
@@ -274,6 +274,7 @@ namespace Sims3.Gameplay.Core
       }
       mUnusedDoors.Clear();
       mUnusedDoors.AddRange(mDoors);
+      mAssignedDoors.Clear();
 
       // Redo the assignments, this will create new random assignments.
       mHouseholdUnitMap.Clear();
