@@ -169,6 +169,7 @@ namespace Sims3.Gameplay.Core
 
                 EndCommodityUpdates(success);
                 ((IGameObject)mIgloo).RemoveFromUseList(Actor);
+                Actor.LookAtManager.EnableLookAts();
                 return success;
             }
 
@@ -176,7 +177,7 @@ namespace Sims3.Gameplay.Core
             {
                 GameObject igloo = mIgloo as GameObject;
                 // The Contains check avoids a double removal, since Run already removes the actor
-                // on a normal exit. Look-ats are re-enabled only along this path.
+                // and re-enables look-ats on a normal exit.
                 if (igloo != null && igloo.ActorsUsingMe.Contains(Actor))
                 {
                     igloo.RemoveFromUseList(Actor);
@@ -287,9 +288,9 @@ namespace Sims3.Gameplay.Core
             private void LoopDel(StateMachineClient smc, InteractionInstance.LoopData loopData)
             {
                 GameObject target = mIgloo as GameObject;
-                // Progress grows by a fixed amount per loop call rather than per delta time, so
-                // build speed follows the loop rate.
-                mTempProgress += this.Actor.HasTrait(TraitNames.AllWeatherChampion) ? kPercentagePerMinute * kAllWeatherChampPPMMultiplier : kPercentagePerMinute;
+                // Progress grows by the per-minute rate scaled by loop delta time, so build speed
+                // follows Sim minutes rather than the loop rate.
+                mTempProgress += (this.Actor.HasTrait(TraitNames.AllWeatherChampion) ? kPercentagePerMinute * kAllWeatherChampPPMMultiplier : kPercentagePerMinute) * loopData.mDeltaTime;
                 // Social gain needs at least one other Sim in the use list, for example a helper
                 // building from another slot.
                 if (target.ActorsUsingMe.Count > 1)
