@@ -429,11 +429,11 @@ namespace Sims3.Gameplay.Core
 			float[] scoreTuning = (float[])SkillScoringTuningLookUp[mCurrentSkill];
 
 			int i = 0;
-			// Walks the five thresholds but stops at index 4, so the result is never past
+			// Walks the thresholds above Poor but stops at index 4, so the result is never past
 			// Legendary. The score must be strictly above a threshold to pass it. With
-			// {.20,.40,.60,.70,.80}, an average of 0.65 passes 0.20, 0.40 and 0.60 and stops at
+			// {.20,.40,.60,.70,.80}, an average of 0.65 passes 0.40 and 0.60 and stops at
 			// 0.70, giving Great (index 2).
-			while (i < 4 && sampledScore > scoreTuning[i])
+			while (i < 4 && sampledScore > scoreTuning[i + 1])
 			{
 				++i;
 			}
@@ -457,13 +457,12 @@ namespace Sims3.Gameplay.Core
 					foreach (Sim audienceMember in Queries.GetObjects<Sim>(sim.LotCurrent))
 					{
 
-						VisualEffect vfxaudmem = (additiveProgress > 0) ? VisualEffect.Create("ep6PerformanceMeterPlus_main") : VisualEffect.Create("ep6PerformanceMeterMinus_main");
-
 						if (audienceMember.CurrentInteraction is IShowSlave)
 						{ // Only works if sim is displayed as a slave to the show controller, it's a sim interacting
 							IShowController myShow = audienceMember.CurrentInteraction.Target as IShowController;
 							if (myShow == stage)
 							{
+								VisualEffect vfxaudmem = (additiveProgress > 0) ? VisualEffect.Create("ep6PerformanceMeterPlus_main") : VisualEffect.Create("ep6PerformanceMeterMinus_main");
 								vfxaudmem.ParentTo(audienceMember, Sim.FXJoints.Head);
 								vfxaudmem.SubmitOneShotEffect(VisualEffect.TransitionType.SoftTransition);
 							}
@@ -518,16 +517,15 @@ namespace Sims3.Gameplay.Core
 					// Add in engaging bonus to add some variety
 					if (sim.HasTrait(TraitNames.Engaging))
 					{
-						// This multiplies the whole new progress, not just the change, by 1 + 25,
-						// so any positive total is pushed past 1 and then clamped by Update.
-						// Non-positive totals go down by the same factor.
+						// This scales the whole new progress, not just the change, by the engaging
+						// bonus; Update clamps the result.
 						if (newProgress > 0)
 						{
-							newProgress += newProgress * kNaturalPerformancePercentModifier;
+							newProgress += newProgress * kEngagingBonus;
 						}
 						else
 						{
-							newProgress -= newProgress * kNaturalPerformancePercentModifier;
+							newProgress -= newProgress * kEngagingBonus;
 						}
 					}
 				}
@@ -563,13 +561,12 @@ namespace Sims3.Gameplay.Core
 				foreach (Sim audienceMember in Queries.GetObjects<Sim>(sim.LotCurrent))
 				{
 
-					VisualEffect vfxaudmem = VisualEffect.Create("ep6PerformanceMeterMinus_main");
-
 					if (audienceMember.CurrentInteraction is IShowSlave)
 					{ // Only works if sim is displayed as a slave to the show controller, it's a sim interacting
 						IShowController myShow = audienceMember.CurrentInteraction.Target as IShowController;
 						if (myShow == stage)
 						{
+							VisualEffect vfxaudmem = VisualEffect.Create("ep6PerformanceMeterMinus_main");
 							vfxaudmem.ParentTo(audienceMember, Sim.FXJoints.Head);
 							vfxaudmem.SubmitOneShotEffect(VisualEffect.TransitionType.SoftTransition);
 						}
