@@ -29,7 +29,7 @@ namespace Sims3.Gameplay.Core
         /// </summary>
         float mFixupElapsedTime;
         /// <summary>
-        /// Restarts the stopwatch on load when set; PersistPreSave does not write it.
+        /// Restarts the stopwatch on load when set; written by PersistPreSave.
         /// </summary>
         bool mFixupIsRunning;
 
@@ -158,6 +158,7 @@ namespace Sims3.Gameplay.Core
             {
                 mShouldFixupOnLoad = true;
                 mFixupElapsedTime = mInternalStopWatch.GetElapsedTimeFloat();
+                mFixupIsRunning = mInternalStopWatch.IsRunning();
             }
             else
             {
