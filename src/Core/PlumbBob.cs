@@ -204,6 +204,11 @@ namespace Sims3.Gameplay.Core
                     return false;
                 }
 
+                if (actor != null && !force && !actor.IsSelectable)
+                {
+                    return false;
+                }
+
                 Sim sim = PlumbBob.sSingleton.mSelectedActor;
                 // Only the selected sim's inventory music plays, so the old sim is muted before
                 // the new one is unmuted.
