@@ -109,6 +109,9 @@ namespace Sims3.Gameplay.Core
 				// Hours until the same hour of the next day, e.g. selected at 9, now 15: 24 - 15 +
 				// 9 = 18 hours.
 				float hours = 24 - SimClock.HoursPassedOfDay + mJobSelectionDay.Hour;
+				if (hours > 24f) {
+					hours -= 24f;
+				}
 				mRestartEffectAlarmHandle = AlarmManager.Global.AddAlarm (hours, TimeUnit.Hours, StartHelperEffect, "Restart Job Board effect", AlarmType.NeverPersisted, this);
 			}
 		}
@@ -169,6 +172,7 @@ namespace Sims3.Gameplay.Core
 
 		private void StartTimer ()
 		{
+			StartHelperEffect ();
 			if (mRestartEffectAlarmHandle != AlarmHandle.kInvalidHandle) {
 				AlarmManager.Global.RemoveAlarm (mRestartEffectAlarmHandle);
 				mRestartEffectAlarmHandle = AlarmHandle.kInvalidHandle;
