@@ -200,6 +200,12 @@ namespace Sims3.Gameplay.Core
                 mGlowFx.Dispose();
                 mGlowFx = null;
             }
+            if (mProgressBarFx != null)
+            {
+                mProgressBarFx.Stop();
+                mProgressBarFx.Dispose();
+                mProgressBarFx = null;
+            }
 
             base.Dispose();
         }
@@ -244,7 +250,7 @@ namespace Sims3.Gameplay.Core
             // Extra bar effect for vampire sims working on homework. The null check keeps a glow
             // change from creating a second one.
             if (mProgressBarFx == null && mSim.SimDescription.IsVampire
-            && mOwnerInteraction.Target is Homework)
+            && mOwnerInteraction != null && mOwnerInteraction.Target is Homework)
             {
                 mProgressBarFx = VisualEffect.Create("ep3VampireSkillBar");
                 mProgressBarFx.ParentTo(this, (Slot)831137836u);
