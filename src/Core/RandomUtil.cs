@@ -180,9 +180,9 @@ namespace Sims3.Gameplay.Core
             // This is why both bounds must already be multiples of baseMultiple.
             double minMultiple = Math.Ceiling((double)(min / baseMultiple));
             double maxMultiple = Math.Floor((double)(max / baseMultiple));
-            // The double is truncated, so maxMultiple is reached only when NextDouble returns
-            // exactly 1. For example, 10..30 with base 10 gives 10 or 20, never 30.
-            return ((int)GetDouble(minMultiple, maxMultiple) * baseMultiple);
+            // GetInt is inclusive, so maxMultiple can be returned. For example, 10..30 with base
+            // 10 gives 10, 20 or 30.
+            return (GetInt((int)minMultiple, (int)maxMultiple) * baseMultiple);
         }
 
         /// <summary>
@@ -333,10 +333,9 @@ namespace Sims3.Gameplay.Core
                         }
                         else
                         {
-                            // Random.Next(i) excludes i, so j is never equal to i and an element
-                            // never stays in its own slot at its step. This gives a different
-                            // distribution from the GetInt path above.
-                            j = rnd.Next(i);
+                            // Random.Next(i + 1) excludes i + 1, so j can equal i. This gives the
+                            // same distribution as the GetInt path above.
+                            j = rnd.Next(i + 1);
                         }
 
                         if (j != i)
