@@ -124,6 +124,13 @@ namespace Sims3.Gameplay.Core
 
             private void OnRentalStarted()
             {
+                // A record already freed from the schedule no longer owns the lot.
+                RentalInformation current;
+                if (RentScheduler.Instance == null || !RentScheduler.Instance.mRentSchedule.TryGetValue(LotId, out current) || current != this)
+                {
+                    return;
+                }
+
                 // Remove all non-guests from the lot
                 Lot lot = LotManager.GetLot(LotId);
                 // Only exclusive rentals clear the lot. Selectable sims are never sent home.
