@@ -212,6 +212,12 @@ namespace Sims3.Gameplay.Core
                 mGlowFx.Dispose();
                 mGlowFx = null;
             }
+            if (mSkillBarFx != null)
+            {
+                mSkillBarFx.Stop();
+                mSkillBarFx.Dispose();
+                mSkillBarFx = null;
+            }
             if (mSmc != null)
             {
                 if (mSmc.IsValid)
@@ -335,6 +341,10 @@ namespace Sims3.Gameplay.Core
             if (mBoneMoveHelper == null)
             {
                 FireSkillUpEffectAndHideIfMaxed(skillLevel);
+            }
+            else
+            {
+                mBoneMoveHelper = null;
             }
         }
         private bool FireSkillUpEffectAndHideIfMaxed(int skillLevel)
