@@ -125,8 +125,12 @@ namespace Sims3.Gameplay.Core
 
             // Records actorB before any check, so SimB is set even when this call returns null.
             SimB = actorB;
-            // The jig for B is created by name out of the world; any earlier mSimBJig reference is
-            // overwritten here.
+            // The jig for B is created by name out of the world; any earlier mSimBJig is
+            // destroyed first.
+            if (mSimBJig != null)
+            {
+                mSimBJig.Destroy();
+            }
             mSimBJig = GlobalFunctions.CreateObjectOutOfWorld("SocialJigOnePerson") as SocialJigOnePerson;
             // Needs at least two results from a prior PlaceJig(actorA, actorB); without them no
             // route is made and null is returned.
