@@ -666,9 +666,9 @@ namespace Sims3.Gameplay.Core
             {
                 LotLocation loc = new LotLocation();
                 ulong lotId = World.GetLotLocation(base.Destination, ref loc);
-                // Candidate objects are taken around the Sim's current position, not the clicked
-                // destination, within GeniusTraitContemplateDistance.
-                Abstracts.GameObject[] objects = Queries.GetObjects<Abstracts.GameObject>(base.Actor.Position, TraitTuning.GeniusTraitContemplateDistance);
+                // Candidate objects are taken around the clicked destination, within
+                // GeniusTraitContemplateDistance.
+                Abstracts.GameObject[] objects = Queries.GetObjects<Abstracts.GameObject>(base.Destination, TraitTuning.GeniusTraitContemplateDistance);
                 List<Abstracts.GameObject> valid_targets = new List<Abstracts.GameObject>();
                 foreach (Abstracts.GameObject obj2 in objects)
                 {
