@@ -711,7 +711,6 @@ namespace Sims3.Gameplay.Core
 					if (!added)
 					{
 						collectedObj.RemoveFromWorld();
-						((IScriptObject)collectedObj).Destroy();
 					}
 					return added;
 				}
