@@ -410,11 +410,12 @@ namespace Sims3.Gameplay.Core
             public void SurveyLot(StateMachineClient smc, LoopData ld)
             {
                 Sims3.Gameplay.ActiveCareer.ActiveCareers.Lifeguard lifeguard = base.Actor.Occupation as Sims3.Gameplay.ActiveCareer.ActiveCareers.Lifeguard;
-                // Finished is added, but the rest of this call still runs. The loop ends after it
+                // Finished is added and this call returns at once. The loop ends after it
                 // returns.
                 if (lifeguard == null || lifeguard.CurrentJob == null)
                 {
                     base.Actor.AddExitReason(ExitReason.Finished);
+                    return;
                 }
                 // Up to three random spots are tried, and the sim walks to the first one whose
                 // route plans.
