@@ -161,8 +161,7 @@ namespace Sims3.Gameplay.Core
 					if(facingDirection < turnAroundAngle)
 					{
 						// The sim's own dynamic footprint is switched off while the jig is tested,
-						// so it does not collide with the jig. Every path below that gets past the
-						// null-jig check turns it back on.
+						// so it does not collide with the jig. Every path below turns it back on.
 						routingSim.SimRoutingComponent.DisableDynamicFootprint();
 
 						Jig jig = null;
@@ -177,6 +176,7 @@ namespace Sims3.Gameplay.Core
 
 						if(jig == null)
 						{
+							routingSim.SimRoutingComponent.EnableDynamicFootprint();
 							return;
 						}
 
