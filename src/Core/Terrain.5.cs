@@ -218,7 +218,7 @@ namespace Sims3.Gameplay.Core
                 // point.
                 miniSimDescription.Instantiated = true;
                 simDescription.Instantiate(base.Hit.mPoint);
-                return false;
+                return true;
             }
             [DoesntRequireTuning]
             private class Definition : ActorlessInteractionDefinition<IActor, IGameObject, AddLastMiniSimDescription>
