@@ -697,13 +697,15 @@ namespace Sims3.Gameplay.Core
 
                         success = career.CreateGigFromSpec(gigSpec, false, out job);
 
-                        // The job out-parameter is used right after creation, so this line relies
-                        // on CreateGigFromSpec handing back a job.
-                        job.MapTagEnabled = true;
+                        if (success && job != null)
+                        {
+                            // The job out-parameter is used only when creation handed back a job.
+                            job.MapTagEnabled = true;
 
-                        // This runs whatever success holds, and the method then returns that
-                        // result rather than true.
-                        career.SetCurrentJobLocation(gigSpec.mLot);
+                            // This runs only for a created gig, and the method then returns the
+                            // success result rather than true.
+                            career.SetCurrentJobLocation(gigSpec.mLot);
+                        }
 
                         return success;
                     }
