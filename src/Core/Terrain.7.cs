@@ -168,11 +168,9 @@ namespace Sims3.Gameplay.Core
 								DebugDraw.DrawLineTimed(pondInfo.mBoundCorner3, pondInfo.mBoundCorner0, Color.Preset.Red, 5f);
 							}
 						}
-						// The result of this call is discarded.
-						World.GetPondAtPoint(lotAtPoint.LotId, Hit.mPoint);
-						// The message labels this per-lot pond count as the pond at the point.
-						uint numPonds = World.GetNumPonds(lotAtPoint.LotId);
-						string text = "Lot has " + array.Length + " ponds.  Pont at point is " + numPonds;
+						// The pond at the clicked point is shown in the message.
+						uint pondAtPoint = World.GetPondAtPoint(lotAtPoint.LotId, Hit.mPoint);
+						string text = "Lot has " + array.Length + " ponds.  Pont at point is " + pondAtPoint;
 						SimpleMessageDialog.Show("Show Pond Info Test", text);
 					}
 					else
