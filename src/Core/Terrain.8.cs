@@ -280,9 +280,12 @@ namespace Sims3.Gameplay.Core
                 // the clicked point.
                 param.BooleanConstraints &= ~FindGoodLocationBooleans.GreaterParentDistance;
 
-                // When no spot is found the jig stays out of the world and the run fails.
+                // When no spot is found the jig is destroyed and the run fails.
                 if (!GlobalFunctions.FindGoodLocation(lot, param, out t, out f))
+                {
+                    lot.Destroy();
                     return false;
+                }
                 lot.SetPosition(t);
                 lot.SetForward(f);
                 lot.AddToWorld();
