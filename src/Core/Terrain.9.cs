@@ -114,6 +114,7 @@ namespace Sims3.Gameplay.Core
 				else
 				{
 					HighLODPose();
+					CleanupLODSim();
 				}
 				// The statue is placed after the pose step so it sits in the pedestal's statue
 				// slot facing the same way as the pedestal.
