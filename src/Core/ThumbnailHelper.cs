@@ -1979,7 +1979,10 @@ namespace Sims3.Gameplay.Core
 
                 if (sBuilders.Count > 0)
                 {
-                    ((SimBuilder)sBuilders[0]).CacheAtlases = false;
+                    foreach (SimBuilder builder in sBuilders)
+                    {
+                        builder.CacheAtlases = false;
+                    }
                 }
             }
 
