@@ -233,10 +233,11 @@ namespace Sims3.Gameplay.Core
 					{
 						// While a party keeps a lot open, OnClose schedules itself again every
 						// kPartyEndCheckInterval minutes. It repeats until IsClosingTimeExtended
-						// is false and the lot is finally closed. The handle is overwritten for
-						// each extended lot, so only the last one is kept.
-						mExtendedClosingTimeAlarm = AlarmManager.Global.AddAlarm(kPartyEndCheckInterval, TimeUnit.Minutes, OnClose,
-							"Venue - Extended Closing Time", AlarmType.NeverPersisted, this);
+						// is false and the lot is finally closed. Only one such alarm is
+						// scheduled, however many lots are extended.
+						if (mExtendedClosingTimeAlarm == AlarmHandle.kInvalidHandle)
+							mExtendedClosingTimeAlarm = AlarmManager.Global.AddAlarm(kPartyEndCheckInterval, TimeUnit.Minutes, OnClose,
+								"Venue - Extended Closing Time", AlarmType.NeverPersisted, this);
 					}
 				}
 			}
@@ -248,6 +249,7 @@ namespace Sims3.Gameplay.Core
 
 			// An initial delay of 0 makes the first reminder run at once. The reminder stops
 			// itself once no Sim needs pushing out.
+			AlarmManager.Global.RemoveAlarm(mRemindVenueGuestsToLeave);
 			mRemindVenueGuestsToLeave = AlarmManager.Global.AddAlarmRepeating(0, TimeUnit.Minutes,
 				RemindVenueGuestsToLeave, kExitVenueAlarmRepeatTime, TimeUnit.Minutes, 
 				"Remind venue guests to leave", AlarmType.NeverPersisted, this);
