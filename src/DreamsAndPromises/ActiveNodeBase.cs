@@ -790,6 +790,7 @@ namespace Sims3.Gameplay.DreamsAndPromises
 						{
 							ulong objVal;
 							reader.ReadUint64(kObjectValueKey, out objVal, 0);
+							newSubject.mObjectId = new ObjectGuid(objVal);
 						}
 						break;
 
