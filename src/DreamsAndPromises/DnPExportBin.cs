@@ -67,21 +67,23 @@ namespace Sims3.Gameplay.DreamsAndPromises
 
         public bool ExportContent(ResKeyTable resKeyTable, ObjectIdTable objIdTable, IPropertyStreamWriter writer)
         {
-            // Both lists are read here without a null check. They are only filled when the sim has
-            // a created Sim and a manager; otherwise they stay null.
-            writer.WriteInt32(kActiveDreamCountKey, mActiveDreams.Count);
+            // The lists are only filled when the sim has a created Sim and a manager; otherwise
+            // they stay null and are written as empty.
+            List<DreamExport> activeDreams = mActiveDreams ?? new List<DreamExport>();
+            List<DreamExport> sleepingDreams = mSleepingDreams ?? new List<DreamExport>();
+            writer.WriteInt32(kActiveDreamCountKey, activeDreams.Count);
             // The index is not reset between the two loops, so sleeping dreams continue after the
             // last active child. ImportContent relies on this to split children by position.
             uint childIndex = 0;
-            foreach (DreamExport dream in mActiveDreams)
+            foreach (DreamExport dream in activeDreams)
             {
                 IPropertyStreamWriter childWriter = writer.CreateChild(childIndex++);
                 dream.ExportContent(resKeyTable, objIdTable, childWriter);
                 writer.CommitChild();
             }
 
-            writer.WriteInt32(kSleepingDreamCountKey, mSleepingDreams.Count);
-            foreach (DreamExport dream in mSleepingDreams)
+            writer.WriteInt32(kSleepingDreamCountKey, sleepingDreams.Count);
+            foreach (DreamExport dream in sleepingDreams)
             {
                 IPropertyStreamWriter childWriter = writer.CreateChild(childIndex++);
                 dream.ExportContent(resKeyTable, objIdTable, childWriter);
