@@ -273,9 +273,9 @@ namespace Sims3.Gameplay.DreamsAndPromises
             mMoodFlavors = (instanceData.moodFlavors.Count == 0 ? null : instanceData.moodFlavors);
             mMinMood = (short)instanceData.minMood;
             mMaxMood = (short)instanceData.maxMood;
-            // The relationship list is kept even when empty. An empty list rejects every
-            // relationship type in RelationshipScore, unlike a null list.
-            mRelationshipsList = instanceData.relationships;
+            // An empty relationship list is stored as null, so RelationshipScore then scores on
+            // liking alone.
+            mRelationshipsList = (instanceData.relationships.Count == 0 ? null : instanceData.relationships);
             mMinRelationship = (sbyte)instanceData.minRelationship;
             mMaxRelationship = (sbyte)instanceData.maxRelationship;
 
