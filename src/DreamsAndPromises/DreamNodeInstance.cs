@@ -175,9 +175,8 @@ namespace Sims3.Gameplay.DreamsAndPromises
         {
             get
             {
-                // This is true whenever the child list exists, that is after at least one
-                // AddChild, so it does not match the usual meaning of "leaf".
-                return (mChildren != null);
+                // This is true while the node has no children, that is before any AddChild.
+                return (mChildren == null || mChildren.Count == 0);
             }
         }
 
