@@ -457,13 +457,14 @@ namespace Sims3.Gameplay.DreamsAndPromises
                         // by a later event for the same subject.
                         if (!wasDead || !node.IsValidAfterSubjectDeath())
                         {
+                            bool wasPromised = RemoveDisplayedPromiseNode(node);
                             RemoveActiveNode(node, false);
                             mSleepingNodes.Remove(node);
 
                             // Only a wish that was actually promised counts as broken. That is
                             // what triggers the notice, the UI break, the midlife-crisis update
                             // and the fail sound.
-                            if (RemoveDisplayedPromiseNode(node))
+                            if (wasPromised)
                             {
                                 foundBrokenWish = true;
                                 if(eve != null && eve.SimDescription != null)
@@ -542,7 +543,7 @@ namespace Sims3.Gameplay.DreamsAndPromises
 
         private DreamsAndPromisesManager(Sim actor)
         {
-            mObjectDestroyedListener = EventTracker.AddListener(EventTypeId.kDnPSubjectDestroyed, ObjectDestroyedDelegate);
+            mObjectDestroyedListener = EventTracker.AddListener(EventTypeId.kEventObjectDisposed, ObjectDestroyedDelegate);
             mSimdescriptionDestroyedListener = EventTracker.AddListener(EventTypeId.kDnPSubjectDestroyed, ObjectDestroyedDelegate);
             mChildTakenBySocialWorkerListener = EventTracker.AddListener(EventTypeId.kChildTakenBySocialWorker, ChildTakenBySocialWorkerCallback);
             mRetestVisibleNodesListener = EventTracker.AddListener(EventTypeId.kDnPRetestVisibleNodes, SetToRetestNodesOnNextUpdate);
@@ -1511,7 +1512,8 @@ namespace Sims3.Gameplay.DreamsAndPromises
                     object key = null;
                     // This key choice must match the one in AddActiveNode. If it differs, the node
                     // stays in the removal map after it is gone.
-                    if (dreamNode.Subject.mType == DreamNodePrimitive.InputSubjectType.Sim || dreamNode.Subject.mType == DreamNodePrimitive.InputSubjectType.OutOfWorldSim)
+                    if (dreamNode.Subject.mType == DreamNodePrimitive.InputSubjectType.Sim || dreamNode.Subject.mType == DreamNodePrimitive.InputSubjectType.OutOfWorldSim ||
+                        dreamNode.Subject.mType == DreamNodePrimitive.InputSubjectType.Pet || dreamNode.Subject.mType == DreamNodePrimitive.InputSubjectType.SimOrPet)
                     {
                         key = dreamNode.Subject.mSimDescriptionId;
                         
