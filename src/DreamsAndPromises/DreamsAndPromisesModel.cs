@@ -30,12 +30,20 @@ namespace Sims3.Gameplay.DreamsAndPromises
 		/// </summary>
 		public static DreamsAndPromisesModel CreateSingleton()
 		{
+			if (gSingleton != null)
+			{
+				gSingleton.RemoveSelectionListener();
+			}
 			gSingleton = new DreamsAndPromisesModel();
 			return gSingleton;
 		}
 
 		public static void DestroySingleton()
 		{
+			if (gSingleton != null)
+			{
+				gSingleton.RemoveSelectionListener();
+			}
 			gSingleton = null;
 		}
 
@@ -269,7 +277,7 @@ namespace Sims3.Gameplay.DreamsAndPromises
 		public DreamsAndPromisesModel ()
 		{
             // The selection listener refreshes or clears the interface whenever the selected Sim
-            // changes; it is kept for the model's lifetime.
+            // changes; it is kept until the model is shut down, destroyed or replaced.
             mEventListener = EventTracker.AddListener(EventTypeId.kEventSimSelected, new ProcessEventDelegate(this.OnSelectedSimChanged));
             // Checked once per construction; also controls every later FireVerifyUI call.
             sVerifyUIOnChanges = CommandLine.FindSwitch("verifyDnPUI") != null;
@@ -277,6 +285,10 @@ namespace Sims3.Gameplay.DreamsAndPromises
 
 		public void Init()
 		{
+			if (mEventListener == null)
+			{
+				mEventListener = EventTracker.AddListener(EventTypeId.kEventSimSelected, new ProcessEventDelegate(this.OnSelectedSimChanged));
+			}
 			if (DreamsAndPromisesManager.ActiveDreamsAndPromisesManager != null)
 			{
 				DreamsAndPromisesManager.ActiveDreamsAndPromisesManager.Refresh();
@@ -288,7 +300,17 @@ namespace Sims3.Gameplay.DreamsAndPromises
 
 		public void Shutdown()
 		{
+			RemoveSelectionListener();
 			ClearUI();
+		}
+
+		private void RemoveSelectionListener()
+		{
+			if (mEventListener != null)
+			{
+				EventTracker.RemoveListener(mEventListener);
+				mEventListener = null;
+			}
 		}
 
         private ListenerAction OnSelectedSimChanged(Event e)
