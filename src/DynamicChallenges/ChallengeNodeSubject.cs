@@ -228,7 +228,8 @@ namespace Sims3.Gameplay.DynamicChallenges
                 // mSimDescriptionId keeps the id even if CreatedSim is null. In that case
                 // mObjectPointer becomes null and the getter above returns 0.
                 this.mSimDescriptionId = value;
-                this.mObjectPointer = CAS.SimDescription.Find(this.mSimDescriptionId).CreatedSim;
+                CAS.SimDescription description = CAS.SimDescription.Find(this.mSimDescriptionId);
+                this.mObjectPointer = (description != null) ? description.CreatedSim : null;
             }
         }
 
@@ -835,8 +836,8 @@ namespace Sims3.Gameplay.DynamicChallenges
         public override int GetHashCode()
         {
             // Enum-backed types hash the first enum value and key-backed types hash the first key.
-            // None hashes to 0, and every other type, including Object, Sim and Pet, uses the
-            // reference hash.
+            // None hashes to 0, Object, Sim and Pet hash the first enum value, and every other
+            // type uses the reference hash.
             switch (mType)
             {
                 case ChallengeSubjectType.None:
@@ -865,6 +866,9 @@ namespace Sims3.Gameplay.DynamicChallenges
                 case ChallengeSubjectType.OpportunityType:
                 case ChallengeSubjectType.SeashellType:
                 case ChallengeSubjectType.SeashellRarity:
+                case ChallengeSubjectType.Object:
+                case ChallengeSubjectType.Sim:
+                case ChallengeSubjectType.Pet:
                     return EnumValue.GetHashCode();
                 case ChallengeSubjectType.Ingredient:
                 case ChallengeSubjectType.Harvestable:
