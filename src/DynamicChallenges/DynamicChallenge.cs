@@ -217,7 +217,7 @@ namespace Sims3.Gameplay.DynamicChallenges
 
         public string DebugName
         {
-            get { return mNameKey; }
+            get { return mDebugName; }
         }
         
         protected DynamicChallengeState mCurrentState = DynamicChallengeState.New;
@@ -479,9 +479,9 @@ namespace Sims3.Gameplay.DynamicChallenges
                 
                 sd = SimDescription.Find(simDescId);
                
-                hero = sd.CreatedSim;
+                hero = (sd != null) ? sd.CreatedSim : null;
 
-                mCompletersName = hero.Name;
+                mCompletersName = (hero != null) ? hero.Name : Sims3.SimIFace.SocialFeatures.Profile.GetProfileName(Sims3.SimIFace.SocialFeatures.Accounts.GetID());
             }
             else
                  mCompletersName = Sims3.SimIFace.SocialFeatures.Profile.GetProfileName(Sims3.SimIFace.SocialFeatures.Accounts.GetID());
@@ -667,6 +667,7 @@ namespace Sims3.Gameplay.DynamicChallenges
             mThemes = challenge.ThemeKeys;
             mSetName = challenge.SetName;
             mChallengeGuid = challenge.ChallengeGuid;
+            mStartDateTime = challenge.StartDateTime;
             mEndDateTime = challenge.EndDateTime;
             mNonNewDateTime = challenge.NonNewDateTime;
             mExpires = challenge.Expires;
