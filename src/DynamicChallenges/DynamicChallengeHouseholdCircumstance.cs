@@ -32,7 +32,7 @@ namespace Sims3.Gameplay.DynamicChallenges
 		}
 
 		/// <summary>
-		/// Household.Find on an id whose household no longer exists is not guarded here.
+		/// A fulfilled node whose household no longer exists is skipped.
 		/// </summary>
 		public override string GetCompleterName()
 		{
@@ -41,7 +41,10 @@ namespace Sims3.Gameplay.DynamicChallenges
 				if (item.Value.Fulfilled)
 				{
 					Household household = Household.Find(item.Key);
-					return household.Name;
+					if (household != null)
+					{
+						return household.Name;
+					}
 				}
 			}
 			return string.Empty;
