@@ -251,6 +251,7 @@ namespace Sims3.Gameplay.DynamicChallenges
             mOperation = data.Operation;
             mLeftChildCircumstance = DynamicChallengeCircumstance.CreateCircumstanceFromData(data.Left, parent);
             mRightChildCircumstance = DynamicChallengeCircumstance.CreateCircumstanceFromData(data.Right, parent);
+            mParent = parent;
         }
 
         public override void SetupCircumstance(System.Xml.XmlNode xmlNode, DynamicChallenge parent)
