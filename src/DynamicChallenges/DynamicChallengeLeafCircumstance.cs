@@ -483,6 +483,7 @@ namespace Sims3.Gameplay.DynamicChallenges
                 case ChallengeSubjectType.Opportunity:
                 case ChallengeSubjectType.Quality:
                 case ChallengeSubjectType.Age:
+                case ChallengeSubjectType.AcademicDegreeName:
                 case ChallengeSubjectType.OpportunityType:
                 case ChallengeSubjectType.SeashellType:
                 case ChallengeSubjectType.SeashellRarity:
