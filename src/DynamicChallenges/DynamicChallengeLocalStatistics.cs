@@ -301,6 +301,7 @@ namespace Sims3.Gameplay.DynamicChallenges
 				mCategoriesSeen[kNotAttempted].mCompletedCount = mNumChallenges - mNumCompleted;
 
 			// remove from the not attempted list all those that are completed
+			if (mCategoriesSeen.ContainsKey(kMyChallenges) && mCategoriesSeen.ContainsKey(kNotAttempted))
 			{
 				List<Guid> toRemove = new List<Guid>();
 				// for each entry in our completed challenge list
