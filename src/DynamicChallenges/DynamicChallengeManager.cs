@@ -1472,6 +1472,7 @@ namespace Sims3.Gameplay.DynamicChallenges
                         //something bad.
                         string temp = ex.ToString();
                         resultSave = temp;
+                        return false;
                     }
                     ClearRecentlyCompletedChallengeQueue();
                     //Load all saved challenges
@@ -1531,9 +1532,11 @@ namespace Sims3.Gameplay.DynamicChallenges
 
                     System.Guid challengeGUID;
                     XmlNodeList recentlyCompleted = parsedSaveData.GetElementsByTagName("RecentlyCompleted");
-                    foreach (XmlNode node in recentlyCompleted)
+                    // The file holds the newest entry first, so it is read from the end to put the
+                    // oldest entry at the head of the queue, as Save found it.
+                    for (int index = recentlyCompleted.Count - 1; index >= 0; --index)
                     {
-                        challengeGUID = new System.Guid(node.InnerText);
+                        challengeGUID = new System.Guid(recentlyCompleted[index].InnerText);
                         // Recent entries whose challenge is no longer in the manifest are dropped
                         // when loading.
                         if (ManifestHasChallengeGuid(challengeGUID))
@@ -1595,7 +1598,7 @@ namespace Sims3.Gameplay.DynamicChallenges
                 }
             }
             // Returns true when save text was read for a valid login name. It returns false when
-            // there is no login name or no existing save.
+            // there is no login name, no existing save, or save text that cannot be parsed.
             return resultSave != "NotLoaded" && !string.IsNullOrEmpty(resultSave);
         }
         private void LoadDownloadedResourceKeys()
@@ -1887,6 +1890,10 @@ namespace Sims3.Gameplay.DynamicChallenges
                     mTNSMessage.Closed += OnTnsClosed;
                     Sims3.SimIFace.Simulator.AddObject(new OneShotFunctionWithParams(CheckTnsVisibility, false, StopWatch.TickStyles.Seconds, 1.0f));
                 }
+            }
+            else if (mTNSMessage != null)
+            {
+                Sims3.SimIFace.Simulator.AddObject(new OneShotFunctionWithParams(CheckTnsVisibility, false, StopWatch.TickStyles.Seconds, 1.0f));
             }
         }
 
@@ -2192,7 +2199,8 @@ namespace Sims3.Gameplay.DynamicChallenges
                 numToAdd = badges.Count;
             }
             mRecentlyCompletedChallengeIDs.Clear();
-            for (int i = 0; i < numToAdd; i++)
+            // badges is sorted newest first; the oldest of the kept ones goes to the head.
+            for (int i = numToAdd - 1; i >= 0; i--)
             {
                 mRecentlyCompletedChallengeIDs.Enqueue(badges[i].Second);
             }
@@ -2390,6 +2398,12 @@ namespace Sims3.Gameplay.DynamicChallenges
                                     // so the next UploadOfflineChallengeCompletions retries it.
                                     AddCompletedChallengeOffline(mCurrentUploadingChallenges[0]);
                                 }
+                                // The Guid is back on the offline list, so only its attempted
+                                // entry is retired here.
+                                if (mWasOfflineUpload)
+                                {
+                                    RemoveCompletedOfflineChallengeAtIndex((uint)CROSSROADSRETURNVALUE.CROSSROADSRETURNVALUE_OK);
+                                }
                                 OnCompletionUploadFail();
                             }
                             else
@@ -2407,11 +2421,14 @@ namespace Sims3.Gameplay.DynamicChallenges
                                 // The removal runs after the scan because a List cannot change
                                 // while foreach walks it.
                                 List<DynamicChallenge> toRemove = new List<DynamicChallenge>();
-                                foreach (DynamicChallenge challenge in mCurrentChallenges)
+                                if (mCurrentChallenges != null)
                                 {
-                                    if (DynamicChallengeDatabase.Instance.ChallengesCompleted.Contains(challenge.ChallengeGuid))
+                                    foreach (DynamicChallenge challenge in mCurrentChallenges)
                                     {
-                                        toRemove.Add(challenge);
+                                        if (DynamicChallengeDatabase.Instance.ChallengesCompleted.Contains(challenge.ChallengeGuid))
+                                        {
+                                            toRemove.Add(challenge);
+                                        }
                                     }
                                 }
                                 foreach (DynamicChallenge challenge in toRemove)
