@@ -76,6 +76,10 @@ namespace Sims3.Gameplay.DynamicChallenges
 
 		public override bool HasBeenFulfilled(ulong simId)
 		{
+			if (mNode == null)
+			{
+				CreateNodes((List<Sim>)null);
+			}
 			return mNode.Fulfilled;
 		}
 
@@ -141,10 +145,10 @@ namespace Sims3.Gameplay.DynamicChallenges
 			bool result = false;
 			try
 			{
-				// A node recreated here has no subject array copied in.
+				// A node recreated here gets its subjects and saved progress restored.
 				if (mNode == null)
 				{
-					mNode = new ChallengeNode(this);
+					CreateNodes((List<Sim>)null);
 				}
 				if (PlumbBob.SelectedActor != null && PlumbBob.SelectedActor.Household != null && PlumbBob.SelectedActor.Household.Sims != null)
 				{

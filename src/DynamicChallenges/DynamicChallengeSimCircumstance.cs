@@ -187,7 +187,7 @@ namespace Sims3.Gameplay.DynamicChallenges
 
 		public override bool HasBeenFulfilled(ulong simId)
 		{
-			if (mSimDictionary.ContainsKey(simId) && mSimDictionary[simId].Fulfilled)
+			if (mSimDictionary != null && mSimDictionary.ContainsKey(simId) && mSimDictionary[simId].Fulfilled)
 			{
 				return true;
 			}
