@@ -146,7 +146,10 @@ namespace Sims3.Gameplay.DynamicChallenges
 					if (item.Value.Fulfilled)
 					{
 						Sim createdSim = SimDescription.GetCreatedSim(item.Key);
-						return createdSim.Name;
+						if (createdSim != null)
+						{
+							return createdSim.Name;
+						}
 					}
 				}
 			}
@@ -312,12 +315,12 @@ namespace Sims3.Gameplay.DynamicChallenges
 					if (mPotentialStartFunction != null)
 					{
 						List<ChallengeNodeSubject> list = mPotentialStartFunction(e, challengeNode, sim);
-						// Tries each candidate subject in turn. Only the last helper result is
-						// returned here, while the third-party branch ORs the results together.
+						// Tries each candidate subject in turn and ORs the helper results together,
+						// as the third-party branch does.
 						foreach (ChallengeNodeSubject item in list)
 						{
 							challengeNode.NodeSubject = item;
-							result = RunFeebackFunctionHelper(e, challengeNode, sim, sim2);
+							result = (RunFeebackFunctionHelper(e, challengeNode, sim, sim2) || result);
 						}
 					}
 					else
