@@ -1197,9 +1197,9 @@ namespace Sims3.Gameplay
 					mPlacementLot.ResidentialLotSubType = mPlacementInfo.ResidentialLotSubType;
 				}
 			}
-			// mPlaceContentsWereLoaded is true only when the entry was already loaded before
-			// Begin, and then the contents are flushed here.
-			if (mPlaceContentsWereLoaded)
+			// mPlaceContentsWereLoaded is false when Begin imported the entry itself, and then
+			// the contents are flushed here.
+			if (!mPlaceContentsWereLoaded)
 			{
 				ExportBinContents contents = FindExportBinContents(mPlacementInfo.ContentId);
 				if (contents != null)
@@ -1845,6 +1845,7 @@ namespace Sims3.Gameplay
 				// Edit-in-game from world builder mode bypasses every filter.
 				if (isEditInGameFromWBMode ||
 					(((data.HouseboatValid) || (!bFilterHouseboatLots)) &&
+					 (data.IsAllowedWorld(worldName)) &&
 					 (data.IsAllowWorldType(worldType)) &&
 					 ((EditTownInfoPanel.LotLockingEnabled) || (data.IsVisible) || (bIncludeAutoPlaceable && data.AutoPlaceable))))
 				{
