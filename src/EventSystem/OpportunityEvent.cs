@@ -47,10 +47,10 @@ namespace Sims3.Gameplay.EventSystem
         }
 
         /// <summary>
-        /// No actor or opportunity is set, and the id parameter is not passed to the base, so only
-        /// the name and type are available.
+        /// No actor or opportunity is set, so only the id, name and type are available.
         /// </summary>
         public OpportunityEvent(EventTypeId id, OpportunityNames name, OpportunityEventType type)
+            : base(id)
         {
             mName = name;
             mType = type;
