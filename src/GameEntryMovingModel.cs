@@ -600,7 +600,7 @@ namespace Sims3.Gameplay
 			}
 		}
 
-		public virtual int TargetHouseholdFunds => mSourceHousehold.FamilyFunds;
+		public virtual int TargetHouseholdFunds => mTargetHouseholdFunds;
 
 		public static event SplitMergeHouseholdsCallback SplitMergeHouseholds
 		{
