@@ -567,6 +567,7 @@ namespace Sims3.Gameplay
                         case InWorldState.SubState.CASCollarMode:
                         case InWorldState.SubState.CASSurgeryFaceMode:
                         case InWorldState.SubState.CASSurgeryBodyMode:
+                        case InWorldState.SubState.CASMermaidMode:
                         case InWorldState.SubState.CABotMode:
                         case InWorldState.SubState.CABEditMode:
                             return true;
@@ -2448,13 +2449,16 @@ namespace Sims3.Gameplay
             if (urn.DeadSimsDescription != null && urn.DeadSimsDescription.IsPet)
             {
                 inventory.RemoveByForce(urn);
-                // If no spot is found the urn has already been taken out of the inventory and is
-                // not added to the world.
+                // If no spot is found the urn is put back into the inventory.
                 if (GlobalFunctions.FindGoodLocationNearby(urn, ref pos, ref fwd))
                 {
                     urn.SetPosition(pos);
                     urn.SetForward(fwd);
                     urn.AddToWorld();
+                }
+                else
+                {
+                    inventory.TryToAdd(urn);
                 }
             }
         }
@@ -3418,12 +3422,6 @@ namespace Sims3.Gameplay
                 EventTracker.SendEvent(new TravelUtil.TravelEvent(EventTypeId.kReturnedFromVacation, Actor, null,
                                        GameStates.sTravelData.mDestWorld, GameStates.sTravelData.mCurrentDayOfTrip));
 
-                if (GameStates.sTravelData.mEarlyDepartures == null)
-                {
-                    GameStates.sTravelData.mEarlyDepartures = new List<Sim>();
-                }
-                GameStates.sTravelData.mEarlyDepartures.Add(Actor);
-
                 // A household member who leaves alone ends the whole vacation rather than being
                 // departed separately.
                 if (Actor.Household.Sims.Count == 1)
@@ -3432,6 +3430,12 @@ namespace Sims3.Gameplay
                     GameStates.UpdateTelemetryAndTriggerTravelBackToHomeWorld();
                     return true;
                 }
+
+                if (GameStates.sTravelData.mEarlyDepartures == null)
+                {
+                    GameStates.sTravelData.mEarlyDepartures = new List<Sim>();
+                }
+                GameStates.sTravelData.mEarlyDepartures.Add(Actor);
                 if (Actor.IsActiveSim)
                 {
                     LotManager.SelectNextSim();
