@@ -582,7 +582,10 @@ namespace Sims3.Gameplay
             if (mSaveGameLocks != null)
             {
                 mSaveGameLocks.Remove(disablingInteraction);
-                mSaveGameLockTnsKeys.Remove(disablingInteraction);
+                if (!mSaveGameLocks.Contains(disablingInteraction))
+                {
+                    mSaveGameLockTnsKeys.Remove(disablingInteraction);
+                }
                 if (mSaveGameLocks.Count == 0)
                 {
                     mSaveGameLocks = null;
