@@ -669,7 +669,7 @@ namespace Sims3.Gameplay
 		}
 
 		public void RemoveByForce(IGameObject obj, bool bFromDispose) {
-			if (bFromDispose && !IsEmpty) {
+			if (!IsEmpty) {
 				RemoveInternal(obj, bFromDispose, false);
 			}
 		}
@@ -1967,9 +1967,9 @@ namespace Sims3.Gameplay
 				}
 			}
 
-			// Only the "Any" search reports the cheapest candidate it collected; otherwise a
-			// result comes only from an early return.
-			if (any) {
+			// Only the "Any" search and the mushroom search report the cheapest candidate they
+			// collected; otherwise a result comes only from an early return.
+			if (any || ingredientInfo.mIngredientType == AlchemyRecipe.AlchemyIngredientType.Mushroom) {
 				return gmObject;
 			} else {
 				return null;
