@@ -316,7 +316,7 @@ namespace Sims3.Gameplay
 				// most once per load.
 				if (Gameflow.sShowObjectReplacedWarning)
 				{
-					SimpleMessageDialog.Show(LocalizeString("Ui/Warning/LoadGame:Warning"), LocalizeString("Ui/Warning/LoadGame:ReplacedObjects"), ModalDialog.PauseMode.PauseSimulator);
+					SimpleMessageDialog.Show(Localization.LocalizeString("Ui/Warning/LoadGame:Warning"), Localization.LocalizeString("Ui/Warning/LoadGame:ReplacedObjects"), ModalDialog.PauseMode.PauseSimulator);
 					Gameflow.sShowObjectReplacedWarning = false;
 				}
 			}
@@ -427,7 +427,7 @@ namespace Sims3.Gameplay
 						if (Accounts.IsLoggedIn() && Responder.Instance.OptionsModel.CanShowConnectedTNS())
 						{
 							NotificationManager tnsManager = NotificationManager.Instance;
-							if (tnsManager != null)
+							if ((tnsManager != null) && !mHasNotification)
 							{
 								mHasNotification = true;
 								ConnectHomeNotification.Create();
@@ -1119,11 +1119,10 @@ namespace Sims3.Gameplay
 					{
 						Audio.StartSound("ui_secondary_button");
 
-						// The inventory hotkey toggles the Ambition info panel, which is what the
-						// code uses for the inventory here.
-						if (HudController.InfoState != InfoState.Ambition)
+						// The inventory hotkey toggles the Inventory info panel.
+						if (HudController.InfoState != InfoState.Inventory)
 						{
-							HudController.SetInfoState(InfoState.Ambition);
+							HudController.SetInfoState(InfoState.Inventory);
 						}
 						else
 						{
