@@ -637,6 +637,11 @@ namespace Sims3.Gameplay
                         if (!AutoVenuPlacementData.HasPlacementDataForWorldName(World.GetWorldFileName()))
                         {
                             EditTownModel.PlaceLotsWizardFlow = false;
+                            AutoVenuPlacementData.Shutdown();
+                            if (flag)
+                            {
+                                BinModel.Singleton.ClearExportBin();
+                            }
                             if (exportBinContents != null)
                             {
                                 BinModel.Singleton.ExportBinContents = exportBinContents;
