@@ -61,8 +61,9 @@ namespace Sims3.Gameplay.Interactions
         {
             mEstimatedRateOfChange = rateOfChange * RateMultiplier();
             // Total time becomes minutes already elapsed plus the new estimate of what is left.
-            mEstimatedTotalTime = SimClock.ConvertFromTicks(SimClock.CurrentTicks - mInitialTime.Ticks, TimeUnit.Minutes) +
-                TimeRemaining(actor);
+            float remaining = TimeRemaining(actor);
+            mEstimatedTotalTime = (remaining < 0.0f) ? -1.0f :
+                SimClock.ConvertFromTicks(SimClock.CurrentTicks - mInitialTime.Ticks, TimeUnit.Minutes) + remaining;
         }
 
         public override bool IsComplete(InteractionInstance instance)
