@@ -310,7 +310,7 @@ namespace Sims3.Gameplay.Interactions
 				{
 					return 0f;
 				}
-				if (inventoryActor.Inventory.Contains(target))
+				if (inventoryActor.Inventory.Contains(iop.Target))
 				{
 					return 1f;
 				}
@@ -547,7 +547,7 @@ namespace Sims3.Gameplay.Interactions
 					}
 					// A fire on the lot blocks only plain autonomous levels. The exception is a
 					// witch Sim when the fire was started by a witch.
-					if (level < InteractionPriorityLevel.AutonomousRequired && actor.Autonomy.IsFireOnLot && (!target.LotCurrent.FireManager.HasFireStartedByWitch() || !actor.SimDescription.IsWitch) && !(interactionDefinition is IUsableDuringFire))
+					if (level < InteractionPriorityLevel.AutonomousRequired && actor.Autonomy.IsFireOnLot && (!actor.LotCurrent.FireManager.HasFireStartedByWitch() || !actor.SimDescription.IsWitch) && !(interactionDefinition is IUsableDuringFire))
 					{
 						return InteractionTestResult.Common_OnFire;
 					}
