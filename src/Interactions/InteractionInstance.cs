@@ -363,9 +363,9 @@ namespace Sims3.Gameplay.Interactions
 
             CleanupWalkStyleRequests();
 
-            // Effects are disposed here only when the game is shutting down; otherwise the list is
-            // left alone.
-            if (GameStates.IsGameShuttingDown)
+            // Effects are disposed here unless the game is shutting down; then the list is left
+            // alone.
+            if (!GameStates.IsGameShuttingDown)
             {
                 if (mVfxs != null)
                 {
@@ -2911,7 +2911,7 @@ namespace Sims3.Gameplay.Interactions
             }
 
             if (InstanceActor != null) {
-                if ((InstanceActor.ExitReason & ExitReason.RouteFailed) != ExitReason.None) {
+                if ((InstanceActor.ExitReason & ExitReason.RouteFailed) == ExitReason.None) {
                     EventTracker.SendEvent(EventTypeId.kUsedObect, InstanceActor, Target);
                 }
             }
@@ -3933,16 +3933,16 @@ namespace Sims3.Gameplay.Interactions
 
             set
             {
-                // The queue-changed event fires before the flag changes, and only when the value
+                // The flag changes before the queue-changed event fires, and only when the value
                 // really changes.
                 if (mHidden != value)
                 {
+                    mHidden = value;
                     Sim actor = InstanceActor;
                     if (actor != null)
                     {
                         actor.InteractionQueue.FireQueueChanged();
                     }
-                    mHidden = value;
                 }
             }
         }
