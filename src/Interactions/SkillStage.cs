@@ -114,9 +114,9 @@ namespace Sims3.Gameplay.Interactions
                 currentSkillPoints = instanceSkill.SkillPoints;
             }
             // If end equals start this divides by zero in float and gives infinity or NaN;
-            // infinity clamps to 1, while NaN passes both checks and is returned.
+            // infinity clamps to 1, while NaN is treated as no progress.
             float fraction = (currentSkillPoints - mStartSkillPoints) / (mEndSkillPoints - mStartSkillPoints);
-            if (fraction < 0.0f)
+            if (fraction < 0.0f || float.IsNaN(fraction))
             {
                 fraction = 0.0f;
             }
