@@ -243,6 +243,10 @@ namespace Sims3.Gameplay.Interactions
 
         public void Pause()
         {
+            if (mbTimerActive)
+            {
+                mTimeLeft = Math.Max(mCompletionTime - SimClock.CurrentTime().Ticks, 0L);
+            }
             mbTimerActive = false;
         }
 
