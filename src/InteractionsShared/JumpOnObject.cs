@@ -162,7 +162,12 @@ namespace Sims3.Gameplay.InteractionsShared
                     if (first != null && first.InteractionQueue.TransitionInteraction is JumpOffObject)
                     {
                         Actor.RemoveExitReason(ExitReason.ObjectInUse);
-                        s.WaitForTurn(this, SimQueue.WaitBehavior.OnlyWaitAtHeadOfLine | SimQueue.WaitBehavior.DontPlayRouteFail, ExitReason.Default, 20);
+                        if (!s.WaitForTurn(this, SimQueue.WaitBehavior.OnlyWaitAtHeadOfLine | SimQueue.WaitBehavior.DontPlayRouteFail, ExitReason.Default, 20))
+                            return false;
+                    }
+                    else
+                    {
+                        return false;
                     }
                 }
             }

@@ -187,7 +187,14 @@ namespace Sims3.Gameplay.InteractionsShared
                 if (sitter != null && sitter.InteractionQueue.TransitionInteraction is Stand)
                 {
                     Actor.RemoveExitReason(ExitReason.ObjectInUse);
-                    lineToSit.WaitForTurn(this, SimQueue.WaitBehavior.OnlyWaitAtHeadOfLine | SimQueue.WaitBehavior.DontPlayRouteFail, ExitReason.Default, kTimeToWait);
+                    if (!lineToSit.WaitForTurn(this, SimQueue.WaitBehavior.OnlyWaitAtHeadOfLine | SimQueue.WaitBehavior.DontPlayRouteFail, ExitReason.Default, kTimeToWait))
+                    {
+                        return false;
+                    }
+                }
+                else
+                {
+                    return false;
                 }
             }
             SitData sitData2;
