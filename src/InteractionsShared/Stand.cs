@@ -43,7 +43,7 @@ namespace Sims3.Gameplay.InteractionsShared
 			}
 			// Posture unchanged means the stand did not happen, so the seat stays reserved and the
 			// comfort buff stays.
-			if (Actor.Posture == sittingPosture)
+			if (sittingPosture == null || Actor.Posture == sittingPosture)
 			{
 				return false;
 			}
