@@ -415,8 +415,9 @@ namespace Sims3.Gameplay
                 if (mInventory.Contains(gameObject))
                     result = mInventory.TryToRemove(gameObject, addToScene);
 
-                // Adds the object to the world even when it was not held or removal failed.
-                gameObject.AddToWorld();
+                // Adds the object to the world unless removal failed; an object not held is added too.
+                if (result)
+                    gameObject.AddToWorld();
                 return result;
             }
             return false;
