@@ -229,7 +229,7 @@ namespace Sims3.Gameplay
 			if (sim != null)
 			{
 				// Check for apartment.
-				if (sim.LotHome.HasVirtualResidentialSlots)
+				if (sim.LotHome != null && sim.LotHome.HasVirtualResidentialSlots)
 				{
 					Tutorialette.TriggerLesson(Lessons.ApartmentLiving, sim);
 				}
