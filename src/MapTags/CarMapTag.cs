@@ -48,9 +48,9 @@ namespace Sims3.Gameplay.MapTags
 						IceCreamTruck iceCreamTruck = Target as IceCreamTruck;
 						if (iceCreamTruck != null)
 						{
-							// A selected character is assumed here; only the two earlier checks
-							// guard against null.
-							if (PlumbBob.SelectedActor.SimDescription.Child)
+							// With no selected character the truck falls through to the
+							// socializing filter.
+							if (PlumbBob.SelectedActor != null && PlumbBob.SelectedActor.SimDescription.Child)
 							{
 								mapTagFilterType |= MapTagFilterType.Any;
 							}
