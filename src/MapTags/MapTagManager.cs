@@ -236,9 +236,9 @@ namespace Sims3.Gameplay.MapTags
             foreach (KeyValuePair<OpportunityNames, ulong> kvp in OpportunityManager.sLocationBasedOpportunities)
             {
                 Lot lot = LotManager.GetLot(kvp.Value);
-                if (lot != null && lot.HasActiveLocationOpportunity)
+                if (lot != null && lot.HasActiveLocationOpportunity && !mLocationOpportunityTags.ContainsKey(lot))
                 {
-                    // Dictionary.Add throws if two location opportunities resolve to the same lot.
+                    // Only the first location opportunity found for a lot gets a tag.
                     // The dictionary is empty here because ClearMaptags ran first.
                     mLocationOpportunityTags.Add(lot, new LocationOpportunityMapTag(Actor, kvp.Key, lot));
                 }
@@ -1134,7 +1134,7 @@ namespace Sims3.Gameplay.MapTags
             // minutes exceed the tunable; the counter then restarts at zero. With the tunable at
             // 30 and 15 minute ticks, the totals are 15, 30 and 45, so the refresh fires on the
             // third tick. A non-active manager keeps accumulating until it becomes active.
-            if ((mNumMinutesSinceLastUiUpdate > 0) && (this == MapTagManager.ActiveMapTagManager))
+            if ((kSimMinutesBetweenUiUpdates > 0) && (this == MapTagManager.ActiveMapTagManager))
             {
                 if (mNumMinutesSinceLastUiUpdate > kSimMinutesBetweenUiUpdates)
                 {
