@@ -198,12 +198,13 @@ namespace Sims3.Gameplay.ObjectComponents
       SimDescription simDescription = TrapSetter != 0UL ? SimDescription.Find(TrapSetter) : null;
       Sim trapSetter = simDescription != null ? simDescription.CreatedSim : null;
       GivePrankBuffs(prankedSim, trapSetter);
-      if (trapSetter != null && trapSetter.SimDescription.IsFairy)
+      if (trapSetter != null)
       {
         if (trapSetter.SimDescription.IsFairy && trapSetter.TraitManager.HasElement(TraitNames.Evil))
           trapSetter.BuffManager.AddElement(BuffNames.FiendishlyDelighted, Origin.FromSettingBoobyTrap);
         EventTracker.SendEvent(EventTypeId.kPrankedASim, trapSetter, prankedSim);
-        EventTracker.SendEvent(EventTypeId.kTrickedByFairy, prankedSim);
+        if (trapSetter.SimDescription.IsFairy)
+          EventTracker.SendEvent(EventTypeId.kTrickedByFairy, prankedSim);
         ThoughtBalloonManager.BalloonData bd = new(trapSetter.GetThumbnailKey())
         {
           mPriority = ThoughtBalloonPriority.Medium,
