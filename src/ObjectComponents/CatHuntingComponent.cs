@@ -223,10 +223,7 @@ namespace Sims3.Gameplay.ObjectComponents
             Owner.RemoveInteractionByType(CatchPrey.Singleton);
             Owner.RemoveInteractionByType(ViewObjects.Singleton);
 
-            if (Owner.ItemComp != null)
-            {
-                Owner.RemoveInteractionByType(PetPutInInventory.Singleton);
-            }
+            Owner.RemoveInteractionByType(PetPutInInventory.Singleton);
 
             if (!(Owner is CatHuntFailureObject))
             {
