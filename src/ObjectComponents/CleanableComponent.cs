@@ -366,6 +366,10 @@ namespace Sims3.Gameplay.ObjectComponents
 					EventTracker.SendEvent(EventTypeId.kCleanMinorPet, sim);
 				}
 			}
+			else
+			{
+				MaterialChange (true);
+			}
 
 			// This is done only if the Sim is doing the task freely (not on potty or commanded or asleep).
 			if (sim.CanBePunished && (cleaningTime >= Punishment.kAbsolvingCleanTime))
