@@ -133,7 +133,8 @@ namespace Sims3.Gameplay.ObjectComponents
 
 		/// <summary>
 		/// Returns false only when nothing was queued. The loop ends only once every entry has been
-		/// removed, either by the about-to-plant script event or by the failed-route branch.
+		/// removed, by the about-to-plant script event, the no-state-machine branch or the
+		/// failed-route branch.
 		/// </summary>
 		protected bool RunCommon()
 		{
@@ -172,7 +173,7 @@ namespace Sims3.Gameplay.ObjectComponents
 					{
 						// This one-shot handler is what removes the current entry from the queue
 						// on success. If the state machine is null, no event fires and the entry
-						// stays at the front.
+						// is removed in the else branch below instead.
 						base.AddOneShotScriptEventHandler(501u, new SacsEventHandler(this.ScriptHandlerOnSimAboutToPlant));
 						this.mCurrentStateMachine.RequestState("x", "Plant");
 						this.Actor.BuffManager.AddElement(BuffNames.ReplenishingTheEarth, Origin.FromGardening, ProductVersion.EP3, TraitNames.EnvironmentallyConscious);
@@ -181,6 +182,14 @@ namespace Sims3.Gameplay.ObjectComponents
 					if (this.mCurrentStateMachine != null)
 					{
 						this.mCurrentStateMachine.RequestState("x", "Exit Standing");
+					}
+					else
+					{
+						this.mObjectsToPlant.RemoveAt(0);
+						if (this.CurrentSoil.IsGhosted())
+						{
+							this.CurrentSoil.UnGhost();
+						}
 					}
 					base.EndCommodityUpdates(true);
 					plant.RemoveFromUseList(this.Actor);
