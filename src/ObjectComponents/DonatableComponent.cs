@@ -946,15 +946,20 @@ namespace Sims3.Gameplay.ObjectComponents
 			{
 				if (SpecifiesValue)
 				{
-					// An empty or cancelled entry keeps the current reservation. A non-numeric
-					// entry reaches int.Parse, which throws a FormatException.
+					// An empty, cancelled or non-numeric entry keeps the current reservation.
 					string s = StringInputDialog.Show(LocalizeString("ReserveFor"), LocalizeString("MinimumValueDialogText"), "0", true);
 					if (string.IsNullOrEmpty(s))
 					{
 						return false;
 					}
 
-					mValue = int.Parse(s);
+					int value;
+					if (!int.TryParse(s, out value))
+					{
+						return false;
+					}
+
+					mValue = value;
 				}
 				return true;
 			}
