@@ -203,7 +203,7 @@ namespace Sims3.Gameplay.ObjectComponents
             {
                 reader.ReadInt32(kAutonomousDisableCount, out this.mAutonomousDisableCount, 0);
                 reader.ReadInt32(kRefCount, out this.mUserDirectedDisableCount, 0);
-                return (mUserDirectedDisableCount != 0);
+                return true;
             }
 
             return false;
