@@ -267,9 +267,9 @@ namespace Sims3.Gameplay.ObjectComponents
 
                         Skill handiness = Actor.SkillManager.AddElement(SkillNames.Handiness);
                         float deltaTime = SimClock.ElapsedTimeInMinutes(ref startTime);
-                        // deltaTime is in minutes while the rate is named per hour. At 40 per
-                        // hour, 30 minutes gives 1200 points as written, not 20.
-                        handiness.AddPoints(deltaTime * Target.MaintenenceComponent.mTuning.kHandinessSkillGainPerHour, false);
+                        // deltaTime is in minutes while the rate is per hour, so it is divided by
+                        // 60. At 40 per hour, 30 minutes gives 20 points.
+                        handiness.AddPoints((deltaTime / 60.0f) * Target.MaintenenceComponent.mTuning.kHandinessSkillGainPerHour, false);
 
                         // finished is true only when the loop ran to Finished, meaning the level
                         // reached 100.
