@@ -199,7 +199,7 @@ namespace Sims3.Gameplay.ObjectComponents
 				}
 				Quaternion q = Quaternion.MakeFromForwardVector(mActor.ForwardVector);
 				Vector3 vector2 = Quaternion.VRotate(q, vector);
-				Vector3 v = mActor.Position - vector2;
+				Vector3 v = mActor.Position + vector2;
 				mActor.SetPosition(v);
 			}
 		}
