@@ -102,6 +102,7 @@ namespace Sims3.Gameplay.ObjectComponents
         {
             if (mCurrentTarget.InUse)
             {
+                mCurrentTarget = null;
                 return false;
             }
 
