@@ -161,8 +161,24 @@ namespace Sims3.Gameplay.ObjectComponents
 
                     bool result = PlantObjectHere.CanPlaceSoil(a, target, soilToPlace);
 
-                    // CanPlaceSoil leaves the footprint off on success; restoring it here is left
-                    // to unshown code.
+                    // CanPlaceSoil leaves the footprint off on success; nothing is planted by the
+                    // test, so it is restored here.
+                    if (result)
+                    {
+                        Ingredient ingredient = target as Ingredient;
+                        if (ingredient != null)
+                        {
+                            ingredient.EnableFootprint();
+                        }
+                        else
+                        {
+                            PlantableNonIngredient plantableObject = target as PlantableNonIngredient;
+                            if (plantableObject != null)
+                            {
+                                plantableObject.EnableFootprint();
+                            }
+                        }
+                    }
                     soilToPlace.Destroy();
 
                     return result;
