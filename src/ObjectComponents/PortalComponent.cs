@@ -248,6 +248,10 @@ namespace Sims3.Gameplay.ObjectComponents
                 // The lock is keyed by sim, so each sim holds at most one lane on this portal at a
                 // time.
                 mLockedLaneIndices.Add(s, laneInfo);
+                // PortalAction subscribes before locking, so the handler is removed first to keep
+                // a single subscription.
+                s.RoutingComponent.OnRouteActionsFinished -= new RoutingComponent.RouteActionsFinishedDelegate(OnSimRouteActionsFinished);
+                s.RoutingComponent.OnRouteActionsFinished += new RoutingComponent.RouteActionsFinishedDelegate(OnSimRouteActionsFinished);
                 OnLaneLocked(s, laneInfo);
                 // The use-list check avoids adding the sim twice when it is already using the
                 // owner for another reason.
@@ -339,7 +343,7 @@ namespace Sims3.Gameplay.ObjectComponents
                 }
                 if (isLaneGood)
                 {
-                    if (!IsLaneUnobstructed(new Slot[] { currentBestSlot, currentPairedSlot }, s, true, (Route.RouteOption)0))
+                    if (!IsLaneUnobstructed(new Slot[] { currentBestSlot, currentPairedSlot }, s, checkForSims, routeOptions))
                     {
                         isLaneGood = false;
                         // An obstructed lane is also kept as a fallback. Only the first rejected
