@@ -1878,8 +1878,6 @@ namespace Sims3.Gameplay.ObjectComponents
                     handiness.ObjectRepaired(Target as GameObject, Target.Repairable.ObjectRepairableType);
                 }
 
-                Target.Repairable.ObjectRepaired(Actor);
-
                 AnimateSim("Exit");
                 StandardExit();
 
