@@ -408,6 +408,11 @@ namespace Sims3.Gameplay.ObjectComponents
 			base.Dispose();
 			StopVisualEffects();
 			StopSounds();
+			if (mMoodletBroadcaster != null)
+			{
+				mMoodletBroadcaster.Dispose();
+				mMoodletBroadcaster = null;
+			}
 		}
 		private void StopSounds()
 		{
@@ -497,6 +502,10 @@ namespace Sims3.Gameplay.ObjectComponents
 			{
 				// Record the outcome key and context so ExportContent can save them. ImportContent
 				// looks the key up again and reruns Apply to restore the effect.
+				if (undoOutcome != null)
+				{
+					undoOutcome(component);
+				}
 				component.mOutcomeKey = outcomeData.Key;
 				component.mOutcomeContext = outcomeResult.Context;
 				if (outcomeData.Apply != null)
@@ -855,15 +864,14 @@ namespace Sims3.Gameplay.ObjectComponents
 			// available for it.
 			bool success = (slots.Length > 0);
 
-			if (testOnly || !success)
+			if (!success)
 				return new OutcomeResult(success);
 
 			List<MoodletData> data = new List<MoodletData>(isPositive ? sPositiveMoodletData : sNegativeMoodletData);
 			List<float> chances = new List<float>(isPositive ? sPositiveMoodletChances : sNegativeMoodletChances);
 			// Keep only moodlets enabled for this mode (the AoE column for area-of-effect, the
 			// InUse column for use), removing each entry's chance too so the two lists stay
-			// aligned. This filter does not affect the test result, so if it empties the list the
-			// weighted pick gets empty lists.
+			// aligned. If this filter empties the list, the outcome is not available.
 			for (int i = 0; i < data.Count;)
 			{
 				if (data[i].Aoe && isAoe || data[i].Use && !isAoe)
@@ -876,6 +884,9 @@ namespace Sims3.Gameplay.ObjectComponents
 					chances.RemoveAt(i);
 				}
 			}
+
+			if (testOnly || data.Count == 0)
+				return new OutcomeResult(data.Count > 0);
 
 			float chance;
 			MoodletData moodletData = RandomUtil.GetWeightedRandomObjectFromList<MoodletData>(chances, data, out chance);
@@ -996,6 +1007,7 @@ namespace Sims3.Gameplay.ObjectComponents
 			if (isRandom)
 			{
 				SoundAlarmCallback();
+				StopVisualEffects();
 				StartVisualEffects(data.IsPositive, true);
 			}
 			else
