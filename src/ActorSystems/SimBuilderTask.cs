@@ -963,12 +963,12 @@ namespace Sims3.Gameplay.ActorSystems
         }
 
         /// <summary>
-        /// Before the build is done this only requests cancellation. After it is done it frees the
-        /// builder and destroys the task object.
+        /// Before the build is done or has failed this only requests cancellation. After that it
+        /// frees the builder and destroys the task object.
         /// </summary>
         public override void Stop()
         {
-            if (Done)
+            if (Done || Failed)
             {
                 if (SimBuilder != null)
                 {

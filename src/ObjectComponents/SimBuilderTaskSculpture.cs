@@ -124,7 +124,8 @@ public class SimBuilderTaskSculpture : Task
 
     public override void Stop()
     {
-        if (Done)
+        // A failed build has left Simulate without setting Done, so it is cleaned up here too.
+        if (Done || Failed)
         {
             if (SimBuilder != null)
             {
