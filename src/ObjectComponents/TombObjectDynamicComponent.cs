@@ -133,7 +133,7 @@ namespace Sims3.Gameplay.ObjectComponents
             
             // If an imported key is already registered, it is cleared so this object does not
             // share it; the import result is still returned.
-            if (AdventureComponent.AdventureKeys.ContainsKey(AdventureKey))
+            if (!string.IsNullOrEmpty(AdventureKey) && AdventureComponent.AdventureKeys.ContainsKey(AdventureKey))
             {
                 AdventureKey = string.Empty;
             }
