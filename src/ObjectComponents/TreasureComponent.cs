@@ -208,8 +208,8 @@ namespace Sims3.Gameplay.ObjectComponents
         }
 
         /// <summary>
-        /// A null or empty key returns an empty list with an empty name. An unknown key gives a
-        /// null TreasureInfo, which is then dereferenced.
+        /// A null or empty key returns an empty list with an empty name. An unknown key also
+        /// returns an empty list with an empty name.
         /// </summary>
         public static List<IGameObject> GetTreasureForAdventures(Sim actor, string treasureKey, int mutltiplier, out string localizedRewardName, bool addToSimInventory)
         {
@@ -219,7 +219,8 @@ namespace Sims3.Gameplay.ObjectComponents
             if (!String.IsNullOrEmpty(treasureKey))
             {
                 TreasureInfo treasureInfo = GetTreasureInfo(treasureKey, null);
-                treasures = PickTreasureFromTreasureInfo(treasureInfo, actor, false, addToSimInventory, mutltiplier, out localizedRewardName);
+                if (treasureInfo != null)
+                    treasures = PickTreasureFromTreasureInfo(treasureInfo, actor, false, addToSimInventory, mutltiplier, out localizedRewardName);
             }
 
             return treasures;
@@ -515,6 +516,9 @@ namespace Sims3.Gameplay.ObjectComponents
                     valid = false;
 
                 if(mGemTypes.Count != mGemTypeWeights.Count)
+                    valid = false;
+
+                if(mSmeltedMetalTypes.Count != mSmeltedMetalTypeWeights.Count)
                     valid = false;
 
                 if(mCollectibleRelics.Count != mCollectibleRelicWeights.Count)
@@ -1060,7 +1064,7 @@ namespace Sims3.Gameplay.ObjectComponents
                 for (int i = 0; i < multiplier; ++i)
                 {
                     IGameObject createdObject = factory.CreateCollectableRelic(collectable, culture, age);
-                    if (actor != null && actor.SimDescription.RelicStats.IsHistoricalHoarder)
+                    if (createdObject != null && actor != null && actor.SimDescription.RelicStats.IsHistoricalHoarder)
                     {
                         ((IRelic)createdObject).ApplyHistoricalHoarderBonus();
                     }
@@ -1092,7 +1096,7 @@ namespace Sims3.Gameplay.ObjectComponents
                 for (int i = 0; i < multiplier; ++i)
                 {
                     IGameObject createdObject = factory.CreateTrashRelic(culture, value, age);
-                    if (sim != null && sim.SimDescription.RelicStats.IsHistoricalHoarder)
+                    if (createdObject != null && sim != null && sim.SimDescription.RelicStats.IsHistoricalHoarder)
                     {
                         ((IRelic)createdObject).ApplyHistoricalHoarderBonus();
                     }
@@ -1199,7 +1203,7 @@ namespace Sims3.Gameplay.ObjectComponents
                 for (int i = 0; i < multipier; ++i)
                 {
                     IGameObject createdObject = factory.CreateCollectableRelic(tomeType, culture, age);
-                    if (actor != null && actor.SimDescription.RelicStats.IsHistoricalHoarder)
+                    if (createdObject != null && actor != null && actor.SimDescription.RelicStats.IsHistoricalHoarder)
                     {
                         ((IRelic)createdObject).ApplyHistoricalHoarderBonus();
                     }
@@ -1714,9 +1718,9 @@ namespace Sims3.Gameplay.ObjectComponents
                 if (!string.IsNullOrEmpty(mAdventureTreasureInfoKey))
                 {
                     TreasureInfo treasureInfo = GetTreasureInfo(mAdventureTreasureInfoKey, this.Owner);
-                    // Unlike the standard path, an unknown adventure key is not checked for null
-                    // here.
-                    pickedTreasure = PickTreasureFromTreasureInfo(treasureInfo, actor, playCollectionBehavior, bAddToSimInventory, 1);
+                    // An unknown adventure key gives no treasure, and the key is still cleared.
+                    if (treasureInfo != null)
+                        pickedTreasure = PickTreasureFromTreasureInfo(treasureInfo, actor, playCollectionBehavior, bAddToSimInventory, 1);
                     mAdventureTreasureInfoKey = null;
                     return pickedTreasure;
                 }
