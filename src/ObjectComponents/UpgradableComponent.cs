@@ -1016,6 +1016,10 @@ namespace Sims3.Gameplay.ObjectComponents
                     }
 
                     UpgradableComponent comp = target.Upgradable;
+                    if (comp.PossibleUpgrades == null)
+                    {
+                        return false;
+                    }
                     List<Upgrade> possibleUpgrades = (new List<Upgrade>(comp.PossibleUpgrades));
 
                     //We don't need to include our current upgrade as a valid result from tinkering
