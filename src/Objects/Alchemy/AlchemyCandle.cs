@@ -196,6 +196,7 @@ namespace Sims3.Gameplay.Objects.Alchemy
             // A broadcaster is active only while the candle burns. StopBroadcaster disposes it and
             // clears the field so a repeated stop does nothing.
             ReactionBroadcasterParams broadcastingParams = mCandleData.BroadcastingParams;
+            StopBroadcaster();
             mBroadcaster = new ReactionBroadcaster(this, broadcastingParams, AddBuffCallback);
         }
 
@@ -400,6 +401,7 @@ namespace Sims3.Gameplay.Objects.Alchemy
             {
                 AlarmManager.Global.RemoveAlarm(mLoopingAlarm);
             }
+            mLoopingAlarm = AlarmManager.Global.AddAlarmRepeating(kAlarmInterval, TimeUnit.Minutes, LoopingAlarmCallback, kAlarmInterval, TimeUnit.Minutes, "AlchemyCandle burning alarm", AlarmType.AlwaysPersisted, this);
 
             StartBroadcaster();
         }
