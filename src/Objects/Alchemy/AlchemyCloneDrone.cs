@@ -101,6 +101,7 @@ namespace Sims3.Gameplay.Objects.Alchemy
             Sim cloneDrone = cloneDroneDescription.Instantiate(Vector3.OutOfWorld, cloneDroneDescription.DefaultOutfitKey, true, false);
             cloneDrone.GreetSimOnLot(Target.LotCurrent);
             cloneDrone.SetPosition(location);
+            cloneDrone.SetForward(forward);
 
             //For ghost drinker
             Urnstone CD_Urn;
