@@ -737,6 +737,7 @@ namespace Sims3.Gameplay.Objects.Alchemy
             if (recipe != null)
             {
                 AlchemyPotionParameters parameters = new AlchemyPotionParameters(recipe.Key, isMixedDrink, creatorSimId);
+                parameters.mHideIdleVFX = hideIdleVFX;
 
                 string className = string.Empty;
                 if (!string.IsNullOrEmpty(recipe.CustomClassName))
@@ -1258,7 +1259,7 @@ namespace Sims3.Gameplay.Objects.Alchemy
             {
                 protected override bool Test(Sim a, AlchemyPotion target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
-                    if (!isAutonomous && !target.InUse && !target.mIsMixedDrink)
+                    if (!isAutonomous && !target.InUse && !target.mIsMixedDrink && target.IsValid)
                     {
                         SpellcraftSkill skill = a.SkillManager.GetElement(SkillNames.Spellcraft) as SpellcraftSkill;
                         if (skill != null && skill.SkillLevel >= kAlchemyNeededToMix)
