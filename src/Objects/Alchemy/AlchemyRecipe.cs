@@ -884,9 +884,9 @@ namespace Sims3.Gameplay.Objects.Alchemy
                                 break;
                             case AlchemyIngredientType.Rock:
                                 {
-                                    // A rock keeps its name only when the cell has exactly three
-                                    // parts. With two or four parts, the name stays empty.
-                                    if (parts.Length == 3)
+                                    // A rock keeps its name whenever the cell has a part after
+                                    // the type.
+                                    if (parts.Length >= 2)
                                     {
                                         mNonPersistableData.mIngredientInfo[i].mIngredientName = parts[1];
                                     }
@@ -1689,7 +1689,7 @@ namespace Sims3.Gameplay.Objects.Alchemy
 
             // The table-named test runs last, after every cheaper check has passed. It receives
             // actor, target, this recipe and the tooltip callback, and its result is cast to bool.
-            // Any value it writes to its fourth argument stays in objArr and is not copied back to
+            // Any value it writes to its fourth argument is copied back to
             // greyedOutTooltipCallback.
             if (mNonPersistableData.mConsumptionTestFunction != null)
             {
@@ -1699,6 +1699,7 @@ namespace Sims3.Gameplay.Objects.Alchemy
                 objArr[2] = this;
                 objArr[3] = greyedOutTooltipCallback;
                 bool result = (bool)mNonPersistableData.mConsumptionTestFunction.Invoke(null, objArr);
+                greyedOutTooltipCallback = objArr[3] as GreyedOutTooltipCallback;
 
                 if (!result)
                 {
