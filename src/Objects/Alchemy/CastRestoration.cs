@@ -361,6 +361,10 @@ namespace Sims3.Gameplay.Objects.Alchemy
                     // tunable asks for may appear.
                     if (!GlobalFunctions.FindGoodLocationNearby(junkpile, ref vec3, ref forewardvector3))
                     {
+                        if (junkpile != null)
+                        {
+                            junkpile.Destroy();
+                        }
                         return;
                     }
                     junkpile.SetPosition(vec3);
