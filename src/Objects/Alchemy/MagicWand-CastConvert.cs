@@ -75,7 +75,10 @@ namespace Sims3.Gameplay.Objects.Alchemy
                         }
                         // The original fish is removed only after the bowl was created, so a
                         // failed creation leaves the inventory unchanged.
-                        Actor.Inventory.TryToRemove(fish);
+                        if (Actor.Inventory.TryToRemove(fish))
+                        {
+                            fish.Destroy();
+                        }
                     }
                     InteractionInstance instance = PutDown.DisallowCarrySingleton.CreateInstance(Target, Actor, this.GetPriority(), base.Autonomous, base.CancellableByPlayer);
                     casted = instance.RunInteraction();
