@@ -594,7 +594,7 @@ namespace Sims3.Gameplay.Objects.Alchemy
                     // not dispose it a second time.
                     SwitchOutfitHelper.Abort();
                     SwitchOutfitHelper.Dispose();
-                    SwitchOutfitHelper = null;
+                    mSwitchOutfitHelper = null;
                 }
             }
 
