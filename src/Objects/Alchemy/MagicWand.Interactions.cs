@@ -797,6 +797,9 @@ namespace Sims3.Gameplay.Objects.Alchemy
                     // Both Sims need a wand (or MagicHands) before the animation can be set up.
                     if ((mWandX == null) || (mWandY == null))
                     {
+                        mDefenderSim.AddExitReason(ExitReason.Canceled);
+                        EndCommodityUpdates(false);
+                        StandardExit();
                         return false;
                     }
 
