@@ -185,9 +185,7 @@ namespace Sims3.Gameplay.Academics
 		{
 			get
 			{
-				// Always reports false whatever was set, so the stored mPlaced value is never read
-				// back.
-				return false;
+				return this.mPlaced;
 			}
 			set
 			{

@@ -592,10 +592,7 @@ namespace Sims3.Gameplay.Objects.Alchemy
         public bool BeingPlaced { get { return mBeingPlaced; } set { mBeingPlaced = value; } }
         private bool mBeingPlaced = false;
 
-        /// <summary>
-        /// The getter always returns false, whatever value was stored.
-        /// </summary>
-        public bool Placed { get { return false; } set { mPlaced = value; } }
+        public bool Placed { get { return mPlaced; } set { mPlaced = value; } }
         private bool mPlaced = false;
 
         public bool CanBeStowedInWorld { get { return true; } }

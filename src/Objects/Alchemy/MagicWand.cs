@@ -219,7 +219,7 @@ namespace Sims3.Gameplay.Objects.Alchemy
         {
             get
             {
-                return false;
+                return mPlaced;
             }
             set
             {
