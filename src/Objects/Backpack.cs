@@ -118,10 +118,11 @@ namespace Sims3.Gameplay.Objects
         }
         public override void Dispose()
         {
-            // Only the car handler is removed here; it is static, so it stays subscribed on the
-            // sim unless this instance removes it.
+            // The car and lot handlers are removed here; the car handler is static, so it stays
+            // subscribed on the sim unless this instance removes it.
             if (this.UsingBackpack && this.ItemComp.InventoryParent != null)
             {
+                Sim.OnLotChangedEvent -= new Sim.OnLotChanged(this.OnLotChanged);
                 Sim sim = this.ItemComp.InventoryParent.Owner as Sim;
                 if (sim != null && sim.SimRoutingComponent != null)
                 {
