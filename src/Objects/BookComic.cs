@@ -134,7 +134,7 @@ namespace Sims3.Gameplay.Objects
         {
             IGameObject gameObject = GlobalFunctions.CreateObjectOutOfWorld("BookGeneral", ProductVersion.BaseGame,
 			                                                                "Sims3.Gameplay.Objects.BookComic",
-			                                                                null);
+			                                                                initData);
             if (gameObject == null)
             {
                 return ObjectGuid.InvalidObjectGuid;
@@ -155,8 +155,8 @@ namespace Sims3.Gameplay.Objects
         }
 
         /// <summary>
-        /// The copy is built from the shared data only and keeps no issue number, so OnLoad gives
-        /// it the last issue. It is null when Data is not comic data.
+        /// The copy is built from the shared data and keeps this book's issue number and value.
+        /// It is null when Data is not comic data.
         /// </summary>
         public override IGameObject Copy(bool movingOut)
         {
@@ -166,6 +166,8 @@ namespace Sims3.Gameplay.Objects
             if (bookComicData != null)
             {
                 bookComic = CreateOutOfWorld(bookComicData);
+                bookComic.mIssueNumber = mIssueNumber;
+                bookComic.BookValue = BookValue;
             }
 
             return bookComic;
