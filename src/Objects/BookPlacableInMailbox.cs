@@ -54,7 +54,7 @@ namespace Sims3.Gameplay.Objects
                 string kNotificationText = (sNumberOfWrittenBooks > 1)
                     ? Mailbox.LocalizeString("WrittenBooksReceived")
                     : Mailbox.LocalizeString("WrittenBookReceived", Data.Author, Data.Title);
-                actor.ShowTNSIfSelectable(kNotificationText, StyledNotification.NotificationStyle.kGameMessageNegative,
+                actor.ShowTNSIfSelectable(kNotificationText, StyledNotification.NotificationStyle.kGameMessagePositive,
                     ObjectGuid.InvalidObjectGuid, actor.ObjectId);
                 sNumberOfWrittenBooks = 0;
             }
