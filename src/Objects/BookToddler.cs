@@ -209,7 +209,7 @@ namespace Sims3.Gameplay.Objects
 			base.LoopDel(smc, Actor, isBookWorm, deltaTime, lifeTime, exitInteractionOnFirstTimeFinished);
 			// Fun is added on every loop tick on top of the base reading progress. The value is
 			// per minute, because GetFunDeltaPerHour divides by 60.
-			LoopUpdateFun(Actor, GetFunDeltaPerHour(Actor, this, false));
+			LoopUpdateFun(Actor, GetFunDeltaPerHour(Actor, this, false) * deltaTime);
 		}
 
 		public void LoopUpdateFun(Sim Actor, float funDelta)
