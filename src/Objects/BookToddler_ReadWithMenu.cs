@@ -91,12 +91,15 @@ namespace Sims3.Gameplay.Objects
             if (!toddler.Posture.Satisfies(CommodityKind.Standing, null))
             {
                 // Carrying the toddler needs an empty hand. If the held item cannot go into the
-                // inventory it is put down instead, and the run ends successfully only if the hand
-                // is now empty.
+                // inventory it is put down instead, and the run fails if the hand is still not
+                // empty.
                 if ((Actor.GetObjectInRightHand() != null) && !CarrySystem.PutInSimInventory(Actor))
                 {
                     CarrySystem.PutDown(Actor, SurfaceType.Normal);
-                    return AsReturn(Actor.GetObjectInRightHand() == null);
+                    if (Actor.GetObjectInRightHand() != null)
+                    {
+                        return ChildUtils.Return.False;
+                    }
                 }
                 PostureTransitionProxyInteraction postureTransitionProxyInteraction = PostureTransitionProxyInteraction.Singleton.CreateInstance(toddler, Actor, GetPriority(), Autonomous, CancellableByPlayer) as PostureTransitionProxyInteraction;
                 ChildUtils.SetPosturePrecondition(postureTransitionProxyInteraction, CommodityKind.CarryingChild, new CommodityKind[] { CommodityKind.IsTarget });
