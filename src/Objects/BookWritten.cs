@@ -105,8 +105,9 @@ namespace Sims3.Gameplay.Objects
 
 		public static ObjectGuid CreateOutOfWorldID(BookWrittenData data, ref Simulator.ObjectInitParameters initData)
 		{
-			// This creates the "BookGeneral" object, not "BookWritten", and ignores data.
-			IGameObject gameObject = GlobalFunctions.CreateObjectOutOfWorld("BookGeneral", null, initData);
+			// This creates the "BookWritten" object only; the book is set up later through
+			// ProcessCallback.
+			IGameObject gameObject = GlobalFunctions.CreateObjectOutOfWorld("BookWritten", null, initData);
 			if (gameObject == null)
 			{
 				return ObjectGuid.InvalidObjectGuid;
