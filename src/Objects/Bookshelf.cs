@@ -424,6 +424,7 @@ namespace Sims3.Gameplay.Objects
             // return animation instead of keeping the book.
             CarrySystem.ExitAndKeepHolding(Actor);
             AnimateReturnBook(Actor, book, false);
+            base.Inventory.TryToAdd(book);
             return false;
         }
 
