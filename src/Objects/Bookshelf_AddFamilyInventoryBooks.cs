@@ -31,10 +31,12 @@ namespace Sims3.Gameplay.Objects
 			{
 				foreach (Book item in list)
 				{
-					// The add result is not checked, so a book whose add fails has still been
-					// taken out of the family inventory.
+					// A book whose add fails is put back into the family inventory.
 					inventory.TryToRemove(item);
-					Target.Inventory.TryToAdd(item);
+					if (!Target.Inventory.TryToAdd(item))
+					{
+						inventory.TryToAdd(item);
+					}
 				}
 			}
 			return true;
