@@ -37,9 +37,9 @@ namespace Sims3.Gameplay.Objects
 			{
 				if (Book != null)
 				{
-					// A fixed book must still be in an inventory and not already carried by this
+					// A fixed book must still be on this shelf and not already carried by this
 					// sim.
-					return Book.InInventory && !a.Inventory.Contains(Book);
+					return Book.InInventory && target.Inventory.Contains(Book) && !a.Inventory.Contains(Book);
 				}
 				return !target.Inventory.IsEmpty;
 			}
@@ -95,7 +95,7 @@ namespace Sims3.Gameplay.Objects
 			// StandardEntry runs before the null check, so every exit path below must pair it with
 			// StandardExit.
 			StandardEntry();
-			if (book == null)
+			if (book == null || !Target.Inventory.Contains(book))
 			{
 				Actor.AddExitReason(ExitReason.Canceled);
 				StandardExit();
