@@ -224,10 +224,12 @@ namespace Sims3.Gameplay.Objects
 				EndCommodityUpdates(succeeded: false);
 				return false;
 			}
-			// A failed removal calls StandardExit yet goes on to animate and carry the book.
+			// A failed removal ends entry and commodity updates and fails the interaction.
 			if (!Target.Inventory.TryToRemove(bookToddler))
 			{
 				StandardExit();
+				EndCommodityUpdates(succeeded: false);
+				return false;
 			}
 			Target.AnimateGetBook(Actor, bookToddler, false);
 			CarrySystem.EnterWhileHolding(Actor, bookToddler);
