@@ -101,9 +101,9 @@ namespace Sims3.Gameplay.Objects
             }
 
             int addCount = 0;
-            // The count is checked before each add, so up to Max + 1 books can be added; for
-            // example, with a maximum of 10 and 20 titles, 11 books go on the shelf.
-            while (bookList.Count > 0 && addCount <= Target.BookshelfTuning.MaxGeneralBooksForLibraryBookShelves)
+            // The count is checked before each add, so up to Max books can be added; for
+            // example, with a maximum of 10 and 20 titles, 10 books go on the shelf.
+            while (bookList.Count > 0 && addCount < Target.BookshelfTuning.MaxGeneralBooksForLibraryBookShelves)
             {
                 // A title is drawn at random and then removed from the copy below, so no title is
                 // added twice in one restock.
