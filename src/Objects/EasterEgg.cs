@@ -198,7 +198,7 @@ namespace Sims3.Gameplay.Objects
                 StandardExit();
 
                 // if no more eggs available, do TNS and don't push another search
-                if (!lotUsedByEgg.RemoveEggAndAreMoreEggsAvailable(Target))
+                if (lotUsedByEgg != null && !lotUsedByEgg.RemoveEggAndAreMoreEggsAvailable(Target))
                 {
                     shouldPushSearchAfter = false;
                     // More than one day left means the lot is only empty until the next morning's
