@@ -299,9 +299,12 @@ namespace Sims3.Gameplay.Objects.Electronics
             }
             bool flag = false;
             List<Sim> list = new List<Sim>();
-            // createdSim is added even when null, so later calls on it assume the caller is
-            // instantiated.
-            list.Add(createdSim);
+            // createdSim is added only when instantiated, so later calls on it can assume the
+            // caller exists.
+            if (createdSim != null)
+            {
+                list.Add(createdSim);
+            }
             foreach (Situation current in Situation.sAllSituations)
             {
                 WelcomeWagonSituation welcomeWagonSituation = current as WelcomeWagonSituation;
