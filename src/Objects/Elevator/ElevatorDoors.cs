@@ -840,6 +840,7 @@ namespace Sims3.Gameplay.Objects.Elevator
 						stateMachine.EnterState("x", "Enter" );
 						stateMachine.RequestState(true, "x", "GetOutFail", DriverRequestFlags.Force );
 						stateMachine.RequestState("x", "Exit" );
+						stateMachine.Dispose();
 						
 						EventTracker.SendEvent(EventTypeId.kGotTrappedInElevatorDoors, s);
 						
