@@ -780,9 +780,10 @@ namespace Sims3.Gameplay.Objects.Entertainment
                 if (this.Target.LotCurrent.IsCommunityLot)
                 {
                     // Funds are checked again after entry since they may have changed while
-                    // routing; on failure the Sim is left inside without an exit.
+                    // routing; on failure the Sim routes back out of the booth.
                     if (this.Actor.FamilyFunds < kCostToUsePhotoBooth)
                     {
+                        this.Target.RouteOutOfPhotoBooth(this.Actor, this, PhotoBoothExitType.Regular);
                         this.Target.LockDoor = false;
                         return false;
                     }
@@ -1058,12 +1059,13 @@ namespace Sims3.Gameplay.Objects.Entertainment
                 if(isMaster)
                 {
                     PhotoBooth.m_PhotoBoothMode = definition.PhotoType;
-                    // Only the master pays, and only after entering; a failed check here returns
-                    // with both Sims still inside.
+                    // Only the master pays, and only after entering; a failed check here sends
+                    // everyone inside back out.
                     if (Target.LotCurrent.IsCommunityLot)
                     {
                         if (Actor.FamilyFunds < kCostToUsePhotoBooth)
                         {
+                            this.Target.RemoveSims();
                             return false;
                         }
                         Actor.ModifyFunds(-kCostToUsePhotoBooth);
