@@ -316,7 +316,7 @@ namespace Sims3.Gameplay.Objects.Environment
 				// A destroyed angel skips the faded stage and goes straight to the puddle timer.
 				// This Cleanup also runs when Run returned early, for example on a failed route or
 				// a target that is in use. In that case an untouched New angel has its existing
-				// alarm handle overwritten by the puddle alarm.
+				// alarm removed and replaced by the puddle alarm.
 				if (!SeasonsManager.Enabled || SeasonsManager.CurrentSnowLevel != SnowLevel.Deep)
 				{
 					PuddleManager.AddPuddle(Target.Position);
@@ -325,6 +325,7 @@ namespace Sims3.Gameplay.Objects.Environment
 				else
 				{
 					Target.CreateSnowLevelChangedListener();
+					Target.RemoveFadeAlarm();
 					Target.CreatePuddleAlarm();
 				}
 				base.Cleanup();
