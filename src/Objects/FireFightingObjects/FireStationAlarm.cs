@@ -580,7 +580,7 @@ namespace Sims3.Gameplay.Objects.FireFightingObjects
                 switch (choice)
                 {
                     case "Point":
-                        Actor.RouteTurnToFace(targetPos.Position);
+                        Actor.RouteTurnToFace(Target.Position);
                         break;
                     default:
                         Actor.RouteTurnToFace(Actor.Position + RandomUtil.GetRandomDirXZ());
