@@ -46,8 +46,8 @@ namespace Sims3.Gameplay.Objects
 		};
 
 		/// <summary>
-		/// Compared with == in UpdateFireCentroid, so the watch broadcaster starts only when the
-		/// count lands exactly on this value. A count that jumps past it never triggers watching.
+		/// Compared with >= in UpdateFireCentroid, so the watch broadcaster starts once the
+		/// count reaches or passes this value.
 		/// </summary>
 		[TunableComment("Minimum number of fires needed to broadcast Watch Fire interaction.")]
 		[Tunable]
@@ -71,7 +71,7 @@ namespace Sims3.Gameplay.Objects
 
 		/// <summary>
 		/// Broadcasters are not saved. OnStartup rebuilds mReactToFire when it is null after a
-		/// load. mReactToWatchFire is only rebuilt when the count next hits
+		/// load. mReactToWatchFire is rebuilt at the next count update at or above
 		/// kNumberOfFiresForWatchFire.
 		/// </summary>
 		[PersistableAttribute(false)]
@@ -165,9 +165,9 @@ namespace Sims3.Gameplay.Objects
 			{
 				PlaySound(2);
 			}
-			// Exact match only, so a count that skips over the threshold never starts watching.
+			// Any count at or above the threshold starts watching.
 			// BroadcastWatchFire ignores repeat calls.
-			if (numberOfFires == kNumberOfFiresForWatchFire)
+			if (numberOfFires >= kNumberOfFiresForWatchFire)
 			{
 				BroadcastWatchFire();
 			}
@@ -807,7 +807,7 @@ namespace Sims3.Gameplay.Objects
 						return false;
 					}
 					PetStartleBehavior.StartlePet(Actor, StartleType.Fire, Origin.FromFire, nearestObjectOnFire, true, PetStartleReactionType.Neigh, Fire.PetFireReactionPriority);
-					InteractionInstance interaction = OccultUnicorn.UnicornExtinguishFire.Singleton.CreateInstance(fire, Actor, Fire.PetFireReactionPriority, true, true);
+					InteractionInstance interaction = OccultUnicorn.UnicornExtinguishFire.Singleton.CreateInstance(nearestObjectOnFire, Actor, Fire.PetFireReactionPriority, true, true);
 					return Actor.InteractionQueue.Add(interaction);
 				}
 				return false;
@@ -978,7 +978,7 @@ namespace Sims3.Gameplay.Objects
 
 			/// <summary>
 			/// Registers the watcher before routing, so FireReaction skips it even while it walks.
-			/// Some early-return paths do not take it back off mSimsWatchingFire.
+			/// Every return takes it back off mSimsWatchingFire.
 			/// </summary>
 			protected override bool Run()
 			{
@@ -1003,6 +1003,7 @@ namespace Sims3.Gameplay.Objects
 						});
 						if (!Actor.DoRoute(route))
 						{
+							fireSource.mSimsWatchingFire.Remove(Actor);
 							return false;
 						}
 					}
@@ -1013,6 +1014,7 @@ namespace Sims3.Gameplay.Objects
 						// fire.
 						if (!fireSource.LotCurrent.RouteToFrontDoorOrMailbox(Actor, Sim.MinDistanceFromDoorWhenVisiting, 5f, ref door, true) || !Actor.RouteTurnToFace(fireSource.Position))
 						{
+							fireSource.mSimsWatchingFire.Remove(Actor);
 							return false;
 						}
 					}
@@ -1066,6 +1068,7 @@ namespace Sims3.Gameplay.Objects
 				DoLoop(ExitReason.Default);
 				EndCommodityUpdates(true);
 				AnimateSim("Exit");
+				fireSource.mSimsWatchingFire.Remove(Actor);
 				return true;
 			}
 
