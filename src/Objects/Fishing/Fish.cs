@@ -391,7 +391,7 @@ namespace Sims3.Gameplay.Objects.Fishing
 				Fish.FishDonatableDefinition fishDonatableDefinition = obj as Fish.FishDonatableDefinition;
 				if (fishDonatableDefinition != null && fishDonatableDefinition.mAny == this.mAny)
 				{
-					foreach (string current in fishDonatableDefinition.mFishTypes)
+					foreach (string current in fishDonatableDefinition.mFishTypes ?? new List<string>())
 					{
 						if (!this.mFishTypes.Contains(current))
 						{
@@ -661,6 +661,10 @@ namespace Sims3.Gameplay.Objects.Fishing
 			foreach (FishType current in Fish.sFishData.Keys)
 			{
 				FishData fishData = Fish.sFishData[current];
+				if (fishData.IngredientData == null)
+				{
+					continue;
+				}
 				list.Add(new CollectionRowInfo(Localization.LocalizeString(fishData.StringKeyName, new object[0]), Localization.LocalizeString(fishData.Rarity, new object[0]), 0, fishData.IngredientData.GetThumbnailKey(ThumbnailSize.Medium), fishData.Version, Localization.LocalizeString("Gameplay/Skills/Fishing/Fish:Record01", new object[]
 				{
 					0
