@@ -1048,12 +1048,18 @@ namespace Sims3.Gameplay.Objects.Fishing
 
 								if (!Actor.Inventory.TryToAdd(obj))
 								{
+									obj.Destroy();
+									break;
 								}
 							}
 							else
 							{
 								AnimateSim("CatchBoxSad");
-								Actor.Inventory.TryToAdd(obj);
+								if (!Actor.Inventory.TryToAdd(obj))
+								{
+									obj.Destroy();
+									break;
+								}
 							}
 							string TNS = Localization.LocalizeString(Actor.IsFemale, "Gameplay/Objects/Fishing:CaughtBox", new object[] { Actor, obj });
 							Actor.ShowTNSIfSelectable(TNS, StyledNotification.NotificationStyle.kGameMessagePositive, obj.ObjectId, Actor.ObjectId);
