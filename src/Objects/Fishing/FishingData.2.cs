@@ -597,7 +597,7 @@ namespace Sims3.Gameplay.Objects.Fishing
                     mInactiveEffects = new List<VisualEffect>();
                     // The active window check uses the clock directly, in the same way Clone does.
                     if (mData.HourActive != -1 && (mData.ActiveVfxNames != null) &&
-                        SimClock.IsTimeBetweenTimes(SimClock.HoursPassedOfDay, mData.HourActive, mData.HourInactive))
+                        (mData.HourInactive == -1 || SimClock.IsTimeBetweenTimes(SimClock.HoursPassedOfDay, mData.HourActive, mData.HourInactive)))
                     {
                         StartActiveEffects();
                     }
@@ -923,11 +923,12 @@ namespace Sims3.Gameplay.Objects.Fishing
 
         public override void OnCreation()
         {
-            // Player ponds are not kept in a new game, but setup below still runs on the destroyed
-            // object.
+            // Player ponds are not kept in a new game, so creation stops once the object is
+            // destroyed.
             if (GameStates.IsNewGame)
             {
                 Destroy();
+                return;
             }
 
             FishingSpawnerInitParameters initParams =
