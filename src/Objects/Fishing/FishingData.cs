@@ -52,7 +52,7 @@ namespace Sims3.Gameplay.Objects.Fishing
 			float num = 0f;
 			float num2 = 0f;
 			// num collects the weight of FishType.None, the chance of catching nothing.
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < list.Count; i++)
 			{
 				bool flag = list[i] == FishType.None;
 				if (flag)
@@ -216,7 +216,7 @@ namespace Sims3.Gameplay.Objects.Fishing
 		protected static void RemoveUnknownFish(List<FishType> fish, List<int> prob)
 		{
 			// Iterates backwards so that RemoveAt does not shift entries that have not been
-			// checked yet. Both lists must be the same length.
+			// checked yet. A fish without a probability entry is removed on its own.
 			for (int i = fish.Count - 1; i >= 0; i--)
 			{
 				FishType fishType = fish[i];
@@ -224,7 +224,10 @@ namespace Sims3.Gameplay.Objects.Fishing
 				if (flag)
 				{
 					fish.RemoveAt(i);
-					prob.RemoveAt(i);
+					if (i < prob.Count)
+					{
+						prob.RemoveAt(i);
+					}
 				}
 			}
 		}
