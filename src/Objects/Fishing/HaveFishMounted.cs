@@ -62,9 +62,8 @@ namespace Sims3.Gameplay.Objects.Fishing
 			Actor.Inventory.SetInUse(Target);
 			mTargetSetInUse = true;
 
-			// mCost is filled in by the definition's Test and GetInteractionName for the last fish
-			// they looked at.
-			int cost = ((HaveFishMounted.Definition)this.InteractionDefinition).mCost;
+			// The cost is worked out for this interaction's own fish.
+			int cost = MountedFish.GetCostToMountFish(Target);
 
 			Mailbox[] mailboxes = Queries.GetObjects<Mailbox>(Actor.LotHome);
 			if (mailboxes == null || mailboxes.Length == 0)
@@ -117,12 +116,17 @@ namespace Sims3.Gameplay.Objects.Fishing
 
 					isSuccessful = Actor.Inventory.TryToRemove(Target);
 					
-					MountedFish bill = MountedFish.MountFish(Target, cost);
+					MountedFish bill = isSuccessful ? MountedFish.MountFish(Target, cost) : null;
 					// Funds are taken only when the fish left the inventory and a bill was made.
 					if (isSuccessful == true && bill != null)
 					{
 						Actor.ModifyFunds(-cost);
 						mMailboxToUse.AddMail(bill, false);
+					}
+					else if (isSuccessful)
+					{
+						isSuccessful = false;
+						Actor.Inventory.TryToAdd(Target);
 					}
 				}
 				EndCommodityUpdates(isSuccessful);
