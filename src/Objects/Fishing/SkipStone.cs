@@ -179,7 +179,7 @@ namespace Sims3.Gameplay.Objects.Fishing
             {
                 // Each alarm starts one splash and re-arms itself, so a pattern of three splashes
                 // ends 2 * kTimeBetweenSkips after the first hits the water.
-                mSplashesVfx.Dequeue().Start();
+                mSplashesVfx.Dequeue().SubmitOneShotEffect(VisualEffect.TransitionType.SoftTransition);
 
                 // The alarm is owned by Actor and never persisted, so pending splashes are not
                 // saved with the game.
@@ -192,7 +192,7 @@ namespace Sims3.Gameplay.Objects.Fishing
         {
             while (mSplashesVfx != null && mSplashesVfx.Count > 0)
             {
-                mSplashesVfx.Dequeue().Start();
+                mSplashesVfx.Dequeue().SubmitOneShotEffect(VisualEffect.TransitionType.SoftTransition);
             }
         }
 
@@ -200,8 +200,8 @@ namespace Sims3.Gameplay.Objects.Fishing
         {
             if (mSplashesVfx != null)
             {
-                // Only effects still queued are stopped and disposed; effects already dequeued and
-                // started are no longer held here.
+                // Only effects still queued are stopped and disposed; effects already dequeued were
+                // submitted as one-shots and free themselves.
                 foreach (VisualEffect vfx in mSplashesVfx)
                 {
                     if (vfx != null)
