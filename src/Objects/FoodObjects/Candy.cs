@@ -86,9 +86,9 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 
 			public override void Cleanup()
 			{
-				// The candy is destroyed only if the interaction got as far as StandardEntry, so a
-				// failed route leaves it where it was.
-				if (base.StandardEntryCalled)
+				// The candy is destroyed only if the interaction got as far as StandardEntry and the
+				// candy is no longer in the world, so a failed route or pickup leaves it where it was.
+				if (base.StandardEntryCalled && !base.Target.InWorld)
 				{
 					GameObject.DestroyObject(base.Target);
 				}
