@@ -122,6 +122,7 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 				// If the bar cannot go into the inventory, the eat is abandoned and the bar stays
 				// in the world.
 				bool flag = Actor.Inventory.TryToAdd(Target);
+				mLeftInWorld = !flag;
 				if (flag)
 				{
 					Target.RemoveFromWorld();
@@ -191,11 +192,13 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 				return true;
 			}
 
+			private bool mLeftInWorld;
+
 			public override void Cleanup()
 			{
 				// The bar is destroyed only after StandardEntry, so a failed route leaves it in
-				// place.
-				if (StandardEntryCalled)
+				// place, as does a failed pickup.
+				if (StandardEntryCalled && !mLeftInWorld)
 				{
 					DestroyObject(Target);
 				}
