@@ -756,7 +756,7 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 		{
 			ForbiddenFruit forbiddenFruit = GlobalFunctions.CreateObjectOutOfWorld("forbiddenFruit", ProductVersion.EP11, null, null) as ForbiddenFruit;
 			string localizedName = this.Target.GetLocalizedName();
-			string localizedName2 = forbiddenFruit.GetLocalizedName();
+			string localizedName2 = (forbiddenFruit != null) ? forbiddenFruit.GetLocalizedName() : localizedName;
 			if (forbiddenFruit != null)
 			{
 				this.Target.UnParent();
