@@ -234,6 +234,9 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 		}
 		private static void AddNewIngredient(XmlDbRow row, bool isStore)
 		{
+			if (NameToDataMap.ContainsKey(row.GetString("Ingredient_Key"))) {
+				return;
+			}
 			new IngredientData(row, isStore);
 		}
 
@@ -324,6 +327,8 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 		{
 			IngredientDataList.Clear();
 			NameToDataMap.Clear();
+			NativeIngredients.Clear();
+			sTotalNumberMushrooms = 0;
 			ItemTypes.ClearTable();
 		}
 
