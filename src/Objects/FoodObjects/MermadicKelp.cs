@@ -375,6 +375,7 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 			{
 				this.TurnOffEffects();
 				this.mIsBadKelp = isBadKelp;
+				this.SetMaterial(this.mIsBadKelp ? MermadicKelp.kBadKelpMaterialNName : MermadicKelp.kGoodKelpMaterialName);
 				this.TurnOnEffects();
 			}
 		}
