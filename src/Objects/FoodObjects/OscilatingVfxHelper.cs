@@ -42,6 +42,7 @@ namespace Sims3.Gameplay.Objects.FoodObjects
         /// </summary>
         private void FlameVfxOn()
         {
+            FlameVfxOff();
             mFlameVfx = VisualEffect.Create(mVfxName);
             mFlameVfx.ParentTo(mHost, kFlameVfxSlot);
             mFlameVfx.Start();
