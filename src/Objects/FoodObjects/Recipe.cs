@@ -828,13 +828,16 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 		}
 
 		/// <summary>
-		/// Only the main, snack and name lookups are cleared here.
+		/// The recipe lists, the name lookup and the learnable count are cleared here.
 		/// </summary>
 		public static void Shutdown()
 		{
 			Recipes.Clear();
 			Snacks.Clear();
+			IntroRecipes.Clear();
+			BakeSaleRecipes.Clear();
 			NameToRecipeHash.Clear();
+			NumLearnableRecipes = 0;
 		}
 
 		/// <summary>
