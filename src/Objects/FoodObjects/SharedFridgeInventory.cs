@@ -176,6 +176,7 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 					if (spoilable.IsSpoiled && !this.SpoiledFood.Contains(spoilable))
 					{
 						this.SpoiledFood.Add(spoilable);
+						if (this.OwnerHousehold != null && this.OwnerHousehold.LotHome != null)
 						foreach (IFridge current in this.OwnerHousehold.LotHome.GetObjects<IFridge>())
 						{
 							current.StartFridgeFrontStinkVFX();
@@ -193,7 +194,7 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 					spoilable.UpdateSpoilageTime(false, this.mFridgeSpoilageMultiplier);
 					// Stink stops only when the removed item was itself spoiled and no tracked
 					// spoiled food remains.
-					if (spoilable.IsSpoiled && !this.HasSpoiledFood())
+					if (spoilable.IsSpoiled && !this.HasSpoiledFood() && this.OwnerHousehold != null && this.OwnerHousehold.LotHome != null)
 					{
 						foreach (IFridge current2 in this.OwnerHousehold.LotHome.GetObjects<IFridge>())
 						{
@@ -291,7 +292,7 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 		public void FoodSpoiledCallback(ISpoilable container)
 		{
 			// Checked before adding, so the stink starts only on the change from none to some.
-			if (!this.HasSpoiledFood())
+			if (!this.HasSpoiledFood() && this.OwnerHousehold != null && this.OwnerHousehold.LotHome != null)
 			{
 				foreach (IFridge current in this.OwnerHousehold.LotHome.GetObjects<IFridge>())
 				{
