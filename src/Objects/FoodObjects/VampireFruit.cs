@@ -120,9 +120,9 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 				// kQualityForSated.
 				if (sim.TraitManager.HasElement(TraitNames.Vegetarian) || quality >= kQualityForSated)
 				{
-					// Strictly greater: quality equal to kQualityForSanguineSnack still gives
-					// Sated, so only quality above it gives Sanguine Snack.
-					BuffNames buffName = quality > kQualityForSanguineSnack ? BuffNames.SanguineSnack : BuffNames.Sated;
+					// Quality at or above kQualityForSanguineSnack gives Sanguine Snack; lower
+					// quality gives Sated.
+					BuffNames buffName = quality >= kQualityForSanguineSnack ? BuffNames.SanguineSnack : BuffNames.Sated;
 					sim.BuffManager.AddElement(buffName, Origin.FromEatingVampireFruit);
 				}
 			}
