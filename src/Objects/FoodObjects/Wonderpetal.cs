@@ -51,12 +51,13 @@ namespace Sims3.Gameplay.Objects.FoodObjects
                 if (sWonderpetalIndex == -2)
                 {
                     sWonderpetalIndex = -1;
+                    int index = -1;
                     foreach (BuffNames buff in AcademicCourse.AttendUniversityClassInRabbitHole.kBuffsThatModifyAcademic)
                     {
                         // Incremented before the test, so on a match the index is that buff's
                         // position.
-                        sWonderpetalIndex++;
-                        if (buff == sHerbBuff) { break; }
+                        index++;
+                        if (buff == sHerbBuff) { sWonderpetalIndex = index; break; }
                     }
                 }
                 // Example: a table multiplier of 0.25 gives 1.25. Indexing kBuffMultipliers
