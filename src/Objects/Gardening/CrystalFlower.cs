@@ -48,6 +48,7 @@ namespace Sims3.Gameplay.Objects.Gardening
             public static readonly InteractionDefinition Singleton = new Definition();
             private static string[] kVFXNames = new string[] { "ep11PlantCrystalHarnessKind_main", "ep11PlantCrystalHarnessLaugh_main", "ep11PlantCrystalHarnessLove_main", "ep11PlantCrystalHarnessRage_main" };
             private bool mSuccess;
+            private bool mRemoved;
 
             protected override bool Run()
             {
@@ -69,6 +70,10 @@ namespace Sims3.Gameplay.Objects.Gardening
                 {
                     Target.Destroy();
                 }
+                else if (mRemoved && Target != null && Actor != null)
+                {
+                    Actor.Inventory.TryToAdd(Target);
+                }
                 base.Cleanup();
             }
 
@@ -80,6 +85,7 @@ namespace Sims3.Gameplay.Objects.Gardening
                 {
                     return false;
                 }
+                mRemoved = true;
                 Target.SetGeometryState("plantSurface");
                 StandardEntry();
                 BeginCommodityUpdates();
@@ -191,6 +197,7 @@ namespace Sims3.Gameplay.Objects.Gardening
                 {
                     mJig.Destroy();
                     mJig = null;
+                    StandardExit();
                     return false;
                 }
                 mJig.SetPosition(position);
