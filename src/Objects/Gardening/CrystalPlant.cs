@@ -473,12 +473,15 @@ namespace Sims3.Gameplay.Objects.Gardening
 
         /// <summary>
         /// Both reset and dispose drop the decay alarm, so it cannot call back on an object that is
-        /// no longer valid.
+        /// no longer valid. Reset then arms it again while charge remains.
         /// </summary>
         protected override void DoReset(ResetInformation resetInformation)
         {
             base.DoReset(resetInformation);
             Cleanup();
+            if (mCurrentEPULevel > 0f) {
+                StartReduceChargeAlarm(kLostChargeTime);
+            }
         }
 
         public override void Dispose()
