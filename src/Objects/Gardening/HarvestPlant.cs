@@ -1230,9 +1230,11 @@ namespace Sims3.Gameplay.Objects.Gardening
             if (this.PlantDef != null)
             {
                 float performance = this.CalculateGrowthPerformance();
-                // Only threshold index 1 is consulted, and a non-null PlantDef never yields
-                // Average from here. Below the threshold gives Good, at or above it gives Great.
-                if (performance < this.PlantDef.PerformanceThresholds[1])
+                // Below threshold index 0 gives Average, below index 1 gives Good, and at or
+                // above index 1 gives Great.
+                if (performance < this.PlantDef.PerformanceThresholds[0])
+                    growthPerformanceRegion = GrowthPerformanceRegion.Average;
+                else if (performance < this.PlantDef.PerformanceThresholds[1])
                     growthPerformanceRegion = GrowthPerformanceRegion.Good;
                 else
                     growthPerformanceRegion = GrowthPerformanceRegion.Great;
@@ -1347,9 +1349,8 @@ namespace Sims3.Gameplay.Objects.Gardening
                 if (Plant.IsMushroom(this.Seed))
                 {
                     // Mushrooms take slots in order from the front of the list. Each pick is
-                    // removed from the list while j still increments, so successive picks skip
-                    // slots. The loop also stops once j has run past the shrinking list's length.
-                    harvestSlot = emptyContainmentSlots[j++];
+                    // removed from the list, so the front entry is always the next free slot.
+                    harvestSlot = emptyContainmentSlots[j];
                 }
                 else
                 {
