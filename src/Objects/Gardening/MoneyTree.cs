@@ -279,6 +279,10 @@ namespace Sims3.Gameplay.Objects.Gardening
                     // share rolls into the later bills.
                     amount -= amountInCents;
                 }
+                else
+                {
+                    bill.Destroy();
+                }
             }
         }
 
@@ -356,6 +360,10 @@ namespace Sims3.Gameplay.Objects.Gardening
                 {
                     seed.AddToWorld();
                     mSpawnedSeed = true;
+                }
+                else
+                {
+                    seed.Destroy();
                 }
             }
         }
