@@ -371,7 +371,12 @@ namespace Sims3.Gameplay.Objects.Gardening
                     base.StandardExit();
                     return false;
                 }
-                // Any previously fed object is overwritten here and is not destroyed.
+                // Any previously fed object is destroyed here before it is replaced.
+                if (base.Target.FedObject != null)
+                {
+                    IScriptObject previousFedObject = base.Target.FedObject;
+                    previousFedObject.Destroy();
+                }
                 base.Target.FedObject = this.Feedable;
                 this.Target.FedObject.SetPosition(base.Target.Position);
                 this.Target.FedObject.RemoveFromWorld();
