@@ -2806,8 +2806,7 @@ namespace Sims3.Gameplay.Objects.Gardening {
                         plant.SetGrowthState(Target.GrowthState);
                         plant.WaterLevel = Target.WaterLevel;
                         plant.UpdateHealth();
-
-                        seed.Destroy();
+                        // The new plant keeps the seed as its Seed (OnCreation), so it is not destroyed.
                     }
 
                     if (mCurrentStateMachine != null) {
@@ -3352,7 +3351,7 @@ namespace Sims3.Gameplay.Objects.Gardening {
                 }
 
                 if (duration == 0f) { duration = 1.0f; }
-                float timeSpent = (mWaterTimeSpent + mWeedTimeSpent + mHarvestTimeSpent + mOptimumFertilizeTimeSpent);
+                float timeSpent = (mWaterTimeSpent + mWeedTimeSpent + mHarvestTimeSpent + mOptimumFertilizeTimeSpent + mEmotionalChargeTimeSpent);
                 float totalDuration = timeSpent + duration;
                 float startTaskPercent = timeSpent / totalDuration;
                 TimedStage stage = new TimedStage(GetInteractionName(), totalDuration, startTaskPercent, false, true, true);
