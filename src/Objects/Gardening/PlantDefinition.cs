@@ -236,8 +236,12 @@ namespace Sims3.Gameplay.Objects.Gardening
                                  row["VFXName"],
                                  version);
 
-                    // Add throws on a duplicate plant name, so a re-read store table that repeats
-                    // a name already loaded stops the parse.
+                    // Add throws on a duplicate plant name, so a re-read store table skips
+                    // names already loaded.
+                    if (isStore && mDictionary.ContainsKey(item.PlantName))
+                    {
+                        continue;
+                    }
                     mDictionary.Add(item.PlantName, item);
                 }
             }
