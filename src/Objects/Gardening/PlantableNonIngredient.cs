@@ -311,7 +311,7 @@ namespace Sims3.Gameplay.Objects.Gardening
 
 			// Adds a component with Neutral quality, seed state and Exposed disclosure; OnCreation
 			// already adds one with the real values.
-			if(!string.IsNullOrEmpty(this.mData.PlantName))
+			if(this.mData != null && !string.IsNullOrEmpty(this.mData.PlantName))
 				AddComponent<PlantableComponent>(new object[] { this.mData.PlantName, Quality.Neutral, true, PlayerDisclosure.Exposed });
 			
 			// An item that starts up in an inventory cannot still be on a spawner.
@@ -336,7 +336,7 @@ namespace Sims3.Gameplay.Objects.Gardening
 				AddInteraction(GeneSplicingExperiment.Singleton);
 				AddInventoryInteraction(GeneSplicingExperiment.Singleton);
 			}
-			if (this.mData.IsEdible)
+			if (this.mData != null && this.mData.IsEdible)
 			{
 				AddInteraction(Eat.Singleton);
 				AddInventoryInteraction(Eat.Singleton);
