@@ -165,7 +165,7 @@ namespace Sims3.Gameplay.Objects.Gardening
 						if (collecting != null)
 						{
 							collecting.Collected(obj as Ingredient, out gotDeed);
-							Localization.LocalizeString("Gameplay/Objects/Spawners/Mushrooms" + ":" + "TNS", new object[] { s, (obj as Ingredient).GetLocalizedName(), Value });
+							s.ShowTNSIfSelectable(Localization.LocalizeString("Gameplay/Objects/Spawners/Mushrooms" + ":" + "TNS", new object[] { s, (obj as Ingredient).GetLocalizedName(), Value }), StyledNotification.NotificationStyle.kGameMessagePositive, ObjectGuid.InvalidObjectGuid, s.ObjectId);
 							if (!gotDeed)
 							{
 								s.Play3dStingIfSelectable("sting_collect_collection");
