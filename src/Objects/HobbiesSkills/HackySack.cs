@@ -641,30 +641,30 @@ namespace Sims3.Gameplay.Objects.HobbiesSkills
                     if (mSimY.SkillManager.HasElement(SkillNames.Athletic))
                     {
                         mSimYAthleticSkill = mSimY.SkillManager.GetSkillLevel(SkillNames.Athletic);
-                        // Y's skill is stored for the drop and epic rolls, but this parameter is
-                        // set on "x:skill", so it overwrites the value just chosen from X's skill.
+                        // Y's skill is stored for the drop and epic rolls, and this parameter is
+                        // set on "y:skill", choosing Y's own animation variant.
                         switch (this.mSimYAthleticSkill)
                         {
                             case 0:
                             case 1:
-                                SetParameter("x:skill", "poor");
+                                SetParameter("y:skill", "poor");
                                 break;
                             case 2:
                             case 3:
-                                SetParameter("x:skill", "novice");
+                                SetParameter("y:skill", "novice");
                                 break;
                             case 4:
                             case 5:
-                                SetParameter("x:skill", "normal");
+                                SetParameter("y:skill", "normal");
                                 break;
                             case 6:
                             case 7:
-                                SetParameter("x:skill", "skilled");
+                                SetParameter("y:skill", "skilled");
                                 break;
                             case 8:
                             case 9:
                             case 10:
-                                SetParameter("x:skill", "expert");
+                                SetParameter("y:skill", "expert");
                                 break;
                         }
                     }
@@ -913,11 +913,11 @@ namespace Sims3.Gameplay.Objects.HobbiesSkills
                     
                     if (lot != null)
                     {
-                        // The actor is not excluded here, so they can appear in their own picker
-                        // list and also make the Test pass.
+                        // The actor is excluded here, so they cannot appear in their own picker
+                        // list or make the Test pass.
                         foreach (Sim sim in lot.GetSims())
                         {
-                            if (target.ValidHackyMate(sim))
+                            if (sim != actor && target.ValidHackyMate(sim))
                             {
                                 list.Add(sim);
                             }
