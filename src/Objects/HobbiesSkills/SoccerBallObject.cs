@@ -91,7 +91,7 @@ namespace Sims3.Gameplay.Objects.HobbiesSkills
                             while (enumerator.MoveNext())
                             {
                                 Sim otherSim = enumerator.Current;
-                                if (target.ValidHackyMate(otherSim))
+                                if (otherSim != actor && target.ValidHackyMate(otherSim))
                                 {
                                     list.Add(otherSim);
                                 }
