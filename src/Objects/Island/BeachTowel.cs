@@ -439,7 +439,7 @@ namespace Sims3.Gameplay.Objects.Island
             {
                 // Uses the cached description only while it is still valid, otherwise it looks the
                 // Sim up again by id.
-                if (mContainedSimSD != null && mContainedSimSD.IsValid && mContainedSimSD.IsValidDescription)
+                if (mContainedSimSD != null && mContainedSimSD.IsValid && mContainedSimSD.IsValidDescription && mContainedSimSD.SimDescriptionId == mContainedSimID)
                 {
                     return mContainedSimSD.CreatedSim;
                 }
