@@ -238,11 +238,20 @@ namespace Sims3.Gameplay.Objects.Island
                 if (oldHouseboatLotOccupants != null)
                 {
                     // The new lot can be null when no lot was created. In that case the removed
-                    // occupants are not placed anywhere.
+                    // occupants are sent home instead.
                     Lot newHouseboatLot = newHouseboat.GetHouseboatLot();
                     if (newHouseboatLot != null)
                     {
                         newHouseboatLot.MoveIn(oldHouseboatLotOccupants);
+                    }
+                    else
+                    {
+                        oldHouseboatLotOccupants.FindSuitableVirtualHome();
+                        foreach (SimDescription sim in oldHouseboatLotOccupants.AllSimDescriptions)
+                        {
+                            MidlifeCrisisManager.OnMoved(sim);
+                            sim.SendSimHome();
+                        }
                     }
                 }
 
