@@ -898,9 +898,10 @@ namespace Sims3.Gameplay.Objects
                 }
                 else
                 {
-                    // A second crash roll is made after the loop if the first one missed. At skill
+                    // A second crash roll is made after the loop if the first one missed and the
+                    // override is not set. At skill
                     // 0 (50%) that gives an overall crash chance of 1 - 0.5 × 0.5 = 75%.
-                    this.mShouldCrash = this.mShouldCrash || RandomUtil.RandomChance(kFailChance[element.SkillLevel]);
+                    this.mShouldCrash = this.mShouldCrash || (((instance == null) || !instance.mOverrideFail) && RandomUtil.RandomChance(kFailChance[element.SkillLevel]));
                     if (this.mShouldCrash)
                     {
                         foreach (IGenericWatchInteraction watcher in activeJetpack.mWatchers)
