@@ -941,11 +941,12 @@ namespace Sims3.Gameplay.Objects.Misc
             public override void Cleanup()
             {
                 CleanupLODSim();
-                // Dequeue removes the head, which can be another Sim if this one never got to the
-                // front of the queue.
+                // Removes this Sim from the queue wherever it stands, keeping the others in order.
                 if (mStatueLine.Contains(Actor))
                 {
-                    mStatueLine.Dequeue();
+                    List<Sim> remaining = new List<Sim>(mStatueLine);
+                    remaining.Remove(Actor);
+                    mStatueLine = new Queue<Sim>(remaining);
                 }
                 if (Actor != null && !mEpicFailed)
                 {
