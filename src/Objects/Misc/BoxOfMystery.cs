@@ -149,6 +149,10 @@ namespace Sims3.Gameplay.Objects.Misc
 						mLinkedInstance.mFail = mFail;
 						mWooHooee.InteractionQueue.AddNext(mLinkedInstance);
 					}
+					else
+					{
+						return false;
+					}
 					StandardEntry();
 					EnterStateMachine("BoxOfMystery", "Enter", "x");
 					SetActor("box", Target);
@@ -338,10 +342,10 @@ namespace Sims3.Gameplay.Objects.Misc
 			/// </summary>
 			protected override bool Run()
 			{
-				// The selected Sim is read before base.Run. For the linked instance it can be
-				// null, which is then passed to ShouldImpregnate.
+				// The selected Sim is read before base.Run. It can be null when the partner was
+				// drawn at random, so the partner set by base.Run is used instead.
 				Sim sim = GetSelectedObject() as Sim;
-				if (base.Run() && Pregnancy.ShouldImpregnate(Actor, sim, kBabyMadeChance))
+				if (base.Run() && Pregnancy.ShouldImpregnate(Actor, sim = ((Actor == mWooHooer) ? mWooHooee : mWooHooer), kBabyMadeChance))
 				{
 					Pregnancy.Start(Actor, sim);
 					return true;
@@ -753,7 +757,7 @@ namespace Sims3.Gameplay.Objects.Misc
 					{
 						// During a show, an autonomous performer only draws volunteers from the
 						// show's audience.
-						mVolunteerSim = GetRandomVolunteer(Actor, Actor.LotCurrent, Target.Parent is IShowSlave);
+						mVolunteerSim = GetRandomVolunteer(Actor, Actor.LotCurrent, Target.Parent is IShowController);
 						if (mVolunteerSim == null)
 						{
 							return false;
