@@ -189,6 +189,7 @@ namespace Sims3.Gameplay.Objects.Misc
                     break;
                 case ShowEventType.kShowSoundOn:
                     // eventType is kShowSoundOn
+                    StopSpotLightFX();
                     StartSingingOnFrontStage();
                     break;
                 case ShowEventType.kShowSoundOff:
