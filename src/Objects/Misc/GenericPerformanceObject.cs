@@ -368,7 +368,7 @@ namespace Sims3.Gameplay.Objects.Misc
 			if (target.Parent is IShowController && target.SimOwner != null)
 			{
 				PerformanceCareer performanceCareer = target.SimOwner.Occupation as PerformanceCareer;
-				if (performanceCareer.StagePerformingOn == null || (performanceCareer.StagePerformingOn != null && a.SimDescription == target.SimOwner))
+				if (performanceCareer == null || performanceCareer.StagePerformingOn == null || (performanceCareer.StagePerformingOn != null && a.SimDescription == target.SimOwner))
 				{
 					return true;
 				}
