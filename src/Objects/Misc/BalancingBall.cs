@@ -120,6 +120,11 @@ namespace Sims3.Gameplay.Objects.Misc
 		public override List<InteractionObjectPair> GetAllProxyInteractions(IGameObject target)
 		{
 			List<InteractionObjectPair> iops = new List<InteractionObjectPair>();
+			Sim owner = SimOwner.CreatedSim;
+			if (owner == null || owner.OccupationAsPerformanceCareer == null)
+			{
+				return iops;
+			}
 			for (int i = 0; i < (int)Trick.Count; ++i)
 			{
 				// kTrickUnlockLevel is indexed by Trick, so it needs at least Trick.Count entries

@@ -474,6 +474,11 @@ namespace Sims3.Gameplay.Objects.Misc
                         performWasCanceled = DoTimedLoop(kPossibleFailureOccurrence, ExitReason.Default);
                     }
 
+                    if (!performWasCanceled)
+                    {
+                        break;
+                    }
+
                     int level = Actor.SkillManager.GetSkillLevel(SkillNames.PerformanceArtist);
                     // Sims with the BornToDoThis buff skip the failure roll entirely, so they
                     // always finish the trick.
@@ -535,7 +540,14 @@ namespace Sims3.Gameplay.Objects.Misc
                             // ClimbOutAndExit and the success bonus. The footprint and fire effect
                             // are left for Cleanup to turn off.
                             EndCommodityUpdates(performWasCanceled);
-                            StandardExit();
+                            if (alreadyUsingPrimaryInteraction)
+                            {
+                                StandardExit();
+                            }
+                            else
+                            {
+                                StandardExit(false, false);
+                            }
                             // The false flag marks the trick event as a failure for listeners. The
                             // success path sends the same event with true.
                             EventTracker.SendEvent(new PerformanceCareerEvent(EventTypeId.kPerformedTrick, Actor, performanceTricks, false));
@@ -543,12 +555,15 @@ namespace Sims3.Gameplay.Objects.Misc
                         }
                     }
                 }
-                // Reached only when no roll failed before the full duration elapsed.
+                // Reached when no roll failed, either after the full duration or on cancellation.
                 AnimateSim("ClimbOutAndExit");
-                PerformanceMeter.AddPerformanceProgress(Actor, kSuccessPMBonus, GiantRingOfFire.GetPerformanceTricksFromRingofFireTrickType(trickToPerform), Autonomous);
+                if (performWasCanceled)
+                {
+                    PerformanceMeter.AddPerformanceProgress(Actor, kSuccessPMBonus, GiantRingOfFire.GetPerformanceTricksFromRingofFireTrickType(trickToPerform), Autonomous);
+                }
                 
                 PerformanceArtistCareer careerForXPAwardForClearing = Actor.Occupation as PerformanceArtistCareer;
-                if(careerForXPAwardForClearing.StagePerformingOn != null)
+                if(performWasCanceled && careerForXPAwardForClearing.StagePerformingOn != null)
                     careerForXPAwardForClearing.UpdateXp(kXPforTrick);
 
                 EndCommodityUpdates(performWasCanceled);
@@ -684,6 +699,11 @@ namespace Sims3.Gameplay.Objects.Misc
         public override List<InteractionObjectPair> GetAllProxyInteractions(IGameObject target)
         {
             List<InteractionObjectPair> results = new List<InteractionObjectPair>();
+            Sim owner = SimOwner.CreatedSim;
+            if (owner == null || owner.OccupationAsPerformanceCareer == null)
+            {
+                return results;
+            }
            
             for (int i = 0, trickMax = (int)Trick.Count; i < trickMax; i++)
             {
@@ -728,7 +748,7 @@ namespace Sims3.Gameplay.Objects.Misc
             // This matters for the colour test.
             SimOwner = actor.SimDescription;
             base.PostPlacedBehavior(actor);
-            if (actor.OccupationAsPerformanceCareer.IsPerformingAShow)
+            if (actor.OccupationAsPerformanceCareer != null && actor.OccupationAsPerformanceCareer.IsPerformingAShow)
             {
                 SetGeometryState("withStand");
             }
