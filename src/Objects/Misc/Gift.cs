@@ -185,7 +185,8 @@ namespace Sims3.Gameplay.Objects.Misc
 
             while ((numberGiverIDs > 0) && (possibleGifts.Count > 0) && (GiftGiversList.Count > 0))
             {
-                BuildBuyProduct chosenGift = RandomUtil.GetRandomObjectFromList(possibleGifts) as BuildBuyProduct;
+                object chosenObject = RandomUtil.GetRandomObjectFromList(possibleGifts);
+                BuildBuyProduct chosenGift = chosenObject as BuildBuyProduct;
 
                 if (!this.GiftTuning.CanGiveRepeats)
                 {
@@ -197,8 +198,9 @@ namespace Sims3.Gameplay.Objects.Misc
                 if ((chosenGift == null) || 
                     (!chosenGift.ShowInCatalog))
                 {
-                    // A skipped product consumes no giver; with repeats allowed, a pool of only
-                    // hidden products keeps the loop retrying.
+                    // A skipped entry, hidden or not a product, consumes no giver and always
+                    // leaves the pool.
+                    possibleGifts.Remove(chosenObject);
                     continue;
                 }
 
