@@ -72,6 +72,7 @@ namespace Sims3.Gameplay.Objects.Misc
 
 		public override void Dispose()
 		{
+			base.Dispose();
 		}
 
 		public override Sims3.UI.Tooltip CreateTooltip(Vector2 mousePosition, WindowBase mousedOverWindow, ref Vector2 tooltipPosition)
