@@ -49,8 +49,8 @@ namespace Sims3.Gameplay.Objects.Misc
         }
 
         /// <summary>
-        /// Assumes both the recipient and a partner still exist; SimBDescID is 0 when no partner
-        /// was recorded.
+        /// Assumes the recipient still exists; SimBDescID is 0 when no partner was recorded, and
+        /// then no thank-you letters are queued and only the recipient's event is sent.
         /// </summary>
         public override void PostGiftTransferToSim(List<ulong> giftGivers)
         {
@@ -58,6 +58,11 @@ namespace Sims3.Gameplay.Objects.Misc
 
             SimDescription simADesc = SimDescription.Find(SimADescID);
             SimDescription simBDesc = SimDescription.Find(SimBDescID);
+            if (simBDesc == null)
+            {
+                EventTracker.SendEvent(EventTypeId.kGotWeddingGift, simADesc.CreatedSim);
+                return;
+            }
 
             Sims3.Gameplay.Socializing.Relationship relA = simADesc.GetRelationship(simBDesc, true);
 
