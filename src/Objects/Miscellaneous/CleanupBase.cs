@@ -86,8 +86,8 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
                     {
                         if (RouteToNextPile(closestPile))
                         {
-                            // Objects that are in use or parented are skipped but not ignored, so
-                            // the search may pick the same one again.
+                            // Objects that are in use or parented are skipped and ignored from
+                            // then on.
                             if (!closestPile.InUse && closestPile.Parent == null)
                             {
                                 Actor.CarryStateMachine.RequestState("x", "PickUpAnother");
@@ -98,6 +98,8 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
                                 closestPile.Destroy();
                                 ++numPilesPickedUp;
                             }
+                            else
+                                toIgnore.Add(closestPile);
                         }
                         else
                             toIgnore.Add(closestPile);

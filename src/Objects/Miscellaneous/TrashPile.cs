@@ -194,6 +194,10 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
                                     trashPile.Destroy();
                                     trashCount++;
                                 }
+                                else
+                                {
+                                    ignorePileList.Add(trashPile);
+                                }
                             }
                             else
                             {
