@@ -854,8 +854,7 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
 			}
 			if (MagicallyComplete)
 			{
-				// A magically completed homework jumps straight to 100. It still reaches the clamp
-				// below only if a later update pushes it over 100.
+				// A magically completed homework jumps straight to 100, which completes it below.
 				PercentComplete = 100f;
 			}
 			else
@@ -879,9 +878,8 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
 
 				Core.ProgressMeter.UpdateProgressMeter(s, (PercentComplete * .01f), glow);
 			}
-			// The finished event fires only when progress overshoots 100. Landing exactly on 100
-			// completes the homework without sending kFinishedHomework.
-			if (PercentComplete > 100)
+			// The finished event fires when progress reaches 100, and progress is capped there.
+			if (PercentComplete >= 100)
 			{
 				PercentComplete = 100;
 				EventTracker.SendEvent(EventTypeId.kFinishedHomework, s, this);
@@ -1485,9 +1483,9 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
 			void LoopDel(StateMachineClient smc, LoopData loopData)
 			{
 				EventTracker.SendEvent(new HomeworkEvent(EventTypeId.kCopiedHomework, Actor, null, Target));
-				// Progress goes to the actor's own homework using copy rates, with the owner's
-				// teen multiplier applied.
-				float completionRate = mMyHomework.GetCompletionRate(Actor, true, false);
+				// Progress goes to the actor's own homework using the copied homework's copy rates,
+				// with the owner's teen multiplier applied.
+				float completionRate = Target.GetCompletionRate(Actor, true, false);
 				mMyHomework.UpdateProgress(Actor, completionRate, loopData.mDeltaTime);
 				if (mMyHomework.IsComplete() == true)
 				{
