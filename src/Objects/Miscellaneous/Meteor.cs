@@ -492,20 +492,21 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
         {
             RgmInitParameters param = new RgmInitParameters(RockGemMetal.SpaceRockLarge);
             // The rock goes at the nearest good location to the impact. The crater grid below is
-            // centred on where the rock landed, not on the meteor itself.
+            // centred on where the rock landed, or on the meteor itself if it could not be placed.
             GameObject result = GlobalFunctions.CreateAtGoodLocation("MeteorHuge", param, new World.FindGoodLocationParams(this.Position)) as GameObject;
             ComeAndSeeComponent.AddComeAndSeeComponent(result, ComeAndSeeType.Meteorite);
+            Vector3 impactPosition = (result != null) ? result.Position : this.Position;
 
             LotLocation out_gridLocation = LotLocation.Invalid;
-            ulong out_lotID = World.GetLotLocation(result.Position, ref out_gridLocation);
+            ulong out_lotID = World.GetLotLocation(impactPosition, ref out_gridLocation);
             FireManager.BurnTile(out_lotID, out_gridLocation);
 
             LotLocation gridLocation = default(LotLocation);
-            World.GetLotLocation(result.Position, ref gridLocation);
-            ulong lotID = LotManager.GetLotAtPoint(result.Position).LotId;
+            World.GetLotLocation(impactPosition, ref gridLocation);
+            ulong lotID = LotManager.GetLotAtPoint(impactPosition).LotId;
             // Terrain height is sampled once, before digging. Every cell below is set relative to
             // this original height.
-            float terrainHeight = World.GetTerrainHeight(result.Position.x, result.Position.z);
+            float terrainHeight = World.GetTerrainHeight(impactPosition.x, impactPosition.z);
 
             // Ensure a crater hole.
             World.LotSetTerrainHeight(lotID, gridLocation.mX - 1f, gridLocation.mZ - 1f, terrainHeight - kMeteorCraterDepth * 0.25f);

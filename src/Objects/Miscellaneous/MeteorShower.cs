@@ -578,9 +578,12 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
         {
             RgmInitParameters param = new RgmInitParameters(RockGemMetal.SpaceRockLarge);
             GameObject largeMeteor = GlobalFunctions.CreateAtGoodLocation("MeteorHuge", param, new World.FindGoodLocationParams(Position)) as GameObject;
-            // The null check here covers only the depreciation step; the component call and the
-            // Position read below do not check for null.
-            ComeAndSeeComponent.AddComeAndSeeComponent(largeMeteor, ComeAndSeeType.Meteorite);
+            // If the meteorite could not be placed, the impact zone is still burned around this
+            // object's own position.
+            if (largeMeteor != null)
+            {
+                ComeAndSeeComponent.AddComeAndSeeComponent(largeMeteor, ComeAndSeeType.Meteorite);
+            }
 
             if (largeMeteor != null && CauseEffectService.IsDystopiaWorld)
             {
@@ -588,7 +591,7 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
             }
 
             LotLocation loc = LotLocation.Invalid;
-            ulong lotId = World.GetLotLocation(largeMeteor.Position, ref loc);
+            ulong lotId = World.GetLotLocation(largeMeteor != null ? largeMeteor.Position : Position, ref loc);
 
             FireManager.BurnTile(lotId, loc);
 
