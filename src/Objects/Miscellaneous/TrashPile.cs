@@ -911,6 +911,7 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
             if(StinkEffect != null)
             {
                 StinkEffect.Stop();
+                StinkEffect.Dispose();
                 StinkEffect = null;
             }
             areFliesSpawned = false;
@@ -1547,6 +1548,12 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
             {
                 RemoveAlarm(mAgeAlarm);
                 mAgeAlarm = AlarmHandle.kInvalidHandle;
+            }
+
+            if (mDisgustedEffectBroadcast != null)
+            {
+                mDisgustedEffectBroadcast.Dispose();
+                mDisgustedEffectBroadcast = null;
             }
 
             areFliesSpawned = false;
