@@ -239,7 +239,7 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
                 if ((object)val != null)
                 {
                     ignoreList.Add(val);
-                    if (!val.RouteToCan(sim, true))
+                    if (!val.RouteToCan(sim, false))
                     {
                         return null;
                     }
