@@ -173,8 +173,11 @@ namespace Sims3.Gameplay.Objects
 					}
 					objectCategoryInfo = new ObjectCategoryInfo(@string, resourceKey, @bool);
 					Type type = ObjectCategoryInfo.ParseType(xmlDbRow);
-					objectCategoryInfo.AddType(type);
-					objectCategoryInfo.AddProductVersion(productVersion);
+					if (null != type)
+					{
+						objectCategoryInfo.AddType(type);
+						objectCategoryInfo.AddProductVersion(productVersion);
+					}
 					sObjectCategories.Add(@string, objectCategoryInfo);
 				}
 				else
