@@ -407,9 +407,9 @@ namespace Sims3.Gameplay.Objects
             reader.ReadInt32(kCouponType, out tempCoupType, 0);
             mCoupType = (CouponType)tempCoupType;
 			reader.ReadUint64(kLocation, out mLocationId, ObjectGuid.InvalidObjectGuid.Value);
-			// The stored id is looked up only as a ShoppingRabbitHole, so a spa coupon's location
-			// stays null here and the Location property has to find a spa again later.
-			mLocation = GameObject.GetObject<ShoppingRabbitHole>(new ObjectGuid(mLocationId));
+			// The stored id is looked up as any GameObject, so both store and spa locations are
+			// restored here.
+			mLocation = GameObject.GetObject<GameObject>(new ObjectGuid(mLocationId));
 
 			// Too bad if the store this was from doesn't exist anymore.
 			if ((mLocation == null) && (!GameUtils.IsOnVacation()))
