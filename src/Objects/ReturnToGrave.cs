@@ -252,6 +252,7 @@ namespace Sims3.Gameplay.Objects
         public class KillSim : Interaction<Sim, Sim>
         {
            AshPile mAshPile;
+           bool mAutonomyDisabled;
            public Core.SocialJig SocialJig = null;
            /// <summary>
            /// Cleared at the end of Run, or by the reaper as he takes the soul, so any other early exit
@@ -352,6 +353,7 @@ namespace Sims3.Gameplay.Objects
                 // so nothing makes the dying Sim act; Cleanup reverses all of this if the death is
                 // cancelled.
                 Actor.Autonomy.IncrementAutonomyDisabled();
+                mAutonomyDisabled = true;
                 simDescription.IsNeverSelectable = true;
                 if (Actor.IsActiveSim)
                 {
@@ -510,8 +512,12 @@ namespace Sims3.Gameplay.Objects
                         }
                     }
                     simDescription.SetDeathStyle(SimDescription.DeathType.None, false);
-                    this.Actor.Autonomy.DecrementAutonomyDisabled();
-                    simDescription.IsNeverSelectable = false;
+                    if (mAutonomyDisabled)
+                    {
+                        mAutonomyDisabled = false;
+                        this.Actor.Autonomy.DecrementAutonomyDisabled();
+                        simDescription.IsNeverSelectable = false;
+                    }
                     simDescription.ShowSocialsOnSim = true;
                     // Ghost state 0 takes back the ghost look that EventCallbackTurnToGhost may
                     // have applied.
