@@ -128,7 +128,10 @@ namespace Sims3.Gameplay.Objects.Rewards
 
 		private void ChargeUp()
 		{
-			mChargesLeft++;
+			if (mChargesLeft < sMaxCharges)
+			{
+				mChargesLeft++;
+			}
 			SetChargeIndicator();
 
 			// Each charge schedules the next one until the machine is full, so with 12-hour steps
