@@ -556,7 +556,7 @@ namespace Sims3.Gameplay.Objects
 				base.EndCommodityUpdates(result);
 				// Editing can remove outfits, which leaves the current index past the end.
 				// Refreshing outfit info points it back at a valid outfit.
-				if (base.Target.CurrentOutfitIndex > simDescription.GetOutfitCount(base.Target.CurrentOutfitCategory))
+				if (base.Target.CurrentOutfitIndex >= simDescription.GetOutfitCount(base.Target.CurrentOutfitCategory))
 				{
 					base.Target.UpdateOutfitInfo();
 				}
