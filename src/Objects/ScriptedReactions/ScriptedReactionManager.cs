@@ -145,15 +145,18 @@ namespace Sims3.Gameplay.Objects.ScriptedReactions
                 if (!string.IsNullOrEmpty(reactionNameString))
                 {
                     ScriptedReactionNames reactionName;
-                    // A name already in the table, or one that fails to parse, is skipped. Its
-                    // continuation rows then attach to whichever reaction was last accepted,
-                    // because the current name is left unchanged.
+                    // A name already in the table, or one that fails to parse, is skipped, and so
+                    // are its continuation rows.
                     if (ParserFunctions.TryParseEnum<ScriptedReactionNames>(row.GetString("ScriptedReaction"), out reactionName, ScriptedReactionNames.Undefined) &&
                         !sPostReactionWitnessList.ContainsKey(reactionName))
                     {
                        ParsePostReactionData(reactionName, row);
 
                        currentReactionName = reactionName;
+                    }
+                    else
+                    {
+                        currentReactionName = ScriptedReactionNames.Undefined;
                     }
                 }
                 else if (currentReactionName != ScriptedReactionNames.Undefined)
@@ -260,6 +263,10 @@ namespace Sims3.Gameplay.Objects.ScriptedReactions
                         ParseGenericReactionData(reactionName, row, reactionDictionary);
 
                         currentReactionName = reactionName;
+                    }
+                    else
+                    {
+                        currentReactionName = ScriptedReactionNames.Undefined;
                     }
                 }
                 else if (currentReactionName != ScriptedReactionNames.Undefined)
