@@ -613,8 +613,10 @@ namespace Sims3.Gameplay.Objects
                 // the lot's raw name for Common.
                 string lotName = Target.LotCurrent.Name;
                 LotSeason season = ((Definition)InteractionDefinition).Season;
-                if (Target.mSeasonalLotNames.TryGetValue(season, out lotName))
+                string storedName;
+                if (Target.mSeasonalLotNames.TryGetValue(season, out storedName))
                 {
+                    lotName = storedName;
                     if (StringTable.HasLocalizedString(lotName))
                     {
                         lotName = Localization.LocalizeString(lotName);
@@ -1238,12 +1240,12 @@ namespace Sims3.Gameplay.Objects
 
         /// <summary>
         /// Reports whether a season change would swap visible objects, meaning Sims on the lot may
-        /// need to be moved; the check does not require Seasons to be enabled, only installed.
+        /// need to be moved; the check requires Seasons to be installed and enabled.
         /// </summary>
         public bool IsKickNeeded()
         {
             LotSeason newSeason = mLotSeason;
-            if (GameUtils.IsInstalled(ProductVersion.EP8))
+            if (GameUtils.IsInstalled(ProductVersion.EP8) && Seasons.SeasonsManager.Enabled)
             {
                 if ((Seasons.SeasonsManager.DaysElapsed < 1f) && (mSeasonalItems[LotSeason.Construction].Count > 0))
                 {
