@@ -118,7 +118,7 @@ namespace Sims3.Gameplay.Objects.Seating
                     candidate = sim.Posture.Container as GameObject;
                 }
                 // The actor's own container was already checked for free slots above.
-                if (candidate == Actor.Posture.Container)
+                if ((candidate == null) || (candidate == Actor.Posture.Container))
                 {
                     continue;
                 }
