@@ -181,7 +181,7 @@ namespace Sims3.Gameplay.Objects.Seating
 				foreach (var slot in sitPart.Container.GetUnobstructedRoutingSlots(sim))
 				{
 					var sitPartPart = this.SeatingGroup.GetSeat(slot, sitPart.Host);
-					if (sitPartPart != null)
+					if (sitPartPart != null && newSeat == null)
 					{
 						Seat.Direction direction2;
 						if (sitPartPart.ContainedSim == sim || sitPartPart.CouldScootToHere(sim, out direction2))
