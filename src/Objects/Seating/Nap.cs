@@ -98,6 +98,10 @@ namespace Sims3.Gameplay.Objects.Seating
 					{
 						two = one.Right;
 					}
+					else
+					{
+						two = null;
+					}
 				}
 			}
 			if ((one == null) || (two == null))
@@ -198,6 +202,7 @@ namespace Sims3.Gameplay.Objects.Seating
 			}
 			if (one.ContainedSim != Actor)
 			{
+				two.SetContainedSim(null, Target.Sittable);
 				return false;
 			}
 			// If the Sim is not actually sitting on this container, the state is inconsistent, so
