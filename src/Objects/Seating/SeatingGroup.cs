@@ -19,13 +19,13 @@ namespace Sims3.Gameplay.Objects.Seating
 
         /// <summary>
         /// Links from leftSeat rightward through existing Right pointers up to rightSeat;
-        /// AddSeatLeft puts each one first, so the list ends up reversed, rightmost first.
+        /// each one is put first without relinking, so the list ends up reversed, rightmost first.
         /// </summary>
         public SeatingGroup(Seat leftSeat, Seat rightSeat)
         {
             for (; leftSeat != null; leftSeat = leftSeat.Right)
             {
-                AddSeatLeft(leftSeat);
+                mSeats.Insert(0, leftSeat);
                 if (leftSeat == rightSeat)
                     break;
             }
