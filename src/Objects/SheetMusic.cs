@@ -119,10 +119,6 @@ namespace Sims3.Gameplay.Objects
 				{
 					return false;
 				}
-				if (failedSharedTest)
-				{
-					return false;
-				}
 				// The instrument builds the learn interaction, and it runs as a continuation of
 				// this one; this interaction ends as soon as it is pushed.
 				InteractionInstance entry = bandInstrument.CreateLearnInstance(base.Actor, GetPriority(), base.Target);
