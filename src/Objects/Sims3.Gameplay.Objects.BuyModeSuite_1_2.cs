@@ -436,16 +436,18 @@ namespace Sims3.Gameplay.Objects
 		private static bool sPostSaveFixupRegistered;
 
 		/// <summary>
-		/// Each read discards the cached patterns and re-extracts them from the in-world unit, so
-		/// the result reflects its current design; stencils are re-extracted at the same time.
+		/// The patterns are cached and extracted from the in-world unit only when none are saved;
+		/// stencils are extracted at the same time.
 		/// </summary>
 		public SortedList<string, Complate> OriginalPatterns
 		{
 			get
 			{
-				mOriginalPatterns = null;
-				mOriginalStencils = new SortedList<string, bool>();
-				TrySaveComplates(GetUnitInWorld());
+				if (mOriginalPatterns == null)
+				{
+					mOriginalStencils = new SortedList<string, bool>();
+					TrySaveComplates(GetUnitInWorld());
+				}
 				return mOriginalPatterns;
 			}
 		}
