@@ -512,10 +512,12 @@ namespace Sims3.Gameplay.Objects
 				SimDescription simDescription = s.SimDescription;
 				if (mExits[exit].SimQueue.Contains(simDescription.SimDescriptionId))
 				{
-					// Dequeue removes the front entry, which is only this sim when it is at the
-					// head. The queue is set back to null when it empties, and SimsWaitingForExit
+					// Only this sim's entry is removed, wherever it sits in the queue. The queue is
+					// set back to null when it empties, and SimsWaitingForExit
 					// and CanSimExitNow read null as empty.
-					mExits[exit].SimQueue.Dequeue();
+					List<ulong> remaining = new List<ulong>(mExits[exit].SimQueue);
+					remaining.Remove(simDescription.SimDescriptionId);
+					mExits[exit].SimQueue = new Queue<ulong>(remaining);
 					if (mExits[exit].SimQueue.Count == 0)
 					{
 						mExits[exit].SimQueue = null;
@@ -3988,7 +3990,7 @@ namespace Sims3.Gameplay.Objects
 						{
 							mTimeUntilNextBalloon = 0;
 							ThoughtBalloonManager.BalloonData data;
-							if (RandomUtil.RandomChance01(kChanceToShowSimInThoughtBalloon))
+							if (mSimOfInterest != null && RandomUtil.RandomChance01(kChanceToShowSimInThoughtBalloon))
 							{
 								data = new ThoughtBalloonManager.BalloonData(mSimOfInterest.SimDescription.GetThumbnailKey(ThumbnailSize.Medium, 0));
 							}
