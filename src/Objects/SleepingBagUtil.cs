@@ -26,10 +26,10 @@ namespace Sims3.Gameplay.Objects
 					foreach (KeyValuePair<ulong, ObjectGuid> keyValuePair in SleepingBagUtil.sSleepingBagOwnershipMap)
 					{
 						ulong key = keyValuePair.Key;
-						// An entry is stale if the sim, its mini description or the bag can no
-						// longer be found; stale keys are collected first because the dictionary
+						// An entry is stale if neither the sim nor its mini description, or the bag,
+						// can be found any longer; stale keys are collected first because the dictionary
 						// cannot be modified while it is being enumerated.
-						if (SimDescription.Find(key) == null || MiniSimDescription.Find(key) == null || GlobalFunctions.ConvertGuidToObject<ISleepingBag>(keyValuePair.Value) == null)
+						if ((SimDescription.Find(key) == null && MiniSimDescription.Find(key) == null) || GlobalFunctions.ConvertGuidToObject<ISleepingBag>(keyValuePair.Value) == null)
 						{
 							if (list == null)
 							{
