@@ -235,8 +235,8 @@ namespace Sims3.Gameplay.Objects
 
         /// <summary>
         /// Controller ticks (one per sim minute) spent with exactly one player while others are
-        /// still referenced. The fight ends when this reaches kWaitForJoinsThreshold. Nothing shown
-        /// resets it.
+        /// still referenced. The fight ends when this reaches kWaitForJoinsThreshold. It resets
+        /// once more than one player is seated.
         /// </summary>
         protected int mWaitForJoinsCounter = 0;
 
@@ -1895,8 +1895,8 @@ namespace Sims3.Gameplay.Objects
                     }
 
                     // If no one could be queued, remove the new jig so it does not linger unused.
-                    // Nothing in this method applies the same check to its arena path.
-                    if (numSuccessfulCalls == 0)
+                    // An arena is never removed here.
+                    if ((numSuccessfulCalls == 0) && !(waterFight is SnowWaterFightArena))
                     {
                         waterFight.Destroy();
                     }
@@ -2050,6 +2050,8 @@ namespace Sims3.Gameplay.Objects
                 return;
             }
 
+            mWaitForJoinsCounter = 0;
+
             Utilities.PairedListDictionary<Sim, int> eligibleSims = new Utilities.PairedListDictionary<Sim, int>();
 
             for (int i = 0; i < PlayerSlots.Length; i++)
@@ -2197,6 +2199,7 @@ namespace Sims3.Gameplay.Objects
 
                             // don't let the other player throw!
                             eligibleSims.Remove(targetSim);
+                            priorityTargetedSims.Remove(targetSim);
 
                             // Both stay locked until their Throw/Catch cleanup runs, so later
                             // ticks leave them alone.
