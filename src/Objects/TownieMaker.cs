@@ -453,7 +453,8 @@ namespace Sims3.Gameplay.Objects
                 SimDescription sim = GetSelectedObject() as SimDescription;
                 if (sim != null && mPetPoolType != PetPoolType.None)
                 {
-                    sim.Household.RemoveSim(sim.CreatedSim);
+                    Household previousHousehold = sim.Household;
+                    previousHousehold.RemoveSim(sim.CreatedSim);
 
                     // The body is destroyed only when AddPet reports success. On failure a
                     // notification is queued instead.
@@ -475,6 +476,7 @@ namespace Sims3.Gameplay.Objects
                     }
                     else
                     {
+                        previousHousehold.AddSim(sim.CreatedSim);
                         string messageFailed = string.Format("Failed to Add pet '{0}' to {1} pool type", sim.FullName, mPetPoolType.ToString());
                         Target.ShowDelayedNotification(messageFailed);
                     }
