@@ -290,6 +290,7 @@ namespace Sims3.Gameplay.Objects
                 gameObject.ObjectDisposed += TreasureDisposed;
                 if (mSpawnedTreasure.ItemComp != null)
                 {
+                    mSpawnedTreasure.ItemComp.OnAddToInventoryEvent -= OnObjectAddedToInventory;
                     mSpawnedTreasure.ItemComp.OnAddToInventoryEvent += OnObjectAddedToInventory;
                 }
             }
@@ -308,7 +309,7 @@ namespace Sims3.Gameplay.Objects
                 {
                     treasureSpawnableObject = mClobberedTreasure;
                     treasureSpawnableObject.SetHiddenFlags(HiddenFlags.Nothing);
-                    mClobberedTreasure = null;
+                    ClobberedTreasure = null;
                 }
                 else
                 {
@@ -333,7 +334,10 @@ namespace Sims3.Gameplay.Objects
 
         public void ReplaceSpawnedObjectWithAdventureItem(GameObject objToPlace)
         {
-            if (mSpawnedTreasure != null)
+            // With a statue on the spawner, PlaceTreasure only stores the item hidden in the
+            // clobbered slot, so the spawned treasure is left where it is.
+            bool statueOnSpawner = IsStatueOnSpawner();
+            if (mSpawnedTreasure != null && !statueOnSpawner)
             {
                 // The spawned treasure must be moved into ClobberedTreasure before
                 // CleanupConnectionToTreasure runs, because the cleanup nulls mSpawnedTreasure.
@@ -345,7 +349,10 @@ namespace Sims3.Gameplay.Objects
                 CleanupConnectionToTreasure(destroyObject: false);
             }
             PlaceTreasure(objToPlace);
-            mIsAdventureTreasure = true;
+            if (!statueOnSpawner)
+            {
+                mIsAdventureTreasure = true;
+            }
         }
 
         private ITreasureSpawnableObject ClobberedTreasure
