@@ -544,6 +544,7 @@ namespace Sims3.Gameplay.Objects
                 case SimDescription.DeathType.Burn:
                 case SimDescription.DeathType.Meteor:
                 case SimDescription.DeathType.Jetpack:
+                case SimDescription.DeathType.FutureUrnstoneHologram:
                     deathEffect = VisualEffect.Create("reaperAppearBurn");
                     break;
                 case SimDescription.DeathType.Drown:
