@@ -620,14 +620,14 @@ namespace Sims3.Gameplay.Objects
                 return base.HandToolAllowUserPickup();
             }
             // With no active household this returns false unless edit-in-game mode is on; in that
-            // mode the LotHome check below still reads ActiveHousehold.
+            // mode the LotHome check below is skipped.
             if (Household.ActiveHousehold == null && !SimIFace.Environment.HasEditInGameModeSwitch)
             {
                 return false;
             }
             // Picking the grave up from the home lot, or holding it in an inventory, makes it
             // player-moveable from then on.
-            if (LotCurrent == Household.ActiveHousehold.LotHome)
+            if (Household.ActiveHousehold != null && LotCurrent == Household.ActiveHousehold.LotHome)
             {
                 mPlayerMoveable = true;
                 return base.HandToolAllowUserPickup();
