@@ -40,6 +40,10 @@ namespace Sims3.Gameplay.Objects.Vehicles
                 {
                     // Stores the sim for the tooltip callback. Since the definition is a shared
                     // singleton, the text reflects the most recently tested sim.
+                    if (a.SimDescription.TeenOrAbove)
+                    {
+                        return false;
+                    }
                     mSim = a;
                     greyedOutTooltipCallback = GetTooYoungLocalizedText;
                     // Always fails, so the interaction appears only greyed out with the too-young
