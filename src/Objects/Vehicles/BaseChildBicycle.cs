@@ -20,6 +20,11 @@ public abstract class BaseChildBicycle : Bicycle
             {
                 // The definition is a shared singleton, so this holds the last sim tested; the
                 // tooltip names whichever sim was tested most recently.
+                if (target.ValidAgeToUse(a.SimDescription, false))
+                {
+                    return false;
+                }
+
                 mSim = a;
                 greyedOutTooltipCallback = GetTooOldLocalizedText;
                 // Never runnable; it exists only to carry the tooltip.
