@@ -235,7 +235,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
             {
                 priority += 1u;
             }
-            if (Driver == Sim.ActiveActor)
+            if (Driver != null && Driver == Sim.ActiveActor)
             {
                 priority += 1u;
             }
