@@ -2001,7 +2001,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 				this.EndCommodityUpdates(result);
 				// Used by waterskiing to put a returning skier back into the driver seat after
 				// boarding as a passenger.
-				if (definition.ShouldReplaceDriverAfterBoarding)
+				if (result && definition.ShouldReplaceDriverAfterBoarding)
 				{
 					Target.BecomeDriver(Actor);
 				}
