@@ -396,7 +396,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
             // Attach the tow rope VFX.
             mRope = VisualEffect.Create(Actor.SimDescription.TeenOrAbove ? "ep10WaterskiRopeAdult" : "ep10WaterskiRopeChild");
             mRope.ParentTo(Actor, Sim.FXJoints.RightHand);
-            mRope.SetTargetObjectAndSlotOrBone(Target, kRopeTargetSlot, false);
+            mRope.SetTargetObjectAndSlotOrBone(mBoat, kRopeTargetSlot, false);
             mRope.Start();
 
             Actor.SynchronizationLevel = Sim.SyncLevel.Routed;
