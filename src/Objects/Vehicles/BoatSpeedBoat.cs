@@ -127,6 +127,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
             if (waterSkier != null)
             {
                 StateMachineClient stateMachineClient2 = waterSkier.Posture.CurrentStateMachine;
+                stateMachineClient2.SetParameter("IsWaterSkiing", false);
                 stateMachineClient2.RequestState(true, "x", "Pool Idle");
                 waterSkier.FadeOut(false);
             }
