@@ -192,7 +192,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
             {
                 if(flag)
                 {
-                    boatSeat = (boatSeat == BoatSeat.right ? BoatSeat.left : BoatSeat.right);
+                    boatSeat = (boatSeat == BoatSeat.left ? BoatSeat.right : BoatSeat.left);
                 }
             }
 
