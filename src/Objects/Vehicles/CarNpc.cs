@@ -151,6 +151,8 @@ namespace Sims3.Gameplay.Objects.Vehicles
         /// </summary>
         public void DriveOffscreenAndRelease(Lot startLot)
         {
+            Sim driver = Driver;
+
             // drive off the lot
             CarNpcManager.Singleton.DriveAwayInNpcCar(this, Driver, startLot);
 
@@ -166,7 +168,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 
             // When this runs on the driver's task, it yields once so the destroyed objects are
             // handled before the task goes on.
-            if (Driver.ObjectId == Simulator.CurrentTask)
+            if (driver != null && driver.ObjectId == Simulator.CurrentTask)
             {
                 Simulator.Sleep(0);
             }
