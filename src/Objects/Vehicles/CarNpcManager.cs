@@ -590,7 +590,10 @@ namespace Sims3.Gameplay.Objects.Vehicles
 		{
 			Vector3 startPoint;
 			Matrix44 targetMat;
-			InitCarForLotRoute(car, sim, targetLot, 0, false, out startPoint, out targetMat);
+			if (!InitCarForLotRoute(car, sim, targetLot, 0, false, out startPoint, out targetMat))
+			{
+				return;
+			}
 
 			car.Transform = targetMat;
 			car.AddToWorld();
