@@ -172,12 +172,12 @@ namespace Sims3.Gameplay.Objects.Vehicles
                      return;
                   }
 
-                  // If there is no other residential lot the list is empty, so this pick has no
-                  // lot to return.
-                  Lot randomLot = RandomUtil.GetRandomObjectFromList<Lot>(otherLots);
+                  // If there is no other residential lot the list is empty; the random pick would
+                  // throw on it, so no lot is picked and the car only idles.
+                  Lot randomLot = (otherLots.Count > 0) ? RandomUtil.GetRandomObjectFromList<Lot>(otherLots) : null;
 
                   Matrix44 chosenSpot = Matrix44.Invalid;
-                  if (randomLot.StreetParking.GetParkingSpotForCar(mCar, ref chosenSpot))
+                  if (randomLot != null && randomLot.StreetParking.GetParkingSpotForCar(mCar, ref chosenSpot))
                   {
                      Vector3 spotPos = chosenSpot.pos.V3;
                      Vector3 delta = mCar.Position - spotPos;
