@@ -852,7 +852,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 		private void CreateSound()
 		{
 			// The chirp sound is created at most once, guarded by the null check.
-			if (mGetOutChirpSound == null && !Sims3.SimIFace.Objects.IsValid(ObjectId))
+			if (mGetOutChirpSound == null && Sims3.SimIFace.Objects.IsValid(ObjectId))
 			{
 				mGetOutChirpSound = new ObjectSound(ObjectId, GetOutChirpSoundName);
 			}
