@@ -201,9 +201,10 @@ namespace Sims3.Gameplay.Objects.Vehicles
         {
             CarpoolWithDriver carpoolCarWithDriver = this.CreateCarpoolCar(car);
             Sim sim = carpoolCarWithDriver.CreateDriver();
-            // The car created above is not released when the driver cannot be made.
+            // The car created above is destroyed when the driver cannot be made.
             if (sim == null)
             {
+                carpoolCarWithDriver.Destroy();
                 return null;
             }
             // Driver needs are frozen and autonomy is disabled so the driver stays on the carpool
