@@ -371,12 +371,20 @@ namespace Sims3.Gameplay.Objects.Vehicles
             route.PlanToMatrixFromPoint(ref pos, ref parkingSpotForCar);
 
             // A failed route from a parking space puts the truck back into that space; a failed
-            // route from the road counts as not arriving.
+            // route from the road counts as not arriving. A truck being sent away still fades out.
             if (!DoRoute(route))
             {
                 if (parkingSpace != null)
                 {
                     parkingSpace.ParkVehicle(this);
+                    if (!bFailedToFindDestination)
+                    {
+                        TruckParked();
+                        mDestinationLot.StreetParking.FreeParkingSpotForCar(this);
+                        mDestinationLot = null;
+                        mRouteToLot = null;
+                        return;
+                    }
                 }
                 else
                 {
