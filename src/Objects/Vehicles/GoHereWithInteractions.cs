@@ -274,8 +274,8 @@ public abstract class GoHereWithHoldingInteraction : TerrainInteraction, ISyncVi
         {
             // Mirrors the meeting point through the road point to the actor's side. toRoad runs
             // from the original point to the road, so a point 3 m short of the road ends up 3 m
-            // past it (6 m from the road point along the same line).
-            oppositePoint = roadPoint + toRoad * 2f;
+            // past it (6 m from the original point along the same line).
+            oppositePoint = roadPoint + toRoad;
             if (!World.FindPlaceOnRoad(Actor.Proxy, oppositePoint, 4u, ref oppositePoint, ref rotation))
             {
                 return result;
