@@ -1780,7 +1780,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 						}
 						// Every follower is also hooked to the end of the hover-train leg, not
 						// only the leader. Whichever sim finishes first advances to the next
-						// meeting point, and that handler unhooks only itself.
+						// meeting point, and that handler unhooks the leader and every follower.
 						current.SimRoutingComponent.OnHoverTrainSequenceFinished += new SimRoutingComponent.HoverTrainSequenceEvent(this.PostHoverTrainRouteCallback);
 					}
 					while (this.mInteractionsLeft > 0 && this.Parent.IsRunning)
@@ -1795,8 +1795,20 @@ namespace Sims3.Gameplay.Objects.Vehicles
 			private void PostHoverTrainRouteCallback(Sim sim)
 			{
 				sim.SimRoutingComponent.OnHoverTrainSequenceFinished -= new SimRoutingComponent.HoverTrainSequenceEvent(this.PostHoverTrainRouteCallback);
+				if (this.Parent.Leader != null)
+				{
+					this.Parent.Leader.SimRoutingComponent.OnHoverTrainSequenceFinished -= new SimRoutingComponent.HoverTrainSequenceEvent(this.PostHoverTrainRouteCallback);
+				}
+				foreach (Sim current in this.Parent.Followers)
+				{
+					current.SimRoutingComponent.OnHoverTrainSequenceFinished -= new SimRoutingComponent.HoverTrainSequenceEvent(this.PostHoverTrainRouteCallback);
+				}
 				this.mbPostHoverTrain = false;
 				this.mHoverTrain = null;
+				if (!this.Parent.IsRunning || this.Parent.Child != this)
+				{
+					return;
+				}
 				if (!this.Parent.HoverTrainWillBeUsed)
 				{
 					return;
