@@ -949,7 +949,8 @@ namespace Sims3.Gameplay.Objects.Vehicles
 
 		#region Arena Interop Functions
 		/// <summary>
-		/// Picks a random arena when the lot has several; null when it has none.
+		/// Picks the first arena not in use (else the first) when the lot has several, so Test and
+		/// Run pick the same one; null when it has none.
 		/// </summary>
 		protected static IMagicBroomArena GetBroomArena(Lot lot)
 		{
@@ -958,7 +959,14 @@ namespace Sims3.Gameplay.Objects.Vehicles
 			{
 				return null;
 			}
-			return RandomUtil.GetRandomObjectFromList(objects);
+			foreach (IMagicBroomArena arena in objects)
+			{
+				if (!(arena as IGameObject).InUse)
+				{
+					return arena;
+				}
+			}
+			return objects[0];
 		}
 		/// <summary>
 		/// Can a sim of this description use the broom?
