@@ -185,7 +185,8 @@ namespace Sims3.Gameplay.Objects.Vehicles
 				{
 					return null;
 				}
-				GoHome.Singleton.CreateInstance(driver.LotHome, driver, new InteractionPriority(InteractionPriorityLevel.UserDirected), false, false);
+				driver.InteractionQueue.Add(GoHome.Singleton.CreateInstance(driver.LotHome, driver, new InteractionPriority(InteractionPriorityLevel.UserDirected), false, false));
+				return null;
 			}
 			return Boat.GetOutOfBoat.GetOutIntoWaterSingleton.CreateInstance(Container, mSim, mSim.InheritedPriority(), false, false);
 		}
