@@ -111,7 +111,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 				if (start % numParkingSpotsOccupied == 0u && this.mParkingSpots[start].ParkedCarId == ObjectGuid.InvalidObjectGuid)
 				{
 					uint freeCount = 1u;
-					uint index = start;
+					uint index = start + 1u;
 					while (freeCount < numParkingSpotsOccupied)
 					{
 						if (index >= 10u)
