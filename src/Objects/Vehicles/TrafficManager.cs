@@ -119,6 +119,10 @@ namespace Sims3.Gameplay.Objects.Vehicles
 													// only follows a successful spot lookup.
 													Simulator.Sleep((uint)RandomUtil.GetInt(kAfterSpawnWaitTime[0], kAfterSpawnWaitTime[1]));
 												}
+												else
+												{
+													car.Destroy();
+												}
 											}
 										}
 									}
