@@ -126,6 +126,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
         {
             if (SeasonsManager.Enabled && HasTireEffects && HoverEffectTuning == null)
             {
+                DestroyTireEffectHelper();
                 mTireEffectHelper = new TireEffectHelper(this);
                 mTireEffectHelper.OnStartup();
             }
@@ -191,6 +192,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
         {
             if (GameUtils.IsInstalled(ProductVersion.EP11) && HoverEffectTuning != null)
             {
+                DestroyHoverEffectHelper();
                 mHoverEffectHelper = new HoverEffectHelper(this);
                 mHoverEffectHelper.OnStartup();
             }
