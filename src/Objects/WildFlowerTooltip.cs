@@ -126,9 +126,9 @@ namespace Sims3.Gameplay.Objects
                 }
                 else
                 {
-                    // When the value line was also dropped, its top offset was already removed, so
-                    // only the rarity height is taken off here; otherwise the rarity's own top
-                    // offset goes too.
+                    // The rarity's top offset is taken off only when the value line was also
+                    // dropped; after a shown value only the rarity height goes (as in
+                    // InsectTooltip and MinorPetTooltip).
                     diffHeight = origArea.Height + (usedValueText ? 0f : rarityText.Area.TopLeft.y);
                     extraHeight -= diffHeight;
                     rarityText.Position = new Vector2(rarityText.Position.x, rarityText.Position.y - diffHeight);
