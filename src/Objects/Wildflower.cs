@@ -348,6 +348,7 @@ namespace Sims3.Gameplay.Objects {
                         break;
                     case Sims3.SimIFace.Enums.Season.Spring:
                         //start spawning flowers on valid lots, distribute over a time period (1 every game hour per lot)
+                        ClearSpringSpawnAlarm();
                         sLotsToGetWildflowers = new List<ulong>();
 
                         List<Lot> lots = LotManager.GetAllCommunityLots();
