@@ -913,10 +913,11 @@ namespace Sims3.Gameplay.OnlineGiftingSystem
 
 		private void BeginGiftEffectOnMailbox()
 		{
-			// Each call creates and starts a new effect and overwrites the previous reference, so
-			// EndGiftEffectOnMailbox only stops the most recent one.
+			// Each call stops the previous effect before it creates and starts a new one, so
+			// EndGiftEffectOnMailbox only has the most recent one to stop.
 			if (Mailbox.GetMailboxOnHomeLot(PlumbBob.SelectedActor) != null)
 			{
+				EndGiftEffectOnMailbox();
 				mGiftAvailableEffect = VisualEffect.Create("ep7MailboxGift_main");
 				mGiftAvailableEffect.ParentTo(Mailbox.GetMailboxOnHomeLot(PlumbBob.SelectedActor), (Slot)831137836);
 				mGiftAvailableEffect.Start();
