@@ -465,8 +465,8 @@ namespace Sims3.Gameplay.OnlineGiftingSystem
             this.mCallback = f;
             if (this.mDoRequests)
             {
-                // Asks only for the first page of 15 friends sorted by nickname.
-                Responder.Instance.ConnectedDialogModel.RequestFriendsList(SocialFeatures.Accounts.GetID(), 0U, NUM_FRIENDS_PER_PAGE, CRFRIENDSTATUS_SEARCH.ALL_FRIENDS, CRFRIENDSEARCH_SORT_FILTER.NICKNAME_ASC, false, f);
+                // Asks for the current page of 15 friends sorted by nickname.
+                Responder.Instance.ConnectedDialogModel.RequestFriendsList(SocialFeatures.Accounts.GetID(), (uint)this.mCurrentFriendIndex, NUM_FRIENDS_PER_PAGE, CRFRIENDSTATUS_SEARCH.ALL_FRIENDS, CRFRIENDSEARCH_SORT_FILTER.NICKNAME_ASC, false, f);
                 return;
             }
             if (f != null)
@@ -853,9 +853,8 @@ namespace Sims3.Gameplay.OnlineGiftingSystem
 
 		public bool CanHouseholdAfford(int cost)
 		{
-			// Funds must exceed the cost strictly; a household with exactly the cost cannot afford
-			// it.
-			return PlumbBob.SelectedActor.FamilyFunds > cost;
+			// Funds must be at least the cost; a household with exactly the cost can afford it.
+			return PlumbBob.SelectedActor.FamilyFunds >= cost;
 		}
 
 		public ProductVersion CRGAMEStoProductVersion(CRGAMES version)
