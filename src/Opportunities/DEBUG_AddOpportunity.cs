@@ -23,17 +23,27 @@ namespace Sims3.Gameplay.Opportunities
         #region Debug helpers
 
         /// <summary>
-        /// Quits any current job first, because a sim holds only one occupation at a time.
+        /// A sim already in the career keeps its job. Otherwise the current job is quit only once a
+        /// location for the new career is found, because a sim holds only one occupation at a time.
         /// </summary>
         static bool AcquireJob(Sim actor, OccupationNames career)
         {
             Occupation occupation = actor.Occupation;
+            if (occupation != null && occupation.Guid == career)
+            {
+                return true;
+            }
+
+            CareerLocation location = Career.FindClosestCareerLocation(actor, career);
+            if (location == null)
+            {
+                return false;
+            }
+
             if (occupation != null)
             {
                 occupation.LeaveJob(false, Career.LeaveJobReason.kQuit);
             }
-
-            CareerLocation location = Career.FindClosestCareerLocation(actor, career);
             AcquireOccupationParameters parameters
                 = new AcquireOccupationParameters(location, false, true);
             bool ret = actor.AcquireOccupation(parameters);
