@@ -801,7 +801,7 @@ namespace Sims3.Gameplay.Opportunities
                                 rockBandSkill = skillManager.GetSkill<RockBand>(SkillNames.RockBand);
                             }
 
-                            bool success = !(rockBandSkill.HasBandInfo());
+                            bool success = rockBandSkill.HasBandInfo();
 
                             if (!success)
                             {
