@@ -623,11 +623,11 @@ namespace Sims3.Gameplay.Opportunities
                 foreach (Sims3.Gameplay.Skills.ICamera current in list)
                 {
                     num += current.Inventory.AmountIn(itemTypeFromOpportunityTargetInteractionItemType, requiredItem.mTargetInteractionItemTestFn, new Pair<Opportunity, OpportunitySharedData.RequiredItem>(this, requiredItem), requiredItem.mTargetInteractionNumberItemsRequired);
-                    // Once the cameras alone meet the requirement, the count is returned early and
-                    // `mNumItemsCollected` is not updated on this path. The cached count can then
-                    // lag until the next recount that reaches the end of the method.
+                    // Once the cameras alone meet the requirement, the required count is stored in
+                    // `mNumItemsCollected` and returned early.
                     if (num >= targetInteractionNumberItemsRequired)
                     {
+                        this.mSharedData.mRequiredItems[itemIndex].mNumItemsCollected = targetInteractionNumberItemsRequired;
                         return targetInteractionNumberItemsRequired;
                     }
                 }
