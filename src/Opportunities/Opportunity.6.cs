@@ -382,11 +382,14 @@ namespace Sims3.Gameplay.Opportunities
                     if (triggeredName != OpportunityNames.Undefined)
                     {
                         Opportunity triggeredOpp = OpportunityManager.GetStaticOpportunity(triggeredName);
-                        if (triggeredOpp.SharedData.mTargetType == OpportunityTargetTypes.PreviousSource)
+                        if (triggeredOpp != null)
                         {
-                            targetObject = sourceObject;
+                            if (triggeredOpp.SharedData.mTargetType == OpportunityTargetTypes.PreviousSource)
+                            {
+                                targetObject = sourceObject;
+                            }
+                            return GetRewardText(triggeredOpp.SharedData, actor, targetObject, sourceObject);
                         }
-                        return GetRewardText(triggeredOpp.SharedData, actor, targetObject, sourceObject);
                     }
                 }
             }
