@@ -298,11 +298,10 @@ namespace Sims3.Gameplay.Opportunities
         {
             // An object hidden from map tags gets no effect. Each listener adds at most one effect
             // object.
-            if (mAdventureFxDictionary.ContainsKey(el) == false && (obj.GetHiddenFlags() & HiddenFlags.Maptags) == 0)
+            if (mAdventureFxDictionary.ContainsKey(el) == false && (obj.GetHiddenFlags() & HiddenFlags.Maptags) == 0 && AdventureFXComponent.CanObjectGetAdventureFXComponent(obj))
             {
                 mAdventureFxDictionary.Add(el, obj.ObjectId);
                 obj.AddComponent<AdventureFXComponent>();
-                AdventureFXComponent.CanObjectGetAdventureFXComponent(obj);
             }
         }
         private void RemoveAdventureFx(EventListener el)
