@@ -149,7 +149,7 @@ namespace Sims3.Gameplay.Opportunities
                             if (AdventureComponent.AdventureKeys.TryGetValue(toAdd.SetupObjectTreasureSpawner, out spawnerGuid))
                             {
                                 GameObject spawner = spawnerGuid.ObjectFromId<GameObject>();
-                                if (spawner.TreasureComponent != null)
+                                if (spawner != null && spawner.TreasureComponent != null)
                                 {
                                     Ingredient.AddIngredientsToTreasureSpawner(mActor, amount, type, quality, false, PlayerDisclosure.Exposed, spawner);
                                 }

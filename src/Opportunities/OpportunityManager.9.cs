@@ -588,7 +588,7 @@ namespace Sims3.Gameplay.Opportunities
                         {
                             point.ReplaceSpawnedObjectWithAdventureItem(toAdd.SetupObject);
                         }
-                        else if (objectFromId.TreasureComponent != null)
+                        else if (objectFromId != null && objectFromId.TreasureComponent != null)
                         {
                             List<IGameObject> list = new List<IGameObject>();
                             // The item is taken out of the world before it is passed to the
