@@ -410,7 +410,7 @@ namespace Sims3.Gameplay.Opportunities
 				sharedData.mCompletionTriggerOpportunity = triggerOpportunity;
 				// The follow-up opportunity records this one as its parent. The second pass below
 				// uses these parent links to walk back along the chain.
-				if (triggerOpportunity != OpportunityNames.Undefined)
+				if (triggerOpportunity != OpportunityNames.Undefined && sDictionary.ContainsKey((ulong)triggerOpportunity))
 				{
 					sDictionary[(ulong)triggerOpportunity].SharedData.mParentOpportunity = guid;
 				}
