@@ -149,6 +149,7 @@ namespace Sims3.Gameplay.Opportunities
                             // A lot is drawn for every attempt, so items of one requirement can
                             // land on different lots.
                             Lot lotToPutItemOn = RandomUtil.GetRandomObjectFromList<Lot>(lots);
+                            obj = null;
                             switch (itemType)
                             {
                                 case OpportunityTargetInteractionItemTypes.Metal:
@@ -177,8 +178,7 @@ namespace Sims3.Gameplay.Opportunities
                                     break;
                             }
 
-                            // obj is not reset per attempt, so a null creation reuses the object
-                            // from the previous pass.
+                            // obj is reset per attempt, so a null creation places nothing.
                             if (obj != null)
                             {
                                 Vector3 position = lotToPutItemOn.Position;
