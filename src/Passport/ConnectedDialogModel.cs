@@ -113,15 +113,14 @@ namespace Sims3.Gameplay.Passport
 					{
 						break;
 					}
-					// GET_WALL and GET_COMMENTS share one handler. A pending wall callback wins
-					// over a pending comments callback whichever id arrived. The Remove below
-					// clears only the id that arrived, so a comments result can run the wall
-					// callback and still leave the wall entry pending.
-					if (this.mCallbackDictionary.ContainsKey(Sims3.SimIFace.CR_FUNC_ID.CRWALL_GET_WALL))
+					// GET_WALL and GET_COMMENTS share one handler. Each result runs only the
+					// callback stored under the id that arrived, and the Remove below clears
+					// that same id.
+					if ((id == Sims3.SimIFace.CR_FUNC_ID.CRWALL_GET_WALL) && this.mCallbackDictionary.ContainsKey(Sims3.SimIFace.CR_FUNC_ID.CRWALL_GET_WALL))
 					{
 						Sims3.SimIFace.Simulator.AddObject(new Sims3.UI.OneShotFunctionWithParams((Sims3.UI.FunctionWithParam)this.mCallbackDictionary[Sims3.SimIFace.CR_FUNC_ID.CRWALL_GET_WALL], param));
 					}
-					else if (this.mCallbackDictionary.ContainsKey(Sims3.SimIFace.CR_FUNC_ID.CRWALL_GET_COMMENTS))
+					else if ((id == Sims3.SimIFace.CR_FUNC_ID.CRWALL_GET_COMMENTS) && this.mCallbackDictionary.ContainsKey(Sims3.SimIFace.CR_FUNC_ID.CRWALL_GET_COMMENTS))
 					{
 						Sims3.SimIFace.Simulator.AddObject(new Sims3.UI.OneShotFunctionWithParams((Sims3.UI.FunctionWithParam)this.mCallbackDictionary[Sims3.SimIFace.CR_FUNC_ID.CRWALL_GET_COMMENTS], param));
 					}
