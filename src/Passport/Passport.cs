@@ -1085,7 +1085,8 @@ namespace Sims3.Gameplay.Passport
                         awaySim = sim;
                     }
                     else if (sim.BoardingSchool == null && !sim.IsGhost &&
-                        sim.Age != CASAgeGenderFlags.Baby && sim.Age != CASAgeGenderFlags.Teen &&
+                        sim.Age != CASAgeGenderFlags.Baby && sim.Age != CASAgeGenderFlags.Toddler &&
+                        sim.Age != CASAgeGenderFlags.Child &&
                         sim.CreatedSim != null)
                     {
                         // someone is still at home to keep the household going
@@ -1251,6 +1252,11 @@ namespace Sims3.Gameplay.Passport
                     return;
                 }
 
+            }
+            else
+            {
+                mIsDownloadingASim = false;
+                SimpleMessageDialog.Show(Localization.LocalizeString("UI/Caption/Passport:PassportDownloadFailedTitle"), Localization.LocalizeString("UI/Caption/Passport:PassportDownloadFailedBody"));
             }
         }
 
