@@ -699,12 +699,18 @@ namespace Sims3.Gameplay.Passport
           localChallengeID = challengeID & ~IS_OUTBOUND_CHALLENGE_FLAG;
         }
         ChallengeStatus status;
+        bool firstCompletion = false;
 
         // A status row exists only for ids that are known to the loaded or newly created save. For
-        // an unknown id the count is not raised and no event fires, but the message below is still
-        // sent and the group checks still run.
+        // an unknown id the count is not raised, no event fires and no group reward is given, but
+        // the message below is still sent.
         if (mPassportChallengesStatus.TryGetValue(localChallengeID, out status))
         {
+          if (status.timesCompleted == 0x0)
+          {
+            firstCompletion = true;
+            mNumCompleteStamps++;
+          }
           status.timesCompleted += 1;
           status.lastSimCompletedWith = simWhoCompleted;
           status.lastFriendCompletedWith = friendWhoCompleted;
@@ -732,9 +738,8 @@ namespace Sims3.Gameplay.Passport
           OccupationNames career = GetCareerRequiredForChallenge(localChallengeID);
             List<ChallengeEntry> entriesList = GetChallengesForCareer(career);
 
-            // This runs on every completion while the group stays complete, so ParseRewardData can
-            // give the group rewards again on later completions of the same challenge.
-            if (VerifyAllChallengesComplete(entriesList))
+            // Group rewards are given only when this completion is the first for the challenge.
+            if (firstCompletion && VerifyAllChallengesComplete(entriesList))
             {
                 ParseRewardData(career, JobId.Invalid);
                 checkRewards = true;
@@ -747,7 +752,7 @@ namespace Sims3.Gameplay.Passport
           JobId gigType = GetVenueForChallenge(localChallengeID);
             List<ChallengeEntry> entriesList = GetChallengesForVenue(gigType);
 
-            if (VerifyAllChallengesComplete(entriesList))
+            if (firstCompletion && VerifyAllChallengesComplete(entriesList))
             {
                 ParseRewardData(OccupationNames.Undefined, gigType);
                 checkRewards = true;
@@ -894,9 +899,9 @@ namespace Sims3.Gameplay.Passport
 
       public void Save()
       {
-        // Logging out only clears the dictionary, so an empty set of rows is still written for the
+        // Logging out only clears the dictionary, so an empty set of rows is not written for the
         // current user name.
-        if (mCurrentUserName == null || mPassportChallengesStatus == null)
+        if (mCurrentUserName == null || mPassportChallengesStatus == null || mPassportChallengesStatus.Count == 0)
           return;
 
         try
@@ -945,9 +950,9 @@ namespace Sims3.Gameplay.Passport
       }
 
       /// <summary>
-      /// Returns false for a logged-out user or when no save existed yet, even though a new one has
-      /// just been created. A null profile name leaves the data empty and returns true without
-      /// loading anything.
+      /// Returns false for a logged-out user, for an unreadable save (no later save is written) or
+      /// when no save existed yet, even though a new one has just been created. A null profile name
+      /// leaves the data empty and returns true without loading anything.
       /// </summary>
       public bool LoadChallengeStatus()
       {
@@ -964,12 +969,12 @@ namespace Sims3.Gameplay.Passport
 
           XmlDocument newDoc = new XmlDocument();
           newDoc.XmlResolver = null;
-          mNumCompleteStamps = 0;
           
           // "NotLoaded" marks a profile with no save. CreateNewSave adds rows without clearing the
           // table first.
           if (data == "NotLoaded")
           {
+            mNumCompleteStamps = 0;
             CreateNewSave();
           }
           else
@@ -980,7 +985,9 @@ namespace Sims3.Gameplay.Passport
             }
             catch (Exception e)
             {
-              data = e.ToString();
+              e.ToString(); // Here to avoid warning 168.
+              mCurrentUserName = null;
+              return false;
             }
 
             XmlNodeList challengeCompleteList = newDoc.GetElementsByTagName("ChallengeStatus");
@@ -995,6 +1002,7 @@ namespace Sims3.Gameplay.Passport
               mUnlockedGameObjects = new List<ResourceKey>();
 
             mUnlockedGameObjects.Clear();
+            mNumCompleteStamps = 0;
             foreach (XmlNode currentChallenge in challengeCompleteList)
             {
               ChallengeStatus status = ParseLoadedChallengeXml(currentChallenge);
