@@ -33,7 +33,7 @@ namespace Sims3.Gameplay.Passport
             performer.AssignRole(this);
             this.Performer = performer;
 
-            // This flag stays set until OnCompletion or OnFailure clears it.
+            // This flag stays set until the pickup state clears it.
             performer.SimDescription.IsTravelingForPassport = true;
 
             this.SetState(new CreateCarAndRoute(this));            
@@ -114,8 +114,9 @@ namespace Sims3.Gameplay.Passport
                 }
                 else
                 {                    
-                    // No car could be made, so the situation ends without ever clearing
-                    // IsTravelingForPassport.
+                    // No car could be made, so the situation clears IsTravelingForPassport
+                    // and ends.
+                    this.Parent.Performer.SimDescription.IsTravelingForPassport = false;
                     this.Exit();
                 }
             }
