@@ -620,9 +620,9 @@ namespace Sims3.Gameplay.Passport
             this.mCallback = f;
             if (this.mDoRequests)
             {
-                // This requests 15 approved friends starting at offset 0, sorted by user name in
-                // ascending order, and the callback receives the result.
-                Responder.Instance.ConnectedDialogModel.RequestFriendsList(SocialFeatures.Accounts.GetID(), 0U, 15U, CRFRIENDSTATUS_SEARCH.CRFRIENDSTATUS_SEARCH_APPROVED, CRFRIENDSEARCH_SORT_FILTER.CRFRIENDSEARCH_SORT_BYUSERNAMEASC, false, f);
+                // This requests 15 approved friends starting at the current page offset, sorted by
+                // user name in ascending order, and the callback receives the result.
+                Responder.Instance.ConnectedDialogModel.RequestFriendsList(SocialFeatures.Accounts.GetID(), (uint)this.mCurrentFriendIndex, 15U, CRFRIENDSTATUS_SEARCH.CRFRIENDSTATUS_SEARCH_APPROVED, CRFRIENDSEARCH_SORT_FILTER.CRFRIENDSEARCH_SORT_BYUSERNAMEASC, false, f);
                 return;
             }
             // When requests are turned off, the callback is still called once, with null.
