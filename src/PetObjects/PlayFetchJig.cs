@@ -149,6 +149,7 @@ namespace Sims3.Gameplay.PetObjects
 				{
 					FinishLinkedInteraction(true);
 					WaitForSyncComplete();
+					StandardExit();
 					return false;
 				}
 				BeginCommodityUpdates();
