@@ -389,7 +389,7 @@ namespace Sims3.Gameplay.PetSystems
                 PetPoolConfig config;
                 // A type with no config, or a config that excludes the current world, is never
                 // filled here.
-                if (sPetConfigManager.TryGetValue(type, out config) == false || config.IsWorldAllowed(currentWorldType, currentWorld) == false)
+                if (sPetConfigManager == null || sPetConfigManager.TryGetValue(type, out config) == false || config.IsWorldAllowed(currentWorldType, currentWorld) == false)
                 {
                     continue;
                 }
