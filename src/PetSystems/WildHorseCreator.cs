@@ -65,9 +65,8 @@ namespace Sims3.Gameplay.PetSystems
                 }
             }
 
-            // If the random chance fails, the result is female; only a hit on kFemalePercent
-            // yields a male.
-            if (!RandomUtil.RandomChance(kFemalePercent))
+            // About kFemalePercent percent of new horses become female; the rest are male.
+            if (RandomUtil.RandomChance(kFemalePercent))
             {
                 return CASAgeGenderFlags.Female;
             }
