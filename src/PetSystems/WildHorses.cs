@@ -391,7 +391,7 @@ namespace Sims3.Gameplay.PetSystems
 					// kPreferredCommercialLotWeights, so the two arrays must stay the same length
 					// and order.
 					int index = Array.IndexOf(kPreferredCommercialLots, currentLot.CommercialLotSubType);
-					if (index > 0)
+					if (index >= 0)
 					{
 						currentWeight *= kPreferredCommercialLotWeights[index];
 					}
