@@ -290,8 +290,7 @@ namespace Sims3.Gameplay.Pools
 
             // Loungers that overlap the board keep Sims in their relaxing posture in the landing
             // area, so those Sims are told to leave and the check repeats every 3 ticks until no
-            // lounger overlaps. If a lounger stays after its users have left, this loop keeps
-            // sleeping.
+            // overlapping lounger is in use. A lounger with no users does not hold this loop.
             for (GameObject[] objectsIntersecting = Queries.GetObjectsIntersectingObject(ObjectId); (objectsIntersecting != null) && (objectsIntersecting.Length > 0); objectsIntersecting = Queries.GetObjectsIntersectingObject(ObjectId))
             {
                 bool jumper = false;
@@ -299,9 +298,9 @@ namespace Sims3.Gameplay.Pools
                 {
                     if (gameObject is PoolLounger)
                     {
-                        jumper = true;
                         foreach (Sim simUsingLounger in gameObject.ActorsUsingMe)
                         {
+                            jumper = true;
                             if (simUsingLounger.Posture is PoolLounger.RelaxingPosture)
                             {
                                 simUsingLounger.Posture.CancelPosture(simUsingLounger);
@@ -310,7 +309,7 @@ namespace Sims3.Gameplay.Pools
                     }
                 }
 
-                // Only loungers hold the loop, and any other overlapping object ends it at once.
+                // Only loungers in use hold the loop, and any other overlapping object ends it at once.
                 if (!jumper)
                 {
                     break;
@@ -318,7 +317,7 @@ namespace Sims3.Gameplay.Pools
                 SimIFace.Simulator.Sleep(3);
             }
 
-            // The landing footprint is turned on only after the landing area is clear of loungers.
+            // The landing footprint is turned on only after the landing area is clear of lounger users.
             // PostPostureChange turns it off again.
             EnableFootprintAndPushSims(kLandingJigPathingFootprintHash, s, true);
 
@@ -501,7 +500,7 @@ namespace Sims3.Gameplay.Pools
         #region Reactions
         private void FailedDiveReaction(Sim sim, Sim target)
         {
-            if (RandomUtil.RandomChance(kNegativeReactionChance))
+            if (RandomUtil.RandomChance(kNegativeReactionChance * 100f))
             {
                 sim.PlayReaction(RandomUtil.GetRandomObjectFromList(kNegativeReactions), target, ReactionSpeed.Immediate);
             }
