@@ -59,8 +59,8 @@ namespace Sims3.Gameplay.Pools
                 {
                     return false;
                 }
-                // Only a swimmer in everyday wear can be joined.
-                if (swimmingInPool2 == null || target.CurrentOutfitCategory != OutfitCategories.Everyday)
+                // Only a swimmer who is skinny dipping can be joined.
+                if (swimmingInPool2 == null || target.CurrentOutfitCategory != OutfitCategories.Naked)
                 {
                     return false;
                 }

@@ -480,7 +480,7 @@ namespace Sims3.Gameplay.Pools
 
                 // Skinny dipping is decided from the outfit at this point. Only Pool containers
                 // can set it, so the ocean never counts as skinny dipping.
-                mIsSkinnyDipping = (mSim.CurrentOutfitCategory == OutfitCategories.SkinnyDipping);
+                mIsSkinnyDipping = (mSim.CurrentOutfitCategory == OutfitCategories.Naked);
 
                 // Only available if we have a hot tub.
                 if (mIsSkinnyDipping && GameUtils.IsInstalled(ProductVersion.EP2))
