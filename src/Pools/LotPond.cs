@@ -322,7 +322,7 @@ namespace Sims3.Gameplay.Pools
             Skate skateInteraction = sim.CurrentInteraction as Skate;
             if (skateInteraction != null)
             {
-                skatingLocation = this;
+                skatingLocation = skateInteraction.Target as ISkatableObject;
                 return (skateInteraction.Target == this);
             }
             return false;
