@@ -1384,6 +1384,7 @@ namespace Sims3.Gameplay.Pools
                     StateMachineClient stateMachine = StateMachineClient.Acquire(base.Actor, "PoolSocial");
                     if (stateMachine != null)
                     {
+                        mCurrentStateMachine = stateMachine;
                         stateMachine.SetActor("x", base.Actor);
                         stateMachine.SetActor("y", base.Target);
                         bool flag = OccultMermaid.IsMatureMermaidAndWearingTail(base.Actor);
