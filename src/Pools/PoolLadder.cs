@@ -108,8 +108,11 @@ namespace Sims3.Gameplay.Pools
 				if (flag2)
 				{
 					// After getting in, the sim keeps swimming at autonomous priority.
-					InteractionInstance interactionInstance = SwimAround.Singleton.CreateInstance(base.Target.GetSwimmingPool(), base.Actor, new InteractionPriority(InteractionPriorityLevel.Autonomous, -1f), true, true);
-					base.Actor.InteractionQueue.AddNextIfPossible(interactionInstance);
+					if (slotGroup == Sims3.Gameplay.Pools.PoolPortalComponent.RoutingSlotGroup.Inside)
+					{
+						InteractionInstance interactionInstance = SwimAround.Singleton.CreateInstance(base.Target.GetSwimmingPool(), base.Actor, new InteractionPriority(InteractionPriorityLevel.Autonomous, -1f), true, true);
+						base.Actor.InteractionQueue.AddNextIfPossible(interactionInstance);
+					}
 					result = true;
 				}
 				// Standing afterwards means the sim left the pool, so a skinny dipper's buddy
