@@ -382,10 +382,10 @@ namespace Sims3.Gameplay.Pools
 			Lot lotCurrent = Owner.LotCurrent;
 			// On visa resort lots, a selectable Sim still on dry land that has not checked in may
 			// use the pool only if their household owns the venue; a household without a real
-			// estate manager is let through.
+			// estate manager owns no venue and is refused.
 			if (lotCurrent.CommercialLotSubType == CommercialLotSubType.kLot_Visa && s.IsSelectable && !lotCurrent.IsCheckedInResort(s) && !(s.Posture is SwimmingInPool))
 			{
-				if (s.Household.RealEstateManager != null && s.Household.RealEstateManager.FindVenueProperty(lotCurrent) == null)
+				if (s.Household.RealEstateManager == null || s.Household.RealEstateManager.FindVenueProperty(lotCurrent) == null)
 				{
 					return false;
 				}
