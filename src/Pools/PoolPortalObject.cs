@@ -408,6 +408,8 @@ namespace Sims3.Gameplay.Pools
 				{
 					stateMachine.EnableSynchronousEventSupport = true;
 					IGameObject gameObject = this.CreateWorldJigForSlot(outsideSlot);
+					try
+					{
 					stateMachine.SetActor("x", s);
 					stateMachine.SetActor("world", gameObject);
 					stateMachine.SetEffectActor("poolSimWakeLUpperArm", swimmingInPool.LeftArmEffect);
@@ -420,7 +422,6 @@ namespace Sims3.Gameplay.Pools
 					string stateAndConfigureSMCForSimExitingPool = this.GetStateAndConfigureSMCForSimExitingPool(s, stateMachine, insideSlot, outsideSlot, s.Standing);
 					stateMachine.RequestState("x", stateAndConfigureSMCForSimExitingPool);
 					stateMachine.RequestState("x", "Exit");
-					stateMachine.Dispose();
 					s.LookAtManager.EnableLookAts();
 					s.Posture = s.Standing;
 					s.BridgeOrigin = s.Posture.Idle();
@@ -432,8 +433,13 @@ namespace Sims3.Gameplay.Pools
 						World.SetIsSimInPool(s.ObjectId, false, 0f);
 					}
 					this.PostPostureChange(s, insideSlot, outsideSlot, s.Posture);
-					gameObject.Destroy();
 					result = true;
+					}
+					finally
+					{
+						stateMachine.Dispose();
+						gameObject.Destroy();
+					}
 				}
 				else
 				{
