@@ -321,8 +321,8 @@ namespace Sims3.Gameplay.Pools
                 // if no spot was found yet, search the upper floors
                 if (!success)
                 {
-                    // Upper levels stop before mMax, so the top level itself is never tried.
-                    for (int tryLevel = (levelOfSim+1); tryLevel < lotLevelInfo.mMax; tryLevel++)
+                    // Upper levels run up to and including mMax, so the top level is tried too.
+                    for (int tryLevel = (levelOfSim+1); tryLevel <= lotLevelInfo.mMax; tryLevel++)
                     {
                         forward = originalForward;
                         // we need to wipe out the values in position
