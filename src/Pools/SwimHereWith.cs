@@ -114,8 +114,8 @@ namespace Sims3.Gameplay.Pools
                     {
                         return InteractionTestResult.GenericFail;
                     }
-                    // Only swimming pool or pool deck hits pass, so a pond hit fails here.
-                    if ((parameters.Hit.mType != GameObjectHitType.SwimmingPoolWaterDeck) && (parameters.Hit.mType != GameObjectHitType.SwimmingPool))
+                    // Only swimming pool, pool deck or liquid pond hits pass.
+                    if ((parameters.Hit.mType != GameObjectHitType.SwimmingPoolWaterDeck) && (parameters.Hit.mType != GameObjectHitType.SwimmingPool) && !((parameters.Hit.mType == GameObjectHitType.Pond) && PondManager.ArePondsLiquid()))
                     {
                         return InteractionTestResult.GenericFail;
                     }
