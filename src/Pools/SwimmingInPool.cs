@@ -881,13 +881,16 @@ namespace Sims3.Gameplay.Pools
                 CurrentStateMachine = null;
             }
 
-            // mIsSkinnyDipping is set only when the container is a Pool, so the cast here is
-            // expected to succeed.
+            // mIsSkinnyDipping is set only when the container is a Pool, but the container may
+            // already be null here.
             if (mIsSkinnyDipping)
             {
                 // The posture can be queued for exit before the container is set to null.
                 Pool pool = ContainerPool as Pool;
-                pool.RemoveSkinnyDipper(mSim);
+                if (pool != null)
+                {
+                    pool.RemoveSkinnyDipper(mSim);
+                }
             }
 
             ActiveTopic.AddToSim(mSim, "Just Been Swimming");
