@@ -70,5 +70,16 @@ namespace Start.Tests
             Assert.Contains("event kBoughtObject (Beth)", output);
             Assert.Contains("event kBoughtObject (Cleo)", output);
         }
+
+        // Adam picks up an egg bought on the home lot, which holds no egg hunt: he finds it and takes it, so it is no longer
+        // there to pick (without an egg hunt's controller on the lot the pick-up threw after the animation and left the egg).
+        [Fact]
+        public void ASimPicksUpAnEggOnALotWithNoEggHunt()
+        {
+            string output = Game.Play(0, "buy EasterEgg 20 15", "pick Adam PickUpEgg EasterEgg", "run 1", "pick Adam PickUpEgg EasterEgg");
+            Assert.Contains("event kFoundAnyEgg (Adam)", output);
+            Assert.Contains("no target EasterEgg", output);
+            Assert.DoesNotContain("Script error", output);
+        }
     }
 }

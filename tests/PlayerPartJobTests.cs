@@ -65,6 +65,12 @@ namespace Start.Tests
             Assert.Contains("DefaultWand is out of the world, in the inventory", output);
             Assert.Contains("DefaultWand stands on Home at 20 15\n", output);
             Assert.Contains("not in the menu; it offers: PutInInventory, AttemptToCastSpell", output);
+
+            // A giant ring of fire is placed the same way by Adam, who is no performer: it stands where it was put, with no error.
+            output = Game.Play(0f, "buy GiantRingOfFire 20 20", "pick Adam PutInInventory GiantRingOfFire", "run 0.2",
+                "pick Adam IPlaceableObject_Place GiantRingOfFire", "handtool 20 15");
+            Assert.Contains("GiantRingOfFire stands on Home at 20 15\n", output);
+            Assert.DoesNotContain("Script error", output);
         }
     }
 }
