@@ -580,10 +580,7 @@ namespace Sims3.Gameplay.Objects.Miscellaneous
             GameObject largeMeteor = GlobalFunctions.CreateAtGoodLocation("MeteorHuge", param, new World.FindGoodLocationParams(Position)) as GameObject;
             // If the meteorite could not be placed, the impact zone is still burned around this
             // object's own position.
-            if (largeMeteor != null)
-            {
-                ComeAndSeeComponent.AddComeAndSeeComponent(largeMeteor, ComeAndSeeType.Meteorite);
-            }
+            ComeAndSeeComponent.AddComeAndSeeComponent(largeMeteor, ComeAndSeeType.Meteorite);
 
             if (largeMeteor != null && CauseEffectService.IsDystopiaWorld)
             {
