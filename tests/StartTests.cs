@@ -78,7 +78,8 @@ namespace Start.Tests
             }
             Assert.True(dead.IsDead);
             Assert.True(dying.HasBeenDestroyed);
-            Assert.Equal(2, household.AllSimDescriptions.Count);
+            // Story progression may meanwhile add a child to the household: the test is that the dead one left it.
+            Assert.DoesNotContain(dead, household.AllSimDescriptions);
             Assert.Contains("event kSimDied (" + dead.FirstName + ")", output.ToString());
             Assert.Equal("", errors.ToString());
             // The other tests run with no sim selected.
