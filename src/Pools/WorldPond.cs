@@ -190,10 +190,8 @@ namespace Sims3.Gameplay.Pools
 				greyedOutTooltipCallback = InteractionInstance.CreateTooltipCallback(PondManager.LocalizeString("TooManySkatersWorldPond"));
 				return false;
 			}
-			// The shared test's result is ignored; it may only set the tooltip, and the method
-			// still returns true.
-			global::Sims3.Gameplay.Objects.SkatingRink.Skate.SharedCanSkateOnObjectTest(actor, area, area != null, ref greyedOutTooltipCallback);
-			return true;
+			// The shared test's result is returned; it may also set the tooltip.
+			return global::Sims3.Gameplay.Objects.SkatingRink.Skate.SharedCanSkateOnObjectTest(actor, area, area != null, ref greyedOutTooltipCallback);
 		}
 		/// <summary>
 		/// Reuses the nearest area with spare room; with the distance check on, it must lie within
