@@ -1229,9 +1229,8 @@ namespace Sims3.Gameplay.Pools
                         return false;
                     }
                     
-                    // Relax is offered only when the sim is on this lounger through some posture
-                    // other than RelaxingPosture.
-                    return (a.Posture.Container == target && !(a.Posture is RelaxingPosture));
+                    // Relax is offered only when the sim is on this lounger in RelaxingPosture.
+                    return (a.Posture.Container == target && a.Posture is RelaxingPosture);
                 }
             }
 
