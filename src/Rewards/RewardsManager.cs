@@ -1314,6 +1314,7 @@ namespace Sims3.Gameplay.Rewards
                 {
                     return null;
                 }
+                info.mDecayMultiplier = mult;
                 info.mAmount = -1;
                 if (!int.TryParse(entry[3], out info.mAmount))
                 {
@@ -4044,7 +4045,7 @@ namespace Sims3.Gameplay.Rewards
                                     // reuse it. If the cast yields null, a later reward for the
                                     // slot tries to add the buff again.
                                     decayModifierBuffs[commodityDecayBuffNum] = Actor.BuffManager.GetElement(commodityDecayBuffName) as BuffCommodityDecayModifier.BuffInstanceCommodityDecayModifier;
-                                    if (rewardText != null)
+                                    if (rewardText != null && decayModifierBuffs[commodityDecayBuffNum] != null)
                                     {
                                         rewardText = rewardText + LocalizedRewardPrefix(rewardText) + LocalizeString("CommodityDecayModifier",
                                             Localization.LocalizeString(decayModifierBuffs[commodityDecayBuffNum].BuffName));
@@ -4568,6 +4569,7 @@ namespace Sims3.Gameplay.Rewards
                     if (!success)
                     {
                         rewardObject.Destroy();
+                        return;
                     }
                 }
             }
