@@ -118,7 +118,10 @@ namespace Sims3.Gameplay.Roles
             // gets sent home.
             bool wasActive = IsActive;
 
-            RoleGivingObject.RemoveRoleGivingInteraction(mSim.CreatedSim);
+            if (RoleGivingObject != null)
+            {
+                RoleGivingObject.RemoveRoleGivingInteraction(mSim.CreatedSim);
+            }
 
             base.EndRole();
 
