@@ -636,10 +636,10 @@ namespace Sims3.Gameplay.Roles
 			List<RoleData> list = new List<RoleData>();
 			foreach (Role.RoleType role in Role.RoleTypes)
 			{
-				RoleData data = GetDataForCurrentWorld(role, includeDefaults);
+				RoleData data = GetData(role, world, includeDefaults);
 				// Tourist is listed whenever EP9 is installed, even if its own product version is
 				// not installed.
-				if (GameUtils.IsInstalled(data.ValidProductVersion) || ((role == Role.RoleType.Tourist) && GameUtils.IsInstalled(ProductVersion.EP9)))
+				if ((data != null) && (GameUtils.IsInstalled(data.ValidProductVersion) || ((role == Role.RoleType.Tourist) && GameUtils.IsInstalled(ProductVersion.EP9))))
 				{
 					list.Add(data);
 				}
