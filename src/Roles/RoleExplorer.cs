@@ -65,7 +65,7 @@ namespace Sims3.Gameplay.Roles
                 {
                     // With the default hours 22 and 6, the window wraps past midnight. Sims
                     // already on a base camp lot are left alone.
-                    if (SimClock.IsTimeBetweenTimes((float)SimClock.Hours24, kTimeToGoBackToBaseCamp, kTimeToReleaseFromBaseCamp) && (sim.LotCurrent.CommercialLotSubType != CommercialLotSubType.kBaseCamp ))
+                    if (SimClock.IsTimeBetweenTimes((float)SimClock.Hours24, kTimeToGoBackToBaseCamp, kTimeToReleaseFromBaseCamp) && (sim.LotCurrent == null || sim.LotCurrent.CommercialLotSubType != CommercialLotSubType.kBaseCamp ))
                     {
                         // Only the first base camp lot found is used. Without one, the sim falls
                         // through to lot-time tracking.
@@ -73,6 +73,8 @@ namespace Sims3.Gameplay.Roles
                         {
                             if (lot.CommercialLotSubType == CommercialLotSubType.kBaseCamp)
                             {
+                                if (mFulfillingLotId == lot.LotId && sim.InteractionQueue.HasInteractionOfType(VisitCommunityLot.Singleton))
+                                    return;
                                 sim.InteractionQueue.CancelAllInteractions();
                                 InteractionInstance intr = VisitCommunityLot.Singleton.CreateInstance(lot,
                                     sim, new InteractionPriority(InteractionPriorityLevel.CriticalNPCBehavior), false, true);
