@@ -53,7 +53,7 @@ namespace Sims3.Gameplay.Roles
 				Sim createdSim = mSim.CreatedSim;
 				// This only acts when the Sim is on a lot other than the object's. A Sim with no
 				// current lot is left alone.
-				if (createdSim != null && RoleGivingObject != null && createdSim.LotCurrent != null && createdSim.LotCurrent != RoleGivingObject.LotCurrent)
+				if (createdSim != null && RoleGivingObject != null && createdSim.LotCurrent != null && createdSim.LotCurrent != RoleGivingObject.LotCurrent && !createdSim.InteractionQueue.HasInteractionOfType(Sim.GoToLotThatSatisfiesMyRole.Singleton))
 				{
 					// The trip to the lot is queued at high priority before the role-starting
 					// interaction is pushed.
