@@ -92,11 +92,12 @@ namespace Sims3.Gameplay.Roles
 					{
 						int numSimsNotAdded = FillRoles(roleNeedsPerson, residents, townies);
 						
-						// Add, not an indexer, so this throws if the role-giver loop already
-						// queued this role type; the ResetException catch does not cover that.
+						// Adds to any count the role-giver loop already queued for this role type.
 						if (numSimsNotAdded > 0)
 						{
-							mSimsToAdd.Add(roleNeedsPerson.RoleType, numSimsNotAdded);
+							int queued;
+							mSimsToAdd.TryGetValue(roleNeedsPerson.RoleType, out queued);
+							mSimsToAdd[roleNeedsPerson.RoleType] = queued + numSimsNotAdded;
 						}
 					}
 
