@@ -64,7 +64,7 @@ namespace Sims3.Gameplay.Roles
                 if (SimClock.IsTimeBetweenTimes((float)SimClock.Hours24, TimeTravelerRole.kTimeToGoBackToBaseCamp,
                     TimeTravelerRole.kTimeToReleaseFromBaseCamp))
                 {
-                    if (mSim.CreatedSim.LotCurrent.CommercialLotSubType != CommercialLotSubType.SUBTYPE_COMMUNITY_TIMETRAVELERBASECAMP)
+                    if (mSim.CreatedSim.LotCurrent == null || mSim.CreatedSim.LotCurrent.CommercialLotSubType != CommercialLotSubType.SUBTYPE_COMMUNITY_TIMETRAVELERBASECAMP)
                     {
                         foreach (Lot lot in LotManager.AllLots)
                         {
@@ -72,9 +72,12 @@ namespace Sims3.Gameplay.Roles
                             {
                                 // Clear the queue first so the critical visit does not wait behind
                                 // whatever the sim was doing.
-                                mSim.CreatedSim.InteractionQueue.CancelAllInteractions();
-                                InteractionInstance visitLot = VisitCommunityLot.Singleton.CreateInstance(lot, mSim.CreatedSim, new InteractionPriority(InteractionPriorityLevel.CriticalNPCBehavior), false, true);
-                                mSim.CreatedSim.InteractionQueue.AddAfterCheckingForDuplicates(visitLot);
+                                if (!mSim.CreatedSim.InteractionQueue.HasInteractionOfTypeAndTarget(VisitCommunityLot.Singleton, lot))
+                                {
+                                    mSim.CreatedSim.InteractionQueue.CancelAllInteractions();
+                                    InteractionInstance visitLot = VisitCommunityLot.Singleton.CreateInstance(lot, mSim.CreatedSim, new InteractionPriority(InteractionPriorityLevel.CriticalNPCBehavior), false, true);
+                                    mSim.CreatedSim.InteractionQueue.AddAfterCheckingForDuplicates(visitLot);
+                                }
                                 UpdateFulfillingLot(lot.LotId);
 
                                 // Only the first base-camp lot found is used, and stay time is not
