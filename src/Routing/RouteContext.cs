@@ -110,9 +110,12 @@ namespace Sims3.Gameplay.Routing
 				// Builds a new list on every call. Entries can be null for ids that no longer
 				// resolve to an object.
 				List<GameObject> list = new List<GameObject>();
-				foreach (ObjectGuid id in mSlaveRoutingObjectIds)
+				if (mSlaveRoutingObjectIds != null)
 				{
-					list.Add(GameObject.GetObjectPreInit(id));
+					foreach (ObjectGuid id in mSlaveRoutingObjectIds)
+					{
+						list.Add(GameObject.GetObjectPreInit(id));
+					}
 				}
 				return list;
 			}
