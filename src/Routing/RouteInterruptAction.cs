@@ -260,15 +260,16 @@ namespace Sims3.Gameplay.Routing
 				IHoverTrainStation hoverTrainStationDropOffLocation =
 				 GameObject.GetObject<IHoverTrainStation>(mDestinationLotStationGuid);
 
-				// When the Sim is not inside a station, the first rabbit hole on its lot is tried
-				// as the pickup station.
+				// When the Sim is not inside a station, the first train station among the rabbit
+				// holes on its lot is used as the pickup station.
 				if (hoverTrainStationPickupLocation == null && mRoutingSim.LotCurrent != null)
 				{
 					// If we couldn't find the station, try objects again.
 					RabbitHole[] rabbitHoles = mRoutingSim.LotCurrent.GetObjects<RabbitHole>();
-					if (rabbitHoles.Length > 0)
+					foreach (RabbitHole rabbitHole in rabbitHoles)
 					{
-						hoverTrainStationPickupLocation = rabbitHoles[0] as IHoverTrainStation;
+						hoverTrainStationPickupLocation = rabbitHole as IHoverTrainStation;
+						if (hoverTrainStationPickupLocation != null) break;
 					}
 				}
 
@@ -297,9 +298,9 @@ namespace Sims3.Gameplay.Routing
 					GlobalFunctions.CreateObjectOutOfWorld("carTrainElevated", ProductVersion.EP11) as HoverTrain;
 
 				// If we are rocking on the train, force it so:
-				if (hoverTrainStationPickupLocation.IsSimInWoohooInteraction(mRoutingSim))
+				if (hoverTrain != null && hoverTrainStationPickupLocation.IsSimInWoohooInteraction(mRoutingSim))
 				{
-					// This runs before the null check below, so a null train reaches this line
+					// This runs before the null check below, so the train is checked here too
 					// when the Sim is in a woohoo interaction at the station.
 					hoverTrain.IsTrainARocking = true;
 				}
