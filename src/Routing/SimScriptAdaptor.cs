@@ -61,9 +61,9 @@ namespace Sims3.Gameplay.Routing
             {
                 Child.LoopIdle();
                 // The pause is ToddlerWalkFallCryConsiderTime plus Gaussian noise of the same
-                // spread, converted from minutes to ticks. A large negative draw can make the sum
-                // negative before the uint cast.
-                Simulator.Sleep((uint)SimClock.ConvertToTicks(Sim.ToddlerWalkFallCryConsiderTime + RandomUtil.RandomFloatGaussianDistribution(0f, Sim.ToddlerWalkFallCryConsiderTime), TimeUnit.Minutes));
+                // spread, converted from minutes to ticks. A negative sum is clamped to zero
+                // before the uint cast.
+                Simulator.Sleep((uint)SimClock.ConvertToTicks(Math.Max(0f, Sim.ToddlerWalkFallCryConsiderTime + RandomUtil.RandomFloatGaussianDistribution(0f, Sim.ToddlerWalkFallCryConsiderTime)), TimeUnit.Minutes));
 
                 if (Cry)
                 {
