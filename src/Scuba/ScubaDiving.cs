@@ -436,9 +436,9 @@ namespace Sims3.Gameplay.Scuba
         public override void OnExitPosture()
         {
             Reset();
-            // The cast result is used without a null check; the constructor always adds the skill
-            // for non-mermaids, but a mature mermaid may reach this line with no ScubaDiving skill
-            // element.
+            // The cast result is null-checked before hours are added; the constructor always adds
+            // the skill for non-mermaids, but a mature mermaid may reach this line with no
+            // ScubaDiving skill element.
             ScubaDivingSkill divingSkill = mSim.SkillManager.GetElement(SkillNames.ScubaDiving) as ScubaDivingSkill;
             if (!mSim.SimDescription.IsMatureMermaid)
             {
@@ -450,7 +450,10 @@ namespace Sims3.Gameplay.Scuba
 
             // Elapsed hours are measured from timeDiving, set when the posture was built; it is
             // then marked invalid so the same span is not counted twice.
-            divingSkill.HoursDiving += SimClock.ElapsedTime(Sims3.Gameplay.Utilities.TimeUnit.Hours, timeDiving);
+            if (divingSkill != null)
+            {
+                divingSkill.HoursDiving += SimClock.ElapsedTime(Sims3.Gameplay.Utilities.TimeUnit.Hours, timeDiving);
+            }
             timeDiving = DateAndTime.Invalid;
             ActiveTopic.RemoveTopicFromSim(mSim, "Scuba Topic");
 
