@@ -714,7 +714,7 @@ namespace Sims3.Gameplay.Seasons
 					{
 						if ( mFutureVariations != null )
 						{
-							float last = mFutureVariations[mFutureVariations.Count - 1];
+							mVariationWeight = mFutureVariations[mFutureVariations.Count - 1];
 							daysElapsed -= mFutureVariations.Count;
 							mFutureVariations = null;
 						}
@@ -798,7 +798,7 @@ namespace Sims3.Gameplay.Seasons
 					float potentialMax = sMaxCurve.GetValue( weights, i );
 					// This takes the range over all 24 hours of the day for the given weights,
 					// with min and max starting at the opposite extremes.
-					float potential = weight * potentialMin + (1f - weight) * potentialMax;
+					float potential = (1f - weight) * potentialMin + weight * potentialMax;
 
 					if ( potential < min )
 					{
