@@ -608,7 +608,7 @@ namespace Sims3.Gameplay.Seasons
 					}
 
 					// Check if the weather event default duration expired.
-					if (updateData.CurrentTime >= mExpectedEndTime)
+					if ((updateData.CurrentTime >= mExpectedEndTime) && !(StopRequested && WeatherRequiresSlowStop))
 					{
 						Stop();
 						return;
