@@ -321,7 +321,7 @@ namespace Sims3.Gameplay.Services
             // The window is shifted past midnight. With earliest 19 and latest 0, latest becomes
             // 24 and 1am becomes 25. A 19:00–24:00 window then opens, and the later spawn delay
             // pushes arrival toward early morning.
-            float currentHour = dateAndTime.Hour < kLatestBurgleTime ? dateAndTime.Hour + 24f : dateAndTime.Hour;
+            float currentHour = kLatestBurgleTime < kEarliestBurgleTime && dateAndTime.Hour < kLatestBurgleTime ? dateAndTime.Hour + 24f : dateAndTime.Hour;
             float latestHour = kLatestBurgleTime < kEarliestBurgleTime ? kLatestBurgleTime + 24f : kLatestBurgleTime;
             if (currentHour < kEarliestBurgleTime || currentHour > latestHour)
             {
