@@ -933,8 +933,8 @@ namespace Sims3.Gameplay.Services
                             return c.Count == 0;
                         }
 
-                            // Objects without containment slots are never returned as stealable.
-                            return false;
+                            // Objects without containment slots are always stealable.
+                            return true;
                     }
                 }
                 return false;
