@@ -117,10 +117,11 @@ namespace Sims3.Gameplay.Services
                 {
                     mTimeLastDidCookingRelatedAction = SimClock.ElapsedTime(TimeUnit.Minutes);
                 }
-                // Completing only swaps the parent state; the code below still runs on this tick.
+                // Completing only swaps the parent state, so this tick stops here.
                 if (Babysitter.NumFoodOnLot(Parent.Worker, Quality.Neutral) >= mNumSimsToCookFor)
                 {
                     Parent.CompleteCooking();
+                    return;
                 }
                 float lastCookingAction = mTimeLastDidCookingRelatedAction;
                 // The stored time is copied to a local so the by-ref call can't alter the field.
