@@ -450,6 +450,7 @@ namespace Sims3.Gameplay.Services
 						Simulator.Sleep(0u);
 					}
 					((GameObject)this.mStereo).FadeOut(true, true);
+					this.mStereo = null;
 				}
 				this.mDestroyStereoOneShot.Dispose();
 				this.mDestroyStereoOneShot = null;
@@ -470,6 +471,7 @@ namespace Sims3.Gameplay.Services
 						if (!base.Parent.Worker.TryAddObjectToInventory(this.mStereo))
 						{
 							this.Exit();
+							return;
 						}
 					}
 					float time = RandomUtil.RandomFloatGaussianDistribution(DancerServiceSituation.kDurationMinimum, DancerServiceSituation.kDurationMaximum);
