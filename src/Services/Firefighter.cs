@@ -175,7 +175,7 @@ namespace Sims3.Gameplay.Services
 						// covers requests made just after a fire went out.
 						if (currentlyOnLot < requiredAmount || currentlyOnLot == 0)
 						{
-							if (currentlyOnLot <= GetMaxNumNPCsInPool())
+							if (currentlyOnLot < GetMaxNumNPCsInPool())
 							{
 								return true;
 							}
