@@ -1171,7 +1171,7 @@ public class PoliceSituation : ServiceSituation
         if (this.mNeedToTeleport) {
           instance = teen.CreateTeleportInstanceToPositionOnLot (lotHome, new Callback (this.OnTeenOutOfCar), new Callback (this.OnTeenOutOfCar));
           // If any teen cannot get a teleport, the whole trip is abandoned. The teleports already
-          // issued stay queued, and the worker's Wait, if queued, is cancelled on the Wait cancel
+          // issued stay queued, and the adult's Wait, if queued, is cancelled on the Wait cancel
           // below.
           if (instance == null) {
             flag = true;
@@ -1198,8 +1198,10 @@ public class PoliceSituation : ServiceSituation
       }
       if (!flag)
         return;
-      // This cancels only Wait interactions queued on the teens. The adult given a Wait in this
-      // Init is not among them.
+      // This cancels the Wait interactions queued on the teens and on the adult given a Wait in
+      // this Init.
+      if (this.mSimToWakeUp != null)
+        this.mSimToWakeUp.InteractionQueue.CancelAllInteractionsByType (PoliceSituation.Wait.Singleton);
       for (int index = 0; index < this.Parent.Teens.Count; ++index) {
         Sim teen = this.Parent.Teens[index];
         if (teen != null)
@@ -1264,7 +1266,7 @@ public class PoliceSituation : ServiceSituation
       // mTeensInCar is counted back down here, once per teen. The shared wrap-up below runs once,
       // for the last teen out, and later callbacks that push the count below zero also return
       // early.
-      if (--this.mTeensInCar > 0)
+      if (--this.mTeensInCar != 0)
         return;
       // The expansion check picks between the two endings. With it installed, the adult's Wait is
       // cancelled, deviant behaviour is recorded and the teens are sent home. Without it, the
