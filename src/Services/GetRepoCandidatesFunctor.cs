@@ -39,14 +39,15 @@ namespace Sims3.Gameplay.Services
                 if (obj.Parent is IArtPedestal)
                     return false;
 
-                // Objects with no containment slots fall through to false, so only slotted objects
-                // that currently hold nothing can qualify.
+                // Objects with no containment slots qualify; slotted objects qualify only while
+                // they currently hold nothing.
                 Slot[] containmentSlots = obj.GetContainmentSlots();
                 if (containmentSlots != null)
                 {
                     List<GameObject> containedObjectList = obj.GetContainedObjectList<GameObject>(containmentSlots);
                     return (containedObjectList.Count == 0);
                 }
+                return true;
             }
             return false;
         }
