@@ -471,6 +471,10 @@ namespace Sims3.Gameplay.Services
                 protected override bool Test(Sim a, Sim target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
                     PizzaDeliverySituation pizzaDeliverySituation = ServiceSituation.FindServiceSituationInvolving(target) as PizzaDeliverySituation;
+                    if (pizzaDeliverySituation == null)
+                    {
+                        return false;
+                    }
                     // The handover is offered only while the courier still holds the box in the
                     // right hand.
                     if (!(target.GetObjectInRightHand() is IPizzaBox))
