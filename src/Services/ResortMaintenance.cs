@@ -369,7 +369,7 @@ namespace Sims3.Gameplay.Services
                 {
                     sim.AddOutfit(currentWork, OutfitCategories.Career, true);
                     // Make sure that the sim only has the one 'default' outfit in that category
-                    for (int i = 1; i < sim.GetOutfitCount(OutfitCategories.Career); i++) {
+                    for (int i = sim.GetOutfitCount(OutfitCategories.Career) - 1; i >= 1; i--) {
                         sim.RemoveOutfit(OutfitCategories.Career, i, true);
                     }
                 }
