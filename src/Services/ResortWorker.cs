@@ -338,7 +338,7 @@ namespace Sims3.Gameplay.Services
                 {
                     simDescription.AddOutfit(result, OutfitCategories.Career, true);
                     // Remove the other career outfits after adding the uniform.
-                    for (int i = 1; i < simDescription.GetOutfitCount(OutfitCategories.Career); i++)
+                    for (int i = simDescription.GetOutfitCount(OutfitCategories.Career) - 1; i >= 1; i--)
                     {
                         simDescription.RemoveOutfit(OutfitCategories.Career, i, true);
                     }
@@ -903,7 +903,7 @@ namespace Sims3.Gameplay.Services
             protected override void CleanUp()
             {
                 Parent.Worker.Autonomy.Motives.RemoveMotive(CommodityKind.RolePerformObjectService);
-                Parent.Worker.WorkMotive = CommodityKind.RolePerformObjectService;
+                Parent.Worker.WorkMotive = CommodityKind.None;
                 base.CleanUp();
             }
         }
