@@ -617,7 +617,10 @@ namespace Sims3.Gameplay.Services
                 }
                 // This runs only for newly made Sims. Existing Sims keep their home and are just
                 // re-registered with the service.
-                simDescription.FindSuitableVirtualHome();
+                if (simDescription != null)
+                {
+                    simDescription.FindSuitableVirtualHome();
+                }
             }
             else
             {
@@ -625,8 +628,7 @@ namespace Sims3.Gameplay.Services
             }
 
             // CreateRobotSim and CreateSimDescription can return null when there is no NPC
-            // household. The guard covers that, although a null new Sim would already fail at
-            // FindSuitableVirtualHome.
+            // household. The guard covers that.
             if (simDescription != null)
             {
                 // Traits are wiped before the service rules apply, so that the set traits plus the
