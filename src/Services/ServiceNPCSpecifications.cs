@@ -127,7 +127,7 @@ namespace Sims3.Gameplay.Services
                 case WorldName.France:
                 case WorldName.China:
                     // females and males are required
-                    if (string.IsNullOrEmpty(maleOutfitName) ^ string.IsNullOrEmpty(femaleOutfitName))
+                    if (string.IsNullOrEmpty(maleOutfitName) || string.IsNullOrEmpty(femaleOutfitName))
                     {
                         return;
                     }
