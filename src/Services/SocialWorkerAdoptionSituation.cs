@@ -254,7 +254,7 @@ namespace Sims3.Gameplay.Services
 				{
 					// Household room is checked again on arrival because it may have filled during
 					// the drive.
-					bool flag = !Lot.EffectiveHousehold.CanAddSpeciesToHousehold(CASAgeGenderFlags.Human);
+					bool flag = (Lot.EffectiveHousehold == null) || !Lot.EffectiveHousehold.CanAddSpeciesToHousehold(CASAgeGenderFlags.Human);
 					if (adults.Count > 0 && !flag)
 					{
 						Parent.SetState(new InstantiateNewKid(Parent));

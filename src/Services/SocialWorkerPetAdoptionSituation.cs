@@ -192,7 +192,7 @@ namespace Sims3.Gameplay.Services
 
 					// Recheck room for this species at arrival, since the household may have
 					// filled up while the worker travelled.
-					bool canAdopt = Lot.EffectiveHousehold.CanAddSpeciesToHousehold(Parent.mPetToAdopt.Species);
+					bool canAdopt = (Lot.EffectiveHousehold != null) && Lot.EffectiveHousehold.CanAddSpeciesToHousehold(Parent.mPetToAdopt.Species);
 					if (canAdopt == true)
 					{
 						Parent.SetState(new AdoptPet(Parent));
