@@ -212,7 +212,7 @@ namespace Sims3.Gameplay
 				else
 				{
 					// Add the "closest" trait if we already have this trait.
-					mSearchForTraits.Add(FindNextTrait(traitTypes.CurrentSelection));
+					mSearchForTraits.Add(FindNextTrait(traitTypes.CurrentSelection - 1));
 				}
 			}
 		}
@@ -235,11 +235,11 @@ namespace Sims3.Gameplay
 			while (!found)
 			{
 				index++;
-				// Wraps at Count - 1 and restarts at 1, so neither index 0 nor the last visible
-				// trait is ever returned after a step.
-				if (index >= mVisibleTraits.Count - 1)
+				// Wraps at Count and restarts at 0, so every visible trait can be returned after
+				// a step.
+				if (index >= mVisibleTraits.Count)
 				{
-					index = 1;
+					index = 0;
 				}
 
 				traitName = mVisibleTraits[(int)index].Guid;
