@@ -162,16 +162,18 @@ namespace Sims3.Gameplay.Situations
                 return;
             }
 
-            // The sim's own inventory is searched first, and an empty result ends the call before
-            // lot objects are added. A student with no valid lab item in inventory gets no lab
-            // activity, even when the lot has some.
+            // The sim's own inventory is searched first, and lot objects are added to the result.
+            // With no valid lab object in either place, the student gets no lab activity.
             List<IAcademicLabObject> labObjs = sim.Inventory.FindAll<IAcademicLabObject>(true, ItemTestFunction);
 
-            if (labObjs == null || labObjs.Count <= 0)
-                return;
+            if (labObjs == null)
+                labObjs = new List<IAcademicLabObject>();
 
             if (mAcademicLabObjects != null && mAcademicLabObjects.Count > 0)
                 labObjs.AddRange(mAcademicLabObjects);
+
+            if (labObjs.Count <= 0)
+                return;
 
             IAcademicLabObject randLabObj = RandomUtil.GetRandomObjectFromList(labObjs);
 
