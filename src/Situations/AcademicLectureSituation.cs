@@ -236,7 +236,7 @@ namespace Sims3.Gameplay.Situations
                 this.Parent.mChairAssignments = new Dictionary<ulong, int>();
                 // The first assignment follows list order: student i gets chair i, before any
                 // availability check.
-                for (int i = 0; i < this.Parent.mStudents.Count; i++)
+                for (int i = 0; i < this.Parent.mStudents.Count && i < this.Parent.mChairs.Count; i++)
                 {
                     this.Parent.mChairAssignments.Add(this.Parent.mStudents[i].SimDescription.SimDescriptionId, i);
                 }
@@ -370,9 +370,12 @@ namespace Sims3.Gameplay.Situations
 
                         // Sitting finishes through StudentFinishedAskingQuestion, so the first
                         // turn after sitting down cannot be a question.
-                        ForceSituationSpecificInteraction(this.Parent.mChairs[chairIndex], student,
-                            Sit.Singleton, null, new Callback(StudentFinishedAskingQuestion), new Callback(StudentInteractionFailed),
-                            new InteractionPriority(InteractionPriorityLevel.UserDirected, 1f));
+                        if (chairIndex < this.Parent.mChairs.Count)
+                        {
+                            ForceSituationSpecificInteraction(this.Parent.mChairs[chairIndex], student,
+                                Sit.Singleton, null, new Callback(StudentFinishedAskingQuestion), new Callback(StudentInteractionFailed),
+                                new InteractionPriority(InteractionPriorityLevel.UserDirected, 1f));
+                        }
                     }
                     else
                     {
