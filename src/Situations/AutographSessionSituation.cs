@@ -148,9 +148,9 @@ namespace Sims3.Gameplay.Situations
             RabbitHole.RemoveInteractionByType(Sim.CancelAutographSession.Singleton);
 			Autographer.RemoveInteractionByType(Sim.CancelAutographSession.Singleton);
 
-			// Seekers only hold custom interactions and waiting states after the Autographer has
-			// arrived. Before that, both seeker collections are simply dropped below.
-			if (mAutographerArrived)
+			// Seekers can hold custom interactions and waiting states before the Autographer has
+			// arrived as well, so both seeker collections are released below in either case.
+			if ((mAutographSeekers != null) || (mInterruptedAutographSeekers != null))
             {
                 if (mAutographSeekers != null)
                 {
@@ -333,9 +333,10 @@ namespace Sims3.Gameplay.Situations
         private ListenerAction OnConversationLeft(Event e)
         {
             Sim sim = e.TargetObject as Sim;
-            // This fires for every conversation the Autographer leaves, including ones with Sims
-            // who are not seekers. Any such Sim is still sent into the rabbit hole or sent home.
-            if ((sim != null) && (e.Actor == Autographer))
+            // This fires for every conversation the Autographer leaves. Only fans who got an
+            // autograph (BeforeSignAutograph moves them to the ignore list) are sent into the
+            // rabbit hole or sent home.
+            if ((sim != null) && (e.Actor == Autographer) && IsInIgnoreList(sim))
             {
                 // The final chance is the base value plus an STC bonus plus an LTR bonus, clamped
                 // to the range 0 to 1. For example, 0.35 base, plus 0.4 for a strong positive STC,
@@ -549,9 +550,9 @@ namespace Sims3.Gameplay.Situations
 		// Private helpers.
 		private void NotifyAutographSeekerToStopWaitingForAutograph(Sim sim)
 		{
-            // Only Sims who are still running Ask For Autograph are told to stop. Before arrival,
-            // nothing is interrupted.
-            if (mAutographerArrived && (sim.CurrentInteraction is Sim.AskForAutograph))
+            // Only Sims who are still running Ask For Autograph are told to stop, whether or not
+            // the Autographer has arrived.
+            if (sim.CurrentInteraction is Sim.AskForAutograph)
             {
 				sim.AddExitReason(ExitReason.CanceledByScript);
 			}
