@@ -1360,7 +1360,7 @@ namespace Sims3.Gameplay.Situations
         base.CancellableByPlayer = false;
         // The master and the partner synchronise here. If either fails to start, this side returns
         // without touching the situation.
-        if (!this.StartSync(this.IsMaster))
+        if (!this.RouteToJig() || !this.StartSync(this.IsMaster))
         {
           return false;
         }
