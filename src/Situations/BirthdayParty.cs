@@ -102,12 +102,12 @@ namespace Sims3.Gameplay.Situations
 			if (e.Actor is Sim)
 			{
 				Sim sim = e.Actor as Sim;
-				// Only party participants count; once one ages up the listener is removed, so at
-				// most one sim is recorded per listener.
+				// Only party participants count; the listener stays registered so every
+				// participant who ages up is recorded.
 				if (Guests.Contains(sim) || OtherHosts.Contains(sim) || Host == sim)
 				{
 					mSimsWhoAgedUp.Add(sim);
-					return ListenerAction.Remove;
+					return ListenerAction.Keep;
 				}
 			}
 			return ListenerAction.Keep;
