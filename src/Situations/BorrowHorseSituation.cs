@@ -766,7 +766,7 @@ namespace Sims3.Gameplay.Situations
                 else
                 {
                     AnimateSim("Bad");
-                    Actor.ShowTNSIfSelectable(Localization.LocalizeString("Gameplay/Situations/BorrowHorseSituation:PermissionToRideDenied", new object[] { Actor, Target, Horse }), StyledNotification.NotificationStyle.kGameMessagePositive, Target.ObjectId);
+                    Actor.ShowTNSIfSelectable(Localization.LocalizeString("Gameplay/Situations/BorrowHorseSituation:PermissionToRideDenied", new object[] { Actor, Target, Horse }), StyledNotification.NotificationStyle.kGameMessageNegative, Target.ObjectId);
                 }
 
                 Actor.ClearSynchronizationData();
