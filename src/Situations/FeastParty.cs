@@ -99,9 +99,12 @@ namespace Sims3.Gameplay.Situations
 		public override void OnGuestHasArrived(Sim sim)
 		{
 			base.OnGuestHasArrived(sim);
-			// Guests arrive with hunger switched off so they don't eat before the call; it is
+			// Guests arriving before the call have hunger switched off so they don't eat early; it is
 			// switched back on by the call, the timeout, going home or a reset.
-			DisableHungerMotive(sim);
+			if (!mStartedEating)
+			{
+				DisableHungerMotive(sim);
+			}
 		}
 
 		/// <summary>
