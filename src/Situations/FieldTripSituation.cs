@@ -325,7 +325,7 @@ namespace Sims3.Gameplay.Situations {
             int index = 0;
             while (index < count) {
                 Sims3.Gameplay.Actors.Sim student = mStudents[index];
-                if (!bCheckCurrentLot && student.LotCurrent != startLot) {
+                if (bCheckCurrentLot && student.LotCurrent != startLot) {
                     if (student.IsSelectable) {
                         if (student.School.IsSimGoingToWork()) {
                             index++;
@@ -470,6 +470,7 @@ namespace Sims3.Gameplay.Situations {
             public override void Init(FieldTripSituation parent) {
                 if (Lot == null) {
                     Exit();
+                    return;
                 }
                 parent.BringAdultToSchool();
             }
