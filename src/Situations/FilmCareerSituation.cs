@@ -192,9 +192,12 @@ namespace Sims3.Gameplay.Situations
 			}
 			if (!mJobTargets.Contains(sim))
 			{
-				// Every new target counts as an arrival, including sims who were never routed, so
-				// the en-route count can go below zero.
-				mSimsEnRoute--;
+				// Every new target counts as an arrival while sims are en route; the en-route
+				// count never goes below zero.
+				if (mSimsEnRoute > 0)
+				{
+					mSimsEnRoute--;
+				}
 				mJobTargets.Add(sim);
 				sim.AssignRole( this );
 				AddInteraction( sim );
@@ -313,14 +316,14 @@ namespace Sims3.Gameplay.Situations
 		public void BringRandomSimsToSession()
 		{
 			int num = GetNumSimsCurrentlyInSession();
-			// Compares against the remaining count, but the number requested below uses the total.
+			// Compares against the remaining count, and the number requested below uses it too.
 			if (num >= TargetSimsNeeded)
 			{
 				return;
 			}
 			else
 			{
-	 			int needed = (mTargetSimsNeeded - num) ;
+	 			int needed = (TargetSimsNeeded - num) ;
 				Lot.RouteRandomNPCSimsHere(needed, new Lot.RouteRandomNPCSimsToLotTest( this.BringRandomSimTest ), new Callback( this.OnPromoteTargetRouteFail ));
 				// Counts every requested sim as en route; arrivals and route failures each take
 				// one back off.
@@ -331,7 +334,10 @@ namespace Sims3.Gameplay.Situations
 
 		void OnPromoteTargetRouteFail(Sim actor, float x)
 		{
-			mSimsEnRoute--;
+			if (mSimsEnRoute > 0)
+			{
+				mSimsEnRoute--;
+			}
 			// A failed route lowers the en-route count and asks for another sim unless this one
 			// already became a target.
 			if (!IsInTargetsList(actor))
