@@ -107,7 +107,7 @@ namespace Sims3.Gameplay.Situations
 			{
 				foreach (Sim sim in Firefighters)
 				{
-					sim.RemoveSituationSpecificInteractions(participant);
+					participant.RemoveSituationSpecificInteractions(sim);
 				}
 				Victims.Remove(participant.SimDescription);
 				participant.RemoveRole(this);
@@ -190,9 +190,8 @@ namespace Sims3.Gameplay.Situations
 				Quaternion[] array;
 				// One road spot is requested for each sim on the lot, 3 apart, around the lot
 				// entry point. If none can be found, the entry point becomes the only spot.
-				// list[0] is read before the Count check further down, so this branch assumes the
-				// lot holds at least one sim.
-				if (!World.FindPlacesOnRoad(list[0].Proxy, new ObjectGuid[0], Lot.EntryPoint(), FindPlaceOnRoadOption.Default, (uint)list.Count, 3f, out positions, out array))
+				// list[0] is read only when the lot holds at least one sim.
+				if (list.Count > 0 && !World.FindPlacesOnRoad(list[0].Proxy, new ObjectGuid[0], Lot.EntryPoint(), FindPlaceOnRoadOption.Default, (uint)list.Count, 3f, out positions, out array))
 				{
 					positions = new Vector3[]
 					{
@@ -945,7 +944,7 @@ namespace Sims3.Gameplay.Situations
 				protected override bool Test(Sim a, Sim target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
 				{
 					FirefighterEmergencySituation firefighterEmergencySituation = FirefighterEmergencySituation.FindFirefighterEmergencySituationInvolvingSim(target);
-					return !firefighterEmergencySituation.HasBeenConvincedToRun(target.SimDescription) && a.LotCurrent == target.LotCurrent;
+					return firefighterEmergencySituation != null && !firefighterEmergencySituation.HasBeenConvincedToRun(target.SimDescription) && a.LotCurrent == target.LotCurrent;
 				}
 
 				public SpecialCaseAgeTests GetSpecialCaseAgeTests()
@@ -1116,7 +1115,7 @@ namespace Sims3.Gameplay.Situations
 
 					FirefighterEmergencySituation situation = FindFirefighterEmergencySituationInvolvingSim(target);
 
-					return !situation.HasBeenConvincedToRun(target.SimDescription) && target.SimDescription.Child;
+					return situation != null && !situation.HasBeenConvincedToRun(target.SimDescription) && target.SimDescription.Child;
 				}
 
 				public override InteractionTestResult Test(ref InteractionInstanceParameters parameters, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
