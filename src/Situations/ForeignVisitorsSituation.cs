@@ -147,7 +147,10 @@ public class ForeignVisitorsSituation : HostedSituation
                 AlarmManager.AlarmWillYield(this.mAlarmRetryInviteGuests);
                 return;
             }
-            base.Parent.SetState(new ForeignVisitorsSituation.FailedToStart(base.Parent));
+            if (!success)
+            {
+                base.Parent.SetState(new ForeignVisitorsSituation.FailedToStart(base.Parent));
+            }
         }
     
         private bool IsAnyHostAtHome()
