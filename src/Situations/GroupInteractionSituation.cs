@@ -463,6 +463,14 @@ namespace Sims3.Gameplay.Situations
 
 		public void OnEnterIdleState()
 		{
+			foreach (ObjectGuid yieldingGuid in mYieldingSimToInteractionDictionary.Keys)
+			{
+				Sim yieldingSim = GameObject.GetObject<Sim>(yieldingGuid);
+				if (yieldingSim != null)
+				{
+					yieldingSim.RemoveRole(this);
+				}
+			}
 			mYieldingSimToInteractionDictionary.Clear();
 			if (mPreviousState is GroupInteractionRunningState)
 			{
