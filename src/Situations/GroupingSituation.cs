@@ -2280,9 +2280,9 @@ namespace Sims3.Gameplay.Situations
 
                                 ChangeVisualEffectToRomantic(mParticipants[participant], participant);
 
-                                if (simA.IsSelectable)
+                                if (mLeader.IsSelectable)
                                 {
-                                    Responder.Instance.HudModel.SendSkewerNotfication(SkewerNotificationType.Date, simA.ObjectId, true);
+                                    Responder.Instance.HudModel.SendSkewerNotfication(SkewerNotificationType.Date, participant.ObjectId, true);
                                 }
                             }
                         }
