@@ -877,10 +877,10 @@ namespace Sims3.Gameplay.Situations
             ActiveTopic.AddToSim(Host, "Party Over");
             if (GameUtils.IsInstalled(ProductVersion.EP9))
             {
-                // This adds the guest count plus one kBonusScorePerSim, not the count multiplied
-                // by it. Example: 6 guests give 6 + 10 = 16 bonus points. It is added after the
+                // This adds kBonusScorePerSim for each guest counted. Example: 6 guests give
+                // 6 * 10 = 60 bonus points. It is added after the
                 // outcome above was computed, so it only affects later GetPartyOutcome calls.
-                float score = mNumberOfGuests + kBonusScorePerSim;
+                float score = mNumberOfGuests * kBonusScorePerSim;
                 AddBonusPointsToPartyScore(score);
             }
             if (partyOutcome == PartyOutcomes.kGoodParty && GameUtils.IsInstalled(ProductVersion.EP3))
@@ -1531,7 +1531,7 @@ namespace Sims3.Gameplay.Situations
 		{
 			string result;
 			// The variant is 0 or 1 and is appended to the string key.
-			int variant = RandomUtil.GetInt(2);
+			int variant = RandomUtil.GetInt(1);
 			switch (partyOutcome)
 			{
 				case PartyOutcomes.kRagingParty:
