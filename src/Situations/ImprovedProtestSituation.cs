@@ -2196,7 +2196,7 @@ namespace Sims3.Gameplay.Situations
         public void GatherBroadcastCallback(Sim s, ReactionBroadcaster broadcaster)
         {
             ImprovedProtestSituation protest = ImprovedProtestSituation.FindProtestByProtestor(s);
-            if (RandomUtil.RandomChance(ImprovedProtestSituation.kChanceToObserveRanter) || (protest != null && protest.IsProtesting(s)))
+            if (!RandomUtil.RandomChance(ImprovedProtestSituation.kChanceToObserveRanter) || (protest != null && protest.IsProtesting(s)))
             {//don't want all sims to stop to listen
                 return;
             }
@@ -2945,7 +2945,7 @@ namespace Sims3.Gameplay.Situations
 
             DateAndTime timeToStart = SimClock.CurrentTime();
             float length = SimClock.ConvertFromTicks(SimClock.ConvertToTicks(150f, TimeUnit.Minutes), TimeUnit.Minutes);
-            timeToStart.Ticks += (long)length;
+            timeToStart.Ticks += SimClock.ConvertToTicks(length, TimeUnit.Minutes);
             
             ImprovedProtestSituation.Create(PlumbBob.SelectedActor, lot, timeToStart, 100, ImprovedProtestSituationType.StandardProtest, ImprovedProtestCauses.ProtesterH_NoUniforms);
             return true;
@@ -2977,7 +2977,7 @@ namespace Sims3.Gameplay.Situations
 
         protected override bool Run()
         {
-            foreach (Situation situation in Situation.sAllSituations)
+            foreach (Situation situation in new List<Situation>(Situation.sAllSituations))
             {
                 if (situation is ImprovedProtestSituation)
                 {
@@ -3286,18 +3286,13 @@ namespace Sims3.Gameplay.Situations
         /// </summary>
         public void OnCopArrived(Sim s, float x)
         {
-            if (Parent.Protesters.Count < 1)
-            {
-                OutcomeFinished();
-            }
-
             ForceSituationSpecificInteraction(Parent.Lot, s, new Core.DriveAwayInServiceCar.Definition(CopCars[s]), null, null, null);
             Cops.Remove(s);
-            if (Cops.Count < 1)
+            Parent.FinishedProtestCleanup();
+            if (Parent.Protesters.Count < 1 || Cops.Count < 1)
             {
                 OutcomeFinished();
             }
-            Parent.FinishedProtestCleanup();
             Exit();
         }
 
