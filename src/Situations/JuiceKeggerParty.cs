@@ -477,8 +477,9 @@ namespace Sims3.Gameplay.Situations
 
             ActiveTopic.RemoveTopicFromSim(Host, "Juiced Party");
             CleanupKegAlarms();
+            RemovePoliceAlarms();
             // Keg alarms are removed on party end so no reaction fires after the party is over.
-            // The police alarms are not removed here.
+            // The police alarms are removed here as well.
             if (mCheckKegAlarm != AlarmHandle.kInvalidHandle)
             {
                 AlarmManager.RemoveAlarm(mCheckKegAlarm);
