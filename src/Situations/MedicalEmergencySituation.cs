@@ -663,6 +663,7 @@ namespace Sims3.Gameplay.Situations
                         }
                     }
                 }
+                Victim.RemoveAlarm(mGetSickAgainAlarm);
                 mGetSickAgainAlarm = Victim.AddAlarm(1f, TimeUnit.Minutes, GetSickAgainAlarm, "MedicalEmergency:GetSickAgainAlarm", AlarmType.DeleteOnReset);
             }
             else
