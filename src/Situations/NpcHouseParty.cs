@@ -55,9 +55,9 @@ namespace Sims3.Gameplay.Situations
     {
       Sim host;
       List<SimDescription> guests;
-      // The readying step is passed PartyType.NpcCostumeParty, while candidates are gathered for
+      // The readying step is passed PartyType.NpcHouseParty, and candidates are gathered for
       // NpcHouseParty.
-      if( !ReadyNpcPartyHostAndGuests( PartyType.NpcCostumeParty, NpcParty.GetCandidateHosts( PartyType.NpcHouseParty ), out host, out guests ) )
+      if( !ReadyNpcPartyHostAndGuests( PartyType.NpcHouseParty, NpcParty.GetCandidateHosts( PartyType.NpcHouseParty ), out host, out guests ) )
       {
         return false;
       }
