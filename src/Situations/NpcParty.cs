@@ -958,11 +958,11 @@ namespace Sims3.Gameplay.Situations {
 						continue;
 					}
 
-					// In forced mode, members who can socialize with the host are skipped. For a
+					// In forced mode, members who cannot socialize with the host are skipped. For a
 					// plain NpcParty otherwise, only members who can socialize with the host are
 					// kept.
 					if (IsForcingNpcPartyFromGreatHouseParty()) {
-						if (CelebrityManager.CanSocialize(candidateSimDescription, host)) {
+						if (!CelebrityManager.CanSocialize(candidateSimDescription, host)) {
 							continue;
 						}
 					} else {
