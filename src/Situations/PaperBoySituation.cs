@@ -332,7 +332,7 @@ namespace Sims3.Gameplay.Situations
 			{
 				// No point inside the lot was found, so the interaction exits with FailedToStart.
 				Actor.AddExitReason(ExitReason.FailedToStart);
-				return true;
+				return false;
 			}
 		}
 
