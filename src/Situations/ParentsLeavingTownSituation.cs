@@ -564,9 +564,10 @@ namespace Sims3.Gameplay.Situations
                     ResetStatics();
                     int count = list.Count;
                     // If no adult was respawned, nobody walks home and OnGetHome never runs, so
-                    // the situation is not exited here.
+                    // the situation is exited here.
                     if (count <= 0)
                     {
+                        base.Parent.Exit();
                         return;
                     }
                     Sim sim3 = list[0];
@@ -595,6 +596,7 @@ namespace Sims3.Gameplay.Situations
                 Household household = sim.Household;
                 if (household == null || household != Household.ActiveHousehold)
                 {
+                    base.Parent.Exit();
                     return;
                 }
                 // A police-driven return always scolds; otherwise the scold is a roll based on the
