@@ -273,13 +273,13 @@ namespace Sims3.Gameplay.Situations
                 if (list.Count > 0)
                 {
                     lot = RandomUtil.GetRandomObjectFromList(list);
-                    // RentScheduler receives the start time and guests. When it succeeds, this
-                    // still returns the home lot, because the line below runs whatever the rental
-                    // result.
+                    // RentScheduler receives the start time and guests. When it succeeds, the
+                    // rented lot is returned as the party venue.
                     if (!RentScheduler.Instance.RentLot(lot, host, time, guests, false))
                     {
                         return host.LotHome;
                     }
+                    return lot;
                 }
             }
             return host.LotHome;
