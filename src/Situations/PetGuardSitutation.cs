@@ -1279,7 +1279,10 @@ namespace Sims3.Gameplay.Situations
 
         if (!mLotToGuard.RouteToDoor(frontDoor, Actor, kFrontDoorRadialRouteRange[0], kFrontDoorRadialRouteRange[1], ref frontDoor,
           true, ref route))
+        {
+          Actor.RemoveExitReason(ExitReason.RouteFailed);
           return false;
+        }
 
         // The turn makes the pet face away from the lot centre, looking out from the house.
         Vector3 desiredTargetFacing = (Actor.Position - mLotToGuard.GetCenterPosition()).Normalize();
