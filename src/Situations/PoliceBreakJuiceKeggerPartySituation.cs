@@ -35,8 +35,8 @@ namespace Sims3.Gameplay.Situations
             }
 
             /// <summary>
-            /// Picks a station only when one exists; with none it calls Exit but still goes on to
-            /// create a cop, so the code below does not rely on Station being set.
+            /// Picks a station only when one exists; with none it calls Exit and returns before
+            /// any cop or car is created.
             /// </summary>
             public override void Init(PoliceBreakJuiceKeggerPartySituation parent)
             {
@@ -44,6 +44,7 @@ namespace Sims3.Gameplay.Situations
                 if (objects.Length == 0)
                 {
                     Exit();
+                    return;
                 }
                 else
                 {
@@ -114,14 +115,14 @@ namespace Sims3.Gameplay.Situations
             {
                 Sim cop = parent.Cop;
                 Sim mStudent = parent.mStudent;
-                // The student is the target and the cop the actor. No callbacks are passed; the
-                // next state is chosen by the scold or warning completion handlers inside
-                // RouteToStudentAndComplain.
-                ForceSituationSpecificInteraction(mStudent, cop, RouteToStudentAndComplain.Singleton, null, null, null);
+                // The student is the target and the cop the actor. Only a failure callback is
+                // passed; otherwise the next state is chosen by the scold or warning completion
+                // handlers inside RouteToStudentAndComplain.
+                ForceSituationSpecificInteraction(mStudent, cop, RouteToStudentAndComplain.Singleton, null, null, BreakUpPartyFinished);
             }
 
             /// <summary>
-            /// No code here passes this callback, so nothing reaches this state change through it.
+            /// Used as the failure callback of the complain interaction, so the cop drives away.
             /// </summary>
             private void BreakUpPartyFinished(Sim actor, float x)
             {
@@ -220,7 +221,6 @@ namespace Sims3.Gameplay.Situations
                 // The target starts as the student's home lot and is replaced by the party's lot
                 // when the student is in a JuiceKeggerParty.
                 Lot lotHome = Target.LotHome;
-                Actor.GreetSimOnLot(lotHome);
                 JuiceKeggerParty situationOfType = Target.GetSituationOfType<JuiceKeggerParty>();
                 Sim sim = null;
                 IEnumerable<Sim> enumerable = null;
@@ -243,6 +243,7 @@ namespace Sims3.Gameplay.Situations
                         sim = RandomUtil.GetRandomObjectFromList(enumerable as IList<Sim>);
                     }
                 }
+                Actor.GreetSimOnLot(lotHome);
                 if (sim == null)
                 {
                     return false;

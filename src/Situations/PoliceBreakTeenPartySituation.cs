@@ -103,7 +103,7 @@ namespace Sims3.Gameplay.Situations
 
                 // The cop is the actor and the teen the target, so inside RouteToTeenAndComplain
                 // Actor is the cop and Target is the teen; the callbacks depend on that mapping.
-                this.ForceSituationSpecificInteraction(mTeen, cop, RouteToTeenAndComplain.Singleton, null, null, null);
+                this.ForceSituationSpecificInteraction(mTeen, cop, RouteToTeenAndComplain.Singleton, null, null, new Callback(this.BreakUpPartyFinished));
             }
 
             private void BreakUpPartyFinished(Sim actor, float x) {
