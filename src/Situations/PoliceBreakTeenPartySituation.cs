@@ -36,6 +36,7 @@ namespace Sims3.Gameplay.Situations
                 IPoliceStation[] array = Queries.GetObjects<IPoliceStation>();
                 if (array.Length == 0) {
                     this.Exit();
+                    return;
                 }
                 else {
                     IPoliceStation policeStation = RandomUtil.GetRandomObjectFromList<IPoliceStation>(array);
