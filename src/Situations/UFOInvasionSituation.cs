@@ -94,9 +94,9 @@ namespace Sims3.Gameplay.Situations
                 EndCommodityUpdates(succeeded);
 
                 OutfitCategories category = Actor.CurrentOutfitCategory;
-                // A singed or sleepwear Sim is not sent home here, so it stays in that outfit
-                // where it is; every other Sim is sent home straight away.
-                if (category != OutfitCategories.Singed && category != OutfitCategories.Sleepwear)
+                // A singed or sleepwear Sim is sent home straight away in that outfit; every
+                // other Sim is not sent home here and stays where it is.
+                if (category == OutfitCategories.Singed || category == OutfitCategories.Sleepwear)
                 {
                     // Send the sim home with a hurry
                     Sim.MakeSimGoHome(Actor, false);
