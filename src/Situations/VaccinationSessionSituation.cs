@@ -335,7 +335,7 @@ namespace Sims3.Gameplay.Situations
 
 			Vaccinator.RemoveRole(this);
 
-			if (mVaccinatorArrived == true)
+			if (mVaccinatorArrived == true || mVaccinationSeekers != null)
 			{
 				if (mVaccinationSeekers != null)
 				{
@@ -794,9 +794,8 @@ namespace Sims3.Gameplay.Situations
 				return;
 			}
 
-			// The general pass asks for the full simsToBring rather than the shortfall left by the
-			// sick pass.
-			int count = Lot.RouteRandomNPCSimsHere(simsToBring, BringRandomSimTest, OnVaccinateeRouteFail);
+			// The general pass asks only for the shortfall left by the sick pass.
+			int count = Lot.RouteRandomNPCSimsHere(simsToBring - sick, BringRandomSimTest, OnVaccinateeRouteFail);
 		}
 
 		void OnVaccinateeRouteFail(Sim actor, float x)
