@@ -2357,6 +2357,7 @@ namespace Sims3.Gameplay.Situations
                     {
                         time = VisitSituation.MaxWaitingTimeForeignVisitor;
                     }
+                    AlarmManager.RemoveAlarm(this.mWaitForGreetingHandle);
                     this.mWaitForGreetingHandle = AlarmManager.AddAlarm(time, TimeUnit.Hours, new AlarmTimerCallback(this.WaitedTooLongForGreeting), "Waiting to be Greeted", AlarmType.AlwaysPersisted, parent.mGuest);
                     this.AddSituationSpecificInteraction(parent.mGuest, parent.mGuest, VisitSituation.VisitorWantsToComeIn.WaitOutside.Singleton, null, null, null, "Sims3.Gameplay.Situations.VisitSituation+VisitorWantsToComeIn+WaitOutside+Definition");
                     return;
@@ -2413,8 +2414,9 @@ namespace Sims3.Gameplay.Situations
 
             private void TryInvitingAgain()
             {
-                // A retry re-runs Init on this same state, so mRetryCount carries over. Earlier
-                // alarm handles are overwritten, and only the latest ones are removed in CleanUp.
+                // A retry re-runs Init on this same state, so mRetryCount carries over. The earlier
+                // greeting alarm is removed before a new one is added, and the latest handles are
+                // removed in CleanUp.
                 this.Init(this.Parent);
             }
 
