@@ -151,13 +151,12 @@ namespace Sims3.Gameplay.Situations
             base.PostLoad();
 
             // Event listeners are not saved (Persistable false), so after a load they are
-            // registered again, but only if they were live before saving. A listener that already
-            // fired and removed itself stays gone.
-            if (mListenerArchDisposed != null && !mListenerArchDisposed.IsCompleted)
+            // registered again. The arch listener is only needed while an arch is still set.
+            if (mListenerArchDisposed == null && WeddingArch != null)
                 mListenerArchDisposed = EventTracker.AddListener(EventTypeId.kEventObjectDisposed, new ProcessEventDelegate(OnArchDisposed),
                 null, WeddingArch as GameObject);
 
-            if (mListenerSimDied != null && !mListenerSimDied.IsCompleted)
+            if (mListenerSimDied == null)
                 mListenerSimDied = EventTracker.AddListener(EventTypeId.kSelectableSimDied, new ProcessEventDelegate(OnSimDied));
         }
 
@@ -293,7 +292,7 @@ namespace Sims3.Gameplay.Situations
                     if (WeddingArch.IsActorUsingMe(RingReceiver))
                         WeddingArch.RemoveFromUseList(RingReceiver);
 
-                    InteractionDefinition pathToWeddingInteraction = WeddingArch.GetRouteToWeddingArchDefinition(true);
+                    InteractionDefinition pathToWeddingInteraction = WeddingArch.GetRouteToWeddingArchDefinition(false);
                     RingReceiver.InteractionQueue.CancelAllInteractionsByType(pathToWeddingInteraction);
                 }
             }
@@ -579,8 +578,7 @@ namespace Sims3.Gameplay.Situations
 
                 // If no rings have been exchanged within sWaitBeforeImpatienceAtNoRingsExchanged
                 // hours, the wedding is cancelled with no jilter. In that case
-                // WeddingCanceled.Init does nothing and sets no end alarm, unlike a cancel chosen
-                // by one of the couple.
+                // WeddingCanceled.Init skips the jilt consequences and only sets the end alarm.
                 mAlarmHandle = AlarmManager.AddAlarm(WeddingCeremony.sWaitBeforeImpatienceAtNoRingsExchanged, TimeUnit.Hours, ImpatienceAtNoRingsExchanged, "ImpatienceAtNoRingsExchanged", AlarmType.DeleteOnReset, Parent.RingGiver);
 
                 // Autonomy is held off for the couple through the whole exchange so they do not
@@ -795,8 +793,9 @@ namespace Sims3.Gameplay.Situations
                                 null, null, null);
                     }
 
-                    mAlarmHandle = AlarmManager.AddAlarm(WeddingCeremony.sWaitTimeAfterWeddingCanceled, TimeUnit.Hours, EndOfCeremony, "Wait For Wedding Ceremoney to Finish", AlarmType.AlwaysPersisted, Parent.RingGiver);
                 }
+
+                mAlarmHandle = AlarmManager.AddAlarm(WeddingCeremony.sWaitTimeAfterWeddingCanceled, TimeUnit.Hours, EndOfCeremony, "Wait For Wedding Ceremoney to Finish", AlarmType.AlwaysPersisted, Parent.RingGiver);
             }
 
             protected void RemoveWeddingBuffs(Sim weddingSim)
