@@ -82,6 +82,16 @@ namespace Sims3.Gameplay.Situations
 			}
 		}
 
+		protected override void CleanUp()
+		{
+			foreach (EventListener listener in mEventListeners)
+			{
+				EventTracker.RemoveListener(listener);
+			}
+			mEventListeners.Clear();
+			base.CleanUp();
+		}
+
 		public override SpecialPartyOutcome GetSpecialPartyOutcome()
 		{
 			if (AgeTransitionOccuredAtParty)

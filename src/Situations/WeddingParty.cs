@@ -166,6 +166,11 @@ namespace Sims3.Gameplay.Situations
 			{
 				ceremony.Exit();
 			}
+			foreach (EventListener listener in mEventListeners)
+			{
+				EventTracker.RemoveListener(listener);
+			}
+			mEventListeners.Clear();
 			base.CleanUp();
 		}
 
