@@ -956,7 +956,7 @@ namespace Sims3.Gameplay.Skills
 				}
 				// Win, loss and draw notices are shown only for a selectable Sim. The rank-up
 				// notice is shown before the match result.
-				StyledNotification.Format notification = new StyledNotification.Format(LocalizeString(createdSim.IsFemale, "RankedSoccerMatchWon", createdSim), ObjectGuid.InvalidObjectGuid, createdSim.ObjectId, StyledNotification.NotificationStyle.kGameMessageNegative);
+				StyledNotification.Format notification = new StyledNotification.Format(LocalizeString(createdSim.IsFemale, "RankedSoccerMatchWon", createdSim), ObjectGuid.InvalidObjectGuid, createdSim.ObjectId, StyledNotification.NotificationStyle.kGameMessagePositive);
 				StyledNotification.Show(notification);
 			}
 		}
