@@ -1057,10 +1057,13 @@ namespace Sims3.Gameplay.Skills
             reader.ReadString(hashVal, out clips);
             for (int i = 0; i < clips.Length; i++)
             {
-                // A clip with no matching composition adds null to the list. Entries are read in
+                // A clip with no matching composition is skipped. Entries are read in
                 // the order they were written.
                 Guitar.Composition comp = GetComposition(clips[i]);
-                compositions.Add(comp);
+                if (comp != null)
+                {
+                    compositions.Add(comp);
+                }
             }
 
             return true;
