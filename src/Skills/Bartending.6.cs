@@ -821,16 +821,15 @@ public partial class Bartending : Skill
     }
 
     /// <summary>
-    /// The cooldown is added to the previous availability time, not to now. If the drink went
-    /// unused for longer than kUniqueDrinkCooldownTime hours, it is available again at once after
-    /// use.
+    /// The cooldown is added to the current time, so after each use the drink is unavailable for
+    /// kUniqueDrinkCooldownTime hours.
     /// </summary>
     public void Use()
     {
       mNumberOfTimesMixed++;
       // Only the hour count changes here; the mix count above rises on every use, whatever the
       // availability.
-      mTimeWhenAvailable = SimClock.Add(mTimeWhenAvailable, TimeUnit.Hours, kUniqueDrinkCooldownTime);
+      mTimeWhenAvailable = SimClock.Add(SimClock.CurrentTime(), TimeUnit.Hours, kUniqueDrinkCooldownTime);
     }
   }
 }
