@@ -413,6 +413,7 @@ namespace Sims3.Gameplay.Skills
                 mRemindVenueNpcGuestsToLeave = AlarmHandle.kInvalidHandle;
                 // Repeats every kExitVenueAlarmRepeatTime minutes until RemindVenueGuestsToLeave
                 // finds nobody left to move, or until OnOpen removes it.
+                AlarmManager.Global.RemoveAlarm(mRemindVenueGuestsToLeave);
                 mRemindVenueGuestsToLeave = AlarmManager.Global.AddAlarmRepeating(0f, TimeUnit.Minutes, RemindVenueGuestsToLeave, kExitVenueAlarmRepeatTime, TimeUnit.Minutes, "Remind venue guests to leave", AlarmType.NeverPersisted, this);
             }
 
