@@ -208,11 +208,11 @@ namespace Sims3.Gameplay.Skills
             if (TryGetBarData(venueType, out data))
             {
                 // Bar drinks and always-available drinks are merged by name, so a drink in both
-                // lists is added twice to the result.
+                // lists is added once to the result.
                 drinkNames.AddRange(data.Drinks);
                 foreach (DrinkData temp in sDrinks.Values)
                 {
-                    if (temp.IsAlwaysAvailable)
+                    if (temp.IsAlwaysAvailable && !drinkNames.Contains(temp.Name))
                     {
                         drinkNames.Add(temp.Name);
                     }
