@@ -54,12 +54,12 @@ namespace Sims3.Gameplay.Skills
 
         public bool CanUseThrow(ThrowType throwType)
         {
-            // Level 5 is the cutoff: below it only Standard is allowed, from it Special, and
-            // Special also needs a teen or older owner.
+            // Level 5 is the cutoff: below it only Standard is allowed, from it Special for a
+            // teen or older owner, and Standard otherwise.
             switch (throwType)
             {
                 case ThrowType.Standard:
-                    return this.SkillLevel < 5;
+                    return !(this.SkillLevel >= 5 && base.mSkillOwner.TeenOrAbove);
                 case ThrowType.Cheat:
                     return false;
                 case ThrowType.Miss:
