@@ -105,9 +105,11 @@ namespace Sims3.Gameplay.Skills
             BroomRidingSkill broomSkill = skill as BroomRidingSkill;
             if (broomSkill == null) return;
 
-            // The merged lots are appended without the duplicate check that AddLotVisited uses, so
-            // a lot seen on both sides is counted twice.
-            mLotsVisited.AddRange(broomSkill.mLotsVisited);
+            // The merged lots go through AddLotVisited, so a lot seen on both sides is counted once.
+            foreach (Lot lot in broomSkill.mLotsVisited)
+            {
+                AddLotVisited(lot);
+            }
         }
     }
 }
