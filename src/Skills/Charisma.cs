@@ -175,8 +175,6 @@ namespace Sims3.Gameplay.Skills
             if (mSkillOwner.CreatedSim != null)
             {
                 ActiveTopic.AddToSim(mSkillOwner.CreatedSim, "Smooth Recovery");
-
-                EventTracker.SendEvent(EventTypeId.kMagicMakeovers, mSkillOwner.CreatedSim, null);
             }
         }
 
