@@ -1048,7 +1048,7 @@ namespace Sims3.Gameplay.Skills
             ExportFishCaught(writer);
             writer.WriteBool(kHashIchthyologistIsNew, mIchthyologistIsNew);
             writer.WriteBool(kHashFishermanIsNew, mFishermanIsNew);
-            writer.WriteString(kHashMostExpensiveFishSold, mMostExpensiveFishSoldName);
+            writer.WriteString(kHashMostExpensiveSold, mMostExpensiveFishSoldName);
             writer.WriteString(kHashHeaviestType, mHeaviestTypeName);
             writer.WriteInt32(kHashUniqueFishCaught, mUniqueFishCaught);
 
@@ -1065,7 +1065,7 @@ namespace Sims3.Gameplay.Skills
             ImportFishCaught(reader);
             reader.ReadBool(kHashIchthyologistIsNew, out mIchthyologistIsNew, true);
             reader.ReadBool(kHashFishermanIsNew, out mFishermanIsNew, true);
-            reader.ReadString(kHashMostExpensiveFishSold, out mMostExpensiveFishSoldName, "");
+            reader.ReadString(kHashMostExpensiveSold, out mMostExpensiveFishSoldName, "");
             reader.ReadString(kHashHeaviestType, out mHeaviestTypeName, "");
             reader.ReadInt32(kHashUniqueFishCaught, out mUniqueFishCaught, 0);
             return true;
