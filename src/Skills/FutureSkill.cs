@@ -406,8 +406,9 @@ namespace Sims3.Gameplay.Skills
                     futureSkill.LastTimeInspect = SimClock.CurrentTime();
                 }
 
-                // success is never set to true, so Run always reports false and the commodity
-                // updates end as unsuccessful.
+                // The inspection has happened, so Run reports true and the commodity
+                // updates end as successful.
+                success = true;
                 EndCommodityUpdates(success);
                 StandardExit();
 
@@ -789,8 +790,9 @@ namespace Sims3.Gameplay.Skills
             FutureSkill futureSkill = skill as FutureSkill;
             // The travelling copy's values replace these fields outright, with no summing. The
             // cast is assumed to succeed, since futureSkill is dereferenced without a null check.
-            // mFoodSynthesized, mDigitalDreamer and mNumSpritesCollected are not carried over.
+            // mDigitalDreamer and mNumSpritesCollected are not carried over.
             mUniqueDigitialDreams = futureSkill.mUniqueDigitialDreams;
+            mFoodSynthesized = futureSkill.mFoodSynthesized;
             mSynthesized = futureSkill.mSynthesized;
             mUnlockedSpriteFlags = futureSkill.mUnlockedSpriteFlags;
             mDreams = futureSkill.mDreams;
