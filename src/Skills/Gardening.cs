@@ -833,10 +833,10 @@ namespace Sims3.Gameplay.Skills
                             // Quality or money value.
                             string rating = "";
                             int ratingValue = 0;
-                            // The Money Tree row compares the display name and shows the largest
+                            // The Money Tree row compares the plant name and shows the largest
                             // money-bag value instead of a quality. That value is tracked once for
                             // the whole skill, not per plant.
-                            if (def.Name == "Money Tree")
+                            if (def.PlantName == "Money Tree")
                             {
                                 rating = EAText.GetMoneyString(mMoneyBagLargestValue);
                                 ratingValue = mMoneyBagLargestValue;
