@@ -193,13 +193,13 @@ namespace Sims3.Gameplay.Skills
         }
 
         /// <summary>
-        /// This instance's statistics are replaced with a new empty object before the base clone
-        /// runs.
+        /// The clone gets its own new empty statistics; this instance's statistics are kept.
         /// </summary>
         public override Skill Clone(SimDescription owner)
         {
-            GolferStats = new GolferStatistics();
-            return base.Clone(owner);
+            GolfingSkill golfClone = base.Clone(owner) as GolfingSkill;
+            golfClone.GolferStats = new GolferStatistics();
+            return golfClone;
         }
 
         public GolferStatistics GolferStats = new GolferStatistics();
@@ -598,7 +598,7 @@ namespace Sims3.Gameplay.Skills
                 // The first cumulative bound at or above the roll sets the index, and the index is
                 // cast straight to GolfShotReaction. The bound order must therefore match the enum
                 // order.
-                for (int i = 0; i < mReactionRange.Length; i++)
+                for (int i = 1; i < mReactionRange.Length; i++)
                 {
                     if (roll <= mReactionRange[i])
                     {
@@ -615,7 +615,7 @@ namespace Sims3.Gameplay.Skills
                 int distance = 0;
                 // The mood term is applied before the quality switch. BadMiss and Miss then
                 // overwrite the whole sum with 0, so mood and traits never move a missed shot.
-                distance += ((mood - -100) / 200 * (DistanceMoodPositive - DistanceMoodNegative)) - DistanceMoodNegative;
+                distance += ((mood - -100) * (DistanceMoodPositive - DistanceMoodNegative) / 200) - DistanceMoodNegative;
                 if (hasFitnessTrait)
                 {
                     distance += DistanceTraitFitness;
