@@ -794,12 +794,11 @@ namespace Sims3.Gameplay.Skills
         {
             SingeReaction singeReaction = null;
 
-            Sim[] sims = Queries.GetObjects<Sim>(mObj.Position, mData.DistanceToTestForChainReaction);
+            Sim[] sims = Queries.GetObjects<Sim>(mObj.Position, kSingeFromDetonateDistance);
             foreach (Sim sim in sims)
             {
                 // Firefighters in their hot outfit, Sims already singed and toddlers or younger
-                // are left out. The radius reuses the chain reaction distance, not
-                // kSingeFromDetonateDistance.
+                // are left out. The radius is kSingeFromDetonateDistance.
                 if (sim.CurrentOutfitCategory == OutfitCategories.Hot && sim.Occupation is Sims3.Gameplay.ActiveCareer.ActiveCareers.ActiveFireFighter) continue;
                 if (sim.BuffManager.HasAnyElement(ActorSystems.BuffNames.Singed, ActorSystems.BuffNames.SingedElectricity)) continue;
                 if (sim.SimDescription.ToddlerOrBelow) continue;
