@@ -510,6 +510,10 @@ namespace Sims3.Gameplay.Skills
                         if (currentRoute != null && currentRoute.GetSegmentStartPoint(currentRoute.GetCurrentSegment(), out empty) && !empty.IsSimilarTo(vehicle.Position))
                         {
                             Route.SetRouteSoundSpec(vehicle.ObjectId, new RouteSoundSpec("veh_learn_loop_" + text, "veh_learn_stop"));
+                            if (mSpeedUpSlowDownSound != null)
+                            {
+                                mSpeedUpSlowDownSound.Dispose();
+                            }
                             mSpeedUpSlowDownSound = new ObjectSound(vehicle.ObjectId, (num4 == -1) ? "veh_learn_slowdown" : "veh_learn_speedup");
                             mSpeedUpSlowDownSound.Start();
                         }
@@ -681,7 +685,7 @@ namespace Sims3.Gameplay.Skills
                 mMotiveDeltaInteraction = null;
                 mSocialMotive = null;
                 mStressMotive = null;
-                mRelationshipUpdateActive = true;
+                mRelationshipUpdateActive = false;
             }
             /// <summary>
             /// Runs even when Run exits early, so each step checks whether its setup actually took
