@@ -642,13 +642,13 @@ namespace Sims3.Gameplay.Skills
 				return;
 			}
 			LogicSkill skill = simDescription.SkillManager.GetSkill<LogicSkill>(SkillNames.Logic);
-			// The comparison uses the stored defeated-opponent rank against the opponent's chess
-			// rank, and what gets stored is the opponent's own defeated-opponent rank, not their
-			// chess rank. Keep both sides consistent if this is changed.
-			if (skill != null && mRankOfHighestRankingDefeatedOpponent >= skill.mChessRank)
+			// The comparison uses the opponent's chess rank against the stored defeated-opponent
+			// rank, and what gets stored is the opponent's chess rank. Keep both sides consistent
+			// if this is changed.
+			if (skill != null && skill.mChessRank >= mRankOfHighestRankingDefeatedOpponent)
 			{
 				mChessHighestRankingDefeatedOpponent = simDescription;
-				mRankOfHighestRankingDefeatedOpponent = skill.mRankOfHighestRankingDefeatedOpponent;
+				mRankOfHighestRankingDefeatedOpponent = skill.mChessRank;
 			}
 			// A new challenger is always chosen after each tournament result, even when the
 			// statistics update above is skipped.
