@@ -1404,7 +1404,7 @@ namespace Sims3.Gameplay.Skills
             reader.ReadBool(kHashBrushMasterIsNew, out mBrushMasterIsNew, true);
             reader.ReadBool(kHashProficientPainterIsNew, out mProficientPainterIsNew, true);
             reader.ReadBool(kHashMasterPainterIsNew, out mMasterPainterIsNew, true);
-            reader.ReadFloat(kHashValueMultiplier, out mValueMultiplier, 0f);
+            reader.ReadFloat(kHashValueMultiplier, out mValueMultiplier, 1f);
             reader.ReadInt32(kHashNumBoostedValuePaintings, out mNumBoostedValuePaintings, 0);
 
             return true;
