@@ -2644,8 +2644,8 @@ namespace Sims3.Gameplay.Skills
                 return null;
             }
 
-            // Without a camera this returns null. The caller OnTriggerTakePhotograph passes the
-            // result to AddNext unchecked.
+            // Without a camera this returns null. The caller OnTriggerTakePhotograph checks the
+            // result before AddNext.
             if (!kAllowSimsWithoutSkillToUseKeyboardShortcut && !actor.SkillManager.HasElement(SkillNames.Photography))
             {
                 return null;
@@ -2675,7 +2675,10 @@ namespace Sims3.Gameplay.Skills
 
             InteractionInstance ii = GetBestInteractionForTakePhoto(Actor);
             
-            Actor.InteractionQueue.AddNext(ii);
+            if (ii != null)
+            {
+                Actor.InteractionQueue.AddNext(ii);
+            }
         }
 
         public static PaintingStyle FlipCoinForPhotoFailure(Photography skill)
@@ -3037,7 +3040,7 @@ namespace Sims3.Gameplay.Skills
                             Center = Center + (mPosingForSim.Position - FriendOfPosee.Position).Normalize();
                         }
 
-                        Route PoseTogetherRoute = FriendOfPosee.CreateRoute();
+                        Route PoseTogetherRoute = Actor.CreateRoute();
 
                         RouteDestinations.RadialRangeDestination radialRangeDestination;
 
@@ -3116,8 +3119,11 @@ namespace Sims3.Gameplay.Skills
 
                 // Cycles Idling to SetPose to Posing and back to Idling, because StateCount is one
                 // past the last real state. SetPose moves straight on to Posing inside GoToState,
-                // so each tick really alternates between idling and holding a pose.
-                GoToState((State)(((int)mCurrentState + 1) % (int)State.StateCount));
+                // so each time the countdown runs out it alternates between idling and holding a pose.
+                if (mCountdown <= 0f)
+                {
+                    GoToState((State)(((int)mCurrentState + 1) % (int)State.StateCount));
+                }
             }
 
             private void CheckFacing()
