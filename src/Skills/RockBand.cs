@@ -485,9 +485,9 @@ namespace Sims3.Gameplay.Skills
         {
             get
             {
-                // Strictly greater than: with the default of 10, the goal completes on the 11th
+                // Greater than or equal: with the default of 10, the goal completes on the 10th
                 // gig.
-                return GetTotalGigsPlayed() > kNumGigsToBecomeGigMaster;
+                return GetTotalGigsPlayed() >= kNumGigsToBecomeGigMaster;
             }
         }
 
