@@ -738,6 +738,8 @@ namespace Sims3.Gameplay.Skills
       this.mNumSimSculpturesMade = sculptingSkill.mNumSimSculpturesMade;
       this.mNumBrilliantSculpturesMade = sculptingSkill.mNumBrilliantSculpturesMade;
       this.mNumMasterpieceSculpturesMade = sculptingSkill.mNumMasterpieceSculpturesMade;
+      this.mHighestValueSculptureSold = sculptingSkill.mHighestValueSculptureSold;
+      this.mTotalMoneyEarned = sculptingSkill.mTotalMoneyEarned;
       this.mKnownSculptures = sculptingSkill.mKnownSculptures;
       this.mChiselmeisterIsNew = sculptingSkill.mChiselmeisterIsNew;
       this.mProlificSculptorIsNew = sculptingSkill.mProlificSculptorIsNew;
