@@ -861,9 +861,9 @@ namespace Sims3.Gameplay.Skills
       // Socially Awkward Sims gain Science more quickly
       if (traitManager.HasElement(TraitNames.SociallyAwkward))
       {
-        // This boost applies whenever the owner has the Science skill, whichever skill this is.
+        // This boost applies only to the Science skill, when the owner has it.
         ScienceSkill skillResource = mSkillOwner.SkillManager.GetSkill<ScienceSkill>(SkillNames.Science);
-        if (skillResource != null)
+        if (mSkillGuid == SkillNames.Science && skillResource != null)
         {
           overallMod += TraitTuning.SociallyAwkwardScienceSkillGainMod;
         }
@@ -1001,8 +1001,8 @@ namespace Sims3.Gameplay.Skills
     public float GetSkillPointsProgress()
     {
       // Uses the raw cumulative total over the next threshold, not the in-level span that Progress
-      // uses. At max level this indexes one past the thresholds.
-      return (SkillPoints / mNonPersistableData.PointsForNextLevel[SkillLevel]);
+      // uses. At max level the last threshold is used.
+      return (SkillPoints / mNonPersistableData.PointsForNextLevel[Math.Min(SkillLevel, mNonPersistableData.PointsForNextLevel.Length - 1)]);
     }
 
     public virtual bool GateRequirementsSatisfied()
@@ -1259,10 +1259,10 @@ namespace Sims3.Gameplay.Skills
     {
       if (SkillLevel > 0)
       {
-        // Sets the points exactly to the lower threshold of the current level. SkillDecay then
-        // drops a level only if that threshold is above the current total.
+        // Sets the points just below the lower threshold of the current level, so SkillDecay
+        // then drops a level.
         int pointsRequiredForPreviousLevel = mNonPersistableData.PointsForNextLevel[SkillLevel - 1];
-        float pointsToLose = pointsRequiredForPreviousLevel - SkillPoints;
+        float pointsToLose = pointsRequiredForPreviousLevel - 1 - SkillPoints;
         SkillPoints += pointsToLose;
       }
       else
