@@ -1730,9 +1730,8 @@ namespace Sims3.Gameplay.Skills
             if (numSkillsAvailable > 1)
             {
                 // RandomUtil.GetInt(n) is used as an inclusive upper bound elsewhere in this file
-                // (count - 1). Here the bound n can be one past the last index, and then the loop
-                // finds no match and null is returned.
-                skillToPick = RandomUtil.GetInt(numSkillsAvailable);
+                // (count - 1), so the same bound is used here to stay within the last index.
+                skillToPick = RandomUtil.GetInt(numSkillsAvailable - 1);
             }
 
             int i = 0;
