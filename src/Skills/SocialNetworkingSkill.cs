@@ -1587,7 +1587,7 @@ namespace  Sims3.Gameplay.Skills
             mTotalNumberOfFiveStarBlogsSold = merge.mTotalNumberOfFiveStarBlogsSold;
             mBlogTitle = merge.CurrentBlogTitle;
             mIsCustomTitle = merge.IsCustomTitle;
-            mNumberOfFollowers = merge.mNumberOfBlogFollowers;
+            mNumberOfBlogFollowers = merge.mNumberOfBlogFollowers;
             mLastNumberOfFollowers = merge.mLastNumberOfFollowers;
             mDeltaFollowers = merge.DeltaFollowers;
             mRecentPosts = merge.GetRecentPostTitles();
@@ -2330,7 +2330,7 @@ namespace  Sims3.Gameplay.Skills
             RemoveOldModifiers();
 
             // Update the follower value
-            float skillGainFactor = followers / kFollowerEffectInfluence;
+            float skillGainFactor = (float)followers / kFollowerEffectInfluence;
             skillGainFactor = MathUtils.Clamp(skillGainFactor, kMinModsForGPETools, kMaxModsForGPETools);
 
             // reapply the mods for the training rate if they have the skill
