@@ -1614,7 +1614,7 @@ namespace Sims3.Gameplay.Skills
 			{
 				global::Sims3.Gameplay.Actors.Sim sim = item.GetObject() as global::Sims3.Gameplay.Actors.Sim;
 				global::Sims3.Gameplay.Socializing.SocialInteractionA socialInteractionA = sim.InteractionQueue.RunningInteraction as global::Sims3.Gameplay.Socializing.SocialInteractionA;
-				if (socialInteractionA == null || (socialInteractionA.TargetEffect.RHS.InteractionBitsRemoved & result) == 0)
+				if (socialInteractionA == null || socialInteractionA.TargetEffect == null || socialInteractionA.TargetEffect.RHS == null || (socialInteractionA.TargetEffect.RHS.InteractionBitsRemoved & result) == 0)
 				{
 					continue;
 				}
