@@ -60,6 +60,8 @@ namespace Sims3.Gameplay.Skills
                 string stringresult = mNonPersistableData.LevelUpStrings[SkillLevel - 1];
                 if (string.IsNullOrEmpty(stringresult))
                     return true;
+                ShowTNSWindow(Localization.LocalizeString(mSkillOwner.IsFemale, stringresult, new object[] { mSkillOwner }), showLevelUpTextEvenIfNotSelectable);
+                return true;
             }
             return false;
         }
