@@ -1540,7 +1540,7 @@ namespace Sims3.Gameplay.Skills
             float traitModifier = 0;
 
             // Update from Writing the current Genre
-            int numTimesGenreWritten = NumCompleteWritingsOfGenre(mSkillOwner.CreatedSim, completedWriting.Genre) - 1;
+            int numTimesGenreWritten = NumCompleteWritingsOfGenre(mSkillOwner.CreatedSim, completedWriting.Genre);
             flopHitModifier = numTimesGenreWritten * kQualityPercentChangePerHiddenSkillPoint;
 
             if (flopHitModifier > kQualityMaxPercentChangeForHiddenSkill)
