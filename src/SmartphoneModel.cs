@@ -410,11 +410,11 @@ namespace Sims3.Gameplay
 		{
 			DateAndTime dateAndTime = SimClock.CurrentTime();
 			// Refresh when the cache is older than kDaysToWaitToUpdateSims days, holds an
-			// unresolved Sim, or shows the phone user. The timestamp is never updated here, so
-			// after the first interval every call refreshes.
+			// unresolved Sim, or shows the phone user. The timestamp is updated on each refresh.
 			if (dateAndTime.Ticks - SmartphoneModel.mLastTicks_MeetOtherMembers_GotNewSims > SimClock.ConvertToTicks((float)SocialGroupsUI.kDaysToWaitToUpdateSims, TimeUnit.Days) || Instance.HaveInvalidSimCached() || Instance.PhoneUserIsCached(actor))
 			{
 				Instance.UpdateSimsToShow(actor);
+				SmartphoneModel.mLastTicks_MeetOtherMembers_GotNewSims = dateAndTime.Ticks;
 			}
 			SocialGroupsUI.Show(actor.ObjectId, ref desc);
 		}
