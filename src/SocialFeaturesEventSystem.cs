@@ -24,6 +24,7 @@ namespace Sims3.Gameplay
         private bool mSeemsBroken;
         private DateTime mLastStart = DateTime.Now;
         private bool mNetworkErrorDialogActive;
+        private bool mStartPending;
 
         private SocialFeaturesEventSystem()
         {
@@ -373,7 +374,7 @@ namespace Sims3.Gameplay
         #region internal control methods
         private void CheckStartQueue()
         {
-            if (mFunctionQueue.Count == 1)
+            if (mFunctionQueue.Count == 1 && !mStartPending)
             {
                 StartNextJob();
             }
@@ -396,7 +397,8 @@ namespace Sims3.Gameplay
                     mFunctionQueue.Dequeue();
                     if (mFunctionQueue.Count > 0)
                     {
-                        Simulator.AddObject(new OneShotFunctionTask(StartNextJob,
+                        mStartPending = true;
+                        Simulator.AddObject(new OneShotFunctionTask(StartDeferredJob,
                             StopWatch.TickStyles.Milliseconds, 500f));
                     }
                     else
@@ -414,6 +416,19 @@ namespace Sims3.Gameplay
                 JobCallItem jobToKeep = mFunctionQueue.Dequeue();
                 mFunctionQueue.Clear();
                 mFunctionQueue.Enqueue(jobToKeep);
+            }
+        }
+
+        private void StartDeferredJob()
+        {
+            mStartPending = false;
+            if (mFunctionQueue.Count > 0)
+            {
+                StartNextJob();
+            }
+            else
+            {
+                UIManager.SetOverrideCursor(95342848u);
             }
         }
 
@@ -458,6 +473,11 @@ namespace Sims3.Gameplay
                  {
                      StartNextJob();
                  }
+                 else
+                 {
+                     UIManager.SetOverrideCursor(95342848u);
+                 }
+                 return;
             }
 
             switch (functionId)
