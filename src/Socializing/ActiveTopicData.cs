@@ -23,7 +23,7 @@ namespace Sims3.Gameplay.Socializing
         /// Fallback returned by Get for any unknown topic name, so callers never receive null; its
         /// type is "Undefined" and its empty key gives no pie-menu text.
         /// </summary>
-        public static readonly ActiveTopicData sDataNotFound = new ActiveTopicData("Undefined", true, 0, "Undefined", false, false, false, false, null, 0f, "", true);
+        public static readonly ActiveTopicData sDataNotFound = new ActiveTopicData("Undefined", true, 0, "", false, false, false, false, null, 0f, "", true);
         private static Dictionary<string, ActiveTopicData> sData = new Dictionary<string, ActiveTopicData>();
         public readonly string ActiveTopic;
         public readonly bool AvailableWhenConversationStarts;
