@@ -80,12 +80,12 @@ namespace Sims3.Gameplay.Socializing
         }
 
         /// <summary>
-        /// GetElement is used without a null check, so an active sim lacking the Athletic skill
-        /// element throws rather than returning false.
+        /// An active sim lacking the Athletic skill element returns false.
         /// </summary>
         public static bool CanTrainSim(SimDescription parameter, SimDescription active)
         {
-            if (active.SkillManager.GetElement(SkillNames.Athletic).SkillLevel >=
+            Skill athletic = active.SkillManager.GetElement(SkillNames.Athletic);
+            if (athletic != null && athletic.SkillLevel >=
                 AthleticGameObject.TrainSim.AthleticSkillLevelGate) return true;
             return false;
         }
