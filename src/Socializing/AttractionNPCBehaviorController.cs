@@ -83,7 +83,7 @@ namespace Sims3.Gameplay.Socializing
             RemoveGiftAlarm();
             RemoveLoveLetterAlarm();
 
-            if (mParentRelationship != null)
+            if (mParentRelationship != null && mParentRelationship.AttractionNPCController == this)
             {
                 mParentRelationship.AttractionNPCController = null;
             }
@@ -97,7 +97,7 @@ namespace Sims3.Gameplay.Socializing
         private bool IsValidRelationship()
         {
             AttractionNPCBehaviorController controller = mParentRelationship.AttractionNPCController;
-            if (controller == null)
+            if (controller != this)
             {
                 return false;
             }
