@@ -361,7 +361,7 @@ namespace Sims3.Gameplay.Socializing
 				List<SocialInteractionCandidate> socialsForSTC = ActionAvailabilityData.Get(actor, target, stcType, ltrGroup, true, null, isAutonomous);
 
 				#region AddLowerSTCsSocials
-				if (isAutonomous && r != null && r.STC.CurrentCommodity == commodity)
+				if (isAutonomous && r != null && r.STC != null && r.STC.CurrentCommodity == commodity)
 				{
 					// The list is copied before AddRange so the list returned by
 					// ActionAvailabilityData.Get is not changed.
@@ -440,9 +440,8 @@ namespace Sims3.Gameplay.Socializing
 		static ShortTermContextTypes GetCurrentSTC(Sim actor, Sim target, Relationship r, Conversation c, out bool isActive)
 		{
 			ShortTermContext currentContext = r.STC;
-			// With no STC yet, a conversation treats the context as Ok and active. Without a
-			// conversation, the code goes on and reads the null STC.
-			if ((c != null) && (currentContext == null))
+			// With no STC yet, the context is treated as Ok and active.
+			if (currentContext == null)
 			{
 				isActive = true;
 				return ShortTermContextTypes.Ok;
