@@ -59,8 +59,10 @@ namespace Sims3.Gameplay.Socializing
         /// </summary>
         public IGenealogy Clone()
         {
-            return new Genealogy(this.mSim)
+            return new Genealogy()
             {
+                mSim = mSim,
+                mMiniSim = mMiniSim,
                 mName = mName,
                 mSpouse = mSpouse,
                 mPartnerType = mPartnerType,
