@@ -74,8 +74,11 @@ namespace Sims3.Gameplay.Socializing
 
 
 			String text = GossipManager.GetGossipText(el, speaker, listener);
-			// Unlike GetBestGossipTextFor, an empty result is not checked for, so this can return
-			// just two quote marks.
+			// As in GetBestGossipTextFor, an empty result yields no text.
+			if (String.IsNullOrEmpty(text))
+			{
+				return null;
+			}
 			return "\"" + text + "\"";
 		}
 
