@@ -87,9 +87,8 @@ namespace Sims3.Gameplay.Socializing
                     mPartnerKnown = value;
                     // Knowing this sim's partner also marks the partner's partner as known for the
                     // learner. The relationship to the partner is created if it does not exist.
-                    // This check dereferences otherSimDescription without the null guard used
-                    // above it.
-                    if (otherSimDescription.Partner != null && otherSimDescription.Partner.CreatedSim != null && mLearner != otherSimDescription.Partner)
+                    // This check skips the step when the other sim's description is missing.
+                    if (otherSimDescription != null && otherSimDescription.Partner != null && otherSimDescription.Partner.CreatedSim != null && mLearner != otherSimDescription.Partner)
                     {
                         // Saves the suppression flag and restores it afterwards, so that setting
                         // the partner's own PartnerKnown shows no second notice. The outer
@@ -269,7 +268,7 @@ namespace Sims3.Gameplay.Socializing
         }
 
         /// <summary>
-        /// Calls IsRich on the other sim without a null check, unlike the setters.
+        /// Calls IsRich on the other sim only when its description is found.
         /// </summary>
         public bool IsRichAndKnownToBeRich
         {
@@ -278,7 +277,7 @@ namespace Sims3.Gameplay.Socializing
                 if (mIsRichKnown)
                 {
                     SimDescription otherSimDescription = mParent.GetOtherSimDescription(mLearner);
-                    if (otherSimDescription.IsRich)
+                    if (otherSimDescription != null && otherSimDescription.IsRich)
                     {
                         return true;
                     }
@@ -310,7 +309,7 @@ namespace Sims3.Gameplay.Socializing
                             // The compatible-sign event fires even when the notice is suppressed
                             // or the learner is not active. The learned-sign event fires in both
                             // branches.
-                            if (!sSuppressTNS && mLearner.CreatedSim.IsActiveSim)
+                            if (!sSuppressTNS && mLearner.CreatedSim != null && mLearner.CreatedSim.IsActiveSim)
                             {
                                 NotificationSystem.Show(TNSNames.HasCompatibleSign, otherSimDescription.GetThumbnailKey(ThumbnailSize.ExtraLarge, 0), otherSimDescription.GetThumbnailKey(ThumbnailSize.ExtraLarge, 0), null, null, new bool[]
                                 {
@@ -327,7 +326,7 @@ namespace Sims3.Gameplay.Socializing
                         }
                         else
                         {
-                            if (!sSuppressTNS && mLearner.CreatedSim.IsActiveSim)
+                            if (!sSuppressTNS && mLearner.CreatedSim != null && mLearner.CreatedSim.IsActiveSim)
                             {
                                 NotificationSystem.Show(TNSNames.NotHasCompatibleSign, otherSimDescription.GetThumbnailKey(ThumbnailSize.ExtraLarge, 0), otherSimDescription.GetThumbnailKey(ThumbnailSize.ExtraLarge, 0), null, null, new bool[]
                                 {
@@ -359,7 +358,7 @@ namespace Sims3.Gameplay.Socializing
                     mAlmaMaterKnown = value;
                     UpdateUI();
                     SimDescription otherSimDescription = mParent.GetOtherSimDescription(mLearner);
-                    if (otherSimDescription != null && !sSuppressTNS && mLearner.CreatedSim.IsActiveSim)
+                    if (otherSimDescription != null && !sSuppressTNS && mLearner.CreatedSim != null && mLearner.CreatedSim.IsActiveSim)
                     {
                         // Which notice is shown depends on the installed expansions: EP4 gives the
                         // alma mater, and EP9 adds the degree list. When the learner shares the
