@@ -219,8 +219,8 @@ namespace Sims3.Gameplay.Socializing
             BuffManager buffManager = sim.BuffManager;
             if (buffManager != null)
             {
-                // EternallyFaithful replaces Faithful. Faithful alone is added without removing
-                // EternallyFaithful, since a Sim moving down to Faithful also passes through this
+                // EternallyFaithful replaces Faithful, and Faithful replaces EternallyFaithful
+                // when a Sim moves down to Faithful, since that also passes through this
                 // method.
                 if (reputationEternallyFaithfulBuffNeeded)
                 {
@@ -233,6 +233,7 @@ namespace Sims3.Gameplay.Socializing
                 else if (reputationFaithfulBuffNeeded)
                 {
                     // Sim was faithful but over a shorter period of time
+                    buffManager.RemoveElement(BuffNames.EternallyFaithful);
                     buffManager.AddElement(BuffNames.Faithful, Origin.FromPureReputationTrack);
                 }
                 else
