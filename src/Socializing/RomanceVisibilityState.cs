@@ -1571,7 +1571,7 @@ namespace Sims3.Gameplay.Socializing
             if (activeCount > 0)
             {
                 int numberOfRomanticBetrayals = sim.NumberOfRomanticBetrayals;
-                if (numberOfRomanticBetrayals == 0 && romanceLevel3 == 1 && romanceLevel2 == 0)
+                if (numberOfRomanticBetrayals == 0 && romanceLevel3 == 1 && romanceLevel2 == 0 && romanceLevel == 0)
                 {
                     reputation = GetPureReputation(sim, ref targetSimDescriptionId, ref notificationId);
                 }
@@ -1981,9 +1981,9 @@ namespace Sims3.Gameplay.Socializing
 
             mSimBToSimA = (RomanceVisibilityStateType)value;
             reader.ReadInt16(kHashFlagField, out value, 0);
-            // Enum.IsDefined rejects combined flag values, so any mix of more than one flag resets
-            // to None on import.
-            if (!Enum.IsDefined(typeof(RomanceVisibilityFlags), value))
+            // A value with bits outside the known flags resets to None on import. Combinations of
+            // known flags are kept.
+            if ((value & ~(short)(RomanceVisibilityFlags.KnowsAboutOtherSimCheating | RomanceVisibilityFlags.AutoPushAccuseOfCheatingAtoB | RomanceVisibilityFlags.AutoPushAccuseOfCheatingBtoA)) != 0)
             {
                 value = 0;
             }
