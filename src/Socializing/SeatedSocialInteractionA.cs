@@ -286,10 +286,10 @@ namespace Sims3.Gameplay.Socializing
 				}
 				else if (waited || Actor.GroupTalkLastSpeaker == Actor)
 				{
-					// The check reads MidLoopPause but the wait uses kMidLoopPause directly.
+					// The check and the wait both read MidLoopPause.
 					if (MidLoopPause > 0)
 					{
-						Actor.WaitForExitReason(kMidLoopPause, ExitReason.Default);
+						Actor.WaitForExitReason(MidLoopPause, ExitReason.Default);
 					}
 
 					mbSimAnimated = true;
