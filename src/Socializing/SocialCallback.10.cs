@@ -583,9 +583,9 @@ namespace Sims3.Gameplay.Socializing
         {
             if (target.BuffManager.HasAnyElement(new BuffNames[] { BuffNames.Stuffed, BuffNames.Nauseous }))
             {
-                // The actor and target arguments are in the opposite order from the hotdog version
+                // The actor and target arguments are in the same order as the hotdog version
                 // of this notice.
-                actor.ShowTNSIfSelectable(TNSNames.EatingContestStuffedTNS, actor, target);
+                actor.ShowTNSIfSelectable(TNSNames.EatingContestStuffedTNS, target, actor);
             }
         }
         public static void TalkAboutWeatherEP8Callback(Sim actor, Sim target,
