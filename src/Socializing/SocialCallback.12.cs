@@ -561,7 +561,7 @@ namespace Sims3.Gameplay.Socializing
             // household add.
             SimDescription sDesc = target.SimDescription;
             ActiveTopic.RemoveTopicFromSim(target, "Wild Horse");
-            PetPoolManager.RemovePet(PetPoolType.Raccoon, sDesc, true);
+            PetPoolManager.RemovePet(PetPoolType.Unicorn, sDesc, true);
             actor.Household.Add(sDesc);
             PetAdoption.PetAdoptionEnd(target, actor, false);
             target.ShowTNSIfSelectable(Localization.LocalizeString(target.IsFemale, "Gameplay/Actors/Sim:UnicornGreeting", new object[] { actor }), StyledNotification.NotificationStyle.kSystemMessage, target.ObjectId);
