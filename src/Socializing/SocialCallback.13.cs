@@ -252,7 +252,7 @@ namespace Sims3.Gameplay.Socializing
 		public static void OnGiveTrackMixAccept(Sim actor, Sim target, string interaction, ActiveTopic topic, InteractionInstance i)
 		{
 			string content = Localization.LocalizeString("Gameplay/Excel/Notifications/Notifications:ThanksForCD", new object[0]);
-			StyledNotification.Format text = new StyledNotification.Format(content, target.ObjectId, StyledNotification.NotificationStyle.kGameMessageNegative);
+			StyledNotification.Format text = new StyledNotification.Format(content, target.ObjectId, StyledNotification.NotificationStyle.kGameMessagePositive);
 			StyledNotification.Show(text);
 			actor.SkillManager.StartGainAndAddSkillIfNeeded(SkillNames.DJTurntable, Sim.GiveTrackMix.kGiveTrackMixDJSkill);
 			EventTracker.SendEvent(EventTypeId.kGiveSimATrackMix, actor, target);
