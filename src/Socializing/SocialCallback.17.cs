@@ -564,7 +564,7 @@ namespace Sims3.Gameplay.Socializing
             ThoughtBalloonManager.BalloonData data = new ThoughtBalloonManager.BalloonData("ep9_balloon_genius_iq")
             {
                 BalloonType = ThoughtBalloonTypes.kSpeechBalloon,
-                HighAxis = ThoughtBalloonAxis.kLike
+                LowAxis = ThoughtBalloonAxis.kLike
             };
             target.ThoughtBalloonManager.ShowBalloon(data);
         }
@@ -574,7 +574,7 @@ namespace Sims3.Gameplay.Socializing
             ThoughtBalloonManager.BalloonData data = new ThoughtBalloonManager.BalloonData("ep9_balloon_genius_iq")
             {
                 BalloonType = ThoughtBalloonTypes.kSpeechBalloon,
-                HighAxis = ThoughtBalloonAxis.kDislike
+                LowAxis = ThoughtBalloonAxis.kDislike
             };
             target.ThoughtBalloonManager.ShowBalloon(data);
         }
