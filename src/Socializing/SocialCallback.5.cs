@@ -193,10 +193,10 @@ namespace Sims3.Gameplay.Socializing
         }
         public static void OnTeenLectured(Sim actor, Sim target, string interaction, ActiveTopic topic, InteractionInstance i)
         {
-            // The curfew buff is added only when the lecture happens outside the allowed window
-            // between TeenBreakCurfewHour and TeenEndCurfewHour. The teen is sent back inside the
+            // The curfew buff is added only when the lecture happens during curfew, between
+            // TeenBreakCurfewHour and TeenEndCurfewHour. The teen is sent back inside the
             // home lot either way.
-            if (!SimClock.IsTimeBetweenTimes(Sim.TeenBreakCurfewHour, Sim.TeenEndCurfewHour))
+            if (SimClock.IsTimeBetweenTimes(Sim.TeenBreakCurfewHour, Sim.TeenEndCurfewHour))
             {
                 target.BuffManager.AddElement(BuffNames.CaughtAfterCurfew, Origin.FromBeingLectured);
             }
