@@ -327,7 +327,7 @@ namespace Sims3.Gameplay.Socializing
 				}
 				if (target.HasTrait(TraitNames.Dramatic))
 				{
-					target.PlayReaction(ReactionTypes.JoyousCrying, new InteractionPriority(InteractionPriorityLevel.High), target, ReactionSpeed.NowOrLater);
+					target.PlayReaction(ReactionTypes.JoyousCrying, new InteractionPriority(InteractionPriorityLevel.High), actor, ReactionSpeed.NowOrLater);
 				}
 			}
 			// Recorded for both sims on every kiss.
@@ -491,6 +491,7 @@ namespace Sims3.Gameplay.Socializing
 					if (partnerMSD != null)
 					{
 						MiniSimDescription actorMSD = MiniSimDescription.Find(actor.SimDescription.SimDescriptionId);
+						if (actorMSD == null) return;
 						MiniRelationship targetPartnerRelationship = partnerMSD.GetMiniRelationship(targetMSD) as Sims3.Gameplay.CAS.MiniRelationship;
 						MiniRelationship partnerRelationship = targetMSD.GetMiniRelationship(partnerMSD) as Sims3.Gameplay.CAS.MiniRelationship;
 						MiniRelationship actorRelationship = partnerMSD.GetMiniRelationship(actorMSD) as Sims3.Gameplay.CAS.MiniRelationship;
