@@ -125,9 +125,9 @@ namespace Sims3.Gameplay.Socializing
 				// description.
 				MiniSimDescription msd = MiniSimDescription.Find(target.SimDescription.SimDescriptionId);
 				MiniSimDescription partner = MiniSimDescription.Find(msd.PartnerId);
-				// Unlike the passive form below, this branch picks the wording by the actor's
-				// gender instead of the target's.
-				return Localization.LocalizeString( actor.IsFemale, "Gameplay/Excel/Socializing/Action:AskToBreakUpWith", partner);
+				// Like the passive form below, this branch picks the wording by the target's
+				// gender.
+				return Localization.LocalizeString( target.IsFemale, "Gameplay/Excel/Socializing/Action:AskToBreakUpWith", partner);
 			}
 		}
 
@@ -497,10 +497,10 @@ namespace Sims3.Gameplay.Socializing
 					if (stc2 != null)
 					{
 						CommodityTypes affected;
-						float delta2 = stc2.GetDeltaForDesiredSTC(target.SimDescription, ShortTermContextTypes.Steamed, out affected);
-						// The update is applied between actor and target, not actor and officer,
-						// although the context comes from the actor–officer pair.
-						stc2.Update(actor, target, affected, delta2);
+						float delta2 = stc2.GetDeltaForDesiredSTC(officer.SimDescription, ShortTermContextTypes.Steamed, out affected);
+						// The update is applied between actor and officer, the pair the context
+						// comes from.
+						stc2.Update(actor, officer, affected, delta2);
 					}
 
 					PoliceSituation.SetToDontSetBurglarFreeState(officer);
