@@ -103,9 +103,9 @@ namespace Sims3.Gameplay.Socializing
                         if (broken1 != null)
                         {
                             broken1.MissedSim = actor.SimDescription;
-                            // The broadcaster is centred on the actor, the sim who is missed, so
+                            // The broadcaster is centred on the target, the heartbroken sim, so
                             // nearby sims can react to the heartbreak.
-                            broken1.HeartBrokenBroadcaster = new ReactionBroadcaster(actor, BuffHeartBroken.HeartBrokenParams, new ReactionBroadcaster.BroadcastCallback(BuffHeartBroken.HeartBrokenReaction));
+                            broken1.HeartBrokenBroadcaster = new ReactionBroadcaster(target, BuffHeartBroken.HeartBrokenParams, new ReactionBroadcaster.BroadcastCallback(BuffHeartBroken.HeartBrokenReaction));
                             break;
                         }
                     }
