@@ -224,7 +224,7 @@ namespace Sims3.Gameplay.Socializing
 			bool flag;
 			// Sync starts without routing when the target rides this actor and the social allows a
 			// mounted horse; otherwise the normal receive path routes the Sims.
-			if (Target.IsRiding(Actor) && ActionData.SocialCanBeDoneToMounedHorse)
+			if (Target.IsRiding(Actor) && ActionData != null && ActionData.SocialCanBeDoneToMounedHorse)
 			{
 				flag = StartSync(false);
 			}
