@@ -266,7 +266,7 @@ namespace Sims3.Gameplay.Socializing
 
                 SpeechAct tempSpeech = SpeechAct.None;
                 // The speech act is left at its default when the column cannot be parsed.
-                Sims3.Gameplay.Utilities.ParserFunctions.TryParseEnum<SpeechAct>(row.GetString("SpAct"), out tempSpeech, SpeechAct.Flirt);
+                Sims3.Gameplay.Utilities.ParserFunctions.TryParseEnum<SpeechAct>(row.GetString("SpAct"), out tempSpeech, SpeechAct.None);
                 speechAct = tempSpeech;
 
                 // The constructor registers itself in the static tables, so the new object needs
