@@ -194,8 +194,8 @@ namespace Sims3.Gameplay.Socializing
 		public static bool TestSimIsAWerewolfInHumanForm(Sim actor, Sim target, ActiveTopic topic, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
 		{
 			// Counts as human form when the Sim is a werewolf but does not have the
-			// LycanthropyWerewolf trait.
-			if (((actor.OccultManager != null) && actor.OccultManager.HasOccultType(OccultTypes.Werewolf)) && (!actor.TraitManager.HasElement(TraitNames.LycanthropyWerewolf)))
+			// Werewolf buff.
+			if (((actor.OccultManager != null) && actor.OccultManager.HasOccultType(OccultTypes.Werewolf)) && (!actor.BuffManager.HasElement(BuffNames.Werewolf)))
 			{
 				return true;
 			}
