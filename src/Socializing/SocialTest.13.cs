@@ -63,7 +63,7 @@ namespace Sims3.Gameplay.Socializing
         /// </summary>
         [TunableComment("Range: 0.0 - 1.0. Description: Chance to fail tune up based on botBuildingSkillLevel")]
         [Tunable]
-        private static float[] kChanceToFailTuneUp = new float[] { 0.55f, 0.5f, 0.45f, 0.4f, 0.35f, 0.3f, 0.25f, 0.2f, 0.15f, 0.1f, 0.5f, 0f };
+        private static float[] kChanceToFailTuneUp = new float[] { 0.55f, 0.5f, 0.45f, 0.4f, 0.35f, 0.3f, 0.25f, 0.2f, 0.15f, 0.1f, 0.05f, 0f };
 
         /// <summary>
         /// Each jetpack social has its own future skill minimum. With these defaults, fly-around
