@@ -574,7 +574,7 @@ namespace Sims3.Gameplay.Socializing
 				// Praise or scold needs at least one pending reinforcement event. When there are
 				// none, the test returns false. Pets without a reinforcement manager fall through
 				// to the horse or unicorn check.
-				if (reinforcementManager.NumReinforcementEvents > 0)
+				if (reinforcementManager.NumReinforcementEvents <= 0)
 				{
 					return false;
 				}
