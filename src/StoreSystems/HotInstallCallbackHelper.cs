@@ -75,7 +75,10 @@ namespace Sims3.Gameplay.StoreSystems
 				// InstallCallback method is missing, no delegate is made and the call is skipped,
 				// because the flag is false so no error is thrown.
 				Type type = Type.GetType("Sims3.Gameplay.Objects.Register.PetstoreRegister,Sims3GameplayObjects");
-				callbackDelegate = (Delegate.CreateDelegate(typeof(CallbackDelegate), type, "InstallCallback", false, false) as CallbackDelegate);
+				if (type != null)
+				{
+					callbackDelegate = (Delegate.CreateDelegate(typeof(CallbackDelegate), type, "InstallCallback", false, false) as CallbackDelegate);
+				}
 				break;
 			}
 			}
