@@ -132,9 +132,12 @@ namespace Sims3.Gameplay.StoryProgression
                         // empty list here leaves no stall to place the horse at.
                         List<IBoxStall> stalls = new List<IBoxStall>(household.LotHome.GetObjects<IBoxStall>());
 
-                        IBoxStall stall = RandomUtil.GetRandomObjectFromList<IBoxStall>(stalls);
-                        World.FindGoodLocationParams stallParams = new World.FindGoodLocationParams(stall.Position);
-                        GlobalFunctions.PlaceAtGoodLocation(sim, stallParams, false);
+                        if (stalls.Count > 0)
+                        {
+                            IBoxStall stall = RandomUtil.GetRandomObjectFromList<IBoxStall>(stalls);
+                            World.FindGoodLocationParams stallParams = new World.FindGoodLocationParams(stall.Position);
+                            GlobalFunctions.PlaceAtGoodLocation(sim, stallParams, false);
+                        }
                     }
 
                     bool hasRider = false;
@@ -149,13 +152,13 @@ namespace Sims3.Gameplay.StoryProgression
                             hasRider = true;
                             break;
                         }
-                        if (sd.TeenOrAbove)
+                        if (sd.TeenOrAbove && sd.IsHuman)
                             teens.Add(sd);
                     }
 
-                    // One random teen-or-older member gets Riding at the tunable level. This
-                    // assumes at least one such member exists.
-                    if (!hasRider)
+                    // One random teen-or-older member gets Riding at the tunable level, if the
+                    // household has one.
+                    if (!hasRider && teens.Count > 0)
                     {
                         SimDescription sd = RandomUtil.GetRandomObjectFromList<SimDescription>(teens);
                         sd.SkillManager.AddElement(SkillNames.Riding);
