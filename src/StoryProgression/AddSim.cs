@@ -143,7 +143,7 @@ namespace Sims3.Gameplay.StoryProgression
         {
             Household household = sim.Household;
 
-            if (household.IsActive || household == GameStates.TravelHousehold || !household.CanAddSpeciesToHousehold(CASAgeGenderFlags.Human))
+            if (household == null || household.IsActive || household == GameStates.TravelHousehold || !household.CanAddSpeciesToHousehold(CASAgeGenderFlags.Human))
                 return false;
 
             if (sim.IsMummy || sim.IsEP11Bot)
@@ -236,6 +236,8 @@ namespace Sims3.Gameplay.StoryProgression
             }
             else
             {
+                if (household == null)
+                    return;
                 SimDescription child = mSim.Instantiate(dad, mom);
                 if (child != null)
                 {
