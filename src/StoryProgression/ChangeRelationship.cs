@@ -445,7 +445,7 @@ namespace Sims3.Gameplay.StoryProgression
 
                 // State changes toward romance need the pair to be partners already, or both
                 // single and able to have autonomous romance.
-                if ((simDesc1.Partner == simDesc2 ||
+                if (((simDesc1.Partner == simDesc2 && mActionType != ActionType.Decrease) ||
                     (simDesc1.Partner == null && simDesc2.Partner == null && simDesc1.CanHaveAutonomousRomance(simDesc2))))
                 {
                     bool hasCommitmentIssues = simDesc1.TraitManager.HasElement(TraitNames.CommitmentIssues) || 
