@@ -72,6 +72,11 @@ namespace Sims3.Gameplay.StoryProgression
                         break;
                     case SkillActionType.DecreaseSkill:
                         levelDelta = RandomUtil.GetInt(-3, -1);
+                        int floorDelta = 1 - creationSim.SkillManager.GetSkillLevel(mSkillName);
+                        if (levelDelta < floorDelta)
+                        {
+                            levelDelta = floorDelta;
+                        }
                         break;
                 }
                 // The delta is applied only to the forecast copy. Execute later turns the
