@@ -150,6 +150,10 @@ namespace Sims3.Gameplay.StoryProgression
 			// gets 5 entries, so each has a 1 in 5 chance. Electrocution is left out for
 			// Frankenstein Sims, old age is only for elders, and the haunting curse is only for
 			// witches.
+			if (target == null)
+			{
+				return;
+			}
 			List<SimDescription.DeathType> list = new List<SimDescription.DeathType>();
 			list.Add(SimDescription.DeathType.Drown);
 			list.Add(SimDescription.DeathType.Starve);
