@@ -149,11 +149,11 @@ namespace Sims3.Gameplay.StoryProgression
                                 decreases.Add(decrease);
 
                             float yVal = (float)row.GetFloat(kUtilityKey);
-                            // Negative utility marks a row to skip; skipped counts rows, not
-                            // points.
+                            // Negative utility marks a row to skip; skipped counts the points
+                            // that row would have written.
                             if (yVal < 0)
                             {
-                                skipped++;
+                                skipped += (buckets != null) ? 2 : 1;
                                 continue;
                             }
 
