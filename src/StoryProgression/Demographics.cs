@@ -273,6 +273,7 @@ namespace Sims3.Gameplay.StoryProgression
             {
                 List<string> actionList = null;
                 int index = -1;
+                int forcedBucket = -1;
 
                 // If we have an error curve, then attempt to use that
                 if (mErrorCurve != null && !RandomUtil.RandomChance01(kChanceOfRandomHistogramAction))
@@ -306,8 +307,9 @@ namespace Sims3.Gameplay.StoryProgression
                     if (processedIndices.Count > 0)
                     {
                         // index is a position in the list of processed buckets, not a bucket
-                        // number. That position is what is passed on as ForcedBucketNumber.
+                        // number. The bucket number at that position is passed on as ForcedBucketNumber.
                         index = RandomUtil.GetWeightedIndex(weights.ToArray());
+                        forcedBucket = processedIndices[index];
                         // The first listed bucket suggests an increase and the last suggests a
                         // decrease. A middle one compares its neighbours' errors to pick the
                         // direction.
@@ -360,7 +362,7 @@ namespace Sims3.Gameplay.StoryProgression
                 // was picked from the error curve.
                 if (index != -1)
                 {
-                    actionParams.ForcedBucketNumber = index;
+                    actionParams.ForcedBucketNumber = forcedBucket;
                     actionParams.TriggeringDemographic = this;
                 }
 
@@ -2473,6 +2475,11 @@ namespace Sims3.Gameplay.StoryProgression
                         {
                             count++;
                         }
+                    }
+
+                    if (simDescriptions.Count == 0)
+                    {
+                        return 0;
                     }
 
                     return (float)count / (float)simDescriptions.Count;
