@@ -125,10 +125,11 @@ namespace Sims3.Gameplay.StoryProgression
         public override void Execute()
         {
             Household house = Household.Find(mHouseholdId);
-            if (house != null)
+            if (house == null)
             {
-                house.MoveOut();
+                return;
             }
+            house.MoveOut();
 
             // The event is sent after MoveOut and before the household's sims are destroyed.
             EventTracker.SendEvent(new HouseholdUpdateEvent(EventTypeId.kFamilyMovedAwayFromTown, house));
