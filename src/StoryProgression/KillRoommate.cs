@@ -56,7 +56,7 @@ namespace Sims3.Gameplay.StoryProgression
             SimDescription simDescription = SimDescription.Find(mSimDescriptionId);
             // Rechecked at validation time because the Sim may have joined the active household or
             // changed since construction.
-            if (simDescription != null && !simDescription.Household.IsActive && simDescription.CanBeKilledOnJob)
+            if (simDescription != null && !simDescription.Household.IsActive && CanKillSim(simDescription))
                 return true;
 
             return false;
@@ -137,6 +137,8 @@ namespace Sims3.Gameplay.StoryProgression
         /// </summary>
         public static void KillSimExecute(SimDescription target)
         {
+            if (target == null)
+                return;
             List<SimDescription.DeathType> deathPool =
                 new List<SimDescription.DeathType>(new SimDescription.DeathType[]
                     {
