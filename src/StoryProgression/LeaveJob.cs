@@ -45,13 +45,13 @@ namespace Sims3.Gameplay.StoryProgression
                 if (actionParams.ActionKey == kQuitJobTeen)
                     return new LeaveJob(tuning, CASAgeGenderFlags.Teen, LeaveType.Quit, actionParams);
                 else if (actionParams.ActionKey == kQuitJobAdult)
-                    return new LeaveJob(tuning, CASAgeGenderFlags.YoungAdult, LeaveType.Quit, actionParams);
+                    return new LeaveJob(tuning, CASAgeGenderFlags.YoungAdult | CASAgeGenderFlags.Adult, LeaveType.Quit, actionParams);
                 else if (actionParams.ActionKey == kQuitJobElder)
                     return new LeaveJob(tuning, CASAgeGenderFlags.Elder, LeaveType.Quit, actionParams);
                 else if (actionParams.ActionKey == kGetFiredTeen)
                     return new LeaveJob(tuning, CASAgeGenderFlags.Teen, LeaveType.Fired, actionParams);
                 else if (actionParams.ActionKey == kGetFiredAdult)
-                    return new LeaveJob(tuning, CASAgeGenderFlags.YoungAdult, LeaveType.Fired, actionParams);
+                    return new LeaveJob(tuning, CASAgeGenderFlags.YoungAdult | CASAgeGenderFlags.Adult, LeaveType.Fired, actionParams);
                 else if (actionParams.ActionKey == kGetFiredElder)
                     return new LeaveJob(tuning, CASAgeGenderFlags.Elder, LeaveType.Fired, actionParams);
                 else if (actionParams.ActionKey == kRegireElder)
@@ -75,8 +75,8 @@ namespace Sims3.Gameplay.StoryProgression
 
             public bool IsValid(SimDescription sim)
             {
-                // Age is tested as a bit mask; only the one age flag set by the factory matches,
-                // so "Adult" keys pick young adults only.
+                // Age is tested as a bit mask; any age flag set by the factory matches,
+                // so "Adult" keys pick young adults and adults.
                 if (((sim.Age & mAge) != 0))
                 {
                     if ((sim.CareerManager != null) && (sim.CareerManager.OccupationAsCareer != null))
