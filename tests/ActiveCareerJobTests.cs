@@ -32,16 +32,20 @@ namespace Start.Tests
             Assert.Contains("CareerLevels:Stylist1_Description", output);
         }
 
-        // Adam joins the stylists at the salon, goes home by himself, and the player has him and his family eat, each from
-        // his own inventory, at 17:00 and 06:00 (the lot has no fridge), and sends him to a bed bought for the night (else,
-        // exhausted, he passes out through Tuesday morning); on Tuesday the player sends him back to the salon,
-        // where a stranger the sim finder found visits and Adam greets her (they never met), so she may be his client: the player sends him to the salon's job and to the
-        // styling station, where he colours her hair in the stylist's CAS; the job is done, paid, and he is promoted.
+        // Adam joins the stylists at the salon, goes home by himself, and the player has him and his family eat, each
+        // from his own inventory, at 17:00 and 06:00 (the lot has no fridge), and sends him to a bed bought for the
+        // night (else, exhausted, he passes out through Tuesday morning); on Tuesday the player sends him back to the
+        // salon, where a stranger the sim finder found visits and Adam greets her (they never met), so she may be his
+        // client: the player sends him to the salon's job and to the styling station, where he colours her hair in the
+        // stylist's CAS; the job is done, paid, and he is promoted. Re-seeded with seed 2 after the boot, where the
+        // stranger comes by 07:00 and Adam greets her at 08:00 (under seed 1, since the social commodity changes are
+        // interpolated and story progression's demographic weights differ, she comes only after 13:00, so at 08:00 she
+        // is not in reach).
         [Fact]
         public void AdamGivesHisClientAMakeoverAtTheStylingStation()
         {
             string client = "Gameplay/SimNames/FemaleName:Name0";
-            string output = Game.Play(0f, "buy Mailbox 11 11", "buy StylingStation 16 96", "answer yes", "pick Adam JoinStylistActiveCareer Salon",
+            string output = Game.Play(0f, "seed 2", "buy Mailbox 11 11", "buy StylingStation 16 96", "answer yes", "pick Adam JoinStylistActiveCareer Salon",
                 "run 9", "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican",
                 "pick Beth EatMorsel Pemmican", "pick Cleo EatMorsel Pemmican", "buy Bed 20 14", "pick Adam BedSleep Bed", "run 13",
                 "buy Pemmican Adam", "buy Pemmican Beth", "buy Pemmican Cleo", "pick Adam EatMorsel Pemmican", "pick Beth EatMorsel Pemmican",

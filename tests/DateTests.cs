@@ -7,14 +7,15 @@ namespace Start.Tests
     public class DateTests
     {
         // In the evening Beth visits the Mosses and flirts with Dan. "Lets Go On Date" is offered, and still passes the
-        // queue's test when its turn comes, only while their talk is romantic (GroupingSituation.CanGoOnDate): each social
-        // of either sim sets the context anew. The player asks every three minutes for an hour from the flirt; re-seeded
-        // with seed 10 (under seed 9, since the boot's startup draws moved the course, the three asks that queue find the
-        // talk no longer romantic at their turn), Beth's asks from 19:05 queue and Dan takes one by 19:11; the date begins.
+        // queue's test when its turn comes, only while their talk is romantic (GroupingSituation.CanGoOnDate): each
+        // social of either sim sets the context anew. The player asks every three minutes for an hour from the flirt;
+        // re-seeded with seed 14 (under seed 10, since the social commodity changes are interpolated and story
+        // progression's demographic weights differ, the asks of 19:02 and 19:50 queue but start no date), Beth's ask of
+        // 19:05 queues and Dan takes it by 19:11; the date begins.
         [Fact]
         public void BethAsksDanOnADateAndTheDateStarts()
         {
-            List<string> actions = new List<string> { "seed 10", "run 10", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
+            List<string> actions = new List<string> { "seed 14", "run 10", "cancel Beth", "pick Beth VisitLot Neighbours", "run 1", "cancel Beth",
                 "pick Beth Flirt Dan" };
             for (int i = 0; i < 20; i++)
             {

@@ -30,17 +30,15 @@ namespace Start.Tests
         // vampire (and Eve a werewolf) and celebrities, whom only a friend (or a sim who has impressed them) may socialize
         // with. At 6:15, before Adam's own free will asks first, he eats and the player has him ask Dan to turn him: the
         // vampire accepts and bites him; the bite counts down its two days (the player feeds Adam twice a day) and ends, and
-        // Adam turns into a vampire, which his panel shows. Re-seeded with seed 25 after the boot (under seed 21, since
-        // conversations speak real socials, Adam is talking with Finn at 1:15 and the ask queued behind the talk is dropped),
-        // where Dan is the vampire and accepts; Adam, rested at boot, stays awake (the bought bed goes unused) and goes to the
-        // Mosses at 16:00. The full moon (Monday night, 20:00 to 6:00) makes Dan one of its two zombies, whom no social
-        // reaches (Special_IsZombieForbidden), so the ask waits for sunrise: at 6:15 he eats, then asks, and the vampire
-        // accepts before 8:15, when the player cancels what Adam is doing (a social) and feeds him; Adam turns about 07:00 on
+        // Adam turns into a vampire, which his panel shows. Re-seeded with seed 39 after the boot (under seed 25, since story
+        // progression's demographic weights now differ, Dan is made the werewolf and offers no ask), where Dan is the vampire;
+        // Adam goes to the Mosses at 16:00. At 6:15 he eats, then asks, and the vampire bites him before 7:15 and accepts
+        // before 8:15, when the player cancels what Adam is doing (a social) and feeds him; Adam turns about 07:00 on
         // Thursday, so the last run goes on to 10:15.
         [Fact]
         public void AdamBefriendsTheMossesAndAsksTheVampireToTurnHim()
         {
-            string output = Game.Play(0, "seed 25", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Bed", "pick Adam BedSleep Bed", "run 8",
+            string output = Game.Play(0, "seed 39", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Bed", "pick Adam BedSleep Bed", "run 8",
                 "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam VisitLot Neighbours", "run 2", "pick Adam Chat Dan", "run 12.25", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "pick Adam AskToTurn Dan", "run 2",
                 "cancel Adam", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 10",
                 "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 12", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "run 12",

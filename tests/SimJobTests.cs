@@ -91,11 +91,13 @@ namespace Start.Tests
         }
 
         // Cleo, a teen, greets Tess, a mean-spirited teen of a household placed from Create-a-Sim: at noon the snub
-        // manager's alarm (every 4 hours, from the post-world start-up) picks Tess, who snubs Cleo (seed 3).
+        // manager's alarm (every 4 hours, from the post-world start-up) picks Tess, who snubs Cleo (seed 15; under seed
+        // 3, since the social commodity changes are interpolated and story progression's demographic weights differ,
+        // the noon alarm starts no snub).
         [Fact]
         public void AMeanTeenSnubsTheSelectableTeenSheKnows()
         {
-            string output = Game.Play(0, "seed 3", "pick Cleo Chat Adam", "type aging push", "run 2", "mode cas",
+            string output = Game.Play(0, "seed 15", "pick Cleo Chat Adam", "type aging push", "run 2", "mode cas",
                 "casadd Adult Female", "casname Ada Gray", "casadd Teen Female", "casname Tess Gray", "castraits MeanSpirited",
                 "casdone", "mode edittown", "place Gray ForSale", "mode live", "pick Cleo VisitLot ForSale", "run 0.5",
                 "pick Cleo GreetFriendly Tess", "run 2.5");

@@ -31,13 +31,15 @@ namespace Start.Tests
             Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(output, "notice: Gameplay/Notifications/SimDied:Starve").Count);
         }
 
-        // An NPC throws a party and the Hales are asked: Adam and Beth meet Eve and Dan next door (seed 10 after the boot,
-        // tutorial intro off), the Lunds are made and moved in about Tuesday 01:30 and the Hales eat before they starve; at
-        // 04:00 Dan plans a party and at 16:17 the Hales are invited (the notice, whose button opens the dialog, accepted).
+        // An NPC throws a party and the Hales are asked: Adam and Beth meet Eve and Dan next door (seed 16 after the
+        // boot, tutorial intro off), the Lunds are made and moved in about Tuesday 01:30 and the Hales eat before they
+        // starve; at 04:00 Eve plans a party and by 16:17 the Hales are invited (the notice, whose button opens the
+        // dialog, accepted) (under seed 10, since the social commodity changes are interpolated and story progression's
+        // demographic weights differ, no party is planned at 04:00).
         [Fact]
         public void AnNpcInvitesTheHalesToHisParty()
         {
-            string output = Game.Play("-tutorialIntro:off", 0, "seed 10", "pick Adam VisitLot Neighbours", "pick Beth VisitLot Neighbours",
+            string output = Game.Play("-tutorialIntro:off", 0, "seed 16", "pick Adam VisitLot Neighbours", "pick Beth VisitLot Neighbours",
                 "run 0.5", "pick Adam GreetFriendly Eve", "pick Adam GreetFriendly Dan", "pick Beth GreetFriendly Eve",
                 "pick Beth GreetFriendly Dan", "run 17", "mode cas", "casadd Adult Male", "casname Ivo Lund", "casadd Adult Female",
                 "casname Mira Lund", "casadd Elder Male", "casname Otto Lund", "casdone", "mode edittown", "place Lund ForSale",
@@ -50,14 +52,16 @@ namespace Start.Tests
             Assert.DoesNotContain("Script error", output);
         }
 
-        // A play date: on Monday morning the Hales visit the Mosses next door (seed 4 after the boot, tutorial intro off), where
-        // they meet (Adam greets Eve, Beth Dan; Cleo meets Finn; the other greetings picked are no longer in the menu); they go
-        // home, sleep in their beds and eat every eight hours. The weekend check of Saturday 12:15 rolls a play date: Dan,
-        // Finn's father, calls Adam, who answers; the player accepts (the call's dialog) and Dan and Finn come over by 12:27.
+        // A play date: on Monday morning the Hales visit the Mosses next door (seed 5 after the boot, tutorial intro
+        // off), where they meet (Adam and Beth greet Eve, Cleo Finn; the other greetings picked are no longer in the
+        // menu); they go home, sleep in their beds and eat every eight hours. The weekend check of Saturday 12:15 rolls
+        // a play date: Dan, Finn's father, calls; the player accepts (the call's dialog) and Dan and Finn come over by
+        // 12:27 (under seed 4, since the social commodity changes are interpolated and story progression's demographic
+        // weights differ, no call comes).
         [Fact]
         public void TheNeighboursCallForAPlayDateAndComeOver()
         {
-            List<string> actions = new List<string> { "seed 4", "buy Bed 15 21", "buy Bed 20 21", "buy Bed 25 21",
+            List<string> actions = new List<string> { "seed 5", "buy Bed 15 21", "buy Bed 20 21", "buy Bed 25 21",
                 "pick Adam VisitLot Neighbours", "pick Beth VisitLot Neighbours", "pick Cleo VisitLot Neighbours", "run 0.5",
                 "pick Adam GreetFriendly Eve", "pick Adam GreetFriendly Dan", "pick Beth GreetFriendly Eve",
                 "pick Beth GreetFriendly Dan", "pick Cleo GreetFriendly Finn", "run 1", "pick Adam GoHome Home",

@@ -29,18 +29,21 @@ namespace Start.Tests
             Assert.Matches(@"> pick Adam VisitLot Neighbours\s+(wish offered[^\n]*\s+)?queued[\s\S]*event kGainCelebrityPoints \(Adam\)", output);
         }
 
-        // Re-seeded with seed 8 (with seed 1, since the full moon draws at moonrise, Dan's menu offers Adam no celebrity's
-        // greeting at 05:00; with seeds 2 and 6, since the socials name their own tests and conversations speak real socials,
-        // story progression's draws leave Dan's menu offering Adam only the ordinary greetings). Adam, who socializes all
-        // Monday without eating, is given the pemmican at 21:00 (he eats it) and is sent to one of three beds bought then,
-        // where he sleeps till 04:00. At 05:00 (before, it is too late to visit) he visits the Mosses, Dan a celebrity since 1:00, and,
-        // while Adam has not met Dan and Dan's menu offers him the celebrity's greeting and no chat, the player queues the
-        // greeting behind the visit. Dan is no more than a level above him and accepts: he is impressed (his notice), and now
-        // his menu offers Adam a chat.
+        // Re-seeded with seed 10 (with seed 1, since the full moon draws at moonrise, Dan's menu offers Adam no
+        // celebrity's greeting at 05:00; with seeds 2 and 6, since the socials name their own tests and conversations
+        // speak real socials, story progression's draws leave Dan's menu offering Adam only the ordinary greetings;
+        // with seed 8, since the social commodity changes are interpolated and story progression's demographic weights
+        // differ, Adam is still in a prank with Beth at 05:00 and, on the Mosses' lot by 06:00, meets Eve and Finn but
+        // does not greet Dan). Adam, who socializes all Monday without eating, is given the pemmican at 21:00 (he eats
+        // it) and is sent to one of three beds bought then, where he sleeps till 03:00. At 05:00 (before, it is too
+        // late to visit) he visits the Mosses, Dan a celebrity since 1:00, and, while Adam has not met Dan and Dan's
+        // menu offers him the celebrity's greeting and no chat, the player queues the greeting behind the visit. Dan is
+        // no more than a level above him and accepts: he is impressed (his notice), and now his menu offers Adam a
+        // chat.
         [Fact]
         public void AdamGreetsACelebrityWhoIsImpressedAndChatsWithHim()
         {
-            string output = Game.Play(0, "seed 8", "run 13", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Bed 18 14",
+            string output = Game.Play(0, "seed 10", "run 13", "buy Pemmican Adam", "pick Adam EatMorsel Pemmican", "buy Bed 18 14",
                 "buy Bed 22 14", "buy Bed 26 14", "pick Adam BedSleep Bed", "run 8", "pick Adam VisitLot Neighbours",
                 "pick Adam GreetCelebrity Dan", "run 1", "pick Adam Chat Dan");
             Assert.Matches(@"event kImpressedCelebritySim \(Adam\)", output);

@@ -86,12 +86,14 @@ namespace Start.Tests
             // his progress is committed, he walks to the moving van with his suitcase and the household is home again, with the
             // funds it came back with (what the term cost taken), where his degrees panel shows the term's credit (one course a
             // day for a week at a passing grade) and his grade (in the seeded course an A).
-            // Re-seeded with seed 2 after the boot (with the boot's startup draws the seed 3 course no longer passes the term: he is
-            // exhausted all week, misses classes and fails; with seed 5 he starves). Since conversations speak real
+            // Re-seeded with seed 6 after the boot (under seed 2, since the social commodity changes are interpolated and story
+            // progression's demographic weights differ, he stops eating from Saturday and dies on Sunday, before the term ends;
+            // with the boot's startup draws the seed 3 course no longer passes the term: he is exhausted all week, misses
+            // classes and fails; with seed 5 he starves). Since conversations speak real
             // socials and last, Adam is often talking when a meal is picked and never eats it (he starved on Thursday): before each
             // meal the player cancels his running social (or his SocializeWith), so he eats; the tone lands in his class on
             // Tuesday, Wednesday and Friday, and he ends the term with an A.
-            List<string> actions = new List<string> { "seed 2", "answer ok", "answer Science", "answer yes", "pick Adam CallEnrollInUniversity PhoneCell", "run 16.7",
+            List<string> actions = new List<string> { "seed 6", "answer ok", "answer Science", "answer yes", "pick Adam CallEnrollInUniversity PhoneCell", "run 16.7",
                 "pick Adam VisitCommunityLot TownSquare", "run 0.25" };
             for (int i = 0; i < 20; i++)
             {

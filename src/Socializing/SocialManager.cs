@@ -772,17 +772,22 @@ namespace Sims3.Gameplay.Socializing
         {
             STCData data			= STCData.Get(stc);
             
-            // Three-band step lookup on the stage's tuning points: below X2 gives Y1, from X2 up
-            // to just below X3 gives Y2, and X3 or more gives Y3. X1 is not read here. With X2=20,
-            // X3=60, a current value of 45 returns Y2. Throws if the stage was never loaded,
+            // Piecewise-linear lookup on the stage's tuning points: below X1 gives Y1, from X1 up
+            // to just below X3 the value is interpolated between neighbouring points, and X3 or
+            // more gives Y3. With X2=20, X3=60, a current value of 40 returns midway between Y2
+            // and Y3. Throws if the stage was never loaded,
             // because Get returns null.
-            if (current < data.X2)
+            if (current < data.X1)
 		    {
 		        return data.Y1;
 		    }
+		    else if (current < data.X2)
+		    {
+		        return Lerp(data.X1, data.Y1, data.X2, data.Y2, current);
+		    }
 		    else if (current < data.X3)
 		    {
-		        return data.Y2;
+		        return Lerp(data.X2, data.Y2, data.X3, data.Y3, current);
 		    }
             
             return data.Y3;

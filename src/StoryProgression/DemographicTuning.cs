@@ -123,7 +123,7 @@ namespace Sims3.Gameplay.StoryProgression
 
         public float GetBucketWeight(int bucket)
         {
-            return 1 / mDataCurve.Points[bucket].y;
+            return 1 / mDataCurve.Points[bucket * 2].y;
         }
     }
 }
