@@ -39,7 +39,7 @@ namespace Sims3.Gameplay.StoryProgression
             {
                 // Prefer moving the selected sim. Fall back to moving the partner, whose household
                 // then gains the selected sim's partner.
-                if (CanRemoveSimFromHousehold(simDesc))
+                if (CanRemoveSimFromHousehold(simDesc) && simDesc.Partner.Household.CanAddSimDescriptionToHousehold(simDesc))
                 {
                     mSim = simDesc.SimDescriptionId;
                 }
@@ -132,7 +132,7 @@ namespace Sims3.Gameplay.StoryProgression
         public override bool IsValid()
         {
             SimDescription sim = SimDescription.Find(mSim);
-            return ((sim != null) && NotLivingWithPartner(sim));
+            return ((sim != null) && NotLivingWithPartner(sim) && CanRemoveSimFromHousehold(sim) && sim.Partner.Household.CanAddSimDescriptionToHousehold(sim));
         }
 
         /// <summary>
