@@ -695,7 +695,7 @@ namespace Sims3.Gameplay.StoryProgression
 
         /// <summary>
         /// Skips the daily queue and adds the article to the current edition right away, building
-        /// that edition first if the day has changed.
+        /// that edition first if the day has changed or there is none yet.
         /// </summary>
         public static void ForcePublishNews(string name, object data)
         {
@@ -1153,7 +1153,7 @@ namespace Sims3.Gameplay.StoryProgression
             int currentDay = (int)SimClock.ConvertFromTicks(SimClock.CurrentTime().Ticks, TimeUnit.Days);
             // Unlike the daily check, this compares for inequality, so a clock that moved
             // backwards also starts a fresh edition before the forced article is appended.
-            if (currentDay != mCurrentDay)
+            if (currentDay != mCurrentDay || mLatestEdition == null)
             {
                 PublishNewsInternal(currentDay);
             }
