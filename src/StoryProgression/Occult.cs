@@ -206,7 +206,7 @@ namespace Sims3.Gameplay.StoryProgression
 		}
 
 		/// <summary>
-		/// Only the presence of an id is checked here. The sim is not looked up again, so Execute
+		/// The id must be nonzero and the sim is looked up again, since Execute
 		/// relies on Find still returning it.
 		/// </summary>
 		public override bool IsValid()
@@ -216,7 +216,7 @@ namespace Sims3.Gameplay.StoryProgression
 				return false;
 			}
 
-			return true; 
+			return SimDescription.Find(mSimDescriptionId) != null;
 		}
 
 		public override void UpdateDemographics(IEnumerable<Demographics.Demographic> demographics)
@@ -275,7 +275,7 @@ namespace Sims3.Gameplay.StoryProgression
 		}
 
 		/// <summary>
-		/// Only a nonzero id is required. The sim is not looked up again before Execute.
+		/// A nonzero id is required, and the sim must still be found before Execute.
 		/// </summary>
 		public override bool IsValid()
 		{
@@ -284,7 +284,7 @@ namespace Sims3.Gameplay.StoryProgression
 				return false;
 			}
 
-			return true; 
+			return SimDescription.Find(mSimDescriptionId) != null;
 		}
 
 		public override void UpdateDemographics(IEnumerable<Demographics.Demographic> demographics)
@@ -343,7 +343,7 @@ namespace Sims3.Gameplay.StoryProgression
 		}
 
 		/// <summary>
-		/// Only a nonzero id is required. The sim is not looked up again before Execute.
+		/// A nonzero id is required, and the sim must still be found before Execute.
 		/// </summary>
 		public override bool IsValid()
 		{
@@ -352,7 +352,7 @@ namespace Sims3.Gameplay.StoryProgression
 				return false;
 			}
 
-			return true; 
+			return SimDescription.Find(mSimDescriptionId) != null;
 		}
 
 		public override void UpdateDemographics(IEnumerable<Demographics.Demographic> demographics)
@@ -411,7 +411,7 @@ namespace Sims3.Gameplay.StoryProgression
 		}
 
 		/// <summary>
-		/// Only a nonzero id is required. The sim is not looked up again before Execute.
+		/// A nonzero id is required, and the sim must still be found before Execute.
 		/// </summary>
 		public override bool IsValid()
 		{
@@ -420,7 +420,7 @@ namespace Sims3.Gameplay.StoryProgression
 				return false;
 			}
 
-			return true; 
+			return SimDescription.Find(mSimDescriptionId) != null;
 		}
 
 		public override void UpdateDemographics(IEnumerable<Demographics.Demographic> demographics)
@@ -479,7 +479,7 @@ namespace Sims3.Gameplay.StoryProgression
 		}
 
 		/// <summary>
-		/// Only a nonzero id is required. The sim is not looked up again before Execute.
+		/// A nonzero id is required, and the sim must still be found before Execute.
 		/// </summary>
 		public override bool IsValid()
 		{
@@ -488,7 +488,7 @@ namespace Sims3.Gameplay.StoryProgression
 				return false;
 			}
 
-			return true; 
+			return SimDescription.Find(mSimDescriptionId) != null;
 		}
 
 		public override void UpdateDemographics(IEnumerable<Demographics.Demographic> demographics)
