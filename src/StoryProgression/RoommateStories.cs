@@ -213,6 +213,7 @@ namespace Sims3.Gameplay.StoryProgression
 					{
 						Career career = RandomUtil.GetRandomObjectFromList(validCareers);
 						AcquireOccupationParameters occupationParams = new AcquireOccupationParameters(career.mCareerGuid, RandomUtil.GetRandomObjectFromList(career.Locations), false, false);
+						mSimDescription.AcquireOccupation(occupationParams);
 					}
 				}
 			}
