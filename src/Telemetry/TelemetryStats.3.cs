@@ -283,7 +283,8 @@ namespace Sims3.Gameplay.Telemetry
 
                     // R = rel count
                     // I = int tags
-                    Dictionary<SimDescription, Relationship> rels = dictAllRel[descHousehold];
+                    Dictionary<SimDescription, Relationship> rels = null;
+                    dictAllRel.TryGetValue(descHousehold, out rels);
                     int numRel = (rels == null) ? 0 : rels.Count;
 
                     LogTelemetryEvent(TelemetryGroupId.kResidency, "R:" + simIdAsHex + ":" + numRel);
