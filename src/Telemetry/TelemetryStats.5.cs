@@ -392,6 +392,8 @@ namespace Sims3.Gameplay.Telemetry
 					case InWorldState.SubState.CASStylistMode:
 					case InWorldState.SubState.CASTackMode:
 					case InWorldState.SubState.CASCollarMode:
+					case InWorldState.SubState.CASSurgeryFaceMode:
+					case InWorldState.SubState.CASSurgeryBodyMode:
 						mTimerCasMode.Stop();
 						break;
 
