@@ -1054,8 +1054,8 @@ namespace Sims3.Gameplay.ThoughtBalloons
 			{
 				return;
 			}
-			// The cooldown key is picked in order: icon string, then template object, then an
-			// invalid desc key, then any other valid thumbnail. A balloon matching none of these
+			// The cooldown key is picked in order: icon string, then template object, then a
+			// valid desc key, then any other valid thumbnail. A balloon matching none of these
 			// is not queued at all. The cooldown entry is added before the balloon is inserted, so
 			// a repeat of the same icon within kCooldownShort (10) is rejected.
 			if (bData.mCoolDown != ThoughtBalloonCooldown.Ignore)
@@ -1075,17 +1075,17 @@ namespace Sims3.Gameplay.ThoughtBalloons
 					{
 						return;
 					}
-					// The key is stored as the ThumbnailKey, while the lookup above checks for an
-					// ObjectGuid. IsInCoolDownList matches by exact key type.
-					coolDownKey = bData.mThumbnailKey;
+					// The key is stored as the ObjectGuid, matching the lookup above.
+					// IsInCoolDownList matches by exact key type.
+					coolDownKey = bData.mThumbnailKey.mTemplateObjectId;
 				}
-				else if (bData.mUseThumbnailKey && bData.mThumbnailKey.mDescKey == ResourceKey.kInvalidResourceKey)
+				else if (bData.mUseThumbnailKey && bData.mThumbnailKey.mDescKey != ResourceKey.kInvalidResourceKey)
 				{
 					if (IsInCoolDownList(bData.mThumbnailKey.mDescKey))
 					{
 						return;
 					}
-					coolDownKey = bData.mThumbnailKey;
+					coolDownKey = bData.mThumbnailKey.mDescKey;
 				}
 				else
 				{
