@@ -441,8 +441,11 @@ namespace Sims3.Gameplay.TimeTravel
 				{
 					// Unpack the time traveler sim description from the mini sim description.
 					timeTravelerMini = MiniSimDescription.Find( timeTravelerSimID );
-					timeTravelerSimDesc = timeTravelerMini.UnpackSimAndUpdateRel( false );
-					timeTravelerSimDesc.OccultManager.RestoreOccultIfNecessary();
+					if(timeTravelerMini != null)
+					{
+						timeTravelerSimDesc = timeTravelerMini.UnpackSimAndUpdateRel( false );
+						timeTravelerSimDesc.OccultManager.RestoreOccultIfNecessary();
+					}
 				}
 			}
 			else
