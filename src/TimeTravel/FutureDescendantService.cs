@@ -523,15 +523,15 @@ namespace Sims3.Gameplay.TimeTravel
 					mHouseholdName = FutureDescendantService.LocalizeString(false, "DescendantHouseholdId", name);
 					newHousehold.Name = mHouseholdName;
 					mHouseholdId = newHousehold.HouseholdId;
-
-					// These are packed in the reverse order of unpacking, and only the sims this
-					// method unpacked.
-					if (instantiatedProgenitor2 && progenitor2 != null)
-						progenitor2.PackUpToMiniSimDescription();
-
-					if (instantiatedProgenitor1 && progenitor1 != null)
-						progenitor1.PackUpToMiniSimDescription();
 				}
+
+				// These are packed in the reverse order of unpacking, and only the sims this
+				// method unpacked.
+				if (instantiatedProgenitor2 && progenitor2 != null)
+					progenitor2.PackUpToMiniSimDescription();
+
+				if (instantiatedProgenitor1 && progenitor1 != null)
+					progenitor1.PackUpToMiniSimDescription();
 
 				return newHousehold;
 			}
@@ -1224,7 +1224,8 @@ namespace Sims3.Gameplay.TimeTravel
 								int householdWealthScore = 0;
 								if (Household.ActiveHousehold != null)
 								{
-									householdWealthScore = descendantHouseholdInfo.CalculateHouseholdWealthScore(Household.ActiveHousehold.CalculateTotalWorth() + Household.ActiveHousehold.RealEstateManager.GetValueOfAllProperties());
+									int familyWealthScore = FutureDescendantService.kUseActiveHouseholdHomeLotValue ? Household.ActiveHousehold.CalculateTotalWorth() : Household.ActiveHousehold.FamilyFunds;
+									householdWealthScore = descendantHouseholdInfo.CalculateHouseholdWealthScore(familyWealthScore + Household.ActiveHousehold.RealEstateManager.GetValueOfAllProperties());
 								}
 
 								// A notice is shown only when the worth crosses into a different
