@@ -85,8 +85,8 @@ namespace Sims3.Gameplay.TimeTravel
         }
 
         /// <summary>
-        /// The default holder is the time traveler. When none exists yet, one is requested only to
-        /// borrow its id and then disposed, leaving the id set but the description gone.
+        /// The default holder is the time traveler. When none exists yet, one is made and packed up
+        /// to its mini description, which the service unpacks when the traveler is next requested.
         /// </summary>
         protected override void CreateRandomRecordHolderIfNecessary()
         {
@@ -100,18 +100,15 @@ namespace Sims3.Gameplay.TimeTravel
                     {
                         SimDescription travelerDesc = service.RequestTimeTravelerSimDesc(null);
                         mRecordHolderId = travelerDesc.SimDescriptionId;
-                        travelerDesc.Dispose(true, true, true);
+                        travelerDesc.PackUpToMiniSimDescription();
                     }
-                    else
+                    else if (SimDescription.GetIMiniSimDescription(timeTravelerId) != null)
                     {
                         mRecordHolderId = timeTravelerId;
                         return;
                     }
                 }
-                else
-                {
-                    base.CreateRandomRecordHolderIfNecessary();
-                }
+                base.CreateRandomRecordHolderIfNecessary();
             }
         }
 
