@@ -75,8 +75,8 @@ namespace Sims3.Gameplay.Tuning
 
 		/// <summary>
 		/// Replays a flattened entry list into baseObject. An entry with mSubEntries of N owns the
-		/// next N entries, which tune the object read from that member, so index skips them after
-		/// the recursive call. For example, entries [A(sub 2), a1, a2, B] tune a1 and a2 on A's
+		/// next N entries, which tune the object read from that member, so index skips them even
+		/// when the member fails to resolve. For example, entries [A(sub 2), a1, a2, B] tune a1 and a2 on A's
 		/// value, then set A, then B.
 		/// </summary>
 		static void TuneObject (object baseObject, List<TuningEntry> tuningEntries, int index, int limit)
@@ -85,6 +85,8 @@ namespace Sims3.Gameplay.Tuning
 			{
 				TuningEntry tuneData = tuningEntries[index++];
 				object value = tuneData.mData;
+				int subIndex = index;
+				index += tuneData.mSubEntries;
 
 				// A member that no longer resolves or rejects its value is skipped silently, and
 				// the remaining entries still apply.
@@ -98,8 +100,7 @@ namespace Sims3.Gameplay.Tuning
 							value = pi.GetValue(baseObject, null);
 							// The nested value is fetched, tuned in place and then written back,
 							// so value-type members such as structs keep their changes.
-							TuneObject(value, tuningEntries, index, index + tuneData.mSubEntries);
-							index += tuneData.mSubEntries;
+							TuneObject(value, tuningEntries, subIndex, subIndex + tuneData.mSubEntries);
 						}
 
 						pi.SetValue(baseObject,value,null);
@@ -110,8 +111,7 @@ namespace Sims3.Gameplay.Tuning
 						if (tuneData.mSubEntries > 0)
 						{
 							value = fi.GetValue(baseObject);
-							TuneObject(value, tuningEntries, index, index + tuneData.mSubEntries);
-							index += tuneData.mSubEntries;
+							TuneObject(value, tuningEntries, subIndex, subIndex + tuneData.mSubEntries);
 						}
 
 						fi.SetValue(baseObject,value);
@@ -227,7 +227,7 @@ namespace Sims3.Gameplay.Tuning
 						{
 							// Tuning begins at the root's first child element, which is where this
 							// code looks up each member by name.
-							TryMemberData(xmldoc, mi, (XmlElement)xmldoc.DocumentElement.FirstChild, null, ref xmlUpdated);
+							TryMemberData(xmldoc, mi, xmldoc.DocumentElement.SelectSingleNode("*") as XmlElement, null, ref xmlUpdated);
 						}
 					}
 				}
@@ -314,9 +314,12 @@ namespace Sims3.Gameplay.Tuning
 					//get the field value from the xml
 					if (childElement != null)
 					{
-						// When there is no element here, val stays empty, and a Convert call on it
-						// throws, so the member is skipped.
 						val = childElement.GetAttribute("value");
+					}
+					else
+					{
+						// When there is no element here, the member is skipped.
+						return;
 					}
 
 					object data = null;
@@ -351,17 +354,16 @@ namespace Sims3.Gameplay.Tuning
 					}
 					else if ((flags & ReflectionTypeFlags.Enum) > 0)
 					{
-						// When the parse fails, data stays null and null is still assigned to the
-						// member.
-						Gameplay.Utilities.ParserFunctions.TryParseEnumType(dataType, val, out data, true);
+						// When the parse fails, the member is skipped.
+						if (!Gameplay.Utilities.ParserFunctions.TryParseEnumType(dataType, val, out data, true))
+							return;
 					}
 					else if ((flags & ReflectionTypeFlags.ElementArray) > 0)
 					{
 						if (dataType.GetArrayRank() > 1)
 							return;
 						// Arrays are comma-separated and empty items are dropped, so "1, ,2" gives
-						// two elements. An enum item that fails to parse leaves its slot at the
-						// element type's default value.
+						// two elements. An item that fails to parse skips the member.
 						string[] vals = val.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
 						Array dataArr = null;
 						dataArr = Array.CreateInstance(arrayType, vals.Length);
@@ -399,10 +401,9 @@ namespace Sims3.Gameplay.Tuning
 							else if ((arrayFlags & ReflectionTypeFlags.Enum) > 0)
 							{
 								object enumData;
-								if (Gameplay.Utilities.ParserFunctions.TryParseEnumType(arrayType, vals[i], out enumData, true))
-								{
-									dataArr.SetValue(enumData, i);
-								}
+								if (!Gameplay.Utilities.ParserFunctions.TryParseEnumType(arrayType, vals[i], out enumData, true))
+									return;
+								dataArr.SetValue(enumData, i);
 							}
 							else
 							{
