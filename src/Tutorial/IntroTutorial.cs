@@ -250,7 +250,7 @@ namespace Sims3.Gameplay.Tutorial
 					sSimsRemovedFromHousehold.Add(sim);
 					// The sim is reset, taken out of the household, has its motive decay frozen
 					// and is removed from the world. It keeps its idle state machine until the
-					// tutorial ends.
+					// family is brought back.
 					sim.SetObjectToReset();
 					household.RemoveSim(sim);
 					sim.Motives.FreezeDecayEverythingExcept(new CommodityKind[0]);
@@ -447,6 +447,10 @@ namespace Sims3.Gameplay.Tutorial
 
 			if (sSimIdleMachines != null)
 			{
+				foreach (StateMachineClient idleMachine in sSimIdleMachines)
+				{
+					idleMachine.Dispose();
+				}
 				sSimIdleMachines = null;
 			}
 
