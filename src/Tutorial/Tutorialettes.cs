@@ -122,7 +122,7 @@ namespace Sims3.Gameplay.Tutorial
 			foreach (XmlDbRow row in table.Rows)
 			{
 				ProductVersion version2;
-				row.TryGetEnum<ProductVersion>("EPValid", out version2, ProductVersion.EP1);
+				row.TryGetEnum<ProductVersion>("EPValid", out version2, ProductVersion.BaseGame);
 				// Every row, page rows included, is skipped when its own EPValid pack is not
 				// installed.
 				if (GameUtils.IsInstalled(version2))
