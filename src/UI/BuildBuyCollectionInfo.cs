@@ -119,6 +119,7 @@ namespace Sims3.Gameplay.UI
                 {
                     AddCollectionData(info);
                 }
+                mCollectionData.Sort(SortByCollectionName);
             }
         }
 
