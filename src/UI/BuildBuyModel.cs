@@ -104,8 +104,9 @@ namespace Sims3.Gameplay.UI
             UserToolUtils.UserToolGeneric(201, new ResourceKey(0L, 0, 0));
             if (PlumbBob.SelectedActor != null && PlumbBob.SelectedActor.Household != null)
             {
-                // This subscription is undone only through ExitMode or ExitBlueprintMode; entering
-                // twice without exiting would add the handler twice.
+                // This subscription is undone only through ExitMode or ExitBlueprintMode; removing
+                // before adding keeps a single subscription when entering again without exiting.
+                PlumbBob.SelectedActor.Household.FamilyFundsChanged -= new Household.FamilyFundsChangedCallback(this.OnFamilyFundsChanged);
                 PlumbBob.SelectedActor.Household.FamilyFundsChanged += new Household.FamilyFundsChangedCallback(this.OnFamilyFundsChanged);
             }
             // Sends the current funds to listeners right away. The arguments are ignored because
@@ -332,6 +333,7 @@ namespace Sims3.Gameplay.UI
             UserToolUtils.UserToolGeneric(202, new ResourceKey(0L, 0, 0));
             if (PlumbBob.SelectedActor != null && PlumbBob.SelectedActor.Household != null)
             {
+                PlumbBob.SelectedActor.Household.FamilyFundsChanged -= new Household.FamilyFundsChangedCallback(this.OnFamilyFundsChanged);
                 PlumbBob.SelectedActor.Household.FamilyFundsChanged += new Household.FamilyFundsChangedCallback(this.OnFamilyFundsChanged);
             }
             this.mIsInShopMode = false;
