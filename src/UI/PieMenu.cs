@@ -186,6 +186,7 @@ namespace Sims3.Gameplay.UI
             // A fresh tree is built on every call, replacing the one that the destruction handler
             // and menu code read.
             sMenuTree = new MenuTree();
+            sCreatorObject = scriptObject;
 
             int numSatisfiedInteractions = 0;
             foreach (InteractionObjectPair iop in interactions)
