@@ -386,11 +386,11 @@ namespace Sims3.Gameplay.UI
 						{
 							flag = true;
 							// If the loop can no longer yield, it stops waiting and records a
-							// reset, but the loop ends without carrying that reset out.
+							// reset, which the next pass of the loop carries out.
 							if (!Simulator.CheckYieldingContext(false))
 							{
 								mNextAction = ScriptErrorWindow.NextAction.kResetSim;
-								break;
+								continue;
 							}
 							else
 							{
