@@ -29,6 +29,14 @@ namespace Start.Tests
             Assert.Matches("> load Nowhere\n(  [^\n]*\n)*?  loading: False\n  no save named Nowhere: still at the main menu\n", loaded);
         }
 
+        // A name typed with the extension in capitals is saved and loaded under that one name.
+        [Fact]
+        public void ASaveNamedWithItsExtensionInCapitalsLoads()
+        {
+            string output = Game.Play(0, "save Town.SIMS3", "load Town.SIMS3").Replace("\r", "");
+            Assert.Matches("> load Town.SIMS3\n  loading: True\n", output);
+        }
+
         // Saved and loaded at 09:00, before the neighbours' welcome wagon sets out: its start alarm comes back with what it
         // calls, and Dan and Eve still walk over and ring.
         [Fact]

@@ -479,11 +479,11 @@ namespace Sims3.Gameplay.UI
                                 if (errorCode == LoadSaveManager.eLoadSaveErrorCode.Success)
                                 {
                                     saveFileName = Info.ID;
-                                    // This call's result is discarded, so the check below is
-                                    // case-sensitive. An ID ending in ".SIMS3" will get a second
-                                    // extension appended.
+                                    // This call's result is discarded, but the check below
+                                    // ignores case, so an ID ending in ".SIMS3" keeps its
+                                    // single extension.
                                     saveFileName.ToLower();
-                                    if (!saveFileName.EndsWith(".sims3"))
+                                    if (!saveFileName.EndsWith(".sims3", true, null))
                                     {
                                         saveFileName += ".sims3";
                                     }
