@@ -362,8 +362,9 @@ namespace Sims3.Gameplay
             {
                return;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+               System.Console.WriteLine(ToString() + ": " + e.ToString());
             }
             finally
             {
