@@ -53,7 +53,7 @@ namespace Sims3.Gameplay.Utilities
         public void Add(Vector2 point)
         {
             // An existing x has its y replaced; x order stays the same, so no resort is done, and
-            // min and max are not recomputed either.
+            // only min and max y are recomputed.
             int index = IndexOfX(point.x);
             if (index == -1)
             {
@@ -64,6 +64,8 @@ namespace Sims3.Gameplay.Utilities
             else
             {
                 m_points[index] = point;
+                SetMinY();
+                SetMaxY();
             }
         }
 
