@@ -101,7 +101,11 @@ namespace Sims3.Gameplay.Utilities
 
 		public static string LocalizeString(bool isFemale, string entryKey, params object[] parameters)
 		{
-			string localizedString = FindString(isFemale, false, entryKey, parameters);
+			string localizedString;
+			if (!GetLocalizeSpeciesString(ref entryKey, out localizedString, parameters))
+			{
+				localizedString = FindString(isFemale, false, entryKey, parameters);
+			}
 			var locGenderType = (LocGenderType)(isFemale ? 1 : 0);
 			return FillInTokens(locGenderType, entryKey, localizedString, parameters);
 		}
@@ -121,11 +125,15 @@ namespace Sims3.Gameplay.Utilities
 					locGenderTypeValue += 1 << i;
 				}
 			}
-			string localizedString = FindString(
-				isFemale[0],
-				isFemale.Length > 1 ? isFemale[1] : false,
-				entryKey,
-				parameters);
+			string localizedString;
+			if (!GetLocalizeSpeciesString(ref entryKey, out localizedString, parameters))
+			{
+				localizedString = FindString(
+					isFemale[0],
+					isFemale.Length > 1 ? isFemale[1] : false,
+					entryKey,
+					parameters);
+			}
 
 			return FillInTokens((LocGenderType)locGenderTypeValue, entryKey, localizedString, parameters);
 		}
