@@ -258,7 +258,7 @@ namespace Sims3.Gameplay.Utilities
                         }
                     }
                 }
-                else if (ownerSim.LotCurrent == lot && IsThisSimAnAcceptedDate(simDescId))
+                else if (ownerSim != null && ownerSim.LotCurrent == lot && IsThisSimAnAcceptedDate(simDescId))
                 {
                     dateSim = sim;
                 }
@@ -774,7 +774,7 @@ namespace Sims3.Gameplay.Utilities
 
         public static OnlineDatingProfile GetProfileForSim(Sim s)
         {
-            if (!IsActive)
+            if (!IsActive || !SimHasProfile(s.SimDescription.SimDescriptionId))
             {
                 return null;
             }
@@ -808,13 +808,13 @@ namespace Sims3.Gameplay.Utilities
         {
             OnlineDatingProfile profileActor = OnlineDatingManager.GetProfileForSim(actor);
 
+            // Succeeds unless the actor's profile is lying enough for rejection. An actor without
+            // a profile has told no lies; only a manager that isn't running means failure.
             if (profileActor == null)
             {
-                return false;
+                return IsActive;
             }
 
-            // Succeeds unless the actor's profile is lying enough for rejection. No profile means
-            // failure.
             return !profileActor.IsLyingEnoughForRejection();
         }
 
