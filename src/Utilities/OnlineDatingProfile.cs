@@ -204,8 +204,8 @@ namespace Sims3.Gameplay.Utilities
 		private void SetDefaults()
 		{
 			mTraits = new List<ITraitEntryInfo>();
-			// Hidden traits are left out of the profile, yet IsLyingAboutTraits checks the full
-			// list, so a sim with a hidden trait always counts as lying about traits.
+			// Hidden traits are left out of the profile, and IsLyingAboutTraits skips them as
+			// well, so a hidden trait alone never counts as lying about traits.
 			foreach (Trait trait in mSimDescription.TraitManager.List)
 			{
 				if (!trait.IsHidden)
@@ -378,7 +378,7 @@ namespace Sims3.Gameplay.Utilities
 		{
 			foreach (Trait trait in mSimDescription.TraitManager.List)
 			{
-				if (!mTraits.Contains(trait))
+				if (!trait.IsHidden && !mTraits.Contains(trait))
 					return true;
 			}
 			return false;
