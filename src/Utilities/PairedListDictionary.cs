@@ -130,7 +130,7 @@ namespace Sims3.Gameplay.Utilities
             int num = mKeys.IndexOf(item.Key);
             if (num != -1)
             {
-                if (mValues[num].Equals(item.Value))
+                if (EqualityComparer<TValue>.Default.Equals(mValues[num], item.Value))
                 {
                     return true;
                 }
@@ -200,7 +200,7 @@ namespace Sims3.Gameplay.Utilities
             int num = mKeys.IndexOf(item.Key);
             if (num != -1)
             {
-                if (mValues[num].Equals(item.Value))
+                if (EqualityComparer<TValue>.Default.Equals(mValues[num], item.Value))
                 {
                     mKeys.RemoveAt(num);
                     mValues.RemoveAt(num);
