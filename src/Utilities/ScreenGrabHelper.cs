@@ -168,6 +168,10 @@ namespace Sims3.Gameplay.Utilities
 				ScreenGrabHelper.sSkill = null;
 				ScreenGrabHelper.sCamera = null;
 				ScreenGrabHelper.sTempScreenGrab = null;
+				if (ScreenGrabHelper.sData != null && Simulator.CurrentTask.IsValid && ScreenGrabHelper.sData.mCurrentTask == Simulator.CurrentTask)
+				{
+					ScreenGrabHelper.sData = null;
+				}
 				GameStates.EnableQuit();
 			}
 			return result;
@@ -527,6 +531,10 @@ namespace Sims3.Gameplay.Utilities
 						bestScore = pair.Value.Score;
 						subject = pair.Key;
 					}
+				}
+				if (scoreResult == null)
+				{
+					break;
 				}
 				if (scoreResult != null)
 				{
