@@ -554,11 +554,11 @@ namespace Sims3.Gameplay.Utilities
                     StringBuilder sb = new StringBuilder();
                     sb.Append("Sim name ");
                     sb.Append(simulatingSim);
-                    // LotCurrent is dereferenced without a check, so a Sim or object with no
-                    // current lot throws here.
+                    // LotCurrent is null for a Sim or object with no current lot, such as one held
+                    // in an inventory.
                     sb.AppendFormat(" guid: {0:x} currently on lot #{1}: ", simulatingSim.ObjectId,
-                                    simulatingSim.LotCurrent.LotId);
-                    sb.Append(simulatingSim.LotCurrent.Name);
+                                    simulatingSim.LotCurrent != null ? (object)simulatingSim.LotCurrent.LotId : "none");
+                    sb.Append(simulatingSim.LotCurrent != null ? simulatingSim.LotCurrent.Name : "");
                     return sb.ToString();
                 }
                 else
@@ -567,7 +567,7 @@ namespace Sims3.Gameplay.Utilities
                     sb.Append("Simulating Object ");
                     sb.Append(mSimulatingObject.GetType().FullName);
                     sb.AppendFormat(", guid:{0:x} on lot#{1}", mSimulatingObject.ObjectId,
-                                    mSimulatingObject.LotCurrent.LotId);
+                                    mSimulatingObject.LotCurrent != null ? (object)mSimulatingObject.LotCurrent.LotId : "none");
                     return sb.ToString();
                 }
             }
