@@ -305,9 +305,9 @@ namespace Sims3.Gameplay.Utilities
 		{
 			long ticks = ConvertToTicks(DayToInt(day), TimeUnit.Days);
 			ticks += ConvertToTicks(hours24, TimeUnit.Hours);
-			// The simulator tick count is subtracted so that CurrentTicks equals the requested day
-			// and hour right now rather than at tick zero.
-			StartTime = new DateAndTime(ticks - sSimTickCnt);
+			// The simulator tick count and skipped time are subtracted so that CurrentTicks equals
+			// the requested day and hour right now rather than at tick zero.
+			StartTime = new DateAndTime(ticks - sSimTickCnt - sTicksAdvanced);
 		}
 
 		public static void AddOneHour()
