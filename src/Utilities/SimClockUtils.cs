@@ -189,9 +189,9 @@ namespace Sims3.Gameplay.Utilities
 
 					SimClock.TicksAdvanced += kInitialTicks;
 
-					// Alarms are shifted by CurrentTicks plus the jump, not by the jump alone as
-					// in the other travel branch.
-					AlarmManager.FixLoadAlarms(SimClock.CurrentTicks + kInitialTicks);
+					// Alarms are shifted by CurrentTicks, which already includes the jump, as in
+					// the other travel branch.
+					AlarmManager.FixLoadAlarms(SimClock.CurrentTicks);
 				}
 				else if (GameUtils.IsUniversityWorld())
 				{
