@@ -134,12 +134,19 @@ namespace Sims3.Gameplay.Utilities
             grabKey = ResourceKey.kInvalidResourceKey;
             hitExitReason = false;
         
-            // CleanUp also runs after a failed Init, because Init may already have changed game
-            // speed, loaded the layout or hooked triggers before it failed. When the helper is
-            // already in use, this call also ends the running session's in-use state.
-            if ( sIsVideoGrabHelperInUse || !Init( actor, maxRecordTimeInSeconds))
+            // CleanUp also runs after Init fails past its early checks, because Init may already
+            // have changed game speed, loaded the layout or hooked triggers before it failed.
+            // When the helper is already in use, the running session is left alone.
+            if ( sIsVideoGrabHelperInUse)
             {
-                CleanUp();
+                return false;
+            }
+            if (!Init( actor, maxRecordTimeInSeconds))
+            {
+                if (sIsVideoGrabHelperInUse)
+                {
+                    CleanUp();
+                }
                 return false;
             }
 
