@@ -254,6 +254,12 @@ namespace Sims3.Gameplay.Visa
                 {
                     Sim sim = mCarTravelers[i].CreatedSim;
 
+                    if (mReturningFromWorld == WorldType.University)
+                    {
+                        ActiveTopic.AddToSim(sim, 
+                            "Attended University");
+                    }
+
                     // The first traveler leads; every later one is placed at the same spot and
                     // becomes a follower.
                     if (primarySim == null)
@@ -268,9 +274,6 @@ namespace Sims3.Gameplay.Visa
                     }
                     else
                     {
-                        ActiveTopic.AddToSim(sim, 
-                            "Attended University");
-
                         // So it does not look like the Sim slowly drives away.
                         sim.SetPosition(startingPosition);
                         followers.Add(sim);
