@@ -877,7 +877,7 @@ namespace Sims3.Gameplay.WorldBuilderUtil
 
 	    // Parse Xml relationship information by accessing row entries in the
 	    // XmlDbTable.
-	    for (int i = 1; i < relationshipTable.Rows.Count; i += 2)
+	    for (int i = 0; i + 1 < relationshipTable.Rows.Count; i += 2)
 	    {
 		string spreadSheetID_A = relationshipTable.Rows[i].GetString("ThisSimSpreadSheetID");
 		SimDescription simA;
