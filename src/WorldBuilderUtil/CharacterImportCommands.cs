@@ -860,11 +860,10 @@ namespace Sims3.Gameplay.WorldBuilderUtil
 				Relationship.RemoveSimDescriptionRelationships(simDescription);
 			}
 
-			// Row 0 is skipped and rows are read in pairs: each odd row holds the relationship
-			// states for one sim, and the row after it (i + 1) holds that sim's genealogy. With
-			// five rows, rows 1 and 3 are read, using rows 2 and 4 for genealogy. An even row
-			// count leaves the last row unread.
-			for (int i = 1; i < relationshipTable.Rows.Count; i += 2)
+			// Rows are read in pairs from row 0: each even row holds the relationship states for
+			// one sim, and the row after it (i + 1) holds that sim's genealogy. A trailing row
+			// with no partner row is left unread.
+			for (int i = 0; i + 1 < relationshipTable.Rows.Count; i += 2)
 			{
 				string simA = relationshipTable.Rows[i].GetString("ThisSimSpreadSheetID");
 
@@ -1347,8 +1346,10 @@ namespace Sims3.Gameplay.WorldBuilderUtil
 					}
 				}
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				StyledNotification.Format format = new StyledNotification.Format("nukecruftysims did not finish: " + e.Message, StyledNotification.NotificationStyle.kSystemMessage);
+				StyledNotification.Show(format);
 			}
 		}
 
