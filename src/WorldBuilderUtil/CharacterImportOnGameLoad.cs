@@ -467,7 +467,7 @@ namespace Sims3.Gameplay.WorldBuilderUtil
 				// Super stupid - but the problem is that the row order is determined by the order of the Sims as in this tab.
 				// And to get Genealogy correct, we first need to plough through all Sims and then revisit each of them again.
 				// For now, we'll just go for an alternate set of rows. 
-				for (int i = 1; i < rows.Count; i += 2)
+				for (int i = 0; i + 1 < rows.Count; i += 2)
 				{
 					SimDescriptionAttributes simDescAttr;
 					String simXSpreadsheetId = rows[i].GetString(kSimSpreadsheetUniqueId);
@@ -772,6 +772,8 @@ namespace Sims3.Gameplay.WorldBuilderUtil
 			}
 			catch (Exception)
 			{
+				Household.FindSuitableServiceAndTownieAccomodations();
+				ClearAllDictionaries();
 			}
 			finally
 			{
