@@ -245,26 +245,26 @@ namespace Sims3.Gameplay.Objects
 					return;
 				}
 			}
-			bool flag = false;
-			bool flag2 = false;
-			bool flag3 = false;
-			bool flag4 = false;
-			bool flag5 = false;
+			bool hasCaretaker = false;
+			bool hasChild = false;
+			bool hasPet = false;
+			bool caretakerAtHome = false;
+			bool childAtHome = false;
 			foreach (SimDescription current in household.AllSimDescriptions) {
 				if (current != simWhoDied) {
 					if (current.IsPet) {
-						flag3 = true;
+						hasPet = true;
 					} else if (current.ChildOrBelow) {
-						flag2 = true;
+						hasChild = true;
 						Sim createdSim = current.CreatedSim;
 						if ((createdSim != null) && (createdSim.LotCurrent == createdSim.LotHome)) {
-							flag5 = true;
+							childAtHome = true;
 						}
 					} else if (current.TeenOrAbove && ((current.DeathStyle == SimDescription.DeathType.None) || current.IsPlayableGhost)) {
-						flag = true;
-						Sim sim3 = current.CreatedSim;
-						if ((sim3 != null) && (sim3.LotCurrent == sim3.LotHome)) {
-							flag4 = true;
+						hasCaretaker = true;
+						Sim caretakerSim = current.CreatedSim;
+						if ((caretakerSim != null) && (caretakerSim.LotCurrent == caretakerSim.LotHome)) {
+							caretakerAtHome = true;
 						}
 					}
 				}
@@ -272,7 +272,7 @@ namespace Sims3.Gameplay.Objects
 			// No living teen-or-older member (or playable ghost), with children or pets left,
 			// means a social worker. Otherwise, a babysitter is called only when no caretaker is
 			// on the home lot but a child is.
-			if (!flag && (flag2 || flag3)) {
+			if (!hasCaretaker && (hasChild || hasPet)) {
 				// With no home lot there is nowhere to send a service, so the household is
 				// disposed and nothing is requested.
 				if (household.LotHome == null) {
@@ -288,7 +288,7 @@ namespace Sims3.Gameplay.Objects
 				if (instance != null) {
 					instance.MakeServiceRequest(household.LotHome, true, ObjectGuid.InvalidObjectGuid);
 				}
-			} else if (!flag4 && flag5) {
+			} else if (!caretakerAtHome && childAtHome) {
 				Babysitter babysitter = Babysitter.Instance;
 				if (babysitter != null) {
 					babysitter.MakeServiceRequest(household.LotHome, true, ObjectGuid.InvalidObjectGuid, true);

@@ -613,31 +613,31 @@ public partial class SeasonsManager : ScriptObject
 				mIsRegrowingLeaves = false;
 				// The fall timings are rescaled so that the later of leaf-end and colour-end lands
 				// at 0.5.
-				float num = Math.Max(kFallLeavesEndTime, kFallColorChangeEndTime);
+				float fallEnd = Math.Max(kFallLeavesEndTime, kFallColorChangeEndTime);
 				// With the defaults the divisor is 0.9. Colour is full at 0.5*0.5/0.9 ≈ 0.278.
-				float num2 = 0.5f * kFallColorChangeEndTime / num;
-				if (trackPosition < num2)
+				float colorEnd = 0.5f * kFallColorChangeEndTime / fallEnd;
+				if (trackPosition < colorEnd)
 				{
-					mColorSlider = trackPosition / num2;
+					mColorSlider = trackPosition / colorEnd;
 				}
 				else
 				{
 					mColorSlider = 1f;
 				}
 				// With the defaults, leaves start falling at ≈0.056 and are fully gone at 0.5.
-				float num3 = 0.5f * kFallLeavesStartTime / num;
-				float num4 = 0.5f * kFallLeavesEndTime / num;
-				if (trackPosition < num3)
+				float leavesStart = 0.5f * kFallLeavesStartTime / fallEnd;
+				float leavesEnd = 0.5f * kFallLeavesEndTime / fallEnd;
+				if (trackPosition < leavesStart)
 				{
 					mLeavesSlider = 0f;
 				}
-				else if (trackPosition >= num4)
+				else if (trackPosition >= leavesEnd)
 				{
 					mLeavesSlider = 1f;
 				}
 				else
 				{
-					mLeavesSlider = (trackPosition - num3) / (num4 - num3);
+					mLeavesSlider = (trackPosition - leavesStart) / (leavesEnd - leavesStart);
 				}
 			}
 			else

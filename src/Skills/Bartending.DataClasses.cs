@@ -156,16 +156,16 @@ public partial class Bartending : Skill
     /// </summary>
     public void AddData(XmlDbRow data)
     {
-      string text = data.GetString("AvailableDrinks");
-      if (!string.IsNullOrEmpty(text))
+      string drink = data.GetString("AvailableDrinks");
+      if (!string.IsNullOrEmpty(drink))
       {
-        mDrinks.Add(text);
+        mDrinks.Add(drink);
       }
 
-      string text2 = data.GetString("AvailableFood");
-      if (!string.IsNullOrEmpty(text2))
+      string food = data.GetString("AvailableFood");
+      if (!string.IsNullOrEmpty(food))
       {
-        mFoods.Add(text2);
+        mFoods.Add(food);
       }
     }
 

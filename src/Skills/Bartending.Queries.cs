@@ -920,23 +920,23 @@ namespace Sims3.Gameplay.Skills
 				{
 					target
 				});
-                string text = LocalizeString(target.IsFemale, "NameDrinkAfterDialogPrompt", new object[]
+                string prompt = LocalizeString(target.IsFemale, "NameDrinkAfterDialogPrompt", new object[]
 				{
 					target,
 					customDrinkData.Name
 				});
-                string text2 = StringInputDialog.Show(title, text, LocalizeString(target.IsFemale, "NameDrinkAfterDialogDefaultText", new object[]
+                string newName = StringInputDialog.Show(title, prompt, LocalizeString(target.IsFemale, "NameDrinkAfterDialogDefaultText", new object[]
 				{
 					target,
 					customDrinkData.Name
 				}), false, kCustomDrinkTitleMaximumLength);
                 // A cancelled or empty input falls back to the drink's current name.
-                if (string.IsNullOrEmpty(text2))
+                if (string.IsNullOrEmpty(newName))
                 {
-                    text2 = customDrinkData.Name;
+                    newName = customDrinkData.Name;
                 }
                 EventTracker.SendEvent(EventTypeId.kNamedDrinkAfter, SkillOwner.CreatedSim, target);
-                customDrinkData.NameAfter(target, text2);
+                customDrinkData.NameAfter(target, newName);
             }
         }
     }

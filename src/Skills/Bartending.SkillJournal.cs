@@ -126,8 +126,7 @@ namespace Sims3.Gameplay.Skills
 		{
 			/// <summary>
 			/// kQualityID, kMoodId and kIconID take the next values after kNameID (98642433 to
-			/// 98642435). The literal ids used below have to stay in step with these members and
-			/// with the layout.
+			/// 98642435).
 			/// </summary>
 			private enum ControlID
 			{
@@ -144,7 +143,7 @@ namespace Sims3.Gameplay.Skills
 			private const int kTooltipWinExportID = 1;
 
 			public DrinkTooltip(ThumbnailKey thumbKey, string localizedName, Quality quality, string preparedByName, IEnumerable<Ingredient> ingredients)
-				: base("DrinkTooltip", 1)
+				: base(kLayoutName, kTooltipWinExportID)
 			{
 				// If the layout failed to load there is no window to fill, and every child lookup
 				// below is skipped.
@@ -154,51 +153,51 @@ namespace Sims3.Gameplay.Skills
 				}
 				// A missing or differently typed child simply leaves that field unset, so a layout
 				// without one of these controls still shows.
-				if (mTooltipWindow.GetChildByID(98642435u, true) is Window window)
+				if (mTooltipWindow.GetChildByID((uint)ControlID.kIconID, true) is Window window)
 				{
 					(window.Drawable as ImageDrawable).Image = UIManager.GetThumbnailImage(thumbKey);
 					window.Invalidate();
 				}
-				if (mTooltipWindow.GetChildByID(98642432u, true) is Text text)
+				if (mTooltipWindow.GetChildByID((uint)ControlID.kNameID, true) is Text nameText)
 				{
-					text.Caption = localizedName;
+					nameText.Caption = localizedName;
 				}
-				if (mTooltipWindow.GetChildByID(98642434u, true) is Text text2)
+				if (mTooltipWindow.GetChildByID((uint)ControlID.kMoodId, true) is Text ingredientsText)
 				{
-					string text3 = null;
+					string ingredientNames = null;
 					if (ingredients != null)
 					{
 						// Ingredient names are chained pairwise through the separator string, so
 						// three ingredients X, Y, Z become Sep(Sep(X, Y), Z).
 						foreach (Ingredient ingredient in ingredients)
 						{
-							if (string.IsNullOrEmpty(text3))
+							if (string.IsNullOrEmpty(ingredientNames))
 							{
-								text3 = ingredient.GetLocalizedName();
+								ingredientNames = ingredient.GetLocalizedName();
 							}
 							else
 							{
-								text3 = LocalizeString("IngredientsSeparator", text3, ingredient.GetLocalizedName());
+								ingredientNames = LocalizeString("IngredientsSeparator", ingredientNames, ingredient.GetLocalizedName());
 							}
 						}
 					}
 					// No ingredients, or a null list, shows the regular-drink caption instead of
 					// an empty custom list.
-					text2.Caption = (string.IsNullOrEmpty(text3) ? LocalizeString("IngredientsRegular") : LocalizeString("IngredientsCustom", text3));
+					ingredientsText.Caption = (string.IsNullOrEmpty(ingredientNames) ? LocalizeString("IngredientsRegular") : LocalizeString("IngredientsCustom", ingredientNames));
 				}
-				if (mTooltipWindow.GetChildByID(124394398u, true) is Text text4)
+				if (mTooltipWindow.GetChildByID((uint)ControlID.kPreparedByID, true) is Text preparedByText)
 				{
-					text4.Caption = preparedByName;
+					preparedByText.Caption = preparedByName;
 				}
-				if (mTooltipWindow.GetChildByID(98642433u, true) is Text text5)
+				if (mTooltipWindow.GetChildByID((uint)ControlID.kQualityID, true) is Text qualityText)
 				{
 					// Indexing the colour table throws if a quality value has no entry in
 					// sQualityToTooltipColorHash.
-					text5.TextColor = QualityHelper.sQualityToTooltipColorHash[quality];
-					text5.Caption = Plant.GetQualityTooltipText(quality);
+					qualityText.TextColor = QualityHelper.sQualityToTooltipColorHash[quality];
+					qualityText.Caption = Plant.GetQualityTooltipText(quality);
 				}
 				// Autosizing runs last so that it measures the captions already set above.
-				if (mTooltipWindow.GetChildByID(98642442u, true) is AutosizeBaseController autosizeBaseController)
+				if (mTooltipWindow.GetChildByID((uint)ControlID.kAutoSizeController, true) is AutosizeBaseController autosizeBaseController)
 				{
 					autosizeBaseController.AutosizeFields();
 				}
@@ -594,12 +593,12 @@ namespace Sims3.Gameplay.Skills
 			{
 				if (Actor.SkillManager.GetSkill<Bartending>(SkillNames.Bartending) is Bartending bartending)
 				{
-					List<HeaderInfo> list = new List<HeaderInfo>();
-					list.Add(new HeaderInfo("Gameplay/Skills/Bartending:RecipeListName", "Gameplay/Skills/Bartending:RecipeListNameTooltip", 256));
-					list.Add(new HeaderInfo("Gameplay/Skills/Bartending:RecipeListQuality", "Gameplay/Skills/Bartending:RecipeListQualityTooltip", 92));
-					List<TabInfo> list2 = new List<TabInfo>();
-					TabInfo tabInfo = new TabInfo("shop_all_r2", LocalizeString("RecipeListTabAll"), new List<RowInfo>());
-					List<TabInfo> list3 = new List<TabInfo>();
+					List<HeaderInfo> headers = new List<HeaderInfo>();
+					headers.Add(new HeaderInfo("Gameplay/Skills/Bartending:RecipeListName", "Gameplay/Skills/Bartending:RecipeListNameTooltip", 256));
+					headers.Add(new HeaderInfo("Gameplay/Skills/Bartending:RecipeListQuality", "Gameplay/Skills/Bartending:RecipeListQualityTooltip", 92));
+					List<TabInfo> tabs = new List<TabInfo>();
+					TabInfo allTab = new TabInfo("shop_all_r2", LocalizeString("RecipeListTabAll"), new List<RowInfo>());
+					List<TabInfo> moodTabs = new List<TabInfo>();
 					// Builds one tab per mood enum value that IsMood accepts, in enum order. The
 					// index below depends on that order.
 					Array values = Enum.GetValues(typeof(DrinkMood));
@@ -607,10 +606,10 @@ namespace Sims3.Gameplay.Skills
 					{
 						if (IsMood(mood))
 						{
-							list3.Add(new TabInfo(GetIconNameForMood(mood), ProductVersion.EP3, GetLocalizedMoodNamePlural(mood), new List<RowInfo>()));
+							moodTabs.Add(new TabInfo(GetIconNameForMood(mood), ProductVersion.EP3, GetLocalizedMoodNamePlural(mood), new List<RowInfo>()));
 						}
 					}
-					list2.Add(tabInfo);
+					tabs.Add(allTab);
 					foreach (CustomDrinkData uniqueDrink in bartending.UniqueDrinks)
 					{
 						// Only drinks not yet named after someone are offered, so a drink is never
@@ -618,31 +617,31 @@ namespace Sims3.Gameplay.Skills
 						if (uniqueDrink.NamedAfterId == 0)
 						{
 							RowInfo rowInfo = CreateCustomDrinkUi(uniqueDrink, true);
-							tabInfo.RowInfo.Add(rowInfo);
+							allTab.RowInfo.Add(rowInfo);
 							if (IsMood(uniqueDrink.Mood))
 							{
 								// Maps a mood to its tab by value minus one. This assumes the
 								// accepted moods start at 1 and have no gaps, starting with
-								// WashWorry, so list3[0] is WashWorry.
-								list3[(int)(uniqueDrink.Mood - 1)].RowInfo.Add(rowInfo);
+								// WashWorry, so moodTabs[0] is WashWorry.
+								moodTabs[(int)(uniqueDrink.Mood - 1)].RowInfo.Add(rowInfo);
 							}
 						}
 					}
-					foreach (TabInfo item in list3)
+					foreach (TabInfo item in moodTabs)
 					{
 						// Mood tabs with no drinks are left out. The All tab is always shown, even
 						// when empty.
 						if (item.RowInfo.Count > 0)
 						{
-							list2.Add(item);
+							tabs.Add(item);
 						}
 					}
 					// Single selection (count 1). A cancel returns null or an empty list, and the
 					// interaction then fails without naming anything.
-					List<RowInfo> list4 = ObjectPickerDialog.Show(lockMenuWhileShowing: true, ModalDialog.PauseMode.PauseTask, LocalizeString("NameDrinkAfterHeader"), Sims3.Gameplay.Utilities.Localization.LocalizeString("Ui/Caption/ObjectPicker:OK"), Sims3.Gameplay.Utilities.Localization.LocalizeString("Ui/Caption/ObjectPicker:Cancel"), list2, list, 1, new Vector2(-1f, -1f), true);
-					if (list4 != null && list4.Count > 0)
+					List<RowInfo> selection = ObjectPickerDialog.Show(lockMenuWhileShowing: true, ModalDialog.PauseMode.PauseTask, LocalizeString("NameDrinkAfterHeader"), Sims3.Gameplay.Utilities.Localization.LocalizeString("Ui/Caption/ObjectPicker:OK"), Sims3.Gameplay.Utilities.Localization.LocalizeString("Ui/Caption/ObjectPicker:Cancel"), tabs, headers, 1, new Vector2(-1f, -1f), true);
+					if (selection != null && selection.Count > 0)
 					{
-						CustomDrinkData customDrinkData = (CustomDrinkData)list4[0].Item;
+						CustomDrinkData customDrinkData = (CustomDrinkData)selection[0].Item;
 						// The drink is renamed before the social plays. If ForceSocial fails, the
 						// name still stands.
 						bartending.NameDrinkAfter(Target, customDrinkData);

@@ -331,14 +331,14 @@ namespace Sims3.Gameplay.Telemetry
 		/// </summary>
 		private ListenerAction OnSimMountDismountHorse(Event e)
 		{
-            Sim sim = e.Actor as Sim;
-            Sim sim2 = e.TargetObject as Sim;
-            if (sim == null || sim2 == null)
+            Sim actor = e.Actor as Sim;
+            Sim target = e.TargetObject as Sim;
+            if (actor == null || target == null)
             {
 				return ListenerAction.Keep;
 			}
             // Nothing is timed unless at least one side is the active sim.
-            if (!sim.IsActiveSim && !sim2.IsActiveSim)
+            if (!actor.IsActiveSim && !target.IsActiveSim)
             {
 				return ListenerAction.Keep;
 			}

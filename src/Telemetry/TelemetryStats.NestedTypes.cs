@@ -113,7 +113,7 @@ namespace Sims3.Gameplay.Telemetry
             }
         }
         /// <summary>
-        /// Enm class to describe the planks of game.
+        /// Enum of the game's modes.
         /// </summary>
         enum GameModes : int
         {

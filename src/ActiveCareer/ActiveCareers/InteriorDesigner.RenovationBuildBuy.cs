@@ -174,18 +174,18 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
             /// </summary>
             private void MoveItemsFromSimInventoryToFamilyInventory()
             {
-                foreach (GameObject obj2 in mSim.Inventory.FindAll<GameObject>(true))
+                foreach (GameObject item in mSim.Inventory.FindAll<GameObject>(true))
                 {
-                    if (!((obj2 is IPhoneCell) || (obj2 is IPortfolioDigital) || (obj2 is Cane)) &&
-                        mSim.Inventory.TryToRemove(obj2))
+                    if (!((item is IPhoneCell) || (item is IPortfolioDigital) || (item is Cane)) &&
+                        mSim.Inventory.TryToRemove(item))
                     {
-                        if (mSim.Household.SharedFamilyInventory.Inventory.TryToAdd(obj2))
+                        if (mSim.Household.SharedFamilyInventory.Inventory.TryToAdd(item))
                         {
-                            mObjectsMovedToFamilyInventory.Add(obj2);
+                            mObjectsMovedToFamilyInventory.Add(item);
                         }
                         else
                         {
-                            mSim.Inventory.TryToAdd(obj2);
+                            mSim.Inventory.TryToAdd(item);
                         }
                     }
                 }

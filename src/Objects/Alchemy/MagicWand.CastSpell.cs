@@ -30,7 +30,7 @@ namespace Sims3.Gameplay.Objects.Alchemy
 {
     public abstract partial class MagicWand : GameObject, ICarryable, IBaseCarryable, ICarryableUseGenericSwipe, IPlaceableObject, IHasRouteRadius, INonPurgeableFromNPCInventory, IGameObject, IScriptObject, IScriptLogic, IHasScriptProxy, IObjectUI, IExportableContent
     {
-        #region Nods
+        #region PracticeSpellCasting
 
         public partial class PracticeSpellCasting : 
             Interaction<Sim, Sim>,
@@ -927,7 +927,7 @@ namespace Sims3.Gameplay.Objects.Alchemy
         }
         #endregion
 
-        #region CastLoveChame
+        #region CastLoveCharm
         public sealed partial class CastLoveCharm : CastSpell
         {
 
