@@ -150,9 +150,9 @@ namespace Sims3.Gameplay.Socializing
 			// Stay-over is granted only when the target is a guest in a visit situation, is
 			// selectable, and that visit is to descendants. Every greeting still ends with the
 			// normal InviteIn.
-			if ((VisitSituation.FindVisitSituationInvolvingGuest(target) is VisitSituation kVisitSituation) && target.IsSelectable && kVisitSituation.IsVisitingDescendants == true)
+			if ((VisitSituation.FindVisitSituationInvolvingGuest(target) is VisitSituation visitSituation) && target.IsSelectable && visitSituation.IsVisitingDescendants == true)
 			{
-				kVisitSituation.AllowedToStayOver = true;
+				visitSituation.AllowedToStayOver = true;
 				// Notify the allow visit
 				StyledNotification.Format descendantAllowedToStayOverNotification = new StyledNotification.Format(SocialCallback.LocalizeString(target.IsFemale, "DescendantStayOverAccepted", target.FirstName), target.ObjectId, StyledNotification.NotificationStyle.kSystemTarget);
 				StyledNotification.Show(descendantAllowedToStayOverNotification);

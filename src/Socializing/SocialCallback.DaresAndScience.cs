@@ -522,7 +522,7 @@ namespace Sims3.Gameplay.Socializing
             // it has that chip element, and a bot without a manager is treated like a non-bot.
             if (actor.IsEP11Bot && actor.SimDescription.TraitChipManager != null)
             {
-                flag = actor.SimDescription.TraitChipManager.HasElement(7UL);
+                flag = actor.SimDescription.TraitChipManager.HasElement((ulong)TraitChipName.AbilityToLearn);
             }
             if (flag)
             {
@@ -531,7 +531,7 @@ namespace Sims3.Gameplay.Socializing
             flag = true;
             if (target.IsEP11Bot && target.SimDescription.TraitChipManager != null)
             {
-                flag = target.SimDescription.TraitChipManager.HasElement(7UL);
+                flag = target.SimDescription.TraitChipManager.HasElement((ulong)TraitChipName.AbilityToLearn);
             }
             if (flag)
             {
@@ -548,7 +548,7 @@ namespace Sims3.Gameplay.Socializing
             bool flag = true;
             if (actor.IsEP11Bot && actor.SimDescription.TraitChipManager != null)
             {
-                flag = actor.SimDescription.TraitChipManager.HasElement(7UL);
+                flag = actor.SimDescription.TraitChipManager.HasElement((ulong)TraitChipName.AbilityToLearn);
             }
             if (flag)
             {
@@ -557,7 +557,7 @@ namespace Sims3.Gameplay.Socializing
             flag = true;
             if (target.IsEP11Bot && target.SimDescription.TraitChipManager != null)
             {
-                flag = target.SimDescription.TraitChipManager.HasElement(7UL);
+                flag = target.SimDescription.TraitChipManager.HasElement((ulong)TraitChipName.AbilityToLearn);
             }
             if (flag)
             {

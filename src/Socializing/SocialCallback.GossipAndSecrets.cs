@@ -639,7 +639,7 @@ namespace Sims3.Gameplay.Socializing
             // The event is sent once from each side so both sims get credit for the woohoo.
             EventTracker.SendEvent(new WooHooEvent(EventTypeId.kWooHooed, actor, target, bed));
             EventTracker.SendEvent(new WooHooEvent(EventTypeId.kWooHooed, target, actor, bed));
-            RunPostWhoohooInternal(actor, target);
+            RunPostWooHooInternal(actor, target);
         }
     }
 }

@@ -373,18 +373,18 @@ namespace Sims3.Gameplay.Socializing
                             // An existing CreepedOut buff is reused. A new one is added paused so
                             // the creepy Sim can be recorded before it runs, and it is unpaused
                             // only after that field is set.
-                            BuffCreepedOut.BuffInstanceCreepedOut hes = target.BuffManager.GetElement(BuffNames.CreepedOut) as BuffCreepedOut.BuffInstanceCreepedOut;
-                            if (hes == null)
+                            BuffCreepedOut.BuffInstanceCreepedOut creepedOut = target.BuffManager.GetElement(BuffNames.CreepedOut) as BuffCreepedOut.BuffInstanceCreepedOut;
+                            if (creepedOut == null)
                             {
                                 target.BuffManager.AddElementPaused(BuffNames.CreepedOut, Origin.FromSocialization);
-                                hes = target.BuffManager.GetElement(BuffNames.CreepedOut) as BuffCreepedOut.BuffInstanceCreepedOut;
+                                creepedOut = target.BuffManager.GetElement(BuffNames.CreepedOut) as BuffCreepedOut.BuffInstanceCreepedOut;
                             }
                             // This check also covers the case where adding the buff produced no
                             // instance of the expected type. In that case nothing is recorded or
                             // unpaused.
-                            if (hes != null)
+                            if (creepedOut != null)
                             {
-                                hes.mCreepySim = actor.SimDescription;
+                                creepedOut.mCreepySim = actor.SimDescription;
                                 target.BuffManager.UnpauseBuff(BuffNames.CreepedOut);
                             }
                         }
@@ -404,15 +404,15 @@ namespace Sims3.Gameplay.Socializing
                 // work only when its random chance succeeds.
                 case "Confess To Watching You While You Sleep":
                     {
-                        BuffCreepedOut.BuffInstanceCreepedOut hes = target.BuffManager.GetElement(BuffNames.CreepedOut) as BuffCreepedOut.BuffInstanceCreepedOut;
-                        if (hes == null)
+                        BuffCreepedOut.BuffInstanceCreepedOut creepedOut = target.BuffManager.GetElement(BuffNames.CreepedOut) as BuffCreepedOut.BuffInstanceCreepedOut;
+                        if (creepedOut == null)
                         {
                             target.BuffManager.AddElementPaused(BuffNames.CreepedOut, Origin.FromSocialization);
-                            hes = target.BuffManager.GetElement(BuffNames.CreepedOut) as BuffCreepedOut.BuffInstanceCreepedOut;
+                            creepedOut = target.BuffManager.GetElement(BuffNames.CreepedOut) as BuffCreepedOut.BuffInstanceCreepedOut;
                         }
-                        if (hes != null)
+                        if (creepedOut != null)
                         {
-                            hes.mCreepySim = actor.SimDescription;
+                            creepedOut.mCreepySim = actor.SimDescription;
                             target.BuffManager.UnpauseBuff(BuffNames.CreepedOut);
                         }
                     }

@@ -45,10 +45,10 @@ namespace Sims3.Gameplay.Socializing
 		{
 			EventTracker.SendEvent(new WooHooEvent(EventTypeId.kWooHooed, actor, target, obj));
 			EventTracker.SendEvent(new WooHooEvent(EventTypeId.kWooHooed, target, actor, obj));
-			RunPostWhoohooInternal(actor, target);
+			RunPostWooHooInternal(actor, target);
 		}
 
-		private static void RunPostWhoohooInternal(Sim actor, Sim target)
+		private static void RunPostWooHooInternal(Sim actor, Sim target)
 		{
 			SimDescription actorSimDescription = actor.SimDescription;
 			// The first-woohoo flag is set before its event is sent, and only once per sim, so

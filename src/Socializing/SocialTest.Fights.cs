@@ -44,37 +44,10 @@ using Sims3.Gameplay.Objects.Decorations;
 using Sims3.Gameplay.Objects.Vehicles;
 using Sims3.Gameplay.Tutorial;
 
-using System;
-using System.Collections.Generic;
-using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.EventSystem;
-using Sims3.Gameplay.ActorSystems;
-using Sims3.Gameplay;
-using Sims3.Gameplay.ActiveCareer;
 
 using Sims3.UI.CAS;
-using Sims3.Gameplay.Services;
-using Sims3.Gameplay.UI;
-using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Objects.FoodObjects;
-using Sims3.Gameplay.Core;
-using Sims3.Gameplay.Skills;
-using Sims3.UI;
-using Sims3.Gameplay.Objects.Vehicles;
-using Sims3.Gameplay.Objects.Electronics;
 using TraitNames = Sims3.Gameplay.ActorSystems.TraitNames;
-using Sims3.Gameplay.Autonomy;
-using Sims3.Gameplay.Abstracts;
-using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Controllers;
-using Sims3.UI.Hud;
-using Sims3.Gameplay.Objects.Gardening;
-using Sims3.Gameplay.Objects.Fishing;
-using Sims3.Gameplay.Socializing;
-using Sims3.Gameplay.Roles;
 
-using Sims3.SimIFace.Enums;
-using Sims3.SimIFace;
 
 
 namespace Sims3.Gameplay.Socializing

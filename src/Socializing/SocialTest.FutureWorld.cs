@@ -245,11 +245,11 @@ namespace Sims3.Gameplay.Socializing
                 return false;
             }
 
-            Relationship allButUpToLTRBit = Relationship.Get(actor, target, false);
+            Relationship relationship = Relationship.Get(actor, target, false);
             // Blocks a new request while either side's stay-over permission from the last request
             // is still within the permission window in days. A zero tick count means permission
             // was never granted, so that side is ignored.
-            if ((allButUpToLTRBit != null) && ((allButUpToLTRBit.mWhenAllowedToStayOverSimA.Ticks != 0L) && (SimClock.ElapsedTime(TimeUnit.Days, allButUpToLTRBit.mWhenAllowedToStayOverSimA) < VisitSituation.AskToStayOverDaysPermission_Descendants) || ((allButUpToLTRBit.mWhenAllowedToStayOverSimB.Ticks != 0L) && (SimClock.ElapsedTime(TimeUnit.Days, allButUpToLTRBit.mWhenAllowedToStayOverSimB) < VisitSituation.AskToStayOverDaysPermission_Descendants)))) 
+            if ((relationship != null) && ((relationship.mWhenAllowedToStayOverSimA.Ticks != 0L) && (SimClock.ElapsedTime(TimeUnit.Days, relationship.mWhenAllowedToStayOverSimA) < VisitSituation.AskToStayOverDaysPermission_Descendants) || ((relationship.mWhenAllowedToStayOverSimB.Ticks != 0L) && (SimClock.ElapsedTime(TimeUnit.Days, relationship.mWhenAllowedToStayOverSimB) < VisitSituation.AskToStayOverDaysPermission_Descendants)))) 
             {
                 return false;
             }
@@ -260,8 +260,8 @@ namespace Sims3.Gameplay.Socializing
             // relationship with are skipped.
             foreach (Sim member in household.Sims)
             {
-                Relationship allButUpToLTRBit2 = Relationship.Get(actor, member, false);
-                if (allButUpToLTRBit2 != null && (allButUpToLTRBit2.LTR.Liking >= AskToStayOverDescendantHome.MinLTRToStayOver)
+                Relationship memberRelationship = Relationship.Get(actor, member, false);
+                if (memberRelationship != null && (memberRelationship.LTR.Liking >= AskToStayOverDescendantHome.MinLTRToStayOver)
                     && (FutureDescendantService.IsDescendantOf(member.SimDescription, actor.SimDescription)))
                 {
                     bFoundDescendant = true;

@@ -260,14 +260,14 @@ namespace Sims3.Gameplay.Socializing
 		{
 			// This is a random roll, not a pure availability check; calling it twice can give
 			// different results. Without the science skill it always fails.
-			Sims3.Gameplay.Skills.ScienceSkill sici = (Sims3.Gameplay.Skills.ScienceSkill)actor.SkillManager.GetElement(Sims3.Gameplay.Skills.SkillNames.Science);
-			if (sici == null)
+			Sims3.Gameplay.Skills.ScienceSkill science = (Sims3.Gameplay.Skills.ScienceSkill)actor.SkillManager.GetElement(Sims3.Gameplay.Skills.SkillNames.Science);
+			if (science == null)
 			{
 				return false;
 			}
 			// The chance grows linearly with level, e.g. a base rate of 0.3 with a bonus of 0.05
 			// per level gives 0.3 + 5 × 0.05 = 0.55 at level 5.
-			float chance = Sims3.Gameplay.Skills.ScienceSkill.TakeDnaSample.TestSuccessRate + (sici.SkillLevel * Sims3.Gameplay.Skills.ScienceSkill.TakeDnaSample.SuccessRateSkillBonusPerLevel);
+			float chance = Sims3.Gameplay.Skills.ScienceSkill.TakeDnaSample.TestSuccessRate + (science.SkillLevel * Sims3.Gameplay.Skills.ScienceSkill.TakeDnaSample.SuccessRateSkillBonusPerLevel);
 			return RandomUtil.RandomChance01(chance);
 		}
 
@@ -575,8 +575,8 @@ namespace Sims3.Gameplay.Socializing
 		{
 			// Clamps a negative level, which is returned when the skill is absent, to 0 so it can
 			// index the success table; a level past the table's end would throw.
-			int socialewrSkill = Math.Max(actor.SkillManager.GetSkillLevel(SkillNames.InfluenceSocialite), 0);
-			return RandomUtil.RandomChance(Sims3.Gameplay.Actors.Sim.AskToEndorseCoolness.SocialiteSuccessRates[socialewrSkill]);
+			int socialiteSkillLevel = Math.Max(actor.SkillManager.GetSkillLevel(SkillNames.InfluenceSocialite), 0);
+			return RandomUtil.RandomChance(Sims3.Gameplay.Actors.Sim.AskToEndorseCoolness.SocialiteSuccessRates[socialiteSkillLevel]);
 		}
 
 		public static bool HasAttendedUniversityBefore(Sim actor, Sim target, ActiveTopic topic, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
