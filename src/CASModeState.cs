@@ -20,7 +20,7 @@ namespace Sims3.Gameplay
             MapTagController.Instance.MapTagsActive = false;
             Gameflow.LockGameSpeed(Gameflow.GameSpeed.Normal);
             AudioManager.MusicMode = MusicMode.CAS;
-            Audio.PauseGroup(543694036u, false);
+            Audio.PauseGroup((uint)AudioGroup.Vox, false);
             BorderTreatmentsController.Hide();
         }
 

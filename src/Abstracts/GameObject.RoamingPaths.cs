@@ -483,7 +483,7 @@ public abstract partial class GameObject : ScriptObject, IGameObject, IScriptObj
 		int num = 0;
 		int num2 = 0;
 		// Ride planning gives up after 20 legs or 10 failures.
-		while ((route == null || !(route.GetDistanceRemaining() >= fTotalLengthTarget)) && (num < 20 && num2 < 10))
+		while ((route == null || !(route.GetDistanceRemaining() >= fTotalLengthTarget)) && (num < kMaxSubPaths && num2 < kMaxFailPaths))
 		{
 			num++;
 			Vector3 pt = Vector3.Zero;

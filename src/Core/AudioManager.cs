@@ -75,10 +75,10 @@ namespace Sims3.Gameplay.Core
         {
             // These groups are stopped before ShutdownWorld, and before the theme starts, so world
             // sounds do not overlap the front-end music.
-            Audio.StopGroup(393239870u, true);
-            Audio.StopGroup(1470391838u, true);
-            Audio.StopGroup(543694036u, true);
-            Audio.StopGroup(671786287u, true);
+            Audio.StopGroup((uint)AudioGroup.Sfx, true);
+            Audio.StopGroup((uint)AudioGroup.SfxNoPitch, true);
+            Audio.StopGroup((uint)AudioGroup.Vox, true);
+            Audio.StopGroup((uint)AudioGroup.GamePause, true);
 
             if (GameStates.IsTravelling == false)
             {
@@ -98,14 +98,14 @@ namespace Sims3.Gameplay.Core
             if (mIsPaused && newSpeed != GameSpeed.Pause)
             {
                 mIsPaused = false;
-                Audio.PauseGroup(671786287u, false);
-                Audio.PauseGroup(543694036u, false);
+                Audio.PauseGroup((uint)AudioGroup.GamePause, false);
+                Audio.PauseGroup((uint)AudioGroup.Vox, false);
             }
             else if (!mIsPaused && newSpeed == GameSpeed.Pause)
             {
                 mIsPaused = true;
-                Audio.PauseGroup(671786287u, true);
-                Audio.PauseGroup(543694036u, true);
+                Audio.PauseGroup((uint)AudioGroup.GamePause, true);
+                Audio.PauseGroup((uint)AudioGroup.Vox, true);
             }
 
 
@@ -119,21 +119,21 @@ namespace Sims3.Gameplay.Core
                     default:
                         break;
                     case GameSpeed.Normal:
-                        Audio.SetSoundProperty(543694036u, 1908158473u, 1.0f);
-                        Audio.SetSoundProperty(393239870u, 1908158473u, 1.0f);
+                        Audio.SetSoundProperty((uint)AudioGroup.Vox, 1908158473u, 1.0f);
+                        Audio.SetSoundProperty((uint)AudioGroup.Sfx, 1908158473u, 1.0f);
                         break;
                     case GameSpeed.Speed2:
-                        Audio.SetSoundProperty(543694036u, 1908158473u, 1.07f);
-                        Audio.SetSoundProperty(393239870u, 1908158473u, 1.07f);
+                        Audio.SetSoundProperty((uint)AudioGroup.Vox, 1908158473u, 1.07f);
+                        Audio.SetSoundProperty((uint)AudioGroup.Sfx, 1908158473u, 1.07f);
                         break;
                     case GameSpeed.Speed3:
-                        Audio.SetSoundProperty(543694036u, 1908158473u, 1.2f);
-                        Audio.SetSoundProperty(393239870u, 1908158473u, 1.2f);
+                        Audio.SetSoundProperty((uint)AudioGroup.Vox, 1908158473u, 1.2f);
+                        Audio.SetSoundProperty((uint)AudioGroup.Sfx, 1908158473u, 1.2f);
                         break;
                     // Speed4 uses the same 1.2 value as Speed3, so the top two speeds sound alike.
                     case GameSpeed.Speed4:
-                        Audio.SetSoundProperty(543694036u, 1908158473u, 1.2f);
-                        Audio.SetSoundProperty(393239870u, 1908158473u, 1.2f);
+                        Audio.SetSoundProperty((uint)AudioGroup.Vox, 1908158473u, 1.2f);
+                        Audio.SetSoundProperty((uint)AudioGroup.Sfx, 1908158473u, 1.2f);
                         break;
                 }
             }
