@@ -264,16 +264,16 @@ namespace Sims3.Gameplay.CAS
 			protected override void Initialize()
 			{
 				ColorInfo colorInfo = ColorInfoAccess.GetColorInfo(mKey);
-				// Presets need at least kColorsLength (4) hair colours. A key that fails this adds
+				// Presets need at least kColorsLength hair colours. A key that fails this adds
 				// no step, so the operation does nothing to the sim. OperationComplete still
 				// reports mNewHairColorInfo, which is null in that case.
-				if (colorInfo != null && colorInfo.Usage == ColorInfo.PreferredUse.Hair && colorInfo.Colors.Length >= 4)
+				if (colorInfo != null && colorInfo.Usage == ColorInfo.PreferredUse.Hair && colorInfo.Colors.Length >= kColorsLength)
 				{
 					mNewHairColorInfo = colorInfo;
 					// Copies exactly the first four colours. Any further entries in
 					// colorInfo.Colors are ignored.
-					Color[] array = new Color[4];
-					for (int i = 0; i < 4; i++)
+					Color[] array = new Color[kColorsLength];
+					for (int i = 0; i < kColorsLength; i++)
 					{
 						array[i] = colorInfo.Colors[i];
 					}

@@ -555,15 +555,14 @@ namespace Sims3.Gameplay.CAS
 				FacialBlend.PresetFacialRegions.REGION_21,
 				FacialBlend.PresetFacialRegions.REGION_22
 			};
-			FacialBlend.PresetFacialRegions[] array2 = array;
-			for (int i = 0; i < array2.Length; i++)
+			for (int i = 0; i < array.Length; i++)
 			{
-				object presetBlendsForRegion = GetPresetBlendsForRegion(array2[i], this.mBuilder.Species);
-				int count = ((ArrayList)presetBlendsForRegion).Count;
-				if (((ArrayList)presetBlendsForRegion).Count > 0)
+				ArrayList presetBlendsForRegion = GetPresetBlendsForRegion(array[i], this.mBuilder.Species);
+				int count = presetBlendsForRegion.Count;
+				if (presetBlendsForRegion.Count > 0)
 				{
 					// GetInt(count - 1) picks from 0 to count-1, assuming the bound is inclusive.
-					CompoundBlend compoundBlend = ((ArrayList)presetBlendsForRegion)[RandomUtil.GetInt(count - 1)] as CompoundBlend;
+					CompoundBlend compoundBlend = presetBlendsForRegion[RandomUtil.GetInt(count - 1)] as CompoundBlend;
 					CompoundBlend.BlendInfo[] blends = compoundBlend.Blends;
 					for (int j = 0; j < blends.Length; j++)
 					{
@@ -609,14 +608,13 @@ namespace Sims3.Gameplay.CAS
 				FacialBlend.PresetFacialRegions.REGION_12,
 				FacialBlend.PresetFacialRegions.REGION_7
 			};
-			FacialBlend.PresetFacialRegions[] array2 = array;
-			for (int i = 0; i < array2.Length; i++)
+			for (int i = 0; i < array.Length; i++)
 			{
-				object presetBlendsForRegion = GetPresetBlendsForRegion(array2[i], this.mBuilder.Species);
-				int count = ((ArrayList)presetBlendsForRegion).Count;
-				if (((ArrayList)presetBlendsForRegion).Count > 0)
+				ArrayList presetBlendsForRegion = GetPresetBlendsForRegion(array[i], this.mBuilder.Species);
+				int count = presetBlendsForRegion.Count;
+				if (presetBlendsForRegion.Count > 0)
 				{
-					CompoundBlend compoundBlend = ((ArrayList)presetBlendsForRegion)[RandomUtil.GetInt(count - 1)] as CompoundBlend;
+					CompoundBlend compoundBlend = presetBlendsForRegion[RandomUtil.GetInt(count - 1)] as CompoundBlend;
 					CompoundBlend.BlendInfo[] blends = compoundBlend.Blends;
 					for (int j = 0; j < blends.Length; j++)
 					{
@@ -666,10 +664,9 @@ namespace Sims3.Gameplay.CAS
 		public List<ITraitEntryInfo> GetTraitsOfSets(ITraitEntryInfo[] sets)
 		{
 			List<int> list = new List<int>();
-			ITraitEntryInfo[] array = sets;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < sets.Length; i++)
 			{
-				ITraitEntryInfo iTraitEntryInfo = array[i];
+				ITraitEntryInfo iTraitEntryInfo = sets[i];
 				Trait traitFromDictionary = TraitManager.GetTraitFromDictionary((TraitNames)iTraitEntryInfo.TraitGuid);
 				// Traits with no AdditionalSetNumbers add nothing from their sets.
 				if (traitFromDictionary != null && traitFromDictionary.AdditionalSetNumbers != null)
@@ -690,10 +687,9 @@ namespace Sims3.Gameplay.CAS
 					}
 				}
 			}
-			ITraitEntryInfo[] array2 = sets;
-			for (int j = 0; j < array2.Length; j++)
+			for (int j = 0; j < sets.Length; j++)
 			{
-				ITraitEntryInfo item = array2[j];
+				ITraitEntryInfo item = sets[j];
 				// The input traits always end up in the result and are never duplicated. They are
 				// added after the set members.
 				if (!list2.Contains(item))

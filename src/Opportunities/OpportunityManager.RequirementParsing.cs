@@ -424,7 +424,7 @@ namespace Sims3.Gameplay.Opportunities
 		private static ArrayList ParseRequirements(XmlDbRow dr, OpportunityNames opportunityKey) 
 		{
 			ArrayList requirements = new ArrayList();
-			for(int i = 0; i < 4; i++)
+			for(int i = 0; i < kNumRequirements; i++)
 			{
 				List<string> entry = dr.GetStringList(OpportunityManager.sRequirementColumns[i], ',', false);
 				if (entry.Count > 0)

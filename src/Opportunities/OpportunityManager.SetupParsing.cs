@@ -419,10 +419,10 @@ namespace Sims3.Gameplay.Opportunities
 				row.TryGetEnum<OpportunityNames>("ShowRewardForOpp", out sharedData.mShowRewardForOpp, OpportunityNames.Undefined);
 				sharedData.mCompletionWinChance = row.GetFloat("CompletionWinChance");
 				// Each reward and modifier list reads up to four numbered column sets.
-				sharedData.mWinRewardsList = RewardsManager.ParseRewards(row, sCompletionWinRewardColumns, 4);
-				sharedData.mLossRewardsList = RewardsManager.ParseRewards(row, sCompletionLossRewardColumns, 4);
-				sharedData.mFailureRewardsList = RewardsManager.ParseRewards(row, sFailureRewardColumns, 4);
-				sharedData.mModifierList = RewardsManager.ParseModifiers(row, sCompletionModifierColumns, 4);
+				sharedData.mWinRewardsList = RewardsManager.ParseRewards(row, sCompletionWinRewardColumns, kNumRewards);
+				sharedData.mLossRewardsList = RewardsManager.ParseRewards(row, sCompletionLossRewardColumns, kNumRewards);
+				sharedData.mFailureRewardsList = RewardsManager.ParseRewards(row, sFailureRewardColumns, kNumRewards);
+				sharedData.mModifierList = RewardsManager.ParseModifiers(row, sCompletionModifierColumns, kNumModifiers);
 
 				List<string> winFunction = row.GetStringList("CustomOnWinCompletionFunction", ',');
 				if (winFunction.Count > 0)
@@ -476,7 +476,7 @@ namespace Sims3.Gameplay.Opportunities
 		private static ArrayList ParseEvents(XmlDbRow dr, OpportunityNames opportunityName)
 		{
 			ArrayList events = new ArrayList();
-			for (int i = 0; i < 3; i++)
+			for (int i = 0; i < kNumEventListenerInfo; i++)
 			{
 				List<string> eventData = dr.GetStringList(sEventListenerColumns[i], ',', false);
 				if (eventData.Count != 0)

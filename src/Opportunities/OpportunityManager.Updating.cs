@@ -10,13 +10,12 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.Gameplay.EventSystem;
-using OpportunityEnum = Sims3.Gameplay.Opportunities.OpportunityNames;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Skills;
 
 namespace Sims3.Gameplay.Opportunities
 {
-    public partial class OpportunityManager : GenericManager<OpportunityEnum, Opportunity, Opportunity>
+    public partial class OpportunityManager : GenericManager<OpportunityNames, Opportunity, Opportunity>
     {
         #region Event Handling
         public event NotifyAcceptRejectPending AcceptRejectPending
@@ -40,10 +39,10 @@ namespace Sims3.Gameplay.Opportunities
                     = new Opportunity.OpportunitySharedData.RequirementInfo();
 
                 req.mType = RequirementType.OpportunityNotComplete;
-                OpportunityEnum opEnum;
+                OpportunityNames opEnum;
                 // When the name does not parse, the value falls back to Undefined, so bad data
                 // yields a requirement on Undefined rather than null.
-                ParserFunctions.TryParseEnum<OpportunityEnum>(entry[1], out opEnum, OpportunityEnum.Undefined);
+                ParserFunctions.TryParseEnum<OpportunityNames>(entry[1], out opEnum, OpportunityNames.Undefined);
                 req.mGuid = (ulong)opEnum;
 
                 return req;
@@ -60,8 +59,8 @@ namespace Sims3.Gameplay.Opportunities
                     = new Opportunity.OpportunitySharedData.RequirementInfo();
 
                 req.mType = RequirementType.OpportunityComplete;
-                OpportunityEnum opEnum;
-                ParserFunctions.TryParseEnum<OpportunityEnum>(entry[1], out opEnum, OpportunityEnum.Undefined);
+                OpportunityNames opEnum;
+                ParserFunctions.TryParseEnum<OpportunityNames>(entry[1], out opEnum, OpportunityNames.Undefined);
                 req.mGuid = (ulong)opEnum;
 
                 return req;
@@ -567,7 +566,7 @@ namespace Sims3.Gameplay.Opportunities
         /// <summary>
         /// This is a linear search, because mValues is keyed by category and not by guid.
         /// </summary>
-        public bool HasOpportunity(OpportunityEnum guid)
+        public bool HasOpportunity(OpportunityNames guid)
         {
             foreach (Opportunity opp in mValues.Values)
             {
@@ -580,7 +579,7 @@ namespace Sims3.Gameplay.Opportunities
             return false;
         }
 
-        public Opportunity GetOpportunity(OpportunityEnum guid)
+        public Opportunity GetOpportunity(OpportunityNames guid)
         {
             foreach (Opportunity opp in mValues.Values)
             {
@@ -609,11 +608,11 @@ namespace Sims3.Gameplay.Opportunities
             bool beenCompleted = false;
 
             List<Opportunity> removeList = new List<Opportunity>();
-            List<OpportunityEnum> opportunitiesCompleted = new List<OpportunityEnum>();
+            List<OpportunityNames> opportunitiesCompleted = new List<OpportunityNames>();
             List<bool> foreignCompleting = new List<bool>();
             List<OpportunityManager.OpportunityPropagateInfo> oppSources = new List<OpportunityPropagateInfo>();
             List<OpportunityManager.OpportunityPropagateInfo> oppTargets = new List<OpportunityPropagateInfo>();
-            List<List<OpportunityEnum>> oppChains = new List<List<OpportunityEnum>>();
+            List<List<OpportunityNames>> oppChains = new List<List<OpportunityNames>>();
             List<WorldName> completeWorlds = new List<WorldName>();
 
             // Opportunities queued here by travel restoration, when their source or target no
@@ -659,7 +658,7 @@ namespace Sims3.Gameplay.Opportunities
 
                         // The chain is copied before this guid is appended, so the new list never
                         // aliases the completed opportunity's parent list.
-                        List<OpportunityEnum> chain = new List<OpportunityEnum>(opp.ParentOpportunities);
+                        List<OpportunityNames> chain = new List<OpportunityNames>(opp.ParentOpportunities);
                         chain.Add(opp.Guid);
                         oppChains.Add(chain);
                         completeWorlds.Add(opp.WorldStartedIn);
