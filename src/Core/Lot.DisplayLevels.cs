@@ -435,10 +435,9 @@ namespace Sims3.Gameplay.Core
 			if (this.mOnPortalPathPlanHandler != null)
 			{
 				Delegate[] invocationList = this.mOnPortalPathPlanHandler.GetInvocationList();
-				Delegate[] array = invocationList;
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < invocationList.Length; i++)
 				{
-					var current = (PortalPathPlanHandler)(array[i]);
+					var current = (PortalPathPlanHandler)(invocationList[i]);
 					PrivacySituation privacySituation = current.Target as PrivacySituation;
 					// Only privacy situations that have a SyncTarget and match the room are
 					// returned.
@@ -468,9 +467,8 @@ namespace Sims3.Gameplay.Core
 					try
 					{
 					    Delegate[] invocationList = this.mOnPortalPathPlanHandler.GetInvocationList();
-					    Delegate[] array = invocationList;
 
-					    foreach ( Delegate pathDelegate in array )
+					    foreach ( Delegate pathDelegate in invocationList )
 					    {
 					        var pathPlanEventHandler = (PortalPathPlanHandler) pathDelegate;
 					        var target = pathPlanEventHandler.Target as PrivacySituation;
@@ -730,7 +728,7 @@ namespace Sims3.Gameplay.Core
 			{
 				// int.MinValue means there is no higher level. CanLevelUp compares the result with
 				// the current level, so this value always fails.
-				return -2147483648;
+				return int.MinValue;
 			}
 			bool notGreeted = false;
 			if (this.HasVirtualResidentialSlots)
@@ -782,7 +780,7 @@ namespace Sims3.Gameplay.Core
 					return i;
 				}
 			}
-			return -2147483648;
+			return int.MinValue;
 		}
 		public int NextCameraLevelDown()
 		{
@@ -790,7 +788,7 @@ namespace Sims3.Gameplay.Core
 			{
 				// int.MaxValue means there is no lower level, which is the mirror of
 				// NextCameraLevelUp.
-				return 2147483647;
+				return int.MaxValue;
 			}
 			bool notGreeted = false;
 			if (this.HasVirtualResidentialSlots)
@@ -835,7 +833,7 @@ namespace Sims3.Gameplay.Core
 					return i;
 				}
 			}
-			return 2147483647;
+			return int.MaxValue;
 		}
 		public bool CanLevelUp(bool fogEnabled)
 		{

@@ -44,7 +44,7 @@ namespace Sims3.Gameplay.Core
 					int roomConnectedToOutside = GetRoomConnectedToOutside(door);
 					// float.MaxValue from ValidateRoomForFrontDoor means the room is rejected, and
 					// nothing is stored in that case.
-					if (ValidateRoomForFrontDoor(roomConnectedToOutside, door.Level) != 3.40282347E+38f)
+					if (ValidateRoomForFrontDoor(roomConnectedToOutside, door.Level) != float.MaxValue)
 					{
 						World.SetLotFrontDoor(LotId, door.ObjectId, frontDoorType);
 						switch (frontDoorType)
@@ -164,7 +164,7 @@ namespace Sims3.Gameplay.Core
 					// Doors stored by the engine are re-checked lazily: a door found invalid here
 					// is not returned, and its room is seeded with float.MaxValue so the search
 					// below treats that room as unusable.
-					if (ValidateRoomForFrontDoor(doorRoomId, door.Level) != 3.40282347E+38f)
+					if (ValidateRoomForFrontDoor(doorRoomId, door.Level) != float.MaxValue)
 					{
 						if (doorType == eFrontDoorType.Override)
 						{
@@ -178,7 +178,7 @@ namespace Sims3.Gameplay.Core
 						return result;
 					}
 					roomScores = new Dictionary<int, float>();
-					roomScores[doorRoomId] = 3.40282347E+38f;
+					roomScores[doorRoomId] = float.MaxValue;
 				}
 				else
 				{
@@ -226,7 +226,7 @@ namespace Sims3.Gameplay.Core
 			}
 			Door bestDoor = null;
 			Mailbox mailboxOnLot = Mailbox.GetMailboxOnLot(this);
-			float bestScore = 3.40282347E+38f;
+			float bestScore = float.MaxValue;
 			Door[] objects = GetObjects<Door>();
 			for (int i = 0; i < objects.Length; i++)
 			{
@@ -251,9 +251,9 @@ namespace Sims3.Gameplay.Core
 						}
 						// ValidateRoomForFrontDoor returns float.MaxValue for an unusable room.
 						// Any other value is a penalty multiplier, and a lower score wins.
-						if (roomScore != 3.40282347E+38f)
+						if (roomScore != float.MaxValue)
 						{
-							float score = 3.40282347E+38f;
+							float score = float.MaxValue;
 							if (mailboxOnLot != null)
 							{
 								score = candidate.GetDistanceToObject(mailboxOnLot);
@@ -357,7 +357,7 @@ namespace Sims3.Gameplay.Core
 		public Door FindOutsideDoor(Vector3 position)
 		{
 			Door result = null;
-			float bestDistance = 3.40282347E+38f;
+			float bestDistance = float.MaxValue;
 			Door[] objects = GetObjects<Door>();
 			for (int i = 0; i < objects.Length; i++)
 			{
@@ -366,7 +366,7 @@ namespace Sims3.Gameplay.Core
 				int adjoiningRoom = door.GetAdjoiningRoom(0);
 				if (adjoiningRoom != kInvalidRoomId)
 				{
-					float distance = 3.40282347E+38f;
+					float distance = float.MaxValue;
 					distance = new Vector3(door.Position.x - position.x, door.Position.y - position.y, door.Position.z - position.z).LengthSqr();
 					if (distance <= bestDistance)
 					{
@@ -607,7 +607,7 @@ namespace Sims3.Gameplay.Core
 		public bool RouteToFrontDoorOrMailbox(Sim actor, float minDistance, float maxDistance, ref Door door, bool wantToBeOutside, bool wantToBeAsNearAsPossibleToDestination)
 		{
 			bool result;
-			result = this.RouteToFrontDoorOrMailbox(actor, minDistance, maxDistance, ref door, wantToBeOutside, wantToBeAsNearAsPossibleToDestination, null, 3.40282347E+38f);
+			result = this.RouteToFrontDoorOrMailbox(actor, minDistance, maxDistance, ref door, wantToBeOutside, wantToBeAsNearAsPossibleToDestination, null, float.MaxValue);
 			return result;
 		}
 		public bool RouteToFrontDoorOrMailbox(Sim actor, float minDistance, float maxDistance, ref Door door, bool wantToBeOutside, bool wantToBeAsNearAsPossibleToDestination, Dictionary<Route.RouteOption, bool> routeOptions, float maxRouteDistance)
@@ -657,7 +657,7 @@ namespace Sims3.Gameplay.Core
 		private bool RouteToDoor(Door outsideDoor, Sim actor, float minDistance, float maxDistance, ref Door door, bool wantToBeOutside, ref Route r, bool doRoute)
 		{
 			bool result;
-			result = RouteToDoor(outsideDoor, actor, minDistance, maxDistance, ref door, wantToBeOutside, ref r, doRoute, true, null, 3.40282347E+38f);
+			result = RouteToDoor(outsideDoor, actor, minDistance, maxDistance, ref door, wantToBeOutside, ref r, doRoute, true, null, float.MaxValue);
 			return result;
 		}
 		public bool RouteToDoor(Door outsideDoor, Sim actor, float minDistance, float maxDistance, ref Door door, bool wantToBeOutside, ref Route r, bool doRoute, bool wantToBeAsNearAsPossibleToDestination, Dictionary<Route.RouteOption, bool> routeOptions, float maxRouteLength)
@@ -836,7 +836,7 @@ namespace Sims3.Gameplay.Core
 		public bool RouteToMailbox(Sim actor, float minDistance, float maxDistance, ref Route r, bool doRoute)
 		{
 			bool result;
-			result = this.RouteToMailbox(actor, minDistance, maxDistance, ref r, doRoute, null, 3.40282347E+38f);
+			result = this.RouteToMailbox(actor, minDistance, maxDistance, ref r, doRoute, null, float.MaxValue);
 			return result;
 		}
 		public bool RouteToMailbox(Sim actor, float minDistance, float maxDistance, ref Route r, bool doRoute, Dictionary<Route.RouteOption, bool> routeOptions, float maxRouteDistance)

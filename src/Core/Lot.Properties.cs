@@ -222,8 +222,7 @@ namespace Sims3.Gameplay.Core
 
 		public static string GetDefaultLotName(LotType type)
 		{
-			LotType lotType = type;
-			switch (lotType)
+			switch (type)
 			{
 				case LotType.Community:
 					{
@@ -497,8 +496,7 @@ namespace Sims3.Gameplay.Core
 		/// </summary>
 		private CommercialLotSubType GetOutwardFacingLotSubType(CommercialLotSubType taggedLotSubType)
 		{
-			CommercialLotSubType commercialLotSubType = taggedLotSubType;
-			switch (commercialLotSubType)
+			switch (taggedLotSubType)
 			{
 				case CommercialLotSubType.kLot_Arcade:
 					{

@@ -979,15 +979,15 @@ namespace Sims3.Gameplay.Core
             float percentDesiredInitialQuadrantCount = kFrontRoomInitialRoomDesiredQuadrantCount != 0 ? Math.Min(((float)initialQuadrantCount / kFrontRoomInitialRoomDesiredQuadrantCount), 1.0f) : 0;
             percentDesiredInitialQuadrantCount *= kFrontRoomInitialRoomDesiredWeight;
 
-            float percentheckedQuadrantCount = kFrontRoomTotalQuadrantCount != 0 ? Math.Min(((float)totalQuadrantCount / kFrontRoomTotalQuadrantCount), 1.0f) : 0;
-            percentheckedQuadrantCount *= kFrontRoomTotalWeight;
+            float percentCheckedQuadrantCount = kFrontRoomTotalQuadrantCount != 0 ? Math.Min(((float)totalQuadrantCount / kFrontRoomTotalQuadrantCount), 1.0f) : 0;
+            percentCheckedQuadrantCount *= kFrontRoomTotalWeight;
 
             float percentConnectedRoomCount = kFrontRoomDesiredConnectedRoomCount != 0 ? Math.Min(((float)connectedRoomCount / kFrontRoomDesiredConnectedRoomCount), 1.0f) : 0;
             percentConnectedRoomCount *= kFrontRoomConnectedWeight;
 
             // Each of the three parts is capped at its own weight, so the sum divided by the total
             // weight stays between 0 and 1.
-            float suitability = (percentDesiredInitialQuadrantCount + percentheckedQuadrantCount + percentConnectedRoomCount) / totalDesireWeight;
+            float suitability = (percentDesiredInitialQuadrantCount + percentCheckedQuadrantCount + percentConnectedRoomCount) / totalDesireWeight;
             // Maps suitability 1 to -kFrontRoomSuitabilityWeight and suitability 0 to
             // +kFrontRoomSuitabilityWeight, so a lower result means a better front-door room. With
             // a weight of 10, a suitability of 0.75 gives -10 + 0.25 * 20 = -5.

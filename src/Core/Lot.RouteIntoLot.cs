@@ -467,8 +467,7 @@ namespace Sims3.Gameplay.Core
 
 		public bool IsNeighborOfPlayer()
 		{
-			bool result = PlayerNeighbors.Contains (LotId);
-			return result;
+			return PlayerNeighbors.Contains (LotId);
 		}
 
 		/// <summary>
@@ -891,15 +890,13 @@ namespace Sims3.Gameplay.Core
 				return null;
 			}
 			Gangway[] objects = GetObjects<Gangway> ();
-			Gangway gangway = (objects.Length == 0) ? null : objects [0];
-			return gangway;
+			return (objects.Length == 0) ? null : objects [0];
 		}
 
 		public Houseboat GetPortHouseboat()
 		{
 			Gangway gangway = GetGangway ();
-			Houseboat houseboat = (gangway == null) ? null : gangway.GetHouseboat ();
-			return houseboat;
+			return (gangway == null) ? null : gangway.GetHouseboat ();
 		}
 	}
 }

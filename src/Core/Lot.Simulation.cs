@@ -672,14 +672,14 @@ namespace Sims3.Gameplay.Core
 				}
 			}
 
-			// 7. Save off mLatestNewspaper (if any)
+			// Save off mLatestNewspaper (if any)
 			if (mLatestNewspaper != null)
 			{
                 int objIndex = objIdTable.GetIndex(mLatestNewspaper.ObjectId);
 				writer.WriteInt32(kLatestNewspaper, objIndex);
 			}
 
-			// 8. Save the door ids from any FrontDoors as they exist on the lot.
+			// Save the door ids from any FrontDoors as they exist on the lot.
 			Door frontDoor = GetFrontDoor(eFrontDoorType.User);
 			if (frontDoor != null)
 			{
@@ -810,7 +810,7 @@ namespace Sims3.Gameplay.Core
 
         public override bool ImportContent(ResKeyTable resKeyTable, ObjectIdTable objIdTable, IPropertyStreamReader reader)
 		{
-			// 7. Do script stuff from mLatestNewspaper
+			// Do script stuff from mLatestNewspaper
 			int snapshotIndex;
 			reader.ReadInt32(kLatestNewspaper, out snapshotIndex, -1);
 			if (snapshotIndex != -1)
@@ -894,7 +894,7 @@ namespace Sims3.Gameplay.Core
             BestRouteIntoLotLocationValidated = false;
             GetFrontDoor(eFrontDoorType.UserIfPossible);
 			
-            // 8. Load the door ids from any FrontDoors that were on the lot.
+            // Load the door ids from any FrontDoors that were on the lot.
 			reader.ReadInt32(kOverrideFrontDoor, out snapshotIndex, -1);
 			if (snapshotIndex != -1)
 			{
@@ -958,13 +958,13 @@ namespace Sims3.Gameplay.Core
 			{ return; }
 
 			// Cycle through all the sims on the lot, find one thats at home
-			foreach (Sim household in GetSims())
+			foreach (Sim sim in GetSims())
 			{
-				if ((household.IsAtHome == true) && (household.SimDescription.TeenOrAbove == true) && (household.IsSelectable == false) && 
-					(household.InteractionQueue.IsInteractionQueueEmpty() == true))
+				if ((sim.IsAtHome == true) && (sim.SimDescription.TeenOrAbove == true) && (sim.IsSelectable == false) && 
+					(sim.InteractionQueue.IsInteractionQueueEmpty() == true))
 				{
 					// If the sim is a teen+, not selectable and has an empty interaction queue... we will have them check your mail
-					MakeSimCheckMail(household);
+					MakeSimCheckMail(sim);
 					// Then we reset our alarm for tomorrow
 					UpdateCheckMailTimer(true);
 					return;

@@ -409,8 +409,7 @@ namespace Sims3.Gameplay.Core
             /// </summary>
             public int CompareTo(object obj)
             {
-                object other = obj;
-                LotComparator otherLot = other as LotComparator;
+                LotComparator otherLot = obj as LotComparator;
                 return otherLot.mCount.CompareTo(mCount);
             }
         }

@@ -96,8 +96,7 @@ namespace Sims3.Gameplay.Core
 			}
 			// The caller guarantees num is greater than zero, because the loop only calls this
 			// while the list is non-empty.
-			int chooseThisSlightlyRandomMotive = n % num;
-			return chooseThisSlightlyRandomMotive;
+			return n % num;
 		}
 		
 		/// <summary>

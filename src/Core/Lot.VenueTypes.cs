@@ -246,8 +246,7 @@ namespace Sims3.Gameplay.Core
                 }
             }
             RabbitHole[] objects = GetObjects<RabbitHole>();
-            RabbitHole[] array = objects;
-            foreach (RabbitHole abstractLotObject in array)
+            foreach (RabbitHole abstractLotObject in objects)
             {
                 ActiveTopic activeTopic = abstractLotObject.GetActiveTopic();
                 if (activeTopic != null)
@@ -456,8 +455,7 @@ namespace Sims3.Gameplay.Core
             // The key suffix is the enum member name of the venue type, so renaming a
             // MetaAutonomyVenueType member changes the string key looked up. For example, Library
             // gives "Gameplay/Core/Lot/CommunityLotName:Library".
-            string text = Localization.LocalizeString("Gameplay/Core/Lot/CommunityLotName:" + GetMetaAutonomyVenueType());
-            return text;
+            return Localization.LocalizeString("Gameplay/Core/Lot/CommunityLotName:" + GetMetaAutonomyVenueType());
         }
 
         /// <summary>
@@ -667,8 +665,8 @@ namespace Sims3.Gameplay.Core
             {
                 // Guards against there being no active household before its real estate manager is
                 // read.
-                bool num = Household.ActiveHousehold != null && Household.ActiveHousehold.RealEstateManager.FindProperty(this) != null;
-                if (!num)
+                bool ownsAsProperty = Household.ActiveHousehold != null && Household.ActiveHousehold.RealEstateManager.FindProperty(this) != null;
+                if (!ownsAsProperty)
                 {
                     return mHousehold;
                 }

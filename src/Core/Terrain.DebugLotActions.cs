@@ -511,9 +511,9 @@ namespace Sims3.Gameplay.Core
                 // Places two objects half a metre apart on each axis so the two sounds in the
                 // array come from separate positions. Each sound spec is bound to one object by
                 // its id.
-                IGameObject bassObject = (IGameObject)GlobalFunctions.CreateObject("musicalInstrumentGuitar", Hit.mPoint, 0, Hit.mPoint);
+                IGameObject bassObject = GlobalFunctions.CreateObject("musicalInstrumentGuitar", Hit.mPoint, 0, Hit.mPoint);
                 Vector3 vector = (Hit.mPoint + new Vector3(0.5f, 0, 0.5f));
-                IGameObject drumObject = (IGameObject)GlobalFunctions.CreateObject("musicalInstrumentGuitar", vector, 0, Hit.mPoint);
+                IGameObject drumObject = GlobalFunctions.CreateObject("musicalInstrumentGuitar", vector, 0, Hit.mPoint);
                 SoundSpec[] arraySpec = new SoundSpec[2] { new SoundSpec(), new SoundSpec() };
                 arraySpec[0].Name = "band_bass_jam_break_a";
                 arraySpec[0].ObjectId = bassObject.ObjectId.Value;

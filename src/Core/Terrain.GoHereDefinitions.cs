@@ -494,11 +494,11 @@ public partial class Terrain : GameObject, ICanHaveInvalidObjectId
                     && mActor.SimRoutingComponent.CurrentWalkStyle != Sim.WalkStyle.RideHoverboard
                     && mActor.SimRoutingComponent.CurrentWalkStyle != Sim.WalkStyle.RideHoverboard_Wobbly)
                 {
-                    GoHere heyWalk = (GoHere)interactionInstance;
+                    GoHere goHere = (GoHere)interactionInstance;
                     // Switching style mid-route replaces the route with one rebuilt for the new
                     // style, and the instance records the new style.
-                    heyWalk.mRoute = mActor.RoutingComponent.GetCurrentRouteAction().OnWalkStyleChange();
-                    heyWalk.CurrentWalkStyle = mWalkStyle;
+                    goHere.mRoute = mActor.RoutingComponent.GetCurrentRouteAction().OnWalkStyleChange();
+                    goHere.CurrentWalkStyle = mWalkStyle;
                 }
             }
         }

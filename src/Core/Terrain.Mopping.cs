@@ -408,7 +408,7 @@ namespace Sims3.Gameplay.Core
                 // An id of all ones or zero means the point lies outside any lot, so routing falls
                 // back to a radial route around the world position instead of the lot puddle
                 // route.
-                if ((lotId == 18446744073709551615L) || (lotId == 0))
+                if ((lotId == ulong.MaxValue) || (lotId == 0))
                 {
                     if (!RouteToWorldLotPuddle(base.Actor, this.mPuddlePos))
                     {
@@ -522,13 +522,13 @@ namespace Sims3.Gameplay.Core
                 // A tile counts as a puddle if a rain puddle exists at the position, or, on a real
                 // lot (id neither 0 nor all-ones), a placed puddle exists at the tile; both
                 // missing fails only when checkPuddleExists is true.
-                if (checkPuddleExists && (!World.HasRainPuddle(lotId, worldPos) && ((lotId == 18446744073709551615L) || (lotId == 0) || !World.HasPuddle(lotId, lotLoc))))
+                if (checkPuddleExists && (!World.HasRainPuddle(lotId, worldPos) && ((lotId == ulong.MaxValue) || (lotId == 0) || !World.HasPuddle(lotId, lotLoc))))
                 {
                     return false;
                 }
                 // The blocker scan runs only on a real lot, since World.GetObjects needs a lot id;
                 // world-lot and unowned positions never report a blocker.
-                if ((lotId != 18446744073709551615L) && (lotId != 0))
+                if ((lotId != ulong.MaxValue) && (lotId != 0))
                 {
                     ObjectGuid[] guids = World.GetObjects(lotId, lotLoc);
                     foreach (ObjectGuid guid in guids)

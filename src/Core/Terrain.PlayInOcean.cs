@@ -426,10 +426,9 @@ namespace Sims3.Gameplay.Core
 					Sim[] objects = Queries.GetObjects<Sim>(actorSim.Position, PlayWithInOcean.kPlayInOceanWithDistance);
 					if (objects != null)
 					{
-						Sim[] array = objects;
-						for (int i = 0; i < array.Length; i++)
+						for (int i = 0; i < objects.Length; i++)
 						{
-							Sim sim = array[i];
+							Sim sim = objects[i];
 							if (actorSim != sim)
 							{
 								SimDescription simDescription2 = sim.SimDescription;
@@ -554,8 +553,8 @@ namespace Sims3.Gameplay.Core
 			private const GlobalFunctions.FindGoodLocationStrategies kFglStrategies = GlobalFunctions.FindGoodLocationStrategies.All;
 
 			/// <summary>
-			/// kSocialDistance gives the toddler's offset in front of the carrier; Run uses the
-			/// literal 0.7 for this.
+			/// kSocialDistance gives the toddler's offset in front of the carrier; Run uses it
+			/// for this.
 			/// </summary>
 			private const float kSocialDistance = 0.7f;
 
@@ -629,7 +628,7 @@ namespace Sims3.Gameplay.Core
 				base.AcquireStateMachine("playwithinocean", AnimationPriority.kAPHuge);
 				base.SetActor("x", this.Actor);
 				base.SetActor("y", this.Target);
-				Vector3 vector = this.Actor.Position + this.Actor.ForwardVector * 0.7f;
+				Vector3 vector = this.Actor.Position + this.Actor.ForwardVector * kSocialDistance;
 				this.Target.SetPosition(vector);
 				this.Target.SetForward(this.mJig.GetForwardOfSlot(SocialJigTwoPerson.RoutingSlots.SimB));
 				base.EnterState("x", "EnterSocial");

@@ -110,10 +110,10 @@ namespace Sims3.Gameplay.Core
 					// on at walking pace.
 					Actor.AddExitReason(ExitReason.CanceledByScript);
 
-					var test = GoHere.GetSingleton(Actor, Destination).CreateInstance(Target, Actor, GetPriority(), false, true) as GoHere;
+					var goHere = GoHere.GetSingleton(Actor, Destination).CreateInstance(Target, Actor, GetPriority(), false, true) as GoHere;
 
-					test.SetDestination(Destination, DestinationIsOnRoad);
-					Actor.InteractionQueue.AddNext(test);
+					goHere.SetDestination(Destination, DestinationIsOnRoad);
+					Actor.InteractionQueue.AddNext(goHere);
 				}
 
 				// ElapsedTimeInMinutes also moves mLastTime forward, so each tick reports only the

@@ -150,8 +150,7 @@ public partial class Terrain : GameObject, ICanHaveInvalidObjectId
                     }
 
                     TerrainTypes terrainSurfaceType = World.GetTerrainSurfaceType(parameters.Hit.mPoint);
-                    TerrainTypes[] array = kValidTerrainTypes;
-                    foreach (TerrainTypes terrainTypes in array)
+                    foreach (TerrainTypes terrainTypes in kValidTerrainTypes)
                     {
                         if (terrainSurfaceType == terrainTypes)
                         {

@@ -453,7 +453,7 @@ namespace Sims3.Gameplay.Core
                 // Surveying only continues while the current job is a BeachSurvey. Any other job
                 // ends the interaction.
                 Sims3.Gameplay.ActiveCareer.ActiveCareers.Lifeguard.BeachSurvey beachSurvey = base.Actor.Occupation.CurrentJob as Sims3.Gameplay.ActiveCareer.ActiveCareers.Lifeguard.BeachSurvey;
-                ulong puddle = 0uL;
+                ulong simToRescueId = 0uL;
                 if (beachSurvey == null)
                 {
                     base.Actor.AddExitReason(ExitReason.Finished);
@@ -462,14 +462,14 @@ namespace Sims3.Gameplay.Core
                 }
                 // No sim needs rescue, so the animation goes back to routing and the patrol
                 // continues.
-                if (!beachSurvey.GetSimToRescue(ref puddle))
+                if (!beachSurvey.GetSimToRescue(ref simToRescueId))
                 {
                     smc.RequestState("x", "routing");
                     return;
                 }
                 // If the sim to rescue has no created Sim, the state is left at "survey" and no
                 // exit reason is added.
-                Sim createdSim = SimDescription.GetCreatedSim(puddle);
+                Sim createdSim = SimDescription.GetCreatedSim(simToRescueId);
                 if (createdSim != null)
                 {
                     smc.RequestState("x", "spot");

@@ -41,8 +41,7 @@ namespace Sims3.Gameplay.Core
                             if (a.IsActiveSim)
                             {
                                 GameObject[] objects = Queries.GetObjects<GameObject>(a.Position, TraitTuning.GeniusTraitContemplateDistance);
-                                GameObject[] array = objects;
-                                foreach (GameObject gameObject in array)
+                                foreach (GameObject gameObject in objects)
                                 {
                                     // A player-controlled Sim needs at least one nearby object
                                     // that could be repossessed and isn't a jig. Other Sims only
@@ -291,8 +290,7 @@ namespace Sims3.Gameplay.Core
                 {
                     ITeleporter[] objects = Queries.GetObjects<ITeleporter>(Actor.LotHome);
                     float num = 0f;
-                    ITeleporter[] array = objects;
-                    foreach (ITeleporter teleporter in array)
+                    foreach (ITeleporter teleporter in objects)
                     {
                         RoutePlanResult routePlanResult = Actor.CreateRoute().PlanToSlot(teleporter, Slot.RoutingSlot_0);
                         if (routePlanResult.Succeeded() && (mTeleporter == null || routePlanResult.mDistanceTotal < num))
