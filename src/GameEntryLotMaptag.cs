@@ -431,7 +431,7 @@ namespace Sims3.Gameplay
             mIsLocked = isLocked;
         }
 
-        private static Function ui;
+        private static Function sLockedMessageFunction;
         private void LotSelected(Vector2 mouseClickScreen)
         {
             if (!IsLocked)

@@ -52,10 +52,10 @@ namespace Sims3.Gameplay.DreamsAndPromises
 		#region Events
 
 		public event DreamAndPromiseDelegate AddDream {
-			add { lg += value; }
-			remove { lg -= value; }
+			add { mAddDream += value; }
+			remove { mAddDream -= value; }
 		}
-		private DreamAndPromiseDelegate lg;
+		private DreamAndPromiseDelegate mAddDream;
 
 		/// <summary>
 		/// Each Fire method raises only when a handler is attached, and verification runs only
@@ -63,81 +63,81 @@ namespace Sims3.Gameplay.DreamsAndPromises
 		/// </summary>
 		public void FireAddDream (IDreamAndPromise dream)
 		{
-			if (lg != null) {
-				lg(dream);
+			if (mAddDream != null) {
+				mAddDream(dream);
 				FireVerifyUI();
 			}
 		}
 
 		public event DreamAndPromiseDelegate RemoveDream {
-			add { lh += value; }
-			remove { lh -= value; }
+			add { mRemoveDream += value; }
+			remove { mRemoveDream -= value; }
 		}
-		private DreamAndPromiseDelegate lh;
+		private DreamAndPromiseDelegate mRemoveDream;
 
 		public void FireRemoveDream (IDreamAndPromise dream)
 		{
-			if (lh != null) {
-				lh(dream);
+			if (mRemoveDream != null) {
+				mRemoveDream(dream);
 				FireVerifyUI();
 			}
 		}
 
 		public event DreamAndPromiseDelegate PromiseDream {
-			add { li += value; }
-			remove { li -= value; }
+			add { mPromiseDream += value; }
+			remove { mPromiseDream -= value; }
 		}
-		private DreamAndPromiseDelegate li;
+		private DreamAndPromiseDelegate mPromiseDream;
 
 		public void FirePromiseDream (IDreamAndPromise dream)
 		{
-			if (li != null) {
-				li(dream);
+			if (mPromiseDream != null) {
+				mPromiseDream(dream);
 				FireVerifyUI();
 			}
 		}
 
 		public event DreamAndPromiseDelegate BreakPromise {
-			add { lj += value; }
-			remove { lj -= value; }
+			add { mBreakPromise += value; }
+			remove { mBreakPromise -= value; }
 		}
-		private DreamAndPromiseDelegate lj;
+		private DreamAndPromiseDelegate mBreakPromise;
 
 		public void FireBreakPromise (IDreamAndPromise dream)
 		{
-			if (lj != null) {
-				lj(dream);
+			if (mBreakPromise != null) {
+				mBreakPromise(dream);
 				FireVerifyUI();
 			}
 		}
 
 		public event DreamAndPromiseDelegate FulfillPromise {
-			add { lk += value; }
-			remove { lk -= value; }
+			add { mFulfillPromise += value; }
+			remove { mFulfillPromise -= value; }
 		}
-		private DreamAndPromiseDelegate lk;
+		private DreamAndPromiseDelegate mFulfillPromise;
 
 		public void FireFulfillPromise (IDreamAndPromise dream)
 		{
 			// Fulfilment is shown only for wishes owned by the active Sim's manager; wishes of
 			// other Sims are silently ignored.
-			if (IsDreamOnActiveSim(dream) && lk != null)
+			if (IsDreamOnActiveSim(dream) && mFulfillPromise != null)
 			{
-				lk(dream);
+				mFulfillPromise(dream);
 				FireVerifyUI();
 			}
 		}
 
 		public event DreamAndPromiseRefreshDelegate RefreshAll {
-			add { lm += value; }
-			remove { lm -= value; }
+			add { mRefreshAll += value; }
+			remove { mRefreshAll -= value; }
 		}
-		private DreamAndPromiseRefreshDelegate lm;
+		private DreamAndPromiseRefreshDelegate mRefreshAll;
 
 		public void FireRefreshAll (IDreamAndPromise[] promises, List<IDreamAndPromise> dreams, bool verifyUI)
 		{
-			if (lm != null) {
-				lm (promises, dreams);
+			if (mRefreshAll != null) {
+				mRefreshAll (promises, dreams);
 				if (verifyUI)
 				{
 					FireVerifyUI();
@@ -155,10 +155,10 @@ namespace Sims3.Gameplay.DreamsAndPromises
 		}
 
 		public event DreamsAndPromisesVerifyDelegate VerifyUI {
-			add { ln += value; }
-			remove { ln -= value; }
+			add { mVerifyUI += value; }
+			remove { mVerifyUI -= value; }
 		}
-		private DreamsAndPromisesVerifyDelegate ln;
+		private DreamsAndPromisesVerifyDelegate mVerifyUI;
 
 		/// <summary>
 		/// Runs only with the verifyDnPUI command-line switch, a handler and an active manager; on
@@ -166,11 +166,11 @@ namespace Sims3.Gameplay.DreamsAndPromises
 		/// </summary>
 		public void FireVerifyUI()
 		{
-			if (sVerifyUIOnChanges && (ln != null) && (DreamsAndPromisesManager.ActiveDreamsAndPromisesManager != null))
+			if (sVerifyUIOnChanges && (mVerifyUI != null) && (DreamsAndPromisesManager.ActiveDreamsAndPromisesManager != null))
 			{
 				IDreamAndPromise[] promises;
 				List<IDreamAndPromise> dreams;
-				ln(out promises, out dreams);
+				mVerifyUI(out promises, out dreams);
 				if (!DreamsAndPromisesManager.ActiveDreamsAndPromisesManager.VerifyUI(promises, dreams))
 				{
 					DreamsAndPromisesManager.ActiveDreamsAndPromisesManager.Export();
@@ -183,9 +183,9 @@ namespace Sims3.Gameplay.DreamsAndPromises
 		/// </summary>
 		public void GetUIData(out IDreamAndPromise[] promises, out List<IDreamAndPromise> dreams)
 		{
-			if (ln != null)
+			if (mVerifyUI != null)
 			{
-				ln (out promises, out dreams);
+				mVerifyUI (out promises, out dreams);
 			} else
 			{
 				promises = null;

@@ -380,7 +380,7 @@ namespace Sims3.Gameplay.ObjectComponents
 
         //_______________________________________________________________
         //
-        // CopyDirtyState - should only be called so TO #92637 can be fixed correctly.
+        // CopyDirtyState - gives this object obj's dirt level; only BuyModeSuite's swap task calls it, for the unit it swaps in.
         //
         //_______________________________________________________________
         public void CopyDirtyState( IGameObject obj )

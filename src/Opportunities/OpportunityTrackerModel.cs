@@ -403,27 +403,27 @@ namespace Sims3.Gameplay.Opportunities
         {
             if (gSingleton != null)
             {
-                if (gSingleton.md != null)
+                if (gSingleton.mOpportunitiesChanged != null)
                 {
-                    gSingleton.md();
+                    gSingleton.mOpportunitiesChanged();
                 }
             }
         }
-        private OpportunitiesChangedCallback md;
+        private OpportunitiesChangedCallback mOpportunitiesChanged;
 
         public event OpportunitiesChangedCallback OpportunitiesChanged
         {
             // The add and remove accessors are synchronized because Delegate.Combine and
-            // Delegate.Remove create a new delegate that replaces md.
+            // Delegate.Remove create a new delegate that replaces mOpportunitiesChanged.
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                md = (OpportunitiesChangedCallback)Delegate.Combine(md, value);
+                mOpportunitiesChanged = (OpportunitiesChangedCallback)Delegate.Combine(mOpportunitiesChanged, value);
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                md = (OpportunitiesChangedCallback)Delegate.Remove(md, value);
+                mOpportunitiesChanged = (OpportunitiesChangedCallback)Delegate.Remove(mOpportunitiesChanged, value);
             }
         }
     }

@@ -377,7 +377,7 @@ namespace Sims3.Gameplay.ThoughtBalloons
 
 		private const int kMaxNumberOfBalloonsToQueue = 20;
 
-		private static SkewerBalloonEventDelegte ks;
+		private static SkewerBalloonEventDelegte sShowSkewerBalloonHandlers;
 
 		[Tunable]
 		[TunableComment("Duration of short thought balloons")]
@@ -472,12 +472,12 @@ namespace Sims3.Gameplay.ThoughtBalloons
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				ks += value;
+				sShowSkewerBalloonHandlers += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				ks -= value;
+				sShowSkewerBalloonHandlers -= value;
 			}
 		}
 
@@ -820,12 +820,12 @@ namespace Sims3.Gameplay.ThoughtBalloons
 				mEffect.Dispose();
 				mEffect = null;
 			}
-			if (ks != null)
+			if (sShowSkewerBalloonHandlers != null)
 			{
 				Sim sim = mParent as Sim;
 				if (sim != null)
 				{
-					ks(string.Empty, sim.ObjectId, false);
+					sShowSkewerBalloonHandlers(string.Empty, sim.ObjectId, false);
 				}
 			}
 		}
@@ -878,12 +878,12 @@ namespace Sims3.Gameplay.ThoughtBalloons
 				// A skewer notice is sent only for Extreme_ShowInSkewer balloons on Sims off
 				// screen. It is also sent only on the single-texture path, so a double balloon
 				// with both icons never reaches it.
-				if (bData.mPriority == ThoughtBalloonPriority.Extreme_ShowInSkewer && ks != null)
+				if (bData.mPriority == ThoughtBalloonPriority.Extreme_ShowInSkewer && sShowSkewerBalloonHandlers != null)
 				{
 					Sim sim = mParent as Sim;
 					if (sim != null && !World.IsObjectOnScreen(sim.ObjectId))
 					{
-						ks(bData.LowIcon, sim.ObjectId, true);
+						sShowSkewerBalloonHandlers(bData.LowIcon, sim.ObjectId, true);
 					}
 				}
 				SetBalloonEffects(!hasLowIcon, bData.mThumbnailKey, iconHash, isHighBalloon: false, groupId);
