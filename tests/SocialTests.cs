@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Start.Tests
 {
-    // Socials, and the jobs of the socials issue (ages, occults), from the start.
+    // Socials, and their jobs (ages, occults), from the start.
     public class SocialTests
     {
         // Cleo, a child with three traits, is pushed to her teen birthday and gains a fourth trait.

@@ -6,7 +6,7 @@ namespace Start.Tests
     // A wedding's guests after the ceremony, as a player plays it (Game.Play).
     public class WeddingJobTests
     {
-        // The picks of the run (Divorce first, refused to the unmarried): Adam and Beth have a private wedding at
+        // The player picks Divorce first (refused to the unmarried), then Adam and Beth have a private wedding at
         // home; Cleo, their guest, throws rice after the ceremony and is stopped with the applause: an hour on she is no
         // longer throwing it.
         [Fact]

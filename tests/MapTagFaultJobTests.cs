@@ -3,7 +3,7 @@ using Xunit;
 namespace Start.Tests
 {
     // Faults seen in play, each job in a fresh game of its own (Game.Play, from seed 1).
-    public class PlayFaultJobTests2
+    public class MapTagFaultJobTests
     {
         // A time portal is bought and the player selects Cleo: her map, like Adam's, shows the portal's tag.
         [Fact]

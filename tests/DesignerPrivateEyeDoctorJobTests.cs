@@ -3,7 +3,7 @@ using Xunit;
 namespace Start.Tests
 {
     // The jobs of the active careers that had none, each in a fresh game of its own (Game.Play, from seed 1).
-    public class NewActiveCareerJobTests
+    public class DesignerPrivateEyeDoctorJobTests
     {
         // Beth joins the interior designers from the computer's listings (the game's random numbers: seed 9); the work day's job, a redecoration of the
         // neighbours' home, shows on their lot, where the player opens the offer, accepts it and begins the renovation

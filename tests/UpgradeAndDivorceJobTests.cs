@@ -2,8 +2,8 @@ using Xunit;
 
 namespace Start.Tests
 {
-    // Faults of issue 51, played as a player plays them (Game.Play).
-    public class FaultJobTests2
+    // Faults in what the pie menu offers (an upgrade, Divorce), played as a player plays them (Game.Play).
+    public class UpgradeAndDivorceJobTests
     {
         // Beth (Handy) is refused the fire alarm's upgrade at Handiness 0 (its tuning's threshold), reads the Handiness book, then
         // upgrades the alarm: no script error, the upgrade is offered no more, and her next pick (the first book row) runs.

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Start.Tests
 {
-    public class TipsJobTests2
+    public class SingerTipsJobTests
     {
         // Adam joins the singers from the computer's listings, walks to the town square and performs for tips there: he
         // sets out his boom box and sings song after song, each song a trick of his performance; the neighbours who come
