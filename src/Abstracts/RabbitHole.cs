@@ -310,7 +310,7 @@ namespace Sims3.Gameplay.Abstracts
             }
             // This starts at the largest float value, so the first rabbit hole checked always
             // becomes the current best.
-            float num = 3.40282347E+38f;
+            float num = float.MaxValue;
             RabbitHole result = null;
             foreach (RabbitHole current in rabbitHolesOfType)
             {

@@ -199,7 +199,7 @@ namespace Sims3.Gameplay.ActorSystems
                 // caught so that the code below still runs.
                 try
                 {
-                    Simulator.Sleep(4294967295u);
+                    Simulator.Sleep(uint.MaxValue);
                 }
                 catch (ResetException)
                 {

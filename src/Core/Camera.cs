@@ -2239,9 +2239,9 @@ the position."
 			/// int.MaxValue means no level was given, so the lot's front door level or initial
 			/// display level is used when focusing.
 			/// </summary>
-			private int mLevelToDisplay = 2147483647;
+			private int mLevelToDisplay = int.MaxValue;
 
-			private static int mCameraNotificationLevel = 2147483647;
+			private static int mCameraNotificationLevel = int.MaxValue;
 			public static int CameraNotificationLevel
 			{
 				get

@@ -135,8 +135,8 @@ namespace Sims3.Gameplay.Objects
 
 		public static Quality GetQualityFromUlong(ulong toConvert)
 		{
-			// This literal equals ulong.MaxValue, the sentinel GetQualityAsUlong writes for Any.
-			if (toConvert == 18446744073709551615uL)
+			// ulong.MaxValue is the sentinel GetQualityAsUlong writes for Any.
+			if (toConvert == ulong.MaxValue)
 			{
 				return Quality.Any;
 			}

@@ -51,7 +51,7 @@ namespace Sims3.Gameplay.Services
                     // good.
                     if (Sims3.SimIFace.Environment.HasEditInGameModeSwitch)
                     {
-                        Simulator.Sleep(4294967295u);
+                        Simulator.Sleep(uint.MaxValue);
                         return;
                     }
 

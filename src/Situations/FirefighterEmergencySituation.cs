@@ -932,7 +932,7 @@ namespace Sims3.Gameplay.Situations
 			/// </summary>
 			protected override bool Run()
 			{
-				SetPriority(new InteractionPriority(InteractionPriorityLevel.Fire, -3.40282347E+38f));
+				SetPriority(new InteractionPriority(InteractionPriorityLevel.Fire, float.MinValue));
 				Actor.InteractionQueue.PushAsContinuation(PlaceSimDown.Singleton.CreateInstance(Target, Actor, GetPriority(), Autonomous, false), false);
 				InteractionInstance interaction = PickUpChild.Singleton.CreateInstance(Target, Actor, GetPriority(), Autonomous, CancellableByPlayer);
 				Actor.InteractionQueue.PushAsContinuation(interaction, false);
@@ -972,7 +972,7 @@ namespace Sims3.Gameplay.Situations
 				bool foundPosition = GlobalFunctions.FindGoodLocationNearby(mailbox, ref position, ref forwardVector);
 				if (foundPosition)
                 {
-					SetPriority(new InteractionPriority(InteractionPriorityLevel.Fire, -3.40282347E+38f));
+					SetPriority(new InteractionPriority(InteractionPriorityLevel.Fire, float.MinValue));
 					PutDownChild putDownChild = PutDownChild.Singleton.CreateInstanceWithCallbacks(Actor.CarryingChildPosture.Container, Actor, GetPriority(), false, true, null, InteractionDone, null) as PutDownChild;
 					putDownChild.PutDownType = ChildUtils.Where.SpecificSpot;
 					putDownChild.PutDownTargetLocation = position;
@@ -1021,7 +1021,7 @@ namespace Sims3.Gameplay.Situations
 				{
 					return false;
 				}
-				SetPriority(new InteractionPriority(InteractionPriorityLevel.Fire, -3.40282347E+38f));
+				SetPriority(new InteractionPriority(InteractionPriorityLevel.Fire, float.MinValue));
 				RequestWalkStyle(Sim.WalkStyle.FastJog);
 				SocialJig = GlobalFunctions.CreateObjectOutOfWorld("SocialJigTwoPerson") as SocialJigTwoPerson;
 				string name = ChildUtils.Localize(Target.SimDescription.IsFemale, "BePickedUp", new object[0]);

@@ -355,7 +355,7 @@ namespace Sims3.Gameplay.Skills
 			{
 				// Starts at int.MaxValue so the first threshold above the points is always
 				// accepted as the current best.
-				int num = 2147483647;
+				int num = int.MaxValue;
 				foreach (int current in Cooking.FoodPointsToMealQualityMap.Keys)
 				{
 					// Example: thresholds 10, 20, 30 and 15 points select the quality stored at

@@ -1755,8 +1755,8 @@ namespace Sims3.Gameplay.Socializing
 			ulong num;
 			// A missing proposer field reads back as ulong.MaxValue, which marks "no proposer";
 			// Export writes the field only when a proposer exists.
-			reader.ReadUint64(156269391u, out num, 18446744073709551615uL);
-			if (num != 18446744073709551615uL)
+			reader.ReadUint64(156269391u, out num, ulong.MaxValue);
+			if (num != ulong.MaxValue)
 			{
 				global::Sims3.Gameplay.CAS.SimDescription proposer;
 				// Ids from older saves are remapped through sOldIdToNewSimDescriptionMap when that

@@ -804,7 +804,7 @@ namespace Sims3.Gameplay.Socializing
 			}
 			// Scores start at float.MinValue, so any related candidate beats the default. The
 			// first candidate is returned when none has a relationship.
-			float num = -3.40282347E+38f;
+			float num = float.MinValue;
 			using (List<Sim>.Enumerator enumerator = candidates.GetEnumerator())
 			{
 				while (enumerator.MoveNext())

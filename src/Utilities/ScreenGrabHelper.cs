@@ -618,7 +618,7 @@ namespace Sims3.Gameplay.Utilities
 				// rounded down.
 				if (ScreenGrabHelper.PricePerShot == 0 || ScreenGrabHelper.sActor == null)
 				{
-					return 2147483647;
+					return int.MaxValue;
 				}
 				return ScreenGrabHelper.sActor.FamilyFunds / pricePerShot;
 			}

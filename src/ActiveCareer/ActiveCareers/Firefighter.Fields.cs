@@ -896,7 +896,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
 		private static Lot FindBestLotToTransferTo(List<Lot> validLots)
 		{
 			Lot result = null;
-			int num = 2147483647;
+			int num = int.MaxValue;
 			foreach (Lot lot in validLots)
 			{
 				ulong descriptionId = 0UL;

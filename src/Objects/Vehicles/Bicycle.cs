@@ -688,7 +688,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
             bikeSlotIndex = -1;
             // Starts at float.MaxValue so the first rack with space always wins. Squared distance
             // avoids a square root.
-            float num = 3.40282347E+38f;
+            float num = float.MaxValue;
             foreach (BikeRack bikeRack in bikeRacks)
             {
                 int num2;

@@ -460,7 +460,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 				// once chosen, so no one is assigned two children.
 				foreach (Sim current2 in this.mChildrenWhoNeedCarriers)
 				{
-					float num = 3.40282347E+38f;
+					float num = float.MaxValue;
 					Sim sim3 = null;
 					foreach (Sim current3 in this.mPotentialCarriers)
 					{
@@ -970,7 +970,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 					while (enumerator2.MoveNext())
 					{
 						Sim current2 = enumerator2.Current;
-						float num = 3.40282347E+38f;
+						float num = float.MaxValue;
 						Sim sim3 = null;
 						foreach (Sim current3 in this.mPotentialCarriers)
 						{
@@ -1065,7 +1065,7 @@ namespace Sims3.Gameplay.Objects.Vehicles
 				foreach (Sim current in this.mChildrenWhoNeedCarriers)
 				{
 					// Starting from int.MinValue lets a rider with Riding skill 0 still be chosen.
-					int num = -2147483648;
+					int num = int.MinValue;
 					Sim sim2 = null;
 					// Only adult-or-older horses without the UntrainedHorse trait can be given a
 					// rider.
