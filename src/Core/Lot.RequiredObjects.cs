@@ -657,8 +657,8 @@ namespace Sims3.Gameplay.Core
             if (existingCount > desiredCount && !duringLotPlacement)
             {
                 List<IGameObject> objects = GetObjects(type, testFn);
-                // From here on, existingCount holds the number of objects still to destroy rather
-                // than the number present.
+                // While the loop runs, existingCount holds the number of objects still to destroy
+                // rather than the number present; desiredCount is added back after it.
                 existingCount -= desiredCount;
                 foreach (IGameObject someObject in objects)
                 {
@@ -669,6 +669,7 @@ namespace Sims3.Gameplay.Core
                     someObject.Destroy();
                     existingCount--;
                 }
+                existingCount += desiredCount;
             }
             else if (desiredCount == uint.MaxValue)
             {
