@@ -364,17 +364,17 @@ namespace Sims3.Gameplay
                 return LotValidity.NotValid;
             }
 
-            // These four tags map to Valid; any other tag maps to Invalid, and no tag maps to
+            // These four tags map to Invalid; any other tag maps to Valid, and no tag maps to
             // NotValid.
             if (maptagType == MaptagTypes.UnavailableEmptyHouses ||
                  maptagType == MaptagTypes.UnavailableEmptyLots ||
                  maptagType == MaptagTypes.MissingMoveInFunds ||
                  maptagType == MaptagTypes.UnavailableOwnableLot)
             {
-                return LotValidity.Valid;
+                return LotValidity.Invalid;
             }
 
-            return LotValidity.Invalid;
+            return LotValidity.Valid;
         }
 
         /// <summary>
