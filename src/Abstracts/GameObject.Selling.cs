@@ -425,7 +425,7 @@ namespace Sims3.Gameplay.Abstracts
 			// room is about to be complete or just complete, and 
 			// simulates bonus can activate in rooms if both are true
 			if (SetObjectHelper.IsSetComplete(setObjectId, objectType,
-				SetObjectHelper.LocationType.Lot, lot, roomId))
+				SetObjectHelper.LocationType.Room, lot, roomId))
 			{
 				wasTriggered = true;
 				List<Sim> sims = lot.GetObjectsInRoom<Sim>(roomId);
@@ -437,7 +437,7 @@ namespace Sims3.Gameplay.Abstracts
 			}
 
 			if (SetObjectHelper.IsSetComplete(setObjectId, objectType,
-				SetObjectHelper.LocationType.Room, lot, roomId))
+				SetObjectHelper.LocationType.Lot, lot, roomId))
 			{
 				wasTriggered = true;
 				// As is now, complete all room bonuses also fulfil the lot bonus
