@@ -161,8 +161,8 @@ namespace Sims3.Gameplay.Abstracts
         }
 
         /// <summary>
-        /// Reads the last completed state, so a creature whose current state is an attack state
-        /// reports false until that state finishes.
+        /// Reads the state in progress, or the last one run when none is, so a creature in an
+        /// attack state reports true while that state runs.
         /// </summary>
         public bool IsAttacking
         {
@@ -436,12 +436,12 @@ namespace Sims3.Gameplay.Abstracts
             mRequestedStateType = MarineLifeStateType.None;
             mRequestedStateTarget = null;
 
+            // Recorded before Run, so CurrentStateType and IsAttacking report the state in
+            // progress, and the last one once it has finished.
+            mLastStateType = mCurrentState.StateType;
+
             // Run the current state.
             mCurrentState.Run();
-
-            // Recorded after Run returns, so CurrentStateType and IsAttacking report the last
-            // state that finished running, not the one in progress.
-            mLastStateType = mCurrentState.StateType;
 
             // Advance the state machine.
             mCurrentState = null;
