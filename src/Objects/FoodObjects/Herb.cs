@@ -682,17 +682,19 @@ namespace Sims3.Gameplay.Objects.FoodObjects
             }
 
             /// <summary>
-            /// There is no floor check here, so a herb at the lowest quality is also passed
-            /// through.
+            /// Horrifying stays Horrifying. One step down also updates the plantable level to match.
             /// </summary>
             private void DecreaseHerbQuality(Herb toDecrease)
             {
-                Quality quality = (Quality)((int)toDecrease.GetQuality() - 1);
-                toDecrease.SetQuality(quality);
-                PlantableComponent plantable = toDecrease.Plantable;
-                if (plantable != null)
+                if (toDecrease.GetQuality() != Quality.Horrifying)
                 {
-                    plantable.QualityLevel = Sims3.Gameplay.Objects.Gardening.Plant.GetQualityLevelMedian(quality);
+                    Quality quality = (Quality)((int)toDecrease.GetQuality() - 1);
+                    toDecrease.SetQuality(quality);
+                    PlantableComponent plantable = toDecrease.Plantable;
+                    if (plantable != null)
+                    {
+                        plantable.QualityLevel = Sims3.Gameplay.Objects.Gardening.Plant.GetQualityLevelMedian(quality);
+                    }
                 }
             }
 
