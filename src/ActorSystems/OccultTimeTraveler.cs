@@ -35,16 +35,15 @@ namespace Sims3.Gameplay.ActorSystems {
 		};
 		
 		/// <summary>
-		/// Passed as is to ForceSetBodyShape, so the 50 default sits outside the 0 to 1.0 range
-		/// named in the comment.
+		/// Passed as is to ForceSetBodyShape.
 		/// </summary>
 		[Tunable]
 		[TunableComment("Range:  0 - 1.0f  Description:  The body shape value for Weight.")]
-      	private static float kTimeTravelerWeightMorph = 50f;
+      	private static float kTimeTravelerWeightMorph = 0.5f;
 
 		[Tunable]
 		[TunableComment("Range:  0 - 1.0f  Description:  The body shape value for Fitness.")]
-      	private static float kTimeTravelerFitnessMorph = 50f;
+      	private static float kTimeTravelerFitnessMorph = 0.5f;
 		#endregion
 
       private Sim mOwningSim;
