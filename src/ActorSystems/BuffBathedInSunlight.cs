@@ -126,8 +126,8 @@ namespace Sims3.Gameplay.ActorSystems
                 }
                 else
                 {
-                    // A motive with no tuning is set to 0, not left unchanged.
-                    motive.Value = 0f;
+                    // A motive with no tuning has no range to clamp to, so it takes the boost as is.
+                    motive.Value += kMotiveBoost;
                 }
             }
 
