@@ -508,7 +508,7 @@ namespace Sims3.Gameplay.ActorSystems
         {
             a.CarryStateMachine.SetActor("x", a);
             a.CarryStateMachine.SetActor("object", target);
-            a.CarryStateMachine.SetParameter("model", target.CarryModelName, ProductVersion.EP9);
+            a.CarryStateMachine.SetParameter("model", target.CarryModelName, ProductVersion.EP5);
             a.CarryStateMachine.SetParameter("NamespaceMap0From", target.CarryModelName);
             a.CarryStateMachine.SetParameter("NamespaceMap0To", "object");
             a.CarryStateMachine.EnterState("x", "Enter");
