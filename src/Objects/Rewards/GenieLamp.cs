@@ -212,11 +212,11 @@ namespace Sims3.Gameplay.Objects.Rewards
 
             protected override bool Run()
             {
-                // Just in case the timer runs out while the summoner is still interacting with the lamp..
-                Target.mGenieDescription.CreatedSim.InteractionQueue.CancelAllInteractions();
-
                 if (Target.mGenieDescription.CreatedSim != null)
                 {
+                    // Just in case the timer runs out while the summoner is still interacting with the lamp..
+                    Target.mGenieDescription.CreatedSim.InteractionQueue.CancelAllInteractions();
+
                     // When someone other than the genie runs this, hand the interaction to the genie.
                     if (Actor.SimDescription != Target.mGenieDescription)
                     {
