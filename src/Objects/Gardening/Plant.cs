@@ -286,7 +286,7 @@ namespace Sims3.Gameplay.Objects.Gardening {
 
         private const uint kFertilizerDaysLeftKey = 101511562u;
 
-        private const uint kWaterKevelKey = 101511562u;
+        private const uint kWaterKevelKey = 101511564u;
 
         private const uint kStillAliveKey = 101511563u;
 
