@@ -28,7 +28,7 @@ namespace Sims3.Gameplay.MapTags
 
         public DogHuntingMapTag(CollectedRgmType huntableType, DogDigSpot target, Sim owner) : base(target, owner)
         {
-            mType = MapTagType.DigSpot;
+            mType = MapTagType.DogHuntable;
             // Stored here but never read by the code in this class.
             mHuntableType = huntableType;
         }
