@@ -699,7 +699,7 @@ namespace Sims3.Gameplay.Objects.Misc
         public override List<InteractionObjectPair> GetAllProxyInteractions(IGameObject target)
         {
             List<InteractionObjectPair> results = new List<InteractionObjectPair>();
-            Sim owner = SimOwner.CreatedSim;
+            Sim owner = SimOwner != null ? SimOwner.CreatedSim : null;
             if (owner == null || owner.OccupationAsPerformanceCareer == null)
             {
                 return results;
