@@ -43,8 +43,8 @@ namespace Sims3.Gameplay.Objects
                 }
             }
 
-            // The base removal runs after the refresh, so the shelf still holds the book when its
-            // look updates.
+            // The inventory has taken the book out before this call, so the shelf's look updates
+            // without it.
             base.OnRemoveFromInventory(inventory, bFromDispose);
         }
 
