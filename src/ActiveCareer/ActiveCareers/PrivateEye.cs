@@ -335,8 +335,8 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
             while (candidateCoworkers.Count > 0 && numToAdd > 0)
             {
                 SimDescription coworker = RandomUtil.GetRandomObjectFromList<SimDescription>(candidateCoworkers);
-                // A candidate is removed from the list only after being considered as a coworker,
-                // whether or not acquiring the occupation succeeded.
+                // A candidate is removed from the list once drawn, whether the career rejects it or
+                // acquiring the occupation succeeded or not.
                 if (location.Career.ShouldConsiderAsCoworker(coworker))
                 {
                     AcquireOccupationParameters param = new AcquireOccupationParameters(location, false, true);
@@ -344,8 +344,8 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
                     {
                         numToAdd--;
                     }
-                    candidateCoworkers.Remove(coworker);
                 }
+                candidateCoworkers.Remove(coworker);
             }
             return numToAdd;
         }
