@@ -1116,6 +1116,10 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
             if (scoringData == null)
                 return Grade.GradeA;
 
+            // A trapped sim's death grades F whatever the time taken.
+            if (bSimHasDied)
+                return Grade.GradeF;
+
             float timeTaken = TimeTaken();
             if (IsBetweenGradeTime(timeTaken, 0, scoringData.GradeATime))
             {
@@ -1134,8 +1138,7 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
                 return Grade.GradeD;
             }
 
-            // Past GradeDTime the grade is D unless a trapped sim died; F is only reachable by
-            // going over every band with a death recorded.
+            // Past GradeDTime the grade is D; a death has already graded F above.
             if (!bSimHasDied)
                 return Grade.GradeD;
 
