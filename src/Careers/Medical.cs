@@ -1345,13 +1345,13 @@ namespace Sims3.Gameplay.Careers
 
         private void EndOfBeeperEventHandler()
         {
-            // Another page can follow each time one ends, with its own chance. Each page can chain
-            // into the next, so the number of pages in a night depends only on the rolls and on
-            // time left before work.
-            PossiblyAddBeeperEvent(kChanceOfBeeperGoingOffAgain);
-
 			mIsSpecialWorkTime = false;
             mPunishForMissingWork = false;
+
+            // Another page can follow each time one ends, with its own chance. Each page can chain
+            // into the next, so the number of pages in a night depends only on the rolls and on
+            // time left before work, which the flags cleared above no longer hide.
+            PossiblyAddBeeperEvent(kChanceOfBeeperGoingOffAgain);
 
 			// When the page ends outside regular hours the Sim is pulled out of the work rabbit
 			// hole. Both flags are cleared first, so this test uses normal work hours.
