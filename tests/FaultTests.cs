@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Actors;
-using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
-using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Objects.Gardening;
 using Xunit;
 
@@ -43,28 +41,6 @@ namespace Start.Tests
             Assert.Contains("queued: Weed on Weeds", output.ToString());
             Assert.Empty(Queries.GetObjects<Weeds>());
             Assert.Equal("", errors.ToString());
-        }
-
-        // The household's trip to the future makes the time traveler, packed up at once; its body shape is in range.
-        [Fact]
-        public void TheTimeTravelerMadeInTheFutureHasABodyShapeInRange()
-        {
-            float weight = float.NaN, fitness = float.NaN;
-            Host.Start.Boot(new StringWriter());
-            EventTracker.AddListener(EventTypeId.kSimDescriptionDisposed, e =>
-            {
-                SimDescription traveler = ((SimDescriptionEvent)e).SimDescription;
-                if (traveler.IsTimeTraveler)
-                {
-                    weight = traveler.Weight;
-                    fitness = traveler.Fitness;
-                }
-                return ListenerAction.Keep;
-            });
-            Host.Start.Play(new string[] { "buy TimePortal 14 14", "answer yes", "pick Adam TravelToFuture TimePortal", "run 1" });
-            PlumbBob.ForceSelectActor(null);
-            Assert.InRange(weight, -1f, 1f);
-            Assert.InRange(fitness, 0f, 1f);
         }
     }
 }

@@ -52,6 +52,9 @@ namespace Start.Tests
     [CollectionDefinition("One game: Start.Tests.WorldTests (bills)", DisableParallelization = true)]
     public class OneGameWorldTestsBills { }
 
+    [CollectionDefinition("One game: Start.Tests.WorldTests (time traveler)", DisableParallelization = true)]
+    public class OneGameWorldTestsTimeTraveler { }
+
     public class ByName : ITestCollectionOrderer, ITestCaseOrderer
     {
         public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)

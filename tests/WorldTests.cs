@@ -3,7 +3,9 @@ using System.IO;
 using System.Text.RegularExpressions;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
+using Sims3.Gameplay.EventSystem;
 using Xunit;
 
 namespace Start.Tests
@@ -153,6 +155,33 @@ namespace Start.Tests
             Host.Start.Play(new string[] { "pick Adam PayAllBills Mailbox", "run 1" });
             Assert.Equal(0, mailbox.Inventory.AmountIn<Bill>());
             Assert.Equal(funds - (int)due, Host.Start.Family.FamilyFunds);
+        }
+    }
+
+    // The trip to the future leaves the game abroad, so its test starts the game in this process after all the others.
+    [Collection("One game: Start.Tests.WorldTests (time traveler)")]
+    public class TimeTravelerTests
+    {
+        // The household's trip to the future makes the time traveler, packed up at once; its body shape is in range.
+        [Fact]
+        public void TheTimeTravelerMadeInTheFutureHasABodyShapeInRange()
+        {
+            float weight = float.NaN, fitness = float.NaN;
+            Host.Start.Boot(new StringWriter());
+            EventTracker.AddListener(EventTypeId.kSimDescriptionDisposed, e =>
+            {
+                SimDescription traveler = ((SimDescriptionEvent)e).SimDescription;
+                if (traveler.IsTimeTraveler)
+                {
+                    weight = traveler.Weight;
+                    fitness = traveler.Fitness;
+                }
+                return ListenerAction.Keep;
+            });
+            Host.Start.Play(new string[] { "buy TimePortal 14 14", "answer yes", "pick Adam TravelToFuture TimePortal", "run 1" });
+            PlumbBob.ForceSelectActor(null);
+            Assert.InRange(weight, -1f, 1f);
+            Assert.InRange(fitness, 0f, 1f);
         }
     }
 }
