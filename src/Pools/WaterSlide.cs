@@ -267,7 +267,7 @@ namespace Sims3.Gameplay.Pools
 				Simulator.Sleep((uint)RandomUtil.GetInt(kScaredLingerTimeRange[0], kScaredLingerTimeRange[1]));
 			}
 			// Loungers overlapping the slide are polled every 3 ticks, and relaxing Sims on them
-			// are made to get up. The loop ends only once no intersecting lounger remains.
+			// are made to get up. The loop ends once no Sim uses an intersecting lounger.
 			for (GameObject[] array = Queries.GetObjectsIntersectingObject(ObjectId); array != null && array.Length > 0; array = Queries.GetObjectsIntersectingObject(ObjectId))
 			{
 				bool flag2 = false;
@@ -278,9 +278,9 @@ namespace Sims3.Gameplay.Pools
 					{
 						continue;
 					}
-					flag2 = true;
 					foreach (Sim actorsUsingMe in gameObject.ActorsUsingMe)
 					{
+						flag2 = true;
 						if (actorsUsingMe.Posture is PoolLounger.RelaxingPosture)
 						{
 							actorsUsingMe.Posture.CancelPosture(actorsUsingMe);
