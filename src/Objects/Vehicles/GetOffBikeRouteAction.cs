@@ -36,10 +36,8 @@ namespace Sims3.Gameplay.Objects.Vehicles
 				RouteStartFlags defaultRouteStartFlags = GetDefaultRouteStartFlags();
 				CreateAdaptors();
 				PerformRoute(defaultRouteStartFlags);
-				// Only restored after a successful plan; if planning fails mRoute keeps the new
-				// unused route.
-				mRoute = mOriginalRoute;
 			}
+			mRoute = mOriginalRoute;
 			return ActionResult.Continue;
 		}
 
