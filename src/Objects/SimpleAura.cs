@@ -104,27 +104,21 @@ namespace Sims3.Gameplay.Objects
 		/// </summary>
 		protected void StopVFX()
 		{
-			// StopVFX disposes and clears every effect, so the later DestroyVFX alarm normally
-			// finds nothing left and does no work.
+			// StopVFX only stops the effects, so they die out until the DestroyVFX alarm disposes
+			// and clears them.
 			if(mVFX1 != null)
 			{
 				mVFX1.Stop();
-				mVFX1.Dispose();
-				mVFX1 = null;
 			}
 
 			if(mVFX2 != null)
 			{
 				mVFX2.Stop();
-				mVFX2.Dispose();
-				mVFX2 = null;
 			}
 
 			if(mVFX3 != null)
 			{
 				mVFX3.Stop();
-				mVFX3.Dispose();
-				mVFX3 = null;
 			}
 		}
 
