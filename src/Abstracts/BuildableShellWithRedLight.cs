@@ -14,11 +14,14 @@ namespace Sims3.Gameplay.Abstracts
         public override void OnStartup()
         {
             base.OnStartup();
-            // The effect starts unconditionally at startup; OnLotLevelChanged only reacts to
-            // crossings of the maximum level, not to the current level.
+            // The effect starts at startup only if the lot shows its maximum level; OnLotLevelChanged
+            // then reacts to crossings of the maximum level.
             ConstantVfxHandle = VisualEffect.Create("towerLight");
             ConstantVfxHandle.ParentTo(this, Slot.Vfx);
-            ConstantVfxHandle.Start();
+            if (LotCurrent.CurrentLotDisplayLevel >= LotCurrent.RoofLevel)
+            {
+                ConstantVfxHandle.Start();
+            }
         }
 
         public override void Dispose()
