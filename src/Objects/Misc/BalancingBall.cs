@@ -324,7 +324,7 @@ namespace Sims3.Gameplay.Objects.Misc
 					PerformanceArtistCareer career2 = Actor.Occupation as Sims3.Gameplay.ActiveCareer.ActiveCareers.PerformanceArtistCareer;
 					// Experience is only awarded while performing on a stage, so practice off
 					// stage changes the meter but grants no career XP.
-					if (career2.StagePerformingOn != null)
+					if (career2 != null && career2.StagePerformingOn != null)
 					{
 						career2.UpdateXp(kXPforFailingTrick);
 					}
