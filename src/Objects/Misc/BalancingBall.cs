@@ -345,7 +345,7 @@ namespace Sims3.Gameplay.Objects.Misc
 						AnimateSim("Success");
 					}
 					PerformanceArtistCareer career2 = Actor.Occupation as Sims3.Gameplay.ActiveCareer.ActiveCareers.PerformanceArtistCareer;
-					if (career2.StagePerformingOn != null)
+					if (career2 != null && career2.StagePerformingOn != null)
 					{
 						career2.UpdateXp(kXPforTrick);
 					}
