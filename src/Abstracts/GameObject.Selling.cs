@@ -555,9 +555,8 @@ namespace Sims3.Gameplay.Abstracts
 
 		public void RemoveAlarm(AlarmHandle handle)
 		{
-			// Unlike the add methods, a lotless non-Sim does nothing here, so a global alarm added
-			// while lotless is not removed through this path once the object still has no lot.
-			if (this is Sims3.Gameplay.Actors.Sim)
+			// As in the add methods, Sims and lotless objects use the global alarm manager.
+			if (mLotCurrent == null || this is Sims3.Gameplay.Actors.Sim)
 			{
 				AlarmManager.Global.RemoveAlarm(handle);
 			}
@@ -569,7 +568,7 @@ namespace Sims3.Gameplay.Abstracts
 
 		public float GetTimeLeft(AlarmHandle handle, TimeUnit unit)
 		{
-			if (this is Sims3.Gameplay.Actors.Sim)
+			if (mLotCurrent == null || this is Sims3.Gameplay.Actors.Sim)
 			{
 				return AlarmManager.Global.GetTimeLeft(handle, unit);
 			}
@@ -584,7 +583,7 @@ namespace Sims3.Gameplay.Abstracts
 
 		public void UpdateAlarmTime(AlarmHandle handle, float timeDelta, TimeUnit unit)
 		{
-			if (this is Sims3.Gameplay.Actors.Sim)
+			if (mLotCurrent == null || this is Sims3.Gameplay.Actors.Sim)
 			{
 				AlarmManager.Global.UpdateAlarmTime(handle, timeDelta, unit);
 			}
@@ -596,7 +595,7 @@ namespace Sims3.Gameplay.Abstracts
 
 		public void SetNewAlarmTime(AlarmHandle handle, float newTime, TimeUnit unit)
 		{
-			if (this is Sims3.Gameplay.Actors.Sim)
+			if (mLotCurrent == null || this is Sims3.Gameplay.Actors.Sim)
 			{
 				AlarmManager.Global.SetNewAlarmTime(handle, newTime, unit);
 			}
@@ -608,7 +607,7 @@ namespace Sims3.Gameplay.Abstracts
 
 		public bool SetAlarmType(AlarmHandle handle, AlarmType type)
 		{
-			if (this is Sims3.Gameplay.Actors.Sim)
+			if (mLotCurrent == null || this is Sims3.Gameplay.Actors.Sim)
 			{
 				return AlarmManager.Global.SetAlarmType(handle, type);
 			}
