@@ -323,7 +323,7 @@ namespace Sims3.Gameplay.Core
             {
                 RandomObjectPlacementParams p = new RandomObjectPlacementParams(false, true);
                 p.FglParams.BooleanConstraints = FindGoodLocationBooleans.FacingAwayFromWall | FindGoodLocationBooleans.FullOrientation;
-                p.ValidTypes = TerrainType.Water;
+                p.ValidTypes = TerrainType.LotTerrain;
                 bool success = GlobalFunctions.PlaceObjectOnLot(zombieDanceStereo, this, p);
 
                 if (success)
