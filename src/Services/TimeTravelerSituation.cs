@@ -547,15 +547,11 @@ namespace Sims3.Gameplay.Services
             public override void Init(TimeTravelerSituation parent)
             {
                 parent.OnServiceStarting();
-                ITimePortal timePortal = parent.TimePortal as ITimePortal;
                 if (base.Lot != null)
                 {
                     // The appear interaction is forced for teleport arrivals (no portal) and for
-                    // portals that already had their first summon.
-                    if (timePortal == null || timePortal.HasTimeTravelerBeenSummoned())
-                    {
-                        base.ForceSituationSpecificInteraction(parent.Worker, parent.Worker, TimeTravelerSituation.TimeTravelerAppear.Singleton, new Callback(this.OnAppearStart), new Callback(parent.OnAppearComplete), null);
-                    }
+                    // every portal arrival, the first summon through a portal too.
+                    base.ForceSituationSpecificInteraction(parent.Worker, parent.Worker, TimeTravelerSituation.TimeTravelerAppear.Singleton, new Callback(this.OnAppearStart), new Callback(parent.OnAppearComplete), null);
                 }
             }
 
