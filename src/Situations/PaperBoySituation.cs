@@ -9,6 +9,7 @@ using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
+using Sims3.SimIFace.CAS;
 using Lot = Sims3.Gameplay.Core.Lot;
 
 namespace Sims3.Gameplay.Situations 
@@ -94,7 +95,13 @@ namespace Sims3.Gameplay.Situations
 		{
 			if (!(PlumbBob.SelectedActor == null || PlumbBob.SelectedActor.LotHome == null))
 			{
-				SetMotivesForPaperBoy();
+				// The carrier is made out of the world; StartDelivery places it each morning.
+				PaperBoy = Sim.MakeRandomSim(Vector3.OutOfWorld, CASAgeGenderFlags.Child, CASAgeGenderFlags.Male);
+				if (PaperBoy != null)
+				{
+					PaperBoy.AssignRole(sSituation);
+					SetMotivesForPaperBoy();
+				}
 				return PaperBoy;
 			}
 			return null;
