@@ -408,7 +408,7 @@ namespace Sims3.Gameplay.Visa
                 simGuids.Add(sd.SimDescriptionId);
                 if (selectedSim == null)
                     selectedSim = simObj;
-                else
+                else if (simObj != selectedSim)
                     simList.Add(simObj);
             }
 
@@ -487,7 +487,7 @@ namespace Sims3.Gameplay.Visa
                 simGuids.Add(sim.SimDescription.SimDescriptionId);
                 if (selectedSim == null)
                     selectedSim = sim;
-                else
+                else if (sim != selectedSim)
                     simList.Add(sim);
             }
 
