@@ -2456,7 +2456,7 @@ namespace Sims3.Gameplay.Visa
                 PropertyData properData = propertyEnumerator.Current;
 
                 Lot lot = LotManager.GetLot(properData.LotId);
-                if (lot != null && lot.ResidentialLotSubType != ResidentialLotSubType.kPassport_Rentable)
+                if (lot != null && lot.ResidentialLotSubType != ResidentialLotSubType.kVacationLot)
                 {
                     // Refunds add up across every rezoned deed. For example, two rezoned deeds
                     // stored at 3000 and 2000 give one refund of 5000 and one notice.
