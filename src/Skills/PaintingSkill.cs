@@ -44,7 +44,7 @@ namespace Sims3.Gameplay.Skills
         /// </summary>
         static List<PaintingData>[] mPaintingData = new List<PaintingData>[4];
         /// <summary>
-        /// For each canvas size, a list of 13 slots (indices 0 through kDabble). Each slot holds
+        /// For each canvas size, a list of 14 slots (indices 0 through kDabble). Each slot holds
         /// the paintings that can be chosen at that level or special quality.
         /// </summary>
         static List<List<PaintingData>>[] mLevelToPaintingMap = new List<List<PaintingData>>[4];
@@ -56,9 +56,9 @@ namespace Sims3.Gameplay.Skills
         /// ordinary skill levels. PickPainting turns kBrilliant and kMasterpiece back into a
         /// PaintingQuality, and kDabble marks a painter who has no usable level.
         /// </summary>
-        public const int kBrilliant = 10;
-        public const int kMasterpiece = 11;
-        public const int kDabble = 12;
+        public const int kBrilliant = 11;
+        public const int kMasterpiece = 12;
+        public const int kDabble = 13;
         public const string kMissingTexture = "PaintingMissingTexture";
 
         static List<SkillNames> sPaintingSkills = new List<SkillNames>();
