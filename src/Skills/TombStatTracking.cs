@@ -966,6 +966,7 @@ namespace Sims3.Gameplay.Skills
         const uint kNumHeartKeysUsedExportKey = 144864230u;
         const uint kNumStarKeysUsedExportKey = 144864231u;
         const uint kNumNamedKeysUsedExportKey = 144864232u;
+        const uint kNumSkeletonKeysUsedExportKey = 144864233u;
 
         const uint kNumTimesTorchedExportKey = 144865819u;
         const uint kNumTimesSoakedExportKey = 144865820u;
@@ -1352,6 +1353,7 @@ namespace Sims3.Gameplay.Skills
             writer.WriteInt32(kNumHeartKeysUsedExportKey, this.mNumHeartKeysUsed);
             writer.WriteInt32(kNumStarKeysUsedExportKey, this.mNumStarKeysUsed);
             writer.WriteInt32(kNumNamedKeysUsedExportKey, this.mNumNamedKeysUsed);
+            writer.WriteInt32(kNumSkeletonKeysUsedExportKey, this.mNumSkeletonKeysUsed);
             writer.WriteInt32(kNumTimesTorchedExportKey, this.mNumTimesTorched);
             writer.WriteInt32(kNumTimesSoakedExportKey, this.mNumTimesSoaked);
             writer.WriteInt32(kNumTimesCursedExportKey, this.mNumTimesCursed);
@@ -1390,6 +1392,7 @@ namespace Sims3.Gameplay.Skills
             reader.ReadInt32(kNumHeartKeysUsedExportKey, out this.mNumHeartKeysUsed, 0);
             reader.ReadInt32(kNumStarKeysUsedExportKey, out this.mNumStarKeysUsed, 0);
             reader.ReadInt32(kNumNamedKeysUsedExportKey, out this.mNumNamedKeysUsed, 0);
+            reader.ReadInt32(kNumSkeletonKeysUsedExportKey, out this.mNumSkeletonKeysUsed, 0);
             reader.ReadInt32(kNumTimesTorchedExportKey, out this.mNumTimesTorched, 0);
             reader.ReadInt32(kNumTimesSoakedExportKey, out this.mNumTimesSoaked, 0);
             reader.ReadInt32(kNumTimesCursedExportKey, out this.mNumTimesCursed, 0);
