@@ -40,8 +40,8 @@ namespace Sims3.Gameplay.ActorSystems
     public class BuffBrainDead : Buff
     {
         /// <summary>
-        /// In OnAddition this value goes through AddToSkillGainModifier, the same call Genius IQ
-        /// uses, and OnRemoval subtracts it with the matching call.
+        /// In OnAddition this value goes through SubtractFromSkillGainModifier, the mirror of the
+        /// call Genius IQ uses, and OnRemoval adds it back with the matching call.
         /// </summary>
         [Tunable]
         [TunableComment("Skill drop multiplier for influence to social groups.")]
@@ -86,14 +86,14 @@ namespace Sims3.Gameplay.ActorSystems
         }
 
         /// <summary>
-        /// Adds the same amount to the Nerd, Rebel and Socialite influence skills. OnRemoval
-        /// subtracts it from the same three skills.
+        /// Subtracts the same amount from the Nerd, Rebel and Socialite influence skills. OnRemoval
+        /// adds it back to the same three skills.
         /// </summary>
         public override void OnAddition(BuffManager bm, BuffInstance bi, bool travelReaddition)
         {
-            bm.Actor.SkillManager.AddToSkillGainModifier(Sims3.Gameplay.Skills.SkillNames.InfluenceNerd, InfluenceSkillDropMultiplier);
-            bm.Actor.SkillManager.AddToSkillGainModifier(Sims3.Gameplay.Skills.SkillNames.InfluenceRebel, InfluenceSkillDropMultiplier);
-            bm.Actor.SkillManager.AddToSkillGainModifier(Sims3.Gameplay.Skills.SkillNames.InfluenceSocialite, InfluenceSkillDropMultiplier);
+            bm.Actor.SkillManager.SubtractFromSkillGainModifier(Sims3.Gameplay.Skills.SkillNames.InfluenceNerd, InfluenceSkillDropMultiplier);
+            bm.Actor.SkillManager.SubtractFromSkillGainModifier(Sims3.Gameplay.Skills.SkillNames.InfluenceRebel, InfluenceSkillDropMultiplier);
+            bm.Actor.SkillManager.SubtractFromSkillGainModifier(Sims3.Gameplay.Skills.SkillNames.InfluenceSocialite, InfluenceSkillDropMultiplier);
             base.OnAddition(bm, bi, travelReaddition);
         }
 
@@ -102,9 +102,9 @@ namespace Sims3.Gameplay.ActorSystems
         /// </summary>
         public override void OnRemoval(BuffManager bm, BuffInstance bi)
         {
-            bm.Actor.SkillManager.SubtractFromSkillGainModifier(Sims3.Gameplay.Skills.SkillNames.InfluenceNerd, InfluenceSkillDropMultiplier);
-            bm.Actor.SkillManager.SubtractFromSkillGainModifier(Sims3.Gameplay.Skills.SkillNames.InfluenceRebel, InfluenceSkillDropMultiplier);
-            bm.Actor.SkillManager.SubtractFromSkillGainModifier(Sims3.Gameplay.Skills.SkillNames.InfluenceSocialite, InfluenceSkillDropMultiplier);
+            bm.Actor.SkillManager.AddToSkillGainModifier(Sims3.Gameplay.Skills.SkillNames.InfluenceNerd, InfluenceSkillDropMultiplier);
+            bm.Actor.SkillManager.AddToSkillGainModifier(Sims3.Gameplay.Skills.SkillNames.InfluenceRebel, InfluenceSkillDropMultiplier);
+            bm.Actor.SkillManager.AddToSkillGainModifier(Sims3.Gameplay.Skills.SkillNames.InfluenceSocialite, InfluenceSkillDropMultiplier);
             base.OnRemoval(bm, bi);
         }
 
