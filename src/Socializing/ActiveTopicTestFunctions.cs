@@ -120,12 +120,12 @@ namespace Sims3.Gameplay.Socializing
         }
 
         /// <summary>
-        /// Any occupation at level 5 or above qualifies; the occupation type is not checked.
+        /// A medical career at level 5 or above qualifies.
         /// </summary>
         public static bool HasCareerDoctorTopic(SimDescription parameter, SimDescription active)
         {
             Sim sim = parameter.CreatedSim;
-            if (sim != null && sim.CareerManager.Occupation != null && sim.CareerManager.Occupation.Level >= 5)
+            if (sim != null && sim.CareerManager.Occupation != null && sim.CareerManager.Occupation is Medical && sim.CareerManager.Occupation.Level >= 5)
             {
                 return true;
             }
