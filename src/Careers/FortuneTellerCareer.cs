@@ -75,7 +75,7 @@ namespace Sims3.Gameplay.Careers
         private static float kReadingAcceptanceChance = .50f;
         [Tunable]
         [TunableComment("Range:  0 - 1  Description:  The per-level increase that Mystics will have added to kReadingAcceptance Chance. Only applies for levels of the Mystic branch, not total level.")]
-        private static float kReadingAcceptaceIncreasePerMysticLevel = .9f;
+        private static float kReadingAcceptaceIncreasePerMysticLevel = .09f;
         [Tunable]
         [TunableComment("Description:  The number of hours that must pass before you can ask a particular sim for a private reading again")]
         private static int kPrivateReadingCooldownHours = 12;
