@@ -96,14 +96,14 @@ namespace Sims3.Gameplay.Utilities
 		/// <returns>64-bit element key</returns>
 		public static ulong CreateKey<T>(string postfix)
 		{
-			// The key comes from the text of default(T). For a reference type that default is
-			// null, so ToString throws.
+			// The key comes from the type name of default(T). For a reference or nullable type that default is
+			// null, so GetType throws.
 			T dummy;
 			dummy = default(T);
 			
-			string key = dummy.ToString();
+			string key = dummy.GetType().ToString();
 			
-			// A null postfix leaves the key as the type's default text alone.
+			// A null postfix leaves the key as the type's name alone.
 			if (postfix != null)
 				key += postfix;
 
