@@ -157,8 +157,8 @@ namespace Sims3.Gameplay.StoryProgression
                                 continue;
                             }
 
-                            // The bias is added to the x or min value only; the max value for
-                            // buckets is taken unbiased.
+                            // The bias is added to the x or min value, and below to the max value
+                            // for buckets.
                             float xVal = (float)row.GetFloat(xAxis) + Demographics.kDemographicValueBias;
 
                             points[i].x = xVal;
@@ -173,7 +173,7 @@ namespace Sims3.Gameplay.StoryProgression
                                 // After the increment i is odd, so i / 2 is the row's index among
                                 // points written, e.g. i = 3 maps to bucket 1.
                                 buckets[i / 2].x = xVal;
-                                xVal = (float)row.GetFloat(yAxis);
+                                xVal = (float)row.GetFloat(yAxis) + Demographics.kDemographicValueBias;
                                 buckets[i / 2].y = xVal;
                                 points[i].x = xVal;
                                 points[i].y = yVal;
