@@ -150,14 +150,14 @@ namespace Sims3.Gameplay.UI
         public string CustomTNSHeader { get { return mCustomTNSHeader; } }
 
         /// <summary>
-        /// Only an item priced exactly 100 reports a category flag; every other price, including
-        /// zero or negative, yields no flags.
+        /// Only a free item (priced zero) reports a category flag; every other price yields no
+        /// flags.
         /// </summary>
         public uint CategoryFlags
         {
             get
             {
-                if (Price == 100)
+                if (Price == 0)
                 {
                     return 4194304u;
                 }
