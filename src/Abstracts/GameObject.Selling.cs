@@ -141,8 +141,8 @@ namespace Sims3.Gameplay.Abstracts
 
 		public void OnHandToolDragDropBase()
 		{
-			// Objects in an inventory go back to inventory through the drag helper instead of the
-			// normal drop handling.
+			// An object that owns an inventory takes the held object into it through the drag helper
+			// instead of the normal drop handling.
 			if (HandToolAllowDragDropBase())
 			{
 				if (Inventory != null)
