@@ -408,7 +408,7 @@ namespace Sims3.Gameplay.Visa
                 simGuids.Add(sd.SimDescriptionId);
                 if (selectedSim == null)
                     selectedSim = simObj;
-                else if (simObj != selectedSim)
+                else
                     simList.Add(simObj);
             }
 
@@ -487,7 +487,7 @@ namespace Sims3.Gameplay.Visa
                 simGuids.Add(sim.SimDescription.SimDescriptionId);
                 if (selectedSim == null)
                     selectedSim = sim;
-                else if (sim != selectedSim)
+                else
                     simList.Add(sim);
             }
 
