@@ -117,7 +117,7 @@ namespace Sims3.Gameplay.ActorSystems
 			// The fade-out is timed to event 101 in the swipe clip.
 			AddOneShotScriptEventHandler(101u, new SacsEventHandler(EventHandlerSwipe));
 			AnimateSim("Animate");
-			AnimateSim("Enter");
+			AnimateSim("Exit");
 			StandardExit();
 			// The line is cleared here so Cleanup does not try to dequeue the actor again after
 			// success.

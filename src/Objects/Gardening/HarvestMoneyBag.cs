@@ -300,7 +300,7 @@ namespace Sims3.Gameplay.Objects.Gardening
                 base.mCurrentStateMachine.AddOneShotScriptEventHandler(101u, new SacsEventHandler(EventHandlerSwipe));
 
                 base.AnimateSim("Animate");
-                base.AnimateSim("Enter");
+                base.AnimateSim("Exit");
 
                 CashInReaction();
 
