@@ -32,7 +32,7 @@ namespace Start.Tests
         }
 
         // With no visa for China (3 days at level 0), the planner refuses Beth's seven days there for the three of them and
-        // takes three: all three go, charged 1950.
+        // takes three: all three go, charged 2850 (300 a day each in China, and the ages' 70, 70 and 10).
         [Fact]
         public void TheTripsDaysGoUpToTheTravellersVisas()
         {
@@ -40,7 +40,7 @@ namespace Start.Tests
                 "answer 1 3 Adam Cleo", "answer yes", "pick Beth CallPlanVacation PhoneCell", "run 1");
             Assert.Contains("dialog: TripPlanner (cancelled)", output);
             Assert.Contains("world China: household Hale: Adam at the base camp, Beth at the base camp, Cleo at the base camp", output);
-            Assert.Contains("funds: 18050", output);
+            Assert.Contains("funds: 17150", output);
         }
 
         // An item is named as a whole (its name, its key's last part or a class name), not by a word inside its key: Eat, in

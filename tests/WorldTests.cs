@@ -41,10 +41,10 @@ namespace Start.Tests
         [Fact]
         public void AdamPlansATripAbroadOnHisPhoneAndArrivesAtTheBaseCamp()
         {
-            // The planner's first destination for three days, Adam alone: 200 a day and 70 for an adult. The time portal's
+            // The planner's first destination for three days, Adam alone: 300 a day and 70 for an adult. The time portal's
             // warning is accepted; he drives off, the world changes and the arrival puts him up at the base camp.
             string output = Game.Play(0f, "answer 1 3", "answer yes", "pick Adam CallPlanVacation PhoneCell", "run 2");
-            Assert.Contains("funds: 19330", output);
+            Assert.Contains("funds: 19030", output);
             Assert.Contains("event kVacationTelemetryInfo", output);
             Assert.Contains("world China: household Hale: Adam at the base camp", output);
         }

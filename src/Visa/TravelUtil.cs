@@ -1990,9 +1990,9 @@ namespace Sims3.Gameplay.Visa
 
         /// <summary>
         /// Price of a vacation in a given world, before the per-Sim age cost. France uses entry 0,
-        /// China entry 1 and Egypt entry 2 of kCostOfTravelingPerDay. Any other world, including
+        /// Egypt entry 1 and China entry 2 of kCostOfTravelingPerDay. Any other world, including
         /// University and FutureWorld, costs 0 per day. With the defaults, 5 days in China cost 5 ×
-        /// 200 = 1000.
+        /// 300 = 1500.
         /// </summary>
         public static int GetTripCost(int simDays, WorldName worldName)
         {
@@ -2004,11 +2004,11 @@ namespace Sims3.Gameplay.Visa
                     break;
 
                 case WorldName.China:
-                    costPerDay = kCostOfTravelingPerDay[1];
+                    costPerDay = kCostOfTravelingPerDay[2];
                     break;
 
                 case WorldName.Egypt:
-                    costPerDay = kCostOfTravelingPerDay[2];
+                    costPerDay = kCostOfTravelingPerDay[1];
                     break;
 
                 default:
