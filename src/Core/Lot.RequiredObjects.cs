@@ -519,12 +519,12 @@ namespace Sims3.Gameplay.Core
                             desiredTrashcanCount = 1;
                             desiredPostBoxCount = 1;
                             break;
-                        case CommercialLotSubType.MiscLotSubType_ISL_Resort:
+                        case CommercialLotSubType.MiscLotSubType_ISL_Homestead:
                             desiredMailboxCount = 1;
                             desiredTrashcanCount = 1;
                             desiredPostBoxCount = 0;
                             break;
-                        case CommercialLotSubType.MiscLotSubType_ISL_Homestead:
+                        case CommercialLotSubType.MiscLotSubType_ISL_Resort:
                             desiredMailboxCount = 0;
                             desiredPostBoxCount = 0;
                             desiredTrashcanCount = 1;
